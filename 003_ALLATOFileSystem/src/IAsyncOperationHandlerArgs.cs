@@ -1,0 +1,5 @@
+namespace ALLATO.FileSystem {
+    public interface IAsyncOperationHandlerArgs {
+        object UserToken { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ALLATO.Core.DocumentObserver.Messages;
+
+/// <summary>
+/// Only renames are singled out. Every other image change is reported as Other.
+/// </summary>
+public enum ImageChangeType
+{
+    Name,
+    Other
+}

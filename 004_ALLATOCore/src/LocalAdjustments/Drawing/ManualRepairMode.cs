@@ -1,0 +1,7 @@
+namespace ALLATO.Core.LocalAdjustments.Drawing
+{
+	public enum ManualRepairMode
+	{
+		Heal, Clone
+	}
+}

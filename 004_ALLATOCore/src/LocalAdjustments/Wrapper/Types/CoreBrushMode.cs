@@ -1,0 +1,13 @@
+using GARTARO.AppCore;
+using ALLATO.Common;
+using ALLATO.Core.Database;
+using ALLATO.Framework;
+namespace ALLATO.Core.LocalAdjustments.Wrapper.Types {
+    /// <summary>
+    /// Erase is the zero value and so the default.
+    /// </summary>
+    public enum CoreBrushMode {
+        Erase,
+        Draw
+    }
+}

@@ -1,0 +1,13 @@
+using ALLATO.Framework.Messaging;
+using ALLATO.Core.ModelEntities;
+
+namespace ALLATO.Core.Messaging
+{
+	/// <summary>
+	/// Looks up the message bus that belongs to one document, and can also broadcast.
+	/// </summary>
+	public interface IMessageBusProvider : IMessageBroadcaster
+	{
+		IMessageBus GetForDocument(IBriviVelDocument argDocument);
+	}
+}

@@ -1,0 +1,9 @@
+namespace ALLATO.Core.Messaging.ModelMessages
+{
+    /// <summary>
+    /// An empty marker class whose type alone tells receivers the licence check passed.
+    /// </summary>
+    public class LicenseValidated
+    {
+    }
+}

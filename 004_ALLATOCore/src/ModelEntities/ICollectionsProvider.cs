@@ -1,0 +1,9 @@
+using ALLATO.Framework.Collections;
+
+namespace ALLATO.Core.ModelEntities
+{
+	public interface ICollectionsProvider
+	{
+		IP1ReadOnlyObservableCollection<ICollection> Collections { get; }
+	}
+}

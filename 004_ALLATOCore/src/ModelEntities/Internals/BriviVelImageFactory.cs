@@ -1,0 +1,173 @@
+using ALLATO.Common;
+using ALLATO.FileSystem;
+using ALLATO.ImageCoreWrapper;
+using ALLATO.ModelEntities.Color;
+using System;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities.Internals.Document;
+using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.ModelEntities.Path;
+using System.IO;
+
+namespace ALLATO.Core.ModelEntities.Internals
+{
+    /// <summary>
+    /// Factory class for constructing BriviVelImage objects.
+    /// </summary>
+    internal static class BriviVelImageFactory
+    {
+        /// <summary>
+        /// Both services are shared by every image this factory creates.
+        /// </summary>
+        private static ImageCoreService s_imageCoreService = new();
+
+        private static CapabilitiesProvider s_capabilitiesProvider = new();
+
+        /// <summary>
+        /// Creates a new BriviVelImage from a file system path.
+        /// </summary>
+        /// <param name="argCachedProperties">Cached database properties.</param>
+        /// <param name="document">The containing document.</param>
+        /// <param name="settingsLoaderCallback">Callback for loading settings.</param>
+        /// <param name="absoluteFileSystemPath">Absolute file system path.</param>
+        /// <param name="sidecarPath">Optional sidecar path.</param>
+        /// <param name="importDate">Import date.</param>
+        /// <param name="options">Construction flags.</param>
+        /// <param name="argCheckforDuplicate">Whether to check for duplicates.</param>
+        /// <param name="fileClassification">File classification.</param>
+        /// <returns>A new BriviVelImage.</returns>
+        internal static BriviVelImage Create(ImageDBCachedProperties argCachedProperties,
+            BriviVelDocument document,
+            ImageSettingsLoaderCallback settingsLoaderCallback,
+            string absoluteFileSystemPath,
+            string? sidecarPath,
+            DateTime importDate,
+            BriviVelImage.ImageConstructFlags options,
+            bool argCheckforDuplicate,
+            uint fileClassification)
+        {
+            // Normalize the sidecar path for internal storage/lookup.
+            PathNormalizer.NormalizeDatabaseImageData(null, sidecarPath, out string normalizedSidecar);
+
+            // At this stage, we store the image as a file system object found at a known location.
+            ILoadImageSettings? dbImageData = null;
+            // No database data exists yet, so the location, file name and management state are all
+            // derived from the absolute path and the flags.
+            var (folderLocation, imageFileName, isDocumentoManaged) = GetLocationFileNameAndIsDocumentManaged(document, absoluteFileSystemPath, dbImageData, options);
+
+            return new BriviVelImage(argCachedProperties,
+                document,
+                settingsLoaderCallback,
+                normalizedSidecar,
+                dbImageData,
+                importDate,
+                options,
+                argCheckforDuplicate,
+                fileClassification,
+                imageFileName,
+                folderLocation,
+                isDocumentoManaged,
+                document.AuthorInfo.EngineeringName,
+                FileSystemProvider.FileInfoProvider,
+                EnvironmentCommon.Default.ColorProfileLibrary,
+                s_capabilitiesProvider,
+                s_imageCoreService);
+        }
+
+        /// <summary>
+        /// Creates a BriviVelImage from a database record.
+        /// </summary>
+        /// <param name="document">The containing document.</param>
+        /// <param name="settingsLoaderCallback">Callback for loading settings.</param>
+        /// <param name="databaseImageData">Database image data.</param>
+        /// <param name="options">Construction flags.</param>
+        /// <returns>A BriviVelImage.</returns>
+        internal static BriviVelImage Create(BriviVelDocument document,
+            ImageSettingsLoaderCallback settingsLoaderCallback,
+            ILoadImageSettings databaseImageData,
+            BriviVelImage.ImageConstructFlags options)
+        {
+            // The database path passes an empty file-system path; it is only read when
+            // TemporaryObject is set, so a temporary object built from a database record gets an
+            // empty file name and the directory lookup yields null despite the null-forgiving
+            // operator.
+            var (fldLocation, imageFileName, isDocumentManaged) = GetLocationFileNameAndIsDocumentManaged(document, string.Empty, databaseImageData, options);
+            // Records loaded from the database start with fresh cached properties, skip the
+            // duplicate check and have no file classification; the sidecar path and import date
+            // come from the stored data.
+            return new BriviVelImage(new(),
+                document,
+                settingsLoaderCallback,
+                databaseImageData.SideCarPath,
+                databaseImageData,
+                databaseImageData.ImportDate,
+                options,
+                false, null,
+                imageFileName,
+                fldLocation,
+                isDocumentManaged,
+                document.AuthorInfo.EngineeringName,
+                FileSystemProvider.FileInfoProvider,
+                EnvironmentCommon.Default.ColorProfileLibrary,
+                s_capabilitiesProvider,
+                s_imageCoreService);
+        }
+
+        private static (FolderLocation folderLocation, string imageFileName, bool isDocumentManaged) GetLocationFileNameAndIsDocumentManaged(BriviVelDocument document,
+            string absoluteFileSystemPath,
+            ILoadImageSettings? imageData,
+            BriviVelImage.ImageConstructFlags FunctionalFlags)
+        {
+            FolderLocation folderLocation;
+            string imageFileName;
+            bool isDocumentManaged;
+            // TemporaryObject is checked first and wins over everything else: the record is never
+            // document managed and its folder location is built directly instead of being
+            // registered through GetOrCreateFolderLocation, even when database data is present.
+            if ((FunctionalFlags & BriviVelImage.ImageConstructFlags.TemporaryObject) == BriviVelImage.ImageConstructFlags.TemporaryObject)
+            {
+                isDocumentManaged = false;
+                imageFileName = Path.GetFileName(absoluteFileSystemPath);
+                folderLocation = new FolderLocation(document, Path.GetDirectoryName(absoluteFileSystemPath)!);
+                return (folderLocation, imageFileName, isDocumentManaged);
+            }
+            if (imageData == null)
+            {
+                // With no database data, management comes only from the
+                // InitializeAsDocumentManaged flag, and a managed image is always a document
+                // member regardless of where its file sits.
+                isDocumentManaged = (FunctionalFlags & BriviVelImage.ImageConstructFlags.InitializeAsDocumentManaged) == BriviVelImage.ImageConstructFlags.InitializeAsDocumentManaged;
+                imageFileName = Path.GetFileName(absoluteFileSystemPath);
+                PathType? pathType = null;
+                if (isDocumentManaged)
+                {
+                    pathType = PathType.DocumentMember;
+                }
+                else if (document.DocumentType == BriviVelDocument.DocumentTypeEnum.Captures)
+                {
+                    // For a Captures document, a file under the document folder counts as a
+                    // document member and anything else as external; for other document types the
+                    // path type stays null and GetOrCreateFolderLocation decides.
+                    pathType = FileSystemUtilities.IsParentTo(document.FolderPath, absoluteFileSystemPath, false) ? PathType.DocumentMember : PathType.External;
+                }
+                folderLocation = document.GetOrCreateFolderLocation(Path.GetDirectoryName(absoluteFileSystemPath)!, pathType);
+            }
+            else
+            {
+                isDocumentManaged = imageData.IsDocumentManaged;
+                imageFileName = imageData.ImageFileName;
+                var storedFolderLocation = imageData.ImageCrossPlatformPath;
+                // An unresolved stored cross-platform path is replaced by its corrected form
+                // before the folder lookup; a resolved path is used as stored.
+                if (!imageData.ImageCrossPlatformPath.IsPathResolved)
+                {
+                    storedFolderLocation = imageData.ImageCrossPlatformPath.getCorrectedPath();
+                }
+                // Database records look up their folder by the stored location key together with
+                // the path, whereas file-system records look it up by directory name.
+                folderLocation = document.GetOrCreateFolderLocation(imageData.ImageLocationPK, storedFolderLocation);
+            }
+            return (folderLocation, imageFileName, isDocumentManaged);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
+{
+    internal class SessionExporter
+    {
+    }
+}

@@ -1,0 +1,70 @@
+using ALLATO.Common;
+using ALLATO.FileSystem;
+using ALLATO.Framework;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace ALLATO.Core.ModelEntities.Internals.Document
+{
+	public class SidecarPathManager
+	{
+		private class SidecarPathInfo
+		{
+			public readonly string SideCarDirectory;
+
+			public readonly HashSet<string> FileNames = new HashSet<string>();
+
+			public SidecarPathInfo(string sideCarDirectory)
+			{
+				SideCarDirectory = sideCarDirectory;
+			}
+		}
+
+		private readonly Dictionary<string, SidecarPathInfo> mImagePathToSidecarPathInfo = new Dictionary<string, SidecarPathInfo>();
+
+		/// <summary>
+		/// Returns a forward-slash path of the sidecar folder plus the file name, or an empty
+		/// string for a blank file.
+		/// </summary>
+		public string CreateSidecarDirectoryForFile(string file, ICatalogDocument catalog, DateTime importTime)
+		{
+			if (string.IsNullOrWhiteSpace(file))
+			{
+				return string.Empty;
+			}
+			string text = string.Empty;
+			string text2 = CatalogFolderPaths.OriginalsDirectory(((IBriviVelDocument)catalog).FolderPath);
+			string directoryName;
+			string fileName;
+			if (FileSystemUtilities.IsParentTo(text2, file, false))
+			{
+				PathHelper.PathInfo pathInfo = PathHelper.SplitPath(file, true);
+				PathHelper.PathInfo pathInfo2 = PathHelper.SplitPath(text2, false);
+				text = Path.Combine(pathInfo.Directories.Skip(pathInfo2.Directories.Length).ToArray());
+			}
+			// Lower-casing makes the cache key case-insensitive, so two spellings of one directory
+			// share a sidecar folder.
+			file = Path.GetFullPath(file).ToLowerInvariant();
+			directoryName = Path.GetDirectoryName(file);
+			fileName = Path.GetFileName(file);
+			lock (mImagePathToSidecarPathInfo)
+			{
+				// A new sidecar folder is made for a directory seen for the first time, or when
+				// the same file name comes again from it, so two imports of one name never share a
+				// folder.
+				if (!mImagePathToSidecarPathInfo.TryGetValue(directoryName, out var value) || value.FileNames.Contains(fileName))
+				{
+					value = new SidecarPathInfo(CatalogFileLocationsProvider.CreateSideCarDirectory(importTime, catalog));
+					mImagePathToSidecarPathInfo[directoryName] = value;
+				}
+				value.FileNames.Add(fileName);
+				text = value.SideCarDirectory;
+			}
+			// The relative part computed under the originals folder is always overwritten inside
+			// the lock, so only the sidecar directory reaches the result.
+			return text.Replace('\\', '/') + "/" + Path.GetFileName(file);
+		}
+	}
+}

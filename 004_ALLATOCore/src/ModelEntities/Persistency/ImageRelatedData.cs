@@ -1,0 +1,33 @@
+using System.Data.SQLite;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities.Internals;
+using ALLATO.Localization;
+using GARTARO.ResharperAnnotations;
+
+namespace ALLATO.Core.ModelEntities.Persistency;
+
+public class ImageRelatedData
+{
+    /// <summary>
+    /// Stack may be null when the image has no stack; the other two arguments are required.
+    /// </summary>
+    public ImageRelatedData([NotNull] ILoadImageSettings argImage,
+        [NotNull] ImageCollectionPropertiesData argImageCollectionProperties,[CanBeNull] StackDatabaseData argStack)
+    {
+        Image = argImage;
+        ImageCollectionProperties = argImageCollectionProperties;
+        Stack = argStack;
+    }
+
+    [NotNull]
+    public ILoadImageSettings Image { get; }
+
+    [NotNull]
+    public ImageCollectionPropertiesData ImageCollectionProperties { get; }
+
+    /// <summary>
+    /// Exposed as the interface although the constructor takes StackDatabaseData.
+    /// </summary>
+    [CanBeNull]
+    public IStackDatabaseData Stack { get; }
+}

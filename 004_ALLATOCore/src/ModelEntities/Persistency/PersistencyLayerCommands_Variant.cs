@@ -1,0 +1,614 @@
+using MCS.FileTransactionManager;
+using GARTARO.AryaCore;
+using ALLATO.BackendFramework;
+using ALLATO.BackendFramework.MappingProvider;
+using ALLATO.Common;
+using ALLATO.Core;
+using ALLATO.Core.ColorManagement;
+using ALLATO.Core.Extensions;
+using ALLATO.Core.LocalAdjustments;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.FileSystem;
+using ALLATO.Framework;
+using GARTARO.ModelCoreWrapper;
+using ALLATO.ModelCoreWrapper.Extensions;
+using ALLATO.ModelEntities;
+using ALLATO.ModelEntities.PublicExtensions;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.Drawing;
+using static ALLATO.Core.ModelEntities.ModelEntitiesErrors;
+using static ALLATO.Framework.Log;
+
+namespace ALLATO.Core.ModelEntities.Persistency
+{
+	internal partial class PersistencyLayerCommands : PersistencyLayerCommandsBase
+	{
+		/// <summary>
+		/// Writes one variant-layer column from a property set into its command parameter. Names
+		/// with their own encoding go to their own branch. All other names fall to the DbType
+		/// switch at the end. In the special branches, the parameter is left untouched when the
+		/// value is missing or encodes to nothing, so it keeps whatever ClearAllParameterValues or
+		/// an earlier step left there.
+		/// </summary>
+		private void SetVariantLayerValue(SQLiteCommand cmd, IReadOnlyPropertySet pps, VariantFieldInfo vlfi, bool includeDefaults)
+		{
+			string variantPropertyName = vlfi.VariantPropertyName;
+			if (variantPropertyName == "StyleProcessingEngine")
+			{
+				Style style = pps as Style;
+				if (style != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = (int)style.ProcessingEngine;
+				}
+			}
+			else if (variantPropertyName == "Name")
+			{
+				Style style2 = pps as Style;
+				if (style2 != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = style2.StyleName;
+				}
+				else
+				{
+					string name = pps.GetValue<string>("Name");
+					cmd.Parameters[vlfi.DatabaseKey].Value = name;
+				}
+			}
+			else if (variantPropertyName == "StyleSource")
+			{
+				Style style3 = pps as Style;
+				if (style3 != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = style3.StyleSource;
+				}
+			}
+			else if (variantPropertyName == "UUID")
+			{
+				Style style4 = pps as Style;
+				if (style4 != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = style4.UUID.ToString("D");
+				}
+			}
+			else if (variantPropertyName == "LensLightFalloff")
+			{
+				string text = ImagePersistency.LensLightFallOffStr(pps);
+				if (!string.IsNullOrEmpty(text))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text;
+				}
+			}
+			else if (variantPropertyName == "LensShiftXY")
+			{
+				ImmutablePoint immutablePoint;
+				if (pps.TryGetValue<ImmutablePoint>("LensShiftXY", out immutablePoint))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloatPair_3(immutablePoint.X, immutablePoint.Y);
+				}
+			}
+			else if (variantPropertyName == "LensChromaFringing")
+			{
+				string text2 = ImagePersistency.LensChromaFringingStr(pps);
+				if (!string.IsNullOrEmpty(text2))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text2;
+				}
+			}
+			else if (variantPropertyName == "ColorCorrections")
+			{
+				List<ColorCorrection> list = new List<ColorCorrection>();
+				ColorCorrectionList colorCorrectionList;
+				if (pps.TryGetValue<ColorCorrectionList>("BasicColorCorrection", out colorCorrectionList))
+				{
+					// A null basic list stored under the key is replaced by the default basic
+					// correction. A null advanced or skin list adds nothing. The combined list is
+					// written only when at least one entry is present.
+					list.AddRange(colorCorrectionList ?? ToolDefaults.ColorEditor.Default8SliceBasicCorrection);
+				}
+				if (pps.TryGetValue<ColorCorrectionList>("AdvancedColorCorrections", out colorCorrectionList))
+				{
+					list.AddRange(colorCorrectionList ?? ColorCorrectionList.Empty);
+				}
+				if (pps.TryGetValue<ColorCorrectionList>("SkinColorCorrections", out colorCorrectionList))
+				{
+					list.AddRange(colorCorrectionList ?? ColorCorrectionList.Empty);
+				}
+				if (list.Count > 0)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrColorCorrections(list);
+				}
+			}
+			else if (variantPropertyName == "LensGeoAbr")
+			{
+				string text3 = ImagePersistency.LensGeometricAberrationStr(pps);
+				if (text3 != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text3;
+				}
+			}
+			else if (variantPropertyName == "Enabled")
+			{
+				bool value;
+				if (pps.TryGetValue<bool>("Enabled", out value))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value;
+				}
+			}
+			else if (variantPropertyName == "LayerOpacity")
+			{
+				float value2;
+				if (pps.TryGetValue<float>("LayerOpacity", out value2))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value2;
+				}
+			}
+			else if (variantPropertyName == "MaskUUID")
+			{
+				LocalAdjustmentsMask localAdjustmentsMask;
+				if (pps.TryGetValue<LocalAdjustmentsMask>("LocalAdjustmentsMask", out localAdjustmentsMask) && localAdjustmentsMask != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = localAdjustmentsMask.GUID;
+				}
+			}
+			else if (variantPropertyName == "SpotRemovalList" || variantPropertyName == "RelativeDust" || variantPropertyName == "RelativeSpots")
+			{
+				ImmutableList<Spot> spots;
+				if (pps.TryGetValue<ImmutableList<Spot>>(vlfi.VariantPropertyName, out spots))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrSpots(spots, -1);
+				}
+			}
+			else if (variantPropertyName == "ChromaticAberrationOrigin")
+			{
+				ChromaticAberrationOrigin value3;
+				if (pps.TryGetValue<ChromaticAberrationOrigin>("ChromaticAberrationOrigin", out value3))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ((int)value3).ToString();
+				}
+			}
+			else if (variantPropertyName == "AllowCropOutsideOfImage")
+			{
+				bool value4;
+				if (pps.TryGetValue<bool>("AllowCropOutsideOfImage", out value4))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value4;
+				}
+			}
+			else if (variantPropertyName == "ColorBalance" || variantPropertyName == "ColorBalanceShadow" || variantPropertyName == "ColorBalanceMidtone" || variantPropertyName == "ColorBalanceHighlight" || variantPropertyName == "WhiteBalance" || variantPropertyName == "DehazeColor" || variantPropertyName == "CalculatedDehazeColor" || variantPropertyName == "DehazeLevelLow" || variantPropertyName == "DehazeLevelHigh")
+			{
+				ColorRGB value5;
+				if (pps.TryGetValue<ColorRGB>(vlfi.VariantPropertyName, out value5))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrColorRGB(value5);
+				}
+			}
+			else if (variantPropertyName == "FilmCurve")
+			{
+				string value6;
+				if (pps.TryGetValue<string>("FilmCurve", out value6) && !string.IsNullOrWhiteSpace(value6))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value6;
+				}
+			}
+			else if (variantPropertyName == "LensOpticCenter")
+			{
+				ImmutablePoint immutablePoint2;
+				if (pps.TryGetValue<ImmutablePoint>("LensOpticCenter", out immutablePoint2))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloat6(immutablePoint2.X) + "|" + ImagePersistency.StrFloat6(immutablePoint2.Y);
+				}
+			}
+			else if (variantPropertyName == "LensRadialBlur")
+			{
+				string text4 = ImagePersistency.LensRadialBlurPersistencyStr(pps);
+				if (!string.IsNullOrEmpty(text4))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text4;
+				}
+			}
+			else if (variantPropertyName == "Shadow")
+			{
+				string text5 = ImagePersistency.XrgbToString(pps, "ShadowRGB", "ShadowR", "ShadowG", "ShadowB", 0f);
+				if (!string.IsNullOrWhiteSpace(text5))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text5;
+				}
+			}
+			else if (variantPropertyName == "Highlight")
+			{
+				string text6 = ImagePersistency.XrgbToString(pps, "HighlightRGB", "HighlightR", "HighlightG", "HighlightB", 1f);
+				if (!string.IsNullOrWhiteSpace(text6))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text6;
+				}
+			}
+			else if (variantPropertyName == "TargetShadow")
+			{
+				string text7 = ImagePersistency.XrgbToString(pps, "TargetShadowRGB", "TargetShadowR", "TargetShadowG", "TargetShadowB", 0f);
+				if (!string.IsNullOrWhiteSpace(text7))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text7;
+				}
+			}
+			else if (variantPropertyName == "Midtone")
+			{
+				string text8 = ImagePersistency.XrgbToString(pps, "MidtoneRGB", "MidtoneR", "MidtoneG", "MidtoneB", 0f);
+				if (!string.IsNullOrWhiteSpace(text8))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text8;
+				}
+			}
+			else if (variantPropertyName == "TargetHighlight")
+			{
+				string text9 = ImagePersistency.XrgbToString(pps, "TargetHighlightRGB", "TargetHighlightR", "TargetHighlightG", "TargetHighlightB", 1f);
+				if (!string.IsNullOrWhiteSpace(text9))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text9;
+				}
+			}
+			else if (variantPropertyName == "GeometryKeystoneTiltX")
+			{
+				float value7;
+				if (pps.TryGetValue<float>("KeystoneTiltX", out value7))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value7;
+				}
+			}
+			else if (variantPropertyName == "GeometryKeystoneTiltY")
+			{
+				float value8;
+				if (pps.TryGetValue<float>("KeystoneTiltY", out value8))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value8;
+				}
+			}
+			else if (variantPropertyName == "TargetEnable")
+			{
+				// The value is always 1, whatever the property set holds.
+				cmd.Parameters[vlfi.DatabaseKey].Value = 1;
+			}
+			else if (variantPropertyName == "Moire")
+			{
+				float num = 0f;
+				int num2 = 0;
+				// Non-short-circuit '|' runs both lookups, so the stored "amount;pattern" text is
+				// written when either value exists, and the missing one stays 0. With amount 0.5
+				// and no pattern, the text is StrFloat3(0.5) + ";0".
+				if (pps.TryGetValue<float>("MoireAmount", out num) | pps.TryGetValue<int>("MoirePattern", out num2))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloat3(num) + ";" + num2.ToString();
+				}
+			}
+			else if (variantPropertyName == "ChromaticAberrationLens" || variantPropertyName == "ChromaticAberrationCustom")
+			{
+				ChromaticAberration value9;
+				if (pps.TryGetValue<ChromaticAberration>(vlfi.VariantPropertyName, out value9))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrChromaticAberration(value9);
+				}
+			}
+			else if (variantPropertyName == "LensId" || variantPropertyName == "LensRevisionId")
+			{
+				Guid value10;
+				if (pps.TryGetValue<Guid>(vlfi.VariantPropertyName, out value10))
+				{
+					// GUIDs are stored upper-case in "D" form. The style lookup in
+					// InsertVariantStyles compares upper-case text too, but the StyleUUID branch
+					// above writes it without upper-casing.
+					cmd.Parameters[vlfi.DatabaseKey].Value = value10.ToString("D").ToUpperInvariant();
+				}
+			}
+			else if (variantPropertyName == "GradationCurve" || variantPropertyName == "GradationCurveRed" || variantPropertyName == "GradationCurveGreen" || variantPropertyName == "GradationCurveBlue" || variantPropertyName == "GradationCurveY")
+			{
+				PointF[] value11;
+				if (pps.TryGetValue<PointF[]>(vlfi.VariantPropertyName, out value11))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrGradationCurve(value11);
+				}
+			}
+			else if (variantPropertyName == "CropRawUnconstrained")
+			{
+				CropRectangle value12;
+				if (pps.TryGetValue<CropRectangle>(vlfi.VariantPropertyName, out value12))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrCrop(value12);
+				}
+			}
+			else if (variantPropertyName == "Vignetting")
+			{
+				string text10 = ImagePersistency.LensVignettingStr(pps);
+				if (text10 != null)
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = text10;
+				}
+			}
+			else if (variantPropertyName == "CorrespondingPoints")
+			{
+				ImmutableList<CorrespondingPoint> value13;
+				if (pps.TryGetValue<ImmutableList<CorrespondingPoint>>("CorrespondingPoints", out value13))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.CorrespondingPointsStr(value13);
+				}
+			}
+			else if (variantPropertyName == "AllowDistortedCorners")
+			{
+				CanvasClip value14;
+				if (pps.TryGetValue<CanvasClip>("AllowDistortedCorners", out value14))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = (long)value14;
+				}
+			}
+			else if (variantPropertyName == "LayerSelectPoint")
+			{
+				PointF value15;
+				if (pps.TryGetValue<PointF>("LayerSelectPoint", out value15))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrPointF(value15);
+				}
+			}
+			else if (variantPropertyName == "FilmGrainType")
+			{
+				FilmGrainType value16;
+				if (pps.TryGetValue<FilmGrainType>("FilmGrainType", out value16))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = (int)value16;
+				}
+			}
+			else if (variantPropertyName == "UnsharpMaskMethod")
+			{
+				UsmMethod value17;
+				if (pps.TryGetValue<UsmMethod>("UnsharpMaskMethod", out value17))
+				{
+					// The parameter is set to 0 whenever the method value exists, whatever that
+					// value is. The value read here is not written.
+					cmd.Parameters[vlfi.DatabaseKey].Value = 0;
+				}
+			}
+			else if (variantPropertyName == "TechnicalProcessingMethod")
+			{
+				TechnicalProcessingMethod value18;
+				if (pps.TryGetValue<TechnicalProcessingMethod>("TechnicalProcessingMethod", out value18))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value18;
+				}
+			}
+			else if (variantPropertyName == "LccidForPersistency" || variantPropertyName == "ColorProfileForPersistency")
+			{
+				McSideCarID value19;
+				if (pps.TryGetValue<McSideCarID>(vlfi.VariantPropertyName, out value19))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = value19.FileName;
+				}
+			}
+			else
+			{
+				object obj = null;
+				switch (vlfi.Type)
+				{
+				case DbType.Boolean:
+					obj = pps.GetValue<bool>(vlfi.VariantPropertyName);
+					break;
+				case DbType.Int16:
+				case DbType.Int32:
+				case DbType.Int64:
+					// All three integer widths are read as int, so Int64 columns only ever receive
+					// 32-bit values.
+					obj = pps.GetValue<int>(vlfi.VariantPropertyName);
+					break;
+				case DbType.Single:
+					// Only the Single case checks for null and Contains before it reads. The other
+					// cases read even when the property is absent.
+					if (pps != null && pps.Contains(vlfi.VariantPropertyName))
+					{
+						obj = pps.GetValue<float>(vlfi.VariantPropertyName);
+					}
+					break;
+				default:
+					obj = pps.GetValue<string>(vlfi.VariantPropertyName);
+					break;
+				}
+				// Without includeDefaults, a property the set does not hold explicitly is stored
+				// as null, and the value read above is dropped. The read still runs first, so it
+				// must not throw for an absent property.
+				if (!includeDefaults && !pps.Contains(vlfi.VariantPropertyName))
+				{
+					obj = null;
+				}
+				cmd.Parameters[vlfi.DatabaseKey].Value = obj;
+			}
+		}
+
+		/// <summary>
+		/// Inserts the variant row, then its layers, then updates the row with the layer ids, and
+		/// last the styles. It returns Error, having written nothing, when the variant is null,
+		/// belongs to another document, or its image is not persistent.
+		/// </summary>
+		internal override DbResult InsertVariant(IPersistentDocument document, IPersistencyVariant v, long index)
+		{
+			if (v == null || v.Document != document || !(v.Image is IPersistencyImage))
+			{
+				DebugLine(false, TraceLevel.Default, TraceTag.Save, "Invalid variant, unable to persist...");
+				return DbResult.Error;
+			}
+			SizeF canvasSize = VariantGeometryTransformer.FromVariant(v).CanvasSize;
+			long num = 0L;
+			object obj;
+			double? value;
+			double? value2;
+			double? value3;
+			string value4;
+			// The shared prepared command is guarded by its own lock. The execute also takes the
+			// connection lock, so other users of the connection are serialized.
+			lock (mInsertVariant)
+			{
+				ClearAllParameterValues(mInsertVariant);
+				mInsertVariant.Parameters["Z_ENT"].Value = GetEntityID(ModelEntityType.ctVariant);
+				mInsertVariant.Parameters["ZINDEX"].Value = index;
+				mInsertVariant.Parameters["ZVARIANTUUID"].Value = v.UUID;
+				mInsertVariant.Parameters["ZIMAGE"].Value = ((IPersistencyImage)v.Image).DataBaseId;
+				// These date values are kept outside the lock so the later update writes the very
+				// same values as the insert.
+				value = Date2Single(v.LastMetadataModificationDate);
+				mInsertVariant.Parameters["ZLASTMETADATAMODIFICATIONDATE"].Value = value;
+				value2 = Date2Single(v.RAWMetadataModificationDate);
+				mInsertVariant.Parameters["ZRAWMETADATAMODIFICATIONDATE"].Value = value2;
+				value3 = Date2Single(v.XMPMetadataModificationDate);
+				mInsertVariant.Parameters["ZXMPMETADATAMODIFICATIONDATE"].Value = value3;
+				mInsertVariant.Parameters["ZISMODIFIED"].Value = v.IsModified;
+				value4 = ImagePersistency.StrFloatPair_3(canvasSize.Width, canvasSize.Height);
+				mInsertVariant.Parameters["ZCANVASSIZE"].Value = value4;
+				mInsertVariant.Parameters["ZANNOTATION"].Value = v.Annotations.SerializeToString();
+				mInsertVariant.Parameters["ZPROCESSINGENGINE"].Value = (int)v.ProcessingEngine;
+				mInsertVariant.Parameters["ZOFFLINEPROPERTIES"].Value = v.Settings.OfflineProperties;
+				lock (mInsertVariant.Connection)
+				{
+					obj = mInsertVariant.CO_ExecuteScalar(this);
+				}
+				if (obj == null)
+				{
+					LogLineAndDebugFail("Error: InsertVariant: newPK is null after mInsertVariant.CO_ExecuteScalar");
+					return DbResult.Error;
+				}
+			}
+			// Unboxing to long assumes the insert's scalar result is a boxed Int64 key. Any other
+			// boxed type throws InvalidCastException here.
+			long flag = (long)obj;
+			// Layers are written after the variant row exists, because they need its key. The
+			// variant is then updated with the layer ids that this call leaves on the variant.
+			InsertOrUpdateVariantLayers(document, v, flag, false);
+			lock (mUpdateVariant)
+			{
+				ClearAllParameterValues(mUpdateVariant);
+				mUpdateVariant.Parameters["ZINDEX"].Value = index;
+				mUpdateVariant.Parameters["Z_PK"].Value = obj;
+				mUpdateVariant.Parameters["ZLASTMETADATAMODIFICATIONDATE"].Value = value;
+				mUpdateVariant.Parameters["ZRAWMETADATAMODIFICATIONDATE"].Value = value2;
+				mUpdateVariant.Parameters["ZXMPMETADATAMODIFICATIONDATE"].Value = value3;
+				mUpdateVariant.Parameters["ZADJUSTMENTLAYER"].Value = v.AdjustmentsLayerDataBaseID;
+				mUpdateVariant.Parameters["ZCOMBINEDSETTINGS"].Value = v.CombinedLayerDataBaseID;
+				mUpdateVariant.Parameters["ZDEFAULTLAYER"].Value = v.DefaultLayerDatabaseID;
+				mUpdateVariant.Parameters["ZISMODIFIED"].Value = v.IsModified;
+				mUpdateVariant.Parameters["ZCANVASSIZE"].Value = value4;
+				mUpdateVariant.Parameters["ZANNOTATION"].Value = v.Annotations.SerializeToString();
+				mUpdateVariant.Parameters["ZPROCESSINGENGINE"].Value = (int)v.ProcessingEngine;
+				mUpdateVariant.Parameters["ZOFFLINEPROPERTIES"].Value = v.Settings.OfflineProperties;
+				mUpdateVariant.CO_ExecuteNonQuery(this);
+			}
+			// DatabaseId is set only after both the insert and the update, so the style pass below
+			// can use it.
+			v.DatabaseId = flag;
+			// num stays 0 here, so style layer indexes start at 0.
+			InsertVariantStyles(document, v, flag, num);
+			return DbResult.Ok;
+		}
+
+		/// <summary>
+		/// For each style, any existing style layer row for this variant is found by its upper-case
+		/// UUID and entity id. That row's key wins over the style's cached id, so repeated saves
+		/// update the row instead of duplicating it.
+		/// </summary>
+		private void InsertVariantStyles(IPersistentDocument document, IPersistencyVariant argVariant, long argVariantPk, long index)
+		{
+			foreach (Style item in argVariant.Settings.GetStylesDeepCopy(false))
+			{
+				// A new command is built for each style and is not disposed.
+				SQLiteCommand sQLiteCommand = SQLiteCommandFactory.create("SELECT Z_PK FROM ZVARIANTLAYER " + "WHERE ZVARIANT = @variantPk " + "AND ZSTYLEUUID = @styleUuid " + "AND Z_ENT = @entityId", Connection);
+				sQLiteCommand.Parameters.AddWithValue("@variantPk", argVariantPk);
+				sQLiteCommand.Parameters.AddWithValue("@styleUuid", item.UUID.ToString("D").ToUpperInvariant());
+				sQLiteCommand.Parameters.AddWithValue("@entityId", GetEntityID(ModelEntityType.ctVariantStyleLayer));
+				long databaseId = item.GetDatabaseId(document);
+				long num = -1L;
+				object obj = sQLiteCommand.CO_ExecuteScalar(this);
+				if (obj != null)
+				{
+					num = Convert.ToInt64(obj);
+					if (num != databaseId)
+					{
+						databaseId = num;
+					}
+				}
+				// The index is incremented after it is passed, so styles get consecutive indexes
+				// starting from the one passed in.
+				long num2 = UpdateVariantLayer(document, argVariant, item, argVariantPk, ModelEntityType.ctVariantStyleLayer, index++, databaseId);
+				// The cached id is rewritten only when the layer row key has changed.
+				if (databaseId != num2)
+				{
+					item.SetDataBaseId(document, num2);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Deletes the layer row and its metadata row as two separate steps. A failure in the first
+		/// does not stop the second, and each failure is logged, not rethrown.
+		/// </summary>
+		private void DeleteLayer(long argVariantLayerId, long argVariantLayerZMETADATAId)
+		{
+			try
+			{
+				// The shared prepared command is cloned, so this call sets its parameters without
+				// a lock.
+				using (SQLiteCommand sQLiteCommand = (SQLiteCommand)m_deleteVariantLayer.Clone())
+				{
+					sQLiteCommand.Parameters["Z_PK"].Value = argVariantLayerId;
+					sQLiteCommand.CO_ExecuteNonQuery(this);
+				}
+			}
+			catch (Exception)
+			{
+				LogLineAndDebugFail("Failed to remove layer from database, pk: " + argVariantLayerId);
+			}
+			try
+			{
+				using (SQLiteCommand sQLiteCommand2 = (SQLiteCommand)m_deleteVariantMetadata.Clone())
+				{
+					sQLiteCommand2.Parameters["Z_PK"].Value = argVariantLayerZMETADATAId;
+					sQLiteCommand2.CO_ExecuteNonQuery(this);
+				}
+			}
+			catch (Exception)
+			{
+				LogLineAndDebugFail("Failed to remove row from ZMETADATA database, pk: " + argVariantLayerZMETADATAId);
+			}
+		}
+
+		private void InsertOrUpdateVariantStyles(IPersistentDocument document, IPersistencyVariant v, long argVariantPk, long layerIndex)
+		{
+			InsertVariantStyles(document, v, argVariantPk, layerIndex);
+		}
+
+		/// <summary>
+		/// Passes both the old and the new path key to the update command. A null key is stored as
+		/// a parameter value of null.
+		/// </summary>
+		internal override void UpdateImagePath(long ImagedatabaseID, long? oldPathPK, long? newPathPK)
+		{
+			using (SQLiteCommand sQLiteCommand = (SQLiteCommand)m_updateImagePath.Clone())
+			{
+				sQLiteCommand.Parameters["Z_PK"].Value = ImagedatabaseID;
+				sQLiteCommand.Parameters["OLDPATH_PK"].Value = oldPathPK;
+				sQLiteCommand.Parameters["NEWPATH_PK"].Value = newPathPK;
+				sQLiteCommand.CO_ExecuteNonQuery(this);
+			}
+		}
+
+		internal override void UpdateImagePathWhenMoved(long imageDatabaseID, long? oldPathPK, long? newPathPK)
+		{
+			UpdateImagePath(imageDatabaseID, oldPathPK, newPathPK);
+		}
+
+		internal override void RenameImage(long databaseID, string fileName)
+		{
+			using (SQLiteCommand sQLiteCommand = (SQLiteCommand)mRenameImage.Clone())
+			{
+				sQLiteCommand.Parameters["ZIMAGEFILENAME"].Value = fileName;
+				sQLiteCommand.Parameters["Z_PK"].Value = databaseID;
+				sQLiteCommand.CO_ExecuteNonQuery(this);
+			}
+		}
+	}
+}

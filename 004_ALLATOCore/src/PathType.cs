@@ -1,0 +1,9 @@
+namespace ALLATO.Core {
+   /// <summary>
+   /// Stored by value, so reordering members changes the meaning of persisted or compared values.
+   /// </summary>
+   public enum PathType {
+      Absolute,
+      Relative
+   }
+}

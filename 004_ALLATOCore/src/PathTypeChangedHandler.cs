@@ -1,0 +1,9 @@
+using ALLATO.ModelEntities.Path;
+
+namespace ALLATO.Core
+{
+	/// <summary>
+	/// Raised when the path type changes, with old and new type.
+	/// </summary>
+	internal delegate void PathTypeChangedHandler(object sender, PathType oldPathType, PathType newPathType);
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel;
+using ALLATO.ModelEntities;
+using ALLATO.ModelEntities.UndoInterfaces;
+
+namespace ALLATO.Core;
+
+/// <summary>
+/// Handled event arguments that also carry the proxy and raw state the event refers to.
+/// </summary>
+public class ProxyEventArgs(bool argHandled, ProxyAndRawState argState) : HandledEventArgs(argHandled)
+{
+	public ProxyAndRawState State { get; } = argState;
+}

@@ -1,0 +1,16 @@
+using static ALLATO.Core.Sync.Models.SyncAppState;
+
+namespace ALLATO.Core.Sync.Models
+{
+	/// <summary>
+	/// Holds only the Event enum and is used as a namespace for SyncAppState.EventArgs.
+	/// </summary>
+	public static class SyncAppState
+	{
+		public enum Event
+		{
+			QuotaDidChange,
+			RemoveOriginalsFailed
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace ALLATO.Core.Sync.Models.SyncAppState;
+
+/// <summary>
+/// Carries one native app-state event to managed listeners.
+/// </summary>
+public class EventArgs : System.EventArgs
+{
+	public EventArgs(Event argEvent)
+	{
+		Event = argEvent;
+	}
+
+	public Event Event;
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using ALLATO.Core.ModelEntities;
+using ALLATO.FileSystem;
+
+namespace ALLATO.Core.Utilities
+{
+    public static class ComparersICollection
+    {
+        private static readonly IEqualityComparer<ICollection>
+            mEqualityComparerFolderCollectionLocationComparison =
+                new CollectionComparerWithIFolderCollectionLocationDetection();
+
+        /// <summary>
+        /// Note!! This is a special comparer detecting whether "ICollections are equal". If two folderCollections have the same Folderpath and the same document they are considered equal.
+        /// Furthermore if the comparer is called with two "ICollections" the standard comparer is used
+        /// </summary>
+        public static IEqualityComparer<ICollection> EqualityComparerFolderCollectionLocationComparison => mEqualityComparerFolderCollectionLocationComparison;
+
+        /// <summary>
+        /// Folder collections compare equal by document and folder path, not by reference.
+        /// </summary>
+        private class CollectionComparerWithIFolderCollectionLocationDetection : IEqualityComparer<ICollection>
+        {
+            public bool Equals(ICollection x, ICollection y)
+            {
+                if (ReferenceEquals(x, y)) return true;
+
+                if (x is IFolderCollectionBase folderCollectionBase && y is IFolderCollectionBase folderCollectionBase2)
+                {
+                    if (!Equals(folderCollectionBase.Document, folderCollectionBase2.Document))
+                        return false;
+
+                    IDirectoryInfo path1 = folderCollectionBase.Folder;
+                    IDirectoryInfo path2 = folderCollectionBase2.Folder;
+
+                    // Two folder collections whose folders are both null are not equal unless they
+                    // are the same instance.
+                    return path1 != null && path1.IsEqualTo(path2, false);
+                }
+                else
+                    return x != null && x.Equals(y);
+            }
+
+            /// <summary>
+            /// Hashes by reference even though Equals can match distinct folder instances, so equal
+            /// folder collections may get different hashes in hashed containers.
+            /// </summary>
+            public int GetHashCode(ICollection obj)
+            {
+                if (obj != null) return ((object)obj).GetHashCode();
+                return 0;
+            }
+        }
+    }
+}

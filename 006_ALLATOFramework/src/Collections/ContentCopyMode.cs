@@ -1,0 +1,8 @@
+namespace ALLATO.Framework.Collections
+{
+	public enum ContentCopyMode
+	{
+		ReferenceCopy = 0,
+		AttemptToClone = 1,
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+
+namespace ALLATO.Framework.Collections {
+    public class ObservableCollectionList<T> : ObservableCollection<T>
+    {
+        private List<T> innerList
+        {
+            // Cast is valid because ObservableCollection's default constructor wraps a List<T>. A
+            // subclass giving another IList would break it.
+            get { return (List<T>)Items; }
+        }
+        public T Find(Predicate<T> match)
+        {
+            return innerList.Find(match);
+        }
+
+        public List<T> FindAll(Predicate<T> match)
+        {
+            return innerList.FindAll(match);
+        }
+
+        public int RemoveAll(Predicate<T> match)
+        {
+            // Removes without per-item events, then raises one Remove event whose item is the
+            // predicate's target. That matches no removed element and has no index.
+            int ret = innerList.RemoveAll(match);
+            if (ret > 0)
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, match.Target));
+
+            return ret;
+        }
+
+        public void AddRange(IEnumerable<T> collection)
+        {
+            // A null collection throws inside AddRange before the check. One Add event is raised
+            // with the whole sequence as a single item and no index.
+            innerList.AddRange(collection);
+            if (collection != null)
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object) collection));
+        }
+
+        public T[] ToArray()
+        {
+            return innerList.ToArray();
+        }
+    }
+}
