@@ -15,6 +15,8 @@ using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Capture
 {
+    using I18N = ALLATO.Localization.I18N;
+
     /// <summary> Manager that handles keeping the models expected across JPE/Studio's backend interface.
     /// Handles switching of current variant for the interface
     /// </summary>

@@ -13,6 +13,8 @@ using static ALLATO.Framework.Log;
 
 namespace ALLATO.Core.Import.DuplicatesChecking;
 
+using I18N = ALLATO.Core.Resources.I18N;
+
 /// <summary>
 /// Runs a three-stage duplicate check on import candidates: file length, then a quick hash, then a
 /// full hash. Each stage only sees the images that matched in the stage before, so the costly full

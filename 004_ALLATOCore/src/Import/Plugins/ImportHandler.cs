@@ -20,6 +20,8 @@ using ALLATO.PluginContracts;
 
 namespace ALLATO.Core.Import.Plugins
 {
+	using I18N = ALLATO.Localization.I18N;
+
 	using MayReturnStatus = 
 		System.ValueTuple<VariantImportResult, ImportedVariantProperties>;
 

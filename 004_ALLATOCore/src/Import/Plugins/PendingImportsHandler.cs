@@ -18,6 +18,8 @@ using System;
 
 namespace ALLATO.Core.Import.Plugins
 {
+    using I18N = ALLATO.Localization.I18N;
+
     /// <summary>
     /// Carries an image that was imported offline and now has its file available, so the offline
     /// part of its import can be finished.

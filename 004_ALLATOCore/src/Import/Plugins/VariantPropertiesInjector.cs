@@ -11,6 +11,8 @@ using System.Linq;
 
 namespace ALLATO.Core.Import.Plugins
 {
+    using I18N = ALLATO.Localization.I18N;
+
     public sealed class VariantPropertiesInjector : IVariantPropertiesInjector
     {
         private readonly IUserLog m_userLog;
