@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ALLATO.Core.Adjustments
 {
@@ -18,7 +19,7 @@ namespace ALLATO.Core.Adjustments
             key = property;
         }
 
-        public override string[] AffectedProperties
+        public override IEnumerable<string> AffectedProperties
         {
             get
             {

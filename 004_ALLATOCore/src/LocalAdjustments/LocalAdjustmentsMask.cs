@@ -712,9 +712,9 @@ namespace ALLATO.Core.LocalAdjustments
 				}
 			}
 
-			// When any buffered operation carries a dispatcher, the whole snapshot runs
-			// synchronously on that dispatcher; otherwise it runs on the calling thread.
-			var invkD = snapshotOfBufferedToRun.FirstOrDefault(x => x.Dispatcher != null)?.Dispatcher;
+			// When any buffered operation carries a dispatcher (only undo grouping actions do), the
+			// whole snapshot runs synchronously on that dispatcher; otherwise on the calling thread.
+			var invkD = snapshotOfBufferedToRun.OfType<UndoGroupingAction>().FirstOrDefault(x => x.Dispatcher != null)?.Dispatcher;
 
 			if (invkD != null)
 			{

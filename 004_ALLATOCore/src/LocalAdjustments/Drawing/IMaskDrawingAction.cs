@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using System.Windows.Threading;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ImgCore;
 
@@ -11,9 +10,4 @@ internal interface IMaskDrawingAction
     /// When this returns true the output handle is non-null; on false it may be null.
     /// </summary>
     bool Draw(LocalAdjustmentsMaskHandle argInputHandle, int argMaskIndexInProcSettings, ref IC_ProcessSettings argIcProcSett, Action<Action, ExecuteBlockingDrawOperationParameters> argExecuteBlockingDrawingOperation, [MaybeNullWhen(false)] out LocalAdjustmentsMaskHandle argOutputHandle);
-
-    /// <summary>
-    /// Default interface member; only implementers that declare their own Dispatcher supply one.
-    /// </summary>
-    public Dispatcher? Dispatcher => null;
 }
