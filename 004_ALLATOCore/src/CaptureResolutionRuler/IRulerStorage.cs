@@ -7,8 +7,8 @@ namespace ALLATO.Core.CaptureResolutionRuler
 	{
 		void Save(IRulerData argData, bool argIsVisible);
 
-		(IRulerData, bool) Load();
+		(IRulerData rulerData, bool isVisible) Load();
 
-		(IRulerData, bool) GetDefault();
+		(IRulerData rulerData, bool isVisible) GetDefault();
 	}
 }

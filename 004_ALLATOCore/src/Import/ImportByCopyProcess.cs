@@ -339,7 +339,7 @@ internal class ImportByCopyProcess
                     }
 
                     // Packaging applies only to catalogs; sessions always import unpackaged.
-                    var importToPackage = argDocument.DocumentType is BriviVelDocumentType.Catalog ? argImportSettings.ImportToPackage : PackagingOption.NoPackage;
+                    var importToPackage = argDocument.DocumentType is BriviVelDocumentType.Catalog ? argImportSettings.ImportToPackage : PackagingOption.Never;
 
                     // if we are importing a pair and the counter was used for the first file name then remove 1 to increment with same id
                     if (filePairIndex == 1 && argImportArgs.PairRawAndJpg)
@@ -633,7 +633,7 @@ internal class ImportByCopyProcess
             string extensionOrEip = extension;
             // Packaged catalog imports rename unprocessed stills to .eip; movies, processed files
             // and existing .eip files keep their extension.
-            if (argImportToPackage != PackagingOption.NoPackage && !PackageManager.IsEip(argSourceFilePath) && argImage is { IsProcessedFile: false, IsMovie: false })
+            if (argImportToPackage != PackagingOption.Never && !PackageManager.IsEip(argSourceFilePath) && argImage is { IsProcessedFile: false, IsMovie: false })
             {
                 extensionOrEip = ".eip";
             }

@@ -58,7 +58,7 @@ internal class ImportByReferenceProcess
                     argDocument,
                     argImportArgS.FileSystem,
                     argImportArgS.FunctionsProvider,
-                    eraseStep: null,
+                    argEraseStep: null,
                     argImportArgS.Settings,
                     argImportToCatalog,
                     argBackupRootPath,

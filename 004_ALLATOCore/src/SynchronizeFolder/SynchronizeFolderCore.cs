@@ -85,20 +85,19 @@ namespace ALLATO.Core.SynchronizeFolder
 
             // Create the import manager arguments and call its import method
             var importArgs = new ImportArgs(
-                argDuplicatesCheckManager: null, // no previous import/no database. leave null
-                argImportParameters: argImportSettings,
-                argSourceFiles: imagesToBeImported,
+                argDuplicatesManager: null, // no previous import/no database. leave null
+                argSettings: argImportSettings,
+                argFiles: imagesToBeImported,
                 argFileSystem: argFileSystem,
                 argFunctionsProvider: argFunctionsProvider,
-                argImportByCopySettings: new ImportByCopySettings(false),
-                argAutoAdjustParameters: argAutoAdjustSettings,
+                argImportBySettings: new ImportByCopySettings(false),
+                argAutoAdjustSettings: argAutoAdjustSettings,
                 argMetadataProvider: null,
-                argFilter: null,
-                argSynchronize: collection,
+                argPickedImagesImportFileFilter: null,
+                argRecentImport: collection,
                 argLogger: argLogger,
-                argErrorChoicesProvider: null,
-                argSortedOrder: SortedOrder.filename,
-                argSilent: true
+                argAbortMessageHandler: null,
+                argOrder: SortedOrder.filename
                 );
             // This runs silently, sorted by file name. Passing false to ImportByCopySettings means
             // files are not copied.

@@ -717,7 +717,7 @@ namespace ALLATO.Core.Import.Image
             }
             // A package is made only when the destination name asks for .eip and the source is not
             // already one. The extension test is case-sensitive, so ".EIP" does not match.
-            if (argSettings.ImportToPackage != EIPStyle.dontDoEIPs &&
+            if (argSettings.ImportToPackage != PackagingOption.Never &&
                 Path.GetExtension(argDestName) == ".eip" &&
                 Path.GetExtension(argSourceFilePath) != ".eip")
             {
