@@ -4,7 +4,7 @@ using ALLATO.Core.ModelEntities.Persistency.Schema;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {
-	internal sealed class CapturedAlbumCollection : RecentAlbumBase
+	internal sealed class CapturedAlbumCollection : RecentAlbumBase, ICapturedCollection
 	{
 		public CapturedAlbumCollection(BriviVelDocument argDocument, IRecentCollection argAddToCollection,
 			ISearchCriteria argInitialSearch, ISearchCriteria argInitialFilter, IBriviVelDocumentSearchStatsEngine argStatsEngine) :

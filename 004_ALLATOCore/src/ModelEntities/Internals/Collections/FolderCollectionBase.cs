@@ -150,7 +150,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			folderCache [ argCacheKey ] = new WeakReference(argCollectionToAdd);
 		}
 		
-		protected static void ValidateInputParameters ( Object[] argParams )
+		protected static void ValidateInputParameters ( params Object[] argParams )
 		{
 			foreach ( Object item in argParams )
 			{

@@ -16,7 +16,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections;
 /// A folder that can hold albums, smart collections, projects and other folders, but never images
 /// in stacks.
 /// </summary>
-internal sealed class VirtualFolderCollection : VirtualFolderCollectionBase
+internal sealed class VirtualFolderCollection : VirtualFolderCollectionBase, IVirtualFolderCollection
 {
 	public VirtualFolderCollection(IPersistentDocument argDocument, string argName, ISearchCriteria argInitialSearch, ISearchCriteria argInitialFilter,
 		IBriviVelDocumentSearchStatsEngine argStatsEngine) : base(argDocument, false, argInitialSearch,
