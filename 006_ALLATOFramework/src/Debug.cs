@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using ResharperAnnotations = GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Framework
 {

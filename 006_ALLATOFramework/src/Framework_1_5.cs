@@ -1,28 +1,19 @@
-using AnalyticsFrameworkNet;
 
 using Microsoft.Win32.SafeHandles;
 
 using ALLATO.Framework.Behaviours;
 using ALLATO.Framework.Collections;
-using ALLATO.Framework.DataStructures;
-using ALLATO.Framework.DataStructures.HeightBag;
-using ALLATO.Framework.DataStructures.Path;
-using ALLATO.Framework.DataStructures.Tree.CacheableTrees;
 using ALLATO.Framework.DelayedUpdates;
 using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Extensions;
 using ALLATO.Framework.Fabrication;
 using ALLATO.Framework.IO;
-using ALLATO.Framework.Lifetime;
-using ALLATO.Framework.Media;
 using ALLATO.Framework.Messaging;
 using ALLATO.Framework.NativeInterop;
 using ALLATO.Framework.Networking;
-using ALLATO.Framework.NetworkPrinting.Interfacing;
 using ALLATO.Framework.RectangleManipulations;
 using ALLATO.Framework.Routines;
 using ALLATO.Framework.Settings;
-using ALLATO.Framework.Tasks;
 using ALLATO.Framework.Threading;
 using ALLATO.Framework.Timers;
 using ALLATO.Framework.Validation;
@@ -529,24 +520,27 @@ namespace ALLATO.Framework.Networking
 
 // --- File: Framework/Interfaces/Networking/IPingService.cs ---
 
-    public interface IPingService
+    public static class PingAddresses
     {
         /// <summary>
         /// Public DNS address; an IP needs no name lookup, so DNS failure alone cannot make the
         /// ping fail.
         /// </summary>
-        const string ADDRESS_GOOGLE = "8.8.8.8";
+        public const string ADDRESS_GOOGLE = "8.8.8.8";
         /// <summary>
         /// Host name, so a ping to it also depends on DNS resolution.
         /// </summary>
-        const string ADDRESS_BAIDU = "www.baidu.com";
+        public const string ADDRESS_BAIDU = "www.baidu.com";
+    }
 
+    public interface IPingService
+    {
         /// <summary>
         /// Default timeout is 3000 ms, so a blocking Send can stall the caller up to three seconds;
         /// use SendAsync on UI threads.
         /// </summary>
-        bool Send(string argAddress = ADDRESS_GOOGLE, int argTimeoutInMilliseconds = 3000);
-        Task<bool> SendAsync(string argAddress = ADDRESS_GOOGLE, int argTimeoutInMilliseconds = 3000);
+        bool Send(string argAddress = PingAddresses.ADDRESS_GOOGLE, int argTimeoutInMilliseconds = 3000);
+        Task<bool> SendAsync(string argAddress = PingAddresses.ADDRESS_GOOGLE, int argTimeoutInMilliseconds = 3000);
     }
 }
 
@@ -727,6 +721,8 @@ namespace ALLATO.Framework.Threading
         /// than the default set.
         /// </summary>
         Default = PreventRecursiveLocking,
+
+        AllowRecursiveLocking = 1 << 0,
 
         PreventRecursiveLocking = 1 << 1,
 

@@ -15,15 +15,11 @@ namespace ALLATO.Framework.Collections
         }
 
         /// <summary>
-        /// Default member derived from Children; an implementing class may supply its own IsLeaf
-        /// instead.
+        /// True when there are no Children.
         /// </summary>
         bool IsLeaf
         {
-            get
-            {
-                return Children.IsNullOrEmpty();
-            }
+            get;
         }
 
         INode<T> AddChild();

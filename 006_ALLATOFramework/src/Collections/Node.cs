@@ -16,6 +16,8 @@ namespace ALLATO.Framework.Collections
         /// </summary>
         public IEnumerable<INode<T>> Children { get { return m_childrenNodes.ToArray(); } }
 
+        public bool IsLeaf => Children.IsNullOrEmpty();
+
         public INode<T> AddChild()
         {
             return AddChildren(1).First();

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using ALLATO.Framework.Log;
+using static ALLATO.Framework.Log;
 
 namespace ALLATO.Framework.Security
 {
@@ -31,7 +31,7 @@ namespace ALLATO.Framework.Security
             }
             catch (Exception fileAccessRulesException)
             {
-                Log.Log.LogException(argFileExceptionTraceLevel, TraceTag.Application, fileAccessRulesException, "Warning : Unable to set access rights for the file : " + argFilePath);
+                Log.LogException(argFileExceptionTraceLevel, TraceTag.Application, fileAccessRulesException, "Warning : Unable to set access rights for the file : " + argFilePath);
                 return false;
             }
         }
@@ -51,7 +51,7 @@ namespace ALLATO.Framework.Security
             }
             catch (Exception fileAccessRulesException)
             {
-                Log.Log.LogException(argFileExceptionTraceLevel, TraceTag.Application, fileAccessRulesException, "Warning : Unable to set access rights for the directory : " + argDirectoryPath);
+                Log.LogException(argFileExceptionTraceLevel, TraceTag.Application, fileAccessRulesException, "Warning : Unable to set access rights for the directory : " + argDirectoryPath);
                 return false;
             }
         }

@@ -9,7 +9,7 @@ namespace ALLATO.Framework.Threading
         /// Returns null for a null target or for a lock this thread already holds, so callers
         /// should dispose with ?. or using.
         /// </summary>
-        public static IDisposable LockDisposable(IReadWriteLockable argTarget, 
+        public static IDisposable LockDisposable(this IReadWriteLockable argTarget, 
             LockType argType, LockingOptions argOptions = LockingOptions.Default)
         {
             if (argTarget == null)

@@ -1,0 +1,6 @@
+namespace ALLATO.Framework.Messaging
+{
+	public interface IMessageBus : IMessagePostService, IMessageSubscribeService
+	{
+	}
+}
