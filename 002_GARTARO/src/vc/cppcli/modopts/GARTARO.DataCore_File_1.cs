@@ -96,7 +96,7 @@ namespace GARTARO.DataCore
         }
     }
 
-    internal class BriviVelDatabaseCreationInfo : IBriviVelDatabaseCreationInfo
+    internal partial class BriviVelDatabaseCreationInfo : IBriviVelDatabaseCreationInfo
     {
 
         private unsafe DatabaseCreationInfo* m_pDatabaseCreationInfo;
@@ -391,7 +391,7 @@ namespace GARTARO.DataCore
     ///             You can differentiate between different types of errors that can be thrown by use the properties
     ///             described below.
     ///             </remarks>
-    public class DataCoreException : Exception, IDisposable
+    public partial class DataCoreException : Exception, IDisposable
     {
         /// <summary>The type of the exception, used with one of the <see cref="EnumErrorType" /> types.</summary>
         protected uint m_type;
@@ -906,7 +906,7 @@ namespace GARTARO.DataCore
         }
     }
 
-    public class DataCoreProgressEventArgs
+    public partial class DataCoreProgressEventArgs
     {
 
         private string m_message;
@@ -1143,7 +1143,7 @@ namespace GARTARO.DataCore
         }
     }
 
-    internal class SessionImage : ISessionImage
+    internal partial class SessionImage : ISessionImage
     {
 
         private string m_imageFileName;
@@ -1542,7 +1542,11 @@ public enum EnumDatabaseType
 
     DatabaseTypeKeywordLibrary,
 
-    DatabaseTypeUnknown
+    DatabaseTypeUnknown,
+
+    BriviVelKeywordLibraryFormat = DatabaseTypeKeywordLibrary,
+
+    eCOCKeywordLibrary = DatabaseTypeKeywordLibrary
 }
 
 public enum EnumErrorType
@@ -1594,5 +1598,11 @@ public enum EnumProgressSource
 
     Optimizer,
 
-    Rebuilder
+    Rebuilder,
+
+    DatabaseBackup = BackupProcess,
+
+    PrimaryDatabase,
+
+    SecondaryDatabase
 }

@@ -1,0 +1,8 @@
+using System;
+
+namespace GARTARO.DataCore
+{
+	public interface IBriviVelDatabaseWriterWrapped : IDisposable
+	{
+	}
+}

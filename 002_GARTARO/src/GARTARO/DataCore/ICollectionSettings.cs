@@ -1,0 +1,9 @@
+using System;
+
+namespace GARTARO.DataCore
+{
+	public interface ICollectionSettings : IDisposable
+	{
+		ICollectionSearchCriteria SearchCriteria { get; }
+	}
+}

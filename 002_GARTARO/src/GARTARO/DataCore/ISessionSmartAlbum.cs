@@ -1,0 +1,6 @@
+namespace GARTARO.DataCore
+{
+	public interface ISessionSmartAlbum : ISessionCollection
+	{
+	}
+}
