@@ -70,9 +70,8 @@ namespace ALLATO.Core.Import.Hashing
 
             // This seeks to the last 64 KiB of the file.
             stream.Seek((stream.Length - c_bytesToRead), SeekOrigin.Begin);
-            // Both reads use offset 0, so the tail overwrites the head, and the second half of the
-            // buffer stays zeros while still being hashed.
-            stream.Read(bufferArray, c_defaultArrayIndex, c_bytesToRead);
+            // The tail goes into the second half of the buffer, after the head.
+            stream.Read(bufferArray, c_bytesToRead, c_bytesToRead);
           }
           else
           {
