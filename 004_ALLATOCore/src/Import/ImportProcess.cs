@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using ALLATO.Common.EIP;
+using ALLATO.Core.Package;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Import.Steps;
 using ALLATO.Core.Import.UserAnalytics;
@@ -177,7 +177,7 @@ namespace ALLATO.Core.Import
                 }
                 if (argImportArgs.WarnImportingEipsInCatalog)
                 {
-                    importResults.WarnAboutEips = queue.Any(EIP.IsEip);
+                    importResults.WarnAboutEips = queue.Any(PackageManager.IsEip);
                 }
                 bool argImagesReferencedAlreadyByCatalog;
                 int argFailedToCopy;

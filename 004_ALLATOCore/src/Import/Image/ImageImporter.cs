@@ -27,7 +27,6 @@ using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.UndoInterfaces;
 using ALLATO.ModelEntities.VideoSupport;
 using ALLATO.Common;
-using ALLATO.Common.EIP;
 using ALLATO.Core.Import.Image;
 using ALLATO.Core.Interfaces;
 
@@ -319,7 +318,7 @@ namespace ALLATO.Core.Import.Image
                 // The package test is lazy because it may touch the file, and it is only needed
                 // for unpacking, adjustment lookup and the source-name read. Repeated uses of
                 // Value reuse the first answer.
-                Lazy<bool> isPackage = new Lazy<bool>(() => EIP.IsEip(sourceImagePath));
+                Lazy<bool> isPackage = new Lazy<bool>(() => PackageManager.IsEip(sourceImagePath));
 
                 if (!dontCopyJustReferenceFile)
                 {
@@ -474,7 +473,7 @@ namespace ALLATO.Core.Import.Image
                     {
                         // In unpack mode, non-package sources are copied unchanged, because
                         // catalog originals can mix packages and plain files.
-                        if (EIP.IsEip(argSourceImagePath))
+                        if (PackageManager.IsEip(argSourceImagePath))
                             PackageManager.UnpackRawFile(argSourceImagePath, argDestinationImagePath);
                         else
                         {
@@ -625,7 +624,7 @@ namespace ALLATO.Core.Import.Image
         {
             // Each settings folder is handled separately, so a failure in one is logged and the
             // others are still copied.
-            foreach (string folder in SessionFileLocationsProvider.GetPossibleSettingsFolderLocations(EIP.IsEip(sourceImagePath)))
+            foreach (string folder in SessionFileLocationsProvider.GetPossibleSettingsFolderLocations(PackageManager.IsEip(sourceImagePath)))
             {
                 try
                 {
