@@ -183,7 +183,17 @@ namespace GARTARO.COPE.Core.Metadata
             SRational = 4,
             SLong = 5,
             Undefined = 6,
-            String = 7
+            String = 7,
+
+            // The names of the EXIF tag types in the WIC codec's terms.
+            WTS_EXIFTAG_TYPE_EXIF_BYTE = Byte,
+            WTS_EXIFTAG_TYPE_EXIF_SHORT = Short,
+            WTS_EXIFTAG_TYPE_EXIF_LONG = Long,
+            WTS_EXIFTAG_TYPE_EXIF_RATIONAL = Rational,
+            WTS_EXIFTAG_TYPE_EXIF_SIGNED_RATIONAL = SRational,
+            WTS_EXIFTAG_TYPE_EXIF_SIGNED_LONG = SLong,
+            WTS_EXIFTAG_TYPE_UNDEFINED = Undefined,
+            WTS_EXIFTAG_TYPE_NUL_TTERMINATED_ASCII_STRING = String
         }
 
         private static int GetDataSize(DataType type)

@@ -137,21 +137,21 @@ namespace GARTARO.COPE.Core.Metadata
         {
             ushort value = 0;
 
-            // Each bit is set only when TryGetStructField returns false, so a field that is read
-            // successfully adds nothing to the value.
-            if (!argXmpReader.TryGetStructField(Namespace, Tag, "Fired", out var valueAsString) &&
+            // Each bit is set from a struct field that is present and reads as true or as a mode
+            // in range.
+            if (argXmpReader.TryGetStructField(Namespace, Tag, "Fired", out var valueAsString) &&
                 bool.TryParse(valueAsString, out var fired) && fired)
             {
                 value |= 0b0000_0001;
             }
-            if (!argXmpReader.TryGetStructField(Namespace, Tag, "Return", out valueAsString) &&
+            if (argXmpReader.TryGetStructField(Namespace, Tag, "Return", out valueAsString) &&
                 ushort.TryParse(valueAsString, out var flashReturnMode) && (0 <= flashReturnMode) &&
                 (flashReturnMode <= 3))
             {
                 // The return mode uses bits 1 and 2: a value of 3 becomes 0b0000_0110.
                 value |= (ushort)(flashReturnMode << 1);
             }
-            if (!argXmpReader.TryGetStructField(Namespace, Tag, "Mode", out valueAsString) &&
+            if (argXmpReader.TryGetStructField(Namespace, Tag, "Mode", out valueAsString) &&
                 ushort.TryParse(valueAsString, out var flashMode) && (0 <= flashMode) &&
                 (flashMode <= 3))
             {
@@ -159,12 +159,12 @@ namespace GARTARO.COPE.Core.Metadata
                 // thus shift the value by 3
                 value |= (ushort)(flashMode << 3);
             }
-            if (!argXmpReader.TryGetStructField(Namespace, Tag, "Function", out valueAsString) &&
+            if (argXmpReader.TryGetStructField(Namespace, Tag, "Function", out valueAsString) &&
                 bool.TryParse(valueAsString, out var flashFunction) && flashFunction)
             {
                 value |= (ushort)(1 << 5);
             }
-            if (!argXmpReader.TryGetStructField(Namespace, Tag, "RedEyeMode", out valueAsString) &&
+            if (argXmpReader.TryGetStructField(Namespace, Tag, "RedEyeMode", out valueAsString) &&
                 bool.TryParse(valueAsString, out var flashReduceRedEyes) && flashReduceRedEyes)
             {
                 value |= (ushort)(1 << 6);
@@ -270,6 +270,95 @@ namespace GARTARO.COPE.Core.Metadata
             helper.SetValue(direction, 0);
 
             return new[] { retVal, helper };
+        }
+    }
+
+    /// <summary>
+    /// Turns the EXIF, TIFF and GPS properties of an XMP packet into tags: TIFF properties go to the
+    /// IFD list, the others (GPS included) to the EXIF list.
+    /// </summary>
+    public static class XmpParser
+    {
+        private const string ExifNamespace = "http://ns.adobe.com/exif/1.0/";
+        private const string ExifExNamespace = "http://cipa.jp/exif/1.0/";
+        private const string TiffNamespace = "http://ns.adobe.com/tiff/1.0/";
+        private const string XmpNamespace = "http://ns.adobe.com/xap/1.0/";
+
+        private static readonly XmpMetadataParserBase[] ExifParsers =
+        {
+            new MetadataParserForSingleNumericValue("ExposureTime", 33434, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("FNumber", 33437, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("ExposureProgram", 34850, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForIso(),
+            new MetadataParserForExifVersion(),
+            new MetadataParserForDateAndTime("DateTimeOriginal", 36867, MetadataTag.DataType.String, ExifNamespace),
+            new MetadataParserForDateAndTime("DateTimeDigitized", 36868, MetadataTag.DataType.String, ExifNamespace),
+            new MetadataParserForSingleNumericValue("ShutterSpeedValue", 37377, MetadataTag.DataType.SRational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("ApertureValue", 37378, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("BrightnessValue", 37379, MetadataTag.DataType.SRational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("ExposureBiasValue", 37380, MetadataTag.DataType.SRational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("MaxApertureValue", 37381, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("SubjectDistance", 37382, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("MeteringMode", 37383, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("LightSource", 37384, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForFlash(),
+            new MetadataParserForSingleNumericValue("FocalLength", 37386, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("ColorSpace", 40961, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("PixelXDimension", 40962, MetadataTag.DataType.Long, ExifNamespace),
+            new MetadataParserForSingleNumericValue("PixelYDimension", 40963, MetadataTag.DataType.Long, ExifNamespace),
+            new MetadataParserForSingleNumericValue("FocalPlaneXResolution", 41486, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("FocalPlaneYResolution", 41487, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("FocalPlaneResolutionUnit", 41488, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("ExposureMode", 41986, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("WhiteBalance", 41987, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("DigitalZoomRatio", 41988, MetadataTag.DataType.Rational, ExifNamespace),
+            new MetadataParserForSingleNumericValue("FocalLengthIn35mmFilm", 41989, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("SceneCaptureType", 41990, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("Contrast", 41992, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("Saturation", 41993, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("Sharpness", 41994, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("SubjectDistanceRange", 41996, MetadataTag.DataType.Short, ExifNamespace),
+            new MetadataParserForSingleNumericValue("BodySerialNumber", 42033, MetadataTag.DataType.String, ExifExNamespace),
+            new MetadataParserForSingleNumericValue("LensModel", 42036, MetadataTag.DataType.String, ExifExNamespace),
+            new MetadataParserForGps("GPSLatitude", 2, 1, ExifNamespace),
+            new MetadataParserForGps("GPSLongitude", 4, 3, ExifNamespace),
+            new MetadataParserForSingleNumericValue("GPSAltitudeRef", 5, MetadataTag.DataType.Byte, ExifNamespace),
+            new MetadataParserForSingleNumericValue("GPSAltitude", 6, MetadataTag.DataType.Rational, ExifNamespace),
+        };
+
+        private static readonly XmpMetadataParserBase[] IfdParsers =
+        {
+            new MetadataParserForSingleNumericValue("Make", 271, MetadataTag.DataType.String, TiffNamespace),
+            new MetadataParserForSingleNumericValue("Model", 272, MetadataTag.DataType.String, TiffNamespace),
+            new MetadataParserForSingleNumericValue("Orientation", 274, MetadataTag.DataType.Short, TiffNamespace),
+            new MetadataParserForSingleNumericValue("XResolution", 282, MetadataTag.DataType.Rational, TiffNamespace),
+            new MetadataParserForSingleNumericValue("YResolution", 283, MetadataTag.DataType.Rational, TiffNamespace),
+            new MetadataParserForSingleNumericValue("ResolutionUnit", 296, MetadataTag.DataType.Short, TiffNamespace),
+            new MetadataParserForSingleNumericValue("Software", 305, MetadataTag.DataType.String, TiffNamespace),
+            new MetadataParserForDateAndTime("ModifyDate", 306, MetadataTag.DataType.String, XmpNamespace),
+        };
+
+        /// <summary>
+        /// An empty packet gives empty lists.
+        /// </summary>
+        public static void RetrieveExifMetadata(string argXmp, out List<MetadataTag> argExifTags, out List<MetadataTag> argIfdTags)
+        {
+            argExifTags = new List<MetadataTag>();
+            argIfdTags = new List<MetadataTag>();
+            if (string.IsNullOrWhiteSpace(argXmp))
+            {
+                return;
+            }
+
+            var reader = new ModelCoreWrapper.SimpleXMPReader(argXmp);
+            foreach (var parser in ExifParsers)
+            {
+                argExifTags.AddRange(parser.ReadAndParseTags(reader));
+            }
+            foreach (var parser in IfdParsers)
+            {
+                argIfdTags.AddRange(parser.ReadAndParseTags(reader));
+            }
         }
     }
 }
