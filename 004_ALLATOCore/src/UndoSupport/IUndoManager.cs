@@ -62,5 +62,10 @@ namespace ALLATO.Core.UndoSupport {
       /// With argUndoCurrentGrouping true, an open grouping can be undone as a unit.
       /// </summary>
       void Undo( bool argUndoCurrentGrouping, bool argAllowRedo = true );
+
+      /// <summary>
+      /// Actions done inside the returned scope are performed and not recorded.
+      /// </summary>
+      IGroupingScope NoUndoScope( string argName = null );
    }
 }
