@@ -380,6 +380,10 @@ namespace ImgCore
         public bool includeNonDisplayedMetadata;
         public bool includeCameraMetadata;
         public bool includeGPSMetadata;
+
+        public int numGuides;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        public IC_Guide[] guides;
     }
     
     public enum IC_FileType

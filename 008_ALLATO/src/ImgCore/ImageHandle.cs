@@ -158,6 +158,11 @@ namespace ImgCore
         {
         }
 
+        /// <summary>
+        /// Holds no mask and owns nothing, so disposing it frees nothing.
+        /// </summary>
+        public static LocalAdjustmentsMaskHandle Empty => new LocalAdjustmentsMaskHandle(false);
+
         public static LocalAdjustmentsMaskHandle FromHandle(IntPtr handle, bool ownsHandle)
         {
             var mask = new LocalAdjustmentsMaskHandle(ownsHandle);
@@ -171,7 +176,7 @@ namespace ImgCore
         public LocalAdjustmentsMaskHandle Clone()
         {
             IntPtr newMask = IntPtr.Zero;
-            if (ImgCoreDll.IC_MaskClone(this, out newMask) != IC_Result.IC_OK)
+            if (ImgCoreDll.IC_MaskClone(this, out newMask) != IC_Result.resOK)
                 return null;
             if (newMask == IntPtr.Zero)
                 return null;
@@ -188,7 +193,7 @@ namespace ImgCore
         {
             IntPtr newMask = IntPtr.Zero;
             // Same as Clone, but the native copy is shifted by the given offsets.
-            if (ImgCoreDll.IC_MaskCloneMove(this, out newMask, move_x, move_y) != IC_Result.IC_OK)
+            if (ImgCoreDll.IC_MaskCloneMove(this, out newMask, move_x, move_y) != IC_Result.resOK)
                 return null;
             if (newMask == IntPtr.Zero)
                 return null;
@@ -206,7 +211,7 @@ namespace ImgCore
             IC_Result res = ImgCoreDll.IC_MaskCreate(size.Width, size.Height, out new_mask);
             // On failure the wrapper still holds zero, so it is never released and the count is
             // left unchanged.
-            if (res != IC_Result.IC_OK)
+            if (res != IC_Result.resOK)
             {
                 return null;
             }
