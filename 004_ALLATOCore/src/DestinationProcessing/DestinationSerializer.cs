@@ -4,7 +4,6 @@ using ALLATO.Common.DestinationNaming;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.NativeInterop.Win32;
-using ALLATO.GlobalCapabilityProviders;
 using ALLATO.Localization;
 using GARTARO.ModelAppWrapper;
 using GARTARO.ModelCoreWrapper;
@@ -239,7 +238,7 @@ namespace ALLATO.Core.DestinationProcessing
 			var content = File.ReadAllText(argFile);
 
 			return LoadDestinationProcessingSettings(argFile, content, argLibrary, argFullProofProfileForWatermarkPath,
-				GlobalCapabilities.Instance, argDestMigrationData);
+				new CapabilitiesProvider(), argDestMigrationData);
 		}
 
 

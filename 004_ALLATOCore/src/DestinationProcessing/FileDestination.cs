@@ -450,7 +450,7 @@ namespace ALLATO.Core.DestinationProcessing
 		/// </summary>
 		private void FillGuides(ref ImgCore.IC_FileDestination argFileDestination)
 		{
-			if (!GlobalCapabilities.HasFeature(Feature.Guides))
+			if (!Caps.Has(Feature.Guides))
 			{
 				argFileDestination.numGuides = 0;
 				return;

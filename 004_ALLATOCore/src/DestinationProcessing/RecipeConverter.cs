@@ -17,7 +17,7 @@ namespace ALLATO.Core.DestinationProcessing
     {
       // Strings are parsed with the shared colour-profile library and global capabilities. Other
       // inputs go to the base converter, which throws NotSupportedException.
-      return argValue is string value ? DestinationSerializer.LoadDestinationProcessingSettings(null, value, EnvironmentCommon.Default.ColorProfileLibrary, null, GlobalCapabilities.Instance, null) : base.ConvertFrom(argContext, argCulture, argValue);
+      return argValue is string value ? DestinationSerializer.LoadDestinationProcessingSettings(null, value, EnvironmentCommon.Default.ColorProfileLibrary, null, new CapabilitiesProvider(), null) : base.ConvertFrom(argContext, argCulture, argValue);
     }
 
     public override object ConvertTo(ITypeDescriptorContext argContext, CultureInfo argCulture, object argValue, Type argDestinationType)

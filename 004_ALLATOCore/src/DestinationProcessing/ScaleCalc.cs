@@ -826,7 +826,7 @@ namespace ALLATO.Core.DestinationProcessing
                     previewProxySize = new Size(proxyWidth, proxyHeight);
                 }
 
-                argDestination = new DestinationProcessingSettings(argDestination, GlobalCapabilities.Instance)
+                argDestination = new DestinationProcessingSettings(argDestination, new CapabilitiesProvider())
                 {
                     ScaleUnit = ScalingUnit.Pix,
                     ScaleType = ScalingMethod.Proportional,

@@ -184,7 +184,7 @@ namespace ALLATO.Core.Thumbnails
 			/// </summary>
 			private bool m_shouldDisposeBitmap;
 			[CanBeNull]
-			private WinFormsBitmapSource m_alreadyConvertedBitmapSource;
+			private SystemDrawingBitmapBitmapSource m_alreadyConvertedBitmapSource;
 
 			public ThreadSafeThumbnail([NotNull] Bitmap argBitmap, Rectangle argCrop, bool argShouldDisposeBitmap)
 			{
@@ -221,7 +221,7 @@ namespace ALLATO.Core.Thumbnails
 					if (m_bitmap.PixelFormat != PixelFormat.Format32bppPArgb && m_bitmap.PixelFormat != PixelFormat.Format32bppRgb)
 						return BitmapHelper.BitmapToBitmapSource(m_bitmap, 96d);
 
-					var bitmap = new WinFormsBitmapSource(m_bitmap);
+					var bitmap = new SystemDrawingBitmapBitmapSource(m_bitmap);
 
 					// The frozen source references this bitmap, so Dispose must not free it from
 					// now on.
