@@ -6,7 +6,6 @@ using System.Security.Principal;
 using ALLATO.Framework.Core.Extensions;
 using ALLATO.Framework.Extensions;
 using ALLATO.Framework.NativeInterop;
-using ALLATO.Framework.NativeInterop.Win32;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Framework
@@ -243,7 +242,7 @@ namespace ALLATO.Framework
 
     public void SetGraphicsPreferenceToHighPerformance(string argExecutingAssemblyFullFilePath)
     {
-      string stringValueGpuPreferenceHighPerformance = GraphicsPreferenceFormatter.FormatRegistryValue(GraphicsPreferenceFormatter.GraphicsPreference.HighPerformance);
+      string stringValueGpuPreferenceHighPerformance = GraphicsPreferenceFormatter.FormatRegistryValue(GraphicsPreferenceFormatter.GpuOptionHighPerformance);
       m_registry.TrySetValueString(RegistryRoot.CurrentUser, c_userGpuPreferencesPath,
                                   argExecutingAssemblyFullFilePath, stringValueGpuPreferenceHighPerformance, RegistryEntryType.String);
     }

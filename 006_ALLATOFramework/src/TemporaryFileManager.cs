@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ALLATO.Common.Helpers;
 using ALLATO.Framework.IO;
-using ALLATO.Framework.NativeInterop.Win32;
 using GARTARO.ResharperAnnotations;
 
 #endregion

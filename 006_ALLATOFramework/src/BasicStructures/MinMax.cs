@@ -1,11 +1,11 @@
-using System.Numerics;
+using System;
 
 namespace ALLATO.Framework.BasicStructures;
 
 /// <summary>
 /// A simple min/max number range.
 /// </summary>
-public struct MinMax<T> where T : INumber<T>
+public struct MinMax<T> where T : struct, IConvertible
 {
 	/// <summary>
 	/// The order is not checked; Min may be greater than Max.

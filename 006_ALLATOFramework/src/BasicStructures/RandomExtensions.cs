@@ -11,7 +11,7 @@ public static class RandomExtensions
 	/// <summary>
 	/// Returns a random value between min and max
 	/// </summary>
-	public static T NextInRange<T>(this Random random, MinMax<T> argMinMax) where T : System.Numerics.INumber<T>
+	public static T NextInRange<T>(this Random random, MinMax<T> argMinMax) where T : struct, IConvertible
 	{
 		// NextDouble is in [0, 1), so Max is reached only through rounding.
 		return argMinMax.DeNormalizeFromZeroAndOneBackToMinMax(random.NextDouble());

@@ -35,7 +35,6 @@ namespace ALLATO.Framework.IO
         /// form "name (n).ext" is chosen by Uniquify, within argMaxIterations tries.
         /// </summary>
         [NotNull]
-        [PathReference]
         public string GetUniqueFilename([NotNull] [PathReference] string argIntendedFilePath, int argMaxIterations = 100)
         {
             if (m_fileServices.Exists(argIntendedFilePath) == false)
@@ -49,10 +48,10 @@ namespace ALLATO.Framework.IO
             var intendedFileName     = Path.GetFileNameWithoutExtension(argIntendedFilePath);
             var intendedFileExtension = Path.GetExtension(argIntendedFilePath);
 
-            // Only names matching "name (*)ext" in the same folder are collected, so Uniquify
-            // knows which numbers are taken. The comparison ignores case.
+            // Names matching "name (*)ext" in the same folder, and the existing name itself, are
+            // collected, so Uniquify knows which numbers are taken. The comparison ignores case.
             var filesFound = m_directoryServices.GetFiles(directoryToSearch,intendedFileName + " (*)" + intendedFileExtension, SearchOption.TopDirectoryOnly)
-                                                .Select(f => Path.GetFileNameWithoutExtension(f));
+                                                .Select(f => Path.GetFileNameWithoutExtension(f)).Append(intendedFileName);
 
             intendedFileName = intendedFileName.Uniquify(filesFound, StringComparer.OrdinalIgnoreCase, " ({0})", argMaxIterations);
 

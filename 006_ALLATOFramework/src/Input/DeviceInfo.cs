@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows;
 using System.Windows.Input;
-using ALLATO.Framework.Exceptions;
 using ALLATO.Framework.Extensions;
 using ALLATO.Framework.Windows;
 using GARTARO.ResharperAnnotations;
