@@ -6,8 +6,6 @@ using ImgCore;
 using ALLATO.ModelEntities;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Drawing;
-using ALLATO.Core.LocalAdjustments.DrawTargets;
-using ALLATO.Core.LocalAdjustments.Representation;
 using ALLATO.ModelEntities.UndoInterfaces;
 using ALLATO.Core.Retouching;
 using ALLATO.Common;

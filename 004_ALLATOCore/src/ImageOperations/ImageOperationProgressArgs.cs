@@ -1,4 +1,3 @@
-using ALLATO.Core.Interfaces.Providers;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ImageOperations

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals.Collections;
-using ALLATO.Core.Utility;
 using ALLATO.FileSystem;
 
 namespace ALLATO.Core.Import

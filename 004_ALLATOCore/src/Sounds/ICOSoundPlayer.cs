@@ -1,4 +1,3 @@
-using GARTARO.Util;
 
 namespace ALLATO.Core.Sounds
 {

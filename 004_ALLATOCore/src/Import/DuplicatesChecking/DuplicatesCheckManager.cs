@@ -1,6 +1,5 @@
 using ALLATO.Core.Import.Steps;
 using ALLATO.Core.Resources;
-using ALLATO.Core.Settings;
 using ALLATO.ModelEntities.FeatureSpecific;
 using GARTARO.ResharperAnnotations;
 using System;

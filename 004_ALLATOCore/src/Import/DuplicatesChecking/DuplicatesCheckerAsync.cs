@@ -1,5 +1,3 @@
-using ALLATO.Core.DataStructures;
-using ALLATO.Core.ExtensionMethods;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Import.DuplicatesChecking.Extensions;
 using ALLATO.Core.ModelEntities;

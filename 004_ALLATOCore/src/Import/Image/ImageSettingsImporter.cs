@@ -1,14 +1,10 @@
 using System;
-using ALLATO.Core.Hashing;
 using ALLATO.Framework;
-using ALLATO.Core.Metadata;
 using System.Collections.Generic;
-using ALLATO.Core.Metadata.MNKEXIF;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.UndoSupport;
 using ALLATO.Core.Import.Steps;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Progress;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper;
 using Log = ALLATO.Framework.Log;

@@ -1,19 +1,7 @@
 using System;
 using System.IO;
-using System.Reflection.Metadata;
-using ALLATO.Core.Import.Threading;
-using ALLATO.Core.Infrastructure;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.Interfaces.MenuPlugin;
-using ALLATO.Core.Local;
-using ALLATO.Framework.FileSystem;
-using ALLATO.Framework.Infrastructure;
-using ALLATO.Framework.Interfaces.FileSystem;
-using ALLATO.Framework.Logging;
-using ALLATO.Framework.Native.Shell;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.ErrorHandling;
-using ALLATO.ModelEntities.Exif.Raw;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Import.Steps {
