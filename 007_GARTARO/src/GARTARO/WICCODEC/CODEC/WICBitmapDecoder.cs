@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using GARTARO.COPE.Core;
-using GARTARO.WIC;
+using WIC;
 
 namespace GARTARO.WICCODEC.CODEC
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using GARTARO.WIC;
+using WIC;
 using System.Linq;
 
 namespace GARTARO.WICCODEC.CODEC
