@@ -16,7 +16,7 @@ using ALLATO.Framework.Collections;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Path;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
 
 /// <summary>

@@ -16,7 +16,7 @@ using ALLATO.Framework;
 using ALLATO.Framework.Utilities;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.AppCore;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Drawing;

@@ -9,7 +9,7 @@ using ALLATO.Framework.Threading;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Path;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 

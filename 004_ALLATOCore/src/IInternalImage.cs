@@ -9,7 +9,7 @@ using ALLATO.Framework.Collections;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Path;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core
 {

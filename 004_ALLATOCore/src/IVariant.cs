@@ -5,7 +5,7 @@ using ALLATO.Core.Interfaces;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core
 {

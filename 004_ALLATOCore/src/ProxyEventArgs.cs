@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core;
 

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core;
 

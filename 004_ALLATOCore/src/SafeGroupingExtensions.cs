@@ -1,5 +1,5 @@
 using ALLATO.Core.UndoSupport.Grouping;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core;
 

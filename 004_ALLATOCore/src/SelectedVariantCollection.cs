@@ -490,7 +490,7 @@ namespace ALLATO.Core
 			}
 		}
 
-		private sealed class SelectAction : Action
+		private sealed class SelectAction : UndoableAction
 		{
 			[NotNull]
 			private readonly SelectedVariantCollection m_owner;

@@ -14,7 +14,7 @@ using ALLATO.Framework.Threading;
 
 namespace ALLATO.Core
 {
-  using ALLATO.ModelEntities.UndoInterfaces;
+  using ALLATO.Core.UndoSupport;
   using GARTARO.ResharperAnnotations;
 
   /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 
 using ALLATO.Framework;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core
 {
@@ -16,13 +17,25 @@ namespace ALLATO.Core
         /// <summary>
         /// Null unless set; the Do helper below runs actions directly while it is null.
         /// </summary>
-        private UndoManager undoManager;
+        private IUndoManager undoManager;
+
+        public UndoBase()
+        {
+        }
+
+        /// <summary>
+        /// Sets the undo manager through <see cref="UndoManager"/>, so its change hooks run.
+        /// </summary>
+        protected UndoBase(IUndoManager argUndoManager)
+        {
+            UndoManager = argUndoManager;
+        }
 
 
         /// <summary>
         /// The undo manager optionally used by some entities. Can be null.
         /// </summary>
-        public virtual UndoManager UndoManager
+        public virtual IUndoManager UndoManager
         {
             get { return undoManager; }
             set
@@ -41,7 +54,7 @@ namespace ALLATO.Core
         /// Perform an Undo-able action locally
         /// </summary>
         /// <param name="argAction">Undo action to perform</param>
-        protected void Do(Action argAction)
+        protected void Do(IUndoableAction argAction)
         {
             // With a manager the action is recorded for undo. Without one it runs once and cannot
             // be undone.

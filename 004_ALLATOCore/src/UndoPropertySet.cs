@@ -6,7 +6,7 @@ using ALLATO.Framework;
 using ALLATO.Framework.Extensions;
 using System.Collections.ObjectModel;
 using GARTARO.ResharperAnnotations;
-using UndoInterfaces = ALLATO.ModelEntities.UndoInterfaces;
+using UndoInterfaces = ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core
 {
@@ -14,7 +14,7 @@ namespace ALLATO.Core
     /// Wraps a property set so that changes to undoable keys go through the undo manager. While an
     /// undo or redo is running, change notices are collected and raised once it ends.
     /// </summary>
-    public class UndoPropertySet : UndoSupport.UndoBase, ALLATO.ModelEntities.IPropertySet
+    public class UndoPropertySet : UndoBase, ALLATO.ModelEntities.IPropertySet
     {
         [NotNull]
         protected readonly ALLATO.ModelEntities.IPropertySet properties;

@@ -9,7 +9,6 @@ using ALLATO.Core.UndoSupport;
 using ALLATO.Framework;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 

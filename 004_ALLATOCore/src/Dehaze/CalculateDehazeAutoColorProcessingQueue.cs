@@ -7,7 +7,7 @@ using ALLATO.Framework;
 using ALLATO.Framework.DelayedUpdates;
 using ALLATO.Framework.Threading;
 using ALLATO.ImageCoreWrapper.Dehaze;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using System;
 using System.Collections.Generic;
 using System.Linq;

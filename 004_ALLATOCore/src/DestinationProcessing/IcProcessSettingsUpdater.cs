@@ -6,7 +6,7 @@ using ImgCore;
 using ALLATO.ModelEntities;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Drawing;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.Core.Retouching;
 using ALLATO.Common;
 using ALLATO.Core;

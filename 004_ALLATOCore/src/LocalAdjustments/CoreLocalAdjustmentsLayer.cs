@@ -22,7 +22,6 @@ using ALLATO.ImageCoreWrapper.Image;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
 using GARTARO.MC2ICWrapper;
 using GARTARO.ModelCoreWrapper;
 using System;

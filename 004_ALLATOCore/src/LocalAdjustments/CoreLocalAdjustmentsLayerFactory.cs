@@ -4,7 +4,7 @@ using ALLATO.Core.LocalAdjustments.Messaging;
 using ALLATO.Framework.Messaging;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core.LocalAdjustments;
 

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.LocalAdjustments

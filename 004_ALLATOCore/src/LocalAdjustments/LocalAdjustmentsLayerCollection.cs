@@ -15,7 +15,6 @@ using ALLATO.Framework.Extensions;
 using ALLATO.Framework.Messaging;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using GARTARO.ModelCoreWrapper;
-using ALLATO.ModelEntities.UndoInterfaces;
 
 #endregion
 

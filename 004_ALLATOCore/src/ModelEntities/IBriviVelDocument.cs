@@ -25,7 +25,7 @@ using ALLATO.ImageCoreWrapper.Contracts.Catalog;
 using ALLATO.Framework.Messaging;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.Core.ModelEntities.Persistency.DBEntities.Internals;
 using ALLATO.Framework;
 using GARTARO.ResharperAnnotations;

@@ -25,7 +25,7 @@ using ALLATO.Core.ModelEntities.Persistency.DBEntities.Internals;
 using ALLATO.ImageCoreWrapper.Contracts.Data;
 using ALLATO.ImageCoreWrapper.Data;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.Core.Localization;
 using System;
 using ALLATO.Framework;

@@ -12,7 +12,6 @@ using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.ModelCoreRefMap;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
 using ALLATO.Shared.CommonUtil;
 using GARTARO.DataInterfaces.Core.SettingsClasses;
 using GARTARO.JsonSerialization;

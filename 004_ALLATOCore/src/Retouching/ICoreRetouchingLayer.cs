@@ -4,7 +4,7 @@ using System.Drawing;
 using ImgCore;
 using ALLATO.Common;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.Core.LocalAdjustments;
 using GARTARO.ModelCoreWrapper;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.Core.LocalAdjustments;
 
 namespace ALLATO.Core.Retouching

@@ -16,7 +16,7 @@ using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Events;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.Localization;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Retouching

@@ -1,7 +1,7 @@
 using System.Linq;
 
 using ALLATO.Core.LocalAdjustments.Serialization;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core.Retouching
 {

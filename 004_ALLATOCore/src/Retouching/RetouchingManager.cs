@@ -15,7 +15,7 @@ using ALLATO.Framework.Collections.Concurrent;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Drawing;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 
 using ALLATO.Localization;

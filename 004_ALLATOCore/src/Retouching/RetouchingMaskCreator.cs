@@ -9,7 +9,7 @@ using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ImageCoreWrapper.Retouching;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using static ImgCore.ImgCoreDll;
 
 namespace ALLATO.Core.Retouching;

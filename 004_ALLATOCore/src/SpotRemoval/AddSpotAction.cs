@@ -3,7 +3,7 @@ using ALLATO.Framework;
 
 namespace ALLATO.Core.SpotRemoval
 {
-    internal class AddSpotAction : Action
+    internal class AddSpotAction : UndoableAction
     {
         private SpotRemovalList mList;
         private SpotRemovalList.Spot mSpot;

@@ -3,7 +3,7 @@ using ALLATO.Framework;
 
 namespace ALLATO.Core.SpotRemoval
 {
-    internal class RemoveSpotAction : Action
+    internal class RemoveSpotAction : UndoableAction
     {
         private SpotRemovalList mList;
         private SpotRemovalList.Spot mSpot;

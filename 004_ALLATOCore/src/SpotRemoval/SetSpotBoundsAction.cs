@@ -2,7 +2,7 @@ using ImgCore = ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.SpotRemoval
 {
-    internal class SetSpotBoundsAction : Action
+    internal class SetSpotBoundsAction : UndoableAction
     {
         private SpotRemovalList.Spot mSpot;
         private float oldRadius;

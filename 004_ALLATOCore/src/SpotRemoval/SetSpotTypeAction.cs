@@ -2,7 +2,7 @@ using ImgCore = ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.SpotRemoval
 {
-    internal class SetSpotTypeAction : Action
+    internal class SetSpotTypeAction : UndoableAction
     {
         private SpotRemovalList.Spot mSpot;
         private ImgCore.IC_SpotRemovalType newType;

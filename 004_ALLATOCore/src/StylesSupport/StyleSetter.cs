@@ -15,7 +15,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper.Automation;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.StylesSupport

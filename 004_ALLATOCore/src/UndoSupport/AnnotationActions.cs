@@ -1,5 +1,5 @@
 using ALLATO.Core.Resources;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 

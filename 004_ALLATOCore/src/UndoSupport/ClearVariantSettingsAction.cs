@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using ALLATO.Localization;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.LocalAdjustments;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 

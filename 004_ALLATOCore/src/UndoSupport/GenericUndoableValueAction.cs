@@ -1,5 +1,5 @@
 using System;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using ALLATO.Core.UndoSupport.Grouping;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport;

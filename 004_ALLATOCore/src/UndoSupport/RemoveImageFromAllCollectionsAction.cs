@@ -4,7 +4,7 @@ using ALLATO.Core.Interfaces;
 using ALLATO.Core.Resources;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 namespace ALLATO.Core.UndoSupport;
 

@@ -24,6 +24,8 @@ namespace ALLATO.Core.UndoSupport
         private readonly Stack<IUndoableAction> m_undoActions = new Stack<IUndoableAction>();
         private readonly Stack<IUndoableAction> m_redoActions = new Stack<IUndoableAction>();
         private readonly Stack<ActionGrouping> m_openGroupings = new Stack<ActionGrouping>();
+        private bool m_isUndoing;
+        private bool m_isRedoing;
 
         public UndoManager(IMessageBus argMessageBus)
         {
@@ -36,9 +38,29 @@ namespace ALLATO.Core.UndoSupport
 
         public bool CanRedo => m_redoActions.Count > 0;
 
-        public bool IsUndoing { get; private set; }
+        /// <summary>
+        /// Raises its change while an action is undone, so listeners can gather the changes the
+        /// undo makes.
+        /// </summary>
+        public bool IsUndoing
+        {
+            get => m_isUndoing;
+            private set
+            {
+                m_isUndoing = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsUndoing)));
+            }
+        }
 
-        public bool IsRedoing { get; private set; }
+        public bool IsRedoing
+        {
+            get => m_isRedoing;
+            private set
+            {
+                m_isRedoing = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsRedoing)));
+            }
+        }
 
         public bool TryCanUndo => CanUndo;
 

@@ -8,7 +8,7 @@ using ALLATO.Core.StylesSupport;
 using ALLATO.Localization;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 namespace ALLATO.Core.UndoSupport;

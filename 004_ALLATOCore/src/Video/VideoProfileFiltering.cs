@@ -4,7 +4,6 @@ using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.UndoSupport;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
 
 namespace ALLATO.Core.Video
 {

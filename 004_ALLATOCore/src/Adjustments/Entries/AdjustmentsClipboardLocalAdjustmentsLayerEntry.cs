@@ -13,7 +13,7 @@ using ALLATO.Core.LocalAdjustments.Wrapper.Types;
 using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ImgCore = global::ImgCoreDll;
 using ILayerCollection = ALLATO.Core.LocalAdjustments.ILocalAdjustmentsLayerCollection;
 using GARTARO.ModelCoreWrapper;

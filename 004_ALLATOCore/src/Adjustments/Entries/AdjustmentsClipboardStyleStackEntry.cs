@@ -6,7 +6,7 @@ using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Core.Tools;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Adjustments.Entries;

@@ -24,7 +24,6 @@ using ALLATO.FileSystem.Enums;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
 using ALLATO.ModelEntities.VideoSupport;
 using ALLATO.Common;
 using ALLATO.Core.Import.Image;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 
 
 namespace ALLATO.Core.LocalAdjustments.Serialization

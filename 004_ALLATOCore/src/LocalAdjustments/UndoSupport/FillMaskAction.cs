@@ -8,7 +8,7 @@ namespace ALLATO.Core.LocalAdjustments.UndoSupport
 	/// image and the delete button removes it.  This undoable action reverses
 	/// the effect of clicking either button.
 	/// </summary>
-    internal class FillMaskAction : Action
+    internal class FillMaskAction : UndoableAction
     {
         readonly ICoreImage mOwningImage;
         readonly CoreLocalAdjustmentsLayer mLayer;

@@ -3,7 +3,7 @@ using ALLATO.Core.LocalAdjustments.Serialization;
 using ALLATO.Core.Retouching;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.LocalAdjustments.UndoSupport

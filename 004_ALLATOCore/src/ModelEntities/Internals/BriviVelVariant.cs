@@ -20,7 +20,7 @@ using ALLATO.Core.AssistedReview;
 using ALLATO.Core.Messaging;
 using ALLATO.Core.Messaging.ModelMessages;
 using ALLATO.Core.Adjustments;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.FileSystem;
 using ALLATO.Core.AutoCrop;

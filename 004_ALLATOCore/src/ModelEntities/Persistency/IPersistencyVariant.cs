@@ -5,7 +5,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.Core.Interfaces;
     using ALLATO.Framework;
     using ALLATO.ModelEntities;
-    using ALLATO.ModelEntities.UndoInterfaces;
+    using ALLATO.Core.UndoSupport;
 
     /// <summary>
     /// Variant as seen by the database layer, with ids for its row and its layers.

@@ -5,7 +5,7 @@ using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Serialization;
 using ALLATO.Core.LocalAdjustments.UndoSupport;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Retouching.UndoSupport

@@ -14,7 +14,7 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Log;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections

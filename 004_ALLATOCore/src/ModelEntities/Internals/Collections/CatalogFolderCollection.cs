@@ -19,7 +19,7 @@ using ALLATO.Framework.Collections;
 using ALLATO.Framework.Log;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Path;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections

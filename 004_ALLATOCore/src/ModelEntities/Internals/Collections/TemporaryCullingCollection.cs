@@ -11,7 +11,6 @@ using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.UndoInterfaces;
 using GARTARO.Toolbox;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections;

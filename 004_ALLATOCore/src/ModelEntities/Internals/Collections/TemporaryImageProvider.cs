@@ -3,7 +3,7 @@ using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.ModelEntities.Proxies;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.UndoInterfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.PluginContracts.CrossApplicationContracts.Services;
 using ALLATO.PluginContracts.Plugin;
 using GARTARO.ModelCoreWrapper;

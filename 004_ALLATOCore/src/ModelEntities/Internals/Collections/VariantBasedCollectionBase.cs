@@ -8,7 +8,6 @@ using ALLATO.Core.ModelEntities.ValueConverters;
 using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
-using ALLATO.ModelEntities.UndoInterfaces;
 using GARTARO.Toolbox;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections;

@@ -6,7 +6,6 @@ using ALLATO.Core.ModelEntities.ValueConverters;
 using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
-using ALLATO.ModelEntities.UndoInterfaces;
 using GARTARO.ResharperAnnotations;
 using GARTARO.Toolbox;
 

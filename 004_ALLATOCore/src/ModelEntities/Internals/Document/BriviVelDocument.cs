@@ -78,9 +78,9 @@ using ALLATO.Plugins;
 using FilterCategoryMetadataSlim = ALLATO.Core.ModelEntities.Persistency.BaseFilterCategoryMetadataSlim;
 using IDuplicatesCheckerDBModel = ALLATO.ModelEntities.FeatureSpecific.IDuplicatesCheckerDBModel;
 using KeywordProcess = ALLATO.ModelEntities.FeatureSpecific.KeywordProcess;
-using IUndo = ALLATO.ModelEntities.UndoInterfaces.IUndo;
-using IUndoableAction = ALLATO.ModelEntities.UndoInterfaces.IUndoableAction;
-using UndoManager = ALLATO.ModelEntities.UndoInterfaces.UndoManager;
+using IUndo = ALLATO.Core.UndoSupport.IUndo;
+using IUndoableAction = ALLATO.Core.UndoSupport.IUndoableAction;
+using UndoManager = ALLATO.Core.UndoSupport.UndoManager;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document;
 

@@ -14,7 +14,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ALLATO.ModelEntities.UndoInterfaces;
 
 #endregion
 

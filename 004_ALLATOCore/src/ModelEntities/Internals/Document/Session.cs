@@ -47,7 +47,6 @@ using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.ModelEntities.Filters;
 using ALLATO.ModelEntities.Path;
-using ALLATO.ModelEntities.UndoInterfaces;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.FileSystem;
 using ALLATO.FileSystem.FileInfo.Cache;
