@@ -238,14 +238,14 @@ namespace ALLATO.Core.Correspondence
             return !this.GroupBy(c => c.Id).Any(g => g.Count() > 1);
         }
 
-        public ALLATO.Common.ImageCore.IC_CorrespondencePoint[] ToICCorrespondencePointArray()
+        public ImgCore.IC_CorrespondencePoint[] ToICCorrespondencePointArray()
         {
-            ALLATO.Common.ImageCore.IC_CorrespondencePoint[] outputPoints = new ALLATO.Common.ImageCore.IC_CorrespondencePoint[Count];
+            ImgCore.IC_CorrespondencePoint[] outputPoints = new ImgCore.IC_CorrespondencePoint[Count];
             for (int i = 0; i < Count; i++)
             {
                 // Each entry is built from the point's id and coordinates, and type is always
                 // written as 0.
-                outputPoints[i] = new ALLATO.Common.ImageCore.IC_CorrespondencePoint()
+                outputPoints[i] = new ImgCore.IC_CorrespondencePoint()
                 {
                     id=this[i].Id,
                     type = 0,

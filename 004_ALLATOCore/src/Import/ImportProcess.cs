@@ -17,7 +17,6 @@ using ALLATO.Core.Resources;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Windows;
-using ALLATO.PluginContracts.View.Services;
 using Microsoft.WindowsAPICodePack.ApplicationServices;
 
 namespace ALLATO.Core.Import

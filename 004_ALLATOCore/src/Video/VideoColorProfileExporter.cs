@@ -55,7 +55,7 @@ public sealed class VideoColorProfileExporter : IDisposable
 
     public bool IsExporting { get; private set; } = false;
         
-    public ExportResult Export(ICoreVariant argVariant, ICoreVariant argPreviewVariant, ModelEntities.AuthorInfo argAuthorInfo, FilePath argOutputFilePath)
+    public ExportResult Export(ICoreVariant argVariant, ICoreVariant argPreviewVariant, Interfaces.AuthorInfo argAuthorInfo, FilePath argOutputFilePath)
     {
         // A call made while another export is running is only logged; it still goes ahead.
         if (IsExporting)
@@ -82,7 +82,7 @@ public sealed class VideoColorProfileExporter : IDisposable
         }
     }
 
-    private ExportResult ExportInternal(ICoreVariant argVariant, ICoreVariant argPreviewVariant, ModelEntities.AuthorInfo argAuthorInfo, FilePath argOutputFilePath)
+    private ExportResult ExportInternal(ICoreVariant argVariant, ICoreVariant argPreviewVariant, Interfaces.AuthorInfo argAuthorInfo, FilePath argOutputFilePath)
     {
         // Create a temporary directory to assemble the file structure
         var tempDir = m_temporaryFileManager.GetTempSubDirectory();

@@ -21,7 +21,7 @@ public sealed class VideoColorProfileWriter
         m_createWriter = argCreateWriter;
     }
 
-    public void Write(ICoreVariant argVariant, ModelEntities.AuthorInfo argAuthorInfo, FilePath argFilePath)
+    public void Write(ICoreVariant argVariant, Interfaces.AuthorInfo argAuthorInfo, FilePath argFilePath)
     {
         // The author's engineering name is embedded in the output, so argAuthorInfo must not be
         // null.
