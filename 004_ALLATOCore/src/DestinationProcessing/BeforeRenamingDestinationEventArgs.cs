@@ -1,6 +1,5 @@
 using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.ModelEntities.FeatureSpecific.OutputProcessing;
-using ALLATO.Resources;
 using System;
 using System.Diagnostics.CodeAnalysis;
 

@@ -13,7 +13,6 @@ using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Path;
-using ALLATO.PluginContracts.ImportExport;
 using System;
 
 namespace ALLATO.Core.Import.Plugins

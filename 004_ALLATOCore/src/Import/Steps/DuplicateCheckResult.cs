@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.Reflection.Metadata.Ecma335;
 using ALLATO.Core.Import.Hashing;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Framework.Logging;
 using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.ModelEntities.Path;
 using GARTARO.ResharperAnnotations;
