@@ -1,0 +1,54 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace ALLATO.Framework.Collections
+{
+	/// <summary>A list guarded by a lock; enumeration walks a copy.</summary>
+	public class ThreadSafeList<T> : IEnumerable<T>
+	{
+		public int Count
+		{
+			get { lock (m_list) return m_list.Count; }
+		}
+
+		public void Add(T argItem)
+		{
+			lock (m_list) m_list.Add(argItem);
+		}
+
+		public bool Remove(T argItem)
+		{
+			lock (m_list) return m_list.Remove(argItem);
+		}
+
+		public int RemoveAll(Predicate<T> argMatch)
+		{
+			lock (m_list) return m_list.RemoveAll(argMatch);
+		}
+
+		public bool Contains(T argItem)
+		{
+			lock (m_list) return m_list.Contains(argItem);
+		}
+
+		public void Clear()
+		{
+			lock (m_list) m_list.Clear();
+		}
+
+		public void Sort(Comparison<T> argComparison)
+		{
+			lock (m_list) m_list.Sort(argComparison);
+		}
+
+		public IEnumerator<T> GetEnumerator()
+		{
+			lock (m_list) return ((IEnumerable<T>)m_list.ToArray()).GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+		private readonly List<T> m_list = new List<T>();
+	}
+}
