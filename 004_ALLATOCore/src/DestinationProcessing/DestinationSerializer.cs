@@ -3,7 +3,7 @@ using ALLATO.Common.ColorProfiles;
 using ALLATO.Common.DestinationNaming;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
-using ALLATO.Framework.NativeInterop.Win32;
+using ALLATO.Common;
 using ALLATO.Localization;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.Core.Resources;

@@ -17,7 +17,6 @@ using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.Package;
 using ALLATO.Framework;
-using ALLATO.Framework.NativeInterop.Win32;
 using GARTARO.ResharperAnnotations;
 
 internal class ImportByCopyProcess

@@ -8,7 +8,6 @@ using ALLATO.Core.Utilities;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
-using ALLATO.Framework.NativeInterop.Win32;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ImageCoreWrapper.MultiImaging;

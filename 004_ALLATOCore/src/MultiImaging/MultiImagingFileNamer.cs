@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ALLATO.Framework.NativeInterop.Win32;
+using ALLATO.Common;
 using GARTARO.ResharperAnnotations;
 using Path = System.IO.Path;
 
