@@ -24,7 +24,12 @@ public class NetworkConnectionMonitor : INetworkConnectionStateObserver, IHandle
 
         private readonly IPingService m_pingService = new PingService(); 
 
-        private static readonly IReadOnlyList<string> s_addresses = [
+        /// <summary>
+        /// The hosts pinged; the setting ALLATO_PING_ADDRESSES (environment, comma separated)
+        /// replaces them, e.g. to point runs at this machine.
+        /// </summary>
+        private static IReadOnlyList<string> s_addresses =>
+                Environment.GetEnvironmentVariable("ALLATO_PING_ADDRESSES")?.Split(',') ?? [
                 "8.8.8.8",
                 "www.baidu.com"
         ];

@@ -51,7 +51,7 @@ namespace ALLATO.Framework.CrashHandling.EventLogEventParsers
 				{
 					// Only the text between the first and second colon is compared, ignoring case.
 					// For example, "Application: App.exe" gives "App.exe".
-					if (!message.ReadLine().Split(':', System.StringSplitOptions.None)[1].Trim().Equals(argAppName, System.StringComparison.InvariantCultureIgnoreCase))
+					if (!message.ReadLine().Split(new[] { ':' }, System.StringSplitOptions.None)[1].Trim().Equals(argAppName, System.StringComparison.InvariantCultureIgnoreCase))
 					{
 						return null;
 					}
@@ -59,8 +59,8 @@ namespace ALLATO.Framework.CrashHandling.EventLogEventParsers
 					// Don't need version, we already found a Crash with the correct version
 					message.ReadLine();
 
-					string description = message.ReadLine().Split(':', System.StringSplitOptions.None)[1].Trim();
-					string exception = message.ReadLine().Split(':', System.StringSplitOptions.None)[1].Trim();
+					string description = message.ReadLine().Split(new[] { ':' }, System.StringSplitOptions.None)[1].Trim();
+					string exception = message.ReadLine().Split(new[] { ':' }, System.StringSplitOptions.None)[1].Trim();
 
 					// Skip the stack header line
 					message.ReadLine();
