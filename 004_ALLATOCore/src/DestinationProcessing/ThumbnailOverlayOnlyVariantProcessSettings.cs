@@ -1,7 +1,5 @@
 using ImgCore;
-using ALLATO.Core.ComputedVariantState;
 using ALLATO.Core.ModelEntities;
-using ALLATO.Core.Overlays;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.DestinationProcessing

@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using ALLATO.Common.ColorProfiles;
-using ALLATO.Core.CorePhotoProcessing;
 using ALLATO.Core.DestinationProcessing;
-using ALLATO.Core.ImageSources.AdditionalCoreImage;
-using ALLATO.Core.ImageSources.RepairDefinitionFiles;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
 using ALLATO.Framework.UserAnalytics;
