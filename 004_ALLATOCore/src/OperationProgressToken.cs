@@ -75,7 +75,7 @@ namespace ALLATO.Core
 		{
 			lock (m_lock)
 			{
-				m_weights = argSubOperationWeights.ToArray();
+				m_weights = argSubOperationWeights?.ToArray() ?? Array.Empty<byte>();
 				m_subTokens = m_weights.Select(argWeight => new OperationProgressToken(this)).ToArray();
 				FinishedSteps = 0;
 				TotalSteps = 0;
