@@ -250,7 +250,7 @@ namespace ALLATO.Core.Filters
             var returnValue = FilterCreationResult.Added;
             var lastFilter = filters.Last();
             var firstFilter = filters.First();
-            matchType = argBaseGroupFilter.MatchType == FiltersMatchType.All ? SQL_AND : SQL_OR;
+            matchType = argBaseGroupFilter.MatchType == FiltersMatchType.MatchAll ? SQL_AND : SQL_OR;
 
             // Length of the builder just before the last joiner was appended; the skip branch
             // below removes from here, so it must be updated only when a joiner is actually
@@ -789,7 +789,7 @@ namespace ALLATO.Core.Filters
         {
             switch (argMatchType)
             {
-                case FiltersMatchType.All:
+                case FiltersMatchType.MatchAll:
                     return SQL_AND;
 
                 default:

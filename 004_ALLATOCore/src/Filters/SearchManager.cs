@@ -245,8 +245,8 @@ namespace ALLATO.Core.Filters
                 {
                     writer.WriteStartDocument();
                     writer.WriteStartElement("MatchOperator");
-                    // Any match type other than And is written as OR.
-                    writer.WriteAttributeString("Kind", argSearhCriteria.MatchType == FiltersMatchType.And ? "AND" : "OR");
+                    // Any match type other than MatchAll is written as OR.
+                    writer.WriteAttributeString("Kind", argSearhCriteria.MatchType == FiltersMatchType.MatchAll ? "AND" : "OR");
 
                     foreach (var g in argSearhCriteria.GetGroups())
                     {

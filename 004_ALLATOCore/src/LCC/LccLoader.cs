@@ -2,7 +2,6 @@ using ALLATO.Core;
 
 using ALLATO.Framework;
 using ModelCore = GARTARO.ModelCoreWrapper;
-using ImgCore = GARTARO.ImgCoreWrapper;
 
 namespace ALLATO.Core.LCC
 {

@@ -9,7 +9,6 @@ using ALLATO.Core.UndoSupport;
 
 using ALLATO.Framework;
 using ModelCore = GARTARO.ModelCoreWrapper;
-using ImgCore = GARTARO.ImgCoreWrapper;
 
 
 namespace ALLATO.Core.LCC

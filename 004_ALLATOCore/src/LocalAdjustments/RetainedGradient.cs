@@ -4,7 +4,6 @@ using System.Drawing;
 using ALLATO.Framework;
 using GARTARO.ResharperAnnotations;
 
-using ImgCore = GARTARO.ImgCoreWrapper;
 
 namespace ALLATO.Core.LocalAdjustments
 {

@@ -1,4 +1,3 @@
-using ImgCore = ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.SpotRemoval
 {

@@ -14,7 +14,6 @@ using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;
-using ImgCore = global::ImgCoreDll;
 using ILayerCollection = ALLATO.Core.LocalAdjustments.ILocalAdjustmentsLayerCollection;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using ImgCore = ALLATO.ImageCoreWrapper;
 
 
 namespace ALLATO.Core.Adjustments.Entries

@@ -200,7 +200,7 @@ namespace ALLATO.Core.Filters.BaseFilters
                    : m_condition.SubStatus.CompareTo(other.m_condition.SubStatus);
         }
 
-        internal override (IEnumerable<object> argOldNewValues, IEnumerable<object> argNewNewValues)
+        internal override (IEnumerable<object>, IEnumerable<object>)
             GroupChangesBetweenOldAndNewObjects(object argOldValue, object argNewValue, string argPropertyName,
                 VariantMetadata argMetadata)
         {

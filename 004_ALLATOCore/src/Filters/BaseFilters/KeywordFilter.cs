@@ -93,7 +93,7 @@ private string m_condition;
         return StringComparer.CurrentCulture.Compare(m_condition, (string)stringListFilter.Condition);
     }
 
-    internal override (IEnumerable<object> oldValues, IEnumerable<object> newValues) GroupChangesBetweenOldAndNewObjects(
+    internal override (IEnumerable<object>, IEnumerable<object>) GroupChangesBetweenOldAndNewObjects(
         object argOldKeywords, object argNewKeywords, string argPropertyName, VariantMetadata argMetadata)
     {
         // Both sides null means no change; one null side still goes through the difference so

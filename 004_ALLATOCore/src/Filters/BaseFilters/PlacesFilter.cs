@@ -177,7 +177,7 @@ namespace ALLATO.Core.Filters.BaseFilters
         /// <param name="argPropertyName">The name of the changed property.</param>
         /// <param name="argMetadata">The variant metadata for the changes.</param>
         /// <returns>The grouped changes (old vs. new).</returns>
-        internal override (IEnumerable<object> Added, IEnumerable<object> Removed) GroupChangesBetweenOldAndNewObjects(object argOldValue, object argNewValue, string argPropertyName, VariantMetadata argMetadata)
+        internal override (IEnumerable<object>, IEnumerable<object>) GroupChangesBetweenOldAndNewObjects(object argOldValue, object argNewValue, string argPropertyName, VariantMetadata argMetadata)
         {
             // Without metadata there is nothing to rebuild the combined value from, so no change
             // is reported.

@@ -10,7 +10,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.Messaging;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
-using ALLATO.ImageCoreWrapper.Message;
 
 namespace ALLATO.Core.LocalAdjustments.Drawing
 {

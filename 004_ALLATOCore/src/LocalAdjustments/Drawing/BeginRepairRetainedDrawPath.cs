@@ -9,7 +9,6 @@ using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.Framework;
 using ALLATO.Framework.Messaging;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
-using ALLATO.ImageCoreWrapper.Message;
 
 namespace ALLATO.Core.LocalAdjustments.Drawing
 {

@@ -5,7 +5,6 @@ using System;
 using ImgCore;
 using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
-using ALLATO.ImageCoreWrapper.Message;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.LocalAdjustments.Drawing

@@ -11,7 +11,6 @@ using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.Framework;
 using ALLATO.Framework.Messaging;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
-using ALLATO.ImageCoreWrapper.Message;
 
 #endregion
 
