@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Drawing;
-using ImgCore = ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.Correspondence
 {

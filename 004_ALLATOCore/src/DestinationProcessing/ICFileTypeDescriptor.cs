@@ -4,7 +4,6 @@ using System.Linq;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
-using ImgCore = ALLATO.ImageCoreWrapper.ImgCore;
 
 namespace ALLATO.Core.DestinationProcessing
 {
