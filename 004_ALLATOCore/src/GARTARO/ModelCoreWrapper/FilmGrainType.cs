@@ -1,0 +1,15 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Film grain look.
+    /// </summary>
+    public enum FilmGrainType
+    {
+        NoFilm,
+        Fine,
+        Modern,
+        Defined,
+        Sharp,
+        Focused
+    }
+}

@@ -1,0 +1,9 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Padding used by the last auto crop.
+    /// </summary>
+    public enum LastAutoCropPadding
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Assisted review verdict on the exposure.
+    /// </summary>
+    public enum McAssistedReviewExposure
+    {
+        Poor,
+        BadExposure
+    }
+}

@@ -1,0 +1,11 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Which keywords go into written metadata.
+    /// </summary>
+    public enum MetadataIncludeKeywordsMode
+    {
+        All,
+        Export
+    }
+}

@@ -1,0 +1,9 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Technical processing method of a variant.
+    /// </summary>
+    public enum TechnicalProcessingMethod
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// TIFF output compression.
+    /// </summary>
+    public enum TiffCompressionMethod
+    {
+        LZW,
+        Zip
+    }
+}

@@ -1,0 +1,9 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Unsharp mask method.
+    /// </summary>
+    public enum UsmMethod
+    {
+    }
+}
