@@ -186,6 +186,21 @@ namespace GARTARO.WICCODEC.CODEC
             void Initialize(IStream stream, AccessModes fileMode);
         }
 
+        /// <summary>
+        /// The PROPVARIANT value types the metadata readers set, with the values of the framework's VarEnum.
+        /// </summary>
+        public enum VarEnum : ushort
+        {
+            VT_I4 = System.Runtime.InteropServices.VarEnum.VT_I4,
+            VT_I8 = System.Runtime.InteropServices.VarEnum.VT_I8,
+            VT_LPWSTR = System.Runtime.InteropServices.VarEnum.VT_LPWSTR,
+            VT_UI1 = System.Runtime.InteropServices.VarEnum.VT_UI1,
+            VT_UI2 = System.Runtime.InteropServices.VarEnum.VT_UI2,
+            VT_UI4 = System.Runtime.InteropServices.VarEnum.VT_UI4,
+            VT_UI8 = System.Runtime.InteropServices.VarEnum.VT_UI8,
+            VT_VECTOR = System.Runtime.InteropServices.VarEnum.VT_VECTOR
+        }
+
         //http://msdn.microsoft.com/en-us/magazine/cc163899.aspx
         [StructLayout(LayoutKind.Explicit, Size = 8)]
         public struct CVector
@@ -203,7 +218,7 @@ namespace GARTARO.WICCODEC.CODEC
         {
             //Common Properties
             [FieldOffset(0)]
-            public short vt;
+            public ushort vt;
 
             [FieldOffset(2)]
             public short wReserved1;
