@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using ImgCore;
-using ImgCore.ImgCoreDll;
+using static ImgCore.ImgCoreDll;
 using ModelCoreWrapper;
 public class FaceDetectionExecutor
 {

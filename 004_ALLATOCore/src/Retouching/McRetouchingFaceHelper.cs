@@ -1,5 +1,5 @@
 using System.Drawing;
-using ImgCore.ImgCoreDll;
+using static ImgCore.ImgCoreDll;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Retouching;

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using GARTARO.AppCore;
 
 namespace ALLATO.Core.StylesSupport
 {
