@@ -152,7 +152,7 @@ namespace ALLATO.Common
         {
             var rgbVerNorm = new ColorRGB(color);
             var newColor = Adjust(rgbVerNorm, saturation);
-            return newColor.ToColorNormalized();
+            return newColor.ToColor();
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
+using ALLATO.Common.ColorProfiles;
 using ALLATO.Framework;
 
 namespace ALLATO.Common
@@ -302,14 +303,6 @@ namespace ALLATO.Common
             INTENT_RELATIVE_COLORIMETRIC = 1u,
             INTENT_SATURATION = 2u,
             INTENT_ABSOLUTE_COLORIMETRIC = 3u
-        }
-
-        public enum RenderingIntentEnum
-        {
-            Perceptual = 0,
-            Relative = 1,
-            Saturation = 2,
-            Absolute = 3
         }
 
         /// <summary>

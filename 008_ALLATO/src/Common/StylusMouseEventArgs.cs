@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Linq;
 using ALLATO.Framework;
+using Mouse = ALLATO.Framework.Input.Mouse;
 
 namespace ALLATO.Common
 {

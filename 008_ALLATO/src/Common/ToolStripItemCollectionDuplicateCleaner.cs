@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;
 using System.Windows.Forms;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Framework;

@@ -346,7 +346,7 @@ namespace ALLATO.Common
         /// This list is filled only during the static constructor and is cleared and set to null at
         /// its end.
         /// </summary>
-        private static readonly ALLATO.Framework.Collections.List<RegistrationEntryBase> mRegisteredProperties = new ALLATO.Framework.Collections.List<RegistrationEntryBase>();
+        private static readonly List<RegistrationEntryBase> mRegisteredProperties = new List<RegistrationEntryBase>();
         private static readonly ulong mPropertySignature = DedicatedStorage.GeneratePropertySignature();
 
         public static readonly ulong ColorProfileKey;

@@ -8,8 +8,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using GARTARO.ModelCore.ImageCore;
-using ImgCore = GARTARO.ModelCore.ImageCore;
+using ImgCore;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Common.ImageCore
@@ -115,7 +114,7 @@ namespace ALLATO.Common.ImageCore
             return ImgCore.ImgCoreDll.IC_GetMetadataTemplateEx();
         }
 
-        public static string BuildRevision => GARTARO.ModelCore.ImageCore.ImgCoreDll.BuildRevision;
+        public static string BuildRevision => ImgCore.ImgCoreDll.BuildRevision;
 
         public static Boolean ProxyExists(String proxyFileName)
         {
@@ -172,8 +171,8 @@ namespace ALLATO.Common.ImageCore
                 return new SizeF { Width = ret.width, Height = ret.height };
         }
 
-        public static GARTARO.ModelCoreWrapper.CropRectangle LimitCropSize(ref IC_ProcessSettings settings,
-        GARTARO.ModelCoreWrapper.CropRectangle desiredCrop, IC_AnchorPoint anchor, IC_ResizeCropType limit)
+        public static CropRectangle LimitCropSize(ref IC_ProcessSettings settings,
+        CropRectangle desiredCrop, IC_AnchorPoint anchor, IC_ResizeCropType limit)
         {
             IC_BoxF outputbox = default(IC_BoxF);
             var inputbox = CropRectangleToIC_BoxF(desiredCrop);
@@ -183,11 +182,11 @@ namespace ALLATO.Common.ImageCore
             return IC_BoxToCropRectangle(outputbox);
         }
 
-        public static CropRectangle MoveCrop(ref ModelCore.ImageCore.IC_ProcessSettings settings,
-          CropRectangle exsistingCrop, PointF displacement, ref ModelCore.ImageCore.IC_POINTF trackMove)
+        public static CropRectangle MoveCrop(ref IC_ProcessSettings settings,
+          CropRectangle exsistingCrop, PointF displacement, ref IC_POINTF trackMove)
         {
-            ModelCore.ImageCore.IC_BoxF croppedBox = default(ModelCore.ImageCore.IC_BoxF);
-            var moveVector = new ModelCore.ImageCore.IC_POINTF{x = displacement.X, y = displacement.Y};
+            IC_BoxF croppedBox = default(IC_BoxF);
+            var moveVector = new IC_POINTF{x = displacement.X, y = displacement.Y};
             var existingCropOrientedBox = CropRectangleToIC_BoxF(exsistingCrop);
 
             // trackMove is passed by reference so the native side can update movement state that
@@ -195,12 +194,12 @@ namespace ALLATO.Common.ImageCore
             ImgCore.ImgCoreDll.IC_LimitCropMove(ref settings, ref existingCropOrientedBox, ref moveVector, ref croppedBox, ref trackMove);
             return IC_BoxToCropRectangle(croppedBox);
         }
-        private static GARTARO.ModelCoreWrapper.CropRectangle IC_BoxToCropRectangle(IC_BoxF box)
+        private static CropRectangle IC_BoxToCropRectangle(IC_BoxF box)
         {
-            return new GARTARO.ModelCoreWrapper.CropRectangle(box.cx, box.cy, box.width, box.height);
+            return new CropRectangle(box.cx, box.cy, box.width, box.height);
         }
 
-        private static IC_BoxF CropRectangleToIC_BoxF(GARTARO.ModelCoreWrapper.CropRectangle argRect)
+        private static IC_BoxF CropRectangleToIC_BoxF(CropRectangle argRect)
         {
             return new IC_BoxF
             {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ALLATO.Framework;
-using ImgCore = GARTARO.ModelCore.ImageCore;
 
 namespace ALLATO.Common.ImageCore
 {

@@ -2,7 +2,6 @@ namespace ALLATO.Common.ImageCore
 {
     using System;
     using System.Resources;
-    using ImgCore = GARTARO.ImageCoreWrapper;
 
     /// <summary>
     /// Internationalization utilities for strings that come out of ImageCore.  Often times these are English-only
@@ -33,7 +32,7 @@ namespace ALLATO.Common.ImageCore
         /// </summary>
         /// <param name="argEnglish">The English input string.</param>
         /// <returns>The localized form if possible, otherwise the original English string.</returns>
-        [ResharperAnnotations.CanBeNull]
+        [GARTARO.ResharperAnnotations.CanBeNull]
         public static string Translate(string argEnglish)
         {
             // The manager is created lazily on first use and then reused. It must exist before any

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using ImgCore = GARTARO.ModelCore.ImageCore;
 
 namespace ALLATO.Common.ImageCore
 {

@@ -279,7 +279,7 @@ namespace ALLATO.Common.ImageCore
         /// </summary>
         public class PackageJobSettings
         {
-            public ModelCoreWrapper.CropRectangle Crop;
+            public CropRectangle Crop;
 
             public float                          CropScale;
             public float                          CropScaleView;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;
 using System.Drawing;
 using System.IO;
 using System.Reflection;

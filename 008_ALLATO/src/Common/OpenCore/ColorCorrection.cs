@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using ALLATO.Common.Graphics;
 using ALLATO.Framework;
 using System.Text;
 

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;
+using OC_SRGB = ALLATO.Common.OpenCore.OpenCore.OC_SRGB;
 using System.Windows.Media;
 using ImgCore;
 using ALLATO.Framework;

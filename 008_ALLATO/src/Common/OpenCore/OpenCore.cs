@@ -6,12 +6,10 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
+using ALLATO.Framework.Bitmap;
 using ALLATO.Common.Resources;
 using ALLATO.Common.Win32;
-using ALLATO.Framework.Bitmap;
 using ALLATO.Framework.NativeInterop;
-using GARTARO.CaptureCoreEnum;
-using GARTARO.ImagingCore;
 
 namespace ALLATO.Common.OpenCore
 {

@@ -1,0 +1,46 @@
+using System;
+using ALLATO.Common.DestinationNaming;
+using Xunit;
+
+namespace ALLATO.Tests.Common
+{
+    public class DestinationNameTests
+    {
+        private static NameGenerationData Data(int argCounter)
+        {
+            var metadata = new NamingMetadataContainer<NameTokenType, string>();
+            var dates = new NamingMetadataContainer<NameTokenDateTimeOrigin, DateTime?>();
+            dates.Add(NameTokenDateTimeOrigin.Image, new DateTime(2014, 3, 9, 16, 12, 22));
+            return new NameGenerationData("Folder", argCounter, metadata, dates, "Job:A", "Recipe", "JPEG", "Session");
+        }
+
+        [Fact]
+        public void NameSurvivesSerializationAndTemplateAndFillsItsTokens()
+        {
+            var name = new DestinationName(
+                new NameToken(NameTokenType.JobName), new NameTokenUserString("_"), new NameTokenCounter(4),
+                new NameTokenUserString(" "), new NameTokenDateTime(NameTokenDateTime.DateTimeFormat.YearLong, NameTokenDateTimeOrigin.Image));
+
+            var read = DestinationName.Deserialize(name.Serialize());
+            var fromTemplate = new DestinationName(read.TokenNameRepresentation);
+
+            Assert.True(read.HasCounter);
+            Assert.Equal(name.TokenNameRepresentation, fromTemplate.TokenNameRepresentation);
+            Assert.Equal("Job-A_0007 2014", fromTemplate.RetrieveString(Data(7), InputValidation.Filename));
+        }
+
+        [Fact]
+        public void LegacyNameIsReadIntoTokens()
+        {
+            const string legacy = "<DestinationName><Name>Old</Name><Tokens>"
+                + "<NamingFolderName /><NamingString><CustomString>-</CustomString></NamingString>"
+                + "<NamingCounter><Digits>2</Digits></NamingCounter>"
+                + "<NamingDateTime><Format><DateTimeFormat>ImageMonthDigitsLong</DateTimeFormat></Format></NamingDateTime>"
+                + "</Tokens></DestinationName>";
+
+            var name = DestinationName.Deserialize(legacy);
+
+            Assert.Equal("Folder-0503", name.RetrieveString(Data(5), InputValidation.None));
+        }
+    }
+}
