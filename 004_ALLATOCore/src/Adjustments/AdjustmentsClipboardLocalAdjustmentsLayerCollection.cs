@@ -203,7 +203,7 @@ namespace ALLATO.Core.Adjustments
         {
             var lumaMaskRange = argMask?.TryGetLumaRange();
             if (!lumaMaskRange.HasValue)
-                return ImgCore.IC_Result.ICR_OK;
+                return ImgCore.IC_Result.resOK;
 
             var processSettings = argVariantToApplyTo.GetICProcessSettings();
 

@@ -95,7 +95,7 @@ public class AICropComposition : Disposable
         // it from the preferred method of the cropped composition.
         m_isAuto = m_compositionType == IC_AutoCropCompositionType.AUTO;
 
-        IC_Result res = IC_Result.SUCCESS;
+        IC_Result res = IC_Result.resOK;
         // A local copy is made because the transform and limit calls take the settings by ref and
         // may write to them; the variant's settings are left alone.
         IC_ProcessSettings localProcessSettings = argVariant.GetProcessSettings().Get();
@@ -113,18 +113,18 @@ public class AICropComposition : Disposable
 
         // Each stage builds on the previous handle: raw (variant space) → canvas space → limited
         // to the crop. A failure at any stage leaves HandleValid false and later handles null.
-        if (RawCompositionHandle != null && !RawCompositionHandle.IsInvalid && res == IC_Result.SUCCESS)
+        if (RawCompositionHandle != null && !RawCompositionHandle.IsInvalid && res == IC_Result.resOK)
         {
             // The same localProcessSettings is passed to LimitToCrop below, so any change the
             // transform writes into it carries into the limit step.
             CanvasCompositionHandle = TransformToCanvasCoordinateSpace(RawCompositionHandle, ref localProcessSettings, out IC_Result transformResult);
-            if (transformResult == IC_Result.SUCCESS && CanvasCompositionHandle != null)
+            if (transformResult == IC_Result.resOK && CanvasCompositionHandle != null)
             {
                 // CroppedCompositionHandle may be set even when limitResult is not SUCCESS;
                 // HandleValid is the flag that says whether it can be used.
                 CroppedCompositionHandle = LimitToCrop(CanvasCompositionHandle, ref localProcessSettings, out IC_Result limitResult);
                 // HanldeValid can be true only if limit result is success 
-                HandleValid = limitResult == IC_Result.SUCCESS;
+                HandleValid = limitResult == IC_Result.resOK;
             }
             else
             {
@@ -184,13 +184,13 @@ public class AICropComposition : Disposable
                 // sides describe comparable segments.
                 AutoCropCompositionHandle otherCompositionHandle = ExtractRawComposition(argTargetVariant, compositionType, out IC_Result otherExtractResult);
 
-                if (otherExtractResult == IC_Result.SUCCESS && otherCompositionHandle != null)
+                if (otherExtractResult == IC_Result.resOK && otherCompositionHandle != null)
                 {
                     var transformedOtherHandle = TransformToCanvasCoordinateSpace(otherCompositionHandle, ref targetVariantProcessSettings, out IC_Result transformResult);
 
                     // When the transform fails, otherCompositionHandle is not disposed on this
                     // path, and nothing here disposes transformedOtherHandle.
-                    if (transformResult == IC_Result.SUCCESS)
+                    if (transformResult == IC_Result.resOK)
                     {
                         // The source guides come from the crop-limited composition, but the target
                         // guides come from the full canvas composition, so the target can be
@@ -226,11 +226,11 @@ public class AICropComposition : Disposable
         var targetVariantProcessSettings = argTargetVariant.GetProcessSettings().Get();
         AutoCropCompositionHandle otherCompositionHandle = ExtractRawComposition(argTargetVariant, argCompositionType, out IC_Result otherExtractResult);
 
-        if (otherExtractResult == IC_Result.SUCCESS && otherCompositionHandle != null)
+        if (otherExtractResult == IC_Result.resOK && otherCompositionHandle != null)
         {
             var transformedOtherHandle = TransformToCanvasCoordinateSpace(otherCompositionHandle, ref targetVariantProcessSettings, out IC_Result transformResult);
 
-            if (transformResult == IC_Result.SUCCESS)
+            if (transformResult == IC_Result.resOK)
             {
                 var targetExtractedGuides = ExtractGuides(transformedOtherHandle, compositionMethod, argAnchorPoint);
                 otherCompositionHandle.Dispose();
@@ -265,7 +265,7 @@ public class AICropComposition : Disposable
             }
         }
 
-        argRes = IC_Result.FAILURE;
+        argRes = IC_Result.resError;
         return null;
     }
 

@@ -27,7 +27,7 @@ namespace ALLATO.Core.AiCore
 				var coreImage = argVariant.CoreImage;
 				var handle = coreImage.Handle.Handle;
 
-				var error = ImgCore.IC_Result.IC_TOP_LIMIT;
+				var error = ImgCore.IC_Result.resError;
 
 				// Holds a reference on the native handle so its raw pointer stays valid during the
 				// call; if that fails, nothing runs.
@@ -47,7 +47,7 @@ namespace ALLATO.Core.AiCore
 					var filmCurve = products.FilmCurves.FirstOrDefault();
 					error = (ImgCore.IC_Result)m_autoRotator.CalculateAutoRotationAngleAdjustment(null != coreImage ? coreImage.Settings?.GetMcImageDeepCopy() : null, variantSettings.GetMcVariantDeepCopy(false), handle.DangerousGetHandle(), coreImage.ProxyPath, profile?.Path, filmCurve?.Path, out float angle);
 
-					if (ImgCore.IC_Result.IC_OK != error)
+					if (ImgCore.IC_Result.resOK != error)
 					{
 						Log.LogLineApplication("ai auto rotation failed: " + ImgCore.ImgCoreDll.ICS_ResultToString(error));
 						return false;

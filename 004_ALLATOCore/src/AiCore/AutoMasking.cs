@@ -155,7 +155,7 @@ namespace ALLATO.Core.AiCore
                     // Failures from the native layer are reported as FAILURE rather than thrown to
                     // the caller.
                     Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.Information, e.Message + " AI Mask not available");
-                    return IC_Result.FAILURE;
+                    return IC_Result.resError;
                 }
                 finally
                 {

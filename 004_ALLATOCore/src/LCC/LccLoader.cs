@@ -59,17 +59,17 @@ namespace ALLATO.Core.LCC
             var ret = ImgCore.ImgCoreDll.IC_OpenLCCBuffer(argInMemLcc.rawData, 0, out hLCC);
             switch (ret)
             {
-                case ImgCore.IC_Result.kIC_OK:
+                case ImgCore.IC_Result.resOK:
                 // An orphaned profile still counts as loaded and its handle is returned.
                 case ImgCore.IC_Result.kIC_LCC_FileIsOrphaned:
                 {
                     return hLCC;
                 }
-                case ImgCore.IC_Result.kIC_UpgradeLCCProfileRequired:
+                case ImgCore.IC_Result.resFileNeedsUpgrade:
                 {
                     // Upgrades the profile in place on the same handle. A failed upgrade returns
                     // the empty handle.
-                    if (argCoreImage.IC_UpgradeLCC(hLCC, "") != ImgCore.IC_Result.kIC_OK)
+                    if (argCoreImage.IC_UpgradeLCC(hLCC, "") != ImgCore.IC_Result.resOK)
                         {
                             var msg = "Failed upgrade LCC profile " + ret;
                             Log.LogLine(Log.TraceLevel.Verbose, Log.TraceTag.CoreError, msg);

@@ -31,7 +31,7 @@ namespace ALLATO.Core.Lens
 																											// On failure the error is logged but the out value
 																											// is still returned, so callers may see a
 																											// default-filled structure.
-																											if (result != IC_Result.OK)
+																											if (result != IC_Result.resOK)
 																											{
 																												Framework.Log.LogLineAndDebugFail(
 																												                                  Framework.Log.TraceLevel.Error,
@@ -71,7 +71,7 @@ namespace ALLATO.Core.Lens
 					                                              out argLensSetting);
 				// No lens in the database is an expected outcome: it returns null without logging,
 				// and the lens setting is left as the native call filled it.
-				if (result == IC_Result.NO_LENS_IN_DATABASE)
+				if (result == IC_Result.resItemNotFound)
 				{
 					//this is not an error case
 					return null;
@@ -106,7 +106,7 @@ namespace ALLATO.Core.Lens
 					                      handle,
 					                      ref lensSetting,
 					                      10,
-					                      out var result) == IC_Result.OK)
+					                      out var result) == IC_Result.resOK)
 					{
 						return result.Select(h => new ImageCoreLensHandle(h)).ToArray();
 					}
@@ -134,7 +134,7 @@ namespace ALLATO.Core.Lens
 					var result = ImgCoreDll.IC_LensDBOpenNext(current, out var nextHandle);
 					// A failed step is logged but does not stop the loop; only an invalid next
 					// handle ends it.
-					if (result != IC_Result.OK)
+					if (result != IC_Result.resOK)
 					{
 						Framework.Log.LogLineAndDebugFail(
 						                                  Framework.Log.TraceLevel.Error,
@@ -213,11 +213,11 @@ namespace ALLATO.Core.Lens
 				                                                lccRef,
 				                                                ref lensSetting,
 				                                               out result);
-			if (res != IC_Result.OK)
+			if (res != IC_Result.resOK)
 			{
 				// A build failure is only reported when the image is correctable. For images the
 				// lens model cannot correct, failure is expected and stays silent.
-				if (ImgCoreDll.IC_LensCanCorrectImage(handle) == IC_Result.OK)
+				if (ImgCoreDll.IC_LensCanCorrectImage(handle) == IC_Result.resOK)
 				{
 					//IC_LensCanCorrectImage was ok, but calling IC_LensBuildModel2 failed <=> real error case
 					Framework.Log.LogLineAndDebugFail(

@@ -52,16 +52,16 @@ namespace ALLATO.Core.Lens
 
 			switch (openResult)
 			{
-				case IC_Result.OK:
+				case IC_Result.resOK:
 				// Missing LCC data is not an error: the opened handle is returned as is.
-				case IC_Result.NO_LCC_DATA_FOUND:
+				case IC_Result.resItemNotFound:
 					return lccHandle;
 				// Older profiles are upgraded in place against the target image before use. If the
 				// upgrade fails, the opened handle is discarded.
-				case IC_Result.LCC_OLD_VERSION:
+				case IC_Result.resFileNeedsUpgrade:
 				{
 					var upgradeResult = argCoreImage.IC_UpgradeLCC(lccHandle, "");
-					if (upgradeResult != IC_Result.OK)
+					if (upgradeResult != IC_Result.resOK)
 					{
 						// The message reports the open result, not the upgrade result.
 						var msg = "Failed upgrade LCC profile " + openResult;

@@ -1389,7 +1389,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
 
         var parentImage = ParentVariant?.CoreImage;
         if (parentImage == null)
-            return IC_Result.BadArgument;
+            return IC_Result.resInvalidParameter;
 
         // The settings are copied into a local because a ref parameter cannot be captured by the
         // lambda below.
@@ -1402,7 +1402,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
                                                                        if (imgHandle == null)
                                                                        {
                                                                            Log.LogLineAndDebugFail("Image handle was null when creating a mask from color correction");
-                                                                           return IC_Result.InvalidOperation;
+                                                                           return IC_Result.resError;
                                                                        }
 
                                                                        return ImgCoreDll.IC_MaskFromColorCorrections(argInput, imgHandle, ref icSettingsLocalCopy);
@@ -1410,7 +1410,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
 
         // On failure or a null result the mask is left unchanged and the select point is not
         // moved.
-        if (result != IC_Result.OK || temp == null)
+        if (result != IC_Result.resOK || temp == null)
             return result;
 
         Mask.SetHandle(temp, false, LocalAdjustmentsMask.GeneratedMaskContentsType.None, new LocalAdjustmentsMask.SkinMaskType());
@@ -1420,7 +1420,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
 
         // The original handle is marked dirty after the new handle is installed.
         originalMaskHandle.IsDirty = true;
-        return IC_Result.OK;
+        return IC_Result.resOK;
     }
 
     public void GetMaskSettings(ref IC_LocalSettings argLayerSettings, bool argPreparingSettingsForUpdateApi)

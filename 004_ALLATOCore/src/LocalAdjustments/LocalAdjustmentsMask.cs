@@ -632,7 +632,7 @@ namespace ALLATO.Core.LocalAdjustments
 				// the next operation.
 				var res = handle.RasterizeMask(argAffectMainMaskIfNoSubmaskSelected, out var result);
 
-				if (res != IC_Result.Good || result == null)
+				if (res != IC_Result.resOK || result == null)
 				{
 					Log.LogLineApplication("RasterizeMask failed: " + ICS_ResultToString(res));
 					return;
@@ -960,7 +960,7 @@ namespace ALLATO.Core.LocalAdjustments
 				Marshal.FreeHGlobal(brushPtr);
 			}
 
-			return r == IC_Result.Good;
+			return r == IC_Result.resOK;
 		}
 		#region Public methods - Pan
 
@@ -1374,7 +1374,7 @@ namespace ALLATO.Core.LocalAdjustments
 				IC_MaskCoverGetType(m, out var maskType);
 				var res = IC_MaskClear(m, out var newCaret);
 
-				if (res != IC_Result.Good)
+				if (res != IC_Result.resOK)
 				{
 					Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.DataCore, nameof(Clear) + "()"
 																			+ " failed with : " + ICS_ResultToString(res)
@@ -1424,7 +1424,7 @@ namespace ALLATO.Core.LocalAdjustments
 				argAffectMainMaskIfNoSubmaskSelected: argAffectMainMaskIfNoSubmaskSelected
 			);
 
-			if (res != IC_Result.Good || newCaret == null)
+			if (res != IC_Result.resOK || newCaret == null)
 			{
 				Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.DataCore, nameof(SetNewMask) + " failed with : " + ICS_ResultToString(res) + " at stack: " + Environment.StackTrace);
 				return false;
@@ -1522,7 +1522,7 @@ namespace ALLATO.Core.LocalAdjustments
 
 			// The clone restores the state when feathering is undone, and its rasterized copy is
 			// the fixed source every preview radius is applied to.
-			if (m_originalMaskHandleBeforeFeather is null || m_originalMaskHandleBeforeFeather.RasterizeMask(false, out m_rasterizedMaskHandleBeforeFeather) != IC_Result.Good)
+			if (m_originalMaskHandleBeforeFeather is null || m_originalMaskHandleBeforeFeather.RasterizeMask(false, out m_rasterizedMaskHandleBeforeFeather) != IC_Result.resOK)
 			{
 				Log.LogLineAndDebugFail($"Failed to rasterize mask for feathering. Guid: {GUID} Mask handle: {orgHandle}");
 				return false;
@@ -1656,7 +1656,7 @@ namespace ALLATO.Core.LocalAdjustments
 				// Rasterize the parametric mask so it can be feathered
 				var rrResult = argMaskHandle.RasterizeMask(false, out argMaskHandle);
 
-				if (rrResult != IC_Result.Good || argMaskHandle is null)
+				if (rrResult != IC_Result.resOK || argMaskHandle is null)
 				{
 					Log.LogLineAndDebugFail("Couldn't rasterize mask for feather: " + ICS_ResultToString(rrResult));
 					return null;
@@ -1670,7 +1670,7 @@ namespace ALLATO.Core.LocalAdjustments
 				argAffectMainMaskIfNoSubmaskSelected: false
 			);
 
-			if (res != IC_Result.Good || newCaret == null)
+			if (res != IC_Result.resOK || newCaret == null)
 			{
 				Log.LogLineAndDebugFail("Couldn't feather mask handle: " + ICS_ResultToString(res));
 				return null;
@@ -1695,7 +1695,7 @@ namespace ALLATO.Core.LocalAdjustments
 				if (mainMaskHandle == null)
 				{
 					Log.LogLineAndDebugFail("Error: " + nameof(CreateLumaMask) + " failing because the mask handle could not be retrieved");
-					return IC_Result.Bad_Param;
+					return IC_Result.resInvalidParameter;
 				}
 
 				// Without submasks the current mask becomes the first submask
@@ -1743,7 +1743,7 @@ namespace ALLATO.Core.LocalAdjustments
 
 			// IcException is logged rather than thrown, so the result is Good even when the luma
 			// mask was not created; check the out handle instead.
-			return IC_Result.Good;
+			return IC_Result.resOK;
 		}
 
 		public IC_Result UpdateLumaMask(ImageCoreImageHandle argImageHandle, IC_MaskRangeParametersLuma argMaskParameters, int argSelectedLocalAdjustmentIndex, ref IC_ProcessSettings argProcessingSettings, Guid argGuid)
@@ -1756,13 +1756,13 @@ namespace ALLATO.Core.LocalAdjustments
 				if (mainMaskHandle == null)
 				{
 					Log.LogLineAndDebugFail("Error: " + nameof(UpdateLumaMask) + " failing because the mask handle could not be retrieved");
-					return IC_Result.Bad_Param;
+					return IC_Result.resInvalidParameter;
 				}
 
 				// With no submasks we will create new luma. Thus, no need for updating luma mask.
 				if (!Submasks.Any())
 				{
-					return IC_Result.Good_NoChange;
+					return IC_Result.resOK;
 				}
 
 				// Find all luma masks
@@ -1827,7 +1827,7 @@ namespace ALLATO.Core.LocalAdjustments
 				Log.LogExceptionAndDebugFail(ex, Log.TraceLevel.Error, 0, "Unexpected error. ");
 			}
 
-			return IC_Result.Good;
+			return IC_Result.resOK;
 		}
 
 		public static void SetHandleMetadata(LocalAdjustmentsMaskHandle argHandle, string argName, GeneratedMaskContentsType argGeneratedMaskContentsType = GeneratedMaskContentsType.None, SkinMaskType argSkinMaskType = default)
@@ -1984,7 +1984,7 @@ namespace ALLATO.Core.LocalAdjustments
 					return null;
 				}
 
-				if (IC_MaskRangeLumaGet(lumaMaskHandle, out var existingRange) == IC_Result.Good)
+				if (IC_MaskRangeLumaGet(lumaMaskHandle, out var existingRange) == IC_Result.resOK)
 				{
 					return existingRange;
 				}
@@ -1992,7 +1992,7 @@ namespace ALLATO.Core.LocalAdjustments
 				return null;
 			}
 
-			if (IC_MaskRangeLumaGet(argLocalAdjustmentsMaskHandle, out var range) == IC_Result.Good)
+			if (IC_MaskRangeLumaGet(argLocalAdjustmentsMaskHandle, out var range) == IC_Result.resOK)
 			{
 				return range;
 			}
@@ -2079,7 +2079,7 @@ namespace ALLATO.Core.LocalAdjustments
 							? submaskName ?? string.Empty
 							: string.Empty;
 
-						var submaskType = IC_MaskCompositionGet(handle, out var composition) == IC_Result.Good
+						var submaskType = IC_MaskCompositionGet(handle, out var composition) == IC_Result.resOK
 							? composition.BlendMode
 							: (IC_CompositeMaskBlendMode?)null;
 
@@ -2119,7 +2119,7 @@ namespace ALLATO.Core.LocalAdjustments
 			var mainMask = GetHandle();
 			if (mainMask == null)
 			{
-				throw new IcException(nameof(AddSubmask), IC_Result.Bad_Param, "Mask handle was null when trying to add submask.");
+				throw new IcException(nameof(AddSubmask), IC_Result.resInvalidParameter, "Mask handle was null when trying to add submask.");
 			}
 
 			// The first added submask turns the current mask into submask one, which is named from
@@ -2357,7 +2357,7 @@ namespace ALLATO.Core.LocalAdjustments
 					{
 						var icResult = IC_SetNextMask(prevMaskCaret, currentMaskCaret);
 
-						if (icResult != IC_Result.Good)
+						if (icResult != IC_Result.resOK)
 						{
 							Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.Local_Adjustments, "Error: LA Handle store: SetNextMask returned: " + ICS_ResultToString(icResult) + " on " + argLaPath);
 							argAnalyticsReporter.TrackSaveFailedBySetNextMask("AddingMask", icResult);
@@ -2374,7 +2374,7 @@ namespace ALLATO.Core.LocalAdjustments
 				var icResult = IC_SetNextMask(prevMaskCaret, LocalAdjustmentsMaskHandle.Empty);
 #pragma warning restore CS0618
 
-				if (icResult != IC_Result.Good)
+				if (icResult != IC_Result.resOK)
 				{
 					Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.Local_Adjustments, "Error: LA Handle store: SetNextMask returned: " + ICS_ResultToString(icResult) + " on " + argLaPath);
 					argAnalyticsReporter.TrackSaveFailedBySetNextMask("EndMaskList", icResult);
@@ -2401,7 +2401,7 @@ namespace ALLATO.Core.LocalAdjustments
 				try
 				{
 					var icResult = IC_MaskSetInfo(argHandle, buffer.Length, bufferPinned.AddrOfPinnedObject());
-					if (icResult != IC_Result.Good)
+					if (icResult != IC_Result.resOK)
 					{
 						Log.LogLineAndDebugFail("LA Handle store: AddGUIDToMask failed: " + icResult);
 					}
@@ -2431,7 +2431,7 @@ namespace ALLATO.Core.LocalAdjustments
 					try
 					{
 						var dataIcResult = IC_MaskSetDataBlock64(argHandle, IC_DrawBufUserBlockType.Type1, (ulong)byteArrayDataBlock.Length, dataBlockPinned.AddrOfPinnedObject());
-						if (dataIcResult != IC_Result.Good)
+						if (dataIcResult != IC_Result.resOK)
 						{
 							Log.LogLineAndDebugFail("LA Handle store: Add mask metadata failed: " + dataIcResult);
 						}

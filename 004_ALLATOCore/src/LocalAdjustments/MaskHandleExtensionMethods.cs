@@ -25,7 +25,7 @@ public static class MaskHandleExtensionMethods
             IC_Result result = ImgCoreDll.IC_MaskGetType(argMaskHandle, out IC_MaskType outType);
 
             // Any non-OK result from the engine also yields null, without logging.
-            if (result == IC_Result.OK)
+            if (result == IC_Result.resOK)
                 return outType;
         }
         else
@@ -54,7 +54,7 @@ public static class MaskHandleExtensionMethods
         if (argMaskHandle == null || argMaskHandle.IsInvalid)
         {
             Log.LogLineAndDebugFail("Error: " + nameof(CreateLumaMask) + " failed because handle is null or invalid");
-            throw new IcException("CreateLumaMask", IC_Result.IC_RESULT_INVALID_HANDLE_PARAM, "Mask handle is invalid");
+            throw new IcException("CreateLumaMask", IC_Result.resMaskHandleError, "Mask handle is invalid");
         }
 
         // ThrowOnError turns any non-OK engine result into an exception, so reaching the return
@@ -93,7 +93,7 @@ public static class MaskHandleExtensionMethods
                 "Error: " + argOperationNameForLogging + " failed: Invalid argInputMask");
 
             MaskAnalyticsReporter.Instance.TrackEditFailedByInvalidInputMask(argOperationNameForLogging);
-            return IC_Result.IC_RESULT_INVALID_HANDLE_PARAM;
+            return IC_Result.resMaskHandleError;
         }
 
         var masks = new SubmaskList(argInputMask);
@@ -141,14 +141,14 @@ public static class MaskHandleExtensionMethods
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, default(Log.TraceTag),
                 "Error: " + argOperationNameForLogging + " failed: Couldn't extract sub masks");
 
-            MaskAnalyticsReporter.Instance.TrackEditFailedByExtractSubMasks(argOperationNameForLogging, argAffectMainMaskIfNoSubmaskSelected, IC_Result.IC_RESULT_NOT_IMPLEMENTED);
-            return IC_Result.IC_RESULT_NOT_IMPLEMENTED;
+            MaskAnalyticsReporter.Instance.TrackEditFailedByExtractSubMasks(argOperationNameForLogging, argAffectMainMaskIfNoSubmaskSelected, IC_Result.resUnsupported);
+            return IC_Result.resUnsupported;
         }
 
         // A null output counts as a failure even when the callback reports OK.
         var result = argFunc(handleToWorkOn, out LocalAdjustmentsMaskHandle subMaskOutput);
 
-        if (subMaskOutput == null || result != IC_Result.OK)
+        if (subMaskOutput == null || result != IC_Result.resOK)
         {
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, default(Log.TraceTag),
                 "Error: " + argOperationNameForLogging +
@@ -164,7 +164,7 @@ public static class MaskHandleExtensionMethods
                 "Error: " + argOperationNameForLogging + " failed: Callback operation returned invalid mask");
 
             MaskAnalyticsReporter.Instance.TrackEditFailedByCallbackOperationInvalidMask(argOperationNameForLogging);
-            return IC_Result.IC_RESULT_INVALID_HANDLE_PARAM;
+            return IC_Result.resMaskHandleError;
         }
 
         LocalAdjustmentsMaskHandle compositeMask;
@@ -204,7 +204,7 @@ public static class MaskHandleExtensionMethods
             // to keep the same submask selected.
             result = ImgCoreDll.IC_MaskCompositeBuild(subMasks.ToArray(), out compositeMask);
 
-            if (result != IC_Result.OK)
+            if (result != IC_Result.resOK)
             {
                 Log.LogLineAndDebugFail(Log.TraceLevel.Error, default(Log.TraceTag),
                     $"Error: {argOperationNameForLogging} failed: Can't combine masks: {ImgCoreDll.ICS_ResultToString(result)}");
@@ -221,7 +221,7 @@ public static class MaskHandleExtensionMethods
 
         argOutputMask = compositeMask;
 
-        return IC_Result.OK;
+        return IC_Result.resOK;
     }
 
     /// <summary>

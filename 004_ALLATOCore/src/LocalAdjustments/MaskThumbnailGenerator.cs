@@ -143,7 +143,7 @@ namespace ALLATO.Core.LocalAdjustments
                 }
 
                 // A zero-sized bitmap is treated as a failure even when the result is OK.
-                if (processResult != IC_Result.OK || coreBitmap.Width == 0 || coreBitmap.Height == 0)
+                if (processResult != IC_Result.resOK || coreBitmap.Width == 0 || coreBitmap.Height == 0)
                 {
                     Log.LogLineAndDebugFail(
                         $"ProcessToBitmap failed when trying to create a mask thumbnail: {processResult}, " +

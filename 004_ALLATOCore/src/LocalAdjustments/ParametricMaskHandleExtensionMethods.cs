@@ -45,7 +45,7 @@ internal static class ParametricMaskHandleExtensionMethods
 
             IC_Result result = ImgCoreDll.IC_MaskRadialGradientGet(handleToWorkOn, out IC_RadialGradientParameters outParams);
 
-            if (result == IC_Result.OK)
+            if (result == IC_Result.resOK)
                 return outParams;
         }
         else
@@ -73,7 +73,7 @@ internal static class ParametricMaskHandleExtensionMethods
 
             IC_Result result = ImgCoreDll.IC_MaskLinearGradientGet(handleToWorkOn, out IC_LinearGradientParameters outParams);
 
-            if (result == IC_Result.OK)
+            if (result == IC_Result.resOK)
                 return outParams;
         }
         else

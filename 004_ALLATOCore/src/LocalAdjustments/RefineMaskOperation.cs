@@ -108,7 +108,7 @@ namespace ALLATO.Core.LocalAdjustments
                 ref m_processSettings,
                 ref refineMaskParameters);
 
-            if (result != IC_Result.kIC_Result_OK)
+            if (result != IC_Result.resOK)
             {
                 Log.LogLineAndDebugFail(
                     Log.TraceLevel.Error,

@@ -31,7 +31,7 @@ namespace ALLATO.Core.LocalAdjustments
             // Only the mask handle and the two points are passed. The image handle and settings
             // parameters are not used.
             var ret = ImgCore.ImgCoreDll.IC_MaskDrawGradient(argHandle, m_p1.X, m_p1.Y, m_p2.X, m_p2.Y, IntPtr.Zero);
-            if(ret != ImgCore.IC_Result.kIC_OK) 
+            if(ret != ImgCore.IC_Result.resOK) 
             { 
                 Log.LogLine(Log.TraceLevel.Verbose, Log.TraceTag.General, "Warning: MaskDrawGradient failed: " + ret);
 

@@ -36,7 +36,7 @@ public class SubMaskExtractor
             var extractSubMasksResult = SubMaskHandles.ExtractSubMaskHandles(argMask, out subMasks);
             // A success result with null sub masks still returns Success, leaving argMaskExtractor
             // null; callers must check the extractor as well as the result.
-            if (extractSubMasksResult != IC_Result.Success || subMasks == null)
+            if (extractSubMasksResult != IC_Result.resOK || subMasks == null)
             {
                 return extractSubMasksResult;
             }
@@ -45,7 +45,7 @@ public class SubMaskExtractor
         }
 
         argMaskExtractor = new SubMaskExtractor(maskToProcess, subMasks);
-        return IC_Result.Success;
+        return IC_Result.resOK;
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public class SubMaskExtractor
         {
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.General, $"Error: {argOperationNameForLogging} failed: Invalid argInputMask");
             MaskAnalyticsReporter.Instance.TrackEditFailedByInvalidInputMask(argOperationNameForLogging);
-            return IC_Result.InvalidParam;
+            return IC_Result.resInvalidParameter;
         }
 
         IC_Result result;
@@ -68,7 +68,7 @@ public class SubMaskExtractor
         result = Create(argInputMask, argOnlyAffectMainMaskInsideCompositeMasks, out SubMaskExtractor maskExtractor);
         
         // The null check covers the success-with-no-extractor case from Create.
-        if (maskExtractor == null || result != IC_Result.Success)
+        if (maskExtractor == null || result != IC_Result.resOK)
         {
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.General, $"Error: {argOperationNameForLogging} failed: Couldn't extract sub masks: {ImgCoreDll.ICS_ResultToString(result)}");
             MaskAnalyticsReporter.Instance.TrackEditFailedByExtractSubMasks(argOperationNameForLogging, argOnlyAffectMainMaskInsideCompositeMasks, result);
@@ -77,7 +77,7 @@ public class SubMaskExtractor
         
         result = argFunc(maskExtractor.HandleToWorkOn, out LocalAdjustmentsMaskHandle outputMaskHandle);
         // The callback may report Success yet leave its output null, so both are checked.
-        if (outputMaskHandle == null || result != IC_Result.Success)
+        if (outputMaskHandle == null || result != IC_Result.resOK)
         {
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.General, $"Error: {argOperationNameForLogging} failed: Callback operation failed: {ImgCoreDll.ICS_ResultToString(result)}");
             MaskAnalyticsReporter.Instance.TrackEditFailedByCallbackOperationFailed(argOperationNameForLogging, result);
@@ -88,13 +88,13 @@ public class SubMaskExtractor
         {
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.General, $"Error: {argOperationNameForLogging} failed: Callback operation returned invalid mask");
             MaskAnalyticsReporter.Instance.TrackEditFailedByCallbackOperationInvalidMask(argOperationNameForLogging);
-            return IC_Result.InvalidParam;
+            return IC_Result.resInvalidParameter;
         }
         
         // Combining must follow the validity check so an invalid handle is never placed into a
         // rebuilt composite.
         result = maskExtractor.CombineResults(outputMaskHandle, out LocalAdjustmentsMaskHandle combinedMaskHandle);
-        if (result != IC_Result.Success)
+        if (result != IC_Result.resOK)
         {
             Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.General, $"Error: {argOperationNameForLogging} failed: Can't combine masks: {ImgCoreDll.ICS_ResultToString(result)}");
             MaskAnalyticsReporter.Instance.TrackEditFailedByCombineSubMasks(argOperationNameForLogging, result);
@@ -102,7 +102,7 @@ public class SubMaskExtractor
         }
 
         argOutputMask = combinedMaskHandle;
-        return IC_Result.Success;
+        return IC_Result.resOK;
     }
 
     public IC_Result CombineResults(LocalAdjustmentsMaskHandle argResultMask, out LocalAdjustmentsMaskHandle argCombinedMaskHandle)
@@ -111,20 +111,20 @@ public class SubMaskExtractor
         if (m_subMasks == null)
         {
             argCombinedMaskHandle = argResultMask;
-            return IC_Result.Success;
+            return IC_Result.resOK;
         }
         
         // This overwrites MainMask on the shared SubMaskHandles, so one extractor is meant for a
         // single combine.
         m_subMasks.MainMask = argResultMask;
         IC_Result result = m_subMasks.CombineSubMasksToMask(out LocalAdjustmentsMaskHandle combinedMaskHandle);
-        if (result != IC_Result.Success)
+        if (result != IC_Result.resOK)
         {
             argCombinedMaskHandle = null;
             return result;
         }
 
         argCombinedMaskHandle = combinedMaskHandle;
-        return IC_Result.Success;
+        return IC_Result.resOK;
     }
 }

@@ -36,12 +36,12 @@ public class SubMaskHandles
         // If the composition settings can't be read, full-opacity enabled defaults are used so a
         // rebuild still succeeds.
         IC_Result result = ImgCoreDll.IC_MaskCompositionGet(argMainMask, out m_mainMaskCompositionParameters);
-        if (result != IC_Result.Success)
+        if (result != IC_Result.resOK)
         {
             m_mainMaskCompositionParameters = s_defaultCompositionParameters;
         }
         
-        if (argLumaMask == null || ImgCoreDll.IC_MaskCompositionGet(argLumaMask, out m_lumaMaskCompositionParameters) != IC_Result.Success)
+        if (argLumaMask == null || ImgCoreDll.IC_MaskCompositionGet(argLumaMask, out m_lumaMaskCompositionParameters) != IC_Result.resOK)
         {
             m_lumaMaskCompositionParameters = s_defaultCompositionParameters;
         }
@@ -54,12 +54,12 @@ public class SubMaskHandles
         if (argMaskHandle.GetImageCoreMaskType(false) != IC_MaskType.Composite)
         {
             argSubMaskHandles = new SubMaskHandles(argMaskHandle, null, false);
-            return IC_Result.Success;
+            return IC_Result.resOK;
         }
         
         IC_Result result = ImgCoreDll.IC_MaskCompositeExtract(argMaskHandle, out LocalAdjustmentsMaskHandle[] maskHandles);
 
-        if (result != IC_Result.Success)
+        if (result != IC_Result.resOK)
         {
             Log.LogLineAndDebugFail($"Error: IC failed extracting composite mask {result}");
             argSubMaskHandles = null;
@@ -83,13 +83,13 @@ public class SubMaskHandles
         if (mainMaskHandle != null)
         {
             argSubMaskHandles = new SubMaskHandles(mainMaskHandle, lumaMaskHandle, true);
-            return IC_Result.Success;
+            return IC_Result.resOK;
         }
 
         Log.LogLineAndDebugFail("Error: Composite mask didn't contain a regular mask?");
 
         argSubMaskHandles = null;
-        return IC_Result.InvalidParam;
+        return IC_Result.resInvalidParameter;
     }
 
     public IC_Result CombineSubMasksToMask(out LocalAdjustmentsMaskHandle argCombinedMasks)
@@ -99,7 +99,7 @@ public class SubMaskHandles
         if (LumaMask == null)
         {
             argCombinedMasks = MainMask;
-            return IC_Result.Success;
+            return IC_Result.resOK;
         }
         
         // Settings are reapplied only to a part that was replaced or did not come from a
@@ -117,7 +117,7 @@ public class SubMaskHandles
         // Main part goes first, luminosity part second, matching the order the parts were
         // identified in.
         IC_Result result = ImgCoreDll.IC_MaskCompositeBuild([MainMask, LumaMask], out LocalAdjustmentsMaskHandle combinedMask);
-        if (result != IC_Result.Success)
+        if (result != IC_Result.resOK)
         {
             Log.LogLineAndDebugFail($"Failed building composite mask {result}");
             argCombinedMasks = null;
@@ -125,7 +125,7 @@ public class SubMaskHandles
         }
 
         argCombinedMasks = combinedMask;
-        return IC_Result.Success;
+        return IC_Result.resOK;
     }
 
     private static void UpdateCompositionForMask(ref LocalAdjustmentsMaskHandle argMask, IC_MaskCompositionParameters argParameters)

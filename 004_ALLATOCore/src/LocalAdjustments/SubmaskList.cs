@@ -74,7 +74,7 @@ public class SubmaskList : IEnumerable<LocalAdjustmentsMaskHandle>
             if (current?.GetImageCoreMaskType() != IC_MaskType.Composite)
                 yield break;
 
-            if (ImgCoreDll.IC_MaskCompositeExtract(current, out var subMasks) != IC_Result.OK)
+            if (ImgCoreDll.IC_MaskCompositeExtract(current, out var subMasks) != IC_Result.resOK)
                 yield break;
             if (subMasks == null)
                 yield break;

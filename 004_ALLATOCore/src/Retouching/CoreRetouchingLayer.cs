@@ -1233,7 +1233,7 @@ namespace ALLATO.Core.Retouching
             // Failure is returned before anything is assigned, so the layer is unchanged when the
             // bitmap cannot be converted.
             if (localAdjMaskHandle == null)
-                return IC_Result.SHARPEN_Result_Failure;
+                return IC_Result.resError;
             // For example, bounds with left 10, top 20, width 300 and height 150 give a crop
             // RectangleF(10, 20, 300, 150).
             IC_RectI bounds = imageCoreDLL.IC_SegmentationMaskGetBounds(argMaskHandle);
@@ -1268,7 +1268,7 @@ namespace ALLATO.Core.Retouching
                 RetouchingAnalyticsReporter.ReportRetouchingAnalyticsAfterMaskCreation(s_userAnalyticsMonitor, argMaskType, ParentVariant, isFirstRetouchingUse);
             }
 
-            return IC_Result.SHARPEN_Result_Success;
+            return IC_Result.resOK;
         }
 
         /// <summary>

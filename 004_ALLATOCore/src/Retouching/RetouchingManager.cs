@@ -195,7 +195,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
         var result = package.Run(image.Handle, ref settings);
         // Results are all-or-nothing: any failure, cancellation or invalid bitmap returns an empty
         // array rather than a partial list.
-        if (result != IC_Result.IC_Result_OK || processingFailed || argCancellation.IsCancellationRequested
+        if (result != IC_Result.resOK || processingFailed || argCancellation.IsCancellationRequested
             || package.BitmapJobs.Any(j => !j.ResultIsValidBitmap))
         {
             return [];
@@ -209,13 +209,13 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
     {
         if (argMaskCreator.Variant.CoreImage == null)
         {
-            return IC_Result.IC_Result_NullArgument;
+            return IC_Result.resInvalidParameter;
         }
         var layer = argMaskCreator.Variant.RetouchingLayers.GetRetouchingLayerForFace(argFace.BoundingBox);
         if (layer == null)
         {
             Log.LogLineAndDebugFail("Error: Failed to find mask for face");
-            return IC_Result.IC_Result_AllocationFailure;
+            return IC_Result.resError;
         }
         
         string? denoisePath = GetPathOfValidDenoiseOrNull(layer.ParentVariant?.CoreImage);
@@ -223,7 +223,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
         if (mask == null)
         {
             Log.LogLineAndDebugFail("Failed to create retouching mask");
-            return IC_Result.IC_Result_UnknownError;
+            return IC_Result.resError;
         }
         return layer.AssignMask(argMaskType, mask);
     }
@@ -742,7 +742,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
         }
         // When there is no image or the denoise result is not valid, null is returned and masks
         // are created without a denoise path.
-        if (argImage.IsDenoiseValid() != IC_Result.IC_Result_OK)
+        if (argImage.IsDenoiseValid() != IC_Result.resOK)
         {
             return null;
         }
@@ -792,7 +792,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
                                 continue;
 
                             var result = CreateMaskAndAssign(layer.Face.Value, maskCreator, maskType);
-                            if (result != IC_Result.IC_Result_OK)
+                            if (result != IC_Result.resOK)
                             {
                                 Log.LogLineAndDebugFail($"Failed to regenerate {maskType} mask for {((ICoreVariant)variant).CoreImage?.FileName} after denoise ready. Result: {result}");
                             }

@@ -126,7 +126,7 @@ public class RetouchingMaskCreator
 					}
 
 					var result = layer.AssignMask(maskType, newMaskHandle);
-					if (result != IC_Result.resSuccess)
+					if (result != IC_Result.resOK)
 					{
 						Log.LogLineAndDebugFail(
 							$"AssignMask failed when regenerating mask type {maskType} for face index {index}. AssignMask returned {result}");
@@ -263,7 +263,7 @@ public class RetouchingMaskCreator
 			resInitializeProcess = this.Variant.CoreImage.SetAsSource(argProcessor);
 		}
 
-		if (resInitializeProcess != IC_Result.resSuccess)
+		if (resInitializeProcess != IC_Result.resOK)
 		{
 			Log.LogLineAndDebugFail("Failed to create mask. Processor SetAsSource failed for Image: " +
 									this.Variant.CoreImage.FileName + ". MaskType: " + argMaskType);
@@ -302,7 +302,7 @@ public class RetouchingMaskCreator
 
 		var resInitializeProcess = WaitForSetAsSource(argProcessor, argMaskType);
 
-		if (resInitializeProcess != IC_Result.resSuccess)
+		if (resInitializeProcess != IC_Result.resOK)
 		{
 			Log.LogLineAndDebugFail("Failed to create mask. Processor SetAsSource failed for Image: " +
 									this.Variant.CoreImage.FileName + ". MaskType: " + argMaskType);
@@ -326,7 +326,7 @@ public class RetouchingMaskCreator
 			result = Handle.CreateMask(argFaceIndex, argMaskType, argProcessor.Handle, argDenoisePath, out output);
 		}
 
-		if (result != IC_Result.resSuccess)
+		if (result != IC_Result.resOK)
 		{
 			Log.LogLineAndDebugFail($"Failed to Create Mask of type: {argMaskType} IC Error: {result}");
 			return null;

@@ -100,7 +100,7 @@ namespace ALLATO.Core.Retouching
                 // The image must be the processor's source before both the validity check and the
                 // map creation below.
                 var result = coreImage.SetAsSource(m_imageCoreProcessor);
-                if (result != IC_Result.IC_Result_OK)
+                if (result != IC_Result.resOK)
                 {
                     Log.LogLineAndDebugFail(
                         $"Failed to set source for hair removal map creation: {ImgCoreDll.ICS_ResultToString(result)}");
@@ -159,7 +159,7 @@ namespace ALLATO.Core.Retouching
                     (uint)icFaces.Length,
                     strayHairRemovalPath,
                     denoisePath);
-                if (result != IC_Result.IC_Result_OK)
+                if (result != IC_Result.resOK)
                 {
                     Log.LogLineAndDebugFail(
                         $"Failed to create hair removal map: {ImgCoreDll.ICS_ResultToString(result)}");

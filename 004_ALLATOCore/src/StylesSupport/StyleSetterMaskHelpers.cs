@@ -176,7 +176,7 @@ namespace ALLATO.Core.StylesSupport
 
 								// On failure the empty mask handle is kept, so the layer still
 								// gets a blank submask.
-								if (maskHandle.PerformOperationOnMainMask("StyleSetterLinearGradient", out var outHandle, (ImgCore.LocalAdjustmentsMaskHandle h, out ImgCore.LocalAdjustmentsMaskHandle oh) => ImgCore.ImgCoreDll.IC_MaskLinearGradientMake(h, out oh, ref parameters), false) == ImgCore.IC_Result.RESULT__OK && outHandle != null)
+								if (maskHandle.PerformOperationOnMainMask("StyleSetterLinearGradient", out var outHandle, (ImgCore.LocalAdjustmentsMaskHandle h, out ImgCore.LocalAdjustmentsMaskHandle oh) => ImgCore.ImgCoreDll.IC_MaskLinearGradientMake(h, out oh, ref parameters), false) == ImgCore.IC_Result.resOK && outHandle != null)
 									maskHandle = outHandle;
 								else
 									Log.LogLineAndDebugFail("Failed recreating linear gradient mask from descriptor");
@@ -214,7 +214,7 @@ namespace ALLATO.Core.StylesSupport
 									};
 								}
 
-								if (maskHandle.PerformOperationOnMainMask("StyleSetterRadialGradient", out var outHandle, (ImgCore.LocalAdjustmentsMaskHandle h, out ImgCore.LocalAdjustmentsMaskHandle oh) => ImgCore.ImgCoreDll.IC_MaskRadialGradientMake(h, out oh, ref parameters), false) == ImgCore.IC_Result.RESULT__OK && outHandle != null)
+								if (maskHandle.PerformOperationOnMainMask("StyleSetterRadialGradient", out var outHandle, (ImgCore.LocalAdjustmentsMaskHandle h, out ImgCore.LocalAdjustmentsMaskHandle oh) => ImgCore.ImgCoreDll.IC_MaskRadialGradientMake(h, out oh, ref parameters), false) == ImgCore.IC_Result.resOK && outHandle != null)
 									maskHandle = outHandle;
 								else
 									Log.LogLineAndDebugFail("Failed recreating radial gradient mask from descriptor");

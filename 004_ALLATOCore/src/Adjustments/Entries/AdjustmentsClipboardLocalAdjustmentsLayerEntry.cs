@@ -185,7 +185,7 @@ namespace ALLATO.Core.Adjustments.Entries
                     // While the destination proxy is not ready, mask work is handed to the manager
                     // to run later. It is done right away only when nothing was scheduled, so it
                     // never runs twice.
-                    if (m_aiSelectMaskingManager?.AISelectMaskingManager != null && destVar.CoreImage.IsProxyValid() != ImgCore.IC_Result.Ok)
+                    if (m_aiSelectMaskingManager?.AISelectMaskingManager != null && destVar.CoreImage.IsProxyValid() != ImgCore.IC_Result.resOK)
                     {
                         scheduledForMasksRegeneration = m_aiSelectMaskingManager.AISelectMaskingManager.ScheduleMaskRecalculationWhenProxyIsReady(destVar, regenerateAiMasks, insertedLayer);
                     }

@@ -66,7 +66,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
 
             // Handle possible errors and states
 
-            if (result != IC_Result.icresOk || argOutputHandle == null)
+            if (result != IC_Result.resOK || argOutputHandle == null)
             {
                 // Called for every failure, including the interactive mode result that is
                 // tolerated below.
@@ -97,6 +97,6 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
         }
 
         private bool IsUnexpectedError(IC_Result argResult)
-            => argResult != IC_Result.icresOk && argResult != IC_Result.icresMaskImageInteractiveMode;
+            => argResult != IC_Result.resOK && argResult != IC_Result.icresMaskImageInteractiveMode;
     }
 }

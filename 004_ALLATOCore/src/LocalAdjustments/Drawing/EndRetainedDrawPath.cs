@@ -69,5 +69,5 @@ internal sealed class EndRetainedDrawPath : IMaskDrawingAction
         return true;
     }
 
-    private bool IsUnexpectedError(IC_Result argResult) => argResult != IC_Result.kResult_OK && argResult != IC_Result.kResult_Cancelled;
+    private bool IsUnexpectedError(IC_Result argResult) => argResult != IC_Result.resOK && argResult != IC_Result.resAborted;
 }

@@ -31,7 +31,7 @@ internal sealed class LinearGradientMaskGeneratingDrawingAction : IMaskDrawingAc
         var result = MakeLinearGradientMask(argInputHandle, m_p1, m_p2, out argOutputHandle, m_midpoint);
         // Success needs both an OK result and a non-null handle; OK with a null handle is still
         // treated as failure.
-        if (result == IC_Result.kResult_OK && argOutputHandle != null)
+        if (result == IC_Result.resOK && argOutputHandle != null)
             return true;
 
         Log.LogLine(Log.TraceLevel.Warning, Log.TraceTag.Masking,

@@ -31,7 +31,7 @@ internal sealed class RadialSetMaskGeneratingParameters : IMaskDrawingAction
             ImgCoreDll.IC_MaskRadialGradientMake(argInput, out pixelMask, ref m_radialGradientParameters));
 
         // ReSharper disable once InvertIf
-        if (result != IC_Result.kResult_OK || argOutputHandle == null || argOutputHandle.IsInvalid)
+        if (result != IC_Result.resOK || argOutputHandle == null || argOutputHandle.IsInvalid)
         {
             // An OK result is still reported as an error when the returned handle is null or
             // invalid.

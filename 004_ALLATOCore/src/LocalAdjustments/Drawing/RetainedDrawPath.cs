@@ -179,5 +179,5 @@ internal sealed class RetainedDrawPath : IMaskDrawingAction
         return ptr;
     }
 
-    private bool IsUnexpectedError(IC_Result argResult) => argResult != IC_Result.kResult_OK && argResult != IC_Result.kResult_Cancelled;
+    private bool IsUnexpectedError(IC_Result argResult) => argResult != IC_Result.resOK && argResult != IC_Result.resAborted;
 }

@@ -36,7 +36,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
             // The processing settings are not passed to the native call; the last argument is
             // always IntPtr.Zero.
             var icResult = ImgCoreDll.IC_MaskDrawGradient(argHandle, m_p1.X, m_p1.Y, m_p2.X, m_p2.Y, IntPtr.Zero);
-            if (icResult == IC_Result.IC_RESULT_SUCCESS)
+            if (icResult == IC_Result.resOK)
             {
                 return true;
             }

@@ -72,7 +72,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
     {
       var icResult = ImgCoreDll.IC_MaskCoverSet( argHandle, ref argParams);
       argHandle.IsDirty = true;
-      if (icResult == IC_Result.IC_ResultNoError)
+      if (icResult == IC_Result.resOK)
       {
         return true;
       }

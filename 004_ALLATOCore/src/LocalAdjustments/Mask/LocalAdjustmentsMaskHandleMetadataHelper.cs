@@ -37,7 +37,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
                 return ImgCoreDll.IC_MaskSetInfo(
                     argMaskHandle,
                     valueBytes.Length,
-                    pinnedValue.AddrOfPinnedObject()) == IC_Result.IC_RESULT_OK;
+                    pinnedValue.AddrOfPinnedObject()) == IC_Result.resOK;
             }
             finally
             {
@@ -67,7 +67,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
                     argMaskHandle,
                     out numValueBytes,
                     0,
-                    IntPtr.Zero) != IC_Result.IC_RESULT_OK || numValueBytes < 1)
+                    IntPtr.Zero) != IC_Result.resOK || numValueBytes < 1)
             {
                 return false;
             }
@@ -84,7 +84,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
                         argMaskHandle,
                         out returnedBytes,
                         numValueBytes,
-                        pinnedValue.AddrOfPinnedObject()) != IC_Result.IC_RESULT_OK || returnedBytes != numValueBytes)
+                        pinnedValue.AddrOfPinnedObject()) != IC_Result.resOK || returnedBytes != numValueBytes)
                 {
                     return false;
                 }

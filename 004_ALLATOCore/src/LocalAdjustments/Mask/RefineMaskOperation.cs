@@ -160,7 +160,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
                 }
             );
 
-            if (refineResult != IC_Result.icresOk)
+            if (refineResult != IC_Result.resOK)
             {
                 Log.LogLineAndDebugFail($"{nameof(RefineMaskOperation)}: Failed ImgCoreDll.IC_MaskRefine(): {refineResult}");
                 return;

@@ -64,7 +64,7 @@ namespace ALLATO.Core.LocalAdjustments.UndoSupport
 			// If the type cannot be read the mask is counted as costly, which keeps fewer states
 			// alive.
 			var result = ImgCoreDll.IC_MaskGetType(argMask, out var type);
-			if (result != IC_Result.IC_Result_Success)
+			if (result != IC_Result.resOK)
 			{
 				return m_nonParametricMaskStateInstanceCounter;
 			}

@@ -33,7 +33,7 @@ namespace ALLATO.Common.ImageCore
             {
                 IC_LensInformation lensInformation;
                 var result = ImgCoreDll.IC_LensInfo(mLensHandle, out lensInformation);
-                if(result != IC_Result.IC_RESULT_OK)
+                if(result != IC_Result.resOK)
                     Log.LogLineAndDebugFail(TraceLevel.Error, TraceTag.ImageCore, "ImageCoreLensHandle: Failed getting IC_LensInfo: " + result);
                 return lensInformation;
             }, LazyThreadSafetyMode.PublicationOnly);
@@ -43,7 +43,7 @@ namespace ALLATO.Common.ImageCore
         {
             LensHandle lensHandle;
             var retVal = ImgCoreDll.IC_LensDBOpenID(lensId, out lensHandle);
-            if (retVal == IC_Result.IC_RESULT_OK)
+            if (retVal == IC_Result.resOK)
                 return new ImageCoreLensHandle(lensHandle);
             // Any non-OK result logs and returns null, so callers must check for null.
             Log.LogLineAndDebugFail(TraceLevel.Error, TraceTag.ImageCore, "ImageCoreLensHandle: Failed LensDBOpenID for ID " + lensId + " on image " + retVal);
@@ -59,9 +59,9 @@ namespace ALLATO.Common.ImageCore
                 var retVal = ImgCoreDll.IC_LensDBOpenDefault(imgHandle, out lensHandle);
                 // NOT_FOUND means the image simply has no default lens and is not logged; other
                 // failures, or a missing image handle, fall through to the error log.
-                if (retVal == IC_Result.IC_RESULT_NOT_FOUND)
+                if (retVal == IC_Result.resItemNotFound)
                     return null;
-                if (retVal == IC_Result.IC_RESULT_OK)
+                if (retVal == IC_Result.resOK)
                     return new ImageCoreLensHandle(lensHandle);
             }
             Log.LogLineAndDebugFail(TraceLevel.Error, TraceTag.ImageCore, "ImageCoreLensHandle: Failed LensDBOpenDefault on image");
@@ -79,7 +79,7 @@ namespace ALLATO.Common.ImageCore
                     LensHandle[] arrayOfLensHandle;
                     // At most 10 matches are requested from the native call.
                     var retVal = ImgCoreDll.IC_LensDBOpenMatch(imgHandle, ref setting, 10 /* Limit to 10 for now to avoid runaway array */, out arrayOfLensHandle);
-                    if (retVal == IC_Result.IC_RESULT_OK) {
+                    if (retVal == IC_Result.resOK) {
                         return arrayOfLensHandle.Select(h => new ImageCoreLensHandle(h)).ToArray();
                     }
                 } catch (ObjectDisposedException e) {
@@ -103,7 +103,7 @@ namespace ALLATO.Common.ImageCore
                 while (true)
                 {
                     var retVal = ImgCoreDll.IC_LensDBOpenNext(lensHandle, out nextLensHandle);
-                    if(retVal != IC_Result.IC_RESULT_OK)
+                    if(retVal != IC_Result.resOK)
                         Log.LogLineAndDebugFail(TraceLevel.Error, TraceTag.ImageCore, "IC_LensDBOpenNext: Failed " + retVal);
                     // An invalid next handle ends the walk, so a failed call that leaves it
                     // invalid also stops the loop rather than spinning.
@@ -144,7 +144,7 @@ namespace ALLATO.Common.ImageCore
             // A failure is only reported when the image is one the lens library says it can
             // correct; otherwise failing is expected and the unfilled curves are returned
             // silently.
-            if(retVal != IC_Result.IC_RESULT_OK && ImgCoreDll.IC_LensCanCorrectImage(image.Handle) == IC_Result.IC_RESULT_OK)
+            if(retVal != IC_Result.resOK && ImgCoreDll.IC_LensCanCorrectImage(image.Handle) == IC_Result.resOK)
                 Log.LogLineAndDebugFail(TraceLevel.Error, TraceTag.ImageCore, "ImageCoreLensHandle: Failed BuildModel on image " + retVal);
             return lensCurves;
         }
