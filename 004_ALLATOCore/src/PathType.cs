@@ -4,6 +4,16 @@ namespace ALLATO.Core {
    /// </summary>
    public enum PathType {
       Absolute,
-      Relative
+      Relative,
+      None,
+      Unmodified,
+      AbsoluteFileSystemPath = Absolute,
+      FileSystemPath = Absolute,
+      External = Absolute,
+      Windows = Absolute,
+      RelativeToDocument = Relative,
+      RelativeDocumentPath = Relative,
+      RelativeToCatalog = Relative,
+      DocumentMember = Relative
    }
 }
