@@ -1,3 +1,4 @@
+using ALLATO.Core.Interfaces.Providers;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ImageOperations
