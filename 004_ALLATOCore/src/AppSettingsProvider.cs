@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using ALLATO.Core.ModelEntities;
-using ALLATO.Framework.Notifications;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core

@@ -6,8 +6,6 @@ using System.Runtime.Serialization;
 using ALLATO.Common;
 using ALLATO.Common.OpenCore;
 using ALLATO.Common.OpenCore.MultiColor;
-using ALLATO.Core.ModelEntities.External;
-using ALLATO.Core.ModelEntities.External.Document;
 using ALLATO.Framework.Collections;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.Framework;

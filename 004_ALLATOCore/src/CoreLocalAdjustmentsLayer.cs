@@ -15,9 +15,7 @@ using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.Core.LocalAdjustments.UndoSupport;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
-using GARTARO.MC2ICWrapper;
 using GARTARO.ModelCoreWrapper;
-using ResharperAnnotations;
 using CoreCloneMethodNative = ImgCore.IC_MaskCoverType;
 
 namespace ALLATO.Core

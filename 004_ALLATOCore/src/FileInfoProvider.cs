@@ -1,6 +1,5 @@
 using System;
 using ALLATO.FileSystem;
-using ALLATO.FileSystem.CoreExtensions;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core

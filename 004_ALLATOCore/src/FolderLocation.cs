@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.Extensions;

@@ -15,7 +15,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Path;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
 

@@ -8,7 +8,6 @@ using ALLATO.Framework.Collections;
 using ALLATO.Framework.Threading;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Path;
 using ALLATO.Core.UndoSupport;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;

@@ -8,7 +8,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Path;
 using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core

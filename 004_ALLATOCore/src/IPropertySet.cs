@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using GARTARO.AppCore;
-using GARTARO.DataCore.PersistentData;
 
 namespace ALLATO.Core
 {

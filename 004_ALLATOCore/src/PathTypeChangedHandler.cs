@@ -1,4 +1,4 @@
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 
 namespace ALLATO.Core
 {

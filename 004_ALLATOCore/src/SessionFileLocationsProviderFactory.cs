@@ -1,11 +1,9 @@
 using System;
-using GARTARO.AppCore;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals;
 using GARTARO.ResharperAnnotations;
 using Session = ALLATO.Core.ModelEntities.Internals.Document.Session;
 using ALLATO.Core.Interfaces;
-using ALLATO.ModelEntities.Path;
 
 namespace ALLATO.Core;
 

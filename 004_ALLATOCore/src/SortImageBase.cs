@@ -7,7 +7,6 @@ using System.Linq;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;
-using ALLATO.Framework.NativeInterop.Win32;
 using ALLATO.Localization;
 
 namespace ALLATO.Core

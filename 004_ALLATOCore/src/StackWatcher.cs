@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using ALLATO.Framework;
 using ALLATO.Framework.Extensions;
-using ALLATO.Framework.MC.Collections;
 
 namespace ALLATO.Core
 {

@@ -2,14 +2,9 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Threading;
-using ALLATO.Core.ArbitraryMetadata;
-using ALLATO.Core.Data;
 using ALLATO.FileSystem;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework;
-using GARTARO.ModelAccessProvider.DataAccess;
-using GARTARO.ModelAccessProvider.EventArguments;
-using GARTARO.ModelAccessProvider.Extensions;
 
 namespace ALLATO.Core.FileSystemExtensions;
 

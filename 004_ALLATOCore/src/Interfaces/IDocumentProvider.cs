@@ -3,7 +3,6 @@ namespace ALLATO.Core.Interfaces
   #region Using Directives
 
   using System.ComponentModel;
-  using ModelEntities;
 
   #endregion
 

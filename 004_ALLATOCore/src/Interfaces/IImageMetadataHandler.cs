@@ -2,7 +2,6 @@ namespace ALLATO.Core.Interfaces
 {
   #region Using Directives
 
-  using ModelEntities;
 
   #endregion
 

@@ -5,7 +5,6 @@ namespace ALLATO.Core.Interfaces
   using System.Collections.Generic;
   using System.ComponentModel;
   using ALLATO.Core.ModelEntities.Persistency;
-  using ALLATO.Framework.Activities;
   using ALLATO.ModelEntities;
   using GARTARO.ResharperAnnotations;
 

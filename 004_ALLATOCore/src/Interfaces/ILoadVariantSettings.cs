@@ -4,7 +4,6 @@ namespace ALLATO.Core.Interfaces
 
   using ALLATO.ModelEntities;
   using ALLATO.Core.ModelEntities.Persistency;
-  using ALLATO.Framework.Activities;
 
   #endregion
 

@@ -2,7 +2,6 @@ namespace ALLATO.Core.Interfaces
 {
   #region Using Directives
 
-  using ALLATO.Common.CulturalHeritage;
   using GARTARO.ModelCoreWrapper;
   using System.Collections.Generic;
 

@@ -2,8 +2,6 @@ namespace ALLATO.Core.Interfaces
 {
   #region Using Directives
 
-  using ALLATO.Plugins;
-  using ALLATO.Plugins.Common;
   using GARTARO.ResharperAnnotations;
   using System;
   using System.ComponentModel;

@@ -4,7 +4,7 @@ namespace ALLATO.Core.Interfaces
 
   using System.Collections.Generic;
   using System.Collections.Specialized;
-  using ALLATO.ModelEntities.Filters;
+  using ALLATO.Core.Filters;
   using GARTARO.ResharperAnnotations;
 
   #endregion

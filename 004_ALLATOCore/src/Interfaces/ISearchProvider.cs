@@ -3,7 +3,6 @@ namespace ALLATO.Core.Interfaces
   #region Using Directives
 
   using ALLATO.Core.Filters;
-  using ALLATO.ModelEntities.Filters;
   using GARTARO.ResharperAnnotations;
   using System.ComponentModel;
 

@@ -6,12 +6,10 @@ using ALLATO.Core.Messaging;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Sync.Interfaces;
-using ALLATO.Core.Sync.Enums;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
 using ALLATO.Framework.Iterating;
-using ALLATO.Framework.SmartError;
 using ALLATO.ModelEntities;
 
 namespace ALLATO.Core.ModelEntities

@@ -1,7 +1,5 @@
 using System.Collections.Immutable;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.ModelEntities.Internals.Versions;
-using ALLATO.Framework.Cloneable;
 using ALLATO.FileSystem;
 using ALLATO.ModelEntities;
 

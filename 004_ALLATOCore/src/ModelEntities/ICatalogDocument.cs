@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.Keyword;
-using ALLATO.Core.MetaData.Impl.Internals;
 using ALLATO.Core.ModelEntities.Internals.Collections;
-using ALLATO.Core.ModelEntities.Internals.Provider;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Persistency.DBEntities;
 using ALLATO.Framework.Collections;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper;
-using ALLATO.ImageCoreWrapper.Contracts;
-using ALLATO.ImageCoreWrapper.Contracts.Catalog;
-using ALLATO.Framework.Telemetry;
-using ALLATO.ModelEntities.Backup;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities

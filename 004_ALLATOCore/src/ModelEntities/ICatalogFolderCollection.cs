@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.ModelEntities.Persistency.DBEntities;
 using ALLATO.FileSystem;
-using ALLATO.ModelEntities.Path;
 
 namespace ALLATO.Core.ModelEntities
 {

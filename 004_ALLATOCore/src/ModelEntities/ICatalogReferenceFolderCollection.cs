@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.ModelEntities.Persistency.DBEntities;
 using ALLATO.FileSystem;
 
 namespace ALLATO.Core.ModelEntities

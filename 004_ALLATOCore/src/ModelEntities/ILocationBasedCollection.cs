@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using GARTARO.ResharperAnnotations;
 using ALLATO.FileSystem;
 

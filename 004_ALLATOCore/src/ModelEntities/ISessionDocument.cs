@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ALLATO.Core.UndoSupport;
-using ALLATO.ModelEntities.Path;
 using ALLATO.Core.Sync.Interfaces;
 using System.Collections;
 using ALLATO.Core.Interfaces;

@@ -1,4 +1,3 @@
-using ALLATO.Core.Database.DataTransferObjects;
 using ALLATO.FileSystem;
 
 namespace ALLATO.Core.ModelEntities {

@@ -1,5 +1,3 @@
-using ALLATO.Common.Collections;
-using ALLATO.Core.Database.DataTransferObjects;
 using ALLATO.FileSystem;
 
 namespace ALLATO.Core.ModelEntities {

@@ -1,4 +1,3 @@
-using ALLATO.Core.Database.DataTransferObjects;
 
 namespace ALLATO.Core.ModelEntities {
    public interface ISessionImportProgressSink {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using GARTARO.ResharperAnnotations;
 using ALLATO.ModelEntities.Lenses;
 using ALLATO.ModelEntities.FeatureSpecific;

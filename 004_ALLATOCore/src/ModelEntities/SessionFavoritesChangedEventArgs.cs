@@ -1,5 +1,5 @@
 using ALLATO.Core.Utilities;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using ALLATO.FileSystem;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
-using ALLATO.Core.Preferences;
 using ALLATO.Core.Sync.Interfaces;
 using ALLATO.Core.Sync;
 using ALLATO.Framework;
-using ALLATO.Framework.InteropHelpers;
 using ALLATO.ModelEntities.Interfaces;
 using ALLATO.ModelEntities;
 

@@ -1,4 +1,3 @@
-using ALLATO.UndoSupport;
 
 namespace ALLATO.Core.UndoSupport
 {

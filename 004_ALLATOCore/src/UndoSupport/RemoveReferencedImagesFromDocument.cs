@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ALLATO.Common.Activity;
 using ALLATO.Core.Import.Image;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals;

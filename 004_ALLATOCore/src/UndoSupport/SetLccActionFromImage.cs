@@ -1,7 +1,5 @@
 namespace ALLATO.Core.UndoSupport
 {
-    using ImageCoreWrapper;
-    using ModelCoreWrapper;
 
     public class SetLccActionFromImage : SetLccAction
     {

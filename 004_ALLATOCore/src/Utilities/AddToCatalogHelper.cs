@@ -1,11 +1,8 @@
 using System;
 using ALLATO.Core.ModelEntities;
 using ALLATO.ImageCoreWrapper;
-using ALLATO.ImageCoreWrapper.Interfaces;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.Variants.AppProcessing;
 using ALLATO.ImageCoreWrapper.ImageCore;
-using ALLATO.ModelEntities.Path;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Utilities;

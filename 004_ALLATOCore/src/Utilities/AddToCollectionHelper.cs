@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
-using ALLATO.Core.Services.ImageService;
 using ALLATO.FileSystem;
-using ALLATO.ImageCoreWrapper.Interfaces;
-using ALLATO.ModelEntities.Path;
 using ALLATO.ModelEntities.Result;
 
 namespace ALLATO.Core.Utilities

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ALLATO.FileSystem;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 
 namespace ALLATO.Core.Utilities
 {

@@ -1,4 +1,3 @@
-using ALLATO.Core.DocumentObserver.Events;
 using System;
 
 namespace ALLATO.Core.DocumentObserver.Messages

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using ALLATO.Core.Synchronization;
 
 namespace ALLATO.Core.LocalSync.Interfaces
 {

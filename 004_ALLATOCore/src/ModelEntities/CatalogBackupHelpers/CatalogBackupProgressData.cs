@@ -1,7 +1,6 @@
 using System;
-using ALLATO.ModelEntities.Backup;
+using ALLATO.Core.Interfaces;
 using GARTARO.DataCore;
-using GARTARO.DataCore.Implementation.Sqlite;
 
 namespace ALLATO.Core.ModelEntities.CatalogBackupHelpers;
 

@@ -1,5 +1,5 @@
 using System;
-using ALLATO.ModelEntities.Backup;
+using ALLATO.Core.Interfaces;
 
 namespace ALLATO.Core.ModelEntities.CatalogBackupHelpers;
 

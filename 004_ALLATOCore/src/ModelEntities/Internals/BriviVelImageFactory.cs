@@ -6,7 +6,6 @@ using System;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.ModelEntities.Path;
 using System.IO;
 
 namespace ALLATO.Core.ModelEntities.Internals

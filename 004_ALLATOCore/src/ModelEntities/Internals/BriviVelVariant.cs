@@ -2,7 +2,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.Messaging;
 using ALLATO.Framework.UserAnalytics;
 using GARTARO.ModelCoreWrapper;
-using ALLATO.Core.Parameters;
 using ALLATO.ImageCoreWrapper;
 using ImgCore;
 using System;

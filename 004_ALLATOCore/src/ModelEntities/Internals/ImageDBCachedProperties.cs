@@ -2,7 +2,6 @@ using System;
 
 namespace ALLATO.Core.ModelEntities.Internals
 {
-    using ResharperAnnotations;
 
     /// <summary>
     /// Used to hold values in case the image information must be serialized in XML.

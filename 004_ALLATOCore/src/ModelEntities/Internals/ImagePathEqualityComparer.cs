@@ -1,7 +1,6 @@
 namespace ALLATO.Core.ModelEntities.Internals
 {
     using System.Collections.Generic;
-    using ResharperAnnotations;
 
 
     /// <summary>

@@ -1,7 +1,5 @@
 namespace ALLATO.Core.ModelEntities.Internals
 {
-    using ResharperAnnotations;
-    using ModelEntities.Persistency;
 
 
     /// <summary>

@@ -4,7 +4,6 @@ namespace ALLATO.Core.ModelEntities.Internals
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Runtime.CompilerServices;
-    using ResharperAnnotations;
     using ALLATO.Framework;
     using ALLATO.Framework.Extensions;
 

@@ -1,8 +1,6 @@
 namespace ALLATO.Core.ModelEntities.Internals
 {
     using System.ComponentModel;
-    using ResharperAnnotations;
-    using Persistency;
 
 
     /// <summary>

@@ -2,8 +2,6 @@ namespace ALLATO.Core.ModelEntities.Internals
 {
     using System;
     using System.Collections.Specialized;
-    using ResharperAnnotations;
-    using Interfaces;
 
 
     /// <summary>

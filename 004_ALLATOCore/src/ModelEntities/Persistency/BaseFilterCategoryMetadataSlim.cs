@@ -1,5 +1,5 @@
 using System;
-using ALLATO.ModelEntities.Filters;
+using ALLATO.Core.Filters;
 namespace ALLATO.Core.ModelEntities.Persistency
 {
     /// <summary>

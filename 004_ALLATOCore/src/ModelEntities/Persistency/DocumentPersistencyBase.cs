@@ -18,12 +18,10 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.DebugHelpers;
 using ALLATO.Framework.IO;
-using ALLATO.Framework.Reporting;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Backup;
-using ALLATO.ModelEntities.Filters;
-using ALLATO.ModelEntities.ModelEntitiesErrors;
+using ALLATO.Core.Filters;
+using ALLATO.Core.ModelEntities;
 
 using ALLATO.ModelEntities.FeatureSpecific;
 

@@ -16,7 +16,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.ModelEntities;
     using ALLATO.ModelEntities.ExtensionMethods;
     using ALLATO.ModelEntities.FeatureSpecific;
-    using ALLATO.ModelEntities.Path;
 
     /// <summary>
     /// Turns a pre-7 session database into a new session file in the same folder, via

@@ -5,7 +5,7 @@ using System.Linq;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.Filters;
+using ALLATO.Core.Filters;
 
 namespace ALLATO.Core.ModelEntities.Persistency {
     internal static class FastStatsHelpers {

@@ -1,6 +1,6 @@
 using System;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core;
 
 namespace ALLATO.Core.ModelEntities.Persistency

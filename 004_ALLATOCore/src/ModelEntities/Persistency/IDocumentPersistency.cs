@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using ALLATO.ModelEntities.Backup;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.ModelEntities.Internals.Collections;
-using ALLATO.ModelEntities.Filters;
+using ALLATO.Core.Filters;
 using System.Threading;
 
 namespace ALLATO.Core.ModelEntities.Persistency

@@ -4,15 +4,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using System.Collections.Generic;
     using System.Threading;
     using ALLATO.Core.Interfaces;
-    using ALLATO.Core.ModelEntities.FeatureSpecific;
     using ALLATO.Core.ModelEntities.Internals;
     using ALLATO.Core.ModelEntities.Internals.Document;
     using ALLATO.ModelEntities.FeatureSpecific;
     using GARTARO.ResharperAnnotations;
     using ALLATO.Core.Keyword;
-    using ALLATO.ModelEntities.Filters;
+    using ALLATO.Core.Filters;
     using ALLATO.ModelEntities;
-    using ALLATO.ImageCoreWrapper.MultiImaging.Records;
     using ALLATO.ModelEntities.FeatureSpecific.Records;
     using static ALLATO.Core.ModelEntities.ModelEntitiesErrors;
 

@@ -2,7 +2,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
 {
     using System.Collections.Generic;
     using ALLATO.Core.Sync.Interfaces;
-    using ALLATO.Core.Xml;
     using ALLATO.ModelEntities;
     using GARTARO.ResharperAnnotations;
     using ALLATO.Core.ModelEntities.Internals;

@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Threading;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.ModelEntities.Persistency.Migration;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;

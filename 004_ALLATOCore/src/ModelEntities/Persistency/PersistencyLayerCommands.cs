@@ -11,15 +11,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using System.Linq;
     using System.Threading;
 
-    using Core.Filters;
-    using Core.Filters.BaseFilters.DateFilter;
 
-    using Framework;
 
     using global::ALLATO.ModelEntities.Filters;
 
-    using Internals;
-    using Internals.Collections;
 
     using Log = Framework.Log;
     using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;

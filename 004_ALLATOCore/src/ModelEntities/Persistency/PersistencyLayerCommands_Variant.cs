@@ -1,10 +1,5 @@
-using MCS.FileTransactionManager;
-using GARTARO.AryaCore;
-using ALLATO.BackendFramework;
-using ALLATO.BackendFramework.MappingProvider;
 using ALLATO.Common;
 using ALLATO.Core;
-using ALLATO.Core.ColorManagement;
 using ALLATO.Core.Extensions;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.ModelEntities;
@@ -12,7 +7,6 @@ using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
-using ALLATO.ModelCoreWrapper.Extensions;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.PublicExtensions;
 using System;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Threading;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Persistency.Schema;
 using ALLATO.Framework;
 using GARTARO.ResharperAnnotations;
 

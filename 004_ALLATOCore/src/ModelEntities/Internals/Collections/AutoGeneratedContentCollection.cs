@@ -1,7 +1,5 @@
 using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.Core.ModelEntities.Internals.ViewingFilter;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Persistency.Schema;
 using ALLATO.Framework;
 using GARTARO.ResharperAnnotations;
 

@@ -1,6 +1,5 @@
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.Core.ModelEntities.Persistency.Schema;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -6,7 +6,6 @@ using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Resources;
-using ALLATO.ModelEntities.Path;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections

@@ -1,19 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using ALLATO.Core.CloudDataProvider;
 using ALLATO.Core.Filters;
 using ALLATO.Core.Messaging;
 using ALLATO.Core.Messaging.ModelMessages;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
-using C1;
-using ALLATO.Core.ModelEntities.Catalog.Persistency.Database.DatabaseModel;
-using ALLATO.Core.ModelEntities.Catalog.Persistency.Database.Serialization;
-using ALLATO.Core.ModelEntities.Catalog.Persistency.Database.Serialization.CollectionSerializers;
-using ALLATO.Core.ModelEntities.Catalog.Persistency.Database.Serialization.VariantSerializers;
 using ALLATO.Framework.Messaging;
-using ALLATO.Framework.PropertyBag;
 using ALLATO.ImageCoreWrapper;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections

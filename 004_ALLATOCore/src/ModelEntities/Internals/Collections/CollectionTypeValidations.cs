@@ -4,9 +4,6 @@ using System;
 using System.Linq;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.Core.ModelEntities.Internals.Session;
-using ALLATO.Core.ModelEntities.Internals.Session.FireAndForgetOperations;
-using ALLATO.Core.ModelEntities.Internals.Utils;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -3,24 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using GARTARO.ResharperAnnotations;
-using ALLATO.Core.ModelEntities.Persistency.Actions;
 using ALLATO.Framework;
 using ALLATO.Framework.Extensions;
 using ALLATO.FileSystem;
-using ALLATO.FileSystem.CoreExtensions;
 using ALLATO.Framework.UserAnalytics;
 
 using System.IO;
 using ALLATO.Core.ModelEntities.Persistency;
 using Path = ALLATO.ModelEntities.Path;
-using ALLATO.Core.ModelEntities.Internals.Image;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.Core.DatabaseLayer;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.ModelEntities.Persistency.Criteria;
-using ALLATO.Core.ModelEntities.Internals.MetaData;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Internals.Image;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

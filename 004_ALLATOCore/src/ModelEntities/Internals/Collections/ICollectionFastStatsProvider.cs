@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ALLATO.ModelEntities.Filters;
+using ALLATO.Core.Filters;
 using System.Threading;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.ModelEntities.Internals.Collections;

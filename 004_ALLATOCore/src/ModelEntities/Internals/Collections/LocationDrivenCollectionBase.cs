@@ -12,7 +12,6 @@ using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Enums;
-using ALLATO.ModelEntities.Path;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections

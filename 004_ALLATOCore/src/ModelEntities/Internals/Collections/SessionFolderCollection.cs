@@ -5,13 +5,11 @@ using ALLATO.FileSystem;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework.Extensions;
 using SearchCriteriaFactory = ALLATO.Core.Filters.SearchCriteriaFactory;
-using ALLATO.Core.Annotations;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Framework;
-using ALLATO.Framework.Collections.Specialized;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -1,7 +1,6 @@
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.FileSystem;
-using GARTARO.DataCore.PersistentData;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -1,14 +1,10 @@
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Proxies;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;
-using ALLATO.PluginContracts.CrossApplicationContracts.Services;
-using ALLATO.PluginContracts.Plugin;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
-using GARTARO.Toolbox;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections;
 

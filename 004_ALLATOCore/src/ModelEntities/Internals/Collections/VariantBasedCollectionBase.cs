@@ -1,14 +1,10 @@
 using ALLATO.Core.Filters;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.Core.ModelEntities.Internals.Libraries.Catalogs;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Proxies;
-using ALLATO.Core.ModelEntities.ValueConverters;
 using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
-using GARTARO.Toolbox;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections;
 

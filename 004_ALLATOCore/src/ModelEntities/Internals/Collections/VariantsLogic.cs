@@ -1,7 +1,5 @@
-using ALLATO.Core.FileSystem.AssetsIO.Deletion;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.ValueConverters;
 using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;

@@ -1,13 +1,10 @@
 using System.ComponentModel;
 using System.Linq;
-using App;
 using ALLATO.Core.Filters;
-using ALLATO.Core.Globalization;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Framework;
-using ALLATO.Framework.Assertions;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections;
 

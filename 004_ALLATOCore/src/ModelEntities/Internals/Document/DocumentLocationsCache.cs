@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ALLATO.Framework.Threading;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ALLATO.FileSystem;
-using ALLATO.FileSystem.CoreExtensions;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
-using ALLATO.Plugins.Common;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using ALLATO.FileSystem;
-using ALLATO.Plugins.Common;
 using ALLATO.Core.ModelEntities.Persistency;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using ALLATO.ModelEntities.Persistency;
-using ALLATO.ModelEntities.Filters;
+using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document

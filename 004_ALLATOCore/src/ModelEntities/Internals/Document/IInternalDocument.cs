@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document

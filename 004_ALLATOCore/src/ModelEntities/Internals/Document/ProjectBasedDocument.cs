@@ -8,7 +8,6 @@ using ALLATO.Framework.Collections;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.Path;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document;
 

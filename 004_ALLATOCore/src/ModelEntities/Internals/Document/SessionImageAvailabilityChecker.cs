@@ -1,4 +1,3 @@
-using Catalog.Serialization;
 using ALLATO.Core.Sync.Interfaces;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper;

@@ -3,7 +3,6 @@ using System.Linq;
 namespace ALLATO.Core.ModelEntities.Internals.DumpModel
 {
     using System.Text;
-    using Filters;
     using ALLATO.Framework;
 
 

@@ -1,7 +1,6 @@
 namespace ALLATO.Core.ModelEntities.Internals.Variants
 {
     using System;
-    using ResharperAnnotations;
 
 
     /// <summary>

@@ -3,7 +3,6 @@ using ALLATO.Core.ModelEntities.Internals.Collections;
 using System.Threading;
 using GARTARO.DataCore;
 using System.Windows.Threading;
-using ALLATO.Core.ModelEntities.Internals.Settings;
 
 namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
 {

@@ -1,4 +1,3 @@
-using ALLATO.Core.ModelEntities.Internals.Settings;
 
 namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
-using ALLATO.Core.Settings;
 using ALLATO.Framework.Collections;
 using GARTARO.ResharperAnnotations;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.ModelEntities.Persistency.Schema;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 
