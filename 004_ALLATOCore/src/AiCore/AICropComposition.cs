@@ -145,7 +145,7 @@ public class AICropComposition : Disposable
     /// <returns></returns>
     public IC_RectF GetMatchingRectForVariant(ICoreVariant argTargetVariant,
         IC_AutoCropSizePriority argAutoCropSizePriority = IC_AutoCropSizePriority.PREFERENCE,
-        IC_AnchorPoint argAnchorPoint = IC_AnchorPoint.AC_CENTER)
+        IC_AnchorPoint argAnchorPoint = IC_AnchorPoint.apCenter)
     {
         // When construction failed before the limit step there is no cropped composition, so the
         // method returns a default (all-zero) rect.

@@ -193,7 +193,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
                 if (ParentVariant != null)
                 {
                     Log.LogLineAndDebugFail("CoreLocalAdjustmentsLayer Mask was null, replacing it with an empty mask");
-                    LocalAdjustmentsMask emptyMask = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(ParentVariant.CoreImage, CoreCloneMethod.ImageAdjustment, null);
+                    LocalAdjustmentsMask emptyMask = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(ParentVariant.CoreImage, CoreCloneMethod.None, null);
                     // Going through the setter stores the new mask and raises the mask-changed
                     // notification, which hooks up the replacement mask's events.
                     Mask = emptyMask;
@@ -572,7 +572,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
     {
         // Invert applies only to image-adjustment layers and needs the variant's image for the
         // select point.
-        if (Method != CoreCloneMethod.ImageAdjustment || argVariant?.CoreImage == null)
+        if (Method != CoreCloneMethod.None || argVariant?.CoreImage == null)
             return;
 
         PerformUndoableMaskContentChange(m =>
@@ -594,7 +594,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
 
     public void FillMask(ICoreVariant argVariant, Func<bool> argApproveRasterizationCallback)
     {
-        if (Method != CoreCloneMethod.ImageAdjustment || argVariant?.CoreImage == null)
+        if (Method != CoreCloneMethod.None || argVariant?.CoreImage == null)
             return;
 
         PerformUndoableMaskContentChange(m =>
@@ -614,7 +614,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
 
     public void FillMask(ICoreVariant argVariant, float argDensity, Func<bool> argApproveRasterizationCallback)
     {
-        if (Method != CoreCloneMethod.ImageAdjustment || argVariant?.CoreImage == null)
+        if (Method != CoreCloneMethod.None || argVariant?.CoreImage == null)
             return;
 
         PerformUndoableMaskContentChange(m =>
@@ -770,7 +770,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
         var coreImage = argVariant?.CoreImage;
         // This is the same fill as FillMask, with no undo entries, including for the select point
         // it may set.
-        if (Method != CoreCloneMethod.ImageAdjustment || argVariant == null || coreImage == null || Mask == null)
+        if (Method != CoreCloneMethod.None || argVariant == null || coreImage == null || Mask == null)
             return;
 
         Mask.Fill();
@@ -881,13 +881,13 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
 
     public void CopyMaskFromOtherAdjustmentLayer(CoreLocalAdjustmentsLayer argSourceLayer, ICoreVariant argVariant)
     {
-        if (Method != CoreCloneMethod.ImageAdjustment)
+        if (Method != CoreCloneMethod.None)
         {
             Log.LogLineAndDebugFail("It is not possible to copy a mask to a layer of type: " + Method);
             return;
         }
 
-        if (argSourceLayer.Method != CoreCloneMethod.ImageAdjustment)
+        if (argSourceLayer.Method != CoreCloneMethod.None)
         {
             Log.LogLineAndDebugFail("It is not possible to copy a mask from a layer of type: " + argSourceLayer.Method);
             return;
@@ -912,7 +912,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
             return;
         }
         CoreCloneMethod maskType = argSourceLayer.Method;
-        if (maskType != CoreCloneMethod.ImageAdjustment)
+        if (maskType != CoreCloneMethod.None)
         {
             Log.LogLineAndDebugFail("Source layer method is " + maskType +
                                     " It is not possible to copy from a different layer method than localAdjustment! when CopyMaskFromOtherAdjustmentLayer");
@@ -1349,8 +1349,8 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
             if (Mask.TryGetMaskType(out CoreCloneMethod m))
                 return m;
             Log.LogLineAndDebugFail(
-                $"{nameof(Method)} returns {CoreCloneMethod.ImageAdjustment} because mask type could not be retreived from mask");
-            return CoreCloneMethod.ImageAdjustment;
+                $"{nameof(Method)} returns {CoreCloneMethod.None} because mask type could not be retreived from mask");
+            return CoreCloneMethod.None;
         }
     }
 

@@ -39,7 +39,7 @@ public static class CoreLocalAdjustmentsLayerFactory
         if (argVariant.CoreImage != argImage)
             throw new ArgumentException($"The variant is assumed to belong to the specified image. Solution: pass correct corresponding image and variant");
 
-        return Create(argImage, argVariant, argLayerName, CoreCloneMethod.AdjustmentLayer, argGlobalBus);
+        return Create(argImage, argVariant, argLayerName, CoreCloneMethod.None, argGlobalBus);
     }
 
     internal static CoreLocalAdjustmentsLayer CreateRepairLayer(
@@ -52,8 +52,8 @@ public static class CoreLocalAdjustmentsLayerFactory
         if (argVariant.CoreImage != argImage)
             throw new ArgumentException($"The variant is assumed to belong to the specified image. Solution: pass correct corresponding image and variant");
 
-        // Any method other than the two repair kinds throws here, including AdjustmentLayer.
-        if (argMethod is not CoreCloneMethod.RepairLayerByClone and not CoreCloneMethod.RepairLayerByHeal)
+        // Any method other than the two repair kinds throws here, including None.
+        if (argMethod is not CoreCloneMethod.Clone and not CoreCloneMethod.Heal)
             throw new ArgumentException($"Only Clone or Heal is accepted for initializing a repair layer. {nameof(CoreCloneMethod)}: {argMethod}");
 
         return Create(argImage, argVariant, argLayerName, argMethod, argGlobalBus);
@@ -63,7 +63,7 @@ public static class CoreLocalAdjustmentsLayerFactory
         ICoreImage argImage,
         ICoreVariant argVariant,
         string? argLayerName,
-        CoreCloneMethod argMethod = CoreCloneMethod.AdjustmentLayer,
+        CoreCloneMethod argMethod = CoreCloneMethod.None,
         IMessageBus? argGlobalBus = null)
     {
         var mask = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(argImage, argMethod, null, nameof(Create));

@@ -25,7 +25,7 @@ namespace ALLATO.Core.LocalAdjustments
 		/// Returns null when the layer could not be added.
 		/// </summary>
 		CoreLocalAdjustmentsLayer? AddNew(ICoreVariant argVariant, string argLayerName = null, IMessageBus? argMessageBus = null);
-		CoreLocalAdjustmentsLayer? AddNewRepairLayer(ICoreVariant argVariant, CoreCloneMethod argMethod = CoreCloneMethod.CORE_CLONE_METHOD_CLONE, string argLayerName = null, IMessageBus? argMessageBus = null);
+		CoreLocalAdjustmentsLayer? AddNewRepairLayer(ICoreVariant argVariant, CoreCloneMethod argMethod = CoreCloneMethod.Clone, string argLayerName = null, IMessageBus? argMessageBus = null);
 		/// <summary>
 		/// An insert index of -1 is the default; argIsLoadingFromPersistency marks layers added
 		/// while loading.

@@ -429,7 +429,7 @@ namespace ALLATO.Core.LocalAdjustments
         }
 
         [CanBeNull]
-        public CoreLocalAdjustmentsLayer AddNewRepairLayer(ICoreVariant argVariant, CoreCloneMethod argMethod = CoreCloneMethod.Sample, [CanBeNull] string argLayerName = null, [CanBeNull] IMessageBus argGlobalBus = null)
+        public CoreLocalAdjustmentsLayer AddNewRepairLayer(ICoreVariant argVariant, CoreCloneMethod argMethod = CoreCloneMethod.Clone, [CanBeNull] string argLayerName = null, [CanBeNull] IMessageBus argGlobalBus = null)
         {
             ICoreImage img = argVariant?.CoreImage;
 

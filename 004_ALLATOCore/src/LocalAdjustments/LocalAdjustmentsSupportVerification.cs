@@ -13,9 +13,9 @@ namespace ALLATO.Core.LocalAdjustments
         {
             switch (argMethod)
             {
-                case CoreCloneMethod.AdjustmentLayer:
+                case CoreCloneMethod.None:
                     return true;
-                // Every method other than AdjustmentLayer, including any value added later, is
+                // Every method other than None (an adjustment layer), including any value added later, is
                 // treated as a repair layer and needs Apex.
                 default:
                     // Repair layer is only supported by Apex or higher
@@ -45,12 +45,12 @@ namespace ALLATO.Core.LocalAdjustments
         {
             switch (argCloneMethod)
             {
-                case CoreCloneMethod.AdjustmentLayer:
+                case CoreCloneMethod.None:
                     if (SupportedByAdjustmentLayer(argPropertyName, argEngine))
                         return true;
                     break;
-                case CoreCloneMethod.BrushType_Heal:
-                case CoreCloneMethod.BrushType_Clone:
+                case CoreCloneMethod.Heal:
+                case CoreCloneMethod.Clone:
                     if (SupportedByRepairLayer(argPropertyName, argEngine))
                         return true;
                     break;

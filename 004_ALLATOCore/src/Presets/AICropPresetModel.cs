@@ -76,18 +76,18 @@ public class AICropReferenceHelper
             case ImgCore.IC_AutoCropSizePriority.FlexibleWidth:
                 xAlignment = argAICropModel.AnchorPoint switch
                 {
-                    ImgCore.IC_AnchorPoint.Middle => McAICropAlignment.Middle,
-                    ImgCore.IC_AnchorPoint.Left => McAICropAlignment.Min,
-                    ImgCore.IC_AnchorPoint.Right => McAICropAlignment.Max,
+                    ImgCore.IC_AnchorPoint.apCenter => McAICropAlignment.Middle,
+                    ImgCore.IC_AnchorPoint.apW => McAICropAlignment.Min,
+                    ImgCore.IC_AnchorPoint.apE => McAICropAlignment.Max,
                     _ => xAlignment
                 };
                 break;
             case ImgCore.IC_AutoCropSizePriority.FlexibleHeight:
                 yAlignment = argAICropModel.AnchorPoint switch
                 {
-                    ImgCore.IC_AnchorPoint.Top => McAICropAlignment.Min,
-                    ImgCore.IC_AnchorPoint.Middle => McAICropAlignment.Middle,
-                    ImgCore.IC_AnchorPoint.Bottom => McAICropAlignment.Max,
+                    ImgCore.IC_AnchorPoint.apN => McAICropAlignment.Min,
+                    ImgCore.IC_AnchorPoint.apCenter => McAICropAlignment.Middle,
+                    ImgCore.IC_AnchorPoint.apS => McAICropAlignment.Max,
                     _ => yAlignment
                 };
                 break;
@@ -147,13 +147,13 @@ public class AICropReferenceHelper
         // is. The doubles must equal 0 or 2 exactly; any other value falls through to Middle.
         aiCropPresetModel.AnchorPoint = xAlignment switch
         {
-            0 => ImgCore.IC_AnchorPoint.Left,
-            2 => ImgCore.IC_AnchorPoint.Right,
+            0 => ImgCore.IC_AnchorPoint.apW,
+            2 => ImgCore.IC_AnchorPoint.apE,
             _ => yAlignment switch
             {
-                0 => ImgCore.IC_AnchorPoint.Top,
-                2 => ImgCore.IC_AnchorPoint.Bottom,
-                _ => ImgCore.IC_AnchorPoint.Middle
+                0 => ImgCore.IC_AnchorPoint.apN,
+                2 => ImgCore.IC_AnchorPoint.apS,
+                _ => ImgCore.IC_AnchorPoint.apCenter
             }
         };
 

@@ -193,7 +193,7 @@ namespace ALLATO.Core.Adjustments.Entries
 
             var tempMask = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(
               argDestinationVariant.CoreImage!,
-              CoreCloneMethod.EMPTY,
+              CoreCloneMethod.None,
               null,
               nameof(PasteToStyleLayer));
 

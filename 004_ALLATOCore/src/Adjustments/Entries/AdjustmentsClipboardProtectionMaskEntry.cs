@@ -164,7 +164,7 @@ namespace ALLATO.Core.Adjustments.Entries
 					// destination image is used instead of reshaping the source.
 					if (m_isMaskConstant.Value && argDestinationVariant.CoreImage != null)
 					{
-						LocalAdjustmentsMaskHandle maskToClone = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(argDestinationVariant.CoreImage, CoreCloneMethod.HighlightProtection, null, "PasteToStyleLayer").GetHandle();
+						LocalAdjustmentsMaskHandle maskToClone = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(argDestinationVariant.CoreImage, CoreCloneMethod.None, null, "PasteToStyleLayer").GetHandle();
 
 						if (maskToClone == null)
 							throw new NullReferenceException(m_maskTypeName + " mask handle was null when creating mask for IC_MaskHomogenize");
