@@ -19,4 +19,16 @@ namespace ALLATO.Framework
 	public sealed class CheckForNullAttribute : Attribute
 	{
 	}
+
+	/// <summary>Marks a model class that holds a collection of entities; with notifyCollectionChanged it reports changes of that collection.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class EntityCollectionAttribute : Attribute
+	{
+		public EntityCollectionAttribute(bool notifyCollectionChanged = false)
+		{
+			NotifyCollectionChanged = notifyCollectionChanged;
+		}
+
+		public bool NotifyCollectionChanged { get; }
+	}
 }
