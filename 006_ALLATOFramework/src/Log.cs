@@ -69,8 +69,9 @@ namespace ALLATO.Framework
 			DebugExtensions.Fail(text);
 		}
 
-		public static void LogLineAndDebugFail(string argText) =>
-			LogLineAndDebugFail(TraceLevel.Error, TraceTag.General, argText);
+		[StringFormatMethod("argText")]
+		public static void LogLineAndDebugFail(string argText, params object[] argData) =>
+			LogLineAndDebugFail(TraceLevel.Error, TraceTag.General, argText, argData);
 
 		[StringFormatMethod("argText")]
 		public static void LogError(TraceTag argTag, string argText, params object[] argData) =>
