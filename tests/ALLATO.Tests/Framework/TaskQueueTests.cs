@@ -42,5 +42,17 @@ namespace ALLATO.Tests.Framework
 
             Assert.Equal(new[] { 1, 2 }, order);
         }
+
+        [Fact]
+        public void ACachedValueIsComputedOnceUntilInvalidated()
+        {
+            var computations = 0;
+            var cached = new ThreadSafeCachedValue<int>(() => ++computations);
+
+            Assert.Equal(1, cached.Value);
+            Assert.Equal(1, cached.Value);
+            cached.Invalidate();
+            Assert.Equal(2, cached.Value);
+        }
     }
 }
