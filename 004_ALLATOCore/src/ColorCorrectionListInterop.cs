@@ -6,6 +6,7 @@ using ALLATO.ModelEntities;
 using GARTARO.DataCore;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
+using ALLATO.Common.OpenCore;
 
 namespace ALLATO.Core;
 

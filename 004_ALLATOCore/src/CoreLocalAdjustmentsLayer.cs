@@ -17,6 +17,8 @@ using ALLATO.Core.Resources;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
 using CoreCloneMethodNative = ImgCore.IC_MaskCoverType;
+using ALLATO.Common.ImageCore;
+using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core
 {

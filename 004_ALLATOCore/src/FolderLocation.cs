@@ -7,6 +7,7 @@ using ALLATO.Framework;
 using ALLATO.Framework.Extensions;
 using ALLATO.Framework.IO;
 using GARTARO.ResharperAnnotations;
+using ALLATO.Core.ModelEntities;
 
 namespace ALLATO.Core
 {

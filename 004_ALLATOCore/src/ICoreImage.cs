@@ -17,6 +17,7 @@ using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
+using ALLATO.Common.ImageCore;
 
 /// <summary>
 /// Contains all the <see cref="ICoreVariant"/>s of an image.

@@ -21,6 +21,7 @@ using ALLATO.Core.AutoCrop;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 using Exception = System.Exception;
+using ALLATO.Core.Correspondence;
 
 namespace ALLATO.Core
 {

@@ -1,5 +1,6 @@
 using System.Drawing;
 using GARTARO.ModelCoreWrapper;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core
 {

@@ -14,10 +14,10 @@ namespace ALLATO.Core
     /// Wraps a property set so that changes to undoable keys go through the undo manager. While an
     /// undo or redo is running, change notices are collected and raised once it ends.
     /// </summary>
-    public class UndoPropertySet : UndoBase, ALLATO.ModelEntities.IPropertySet
+    public class UndoPropertySet : UndoBase, ALLATO.Core.IPropertySet
     {
         [NotNull]
-        protected readonly ALLATO.ModelEntities.IPropertySet properties;
+        protected readonly ALLATO.Core.IPropertySet properties;
         [NotNull]
         private readonly List<string> aggregatedChangeEvents = new List<string>();
         private UndoInterfaces.IUndoManager mgr = null;
@@ -32,7 +32,7 @@ namespace ALLATO.Core
         {
         }
 
-        public UndoPropertySet([NotNull] ALLATO.ModelEntities.IPropertySet properties, UndoInterfaces.IUndoManager argUndoManager) : base(argUndoManager)
+        public UndoPropertySet([NotNull] ALLATO.Core.IPropertySet properties, UndoInterfaces.IUndoManager argUndoManager) : base(argUndoManager)
         {
             if (properties == null)
             {
@@ -171,7 +171,7 @@ namespace ALLATO.Core
             return properties.GetValueUntyped(argKey, argDefault);
         }
 
-        public ALLATO.ModelEntities.IReadOnlyPropertySet GetValues(params string[] argKeys)
+        public ALLATO.Core.IReadOnlyPropertySet GetValues(params string[] argKeys)
         {
             return properties.GetValues(argKeys);
         }
@@ -190,12 +190,12 @@ namespace ALLATO.Core
             }
         }
 
-        public void SetValuesNotUndo(ALLATO.ModelEntities.IReadOnlyPropertySet argValues)
+        public void SetValuesNotUndo(ALLATO.Core.IReadOnlyPropertySet argValues)
         {
             properties.SetValues(argValues);
         }
 
-        public virtual void SetValues(ALLATO.ModelEntities.IReadOnlyPropertySet argValues)
+        public virtual void SetValues(ALLATO.Core.IReadOnlyPropertySet argValues)
         {
             if (UndoManager != null)
             {

@@ -6,12 +6,12 @@ namespace ALLATO.Core
     internal class UnsetValuesAction : UndoableAction
     {
         [NotNull]
-        private readonly ALLATO.ModelEntities.IPropertySet m_set;
+        private readonly ALLATO.Core.IPropertySet m_set;
         [NotNull]
         private string[] m_keys;
-        private ALLATO.ModelEntities.IReadOnlyPropertySet m_undoValues;
+        private ALLATO.Core.IReadOnlyPropertySet m_undoValues;
 
-        public UnsetValuesAction(ALLATO.ModelEntities.IPropertySet argSet, params string[] argKeys)
+        public UnsetValuesAction(ALLATO.Core.IPropertySet argSet, params string[] argKeys)
         {
             m_set = argSet ?? new ALLATO.ModelEntities.PropertySet();
             m_keys = argKeys ?? new string[0];

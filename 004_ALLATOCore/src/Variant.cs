@@ -20,6 +20,7 @@ using ModelEntities_PropertyRange = ALLATO.ModelEntities.PropertyRange;
 using TraceLevel = ALLATO.Framework.Log.TraceLevel;
 using TraceTag = ALLATO.Framework.Log.TraceTag;
 using ClarityMethod = GARTARO.ModelCoreWrapper.ClarityMethod;
+using ALLATO.Core.Correspondence;
 
 namespace ALLATO.Core
 {

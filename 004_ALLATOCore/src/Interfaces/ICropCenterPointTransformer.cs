@@ -4,6 +4,7 @@ namespace ALLATO.Core.Interfaces
 
   using GARTARO.ModelCoreWrapper;
   using System.Drawing;
+using ALLATO.Common.ImageCore;
 
   #endregion
 

@@ -5,6 +5,7 @@ namespace ALLATO.Core.Interfaces
   using ImgCore;
   using GARTARO.ModelCoreWrapper;
   using System.Drawing;
+using ALLATO.Common.ImageCore;
 
   #endregion
 

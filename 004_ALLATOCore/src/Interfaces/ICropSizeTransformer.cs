@@ -3,6 +3,7 @@ namespace ALLATO.Core.Interfaces
   #region Using Directives
 
   using GARTARO.ModelCoreWrapper;
+using ALLATO.Common.ImageCore;
 
   #endregion
 

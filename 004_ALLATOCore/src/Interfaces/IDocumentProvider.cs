@@ -3,6 +3,7 @@ namespace ALLATO.Core.Interfaces
   #region Using Directives
 
   using System.ComponentModel;
+using ALLATO.Core.ModelEntities;
 
   #endregion
 

@@ -1,3 +1,4 @@
+using ALLATO.Core.ModelEntities;
 namespace ALLATO.Core.Interfaces
 {
   #region Using Directives

@@ -1,4 +1,5 @@
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.ModelEntities
 {

@@ -27,6 +27,7 @@ using ALLATO.Core.LocalAdjustments.Drawing;
 using ALLATO.ModelEntities;
 using ALLATO.Core.Retouching;
 using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.Core.Correspondence;
 
 namespace ALLATO.Core.ModelEntities.Internals;
 

@@ -1,3 +1,4 @@
+using GARTARO.ResharperAnnotations;
 namespace ALLATO.Core.ModelEntities.Internals
 {
 

@@ -1,4 +1,5 @@
 using System;
+using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals
 {

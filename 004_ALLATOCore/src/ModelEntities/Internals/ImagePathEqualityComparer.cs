@@ -1,6 +1,7 @@
 namespace ALLATO.Core.ModelEntities.Internals
 {
     using System.Collections.Generic;
+using GARTARO.ResharperAnnotations;
 
 
     /// <summary>

@@ -6,6 +6,7 @@ namespace ALLATO.Core.ModelEntities.Internals
     using System.Runtime.CompilerServices;
     using ALLATO.Framework;
     using ALLATO.Framework.Extensions;
+using GARTARO.ResharperAnnotations;
 
 
     /// <summary>

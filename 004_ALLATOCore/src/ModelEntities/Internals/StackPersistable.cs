@@ -1,6 +1,7 @@
 namespace ALLATO.Core.ModelEntities.Internals
 {
     using System.ComponentModel;
+using GARTARO.ResharperAnnotations;
 
 
     /// <summary>

@@ -2,6 +2,7 @@ namespace ALLATO.Core.ModelEntities.Internals
 {
     using System;
     using System.Collections.Specialized;
+using GARTARO.ResharperAnnotations;
 
 
     /// <summary>

@@ -5,6 +5,7 @@ using ALLATO.Framework;
 using GARTARO.DataCore;
 using System;
 using System.Collections.Generic;
+using ALLATO.Core.Interfaces;
 namespace ALLATO.Core.ModelEntities.Persistency
 {
     /// <summary>

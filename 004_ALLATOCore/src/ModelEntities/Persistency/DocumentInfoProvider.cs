@@ -9,7 +9,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 	using ALLATO.Core.Interfaces;
 	using ALLATO.Framework;
 
-	using AuthorInfo = ALLATO.ModelEntities.AuthorInfo;
+	using AuthorInfo = ALLATO.Core.Interfaces.AuthorInfo;
 	using CanBeNullAttribute = GARTARO.ResharperAnnotations.CanBeNullAttribute;
 
 	/// <summary>

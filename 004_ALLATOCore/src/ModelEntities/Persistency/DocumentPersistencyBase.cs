@@ -24,6 +24,7 @@ using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities;
 
 using ALLATO.ModelEntities.FeatureSpecific;
+using ALLATO.Core.Import;
 
 namespace ALLATO.Core.ModelEntities.Persistency
 {

@@ -13,6 +13,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.ModelEntities;
     using ALLATO.ModelEntities.FeatureSpecific.Records;
     using static ALLATO.Core.ModelEntities.ModelEntitiesErrors;
+using ALLATO.Core.Import;
 
     /// <summary>
     /// Main database contract for a document; it also stores locations, sidecars and process

@@ -3,6 +3,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.Framework;
     using ALLATO.ModelEntities.FeatureSpecific;
     using GARTARO.ResharperAnnotations;
+using ALLATO.Core.Import;
 
     /// <summary>
     /// Raised with the old and new ids, so that listeners can move keyed entries.

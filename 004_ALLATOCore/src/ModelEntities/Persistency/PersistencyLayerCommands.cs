@@ -18,6 +18,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
     using Log = Framework.Log;
     using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;
+using ALLATO.Core.Filters;
 
     #endregion
 

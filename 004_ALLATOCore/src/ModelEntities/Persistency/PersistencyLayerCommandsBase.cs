@@ -15,6 +15,7 @@ using ALLATO.Framework.Extensions;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
 using GARTARO.ResharperAnnotations;
+using ALLATO.Core.Import;
 
 namespace ALLATO.Core.ModelEntities.Persistency
 {

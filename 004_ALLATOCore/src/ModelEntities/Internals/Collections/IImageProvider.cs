@@ -23,6 +23,6 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         /// <param name="argDisableDefaultLensCorrection">True if lens correction should be disabled for this processing</param>
         /// <param name="argCheckforDuplicate">Determines whether duplicate variants must be rejected from creation</param>
         /// <returns>Instantiated image</returns>
-        BriviVelImage CreateImage(IBriviVelDocument argDocument, string argImageFileSystemPath, DateTime argImportDate, CoProcessingEngine argEngine, Action<ICoreVariant, ALLATO.ModelEntities.IPropertySet> argOverrideDefaultsMethod, bool argDisableDefaultLensCorrection, bool argCheckforDuplicate);
+        BriviVelImage CreateImage(IBriviVelDocument argDocument, string argImageFileSystemPath, DateTime argImportDate, CoProcessingEngine argEngine, Action<ICoreVariant, ALLATO.Core.IPropertySet> argOverrideDefaultsMethod, bool argDisableDefaultLensCorrection, bool argCheckforDuplicate);
     }
 }

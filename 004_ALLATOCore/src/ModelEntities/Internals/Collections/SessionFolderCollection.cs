@@ -10,6 +10,7 @@ using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Framework;
 using ALLATO.Core.Interfaces;
+using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -50,6 +50,7 @@ using KeywordProcess = ALLATO.ModelEntities.FeatureSpecific.KeywordProcess;
 using IUndo = ALLATO.Core.UndoSupport.IUndo;
 using IUndoableAction = ALLATO.Core.UndoSupport.IUndoableAction;
 using UndoManager = ALLATO.Core.UndoSupport.UndoManager;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document;
 
@@ -564,7 +565,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
         {
             // With no path type given, an existing location of either file system kind is reused
             // before a new one is created with the default type.
-            folderLoc = LocationsCache.GetFolderLocation(absoluteFileSystemPath, ALLATO.ModelEntities.Path.PathType.FileSystemPath);
+            folderLoc = LocationsCache.GetFolderLocation(absoluteFileSystemPath, ALLATO.Core.PathType.FileSystemPath);
         }
         else
         {

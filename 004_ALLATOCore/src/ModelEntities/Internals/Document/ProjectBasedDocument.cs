@@ -150,7 +150,7 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 		base.OnUndoManagerChanged();
 	}
 
-	protected override bool IsKnownCollection(ALLATO.ModelEntities.ICollection argCollection)
+	protected override bool IsKnownCollection(ALLATO.Core.ModelEntities.ICollection argCollection)
 	{
 		if (RootProject != null)
 		{
@@ -348,27 +348,27 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 
 	public override bool CanModifyCollections => RootProject.CanModifyCollections;
 
-	public override bool CanAddCollection(ALLATO.ModelEntities.ICollection argItem)
+	public override bool CanAddCollection(ALLATO.Core.ModelEntities.ICollection argItem)
 	{
 		return RootProject.CanAddCollection(argItem);
 	}
 
-	public override bool CanDeleteCollection(ALLATO.ModelEntities.ICollection argItem)
+	public override bool CanDeleteCollection(ALLATO.Core.ModelEntities.ICollection argItem)
 	{
 		return ((ICollectionsCollection)RootProject).CanDeleteCollection(argItem);
 	}
 
-	public override void AddCollection(ALLATO.ModelEntities.ICollection argCollection, ALLATO.ModelEntities.ICollection argReferencePoint = null, bool argInsertBeforeReference = true)
+	public override void AddCollection(ALLATO.Core.ModelEntities.ICollection argCollection, ALLATO.Core.ModelEntities.ICollection argReferencePoint = null, bool argInsertBeforeReference = true)
 	{
 		((ICollectionsCollection)RootProject).AddCollection(argCollection, argReferencePoint, argInsertBeforeReference);
 	}
 
-	public override void DeleteCollection(ALLATO.ModelEntities.ICollection argCollection)
+	public override void DeleteCollection(ALLATO.Core.ModelEntities.ICollection argCollection)
 	{
 		((ICollectionsCollection)RootProject).DeleteCollection(argCollection);
 	}
 
-	public override ALLATO.ModelEntities.ICollection RootCollection => RootProject;
+	public override ALLATO.Core.ModelEntities.ICollection RootCollection => RootProject;
 
 	public override bool CanInsertNewCollection<T1>(ICollectionCreationParameters args)
 	{
@@ -379,7 +379,7 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 		return false;
 	}
 
-	public override T1 InsertNewCollection<T1>(ICollectionCreationParameters args, ALLATO.ModelEntities.ICollection argReferencePoint = null, bool argInsertBeforeReference = true)
+	public override T1 InsertNewCollection<T1>(ICollectionCreationParameters args, ALLATO.Core.ModelEntities.ICollection argReferencePoint = null, bool argInsertBeforeReference = true)
 	{
 		return RootProject.InsertNewCollection<T1>(args, argReferencePoint, argInsertBeforeReference);
 	}

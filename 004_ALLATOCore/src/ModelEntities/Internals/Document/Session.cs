@@ -38,6 +38,7 @@ using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.FileSystem;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {

@@ -1,6 +1,7 @@
 using ALLATO.Core.Sync.Interfaces;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {

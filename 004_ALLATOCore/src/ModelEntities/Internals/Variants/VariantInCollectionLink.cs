@@ -1,6 +1,7 @@
 namespace ALLATO.Core.ModelEntities.Internals.Variants
 {
     using System;
+using GARTARO.ResharperAnnotations;
 
 
     /// <summary>

@@ -2,6 +2,7 @@ using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
 using System;
+using ALLATO.Core.Interfaces;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 {
