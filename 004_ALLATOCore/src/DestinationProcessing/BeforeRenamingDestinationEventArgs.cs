@@ -1,5 +1,4 @@
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.FeatureSpecific.OutputProcessing;
 using System;
 using System.Diagnostics.CodeAnalysis;
 

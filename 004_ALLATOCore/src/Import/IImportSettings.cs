@@ -6,7 +6,6 @@ using ALLATO.Core.ModelEntities;
 using ALLATO.Core.Package;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Framework.Collections;
-using ALLATO.ModelEntities.Path;
 using ALLATO.ModelEntities;
 
 namespace ALLATO.Core.Import;

@@ -12,7 +12,6 @@ using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Path;
 using System;
 
 namespace ALLATO.Core.Import.Plugins

@@ -3,7 +3,7 @@ using ALLATO.Core.Import.Hashing;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Import.Steps {

@@ -4,7 +4,7 @@ using System.Threading;
 using ALLATO.Core.Import.Hashing;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Import.Steps {
