@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using ALLATO.Common;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Framework.Drawing

@@ -1,4 +1,5 @@
 using System;
+using ALLATO.Common;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Framework.Mathematics;
 

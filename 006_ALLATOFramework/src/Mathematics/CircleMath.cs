@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using ALLATO.Common;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Framework.Mathematics;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using ALLATO.Common;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Framework.TestFrameworkServiceLocator
