@@ -284,7 +284,7 @@ namespace ALLATO.Core.Import.Plugins
 			}
 
 			/// <summary>
-			/// The first Cancelled or Failed state seen before an item sets Status to Interrupted
+			/// The first Cancelled state seen before an item sets Status to Interrupted
 			/// and ends the sequence early. Status is written only while the sequence is
 			/// enumerated, so it is meaningful only after a full enumeration.
 			/// </summary>
@@ -307,8 +307,7 @@ namespace ALLATO.Core.Import.Plugins
 				{
 					for (int i = 0; i < argVariantsCount; i++)
 					{
-						if (currentActivity.State == ActivityState.Cancelled ||
-						    currentActivity.State == ActivityState.Failed)
+						if (currentActivity.State == ActivityState.Cancelled)
 						{
 							Status = ProcessStatus.Interrupted;
 							yield break;
