@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using GARTARO.DataCore;
+using GARTARO.DataCore.Implementation.Sqlite;
 using Structs = GARTARO.DataCore.Structs;
 using StandardLayouts;
 
