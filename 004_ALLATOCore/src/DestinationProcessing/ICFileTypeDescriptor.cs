@@ -4,6 +4,7 @@ using System.Linq;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
+using ImgCore = ALLATO.ImageCoreWrapper.ImgCore;
 
 namespace ALLATO.Core.DestinationProcessing
 {

@@ -727,7 +727,7 @@ namespace ALLATO.Core.DestinationProcessing
             {
                 // A quick proof is estimated as a square TIFF at quality 90, with each side equal
                 // to the proxy resolution. The scaled size is not used here.
-                return ImageCore.GetEstimatedFileSize(IC_FileType.Tiff, argDestination.ColorProfilePath, argDestination.TiffBits, 90, argDefaultProxyRes, argDefaultProxyRes);
+                return ImageCore.GetEstimatedFileSize(IC_FileType.ftTIFF, argDestination.ColorProfilePath, argDestination.TiffBits, 90, argDefaultProxyRes, argDefaultProxyRes);
             }
 
             var icFileType = DeveloperFileTypeDescriptor.GetDescriptor(argDestination.FileType).IcFileType;
@@ -821,7 +821,7 @@ namespace ALLATO.Core.DestinationProcessing
                 var proxyPath = argImage?.ProxyPath;
                 var imageHandle = argImage?.Handle?.Handle;
                 if (!string.IsNullOrWhiteSpace(proxyPath) && imageHandle != null
-                    && ImgCoreDll.IC_GetProxyDimensions(imageHandle, proxyPath, out var proxyWidth, out var proxyHeight) == IC_Result.Ok)
+                    && ImgCoreDll.IC_GetProxyDimensions(imageHandle, proxyPath, out var proxyWidth, out var proxyHeight) == IC_Result.resOK)
                 {
                     previewProxySize = new Size(proxyWidth, proxyHeight);
                 }

@@ -58,7 +58,7 @@ public class ReferenceImageFileProcessor : IDisposable
         // With argThrowIfInvalid set this call may throw, and it sits outside the try below, so
         // such an exception reaches the caller.
         var isProxyValid = argInputImage.IsProxyValid(argThrowIfInvalid: true, argAutoUpdate: false);
-        if (isProxyValid != ImgCore.IC_Result.Ok)
+        if (isProxyValid != ImgCore.IC_Result.resOK)
         {
             Log.LogLineAndDebugFail("Invalid proxy when processing reference image for video color profile.");
             return false;
@@ -78,7 +78,7 @@ public class ReferenceImageFileProcessor : IDisposable
             m_processor.AddFileDestination(icDestination);
                 
             var result = m_processor.ProcessToFiles(icSettings, argDetailMode:ImgCore.IC_ProcessQuality.Quality, callback);
-            if (result == ImgCore.IC_Result.Ok)
+            if (result == ImgCore.IC_Result.resOK)
             {
                 return true;
             }

@@ -35,7 +35,7 @@ namespace ALLATO.Core.Video
             IC_Result result = ImgCoreDll.IC_SaveVideoStyleTransferSessionToFile(icImage.Handle, ref settings, argFilePath.FullFilePath);
             // Any native result other than OK is surfaced as an exception, so callers never get a
             // silent partial write.
-            if (result != IC_Result.IC_OK)
+            if (result != IC_Result.resOK)
             {
                 throw new IcException(nameof(ImgCoreDll.IC_SaveVideoStyleTransferSessionToFile), result, "Error creating white balance reference.");
             }
