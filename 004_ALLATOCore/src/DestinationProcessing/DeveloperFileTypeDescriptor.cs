@@ -9,6 +9,8 @@ using ALLATO.Core.Resources;
 
 namespace ALLATO.Core.DestinationProcessing
 {
+    using I18N = ALLATO.Core.Resources.I18N;
+
     /// <summary>
     /// Describes what a recipe can set for one output format and how to summarize that format in
     /// the UI.
