@@ -8,7 +8,6 @@ using ALLATO.Core.Import.Persistence;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Import.Steps;
 using ALLATO.Core.Package;
-using ALLATO.Core.Resources;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Core.UndoSupport;
 using ALLATO.Framework;
