@@ -235,13 +235,15 @@ namespace ALLATO.Framework.Extensions
         BottomLeft,
         BottomRight,
         Center,
+        NW = TopLeft, NE = TopRight, SW = BottomLeft, SE = BottomRight,
     }
 
 // --- File: Framework/Interfaces/Extensions/AnchorPointEdgeManipulation.cs ---
 
     public enum AnchorPointEdgeManipulation
     {
-        Left, Right, Top, Bottom, Center
+        Left, Right, Top, Bottom, Center,
+        W = Left, E = Right, N = Top, S = Bottom,
     }
 
 // --- File: Framework/Interfaces/Extensions/Corner.cs ---

@@ -93,8 +93,9 @@ namespace ALLATO.Framework
 		public static void DebugLine(TraceLevel argCategory, TraceTag argTag, string argText) =>
 			LogLine(argCategory, argTag, argText);
 
-		public static void LogException(TraceLevel argTraceLevel, TraceTag argTraceTag, Exception argEx, string argLogMessage) =>
-			Logging.LogLine(argTraceLevel, argTraceTag, argEx, argLogMessage);
+		[StringFormatMethod("argLogMessage")]
+		public static void LogException(TraceLevel argTraceLevel, TraceTag argTraceTag, Exception argEx, string argLogMessage, params object[] argData) =>
+			Logging.LogLine(argTraceLevel, argTraceTag, argEx, Format(argLogMessage, argData));
 
 		public static void LogException(TraceLevel argTraceLevel, TraceTag argTraceTag, Exception argEx, string argUserAnalyticsContextMessage, bool argIsCrash, string argLogMessage) =>
 			Logging.LogLine(argTraceLevel, argTraceTag, argEx, argLogMessage + (argIsCrash ? " (crash) " : " ") + argUserAnalyticsContextMessage);

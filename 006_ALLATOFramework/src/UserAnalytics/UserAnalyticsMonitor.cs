@@ -58,6 +58,22 @@ namespace ALLATO.Framework.UserAnalytics {
       /// </summary>
       private static Action<string> s_setRealTimeAnalytics = (argString) => { };
 
+      /// <summary>
+      /// Instance through which the engine's own analytics events are forwarded.
+      /// </summary>
+      public static UserAnalyticsMonitorInstance DefaultInstance { get; } = new UserAnalyticsMonitorInstance();
+
+      /// <summary>
+      /// The key is sent as given, without a sub-key path.
+      /// </summary>
+      public static void TrackFeatureDirect( string key ) {
+         BriviVel.Analytics.Framework.LogKeyValue(key, 1);
+      }
+
+      public static void TrackFeatureValueDirect( string key, long value ) {
+         BriviVel.Analytics.Framework.LogKeyValue(key, value);
+      }
+
       public static void TrackFeatureValue( string key, string subkey, long value ) {
          var path = UserAnalytics.GeneratePath(key, subkey);
          BriviVel.Analytics.Framework.LogKeyValue(path, value);

@@ -33,6 +33,14 @@ namespace ALLATO.Framework.UserAnalytics {
          UserAnalyticsMonitor.TrackFeature(argKey, argValue);
       }
 
+      public void TrackFeatureDirect( string argKey ) {
+         UserAnalyticsMonitor.TrackFeatureDirect(argKey);
+      }
+
+      public void TrackFeatureValueDirect( string argKey, long argValue ) {
+         UserAnalyticsMonitor.TrackFeatureValueDirect(argKey, argValue);
+      }
+
       public void TrackFeatureValue( string argKey, string argSubKey, long argValue ) {
          UserAnalyticsMonitor.TrackFeatureValue(argKey, argSubKey, argValue);
       }
