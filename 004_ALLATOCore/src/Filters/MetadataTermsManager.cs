@@ -1,6 +1,7 @@
 #region Using Directives
 
 using ALLATO.Core.Filters.BaseFilters;
+using GARTARO.ResharperAnnotations;
 #endregion
 
 namespace ALLATO.Core.Filters

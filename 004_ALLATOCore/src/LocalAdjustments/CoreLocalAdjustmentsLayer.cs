@@ -1,5 +1,6 @@
 using ImgCore;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 using ALLATO.Core.CrossPlatformWrapping;
 using ALLATO.Core.LocalAdjustments.Drawing;
 using ALLATO.Core.LocalAdjustments.Drawing.BrushStyles;

@@ -7,7 +7,7 @@ using ALLATO.ModelEntities;
 
 namespace ALLATO.Core.Adjustments.Entries;
 
-using ResharperAnnotations;
+using GARTARO.ResharperAnnotations;
 
 /// <summary>
 /// Base class for one clipboard item. It copies settings from a variant or a style property set,

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows;
 using ImgCore;
-using ALLATO.Core.Global;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.Framework;

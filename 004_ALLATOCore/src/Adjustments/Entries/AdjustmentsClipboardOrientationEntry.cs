@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ALLATO.Core.Global;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.ModelEntities;
 using GARTARO.ResharperAnnotations;

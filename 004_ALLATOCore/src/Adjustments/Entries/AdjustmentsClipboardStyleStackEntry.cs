@@ -4,7 +4,6 @@ using ALLATO.Common.ColorProfiles;
 using ALLATO.Core.EditingHistory;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.StylesSupport;
-using ALLATO.Core.Tools;
 using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;

@@ -3,7 +3,6 @@ using System.Linq;
 using ALLATO.Common;
 using ALLATO.Core.ColorAdjustments;
 using ALLATO.Core.LocalAdjustments;
-using ALLATO.Core.Tools;
 using ALLATO.ModelEntities;
 
 using ImgCore;

@@ -1,4 +1,4 @@
-using ALLATO.ImageCoreWrapper.LocalAdjustments;
+using ALLATO.Core.LocalAdjustments;
 
 namespace ALLATO.Core.Adjustments.Entries;
 
