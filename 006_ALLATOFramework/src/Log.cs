@@ -51,6 +51,8 @@ namespace ALLATO.Framework
 		/// <summary>The log all calls write to; the host sets its file and level.</summary>
 		public static Logging Logging { get; } = new Logging("Application");
 
+		public static TraceLevel CurrentTraceLevel => Logging.ApplicationTraceLevel;
+
 		private static string Format(string argText, object[] argData) =>
 			argData == null || argData.Length == 0 ? argText : string.Format(argText, argData);
 

@@ -33,6 +33,14 @@ namespace ALLATO.Framework.Collections
         }
 
         /// <summary>
+        /// The items that are not null, in order.
+        /// </summary>
+        public static IEnumerable<T> NoNulls<T>([NotNull] this IEnumerable<T> argSource) where T : class
+        {
+            return argSource.Where(item => item != null);
+        }
+
+        /// <summary>
         /// Depth-first pre-order: each item is yielded before its descendants. A null source yields
         /// nothing, and so does a null child sequence, through the same check on the recursive
         /// call.

@@ -6,5 +6,11 @@ namespace ALLATO.Framework.Extensions
 	{
 		/// <summary>The latest date a stored value may stand for; later ones are clamped to it.</summary>
 		public static readonly DateTime MaxSupportedDateTime = DateTime.MaxValue;
+
+		private static readonly DateTime s_unixEpoch = new DateTime(1970, 1, 1);
+
+		/// <summary>Seconds since 1970-01-01 (the date's own clock, no time zone change); null stays null.</summary>
+		public static double? ToUnixTime(this DateTime? argDateTime) =>
+			argDateTime.HasValue ? (argDateTime.Value - s_unixEpoch).TotalSeconds : (double?)null;
 	}
 }

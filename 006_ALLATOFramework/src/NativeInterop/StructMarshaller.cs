@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace ALLATO.Framework.NativeInterop
@@ -22,6 +24,23 @@ namespace ALLATO.Framework.NativeInterop
 				Marshal.FreeHGlobal(Pointer);
 				Pointer = IntPtr.Zero;
 			}
+		}
+	}
+
+	public static class NativeArrayExtensions
+	{
+		/// <summary>Copies the items into one block of unmanaged memory; the caller frees it with Marshal.FreeHGlobal.</summary>
+		public static IntPtr ToNativeArray<T>(this IEnumerable<T> argItems) where T : struct
+		{
+			var items = argItems.ToArray();
+			var itemSize = Marshal.SizeOf<T>();
+			var memory = Marshal.AllocHGlobal(Math.Max(itemSize * items.Length, 1));
+			for (var i = 0; i < items.Length; i++)
+			{
+				Marshal.StructureToPtr(items[i], memory + i * itemSize, false);
+			}
+
+			return memory;
 		}
 	}
 }
