@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ALLATO.Framework;
 using ALLATO.Localization;
+using ALLATO.Common.OpenCore;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 

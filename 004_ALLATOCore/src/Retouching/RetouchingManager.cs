@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using GARTARO.AppCore.WindowsCore;
+using ImgCore;
 using ALLATO.Common;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.Messaging.ModelMessages;
