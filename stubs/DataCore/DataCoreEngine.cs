@@ -440,8 +440,9 @@ namespace GARTARO.DataCore.Implementation.Sqlite
 		}
 
 		/// <summary>
-		/// The favourites, session folders, albums (with their images) and smart albums of a session, and
-		/// its capture, output (process), selects and trash locations.
+		/// The favourites (folder collections other than the standard locations), session folders, albums
+		/// (with their images) and smart albums of a session, and its capture, output (process), selects and
+		/// trash locations.
 		/// </summary>
 		public SessionRecord ReadSession()
 		{
@@ -471,16 +472,15 @@ namespace GARTARO.DataCore.Implementation.Sqlite
 			}
 			List<KeyValuePair<long, CollectionRecord>> collections = new List<KeyValuePair<long, CollectionRecord>>();
 			using (SQLiteCommand command = new SQLiteCommand(
-				@"SELECT C.Z_PK AS CPK, E.Z_NAME, C.ZNAME, C.ZISFAVORITE, C.ZSEARCHCRITERIA, C.ZFILTERCRITERIA, C.ZSMARTCRITERIA, P.*
+				@"SELECT C.Z_PK AS CPK, E.Z_NAME, C.ZNAME, C.ZSEARCHCRITERIA, C.ZFILTERCRITERIA, C.ZSMARTCRITERIA, P.*
 				  FROM ZCOLLECTION C JOIN Z_PRIMARYKEY E ON E.Z_ENT = C.Z_ENT LEFT JOIN ZPATHLOCATION P ON P.Z_PK = C.ZLOCATION
-				  WHERE E.Z_NAME IN ('FolderCollection', 'AlbumCollection', 'SmartCollection') ORDER BY C.ZINDEX, C.Z_PK", this.m_connection))
+				  WHERE E.Z_NAME IN ('FolderCollection', 'SessionFolderCollection', 'AlbumCollection', 'SmartCollection') ORDER BY C.ZINDEX, C.Z_PK", this.m_connection))
 			using (SQLiteDataReader reader = command.ExecuteReader())
 			{
 				while (reader.Read())
 				{
 					long pk = Convert.ToInt64(reader["CPK"]);
 					string entity = (string)reader["Z_NAME"];
-					bool favorite = !(reader["ZISFAVORITE"] is DBNull) && Convert.ToBoolean(reader["ZISFAVORITE"]);
 					if (standard.Contains(pk))
 					{
 						continue;
@@ -489,14 +489,15 @@ namespace GARTARO.DataCore.Implementation.Sqlite
 					{
 						Kind = entity == "AlbumCollection" ? NativeModule.SessionCollectionKind.Album
 							: entity == "SmartCollection" ? NativeModule.SessionCollectionKind.SmartAlbum
-							: favorite ? NativeModule.SessionCollectionKind.Favorite : NativeModule.SessionCollectionKind.Folder,
+							: entity == "SessionFolderCollection" ? NativeModule.SessionCollectionKind.Folder
+						: NativeModule.SessionCollectionKind.Favorite,
 						Name = reader["ZNAME"] as string,
 						Location = ReadPath(reader, string.Empty),
 						Search = reader["ZSEARCHCRITERIA"] as string,
 						Filter = reader["ZFILTERCRITERIA"] as string,
 						Smart = reader["ZSMARTCRITERIA"] as string
 					};
-					record.Valid = entity == "FolderCollection" ? record.Location != null : !string.IsNullOrEmpty(record.Name);
+					record.Valid = entity.EndsWith("FolderCollection") ? record.Location != null : !string.IsNullOrEmpty(record.Name);
 					collections.Add(new KeyValuePair<long, CollectionRecord>(pk, record));
 				}
 			}

@@ -55,7 +55,8 @@ public class DataCoreTests : IDisposable
         string path = Create("session.db", EnumDatabaseType.DatabaseTypeSession);
         Sql(path, @"INSERT INTO ZPATHLOCATION (Z_PK, ZWINROOT, ZRELATIVEPATH, ZISRELATIVE) VALUES (1, 'C:\', 'Capture', 1), (2, 'D:\', 'Shoot', 0), (3, 'C:\', 'Capture', 1);
             INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZCAPTURECOLLECTION) VALUES (1, 7, 'Capture', 1, 1);
-            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZISFAVORITE, ZSEARCHCRITERIA) VALUES (2, 7, 'Shoot', 2, 1, 'red');
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZSEARCHCRITERIA) VALUES (2, 7, 'Shoot', 2, 'red');
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME) VALUES (5, 38, 'Lost');
             INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME) VALUES (3, 6, 'Picks');
             INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZSMARTCRITERIA) VALUES (4, 9, 'Rated', 'rating>3');
             INSERT INTO ZIMAGE (Z_PK, ZIMAGEFILENAME, ZIMAGELOCATION) VALUES (1, 'a.iiq', 3);
@@ -66,7 +67,7 @@ public class DataCoreTests : IDisposable
 
         var favorite = Assert.Single(content.Favorites);
         Assert.Equal(("D:\\", "Shoot", false, "red"), (favorite.Location.WinRoot, favorite.Location.RelativePath, favorite.Location.IsRelative, favorite.Settings.SearchCriteria.Search));
-        Assert.Empty(content.SessionFolders);
+        Assert.False(Assert.Single(content.SessionFolders).Valid);
         var album = Assert.Single(content.Albums);
         Assert.Equal("Picks", album.Name);
         Assert.Equal("a.iiq", Assert.Single(album.Images).ImageFilename);
