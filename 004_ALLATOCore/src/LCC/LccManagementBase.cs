@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 
 using ALLATO.Core;
 using ALLATO.Core.UndoSupport;
+using ALLATO.Core.Lens;
 
 using ALLATO.Framework;
 using ModelCore = GARTARO.ModelCoreWrapper;
