@@ -35,7 +35,7 @@ namespace ALLATO.Core.ModelEntities
 		IStandardLocationsProvider, ICollectionsCollection, IDocumentProvider,
 		IDisposableEx, ICollectionFactory,
 		ICaptureSettingsProvider, IImportSettingsProvider,
-		ICapturePilotData, IBarcodeProvider, IBarcodeProperty,
+		ICapturePilotServerSettingsProvider, IBarcodeProvider, IBarcodeProperty,
 		IBarcodeSetter, ICoreImageAvailabilityChecker, ISyncCoreDocumentInstance
 	{
 		IFileSystem FileSystem { get; }

@@ -13,7 +13,7 @@ namespace ALLATO.Core.ModelEntities
     /// <summary>
     /// Represents a session as used by the session interface plugin.
     /// </summary>
-    public interface ISessionDocument : IBriviVelDocument, IFileLocationProvider, IUndo, IOutputRecipeProvider, IStandardLocationsProvider, INotifyPropertyChanged, ISelectedCollectionsProvider, ICollectionFactory, ICaptureSettingsProvider, IImportSettingsProvider, ICapturePilotData, IBarcodeProvider, ICoreImageAvailabilityChecker, ISyncCoreDocumentInstance
+    public interface ISessionDocument : IBriviVelDocument, IFileLocationProvider, IUndo, IOutputRecipeProvider, IStandardLocationsProvider, INotifyPropertyChanged, ISelectedCollectionsProvider, ICollectionFactory, ICaptureSettingsProvider, IImportSettingsProvider, ICapturePilotServerSettingsProvider, IBarcodeProvider, ICoreImageAvailabilityChecker, ISyncCoreDocumentInstance
     {
 
         /// <summary>

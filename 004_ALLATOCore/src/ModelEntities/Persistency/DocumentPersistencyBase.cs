@@ -25,6 +25,7 @@ using ALLATO.Core.ModelEntities;
 
 using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.Core.Import;
+using static ALLATO.Core.ModelEntities.ModelEntitiesErrors;
 
 namespace ALLATO.Core.ModelEntities.Persistency
 {
@@ -492,14 +493,14 @@ namespace ALLATO.Core.ModelEntities.Persistency
         {
             lock (dbCommands.SyncObject)
             {
-                ICapturePilotData cpData = dbCommands.GetCapturePilotData();
+                ICapturePilotServerSettingsProvider cpData = dbCommands.GetCapturePilotData();
                 // A session document with no served collection falls back to its capture folder
                 // collection. This happens before the properties are copied.
                 if (((IBriviVelDocument)document).ServedCollection == null && document is ISessionDocument)
                 {
                     ((IBriviVelDocument)document).ServedCollection = ((ISessionDocument)document).CaptureFolderCollection;
                 }
-                ICapturePilotData capturePilotDocument = document;
+                ICapturePilotServerSettingsProvider capturePilotDocument = document;
 
                 // An empty stored name defaults to the document name.
                 capturePilotDocument.CapturePilotName = string.IsNullOrEmpty(cpData.CapturePilotName)

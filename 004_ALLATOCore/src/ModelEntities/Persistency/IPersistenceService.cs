@@ -88,7 +88,7 @@ using ALLATO.Core.Import;
         /// <param name="documentData">The data to be saved</param>
         DbResult UpdateDocument([NotNull] IPersistencyDocumentData documentData);
 
-        void UpdateCapturePilot(ICapturePilotData serverSettingsProvider);
+        void UpdateCapturePilot(ICapturePilotServerSettingsProvider serverSettingsProvider);
 
         /// <summary>
         /// Returns a DbResult instead of throwing, so callers must check it.
@@ -166,7 +166,7 @@ using ALLATO.Core.Import;
 
         DbResult DeleteStack(IPersistencyStack argStack);
 
-        ICapturePilotData GetCapturePilotData();
+        ICapturePilotServerSettingsProvider GetCapturePilotData();
 
         /// <summary>
         /// Updates the document recipe.
