@@ -1,10 +1,6 @@
-using ALLATO.Framework.Diagnostics;
-using ALLATO.Framework.FileSystem;
-using ALLATO.Framework.Json;
 using ALLATO.Framework.Threading;
 using ALLATO.Localization;
 using ALLATO.PluginContracts.SmartAdjustments.Service;
-using ALLATO.SmartStyles;
 
 #nullable enable
 

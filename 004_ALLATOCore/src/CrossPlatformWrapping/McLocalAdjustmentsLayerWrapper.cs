@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ALLATO.Core.CrossPlatformObjects;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 
-using ALLATO.ModelEntities.CrossPlatform.Adjustments;
 using ALLATO.PluginContracts.Serialization;
 using GARTARO.ModelCoreWrapper;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.AdjustmentEntities;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.Documents;
 
 namespace ALLATO.Core.CrossPlatformWrapping
 {

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 
 using ALLATO.Framework;
-using ALLATO.ModelEntities.CrossPlatform.Adjustments;
 using ALLATO.PluginContracts.Serialization;
 using GARTARO.ModelCoreWrapper;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.AdjustmentEntities;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.Documents;
 
 namespace ALLATO.Core.CrossPlatformWrapping
 {

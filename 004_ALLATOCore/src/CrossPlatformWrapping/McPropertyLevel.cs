@@ -2,9 +2,6 @@ namespace ALLATO.Core.CrossPlatformWrapping
 {
    using System.Collections.Generic;
    using System.Linq;
-   using C1.Common;
-   using C1.Core;
-   using C1.Core.LocalAdjustments;
    using GARTARO.ModelCoreWrapper;
    using GARTARO.ResharperAnnotations;
 

@@ -2,15 +2,9 @@ using System.Collections.Generic;
 
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Framework;
-using ALLATO.Framework.Interfaces;
-using ALLATO.Framework.Utility;
 using ALLATO.ImageCoreWrapper;
-using ALLATO.ModelEntities.CrossPlatform.Adjustments;
-using ALLATO.ModelEntities.CrossPlatform.Serialization;
 using ALLATO.PluginContracts.Serialization;
 using GARTARO.ModelCoreWrapper;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.AdjustmentEntities;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.Documents;
 
 namespace ALLATO.Core.CrossPlatformWrapping
 {

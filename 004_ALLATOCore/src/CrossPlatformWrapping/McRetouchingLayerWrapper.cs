@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using ALLATO.Core.CrossPlatformWrapping;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;
-using ALLATO.Localization.CrossPlatform;
-using ALLATO.ModelEntities.CrossPlatform.Adjustments;
 using ALLATO.PluginContracts.Serialization;
-using GARTARO.SystemWrapping.ModelCoreWrapper.CrossPlatform.AdjustmentEntities;
-using GARTARO.SystemWrapping.SystemCore;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.CrossPlatformWrapping

@@ -6,7 +6,6 @@ using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;
-using ALLATO.Framework.Trace;
 using ALLATO.ModelEntities.Filters;
 using GARTARO.ResharperAnnotations;
 

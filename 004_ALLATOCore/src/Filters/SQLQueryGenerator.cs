@@ -6,8 +6,6 @@ using System.Linq;
 using System.Text;
 using ALLATO.Core.Database;
 using ALLATO.Core.Filters.BaseFilters;
-using ALLATO.Core.Filters.Extensions;
-using ALLATO.Core.TableFields;
 using ALLATO.Core.Extensions;
 using ALLATO.ModelEntities.Filters;
 using GARTARO.ResharperAnnotations;

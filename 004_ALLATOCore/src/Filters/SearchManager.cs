@@ -10,7 +10,6 @@ using ALLATO.ModelEntities.Filters;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.UI;
 using ALLATO.Framework;
 using BaseFilter = ALLATO.Core.Filters.BaseFilters.BaseFilter;
 using Log = ALLATO.Framework.Log;

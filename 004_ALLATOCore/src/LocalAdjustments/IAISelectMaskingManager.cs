@@ -4,7 +4,6 @@ using System.Windows.Media.Imaging;
 
 using ImgCore;
 
-using ALLATO.Core.Uac;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Messaging;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;

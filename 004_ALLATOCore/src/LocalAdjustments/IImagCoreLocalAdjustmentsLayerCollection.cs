@@ -1,7 +1,6 @@
 #region Using Directives
 
 
-using ALLATO.Administration;
 
 using ImgCore;
 using ALLATO.ModelEntities;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using GARTARO.ResharperAnnotations;
-using ALLATO.Core.Framework;
 using ALLATO.Core.LocalAdjustments.Serialization;
 using ALLATO.Core.LocalAdjustments.UndoSupport;
 using ALLATO.Core.UndoSupport;

@@ -5,7 +5,6 @@ using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common;
-using GARTARO.ShouldBeFramework;
 using AbstractionImageCore;
 using ImgCore;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GARTARO.ResharperAnnotations;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.Framework;
-using ALLATO.Plugins;
 
 namespace ALLATO.Core.Ranges
 {

@@ -2,9 +2,7 @@ using System.Drawing;
 
 using ImgCore;
 
-using ALLATO.Core.Filters.Retouching;
 using ALLATO.Core.LocalAdjustments;
-using ALLATO.ErrorReport;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 

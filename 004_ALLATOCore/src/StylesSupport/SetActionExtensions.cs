@@ -1,4 +1,3 @@
-using ALLATO.Core.Layers;
 using static ALLATO.Core.StylesSupport.StyleSetter;
 
 namespace ALLATO.Core.StylesSupport

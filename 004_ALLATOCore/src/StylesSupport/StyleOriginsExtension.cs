@@ -1,5 +1,4 @@
 using ALLATO.Core.StylesSupport;
-using ALLATO.Core.PresetSupport;
 
 namespace ALLATO.Core.StylesSupport
 {

@@ -2,7 +2,6 @@ using System.IO.Compression;
 using System.Diagnostics;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.Automation;
-using ALLATO.Core.Layers;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.StylesSupport

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using ALLATO.Common.ColorProfiles;
-using ALLATO.Core.EditingHistory;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.StylesSupport;
 using ALLATO.ModelEntities;

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using ALLATO.Common;
-using ALLATO.Core.ColorAdjustments;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.ModelEntities;
 

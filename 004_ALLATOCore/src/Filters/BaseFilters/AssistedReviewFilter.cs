@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ALLATO.Core.Objects;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.Filters;
 using ALLATO.Core.AssistedReview;

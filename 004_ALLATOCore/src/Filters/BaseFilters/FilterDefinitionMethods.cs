@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 
 
-using ALLATO.Core.Filters.AtomicFilters;
 using ALLATO.Localization;
 using ALLATO.ModelEntities.Filters;
 using ALLATO.Common.ImageCore;

@@ -1,5 +1,4 @@
 using System;
-using ALLATO.Core.BaseFilters;
 using ALLATO.ModelEntities.Filters;
 using System.Linq;
 namespace ALLATO.Core.Filters.BaseFilters

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ALLATO.Bridge.Entities;
 using ALLATO.Framework.Collections;
 using ALLATO.ModelEntities.Filters;
 

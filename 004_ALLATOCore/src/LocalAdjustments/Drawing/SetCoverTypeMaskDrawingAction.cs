@@ -41,7 +41,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
     /// The processing settings, mask index and blocking executor are not used; only the cover type
     /// changes.
     /// </summary>
-    public bool Draw([NotNull] LocalAdjustmentsMaskHandle argInputHandle, int argMaskIndexInProcSettings, ref IC_ProcessSettings argIcProcSettings, [NotNull] Action<System.Action> argExecuteBlockingDrawingOperation, out LocalAdjustmentsMaskHandle argOutputHandle)
+    public bool Draw([NotNull] LocalAdjustmentsMaskHandle argInputHandle, int argMaskIndexInProcSettings, ref IC_ProcessSettings argIcProcSettings, [NotNull] Action<Action, ExecuteBlockingDrawOperationParameters> argExecuteBlockingDrawingOperation, out LocalAdjustmentsMaskHandle argOutputHandle)
     {
       return ChangeCoverType(argInputHandle, out argOutputHandle);
     }

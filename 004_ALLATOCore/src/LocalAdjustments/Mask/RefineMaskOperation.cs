@@ -6,7 +6,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using ImgCore;
-using ALLATO.Core.History;
 using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;

@@ -1,6 +1,5 @@
 namespace ALLATO.Core.LocalAdjustments.UndoSupport
 {
-   using C1.Core.LocalAdjustments;
 
    /// <summary>
    /// Implements Invert mask undo / redo

@@ -1,7 +1,6 @@
 namespace ALLATO.Core.LocalAdjustments.UndoSupport
 {
    using System;
-   using C1.Core.LocalAdjustments;
 
    /// <summary> Event gets emitted when Mask of CoreLocalAdjustmentsLayer changed. Mask define CoreLocalAdjustmentsLayer is enabled. It's a layer with filter.
    /// </summary>

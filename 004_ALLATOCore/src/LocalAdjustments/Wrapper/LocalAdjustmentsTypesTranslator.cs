@@ -3,6 +3,7 @@ using ImgCore;
 using ALLATO.Core.LocalAdjustments.Drawing;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
+using ALLATO.Core.LocalAdjustments.Wrapper.Types;
 
 namespace ALLATO.Core.LocalAdjustments.Wrapper;
 

@@ -1,13 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using ALLATO.Components.Core;
-using ALLATO.Components.TaskService;
 using ALLATO.Core;
 using ALLATO.Core.LCC;
-using GARTARO.Core;
-using GARTARO.Core.DataAccess;
 using System;
-using GARTARO.Core.GUI;
 
 namespace ALLATO.Components.Styles {
 	public abstract class SetStyleAction : ALLATO.Core.Action {
