@@ -5,7 +5,7 @@ namespace ALLATO.Core.Sync.Models
 	/// <summary>
 	/// Holds only the Event enum and is used as a namespace for SyncAppState.EventArgs.
 	/// </summary>
-	public static class SyncAppState
+	public static partial class SyncAppState
 	{
 		public enum Event
 		{

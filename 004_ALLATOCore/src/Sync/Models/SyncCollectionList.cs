@@ -2,7 +2,7 @@ using static ALLATO.Core.Sync.Models.SyncCollectionList;
 
 namespace ALLATO.Core.Sync.Models
 {
-	public static class SyncCollectionList
+	public static partial class SyncCollectionList
 	{
 		public enum Event
 		{

@@ -2,7 +2,7 @@ using static ALLATO.Core.Sync.Models.SyncInfo;
 
 namespace ALLATO.Core.Sync.Models
 {
-	public static class SyncInfo
+	public static partial class SyncInfo
 	{
 		public enum Event
 		{

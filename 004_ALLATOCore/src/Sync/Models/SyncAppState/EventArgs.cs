@@ -1,16 +1,19 @@
 using System;
 
-namespace ALLATO.Core.Sync.Models.SyncAppState;
+namespace ALLATO.Core.Sync.Models;
 
-/// <summary>
-/// Carries one native app-state event to managed listeners.
-/// </summary>
-public class EventArgs : System.EventArgs
+public static partial class SyncAppState
 {
-	public EventArgs(Event argEvent)
+	/// <summary>
+	/// Carries one native app-state event to managed listeners.
+	/// </summary>
+	public class EventArgs : System.EventArgs
 	{
-		Event = argEvent;
-	}
+		public EventArgs(Event argEvent)
+		{
+			Event = argEvent;
+		}
 
-	public Event Event;
+		public Event Event;
+	}
 }
