@@ -176,10 +176,10 @@ namespace ALLATO.Core.Adjustments
             argEntries.Add(new AdjustmentsClipboardSimpleEntry<int>("MoirePattern"));
             // Only light-spot removal follows the auto-select rule; black, clone and dust spots are
             // never forced unchecked.
-            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeBlack, IC_SpotRemovalType.Black, false));
-            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeClone, IC_SpotRemovalType.Clone, false));
-            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeDust, IC_SpotRemovalType.Dust, false));
-            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeSpot, IC_SpotRemovalType.Spot, !argIgnoreAutoSelectBusinessRules));
+            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeBlack, IC_SpotRemovalType.spotRemovalBlack, false));
+            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeClone, IC_SpotRemovalType.spotRemovalClone, false));
+            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeDust, IC_SpotRemovalType.spotRemovalDust, false));
+            argEntries.Add(new AdjustmentsClipboardSpotRemovalEntry(AdjustmentClipboardProperties.SpotTypeSpot, IC_SpotRemovalType.spotRemovalSpot, !argIgnoreAutoSelectBusinessRules));
             // The clarity amount never moves without its method.
             argEntries.Add(new AdjustmentsClipboardGroupOfEntries(AdjustmentClipboardProperties.Clarity,
                 new AdjustmentsClipboardSimpleEntry<float>("Clarity"),

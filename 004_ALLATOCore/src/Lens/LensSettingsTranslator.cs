@@ -17,7 +17,7 @@ namespace ALLATO.Core.Lens
 			// The lens id is formatted as an upper-case hyphenated GUID, the form passed to the
 			// lens database.
 			var lensId = argVariant.LensId.ToString("D").ToUpperInvariant();
-			var lensType = IC_LensType.GENERIC;
+			var lensType = IC_LensType.GenericLens;
 			using (var lensHandle = ImageCoreLensHandle.LensDBOpenID(lensId))
 			{
 				// An unknown lens id falls back to the generic lens type instead of failing the
@@ -25,7 +25,7 @@ namespace ALLATO.Core.Lens
 				if (lensHandle == null)
 				{
 					Framework.Log.LogLineAndDebugFail($"Could not get lens handle for LensId: '{lensId}', when ConvertToIcLensSettingLcc");
-					lensType = IC_LensType.GENERIC;
+					lensType = IC_LensType.GenericLens;
 				}
 				else
 				{

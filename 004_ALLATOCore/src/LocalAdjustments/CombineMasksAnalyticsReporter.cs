@@ -96,13 +96,13 @@ namespace ALLATO.Core.LocalAdjustments
             // without an event.
             switch (argBlendMode)
             {
-                case IC_CompositeMaskBlendMode.IC_CMASK_BLENDMODE_ADD:
+                case IC_CompositeMaskBlendMode.Union:
                     TrackFeatureAction(c_combineMasksFeatureKeyPrefix + c_addKey, argValue);
                     break;
-                case IC_CompositeMaskBlendMode.IC_CMASK_BLENDMODE_SUBTRACT:
+                case IC_CompositeMaskBlendMode.Subtract:
                     TrackFeatureAction(c_combineMasksFeatureKeyPrefix + c_subtractKey, argValue);
                     break;
-                case IC_CompositeMaskBlendMode.IC_CMASK_BLENDMODE_INTERSECT:
+                case IC_CompositeMaskBlendMode.Intersect:
                     TrackFeatureAction(c_combineMasksFeatureKeyPrefix + c_intersectKey, argValue);
                     break;
             }
@@ -197,9 +197,9 @@ namespace ALLATO.Core.LocalAdjustments
                 LocalAdjustmentsMask.GeneratedMaskContentsType.Skin => Submask.People,
                 _ => argIC_MaskType switch
                 {
-                    IC_MaskType.IC_MASK_TYPE_GRADIENT_LINEAR => Submask.LinearGradient,
-                    IC_MaskType.IC_MASK_TYPE_GRADIENT_RADIAL => Submask.RadialGradient,
-                    IC_MaskType.IC_MASK_TYPE_GRADIENT_LUMA => Submask.Luma,
+                    IC_MaskType.LinearGradient => Submask.LinearGradient,
+                    IC_MaskType.RadialGradient => Submask.RadialGradient,
+                    IC_MaskType.Luma => Submask.Luma,
                     _ => Submask.Brush,
                 },
             };

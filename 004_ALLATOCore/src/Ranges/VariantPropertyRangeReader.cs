@@ -60,7 +60,7 @@ namespace ALLATO.Core.Ranges
       {
          IEnumerable<ImageCoreWrapper.ImageCore.ImageCoreImage.InfoBlockEntry> rangesBlock = null;
          if(ProcessingEngineHelper.TryTranslateAppProcEngineToICProcEngine(argEngine, out var imageCoreEngine, nameof(ReadRangesFromImage)))
-            rangesBlock = argBlockReader.ReadInfoBlock(ImgCore.IC_InfoBlockType.Ranges, imageCoreEngine);
+            rangesBlock = argBlockReader.ReadInfoBlock(ImgCore.IC_InfoBlockType.infbRanges, imageCoreEngine);
          if(rangesBlock == null)
          {
             Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.ImageFileAccess, $"ERROR : Unable to get variant ranges for {argEngine} engine. Falling back to the latest version.");

@@ -110,18 +110,18 @@ namespace ALLATO.Core.Retouching
         /// </summary>
         public static readonly ImmutableArray<IC_RetouchingMaskType> ImplementedMaskTypes = new IC_RetouchingMaskType[]
         {
-            IC_RetouchingMaskType.SHARPEN_SkinEvening,
-            IC_RetouchingMaskType.SHARPEN_DarkCircleRemoval,
-            IC_RetouchingMaskType.SHARPEN_FaceSculpting_Width,
-            IC_RetouchingMaskType.SHARPEN_BlemishRemoval,
-            IC_RetouchingMaskType.SHARPEN_TeethWhitening,
-            IC_RetouchingMaskType.SHARPEN_EyeBrightLeftIris,
-            IC_RetouchingMaskType.SHARPEN_EyeBrightLeftSclera,
-            IC_RetouchingMaskType.SHARPEN_EyeBrightRightIris,
-            IC_RetouchingMaskType.SHARPEN_EyeBrightRightSclera,
-            IC_RetouchingMaskType.SHARPEN_BodySkinEvening,
-            IC_RetouchingMaskType.SHARPEN_FaceSkinTone, // IMPLEMENTED ONLY FOR WHITE BALANCE - NOT FOR SKIN TONE
-            IC_RetouchingMaskType.SHARPEN_BodySkinTone, // IMPLEMENTED ONLY FOR WHITE BALANCE - NOT FOR SKIN TONE
+            IC_RetouchingMaskType.FaceSkinEvening,
+            IC_RetouchingMaskType.DarkCirclesReduction,
+            IC_RetouchingMaskType.FaceSculpting,
+            IC_RetouchingMaskType.BlemishRemoval,
+            IC_RetouchingMaskType.TeethWhitening,
+            IC_RetouchingMaskType.EyeBrightLeftIris,
+            IC_RetouchingMaskType.EyeBrightLeftSclra,
+            IC_RetouchingMaskType.EyeBrightRightIris,
+            IC_RetouchingMaskType.EyeBrightRightSclra,
+            IC_RetouchingMaskType.BodySkinEvening,
+            IC_RetouchingMaskType.FaceSkinTone, // IMPLEMENTED ONLY FOR WHITE BALANCE - NOT FOR SKIN TONE
+            IC_RetouchingMaskType.BodySkinTone, // IMPLEMENTED ONLY FOR WHITE BALANCE - NOT FOR SKIN TONE
         }.ToImmutableArray();
 
         /// <summary>
@@ -1286,33 +1286,33 @@ namespace ALLATO.Core.Retouching
         {
             switch (argMaskType)
             {
-                case IC_RetouchingMaskType.SHARPEN_DarkCircleRemoval:
+                case IC_RetouchingMaskType.DarkCirclesReduction:
                     return DarkCirclesMask;
-                case IC_RetouchingMaskType.SHARPEN_SkinEvening:
+                case IC_RetouchingMaskType.FaceSkinEvening:
                     return SkinEveningMask;
                 case IC_RetouchingMaskType.SHARPEN_StrayHairRemoval:
                     return SkinEveningMask;
-                case IC_RetouchingMaskType.SHARPEN_FaceSculpting_Width:
+                case IC_RetouchingMaskType.FaceSculpting:
                     return FaceSculptingMask;
-                case IC_RetouchingMaskType.SHARPEN_BlemishRemoval:
+                case IC_RetouchingMaskType.BlemishRemoval:
                     return BlemishMask;
                 case IC_RetouchingMaskType.SHARPEN_SpotHealingBrush:
                     return BlemishMask;
-                case IC_RetouchingMaskType.SHARPEN_TeethWhitening:
+                case IC_RetouchingMaskType.TeethWhitening:
                     return TeethWhiteningMask;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightLeftIris:
+                case IC_RetouchingMaskType.EyeBrightLeftIris:
                     return EyeBrightLeftIrisMask;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightLeftSclera:
+                case IC_RetouchingMaskType.EyeBrightLeftSclra:
                     return EyeBrightLeftScleraMask;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightRightIris:
+                case IC_RetouchingMaskType.EyeBrightRightIris:
                     return EyeBrightRightIrisMask;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightRightSclera:
+                case IC_RetouchingMaskType.EyeBrightRightSclra:
                     return EyeBrightRightScleraMask;
-                case IC_RetouchingMaskType.SHARPEN_BodySkinEvening:
+                case IC_RetouchingMaskType.BodySkinEvening:
                     return BodySkinEveningMask;
-                case IC_RetouchingMaskType.SHARPEN_FaceSkinTone:
+                case IC_RetouchingMaskType.FaceSkinTone:
                     return FaceSkinToneMask;
-                case IC_RetouchingMaskType.SHARPEN_BodySkinTone:
+                case IC_RetouchingMaskType.BodySkinTone:
                     return BodySkinToneMask;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(argMaskType), argMaskType, "Unknown mask type");
@@ -1328,42 +1328,42 @@ namespace ALLATO.Core.Retouching
         {
             switch (argMaskType)
             {
-                case IC_RetouchingMaskType.SHARPEN_DarkCircleRemoval:
+                case IC_RetouchingMaskType.DarkCirclesReduction:
                     DarkCirclesMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_SkinEvening:
+                case IC_RetouchingMaskType.FaceSkinEvening:
                 case IC_RetouchingMaskType.SHARPEN_StrayHairRemoval:
                     SkinEveningMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_FaceSculpting_Width:
+                case IC_RetouchingMaskType.FaceSculpting:
                     FaceSculptingMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_BlemishRemoval:
+                case IC_RetouchingMaskType.BlemishRemoval:
                 case IC_RetouchingMaskType.SHARPEN_SpotHealingBrush:
                     BlemishMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_TeethWhitening:
+                case IC_RetouchingMaskType.TeethWhitening:
                     TeethWhiteningMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightLeftIris:
+                case IC_RetouchingMaskType.EyeBrightLeftIris:
                     EyeBrightLeftIrisMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightLeftSclera:
+                case IC_RetouchingMaskType.EyeBrightLeftSclra:
                     EyeBrightLeftScleraMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightRightIris:
+                case IC_RetouchingMaskType.EyeBrightRightIris:
                     EyeBrightRightIrisMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightRightSclera:
+                case IC_RetouchingMaskType.EyeBrightRightSclra:
                     EyeBrightRightScleraMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_BodySkinEvening:
+                case IC_RetouchingMaskType.BodySkinEvening:
                     BodySkinEveningMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_FaceSkinTone:
+                case IC_RetouchingMaskType.FaceSkinTone:
                     FaceSkinToneMask = argMask;
                     break;
-                case IC_RetouchingMaskType.SHARPEN_BodySkinTone:
+                case IC_RetouchingMaskType.BodySkinTone:
                     BodySkinToneMask = argMask;
                     break;
                 default:
@@ -1371,7 +1371,7 @@ namespace ALLATO.Core.Retouching
             }
             // Only removing a skin tone mask can leave both skin tone masks empty, so only those
             // two types need the chroma default check.
-            if (argMaskType == IC_RetouchingMaskType.SHARPEN_FaceSkinTone || argMaskType == IC_RetouchingMaskType.SHARPEN_BodySkinTone)
+            if (argMaskType == IC_RetouchingMaskType.FaceSkinTone || argMaskType == IC_RetouchingMaskType.BodySkinTone)
                 ClearDefaultSkinToneChroma(argMaskType, argMask);
         }
 
@@ -1407,33 +1407,33 @@ namespace ALLATO.Core.Retouching
             // RectangleF.Empty, not null.
             switch (argMaskType)
             {
-                case IC_RetouchingMaskType.SHARPEN_DarkCircleRemoval:
+                case IC_RetouchingMaskType.DarkCirclesReduction:
                     return DarkCirclesReductionMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_SkinEvening:
+                case IC_RetouchingMaskType.FaceSkinEvening:
                     return SkinEveningMaskCrop;
                 case IC_RetouchingMaskType.SHARPEN_StrayHairRemoval:
                     return SkinEveningMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_FaceSculpting_Width:
+                case IC_RetouchingMaskType.FaceSculpting:
                     return FaceSculptingMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_BlemishRemoval:
+                case IC_RetouchingMaskType.BlemishRemoval:
                     return BlemishRemovalMaskCrop;
                 case IC_RetouchingMaskType.SHARPEN_SpotHealingBrush:
                     return BlemishRemovalMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_TeethWhitening:
+                case IC_RetouchingMaskType.TeethWhitening:
                     return TeethWhiteningMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightLeftIris:
+                case IC_RetouchingMaskType.EyeBrightLeftIris:
                     return EyeBrightLeftIrisMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightLeftSclera:
+                case IC_RetouchingMaskType.EyeBrightLeftSclra:
                     return EyeBrightLeftScleraMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightRightIris:
+                case IC_RetouchingMaskType.EyeBrightRightIris:
                     return EyeBrightRightIrisMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_EyeBrightRightSclera:
+                case IC_RetouchingMaskType.EyeBrightRightSclra:
                     return EyeBrightRightScleraMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_BodySkinEvening:
+                case IC_RetouchingMaskType.BodySkinEvening:
                     return BodySkinEveningMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_FaceSkinTone:
+                case IC_RetouchingMaskType.FaceSkinTone:
                     return FaceSkinToneMaskCrop;
-                case IC_RetouchingMaskType.SHARPEN_BodySkinTone:
+                case IC_RetouchingMaskType.BodySkinTone:
                     return BodySkinToneMaskCrop;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(argMaskType), argMaskType, "Unknown mask type");

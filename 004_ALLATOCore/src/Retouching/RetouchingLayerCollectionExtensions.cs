@@ -105,15 +105,15 @@ namespace ALLATO.Core.Retouching
 			argVariant.ReportRetouchingMaskModifiedIfFirstTime(argMaskType);
 
 			// Expand the mask crop to the full image area
-			if (argMaskType == IC_RetouchingMaskType.SkinToneFace)
+			if (argMaskType == IC_RetouchingMaskType.FaceSkinTone)
 			{
 				layer.FaceSkinToneMaskCrop = fullImageCrop;
 			}
-			else if (argMaskType == IC_RetouchingMaskType.SkinToneBody)
+			else if (argMaskType == IC_RetouchingMaskType.BodySkinTone)
 			{
 				layer.BodySkinToneMaskCrop = fullImageCrop;
 			}
-			else if (argMaskType == IC_RetouchingMaskType.EveningShotBody)
+			else if (argMaskType == IC_RetouchingMaskType.BodySkinEvening)
 			{
 				layer.BodySkinEveningMaskCrop = fullImageCrop;
 			}

@@ -187,8 +187,8 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
             {
                 // Failures are OR-ed across every callback, so one failed face discards the whole
                 // batch at the check below.
-                processingFailed |= argType == IC_CallbackType.IC_CallbackType_Failure;
-                argReturnValue = argCancellation.IsCancellationRequested ? IC_CallbackReturnValue.IC_CallbackReturnValue_Cancel : IC_CallbackReturnValue.IC_CallbackReturnValue_Ok;
+                processingFailed |= argType == IC_CallbackType.cbtError;
+                argReturnValue = argCancellation.IsCancellationRequested ? IC_CallbackReturnValue.cbrvAbort : IC_CallbackReturnValue.cbrvNULL;
             }, imageJob);
             package.AddJob(bitmapJob);
         }

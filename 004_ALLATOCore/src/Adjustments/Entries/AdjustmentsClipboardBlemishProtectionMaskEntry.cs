@@ -102,7 +102,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			float targetRotation = argDestinationVariant.Rotation - argDestinationVariant.RotationAdjustment;
 
 			IC_MaskReshapeTransform transformMode = AdjustmentsClipboardLocalAdjustmentsMaskEntry.RotationToMaskTransformMode(m_sourceRotation, targetRotation);
-			bool isTransform = transformMode != IC_MaskReshapeTransform.IC_MASK_RESHAPE_ORIGINAL;
+			bool isTransform = transformMode != IC_MaskReshapeTransform.mrtNone;
 			// A match result below 1 means the mask does not fit the destination image's size;
 			// with no image handle, size is not taken as different.
 			bool dimensionsAreDifferent = imageHandle != null && ImgCore.ImgCoreDll.IC_MaskMatch(imageHandle, b) < 1;

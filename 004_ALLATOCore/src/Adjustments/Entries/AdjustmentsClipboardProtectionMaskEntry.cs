@@ -134,7 +134,7 @@ namespace ALLATO.Core.Adjustments.Entries
 
 			// compatibility is that this mask is an adjustment mask AND the reshape would be valid
 
-			if ((transformMode != IC_MaskReshapeTransform.NoTransform) || (destinationHandle != null && ImgCoreDll.IC_MaskMatch(destinationHandle, sourceMaskHandle) < 1))
+			if ((transformMode != IC_MaskReshapeTransform.mrtNone) || (destinationHandle != null && ImgCoreDll.IC_MaskMatch(destinationHandle, sourceMaskHandle) < 1))
 			{
 				// Step 1 See if it's a singular mask
 

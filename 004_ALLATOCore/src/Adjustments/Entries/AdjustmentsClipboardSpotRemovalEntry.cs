@@ -150,7 +150,7 @@ namespace ALLATO.Core.Adjustments.Entries
 					// this is for faster copy/paste when on the same image
                     argTargetLayer.SetValue("ImageDimensions", imageDimensions);
 
-					if (spotType == ImgCore.IC_SpotRemovalType.Spot)
+					if (spotType == ImgCore.IC_SpotRemovalType.spotRemovalSpot)
 					{
 						// Relative lists are stored beside the raw spots so a later paste to
 						// another image can rescale without source dimensions.
@@ -158,7 +158,7 @@ namespace ALLATO.Core.Adjustments.Entries
 						if (relativeSpotsRaw != null && relativeSpotsRaw.Any( ))
                             argTargetLayer.SetValue("RelativeSpots", ImmutableList<Spot>.Create(relativeSpotsRaw));
 					}
-					if (spotType == ImgCore.IC_SpotRemovalType.Dust)
+					if (spotType == ImgCore.IC_SpotRemovalType.spotRemovalDust)
 					{
 						IEnumerable<Spot> relativeDustRaw = SaveSpotsInRelativeRawCoords( realSpots, imageDimensions, spotType );
 						if (relativeDustRaw != null && relativeDustRaw.Any( ))
@@ -181,9 +181,9 @@ namespace ALLATO.Core.Adjustments.Entries
             // this entry's type.
             if (realSpots.Count < 1)
 			{
-				if (spotType == ImgCore.IC_SpotRemovalType.Spot)
+				if (spotType == ImgCore.IC_SpotRemovalType.spotRemovalSpot)
 					realSpots = TransferSpots( argReadOnlyVariant, relativeSpots );
-				if (spotType == ImgCore.IC_SpotRemovalType.Dust)
+				if (spotType == ImgCore.IC_SpotRemovalType.spotRemovalDust)
 					realSpots = TransferSpots( argReadOnlyVariant, relativeDust );
 			}
 

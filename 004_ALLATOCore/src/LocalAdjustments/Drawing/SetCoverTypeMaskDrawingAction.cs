@@ -86,15 +86,15 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
     /// </summary>
     private static IC_MaskCoverType ChangeToNormal(IC_MaskCoverType argCurrentCoverType)
     {
-      if (argCurrentCoverType == IC_MaskCoverType.IC_MaskCoverTypeCloneQuick)
+      if (argCurrentCoverType == IC_MaskCoverType.maskCoverCloneQuick)
       {
-        return IC_MaskCoverType.IC_MaskCoverTypeClone;
+        return IC_MaskCoverType.maskCoverClone;
       }
       else
       {
-        if (argCurrentCoverType == IC_MaskCoverType.IC_MaskCoverTypeHealQuick)
+        if (argCurrentCoverType == IC_MaskCoverType.maskCoverHealQuick)
         {
-          return IC_MaskCoverType.IC_MaskCoverTypeHeal;
+          return IC_MaskCoverType.maskCoverHeal;
         }
       }
       return argCurrentCoverType;
@@ -106,15 +106,15 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
     /// </summary>
     private static IC_MaskCoverType ChangeToQuick(IC_MaskCoverType argCurrentCoverType)
     {
-      if (argCurrentCoverType == IC_MaskCoverType.IC_MaskCoverTypeClone)
+      if (argCurrentCoverType == IC_MaskCoverType.maskCoverClone)
       {
-        return IC_MaskCoverType.IC_MaskCoverTypeCloneQuick;
+        return IC_MaskCoverType.maskCoverCloneQuick;
       }
       else
       {
-        if (argCurrentCoverType == IC_MaskCoverType.IC_MaskCoverTypeHeal)
+        if (argCurrentCoverType == IC_MaskCoverType.maskCoverHeal)
         {
-          return IC_MaskCoverType.IC_MaskCoverTypeHealQuick;
+          return IC_MaskCoverType.maskCoverHealQuick;
         }
       }
       return argCurrentCoverType;

@@ -38,7 +38,7 @@ namespace ALLATO.Core.LocalAdjustments.UndoSupport
 		private static readonly IC_MaskType[] s_lowMemoryConsumptionMaskTypes = new[]
 		{
 			IC_MaskType.IC_MaskType_UNIFORM,
-			IC_MaskType.IC_MaskType_TONE_RANGE,
+			IC_MaskType.Luma,
 		};
 
 		/// <summary>

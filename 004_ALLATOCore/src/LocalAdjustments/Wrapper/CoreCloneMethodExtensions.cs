@@ -27,11 +27,11 @@ namespace ALLATO.Core.LocalAdjustments.Wrapper
       switch (argNewMethod)
       {
         case CoreCloneMethod.None:
-          return IC_MaskCoverType.IC_MaskCoverTypeNone;
+          return IC_MaskCoverType.maskCoverNone;
         case CoreCloneMethod.Clone:
-          return IC_MaskCoverType.IC_MaskCoverTypeClone;
+          return IC_MaskCoverType.maskCoverClone;
         case CoreCloneMethod.Heal:
-          return IC_MaskCoverType.IC_MaskCoverTypeHeal;
+          return IC_MaskCoverType.maskCoverHeal;
         default:
           // Any value outside None, Clone and Heal throws.
           throw new ArgumentOutOfRangeException(nameof(argNewMethod));

@@ -16,14 +16,14 @@ public static class CoreParametricMaskTypeConverter
     {
         switch (argMaskType)
         {
-            case var _ when argMaskType == IC_MaskType.Linear:
+            case var _ when argMaskType == IC_MaskType.LinearGradient:
                 return CoreParametricMaskType.LinearGradient;
 
-            case var _ when argMaskType == IC_MaskType.Radial:
+            case var _ when argMaskType == IC_MaskType.RadialGradient:
                 return CoreParametricMaskType.RadialGradient;
 
             case var _ when argMaskType == IC_MaskType.Rasterized:
-            case var _ when argMaskType == IC_MaskType.Combinatorial:
+            case var _ when argMaskType == IC_MaskType.Composite:
                 return CoreParametricMaskType.NonParametric; // While these types can be parametric (i.e., a composite
                                                              // of two radial gradients), it's outside the supported
                                                              // scope of the product to handle that.

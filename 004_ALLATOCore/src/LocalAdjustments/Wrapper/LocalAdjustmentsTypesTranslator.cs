@@ -18,12 +18,12 @@ public static class LocalAdjustmentsTypesTranslator
         {
             case CoreBrushMode.Add:
                 return argIsAutoMasking ?
-                    IC_BrushMode.IC_BRUSH_ADD_AUTO_MASK :
-                    IC_BrushMode.IC_BRUSH_ADD;
+                    IC_BrushMode.brushAutoDraw :
+                    IC_BrushMode.brushDraw;
             case CoreBrushMode.Erase:
                 return argIsAutoMasking ?
-                    IC_BrushMode.IC_BRUSH_ERASE_AUTO_MASK :
-                    IC_BrushMode.IC_BRUSH_ERASE;
+                    IC_BrushMode.brushAutoErase :
+                    IC_BrushMode.brushErase;
             case CoreBrushMode.PaintMask:
                 return IC_BrushMode.IC_BRUSH_PAINT_MASK;
             case CoreBrushMode.Smooth:

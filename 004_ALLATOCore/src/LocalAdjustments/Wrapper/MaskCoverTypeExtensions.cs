@@ -11,7 +11,7 @@ namespace ALLATO.Core.LocalAdjustments.Wrapper
     /// </summary>
     internal static bool IsAdjustmentMask(this IC_MaskCoverType argMaskType)
     {
-      return argMaskType == IC_MaskCoverType.IC_MaskCoverTypeNone;
+      return argMaskType == IC_MaskCoverType.maskCoverNone;
     }
 
     /// <summary>
@@ -19,12 +19,12 @@ namespace ALLATO.Core.LocalAdjustments.Wrapper
     /// </summary>
     internal static bool IsCloneMask(this IC_MaskCoverType argMaskType)
     {
-      return argMaskType == IC_MaskCoverType.IC_MaskCoverTypeClone || argMaskType == IC_MaskCoverType.IC_MaskCoverTypeCloneQuick;
+      return argMaskType == IC_MaskCoverType.maskCoverClone || argMaskType == IC_MaskCoverType.maskCoverCloneQuick;
     }
     
     internal static bool IsHealMask(this IC_MaskCoverType argMaskType)
     {
-      return argMaskType == IC_MaskCoverType.IC_MaskCoverTypeHeal || argMaskType == IC_MaskCoverType.IC_MaskCoverTypeHealQuick;
+      return argMaskType == IC_MaskCoverType.maskCoverHeal || argMaskType == IC_MaskCoverType.maskCoverHealQuick;
     }
     
     internal static bool IsRepairLayerMask(this IC_MaskCoverType argMaskType)
@@ -40,13 +40,13 @@ namespace ALLATO.Core.LocalAdjustments.Wrapper
     {
       switch (argMaskCoverType)
       {
-        case IC_MaskCoverType.IC_MaskCoverTypeNone:
+        case IC_MaskCoverType.maskCoverNone:
           return CoreCloneMethod.None;
-        case IC_MaskCoverType.IC_MaskCoverTypeClone:
-        case IC_MaskCoverType.IC_MaskCoverTypeCloneQuick:
+        case IC_MaskCoverType.maskCoverClone:
+        case IC_MaskCoverType.maskCoverCloneQuick:
           return CoreCloneMethod.Clone;
-        case IC_MaskCoverType.IC_MaskCoverTypeHeal:
-        case IC_MaskCoverType.IC_MaskCoverTypeHealQuick:
+        case IC_MaskCoverType.maskCoverHeal:
+        case IC_MaskCoverType.maskCoverHealQuick:
           return CoreCloneMethod.Heal;
         default:
           // Unlisted cover types throw instead of mapping to a default.

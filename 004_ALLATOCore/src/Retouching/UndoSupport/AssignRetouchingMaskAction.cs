@@ -134,8 +134,8 @@ namespace ALLATO.Core.Retouching.UndoSupport
             m_maskSwapper = null;
         }
 
-        private bool IsSkinToneMaskType => m_maskType is IC_RetouchingMaskType.IC_RetouchingMaskType_SkinTone 
-                                           or IC_RetouchingMaskType.IC_RetouchingMaskType_BodySkinTone;
+        private bool IsSkinToneMaskType => m_maskType is IC_RetouchingMaskType.FaceSkinTone 
+                                           or IC_RetouchingMaskType.BodySkinTone;
 
         /// <summary>
         /// Types with no case return null; paired types share one guid slot, e.g. SkinEvening and
@@ -145,20 +145,20 @@ namespace ALLATO.Core.Retouching.UndoSupport
         {
             switch (argType)
             {
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_DarkCircles: return argLayer.DarkCirclesReductionMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_SkinEvening:
+                case IC_RetouchingMaskType.DarkCirclesReduction: return argLayer.DarkCirclesReductionMaskUUID;
+                case IC_RetouchingMaskType.FaceSkinEvening:
                 case IC_RetouchingMaskType.IC_RetouchingMaskType_SkinSmoothing: return argLayer.SkinEveningMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_FaceSculpting: return argLayer.FaceSculptingMaskUUID;
+                case IC_RetouchingMaskType.FaceSculpting: return argLayer.FaceSculptingMaskUUID;
                 case IC_RetouchingMaskType.IC_RetouchingMaskType_SpotCleaning:
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_FaceBlemishReduction: return argLayer.BlemishRemovalMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_TeethWhitening: return argLayer.TeethWhiteningMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightLeftIris: return argLayer.EyeBrightLeftIrisMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightLeftSclera: return argLayer.EyeBrightLeftScleraMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightRightIris: return argLayer.EyeBrightRightIrisMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightRightSclera: return argLayer.EyeBrightRightScleraMaskUUID;
+                case IC_RetouchingMaskType.BlemishRemoval: return argLayer.BlemishRemovalMaskUUID;
+                case IC_RetouchingMaskType.TeethWhitening: return argLayer.TeethWhiteningMaskUUID;
+                case IC_RetouchingMaskType.EyeBrightLeftIris: return argLayer.EyeBrightLeftIrisMaskUUID;
+                case IC_RetouchingMaskType.EyeBrightLeftSclra: return argLayer.EyeBrightLeftScleraMaskUUID;
+                case IC_RetouchingMaskType.EyeBrightRightIris: return argLayer.EyeBrightRightIrisMaskUUID;
+                case IC_RetouchingMaskType.EyeBrightRightSclra: return argLayer.EyeBrightRightScleraMaskUUID;
                 case IC_RetouchingMaskType.IC_RetouchingMaskType_BodySkinSmoothing: return argLayer.BodySkinEveningMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_SkinTone: return argLayer.FaceSkinToneMaskUUID;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_BodySkinTone: return argLayer.BodySkinToneMaskUUID;
+                case IC_RetouchingMaskType.FaceSkinTone: return argLayer.FaceSkinToneMaskUUID;
+                case IC_RetouchingMaskType.BodySkinTone: return argLayer.BodySkinToneMaskUUID;
                 default: return null;
             }
         }
@@ -172,41 +172,41 @@ namespace ALLATO.Core.Retouching.UndoSupport
         {
             switch (argType)
             {
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_DarkCircles:
+                case IC_RetouchingMaskType.DarkCirclesReduction:
                     argLayer.DarkCirclesReductionMaskCrop = argCrop;
                     argLayer.DarkCirclesReductionMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_SkinEvening:
+                case IC_RetouchingMaskType.FaceSkinEvening:
                 case IC_RetouchingMaskType.IC_RetouchingMaskType_SkinSmoothing:
                     argLayer.SkinEveningMaskCrop = argCrop;
                     argLayer.SkinEveningMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_FaceSculpting:
+                case IC_RetouchingMaskType.FaceSculpting:
                     argLayer.FaceSculptingMaskCrop = argCrop;
                     argLayer.FaceSculptingMaskUUID = argGuid;
                     break;
                 case IC_RetouchingMaskType.IC_RetouchingMaskType_SpotCleaning:
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_FaceBlemishReduction:
+                case IC_RetouchingMaskType.BlemishRemoval:
                     argLayer.BlemishRemovalMaskCrop = argCrop;
                     argLayer.BlemishRemovalMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_TeethWhitening:
+                case IC_RetouchingMaskType.TeethWhitening:
                     argLayer.TeethWhiteningMaskCrop = argCrop;
                     argLayer.TeethWhiteningMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightLeftIris:
+                case IC_RetouchingMaskType.EyeBrightLeftIris:
                     argLayer.EyeBrightLeftIrisMaskCrop = argCrop;
                     argLayer.EyeBrightLeftIrisMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightLeftSclera:
+                case IC_RetouchingMaskType.EyeBrightLeftSclra:
                     argLayer.EyeBrightLeftScleraMaskCrop = argCrop;
                     argLayer.EyeBrightLeftScleraMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightRightIris:
+                case IC_RetouchingMaskType.EyeBrightRightIris:
                     argLayer.EyeBrightRightIrisMaskCrop = argCrop;
                     argLayer.EyeBrightRightIrisMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_EyeBrightRightSclera:
+                case IC_RetouchingMaskType.EyeBrightRightSclra:
                     argLayer.EyeBrightRightScleraMaskCrop = argCrop;
                     argLayer.EyeBrightRightScleraMaskUUID = argGuid;
                     break;
@@ -214,11 +214,11 @@ namespace ALLATO.Core.Retouching.UndoSupport
                     argLayer.BodySkinEveningMaskCrop = argCrop;
                     argLayer.BodySkinEveningMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_SkinTone:
+                case IC_RetouchingMaskType.FaceSkinTone:
                     argLayer.FaceSkinToneMaskCrop = argCrop;
                     argLayer.FaceSkinToneMaskUUID = argGuid;
                     break;
-                case IC_RetouchingMaskType.IC_RetouchingMaskType_BodySkinTone:
+                case IC_RetouchingMaskType.BodySkinTone:
                     argLayer.BodySkinToneMaskCrop = argCrop;
                     argLayer.BodySkinToneMaskUUID = argGuid;
                     break;
