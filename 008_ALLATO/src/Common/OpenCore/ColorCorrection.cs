@@ -49,7 +49,7 @@ namespace ALLATO.Common.OpenCore
             argOc.m_isLocal,
             argIsEnabled,
             argOc.m_highHue, argOc.m_lowHue, argOc.m_highSaturation, argOc.m_lowSaturation,
-            argOc.m_smoothness, argOc.m_homogenity,
+            argOc.m_smoothness, argOc.m_homogeneity_hue,
             argOc.m_hueRotation, argOc.m_lightnessChange * 10.0f, argOc.m_saturationChange,
             argOc.m_isInverted)
         {
@@ -92,7 +92,9 @@ namespace ALLATO.Common.OpenCore
                 m_lowSaturation = argLowSaturation,
                 m_smoothness = argSmoothness,
                 m_isInverted = argIsInverted,
-                m_homogenity = argHomogenity,
+                m_homogeneity_hue = argHomogenity,
+                m_homogeneity_saturation = argHomogenity,
+                m_homogeneity_lightness = argHomogenity,
                 m_hueRotation = argHueRotation,
                 m_lightnessChange = argLightnessChange,
                 m_saturationChange = argSaturationChange,
@@ -176,7 +178,7 @@ namespace ALLATO.Common.OpenCore
                         m_correction.m_highHue.GetHashCode(),
                         m_correction.m_highSaturation.GetHashCode(),
                         m_correction.m_smoothness.GetHashCode(),
-                        m_correction.m_homogenity.GetHashCode(),
+                        m_correction.m_homogeneity_hue.GetHashCode(),
                         m_correction.m_pieType.GetHashCode(),
                         m_correction.m_isInverted.GetHashCode(),
                     };
@@ -213,7 +215,7 @@ namespace ALLATO.Common.OpenCore
                 m_correction.m_highHue == other.m_correction.m_highHue &&
                 m_correction.m_highSaturation == other.m_correction.m_highSaturation &&
                 m_correction.m_smoothness == other.m_correction.m_smoothness &&
-                m_correction.m_homogenity == other.m_correction.m_homogenity &&
+                m_correction.m_homogeneity_hue == other.m_correction.m_homogeneity_hue &&
                 m_correction.m_pieType == other.m_correction.m_pieType &&
                 m_correction.m_isInverted == other.m_correction.m_isInverted &&
                 IsEnabled == other.IsEnabled
@@ -391,7 +393,7 @@ namespace ALLATO.Common.OpenCore
             serialization.Append(StrDouble6(m_correction.m_lowSaturation)); serialization.Append(c_colorCorrectionSeparator);
             serialization.Append(StrDouble6(m_correction.m_highSaturation)); serialization.Append(c_colorCorrectionSeparator);
             serialization.Append(StrDouble6(m_correction.m_smoothness)); serialization.Append(c_colorCorrectionSeparator);
-            serialization.Append(StrDouble6(m_correction.m_homogenity)); serialization.Append(c_colorCorrectionSeparator);
+            serialization.Append(StrDouble6(m_correction.m_homogeneity_hue)); serialization.Append(c_colorCorrectionSeparator);
             serialization.Append(StrBool(m_correction.m_isInverted));
             serialization.Append(COLOR_CORRECTION_LIST_SEPARATOR);
 
@@ -546,7 +548,7 @@ namespace ALLATO.Common.OpenCore
 
         public float Homogeneity
         {
-            get { return m_correction.m_homogenity; }
+            get { return m_correction.m_homogeneity_hue; }
         }
 
         public MultiColor SrcColor

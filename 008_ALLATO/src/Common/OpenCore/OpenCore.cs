@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
-using ALLATO.Framework.Bitmap;
 using ALLATO.Common.Resources;
 using ALLATO.Common.Win32;
 using ALLATO.Framework.NativeInterop;
