@@ -659,6 +659,7 @@ namespace ALLATO.Framework.Threading
         ReadLock,
         UpgradableReadLock,
         WriteLock,
+        Read = ReadLock, Write = WriteLock,
     }
 
     public interface IReadWriteLockable
@@ -731,6 +732,9 @@ namespace ALLATO.Framework.Threading
         /// <summary>If the upgrade was not safe (meaning other readers had a lock and were suspended while that upgrade happened) the default behaviour is to throw an exception.
         /// But this can be prevented if you turn on this flag.</summary>
         DontFailIfUpgaredWasNotSafe = 1 << 2,
+
+        /// <summary>The locks in use cannot be abandoned, so this changes nothing.</summary>
+        SuppressAbandonedException = 1 << 3,
     }
 
 // --- File: Framework/Interfaces/Threading/IReadWriteSynchronizationObject.cs ---

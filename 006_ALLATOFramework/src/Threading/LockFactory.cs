@@ -12,6 +12,7 @@ namespace ALLATO.Framework.Threading
         public enum SpecialLockType
         {
             DefaultLock,
+            Default = DefaultLock,
         }
 
         [NotNull]
