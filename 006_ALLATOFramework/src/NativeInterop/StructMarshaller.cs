@@ -42,5 +42,23 @@ namespace ALLATO.Framework.NativeInterop
 
 			return memory;
 		}
+
+		/// <summary>Reads argCount structs laid out one after another at argMemory; none for a null pointer.</summary>
+		public static T[] ToManagedArray<T>(this IntPtr argMemory, long argCount) where T : struct
+		{
+			if (argMemory == IntPtr.Zero || argCount <= 0)
+			{
+				return new T[0];
+			}
+
+			var itemSize = Marshal.SizeOf<T>();
+			var items = new T[argCount];
+			for (var i = 0; i < argCount; i++)
+			{
+				items[i] = Marshal.PtrToStructure<T>(argMemory + i * itemSize);
+			}
+
+			return items;
+		}
 	}
 }
