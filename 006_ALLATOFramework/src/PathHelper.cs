@@ -36,7 +36,8 @@ namespace ALLATO.Framework
 			var parent = Normalize(argParentPath);
 			var path = Normalize(argPath);
 			return string.Equals(parent, path, StringComparison.OrdinalIgnoreCase)
-				|| (path.StartsWith(parent, StringComparison.OrdinalIgnoreCase) && s_separators.Contains(path[parent.Length]));
+				|| (path.StartsWith(parent, StringComparison.OrdinalIgnoreCase)
+					&& (s_separators.Contains(parent[parent.Length - 1]) || s_separators.Contains(path[parent.Length])));
 		}
 
 		/// <summary>The path itself when nothing exists there, else the first free "name (n).ext" beside it.</summary>
