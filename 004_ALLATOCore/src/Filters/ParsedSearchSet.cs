@@ -1,3 +1,5 @@
+using ALLATO.ModelEntities.Filters;
+
 namespace ALLATO.Core.Filters
 {
     /// <summary>
