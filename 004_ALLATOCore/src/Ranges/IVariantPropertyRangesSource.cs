@@ -1,5 +1,6 @@
 using GARTARO.ModelCoreWrapper;
 using ALLATO.ModelEntities;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.Ranges
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using ALLATO.ModelEntities;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.Ranges
 {

@@ -58,7 +58,7 @@ namespace ALLATO.Core.Ranges
       /// </summary>
       private IVariantPropertyRangesSource ReadRangesFromImage(ImageCoreWrapper.ImageCore.IInfoBlockReader argBlockReader, CoProcessingEngine argEngine)
       {
-         IEnumerable<ImageCoreWrapper.ImageCore.ImageCoreImage.InfoBlockEntry> rangesBlock = null;
+         IEnumerable<ALLATO.Common.ImageCore.ImageCoreImage.InfoBlockEntry> rangesBlock = null;
          if(ProcessingEngineHelper.TryTranslateAppProcEngineToICProcEngine(argEngine, out var imageCoreEngine, nameof(ReadRangesFromImage)))
             rangesBlock = argBlockReader.ReadInfoBlock(ImgCore.IC_InfoBlockType.infbRanges, imageCoreEngine);
          if(rangesBlock == null)
@@ -72,10 +72,10 @@ namespace ALLATO.Core.Ranges
       }
 
 
-      private static Dictionary<string, ModelEntities.PropertyRange> ReadRangesInfoBlock(IEnumerable<ImageCoreWrapper.ImageCore.ImageCoreImage.InfoBlockEntry> argRangesBlock, [NotNull] Dictionary<string, RangeEntryInfo> argKnownRanges)
+      private static Dictionary<string, ALLATO.Common.ImageCore.PropertyRange> ReadRangesInfoBlock(IEnumerable<ALLATO.Common.ImageCore.ImageCoreImage.InfoBlockEntry> argRangesBlock, [NotNull] Dictionary<string, RangeEntryInfo> argKnownRanges)
       {
-         Dictionary<string, ModelEntities.PropertyRange> ranges = new Dictionary<string, ModelEntities.PropertyRange>();
-         foreach(ImageCoreWrapper.ImageCore.ImageCoreImage.InfoBlockEntry entry in argRangesBlock)
+         Dictionary<string, ALLATO.Common.ImageCore.PropertyRange> ranges = new Dictionary<string, ALLATO.Common.ImageCore.PropertyRange>();
+         foreach(ALLATO.Common.ImageCore.ImageCoreImage.InfoBlockEntry entry in argRangesBlock)
          {
             if(argKnownRanges.TryGetValue(entry.BlockName, out RangeEntryInfo info))
             {
@@ -88,7 +88,7 @@ namespace ALLATO.Core.Ranges
                   // or local range and keeps the other end as it was.
                   if(info.IsGlobal) globalRange = info.IsStartRange ? new ModelEntities.Range(ImagePersistency.SafeParseFloat(entry.BlockValue), globalRange.End) : new ModelEntities.Range(globalRange.Start, ImagePersistency.SafeParseFloat(entry.BlockValue));
                   else localRange = info.IsStartRange ? new ModelEntities.Range(ImagePersistency.SafeParseFloat(entry.BlockValue), localRange.End) : new ModelEntities.Range(localRange.Start, ImagePersistency.SafeParseFloat(entry.BlockValue));
-                  ranges[info.VariantPropertyName] = new ModelEntities.PropertyRange(globalRange, localRange);
+                  ranges[info.VariantPropertyName] = new ALLATO.Common.ImageCore.PropertyRange(globalRange, localRange);
                }
                else
                {
@@ -98,8 +98,8 @@ namespace ALLATO.Core.Ranges
                   // overwrites the guess. If no such entry arrives, the mirrored value stays, so a
                   // one-sided range stored alone becomes symmetric.
                   ModelEntities.Range range = info.IsStartRange ? new ModelEntities.Range(value, -value) : new ModelEntities.Range(-value, value);
-                  if(info.IsGlobal) ranges[info.VariantPropertyName] = new ModelEntities.PropertyRange(range, default);
-                  else ranges[info.VariantPropertyName] = new ModelEntities.PropertyRange(default, range);
+                  if(info.IsGlobal) ranges[info.VariantPropertyName] = new ALLATO.Common.ImageCore.PropertyRange(range, default);
+                  else ranges[info.VariantPropertyName] = new ALLATO.Common.ImageCore.PropertyRange(default, range);
                }
             }
             else

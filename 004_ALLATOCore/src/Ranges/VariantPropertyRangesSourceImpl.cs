@@ -10,9 +10,9 @@ namespace ALLATO.Core.Ranges
    internal class VariantPropertyRangesSourceImpl : IVariantPropertyRangesSource
    {
       private readonly CoProcessingEngine m_processingEngine;
-      private readonly IReadOnlyDictionary<string, ModelEntities.PropertyRange> m_ranges;
+      private readonly IReadOnlyDictionary<string, ALLATO.Common.ImageCore.PropertyRange> m_ranges;
 
-      internal VariantPropertyRangesSourceImpl(IReadOnlyDictionary<string, ModelEntities.PropertyRange> argRanges, CoProcessingEngine argEngine)
+      internal VariantPropertyRangesSourceImpl(IReadOnlyDictionary<string, ALLATO.Common.ImageCore.PropertyRange> argRanges, CoProcessingEngine argEngine)
       {
          m_processingEngine = argEngine;
          m_ranges = argRanges;
@@ -21,7 +21,7 @@ namespace ALLATO.Core.Ranges
 
       public CoProcessingEngine ProcessingEngine { get { return m_processingEngine; } }
 
-      public ModelEntities.PropertyRange GetVariantPropertyRange(string argPropertyName)
+      public ALLATO.Common.ImageCore.PropertyRange GetVariantPropertyRange(string argPropertyName)
       {
          // A null map, for example from a missing block, behaves the same as an empty one and
          // returns the defaults.
