@@ -1,5 +1,6 @@
 using ALLATO.Core.Presets;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.AICrop

@@ -3,6 +3,7 @@ using ImgCore;
 using ALLATO.Core.Interfaces;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.ImageCore;
 namespace ALLATO.Core.AiCore;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ImgCore;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using GARTARO.ModelCoreWrapper;
 

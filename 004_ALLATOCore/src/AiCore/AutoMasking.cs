@@ -2,6 +2,7 @@ using ImgCore;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;

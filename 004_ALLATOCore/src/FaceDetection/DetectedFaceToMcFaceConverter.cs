@@ -1,4 +1,5 @@
 using GARTARO.ModelCoreWrapper;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.FaceDetection;
 

@@ -14,6 +14,7 @@ using ALLATO.Framework.Collections;
 using ALLATO.Framework.Messaging;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
 using ALLATO.ImageCoreWrapper.Image;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;

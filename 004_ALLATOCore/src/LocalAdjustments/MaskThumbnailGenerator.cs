@@ -4,6 +4,7 @@ using System.Windows.Media.Imaging;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using ALLATO.Common;
 using AbstractionImageCore;
 using ImgCore;

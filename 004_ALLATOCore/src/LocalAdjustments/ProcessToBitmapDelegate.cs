@@ -1,6 +1,7 @@
 using ImgCore;
 
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.LocalAdjustments
 {

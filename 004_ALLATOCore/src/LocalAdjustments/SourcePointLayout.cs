@@ -1,4 +1,5 @@
 using System.Drawing;
+using ALLATO.Common.ImageCore;
 using System.Linq;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;

@@ -7,6 +7,7 @@ using System.Windows.Media.Imaging;
 using ALLATO.Common;
 using ALLATO.Core.MatchLook;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;

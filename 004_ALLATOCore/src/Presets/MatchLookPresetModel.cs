@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.Presets
 {

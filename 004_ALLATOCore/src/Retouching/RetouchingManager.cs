@@ -10,6 +10,7 @@ using ALLATO.Core.Messaging.ModelMessages;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Framework.Threading;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using ALLATO.PluginServiceInterfaces;
 using ALLATO.Framework.Collections.Concurrent;
 using ALLATO.Framework.Collections;

@@ -5,6 +5,7 @@ using ALLATO.Core.FaceDetection;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ImageCoreWrapper.Retouching;
 using GARTARO.ModelCoreWrapper;

@@ -5,6 +5,7 @@ using ImgCore;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Retouching

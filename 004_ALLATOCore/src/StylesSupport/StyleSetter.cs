@@ -1,4 +1,5 @@
 using System;
+using ALLATO.Common.ImageCore;
 using System.Collections.Generic;
 using System.Linq;
 using ALLATO.Common.ColorProfiles;

@@ -8,7 +8,7 @@ using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Adjustments.Entries;
 
-using ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 
 using ImgCore;
 
