@@ -91,10 +91,10 @@ namespace ALLATO.Common
         {
             switch (argAnchor)
             {
-                case ImgCore.IC_AnchorPoint.apNW: return AnchorPointCornerManipulation.NW;
-                case ImgCore.IC_AnchorPoint.apNE: return AnchorPointCornerManipulation.NE;
-                case ImgCore.IC_AnchorPoint.apSE: return AnchorPointCornerManipulation.SE;
-                case ImgCore.IC_AnchorPoint.apSW: return AnchorPointCornerManipulation.SW;
+                case ImgCore.IC_AnchorPoint.apNW: return AnchorPointCornerManipulation.TopLeft;
+                case ImgCore.IC_AnchorPoint.apNE: return AnchorPointCornerManipulation.TopRight;
+                case ImgCore.IC_AnchorPoint.apSE: return AnchorPointCornerManipulation.BottomRight;
+                case ImgCore.IC_AnchorPoint.apSW: return AnchorPointCornerManipulation.BottomLeft;
                 case ImgCore.IC_AnchorPoint.apCenter: return AnchorPointCornerManipulation.Center;
             }
 
@@ -108,10 +108,10 @@ namespace ALLATO.Common
         {
             switch (argAnchor)
             {
-                case ImgCore.IC_AnchorPoint.apN: return AnchorPointEdgeManipulation.N;
-                case ImgCore.IC_AnchorPoint.apS: return AnchorPointEdgeManipulation.S;
-                case ImgCore.IC_AnchorPoint.apE: return AnchorPointEdgeManipulation.E;
-                case ImgCore.IC_AnchorPoint.apW: return AnchorPointEdgeManipulation.W;
+                case ImgCore.IC_AnchorPoint.apN: return AnchorPointEdgeManipulation.Top;
+                case ImgCore.IC_AnchorPoint.apS: return AnchorPointEdgeManipulation.Bottom;
+                case ImgCore.IC_AnchorPoint.apE: return AnchorPointEdgeManipulation.Right;
+                case ImgCore.IC_AnchorPoint.apW: return AnchorPointEdgeManipulation.Left;
                 case ImgCore.IC_AnchorPoint.apCenter: return AnchorPointEdgeManipulation.Center;
             }
 
@@ -125,10 +125,10 @@ namespace ALLATO.Common
         {
             switch (argAnchor)
             {
-                case AnchorPointEdgeManipulation.W: return ImgCore.IC_AnchorPoint.apW;
-                case AnchorPointEdgeManipulation.E: return ImgCore.IC_AnchorPoint.apE;
-                case AnchorPointEdgeManipulation.N: return ImgCore.IC_AnchorPoint.apN;
-                case AnchorPointEdgeManipulation.S: return ImgCore.IC_AnchorPoint.apS;
+                case AnchorPointEdgeManipulation.Left: return ImgCore.IC_AnchorPoint.apW;
+                case AnchorPointEdgeManipulation.Right: return ImgCore.IC_AnchorPoint.apE;
+                case AnchorPointEdgeManipulation.Top: return ImgCore.IC_AnchorPoint.apN;
+                case AnchorPointEdgeManipulation.Bottom: return ImgCore.IC_AnchorPoint.apS;
                 case AnchorPointEdgeManipulation.Center: return ImgCore.IC_AnchorPoint.apCenter;
             }
 
@@ -142,10 +142,10 @@ namespace ALLATO.Common
         {
             switch (argAnchor)
             {
-                case AnchorPointCornerManipulation.NE: return ImgCore.IC_AnchorPoint.apNE;
-                case AnchorPointCornerManipulation.NW: return ImgCore.IC_AnchorPoint.apNW;
-                case AnchorPointCornerManipulation.SE: return ImgCore.IC_AnchorPoint.apSE;
-                case AnchorPointCornerManipulation.SW: return ImgCore.IC_AnchorPoint.apSW;
+                case AnchorPointCornerManipulation.TopRight: return ImgCore.IC_AnchorPoint.apNE;
+                case AnchorPointCornerManipulation.TopLeft: return ImgCore.IC_AnchorPoint.apNW;
+                case AnchorPointCornerManipulation.BottomRight: return ImgCore.IC_AnchorPoint.apSE;
+                case AnchorPointCornerManipulation.BottomLeft: return ImgCore.IC_AnchorPoint.apSW;
                 case AnchorPointCornerManipulation.Center: return ImgCore.IC_AnchorPoint.apCenter;
             }
 

@@ -8,7 +8,7 @@ namespace ALLATO.Common.ColorProfiles
         /// <summary>
         /// Returns a color profile, based on the specified profile name.
         /// </summary>
-        ColorProfileInLibrary GetInputColorProfile(string argColorProfileName);
+        InputColorProfile GetInputColorProfile(string argColorProfileName);
     }
     
 }
