@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ALLATO.Core.Guides;
+using ALLATO.Common.ImageCore;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;

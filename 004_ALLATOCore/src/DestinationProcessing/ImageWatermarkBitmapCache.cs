@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Media.Imaging;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using ALLATO.Framework;
 using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Collections.Concurrent;

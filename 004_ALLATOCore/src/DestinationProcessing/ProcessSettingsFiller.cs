@@ -11,6 +11,7 @@ using ALLATO.Core.LocalAdjustments.Drawing;
 using ALLATO.Core.Retouching;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using ALLATO.ModelEntities;
 using GARTARO.MC2ICWrapper;
 using GARTARO.ModelCoreWrapper;

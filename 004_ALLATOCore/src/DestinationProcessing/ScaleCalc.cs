@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.AppCore;
 using ALLATO.CapabilityBase;

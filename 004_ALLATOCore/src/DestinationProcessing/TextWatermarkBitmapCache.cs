@@ -7,6 +7,7 @@ using ALLATO.Core.Utilities;
 using ALLATO.Framework.Collections.Concurrent;
 using ALLATO.Framework.Drawing;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.DestinationProcessing
 {

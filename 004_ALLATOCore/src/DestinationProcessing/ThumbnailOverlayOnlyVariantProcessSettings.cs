@@ -1,5 +1,6 @@
 using ImgCore;
 using ALLATO.Core.ModelEntities;
+using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.DestinationProcessing

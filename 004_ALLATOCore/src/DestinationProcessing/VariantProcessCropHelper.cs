@@ -1,6 +1,6 @@
 using GARTARO.ModelCoreWrapper;
+using ALLATO.Common.ImageCore;
 using ImgCore;
-using ImgCore.Struct;
 using System.Drawing;
 using System.Linq;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using ALLATO.Core.ModelEntities;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Import

@@ -12,6 +12,7 @@ using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Threading;
 using GARTARO.ResharperAnnotations;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using Rectangle = System.Drawing.Rectangle;
 using System.Linq;
 

@@ -15,6 +15,7 @@ using ALLATO.FileSystem;
 using ALLATO.FileSystem.Enums;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.VideoSupport;
 using ALLATO.Common;

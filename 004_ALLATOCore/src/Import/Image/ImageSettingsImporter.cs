@@ -1,5 +1,6 @@
 using System;
 using ALLATO.Framework;
+using ALLATO.Common.ImageCore;
 using System.Collections.Generic;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.UndoSupport;

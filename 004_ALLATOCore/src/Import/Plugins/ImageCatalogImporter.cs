@@ -4,6 +4,7 @@ using System.IO;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Import.Plugins

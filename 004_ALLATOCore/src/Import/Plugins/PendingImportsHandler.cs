@@ -10,6 +10,7 @@ using ALLATO.Framework.IO;
 using ALLATO.Framework.Messaging;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
 using System;

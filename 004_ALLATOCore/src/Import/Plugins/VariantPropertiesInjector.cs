@@ -1,5 +1,6 @@
 using GARTARO.ModelCoreWrapper;
 using ALLATO.Core.Interfaces;
+using ALLATO.Common.ImageCore;
 using ALLATO.Framework;
 using ALLATO.Framework.Extensions;
 using ALLATO.Localization;
