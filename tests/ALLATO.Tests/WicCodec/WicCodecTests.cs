@@ -1,5 +1,5 @@
 // Runs once the codec files build: ImageCoreBasedDecoder (through MetadataInfo) waits on ALLATO.Core.ICoreVariant,
-// APPCoreUtilities on ProcessingEngine.PE1200 of ALLATO.Common.ImageCore. Define WIC_CODEC_BUILDS then.
+// APPCoreUtilities also on ProcessingEngine.PE1200 of ALLATO.Common.ImageCore. Define WIC_CODEC_BUILDS then.
 #if WIC_CODEC_BUILDS
 using System.Drawing;
 using System.Drawing.Imaging;
