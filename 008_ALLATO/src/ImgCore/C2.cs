@@ -310,6 +310,7 @@ namespace ImgCore
         public IC_Clarity clarityParams;
         public IC_Moire moire;
         public OC_ColorCorrectionList colorCorrectionList;
+        public IC_RGB32F dehazeColor;
     };
 
     [ObfuscationAttribute(Feature = "renaming", Exclude = false, ApplyToMembers = true)]

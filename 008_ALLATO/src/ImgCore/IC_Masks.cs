@@ -227,4 +227,22 @@ namespace ImgCore
         public IC_LensType lensType;
         public IC_LensSetting lensSettings;
     }
+
+    /// <summary>
+    /// The look of a reference image, as match-look keeps it to apply to others.
+    /// </summary>
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public struct IC_Look
+    {
+    }
+
+    /// <summary>
+    /// One image tile the dust detector processed, as exported for training.
+    /// </summary>
+    [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    public struct IC_DustTileInformation
+    {
+    }
 }
