@@ -762,10 +762,6 @@ namespace ALLATO.Common
             Test7Key = RegisterProperty<float>(ARRAY_F3_TEST, PropertyAffects.Detail, "Test7", new Range(-100, 100));
             Test8Key = RegisterProperty<float>(ARRAY_F3_TEST, PropertyAffects.Detail, "Test8", new Range(-100, 100));
 
-            // EmptyInstance is created sealed, and IsEmptyInstance tests for it by reference, so a
-            // copy of it is not the empty instance.
-            EmptyInstance = new VariantSettingsLayer(false, true);
-
             int size = mRegisteredProperties.Count;
             Storage = new IArrayInfo[size];
 
@@ -820,6 +816,10 @@ namespace ALLATO.Common
             {
                 AdditionalDataLUT.SetValue(kvp.Key, kvp.Value);
             }
+
+            // EmptyInstance is created sealed, and IsEmptyInstance tests for it by reference, so a
+            // copy of it is not the empty instance.
+            EmptyInstance = new VariantSettingsLayer(false, true);
 
             // Registration is closed from here on. Any later RegisterProperty call finds null and
             // throws.
