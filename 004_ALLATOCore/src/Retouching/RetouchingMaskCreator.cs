@@ -368,7 +368,7 @@ public class RetouchingMaskCreator
 				return;
 			}
 
-			var existingChroma = valueTarget.GetValue<ColorRGB?>(nameof(IReadOnlyCoreRetouchingLayer.AllSkinToneUniformityChromaDefault));
+			var existingChroma = valueTarget.GetValue<ColorRGB?>(nameof(ICoreRetouchingLayer.AllSkinToneUniformityChromaDefault));
 			// An existing default is kept, so detection runs only the first time and never
 			// overwrites an earlier value.
 			if (existingChroma != null)
@@ -381,7 +381,7 @@ public class RetouchingMaskCreator
 			// user edit.
 			using (this.Variant.UndoManager.NoUndoScope())
 			{
-				valueTarget.SetValue(nameof(IReadOnlyCoreRetouchingLayer.AllSkinToneUniformityChromaDefault), detectedChroma);
+				valueTarget.SetValue(nameof(ICoreRetouchingLayer.AllSkinToneUniformityChromaDefault), detectedChroma);
 			}
 		}
 		catch (SkinToneException skinToneException)

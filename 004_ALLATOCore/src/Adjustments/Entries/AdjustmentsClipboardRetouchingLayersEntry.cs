@@ -141,7 +141,7 @@ namespace ALLATO.Core.Adjustments.Entries
                     {
                         // The chroma properties are copied only when set explicitly on the
                         // variant. Reading them otherwise would capture a computed default.
-                        if ((property == nameof(IProxySettings.AllSkinToneUniformityChroma) || property == nameof(IProxySettings.AllSkinToneUniformityChromaDefault)) &&
+                        if ((property == nameof(ICoreRetouchingLayer.AllSkinToneUniformityChroma) || property == nameof(ICoreRetouchingLayer.AllSkinToneUniformityChromaDefault)) &&
                             !argV.Settings.Contains(property))
                         {
                             // we do not need to copy defaults
@@ -255,7 +255,7 @@ namespace ALLATO.Core.Adjustments.Entries
         {
             string[] propertiesToRemove =
             [
-                nameof(IProxySettings.AllSkinToneUniformityChromaDefault)
+                nameof(ICoreRetouchingLayer.AllSkinToneUniformityChromaDefault)
             ];
 
             var valuesToBePasted = new PropertySet();
@@ -489,8 +489,8 @@ namespace ALLATO.Core.Adjustments.Entries
                         {
                             if (!maskType.HasValue)
                             {
-                                if (properties.Contains(nameof(IProxySettings.StrayHairRemovalInnerAmount)) ||
-                                    properties.Contains(nameof(IProxySettings.StrayHairRemovalOuterAmount)))
+                                if (properties.Contains(nameof(ICoreRetouchingLayer.StrayHairRemovalInnerAmount)) ||
+                                    properties.Contains(nameof(ICoreRetouchingLayer.StrayHairRemovalOuterAmount)))
                                 {
                                     CreateStrayHairMapIfNeeded(documentVariant);
                                 }
@@ -525,8 +525,8 @@ namespace ALLATO.Core.Adjustments.Entries
                     {
                         if (!maskType.HasValue)
                         {
-                            if (properties.Contains(nameof(IProxySettings.StrayHairRemovalInnerAmount)) ||
-                                properties.Contains(nameof(IProxySettings.StrayHairRemovalOuterAmount)))
+                            if (properties.Contains(nameof(ICoreRetouchingLayer.StrayHairRemovalInnerAmount)) ||
+                                properties.Contains(nameof(ICoreRetouchingLayer.StrayHairRemovalOuterAmount)))
                             {
                                 CreateStrayHairMapIfNeeded(argVariantToPasteTo);
                             }
@@ -543,8 +543,8 @@ namespace ALLATO.Core.Adjustments.Entries
         private void CreateStrayHairMapIfNeeded(ICoreVariant argVariantToPasteTo)
         {
             // && binds tighter than ||, so each amount counts only when it is present and nonzero.
-            bool variantHasStrayHair = m_variantRetouchValues.TryGetValue(nameof(IProxySettings.StrayHairRemovalInnerAmount), out float variantStrayHairInnerRemovalAmount) && variantStrayHairInnerRemovalAmount != 0 ||
-                                       m_variantRetouchValues.TryGetValue(nameof(IProxySettings.StrayHairRemovalOuterAmount), out float variantStrayHairOuterRemovalAmount) && variantStrayHairOuterRemovalAmount != 0;
+            bool variantHasStrayHair = m_variantRetouchValues.TryGetValue(nameof(ICoreRetouchingLayer.StrayHairRemovalInnerAmount), out float variantStrayHairInnerRemovalAmount) && variantStrayHairInnerRemovalAmount != 0 ||
+                                       m_variantRetouchValues.TryGetValue(nameof(ICoreRetouchingLayer.StrayHairRemovalOuterAmount), out float variantStrayHairOuterRemovalAmount) && variantStrayHairOuterRemovalAmount != 0;
 
             bool copyingStrayHairProperties = variantHasStrayHair;
 
@@ -552,8 +552,8 @@ namespace ALLATO.Core.Adjustments.Entries
             if (!variantHasStrayHair)
             {
                 bool layersHaveStrayHair = m_layerValuesOrderedByFaceX.Any(layerList => layerList.Any(layer =>
-                    (layer.Values.TryGetValue(nameof(IProxySettings.StrayHairRemovalInnerAmount), out float layerStrayHairInnerRemovalAmount) && layerStrayHairInnerRemovalAmount != 0) ||
-                    (layer.Values.TryGetValue(nameof(IProxySettings.StrayHairRemovalOuterAmount), out float layerStrayHairOuterRemovalAmount) && layerStrayHairOuterRemovalAmount != 0)));
+                    (layer.Values.TryGetValue(nameof(ICoreRetouchingLayer.StrayHairRemovalInnerAmount), out float layerStrayHairInnerRemovalAmount) && layerStrayHairInnerRemovalAmount != 0) ||
+                    (layer.Values.TryGetValue(nameof(ICoreRetouchingLayer.StrayHairRemovalOuterAmount), out float layerStrayHairOuterRemovalAmount) && layerStrayHairOuterRemovalAmount != 0)));
 
                 copyingStrayHairProperties = copyingStrayHairProperties || layersHaveStrayHair;
             }
@@ -583,10 +583,10 @@ namespace ALLATO.Core.Adjustments.Entries
         {
             string[] eyeBrighteningPropertiesToRemove =
             [
-                nameof(IProxySettings.EyeBrightLeftIrisAmount),
-                nameof(IProxySettings.EyeBrightLeftScleraAmount),
-                nameof(IProxySettings.EyeBrightRightIrisAmount),
-                nameof(IProxySettings.EyeBrightRightScleraAmount),
+                nameof(ICoreRetouchingLayer.EyeBrightLeftIrisAmount),
+                nameof(ICoreRetouchingLayer.EyeBrightLeftScleraAmount),
+                nameof(ICoreRetouchingLayer.EyeBrightRightIrisAmount),
+                nameof(ICoreRetouchingLayer.EyeBrightRightScleraAmount),
             ];
 
             // The eye-brightening properties are removed from the copy list, from every stored
