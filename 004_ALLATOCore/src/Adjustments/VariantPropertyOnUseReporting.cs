@@ -16,7 +16,7 @@ namespace ALLATO.Core.Adjustments
 			object? argNewValue)
 		{
 			// Only the DenoiseMethod property is tracked. All other property names are ignored.
-			if (argPropertyName == nameof(SharedPropertyNames.DenoiseMethod))
+			if (argPropertyName == nameof(ICoreVariant.DenoiseMethod))
 			{
 				ReportDenoiseIfGotEnabled(argUserAnalyticsMonitor, argOldValue, argNewValue);
 			}

@@ -11,7 +11,6 @@ using ALLATO.Core.ModelEntities;
 using ALLATO.Framework.Threading;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;
-using ALLATO.PluginServiceInterfaces;
 using ALLATO.Framework.Collections.Concurrent;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Drawing;
@@ -22,7 +21,6 @@ using GARTARO.ModelCoreWrapper;
 using ALLATO.Localization;
 
 using ALLATO.Framework;
-using ExtendedValue = ALLATO.PluginServiceInterfaces.ExtendedValue;
 using ALLATO.Framework.Messaging;
 
 namespace ALLATO.Core.Retouching;
@@ -115,13 +113,13 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
     /// </summary>
     IEnumerable<string> IHandleKeyedMessage<VariantPropertyChangedMessage, string>.KeyFilter { get; } =
     [
-        nameof(ExtendedValue.DenoiseMethod),
+        nameof(ICoreVariant.DenoiseMethod),
     ];
 
     public void Handle(VariantPropertyChangedMessage argMessage)
     {
         // Regeneration runs only when denoising is switched to a method other than None.
-        if (argMessage.PropertyName == nameof(ExtendedValue.DenoiseMethod) &&
+        if (argMessage.PropertyName == nameof(ICoreVariant.DenoiseMethod) &&
             ((ICoreVariant)argMessage.Variant).DenoiseMethod != GARTARO.ModelCoreWrapper.DenoiseMethod.DenoiseMethodNone)
         {
             RegenerateStrayHairMapIfNeeded(argMessage.Variant);
@@ -451,8 +449,8 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
         // For the two stray hair amounts, a null value does not trigger a reset. It goes through
         // stray hair map creation like any other value.
         bool resettingInnerOfStrayHairMapFromOuterOverlap = argPropertyName is 
-            nameof(ExtendedValue.StrayHairRemovalInnerAmount) or 
-            nameof(ExtendedValue.StrayHairRemovalOuterAmount);
+            nameof(ICoreRetouchingLayer.StrayHairRemovalInnerAmount) or 
+            nameof(ICoreRetouchingLayer.StrayHairRemovalOuterAmount);
 
         // Apart from the stray hair amounts, a null value means reset.
         if (argValue == null && !resettingInnerOfStrayHairMapFromOuterOverlap)
