@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ALLATO.Framework;
 using ALLATO.Localization;
 using ALLATO.Common.OpenCore;
+using static ALLATO.Common.OpenCore.ColorCorrection;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 
@@ -47,7 +48,7 @@ namespace ALLATO.Core.ColorCorrections
                         case CorrectionType.Basic:
                             basic.Add(currentColorCorrection);
                             break;
-                        case CorrectionType.Advanced:
+                        case CorrectionType.Adv:
                             advanced.Add(currentColorCorrection);
                             break;
                         case CorrectionType.Skin:

@@ -350,7 +350,7 @@ namespace ALLATO.Core.StylesSupport
 							argActivity.CurrentStep++;
 							// An abort returns an empty result, dropping errors already collected;
 							// variants processed so far keep the style.
-							if (argActivity.State == ActivityState.AbortRequested)
+							if (argActivity.State == ActivityState.IsCanceling)
 							{
 								return new StyleApplicationErrorsPerVariant();
 							}

@@ -44,9 +44,9 @@ public static class LocalAdjustmentsTypesTranslator
         // The adjustment-layer check comes first, so a method that matches both checks becomes
         // AdjustmentLayer.
         if (argMethod.IsAdjustmentLayerMask())
-            return CoreLayerMode.AdjustmentLayer;
+            return CoreLayerMode.Adjustment;
         if (argMethod.IsRepairLayerMask())
-            return CoreLayerMode.RepairLayer;
+            return CoreLayerMode.Repair;
 
         throw new InvalidOperationException("ConvertICLayerModeToLayerMode: unable to convert "
                                             + nameof(CoreCloneMethod) + ": " + argMethod.ToString());
