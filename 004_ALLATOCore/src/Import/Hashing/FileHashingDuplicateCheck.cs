@@ -2,7 +2,6 @@ using System;
 using ALLATO.Core.Import.Steps;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.Represenatations;
 
 namespace ALLATO.Core.Import.Hashing
 {
