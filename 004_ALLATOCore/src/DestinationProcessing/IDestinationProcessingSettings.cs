@@ -1,7 +1,6 @@
 using GARTARO.ModelCoreWrapper;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Core.Interfaces;
-using ALLATO.Framework.Entities;
 
 
 namespace ALLATO.Core.DestinationProcessing;

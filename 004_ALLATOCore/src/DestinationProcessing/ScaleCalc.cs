@@ -4,10 +4,7 @@ using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
-using GARTARO.AppCore;
-using ALLATO.CapabilityBase;
 using ImgCore;
-using ALLATO.Core.Imaging;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.DestinationProcessing
