@@ -7,6 +7,14 @@ namespace ALLATO.Core.LocalAdjustments.Wrapper.Types {
     /// </summary>
     public enum CoreBrushMode {
         Erase,
-        Draw
+        Add,
+        PaintMask,
+        Smooth,
+        Enhance,
+        Sharpen,
+        MagicBrush,
+        MagicBrushAdd,
+        MagicBrushASub,
+        MagicBrushDSub
     }
 }
