@@ -166,7 +166,7 @@ namespace ALLATO.Core.Keyword
                     sections = normalizedKeywords[i].Split('<');
                     // '<' lists child first ("penguin<bird<animal"), so it is reversed to
                     // root-first order, giving "animal|bird|penguin".
-                    sections = sections.Reverse().ToArray();
+                    sections = Enumerable.Reverse(sections).ToArray();
                 }
                 else if(normalizedKeywords[i].Contains('|'))
                 {

@@ -1,0 +1,20 @@
+using ALLATO.Core.Keyword;
+using Xunit;
+
+namespace ALLATO.Tests.Editing;
+
+public class KeywordPathTests
+{
+    [Fact]
+    public void KeywordTextIsNormalisedToPathsAndBuiltIntoOneHierarchy()
+    {
+        // "a|b", "a > b" and "b < a" name the same path; mixed or empty levels drop the entry.
+        string[] paths = KeywordHelpers.NormalizeKeywordString("animal | bird | penguin, dog>cat; penguin<bird<animal, a>b<c, x||y");
+        Assert.Equal(new[] { "animal|bird|penguin", "dog|cat", "animal|bird|penguin" }, paths);
+
+        // Paths that share a root share its keyword.
+        var keywords = KeywordHelpers.GetKeywordFlattenedHierarchy("animal|bird|penguin,animal|mammal,dog>cat").ToList();
+        Assert.Equal(new[] { "animal", "dog" }, keywords.Where(k => !k.HasParent).Select(k => k.Value));
+        Assert.Equal(new[] { "animal|bird|penguin", "animal|mammal", "dog|cat" }, keywords.Where(k => !k.HasChildren).Select(k => k.Path).OrderBy(p => p, StringComparer.Ordinal));
+    }
+}
