@@ -1,4 +1,5 @@
 using System.Windows.Media.Imaging;
+using ALLATO.Framework;
 using ALLATO.Framework.Drawing;
 
 namespace ALLATO.Common

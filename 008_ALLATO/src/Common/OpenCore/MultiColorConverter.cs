@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Globalization;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 
 namespace ALLATO.Common.OpenCore
 {
