@@ -429,6 +429,10 @@ namespace ALLATO.Common
       throw new NotImplementedException();
     }
 
+    public void ReleaseResources()
+    {
+    }
+
     public IFileSystem FileSystem
     {
       get

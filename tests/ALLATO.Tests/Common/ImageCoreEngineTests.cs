@@ -6,6 +6,7 @@ using Xunit;
 
 namespace ALLATO.Tests.Common
 {
+    [Collection("Image engine")]
     public class ImageCoreEngineTests
     {
         [Fact]

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using File = System.IO.File;
 using System.Reflection;
 using System.Threading;
 

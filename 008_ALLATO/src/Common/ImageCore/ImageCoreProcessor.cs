@@ -412,6 +412,18 @@ namespace ALLATO.Common.ImageCore
 		}
 
 		/// <summary>
+		/// Processes the image into this one destination only, at best quality.
+		/// </summary>
+		public ImgCore.IC_Result ProcessToFile(ImgCore.IC_ProcessSettings processSettings, ImgCore.IC_FileDestination fileDestination)
+		{
+			lock (m_lock) {
+				ClearFileDestinations();
+				AddFileDestination(fileDestination);
+				return ProcessToFiles(processSettings, ImgCore.IC_ProcessQuality.pqBest, null);
+			}
+		}
+
+		/// <summary>
 		/// Will generate a DNG file
 		/// </summary>
 		/// <param name="dngFileName"></param>

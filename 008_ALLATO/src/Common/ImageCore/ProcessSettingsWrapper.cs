@@ -105,7 +105,7 @@ namespace ALLATO.Common.ImageCore
         {
             // Only profile1 of the color profile list is exported. The bytes come back as a
             // pointer and size.
-            IC_Result result = ImageCore.IC_GetICCProfileAsBytes(mProcessSettings.colorProfileList.profile1, mProcessSettings.colorCorrectionList, out byteArray, out size);
+            IC_Result result = ImageCore.IC_GetICCProfileAsBytes(mProcessSettings.colorProfileList.profile1.Value, mProcessSettings.colorCorrectionList, out byteArray, out size);
             KeepAlive();
             return result;
         }

@@ -16,7 +16,7 @@ namespace ALLATO.Common.MetaData
         {
             // Reads the metadata block as interpreted by the BriviVel7 processing engine. If the
             // block is missing, none of the ref arguments is touched.
-            var collection = argImage.ReadInfoBlock(ImageCore.ImgCore.IC_InfoBlockType.infbMetaData, ALLATO.Common.ImageCore.ProcessingEngine.BriviVel7);
+            var collection = argImage.ReadInfoBlock(ImgCore.IC_InfoBlockType.infbMetaData, ALLATO.Common.ImageCore.ProcessingEngine.BriviVel7);
             // Each value is written only when its key is present and usable. Otherwise the
             // caller's incoming value stays as it was, so callers should pass defaults in.
             if (collection != null)
