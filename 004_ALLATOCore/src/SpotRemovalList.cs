@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using ImgCore;
 using ALLATO.Framework;
 using ALLATO.Core.SpotRemoval;
+using ALLATO.Core.UndoSupport;
 
 namespace ALLATO.Core
 {
