@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using ALLATO.Framework.Exceptions;
+using ALLATO.Common;
 
 namespace ALLATO.Framework.Input
 {
