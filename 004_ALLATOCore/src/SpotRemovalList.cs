@@ -371,7 +371,7 @@ namespace ALLATO.Core
                 sb.Append(StrFloatCommaPair_6_6(ol.spot_pos[i].x, ol.spot_pos[i].y));
                 sb.Append(',');
                 sb.Append(StrFloat6(ol.spot_size[i]));
-                if (ol.spot_type[i] == IC_SpotRemovalType.ICSR_TYPE_CLONE) {
+                if (ol.spot_type[i] == IC_SpotRemovalType.spotRemovalClone) {
                     sb.Append(",");
                     sb.Append(StrFloatCommaPair_6_6(ol.clone_pos[i].x, ol.clone_pos[i].y));
                 }
@@ -412,7 +412,7 @@ namespace ALLATO.Core
                 try {
                     int type = Convert.ToInt32(pieces[0]);
                     // type, x1,y1, spot_size
-                    if (type == (int)IC_SpotRemovalType.ICSR_TYPE_CLONE) {
+                    if (type == (int)IC_SpotRemovalType.spotRemovalClone) {
                         // Field order in a token is type, x, y, radius, then clone x, clone y. The
                         // radius comes from pieces[3].
                         var spot = new Spot(

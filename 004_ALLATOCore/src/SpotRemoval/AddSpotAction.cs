@@ -1,5 +1,6 @@
 using System;
 using ALLATO.Framework;
+using I18N = ALLATO.Core.Resources.I18N;
 
 namespace ALLATO.Core.SpotRemoval
 {

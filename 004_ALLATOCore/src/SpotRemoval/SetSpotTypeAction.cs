@@ -1,4 +1,6 @@
 
+using I18N = ALLATO.Core.Resources.I18N;
+
 namespace ALLATO.Core.SpotRemoval
 {
     internal class SetSpotTypeAction : UndoableAction

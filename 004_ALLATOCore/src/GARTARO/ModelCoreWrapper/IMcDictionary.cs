@@ -72,8 +72,8 @@ namespace GARTARO.ModelCoreWrapper
         bool TryGetColorRGB(int argPropertyId, out ColorRGB argValue);
         void SetColorRGB(int argPropertyId, ColorRGB argValue);
 
-        bool TryGetColorCorrectionList(int argPropertyId, out ColorCorrectionList argValue);
-        void SetColorCorrectionList(int argPropertyId, ColorCorrectionList argValue);
+        bool TryGetColorCorrectionList(int argPropertyId, out ALLATO.Common.OpenCore.ColorCorrectionList argValue);
+        void SetColorCorrectionList(int argPropertyId, ALLATO.Common.OpenCore.ColorCorrectionList argValue);
 
         bool TryGetSpotList(int argPropertyId, out ImmutableList<SpotRemovalList.Spot> argValue);
         void SetSpotList(int argPropertyId, ImmutableList<SpotRemovalList.Spot> argValue);
