@@ -20,6 +20,7 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
     dotnet build -v q "$here/MailServer.csproj" -o "$state/bin" >/dev/null
     OPENSSL_CONF="$here/openssl.cnf" nohup dotnet "$state/bin/MailServer.dll" "${MAIL_DROP:-$state/drop}" "$state/cert.pfx" reporter secret \
         > "$state/server.log" 2>&1 &
+    echo $! > "$state/server.pid"
     for _ in $(seq 1 50); do
         (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null && break
         sleep 0.2
