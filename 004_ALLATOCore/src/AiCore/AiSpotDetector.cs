@@ -5,6 +5,7 @@ using ALLATO.ImageCoreWrapper;
 using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using GARTARO.ModelCoreWrapper;
+using static ALLATO.Core.SpotRemovalList;
 
 namespace ALLATO.Core.AiCore
 {

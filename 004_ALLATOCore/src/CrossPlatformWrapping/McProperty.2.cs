@@ -7,6 +7,7 @@ using ALLATO.Common;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
+using static ALLATO.Core.SpotRemovalList;
 
 namespace ALLATO.Core.CrossPlatformWrapping
 {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
+using static ALLATO.Core.SpotRemovalList;
 
 
 namespace ALLATO.Core.Adjustments.Entries
@@ -51,7 +52,7 @@ namespace ALLATO.Core.Adjustments.Entries
         /// <inheritdoc />
         public override void Copy( ICoreVariant argV, IReadOnlyPropertySet argPs )
         {
-            DefaultCopy(argPs, "SpotRemovalList", out ImmutableList<GARTARO.ModelCoreWrapper.Spot> spotRemovalList);
+            DefaultCopy(argPs, "SpotRemovalList", out ImmutableList<SpotRemovalList.Spot> spotRemovalList);
 			// Only spots of this entry's type count; a null list counts as no spots.
 			bool containsSpots = NullHelper.SafeGetChild(spotRemovalList, sl => sl.Any(s => s.Type == (int)spotType));
             IsDefaultValue = !containsSpots;
