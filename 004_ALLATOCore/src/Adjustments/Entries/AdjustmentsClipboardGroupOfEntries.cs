@@ -36,7 +36,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			IsDefaultValue = defaultValue;
 		}
 
-		public override void Copy(ICoreVariant argV, C1.ModelEntities.IReadOnlyPropertySet argPs)
+		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)
 		{
 			bool defaultValue = true;
 			foreach (AdjustmentsClipboardEntry e in mEntries)
@@ -57,12 +57,12 @@ namespace ALLATO.Core.Adjustments.Entries
 			foreach (AdjustmentsClipboardEntry e in mEntries) { e.Paste(argV, argOperation); }
 		}
 
-		public override void PasteToStyleLayer(ICoreVariant argReadOnlyVariant, C1.ModelEntities.IPropertySet argTargetLayer, AdjustmentsClipboard.PasteOperation argOperation)
+		public override void PasteToStyleLayer(ICoreVariant argReadOnlyVariant, IPropertySet argTargetLayer, AdjustmentsClipboard.PasteOperation argOperation)
 		{
 			foreach (AdjustmentsClipboardEntry e in mEntries) { e.PasteToStyleLayer(argReadOnlyVariant, argTargetLayer, argOperation); }
 		}
 
-		public override void PasteToStylePropertySet(C1.ModelEntities.IPropertySet argTargetLayer, bool argAddStandAloneStyleData)
+		public override void PasteToStylePropertySet(IPropertySet argTargetLayer, bool argAddStandAloneStyleData)
 		{
 			foreach (AdjustmentsClipboardEntry e in mEntries) { e.PasteToStylePropertySet(argTargetLayer, argAddStandAloneStyleData); }
 		}
