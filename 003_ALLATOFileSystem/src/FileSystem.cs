@@ -1326,7 +1326,7 @@ namespace ALLATO.FileSystem
       catch (Exception ex)
       {
         argRes = FileSystemOperationResult.Other;
-        UserAnalytics.UserAnalyticsMonitor.TrackException(false, ex, "Executing file system transaction.");
+        Framework.UserAnalytics.UserAnalyticsMonitor.TrackException(false, ex, "Executing file system transaction.");
         FileSystemLog.LogLineAndDebugFail("Exception while processing transaction {0} : {1}", ex, ex.Message);
       }
       finally
@@ -1589,11 +1589,12 @@ namespace ALLATO.FileSystem
         {
           destToUse = op.DestinationFullPath;
           shouldRepeatConflictCheck = false;
-          if (File.Exists(destToUse))
+          argRes = FileSystemOperationResult.ResultOk;
+          if (System.IO.File.Exists(destToUse))
           {
             argRes = FileSystemOperationResult.FileExists;
           }
-          else if (Directory.Exists(destToUse))
+          else if (System.IO.Directory.Exists(destToUse))
           {
             argRes = FileSystemOperationResult.FolderExists;
           }

@@ -870,7 +870,7 @@ namespace ALLATO.FileSystem
 
             // RemoveEmptyEntries drops the empty segments created by the leading double separator
             // of a UNC path. The prefix is therefore re-added on the first segment.
-            var idSplit = fullItemfileSystemPathAsCacheId.Split(Utilities.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries);
+            var idSplit = fullItemfileSystemPathAsCacheId.Split(new[] { Utilities.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
             var sb = new StringBuilder(fullItemfileSystemPathAsCacheId.Length);
             for (var i = 0; i < idSplit.Length; i++)
             {
@@ -878,6 +878,11 @@ namespace ALLATO.FileSystem
                 {
                     sb.Append("\\\\");
 
+                }
+                // A path rooted at the separator alone ("/A/B") keeps it on its first segment.
+                else if (i == 0 && fullItemfileSystemPathAsCacheId[0] == Utilities.DirectorySeparatorChar)
+                {
+                    sb.Append(Utilities.DirectorySeparatorChar);
                 }
                 else if (i > 0)
                 {

@@ -185,6 +185,10 @@ namespace ALLATO.FileSystem
                 // UNC path
                 if (argPathAbsolute.StartsWith(UNC_PATH_BEGINNING))
                     return UNC_PATH_BEGINNING + GetFirstItem(argPathAbsolute, Path.DirectorySeparatorChar);
+                // A root that is the separator alone ("/") has no drive item: the next is the
+                // first path item.
+                else if (argRootAbsolutePath.Trim() == s_directorySeparatorCharBoxed)
+                    return GetFirstItem(argPathAbsolute, Path.DirectorySeparatorChar);
                 else
                     return Path.GetPathRoot(argPathAbsolute);
             }

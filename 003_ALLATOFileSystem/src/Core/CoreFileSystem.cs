@@ -87,9 +87,9 @@ namespace ALLATO.FileSystem.Core
 
 			try
 			{
-				while ( !m_notificationsCancellationTokenSource.IsCancellationRequested )
+				while ( !fileSystem.m_notificationsCancellationTokenSource.IsCancellationRequested )
 				{
-					newMessageEvent.Wait ( m_notificationsCancellationTokenSource.Token );
+					newMessageEvent.Wait ( fileSystem.m_notificationsCancellationTokenSource.Token );
 					// The event is reset before the queue is drained, not after. An Enqueue and
 					// Set that lands during the drain leaves the event signalled, so the next Wait
 					// returns at once and no queued task is stranded.
@@ -178,7 +178,7 @@ namespace ALLATO.FileSystem.Core
 
 		private static TimeSpan s_taskSchedulerThreadTimeout = TimeSpan.FromSeconds ( 5 );
 		private static TimeSpan s_notificationDispatchThreadTimeout = TimeSpan.FromSeconds ( 5 );
-		private static readonly CancellationTokenSource m_notificationsCancellationTokenSource = new CancellationTokenSource ();
+		private readonly CancellationTokenSource m_notificationsCancellationTokenSource = new CancellationTokenSource ();
 
 		/// <summary>
 		/// Shell notifications are torn down first so no new work arrives. The scheduler threads
@@ -809,7 +809,7 @@ namespace ALLATO.FileSystem.Core
 
 		private static Enums.FileSystemOperationResult ShellResultToFileSystemOperationResult ( ShellFileSystemOperationResult shellResult )
 		{
-			if ( shellResult == ShellFileSystemOperationResult.ResultOk )
+			if ( shellResult == ShellFileSystemOperationResult.DE_RESULT_OK )
 				return Enums.FileSystemOperationResult.ResultOk;
 
 			Enums.FileSystemOperationResult result = Enums.FileSystemOperationResult.Other;

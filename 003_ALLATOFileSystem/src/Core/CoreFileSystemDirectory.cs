@@ -1096,8 +1096,10 @@ namespace ALLATO.FileSystem.Core
 		private static String PrepareCacheItemKey(String argItemParsisngName)
 		{
 			// Keys ignore case and any trailing separators or spaces, so "Foo\\ " and "foo" map to
-			// the same entry; one key can still hold several items that differ by path.
-			return argItemParsisngName.TrimEnd(Utilities.DirectorySeparatorChar, ' ').ToUpperInvariant();
+			// the same entry; one key can still hold several items that differ by path. A root named
+			// by the separator alone ("/") keeps it.
+			var key = argItemParsisngName.TrimEnd(Utilities.DirectorySeparatorChar, ' ');
+			return (key.Length == 0 ? argItemParsisngName.Trim() : key).ToUpperInvariant();
 		}
 
 

@@ -209,8 +209,11 @@ namespace ALLATO.FileSystem.Core
 			{
 				// Matches drive-rooted paths such as "C:\" or "C:\Temp": at least three
 				// characters, a colon at index 1 and a separator at index 2.
-				return argFileSystemPath is not null && argFileSystemPath.Length >= 3 && argFileSystemPath[1] == ':' &&
-					   argFileSystemPath[2] == Utilities.DirectorySeparatorChar;
+				// Where paths have no drive letters ("/" is the separator) every rooted path that is not
+				// a network path belongs here.
+				return argFileSystemPath is not null && ((argFileSystemPath.Length >= 3 && argFileSystemPath[1] == ':' &&
+					   argFileSystemPath[2] == Utilities.DirectorySeparatorChar) ||
+					   (Utilities.DirectorySeparatorChar == '/' && argFileSystemPath.StartsWith("/") && !CoreFileSystemSpecialDirectoryNetwork.IsRootFor(argFileSystemPath)));
 			}
 
 			static readonly char[] s_pathTrimmedChars = [Utilities.DirectorySeparatorChar, ' '];
@@ -225,7 +228,7 @@ namespace ALLATO.FileSystem.Core
 				// For immediate children only the drive root itself qualifies: "C:\ " trims to
 				// "C:" of length 2, while "C:\Temp" has length 7 and is rejected.
 				return !argImmediate || ((argAbsoluteFileSystemPath.TrimEnd(s_pathTrimmedChars).Length == 2) &&
-					(argAbsoluteFileSystemPath[1] == ':'));
+					(argAbsoluteFileSystemPath[1] == ':')) || argAbsoluteFileSystemPath.TrimEnd(s_pathTrimmedChars).Length == 0;
 			}
 
 			protected override CoreFileSystemFile CreateFileCore(ShellFile argFile)

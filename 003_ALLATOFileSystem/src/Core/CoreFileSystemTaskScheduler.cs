@@ -573,7 +573,7 @@ namespace ALLATO.FileSystem.Core
         /// The <see cref="ScheduledTask.RequestTime"/> for <see cref="LoadItemByName"/> scheduled task.
         /// </param>
         public void LoadItemByName(CoreFileSystemDirectory directory, string itemName, bool dontLoadSimpleItems,
-                                   IntPtr hwnd, CancellationToken token, bool? forceDirectoryLoadOnly, DateTime? requestTime)
+                                   IntPtr hwnd, CancellationToken token, bool? forceDirectoryLoadOnly, DateTime? requestTime = null)
         {
             // A null directory or a blank name is ignored before any task is created.
             if (directory == null || string.IsNullOrWhiteSpace(itemName))
@@ -620,7 +620,7 @@ namespace ALLATO.FileSystem.Core
         /// </param>
         public IExtendedAsyncResult BeginLoadItemByName(CoreFileSystemDirectory directory, string itemName,
                                                         bool dontLoadSimpleItems, IntPtr hwnd, CancellationToken token,
-                                                        bool? forceDirectoryLoadOnly, DateTime? requestTime)
+                                                        bool? forceDirectoryLoadOnly, DateTime? requestTime = null)
         {
             if (directory == null || string.IsNullOrWhiteSpace(itemName))
             {
@@ -789,7 +789,7 @@ namespace ALLATO.FileSystem.Core
         /// argument is not a valid FileSystem Path.
         /// </exception>
         public CoreFileSystemDirectory GetDir(CoreFileSystemDirectory directoryToStart, string path, IntPtr hwnd, bool cachedOnly,
-                                              bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime)
+                                              bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime = null)
         {
             return GetItem(directoryToStart, path, hwnd, cachedOnly, loadOnlyExistingItems, isFileSystemPath, true, cancelToken, requestTime) as
                    CoreFileSystemDirectory;
@@ -834,7 +834,7 @@ namespace ALLATO.FileSystem.Core
         /// argument is not a valid FileSystem Path.
         /// </exception>
         public CoreFileSystemFile GetFile(CoreFileSystemDirectory directoryToStart, string path, IntPtr hwnd, bool cachedOnly,
-                                              bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime)
+                                              bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime = null)
         {
             return GetItem(directoryToStart, path, hwnd, cachedOnly, loadOnlyExistingItems, isFileSystemPath, false, cancelToken, requestTime) as
                    CoreFileSystemFile;
@@ -876,7 +876,7 @@ namespace ALLATO.FileSystem.Core
         /// argument is not a valid FileSystem Path.
         /// </exception>
         public IExtendedAsyncResult BeginGetFile(CoreFileSystemDirectory directoryToStart, string path, IntPtr hwnd, bool cachedOnly,
-                                                 bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime)
+                                                 bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime = null)
         {
             return BeginGetItem(directoryToStart, path, hwnd, cachedOnly, loadOnlyExistingItems, isFileSystemPath, false, cancelToken, requestTime);
         }
@@ -917,7 +917,7 @@ namespace ALLATO.FileSystem.Core
         /// argument is not a valid FileSystem Path.
         /// </exception>
         public IExtendedAsyncResult BeginGetDir(CoreFileSystemDirectory directoryToStart, string path, IntPtr hwnd, bool cachedOnly,
-                                                bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime)
+                                                bool loadOnlyExistingItems, bool isFileSystemPath, CancellationToken cancelToken, DateTime? requestTime = null)
         {
             return BeginGetItem(directoryToStart, path, hwnd, cachedOnly, loadOnlyExistingItems, isFileSystemPath, true, cancelToken, requestTime);
         }

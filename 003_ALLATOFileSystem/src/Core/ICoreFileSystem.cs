@@ -34,7 +34,7 @@ namespace ALLATO.FileSystem.Core
 
         void LoadItemNames(CoreFileSystemItemBase item, CancellationToken cancelToken, DateTime? requestTime);
 
-        void RefreshItem(ICoreFileSystemItem item, CancellationToken cancelToken, DateTime? requestTime);
+        void RefreshItem(ICoreFileSystemItem item, CancellationToken cancelToken, DateTime? requestTime = null);
 
         /// <summary>
         /// When cachedOnly is set the call never reaches the shell and can return null;
@@ -50,7 +50,7 @@ namespace ALLATO.FileSystem.Core
         /// </summary>
         FileSystemOperationResult Copy(String itemPath, String destination, FileSystemJobFlags flags, IntPtr uiParentWindowHandle, String customProgressWindowTitle);
 
-        FileSystemOperationResult Delete(String itemPath, FileSystemJobFlags flags, IntPtr uiParentWindowHandle, String customProgressWindowTitle);
+        FileSystemOperationResult Delete(String itemPath, FileSystemJobFlags flags, IntPtr uiParentWindowHandle = default, String customProgressWindowTitle = null);
 
         FileSystemOperationResult Move(String itemPath, String destination, FileSystemJobFlags flags, IntPtr uiParentWindowHandle, String customProgressWindowTitle);
 
@@ -60,7 +60,7 @@ namespace ALLATO.FileSystem.Core
         /// </summary>
         Boolean CreateDirectory(String fullFileSystemPath, IntPtr hwnd, out Boolean alreadyExists);
 
-        void EnumerateDirectory(ICoreFileSystemDirectory directory, Boolean includeDirectories, Boolean includeFiles, IntPtr hwnd, CancellationToken cancelToken, DateTime? requestTime);
+        void EnumerateDirectory(ICoreFileSystemDirectory directory, Boolean includeDirectories, Boolean includeFiles, IntPtr hwnd, CancellationToken cancelToken, DateTime? requestTime = null);
 
         ICoreFileSystemDirectory GetDir(String pathAbsolute, IntPtr hwnd, Boolean cachedOnly, Boolean loadOnlyExistingItems, Boolean isFileSystemPath, CancellationToken token);
 

@@ -72,6 +72,6 @@ namespace ALLATO.FileSystem.Core
         /// <summary>
         /// argRequestTime lets a check requested before a newer one be ignored.
         /// </summary>
-        bool ValidateOfflineState(IntPtr argHwnd, CancellationToken argToken, DateTime? argRequestTime);
+        bool ValidateOfflineState(IntPtr argHwnd, CancellationToken argToken, DateTime? argRequestTime = null);
     }
 }

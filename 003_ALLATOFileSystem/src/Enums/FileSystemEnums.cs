@@ -68,6 +68,8 @@ namespace ALLATO.FileSystem.Enums
         InvalidSource = 134,
         ErrorMax = 183,
         FileNotFound = 2,
+        AccessDenied = 5,
+        VolumeRead = 19,
         PathNotFound = 3,
         SharingViolation = 32,
         LockViolation = 33,

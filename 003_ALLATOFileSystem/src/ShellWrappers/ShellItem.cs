@@ -4,6 +4,7 @@ using System.Drawing;
 using ALLATO.FileSystem.Core;
 using ALLATO.FileSystem.ShellWrappers.Internals;
 using ALLATO.FileSystem.ShellWrappers.NativeMethods;
+using COMInterfaces = ALLATO.FileSystem.ShellWrappers.Internals.COMInterfaces;
 using ALLATO.Framework;
 
 namespace ALLATO.FileSystem.ShellWrappers
