@@ -178,7 +178,8 @@ namespace ShellStandIn
 	/// <summary>
 	/// SHFileOperation over System.IO. With FOF_MULTIDESTFILES each destination is the full target
 	/// path of its item, otherwise the folder to put the items in. An existing target is replaced,
-	/// or with FOF_RENAMEONCOLLISION the item gets a free name "name (2)".
+	/// or with FOF_RENAMEONCOLLISION the item gets a free name "name (2)". Nobody can cancel here, so
+	/// no operation is ever reported aborted; failures come back as the result code.
 	/// </summary>
 	internal static class FileOperation
 	{
@@ -205,10 +206,7 @@ namespace ShellStandIn
 				string source = sources[i];
 				bool isDirectory = Directory.Exists(source);
 				if (!isDirectory && !File.Exists(source))
-				{
-					op.fAnyOperationsAborted = true;
 					return DE_INVALIDFILES;
-				}
 
 				try
 				{
@@ -257,12 +255,10 @@ namespace ShellStandIn
 				}
 				catch (UnauthorizedAccessException)
 				{
-					op.fAnyOperationsAborted = true;
 					return DE_ACCESSDENIEDSRC;
 				}
 				catch (IOException)
 				{
-					op.fAnyOperationsAborted = true;
 					return ERRORONDEST;
 				}
 			}

@@ -67,6 +67,23 @@ namespace ALLATO.Tests.FileSystem
 			Assert.False(File.Exists(P("src", "two.txt")));
 		}
 
+		[Fact]
+		public void Hands_a_failed_copy_to_the_failure_callback()
+		{
+			var failures = new List<FileSystemOperationResult>();
+			IFileSystemOperationResult result = m_fileSystem.Copy(
+				WorkList.Of(new Operation(P("src", "missing.txt"), P("dst", "missing.txt"))),
+				CancellationToken.None,
+				failureHandler: args =>
+				{
+					failures.Add(args.Result);
+					return OperationFailureHandlerResult.BreakEverything;
+				});
+
+			Assert.Equal(FileSystemOperationResult.InvalidFiles, Assert.Single(failures));
+			Assert.NotEqual(FileSystemOperationResult.ResultOk, result.OverallOperationResult);
+		}
+
 		/// <summary>The caller's work list: one transaction per operation.</summary>
 		internal class WorkList : IFileSystemSourceDestinationList
 		{
