@@ -401,14 +401,14 @@ namespace ALLATO.FileSystem
                 // Created on demand. RemoveLock discards it again when all counts are zero.
                 m_lockCounter = m_lockCounter ?? new LockCounter();
 
-                System.Diagnostics.Debug.Assert(m_owner.CacheStateLockRWInner.IsWriteLocked);
+                System.Diagnostics.Debug.Assert(m_owner.CacheStateLockRWInner.HasWriteLock);
 
                 m_lockCounter.AddLock(type);
             }
 
             public void RemoveLock(ItemLockType type)
             {
-                System.Diagnostics.Debug.Assert(m_owner.CacheStateLockRWInner.IsWriteLocked);
+                System.Diagnostics.Debug.Assert(m_owner.CacheStateLockRWInner.HasWriteLock);
 
                 if (m_lockCounter != null)
                 {
@@ -434,7 +434,7 @@ namespace ALLATO.FileSystem
 
             private void RemoveChild(LockCacheEntry entry)
             {
-                System.Diagnostics.Debug.Assert(m_owner.CacheStateLockRWInner.IsWriteLocked);
+                System.Diagnostics.Debug.Assert(m_owner.CacheStateLockRWInner.HasWriteLock);
 
                 m_children.Remove(entry.Path);
 
