@@ -671,6 +671,16 @@ namespace ALLATO.FileSystem.Core
 
 			var sDir = m_shellFileSystem.GetSpecialDirectory ( sFolder );
 
+			// Below a root drive named by the separator alone ("/") the folder is found by its file
+			// system path: the parsing path built below would lose that drive when split again.
+			if ( sDir != null && sDir.FileSystemPath.StartsWith ( Utilities.DirectorySeparatorChar.ToString () ) && !sDir.FileSystemPath.StartsWith ( Utilities.UNC_PATH_BEGINNING ) )
+			{
+				dir = GetDir ( sDir.FileSystemPath, hwnd, false, false, true, CancellationToken.None );
+				if ( dir != null )
+					m_specialDirectoriesCache.AddOrUpdate ( folder, dir, (d, e) => { return dir; } );
+				return dir;
+			}
+
 			// Walking up through the parents collects the names from the leaf upward, and the
 			// stack turns them into root-first order. A parent with no parsing name aborts the
 			// lookup, since the path could not be rebuilt.

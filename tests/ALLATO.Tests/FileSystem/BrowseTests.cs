@@ -46,6 +46,8 @@ namespace ALLATO.Tests.FileSystem
 			Assert.Equal(3, dir.GetDirectories(IntPtr.Zero, true).Count());
 
 			Assert.NotNull(m_fileSystem.GetSpecialDirectory(Environment.SpecialFolder.MyComputer, IntPtr.Zero));
+			Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+				m_fileSystem.GetSpecialDirectory(Environment.SpecialFolder.MyDocuments, IntPtr.Zero).FileSystemPath);
 		}
 	}
 }
