@@ -1,5 +1,6 @@
 using System;
 using ALLATO.FileSystem;
+using ALLATO.FileSystem.CoreExtensions;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core

@@ -3,6 +3,7 @@ using ALLATO.Core.ModelEntities;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.Core.Interfaces;
 using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.ImageCoreWrapper.Interfaces;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.Utilities;

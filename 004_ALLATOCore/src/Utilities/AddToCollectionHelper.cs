@@ -3,6 +3,7 @@ using System.Windows;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.FileSystem;
+using ALLATO.ImageCoreWrapper.Interfaces;
 using ALLATO.ModelEntities.Result;
 
 namespace ALLATO.Core.Utilities

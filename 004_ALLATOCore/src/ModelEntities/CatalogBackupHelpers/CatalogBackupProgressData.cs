@@ -1,6 +1,7 @@
 using System;
 using ALLATO.Core.Interfaces;
 using GARTARO.DataCore;
+using GARTARO.DataCore.Implementation.Sqlite;
 
 namespace ALLATO.Core.ModelEntities.CatalogBackupHelpers;
 

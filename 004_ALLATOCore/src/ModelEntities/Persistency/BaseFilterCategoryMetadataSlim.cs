@@ -1,5 +1,6 @@
 using System;
 using ALLATO.Core.Filters;
+using ALLATO.ModelEntities.Filters;
 namespace ALLATO.Core.ModelEntities.Persistency
 {
     /// <summary>

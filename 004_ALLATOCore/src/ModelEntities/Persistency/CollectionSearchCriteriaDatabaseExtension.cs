@@ -6,6 +6,7 @@ using ALLATO.Core.Filters;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Interfaces;
 using ALLATO.Framework;
+using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Persistency
 {

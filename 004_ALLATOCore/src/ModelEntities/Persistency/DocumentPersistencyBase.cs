@@ -25,6 +25,7 @@ using ALLATO.Core.ModelEntities;
 
 using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.Core.Import;
+using ALLATO.ModelEntities.Filters;
 using static ALLATO.Core.ModelEntities.ModelEntitiesErrors;
 
 namespace ALLATO.Core.ModelEntities.Persistency

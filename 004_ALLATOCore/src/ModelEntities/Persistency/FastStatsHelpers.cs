@@ -6,6 +6,7 @@ using GARTARO.ResharperAnnotations;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Framework;
 using ALLATO.Core.Filters;
+using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Persistency {
     internal static class FastStatsHelpers {

@@ -1,3 +1,4 @@
+using ALLATO.ModelEntities.Filters;
 using ALLATO.Core.Filters;
 
 namespace ALLATO.Core.ModelEntities.Persistency

@@ -4,6 +4,7 @@ using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.Filters;
+using ALLATO.ModelEntities.Filters;
 using System.Threading;
 
 namespace ALLATO.Core.ModelEntities.Persistency

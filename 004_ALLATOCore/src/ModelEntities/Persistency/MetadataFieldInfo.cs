@@ -3,6 +3,7 @@ using System.Linq;
 using ALLATO.Core.Filters;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
+using ALLATO.ModelEntities.Filters;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Persistency

@@ -15,6 +15,7 @@ using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.Interfaces;
+using ALLATO.FileSystem.CoreExtensions;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

@@ -3,6 +3,7 @@ using ALLATO.Core.Filters;
 using System.Threading;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.ModelEntities.Internals.Collections;
+using ALLATO.ModelEntities.Filters;
 namespace ALLATO.Core.ModelEntities.Internals.Collections {
     /// <summary>
     /// Contract on collection of variants for retrieving stats

@@ -51,6 +51,7 @@ using IUndo = ALLATO.Core.UndoSupport.IUndo;
 using IUndoableAction = ALLATO.Core.UndoSupport.IUndoableAction;
 using UndoManager = ALLATO.Core.UndoSupport.UndoManager;
 using ALLATO.Common.ImageCore;
+using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document;
 

@@ -9,6 +9,7 @@ using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
+using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
    {

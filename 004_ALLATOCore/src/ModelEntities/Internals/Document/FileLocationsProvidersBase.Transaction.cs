@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ALLATO.FileSystem;
+using ALLATO.FileSystem.CoreExtensions;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;

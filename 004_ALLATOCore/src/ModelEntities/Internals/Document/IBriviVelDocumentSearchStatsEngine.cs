@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ALLATO.ModelEntities.Persistency;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
+using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {

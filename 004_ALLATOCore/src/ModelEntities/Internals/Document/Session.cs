@@ -39,6 +39,7 @@ using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.FileSystem;
 using ALLATO.Common.ImageCore;
+using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {
