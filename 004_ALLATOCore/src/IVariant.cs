@@ -28,7 +28,7 @@ namespace ALLATO.Core
 
 		VariantMetadata GetMetadataSnapshot();
 
-		IReadOnlySet<string> AssociatedCloudCollections { get; }
+		IReadOnlyCollection<string> AssociatedCloudCollections { get; }
 
 		/// <summary>
 		/// Associating and disassociating take a cloud collection UUID string.

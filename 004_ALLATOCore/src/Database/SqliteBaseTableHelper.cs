@@ -1,3 +1,4 @@
+using System.Data;
 using System.IO;
 
 namespace ALLATO.Core.Database
@@ -42,6 +43,14 @@ namespace ALLATO.Core.Database
         /// テーブルプロパティ一式を初期化する
         /// </summary>
         protected abstract void InitializeProperties();
+
+        /// <summary>
+        /// A column of this table, its name led by the table alias.
+        /// </summary>
+        protected SqliteColumn Column(string argName, DbType argType)
+        {
+            return new SqliteColumn { Name = tableAlias + argName, Type = argType };
+        }
 
         /// <summary>
         /// テーブルエイリアス

@@ -21,8 +21,6 @@ using ALLATO.ModelEntities.FeatureSpecific;
 using ALLATO.Core.UndoSupport;
 using ALLATO.Framework;
 using GARTARO.ResharperAnnotations;
-using ErrorHandling = ALLATO.Core.ModelEntities.ModelEntitiesErrors.ErrorHandling;
-using ImgCore = ALLATO.ImageCoreWrapper.ImageCore;
 
 namespace ALLATO.Core.ModelEntities
 {

@@ -2404,7 +2404,7 @@ internal sealed class BriviVelVariant : BriviVelObjectBase, IPersistencyVariant
     /// A live view of the set, not a copy. Reads through it do not take the lock that the two
     /// methods below use.
     /// </summary>
-    public IReadOnlySet<string> AssociatedCloudCollections => m_cloudCollections;
+    public IReadOnlyCollection<string> AssociatedCloudCollections => m_cloudCollections;
 
     /// <summary>
     /// Adding an id that is already present leaves the set unchanged.

@@ -18,7 +18,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         /// Gets the variant ids this collection of variants was linked to in the database.
         /// </summary>
         /// <value>Expected variant links or null if this is a volatile content collection.</value>
-        IReadOnlySet<long> VariantLinksFromDB { get; }
+        IReadOnlyCollection<long> VariantLinksFromDB { get; }
 
 
         /// <summary>

@@ -56,7 +56,7 @@ internal class TemporaryCullingCollection : Collection, IVariantBasedCollection
 
 	public override bool IsVariantBased => true;
 
-	public IReadOnlySet<long> VariantLinksFromDB => m_variantLinksFromDB;
+	public IReadOnlyCollection<long> VariantLinksFromDB => m_variantLinksFromDB;
 
 	bool IVariantBasedCollection.IsSelectedCollection => IsSelectedCollection;
 

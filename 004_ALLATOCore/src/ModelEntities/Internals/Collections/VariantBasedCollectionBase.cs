@@ -28,7 +28,7 @@ internal abstract class VariantBasedCollectionBase : AlbumCollectionBase, IVaria
 
 	public override bool IsVariantBased => true;
 
-	public IReadOnlySet<long> VariantLinksFromDB => m_variantLinksFromDB;
+	public IReadOnlyCollection<long> VariantLinksFromDB => m_variantLinksFromDB;
 
 	bool IVariantBasedCollection.IsSelectedCollection => IsSelectedCollection;
 
