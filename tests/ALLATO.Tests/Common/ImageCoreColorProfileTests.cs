@@ -11,7 +11,7 @@ namespace ALLATO.Tests.Common
         /// <summary>
         /// A version 2 RGB display profile whose only tag is its description.
         /// </summary>
-        private static byte[] Profile(string argDescription)
+        internal static byte[] Profile(string argDescription)
         {
             var text = Encoding.ASCII.GetBytes(argDescription + "\0");
             var bytes = new byte[144 + 12 + text.Length];

@@ -20,5 +20,10 @@ namespace GARTARO.ModelCoreWrapper
         }
 
         public bool Empty => rawData == null || rawData.Length == 0;
+
+        /// <summary>
+        /// A bundled profile is stored under its path in the colour profile library.
+        /// </summary>
+        public string FilePathInLibrary => displayName;
     }
 }

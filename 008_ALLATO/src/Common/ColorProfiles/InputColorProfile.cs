@@ -151,7 +151,7 @@ namespace ALLATO.Common.ColorProfiles
 
     public MemoryInputColorProfile(string path, string productId, string display, string fNameWithExtension)
     {
-      this.fileName = fNameWithExtension;
+      this.FileNameOverride = fNameWithExtension;
       this.productId = productId;
       this.displayName = display;
 
@@ -186,7 +186,7 @@ namespace ALLATO.Common.ColorProfiles
     /// </summary>
     public MemoryInputColorProfile(Stream stream, string id, string productid, string fNameWithExtension)
     {
-      this.fileName = fNameWithExtension;
+      this.FileNameOverride = fNameWithExtension;
       this.productId = productid;
       this.displayName = id;
 
