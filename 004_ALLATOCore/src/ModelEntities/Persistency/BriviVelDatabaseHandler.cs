@@ -1,6 +1,5 @@
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Metadata;
 using ALLATO.Framework;
 using GARTARO.DataCore;
 using System;
