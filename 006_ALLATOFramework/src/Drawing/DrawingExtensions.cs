@@ -25,6 +25,16 @@ namespace ALLATO.Framework.Drawing
             return (float)Math.Sqrt(Math.Pow((argPoint.Y - argSelf.Y), 2) +
                                     Math.Pow((argPoint.X - argSelf.X), 2));
         }
+
+        /// <summary>
+        /// The squared distance between the points, for comparing distances without the square root.
+        /// </summary>
+        public static float DistanceToSquared(this PointF argSelf, PointF argPoint)
+        {
+            var dx = argPoint.X - argSelf.X;
+            var dy = argPoint.Y - argSelf.Y;
+            return dx * dx + dy * dy;
+        }
         #endregion Methods (PointF)
 
         #region Methods (RectangleF)
