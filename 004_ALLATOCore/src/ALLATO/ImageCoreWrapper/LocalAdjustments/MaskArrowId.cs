@@ -13,6 +13,11 @@ public readonly struct MaskArrowId : IEquatable<MaskArrowId>
 
     public int Id { get; }
 
+    /// <summary>
+    /// Arrows are numbered from 1, so the default id names no arrow.
+    /// </summary>
+    public bool IsUndefined => Id == 0;
+
     public bool Equals(MaskArrowId argOther) => Id == argOther.Id;
 
     public override bool Equals(object argObj) => argObj is MaskArrowId other && Equals(other);
