@@ -22,6 +22,9 @@ namespace ALLATO.Tests.Common
             Assert.Equal("5.6", OpenCore.PrettyPrint_FormatFNumber(5.6, false));
             Assert.Equal("f/11", OpenCore.PrettyPrint_FormatFNumber(11.0, true));
             Assert.Equal("36 mm", new PropertyFocalLengthFormatter().Format("35.6", null));
+            Assert.Equal("1/125", new PropertyExposureTimeStringFormatter().Format("0.008"));
+            Assert.Equal("SHUTTER_TIME_BULB", new PropertyExposureTimeObjectFormatter().Format(double.PositiveInfinity));
+            Assert.Equal("APERTURE_FORMAT 5.6", new PropertyApertureStringFormatter().Format("5.6"));
         }
     }
 }
