@@ -63,5 +63,14 @@ namespace ALLATO.Tests.Common
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void EngineLabelsAreLookedUpByTheirEnglishName()
+        {
+            Assert.Equal(ResourceStrings.IC_camera_serial_number, ImageCoreI18N.Translate("Camera Serial-Number"));
+            Assert.Equal("Not a field", ImageCoreI18N.Translate("Not a field"));
+            Assert.Equal(ResourceStrings.MULTISHOT_TYPE_TIMELAPSE, ImageCoreI18N.TranslateMultishotTypeEnumValue(GARTARO.ModelCoreWrapper.McMultiShotType.TimeLapse));
+            Assert.Equal(ImageCoreI18NResources.VALUE_METADATA_NONE_FULL, ImageCoreI18N.TranslateMultishotTypeEnumValue((GARTARO.ModelCoreWrapper.McMultiShotType)(-1)));
+        }
     }
 }
