@@ -12,7 +12,7 @@ using System.Threading;
 namespace ALLATO.Common.ImageCore
 {
     [Obfuscation(Feature = "renaming", Exclude = false, ApplyToMembers = true)]
-    public sealed class ImageCoreImage
+    public sealed class ImageCoreImage : ALLATO.ImageCoreWrapper.ImageCore.IImageCoreImage, ALLATO.ImageCoreWrapper.ImageCore.IInfoBlockReader
     {
         #region Private
         private const char InfoBlockSeparator = '\r';

@@ -24,7 +24,7 @@ namespace ALLATO.Common.ImageCore
 	/// Does all processing for one camera. Not thread safe.
 	/// </summary>
 	[Obfuscation(Feature = "renaming", Exclude = false, ApplyToMembers = true)]
-	public sealed class ImageCoreProcessor : IDisposable
+	public sealed class ImageCoreProcessor : IDisposable, ALLATO.ImageCoreWrapper.Interfaces.IImageCoreProcessor
 	{
 		/// <summary>
 		/// Set only by the constructors. The one- and two-argument constructors always create a
