@@ -16,10 +16,10 @@ public static class MaskHandleExtensionMethods
     /// </summary>
     /// <param name="argMaskHandle"></param>
     /// <returns></returns>
-    public static IC_MaskType? GetImageCoreMaskType(this LocalAdjustmentsMaskHandle argMaskHandle)
+    public static IC_MaskType? GetImageCoreMaskType(this LocalAdjustmentsMaskHandle argMaskHandle, bool argLogIfInvalid = true)
     {
-        // A null or invalid handle is logged and yields null rather than throwing, so callers must
-        // handle a missing type.
+        // A null or invalid handle yields null rather than throwing, so callers must handle a
+        // missing type; it is logged unless the caller expects such handles.
         if (argMaskHandle != null && !argMaskHandle.IsInvalid)
         {
             IC_Result result = ImgCoreDll.IC_MaskGetType(argMaskHandle, out IC_MaskType outType);
@@ -28,7 +28,7 @@ public static class MaskHandleExtensionMethods
             if (result == IC_Result.resOK)
                 return outType;
         }
-        else
+        else if (argLogIfInvalid)
             Log.LogLineAndDebugFail("Error: " + nameof(GetImageCoreMaskType) + " failed because handle is null or invalid");
 
         return null;

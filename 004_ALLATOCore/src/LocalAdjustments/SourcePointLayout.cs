@@ -2,6 +2,7 @@ using System.Drawing;
 using ALLATO.Common.ImageCore;
 using System.Linq;
 using ALLATO.Framework;
+using ALLATO.Framework.Drawing;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core.LocalAdjustments

@@ -1,6 +1,7 @@
 using System.Linq;
 using ImgCore;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 
 namespace ALLATO.Core.LocalAdjustments;
 

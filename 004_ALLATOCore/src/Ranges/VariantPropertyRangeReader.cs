@@ -86,8 +86,8 @@ namespace ALLATO.Core.Ranges
                   var localRange = existingRange.HasLocalRange() ? existingRange.LocalRange : default;
                   // A second bound for the same property only replaces its own end of the global
                   // or local range and keeps the other end as it was.
-                  if(info.IsGlobal) globalRange = info.IsStartRange ? new ModelEntities.Range(ImagePersistency.SafeParseFloat(entry.BlockValue), globalRange.End) : new ModelEntities.Range(globalRange.Start, ImagePersistency.SafeParseFloat(entry.BlockValue));
-                  else localRange = info.IsStartRange ? new ModelEntities.Range(ImagePersistency.SafeParseFloat(entry.BlockValue), localRange.End) : new ModelEntities.Range(localRange.Start, ImagePersistency.SafeParseFloat(entry.BlockValue));
+                  if(info.IsGlobal) globalRange = info.IsStartRange ? new ALLATO.Common.Range(ImagePersistency.SafeParseFloat(entry.BlockValue), globalRange.End) : new ALLATO.Common.Range(globalRange.Start, ImagePersistency.SafeParseFloat(entry.BlockValue));
+                  else localRange = info.IsStartRange ? new ALLATO.Common.Range(ImagePersistency.SafeParseFloat(entry.BlockValue), localRange.End) : new ALLATO.Common.Range(localRange.Start, ImagePersistency.SafeParseFloat(entry.BlockValue));
                   ranges[info.VariantPropertyName] = new ALLATO.Common.ImageCore.PropertyRange(globalRange, localRange);
                }
                else
@@ -97,7 +97,7 @@ namespace ALLATO.Core.Ranges
                   // example a start of -50 gives (-50, 50). A later entry for the other end
                   // overwrites the guess. If no such entry arrives, the mirrored value stays, so a
                   // one-sided range stored alone becomes symmetric.
-                  ModelEntities.Range range = info.IsStartRange ? new ModelEntities.Range(value, -value) : new ModelEntities.Range(-value, value);
+                  ALLATO.Common.Range range = info.IsStartRange ? new ALLATO.Common.Range(value, -value) : new ALLATO.Common.Range(-value, value);
                   if(info.IsGlobal) ranges[info.VariantPropertyName] = new ALLATO.Common.ImageCore.PropertyRange(range, default);
                   else ranges[info.VariantPropertyName] = new ALLATO.Common.ImageCore.PropertyRange(default, range);
                }
