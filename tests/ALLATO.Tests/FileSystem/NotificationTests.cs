@@ -36,7 +36,9 @@ namespace ALLATO.Tests.FileSystem
 
 			m_fileSystem.PauseAllNotifications();
 			File.WriteAllText(Path.Combine(m_root, "while-paused.txt"), "x");
-			Thread.Sleep(1000);
+			// Mono's file watcher may report a change a while after it happened: give it time to
+			// arrive while still paused.
+			Thread.Sleep(3000);
 			m_fileSystem.ResumeAllNotifications();
 
 			File.WriteAllText(Path.Combine(m_root, "new.txt"), "x");
