@@ -8,6 +8,7 @@ using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 using static ALLATO.Core.SpotRemovalList;
+using ALLATO.Core.Correspondence;
 
 namespace ALLATO.Core.CrossPlatformWrapping
 {
@@ -271,9 +272,9 @@ namespace ALLATO.Core.CrossPlatformWrapping
 
 		public override void SetValue(IMcDictionary argLayer, Dictionary<string, object> argNotCrossPlatformLayer, object argValue)
 		{
-			var colorlist = (ColorCorrectionList) argValue;
+			var colorlist = (ALLATO.Common.OpenCore.ColorCorrectionList) argValue;
 			// A null list is stored as an empty correction list.
-			argLayer.SetColorCorrectionList(PropertyEnumName, colorlist ?? new ColorCorrectionList());
+			argLayer.SetColorCorrectionList(PropertyEnumName, colorlist ?? new ALLATO.Common.OpenCore.ColorCorrectionList());
 		}
 	}
 
