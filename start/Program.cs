@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ALLATO.Common.ImageCore;
+using ALLATO.Common.OpenCore;
+using ALLATO.Core;
+using ALLATO.Core.Keyword;
+using ALLATO.FileSystem;
+using ALLATO.Framework;
+using ALLATO.Framework.IO;
+
+namespace ALLATO.Start
+{
+    /// <summary>
+    /// Starts the libraries as the window program would (temporary files, trace log, file system,
+    /// image engine), runs the job that the verb names on the files it is given, and shuts down in
+    /// reverse order.
+    /// </summary>
+    internal static class Program
+    {
+        private const string c_applicationName = "ALLATO";
+
+        /// <summary>The stand-in for the main window's handle and the message that the file system's notifications arrive as.</summary>
+        private static readonly IntPtr s_notificationWindow = new IntPtr(1);
+        private const uint c_notificationMessage = 0x8001;
+
+        private static readonly Dictionary<string, Func<string[], int>> s_verbs = new Dictionary<string, Func<string[], int>>
+        {
+            ["ls"] = List,
+            ["info"] = Info,
+            ["keywords"] = Keywords,
+        };
+
+        private static int Main(string[] args)
+        {
+            if (args.Length == 0 || !s_verbs.TryGetValue(args[0], out var verb))
+            {
+                Console.Error.WriteLine("usage: ALLATO.Start <verb> [arguments]; verbs: " + string.Join(", ", s_verbs.Keys));
+                return 2;
+            }
+
+            string dataFolder = Path.Combine(Path.GetTempPath(), c_applicationName);
+            Directory.CreateDirectory(dataFolder);
+
+            EnvironmentCommonCore.Default.Initialize(new TemporaryFileManager(c_applicationName + "Temp"));
+            Log.Logging.CreateLogFile(Path.Combine(dataFolder, c_applicationName + ".log"), c_applicationName, typeof(Program).Assembly.GetName().Version.ToString(), AppDomain.CurrentDomain.BaseDirectory);
+            FileSystemProvider.Initialize(s_notificationWindow, c_notificationMessage);
+            ImageCore.StaticInit();
+            ImageCore.InitializeLogging(Path.Combine(dataFolder, "ImageCore.log"));
+            OpenCore.OpenCore_Initialize();
+            try
+            {
+                return verb(args.Skip(1).ToArray());
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+            {
+                Console.Error.WriteLine("error: " + e.Message);
+                return 1;
+            }
+            finally
+            {
+                ImageCore.StaticShutdown();
+                FileSystemProvider.FileSystem.Dispose();
+                Log.Logging.Terminate();
+            }
+        }
+
+        private static bool Exists(string path, bool folder)
+        {
+            if (folder ? Directory.Exists(path) : File.Exists(path))
+                return true;
+            Console.Error.WriteLine("error: no such " + (folder ? "folder" : "file") + ": " + path);
+            return false;
+        }
+
+        /// <summary>ls FOLDER: the folders and files the file system shows in it.</summary>
+        private static int List(string[] args)
+        {
+            if (args.Length != 1 || !Exists(Path.GetFullPath(args[0]), true))
+                return 1;
+            IDirectoryInfo folder = FileSystemProvider.FileSystem.GetDir(Path.GetFullPath(args[0]), IntPtr.Zero);
+            foreach (IDirectoryInfo sub in folder.GetDirectories(IntPtr.Zero, false))
+                Console.WriteLine(sub.DisplayName + "/");
+            foreach (IFileInfo file in folder.GetFiles(IntPtr.Zero, false))
+                Console.WriteLine(file.DisplayName + "\t" + file.Length);
+            return 0;
+        }
+
+        /// <summary>info IMAGE: what the image engine reads of an image file.</summary>
+        private static int Info(string[] args)
+        {
+            if (args.Length != 1 || !Exists(args[0], false))
+                return 1;
+            if (!ImageCoreImage.CanHandle(args[0]))
+            {
+                Console.Error.WriteLine("error: not an image file: " + args[0]);
+                return 1;
+            }
+            var image = ImageCoreImage.Create(args[0], null);
+            foreach (var entry in image.ReadInfoBlock(ImgCore.IC_InfoBlockType.infbMetaData, ProcessingEngine.BriviVel10))
+                Console.WriteLine(entry.BlockName + "\t" + entry.BlockValue);
+            return 0;
+        }
+
+        /// <summary>keywords LIGHTROOM-TEXT-FILE LIBRARY: imports a keyword list into a new keyword library and lists it.</summary>
+        private static int Keywords(string[] args)
+        {
+            if (args.Length != 2 || !Exists(args[0], false))
+                return 1;
+            IKeywordLibrary library = KeywordLibraryFactory.ImportCustomLibrary(args[1], args[0], c_applicationName, c_applicationName, KeywordLibraryImportSource.LightroomTextFile);
+            if (library == null)
+            {
+                Console.Error.WriteLine("error: the keyword library was not made: " + args[1]);
+                return 1;
+            }
+            foreach (string keyword in library.GetKeywords().OrderBy(k => k, StringComparer.Ordinal))
+                Console.WriteLine(keyword);
+            return 0;
+        }
+    }
+}
