@@ -12,7 +12,7 @@ namespace GARTARO.ModelCoreWrapper
     /// The model's settings layer kept in memory: each property id holds the last value set under
     /// it, with its type. A value of another type than the one asked for reads as not set.
     /// </summary>
-    public sealed class McDictionary : IMcDictionary
+    public class McDictionary : IMcDictionary
     {
         private readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
 

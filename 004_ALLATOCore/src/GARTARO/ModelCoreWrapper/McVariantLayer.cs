@@ -1,0 +1,55 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// A settings layer of a variant: the typed values of <see cref="McDictionary"/> and the two
+    /// side cars a variant layer carries, its lens cast calibration (LCC) and its input colour
+    /// profile (ICC).
+    /// </summary>
+    public class McVariantLayer : McDictionary
+    {
+        private McLCCProfile m_lcc;
+        private McICCProfile m_icc;
+
+        public bool TryGetLCC(out McLCCProfile argProfile)
+        {
+            argProfile = m_lcc;
+            return argProfile != null;
+        }
+
+        public void SetLCC(McLCCProfile argProfile)
+        {
+            m_lcc = argProfile;
+        }
+
+        public void ResetLCC()
+        {
+            m_lcc = null;
+        }
+
+        public bool HasLCC()
+        {
+            return m_lcc != null;
+        }
+
+        public bool TryGetICC(out McICCProfile argProfile)
+        {
+            argProfile = m_icc;
+            return argProfile != null;
+        }
+
+        public void SetICC(McICCProfile argProfile)
+        {
+            m_icc = argProfile;
+        }
+
+        public void ResetICC()
+        {
+            m_icc = null;
+        }
+
+        public bool HasICCId()
+        {
+            return m_icc != null;
+        }
+    }
+}
