@@ -36,7 +36,7 @@ public class DatabaseHandlerTests : IDisposable
         Assert.True(DataCoreFactory.CreateBriviVelDatabase(DataCoreFactory.CreateDatabaseCreationInfo(path, EnumDatabaseType.DatabaseTypeCatalog, Guid.NewGuid().ToString(), version)));
         Sql(path, "DROP TABLE ZKEYWORDS");
 
-        using (var handler = new BriviVelDatabaseHandler(DataCoreFactory.CreateDocumentDatabaseHandler(path, false)))
+        using (var handler = DatabaseHandlerFactory.CreateDatabaseHandler(path))
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.DatabaseNeedsFixing, handler.RunFullDatabaseCheck());
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, handler.AttempFixDatabase());
@@ -48,9 +48,10 @@ public class DatabaseHandlerTests : IDisposable
         Assert.True(File.Exists(Path.Combine(m_folder, "backup", "catalog.db")));
 
         Sql(path, "INSERT INTO ZVERSIONINFO (ZVERSION) VALUES (1)");
-        using (var handler = new BriviVelDatabaseHandler(DataCoreFactory.CreateDocumentDatabaseHandler(path, false)))
+        using (var handler = DatabaseHandlerFactory.CreateDatabaseHandler(path))
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.DatabaseNeedsUpgrade, handler.RunFullDatabaseCheck());
         }
+        Assert.Null(DatabaseHandlerFactory.CreateDatabaseHandler(Path.Combine(m_folder, "missing.db")));
     }
 }
