@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using ALLATO.Common;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core {
     /// <summary>
     /// Action that adds a style to a variant.
     /// </summary>
-    public class AddStyleAction : Action {
+    public class AddStyleAction : UndoableAction {
         /// <summary>
         /// Applies a style to a variant; the first Do records the before and after settings so redo
         /// and undo restore snapshots instead of recomputing.
@@ -77,7 +78,7 @@ namespace ALLATO.Core {
         }
 
         // Utility function that returns the highest level of affectation from a set of properties.
-        public static Variant.PropertyAffects GetMaxAffectFromSet(IPropertySet argSet) {
+        public static VariantSettingsLayer.PropertyAffects GetMaxAffectFromSet(IPropertySet argSet) {
             // Max throws on an empty set, so a style with no set keys would fail here inside the
             // finally.
             return argSet.GetSetKeys().Select(k => Core.Variant.WhatDoesThePropertyAffect(k)).Max();

@@ -8,6 +8,7 @@ using ALLATO.Common;
 using ALLATO.Common.OpenCore;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Common.ImageCore;
+using ALLATO.Core.DestinationProcessing;
 using ALLATO.Core.Retouching;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
@@ -1664,7 +1665,7 @@ namespace ALLATO.Core
         /// Spot removal locations list.
         /// </summary>
         [CategoryAttribute("Spot removal")]
-        ImmutableList<Spot> SpotRemovalList { get; set; }
+        ImmutableList<SpotRemovalList.Spot> SpotRemovalList { get; set; }
 
         /// <summary>
         /// Id of spot selected. -1 if none.
@@ -2100,7 +2101,7 @@ namespace ALLATO.Core
         /// <summary>
         /// Reloads imagecore settings from x3f.xmp file.
         /// </summary>
-        void ResetView(Variant.PropertyAffects argAffects);
+        void ResetView(VariantSettingsLayer.PropertyAffects argAffects);
 
         /// <summary>
         /// Resets all properties (with all layers) to default values.

@@ -3,7 +3,7 @@ using System.Linq;
 using GARTARO.ModelCoreWrapper;
 namespace ALLATO.Core
 {
-    public class RemoveStyleAction : Action
+    public class RemoveStyleAction : UndoableAction
     {
         protected IStyle Style;
         protected ICoreVariant m_variant;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using ALLATO.Common;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.StylesSupport;
@@ -173,7 +174,7 @@ public class AddStyleAction(VariantSettings argSettings, IStyle argStyle, bool a
         }
         finally
         {
-            Variant.PropertyAffects type = GetMaxAffectFromStyle(m_style);
+            VariantSettingsLayer.PropertyAffects type = GetMaxAffectFromStyle(m_style);
             m_settings.ResumeLayout(type);
         }
     }
@@ -182,7 +183,7 @@ public class AddStyleAction(VariantSettings argSettings, IStyle argStyle, bool a
     /// Returns the largest PropertyAffects value over the keys the style sets.
     /// LocalAdjustmentsLayers is added only for styles with layers, and only for this calculation.
     /// </summary>
-    public static Variant.PropertyAffects GetMaxAffectFromStyle(IStyle argStyle)
+    public static VariantSettingsLayer.PropertyAffects GetMaxAffectFromStyle(IStyle argStyle)
     {
         var styleKeys = argStyle.GetSetKeys().ToList();
 

@@ -25,6 +25,7 @@ using ALLATO.FileSystem;
 using ALLATO.Core.AutoCrop;
 using ALLATO.Core.LocalAdjustments.Drawing;
 using ALLATO.ModelEntities;
+using ALLATO.Core.DestinationProcessing;
 using ALLATO.Core.Retouching;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Correspondence;
@@ -1743,7 +1744,7 @@ internal sealed class BriviVelVariant : BriviVelObjectBase, IPersistencyVariant
         get => WrappedVariant.LensOpticCenter;
         set => WrappedVariant.LensOpticCenter = value;
     }
-    public ImmutableList<Spot> SpotRemovalList
+    public ImmutableList<SpotRemovalList.Spot> SpotRemovalList
     {
         get => WrappedVariant.SpotRemovalList;
         set => WrappedVariant.SpotRemovalList = value;
@@ -2146,7 +2147,7 @@ internal sealed class BriviVelVariant : BriviVelObjectBase, IPersistencyVariant
         WrappedVariant.SetAnnotations(argAnnotations);
     }
 
-    public void ResetView(Variant.PropertyAffects argAffects)
+    public void ResetView(VariantSettingsLayer.PropertyAffects argAffects)
     {
         WrappedVariant.ResetView(argAffects);
     }
