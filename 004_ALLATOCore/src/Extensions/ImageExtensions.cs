@@ -4,7 +4,6 @@ using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.ModelEntities.Persistency;
 using static ALLATO.Framework.Log;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Internals;
 
     using Log = Framework.Log;
 internal static class ImageExtensions

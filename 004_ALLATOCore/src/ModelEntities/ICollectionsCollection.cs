@@ -16,7 +16,6 @@ using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;
 using System;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.Channels;
 
 namespace ALLATO.Core.ModelEntities
 {

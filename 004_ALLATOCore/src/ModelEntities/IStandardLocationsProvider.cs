@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using ALLATO.Core.Interfaces;
 using GARTARO.ResharperAnnotations;
-using ALLATO.ModelEntities.Lenses;
 using ALLATO.ModelEntities.FeatureSpecific;
 
 namespace ALLATO.Core.ModelEntities

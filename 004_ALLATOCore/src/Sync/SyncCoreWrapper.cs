@@ -1,7 +1,6 @@
 using ALLATO.Core.Sync.Interfaces;
 using ALLATO.Core.Sync;
 using ALLATO.Framework;
-using ALLATO.ModelEntities.Interfaces;
 using ALLATO.ModelEntities;
 
 namespace ALLATO.Core.Sync

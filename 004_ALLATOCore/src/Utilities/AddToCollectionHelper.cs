@@ -4,7 +4,6 @@ using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper.Interfaces;
-using ALLATO.ModelEntities.Result;
 
 namespace ALLATO.Core.Utilities
 {

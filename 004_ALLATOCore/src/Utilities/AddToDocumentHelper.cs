@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.FileSystem;
-using ALLATO.ModelEntities.Result;
 
 namespace ALLATO.Core.Utilities
 {

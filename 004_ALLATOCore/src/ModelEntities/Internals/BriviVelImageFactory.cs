@@ -1,7 +1,6 @@
 using ALLATO.Common;
 using ALLATO.FileSystem;
 using ALLATO.ImageCoreWrapper;
-using ALLATO.ModelEntities.Color;
 using System;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Document;

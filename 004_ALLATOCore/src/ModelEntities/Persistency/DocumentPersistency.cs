@@ -19,8 +19,6 @@ using ALLATO.Framework.IO;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.Session;
-using ALLATO.ModelEntities.Template;
 using GARTARO.DataCore;
 using GARTARO.ResharperAnnotations;
 using ModelEntitiesErrors = ALLATO.ModelEntities.Errors;

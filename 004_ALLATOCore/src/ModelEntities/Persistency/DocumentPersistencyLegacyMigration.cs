@@ -14,7 +14,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.Framework.Log;
     using ALLATO.Framework.UserAnalytics;
     using ALLATO.ModelEntities;
-    using ALLATO.ModelEntities.ExtensionMethods;
     using ALLATO.ModelEntities.FeatureSpecific;
 
     /// <summary>

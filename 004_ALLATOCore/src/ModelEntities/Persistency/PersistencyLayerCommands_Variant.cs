@@ -8,7 +8,6 @@ using ALLATO.FileSystem;
 using ALLATO.Framework;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.PublicExtensions;
 using System;
 using System.Collections.Generic;
 using System.Data;

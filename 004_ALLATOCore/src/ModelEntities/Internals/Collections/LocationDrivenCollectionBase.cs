@@ -11,7 +11,6 @@ using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Enums;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections

@@ -9,7 +9,6 @@ using ALLATO.Framework;
 using static ALLATO.Framework.Log;
 using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
-using ALLATO.ModelEntities.Translate;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

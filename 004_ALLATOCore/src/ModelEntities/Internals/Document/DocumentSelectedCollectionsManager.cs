@@ -20,7 +20,6 @@ using System.Linq;
 // ReSharper disable CheckNamespace
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {
-  using ALLATO.ModelEntities.Interfaces;
 
   /// <summary>
   /// Tracks one primary selected collection plus an ordered list of side selections for a single

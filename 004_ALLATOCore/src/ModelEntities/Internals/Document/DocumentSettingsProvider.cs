@@ -6,7 +6,6 @@ using ALLATO.Framework.Settings;
 using GARTARO.ResharperAnnotations;
 
 using System;
-using ALLATO.ModelEntities.Interfaces;
 
 #endregion
 

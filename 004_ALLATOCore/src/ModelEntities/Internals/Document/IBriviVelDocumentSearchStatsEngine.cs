@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ALLATO.ModelEntities.Persistency;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.ModelEntities.Filters;

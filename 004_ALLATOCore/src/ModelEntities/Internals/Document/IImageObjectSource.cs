@@ -5,7 +5,6 @@ using GARTARO.ResharperAnnotations;
 using ALLATO.FileSystem;
 using ALLATO.Core.Interfaces;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Persistency;
 using ALLATO.Core.ModelEntities.Persistency;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
