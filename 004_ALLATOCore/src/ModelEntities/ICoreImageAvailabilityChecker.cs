@@ -63,7 +63,7 @@ namespace ALLATO.Core.ModelEntities
 		/// </returns>
 		// ReSharper disable once InconsistentNaming
 		bool IsImageProcessableToDisk(ICoreImage argImage,
-									  ImageCore.FilteredFileTypes argFilter,
+									  FilteredFileTypes argFilter,
 									  DeveloperQuality argRequiredQuality = DeveloperQuality.High);
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace ALLATO.Core.ModelEntities
 		/// <returns>
 		///		true if there exist variants matching the criteria
 		/// </returns>
-		bool IsImageEditable(ICoreImage argImage, ImageCore.FilteredFileTypes argFilter);
+		bool IsImageEditable(ICoreImage argImage, FilteredFileTypes argFilter);
 
 		/// <summary>
 		///		Availability check returning variants that are not:

@@ -4,7 +4,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 {
     internal sealed class CatalogImageAvailabilityChecker : ICoreImageAvailabilityChecker
     {
-        public bool IsImageEditable(ICoreImage argImage, ImageCoreWrapper.ImageCore.FilteredFileTypes argFilter)
+        public bool IsImageEditable(ICoreImage argImage, ALLATO.Common.ImageCore.FilteredFileTypes argFilter)
         {
             if (argImage is null)
                 return false;
@@ -51,7 +51,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
         /// </summary>
         public bool IsImageProcessableToDisk(
             ICoreImage argImage,
-            ImageCoreWrapper.ImageCore.FilteredFileTypes argFilter,
+            ALLATO.Common.ImageCore.FilteredFileTypes argFilter,
             ModelEntities.DeveloperQuality argRequiredQuality = ModelEntities.DeveloperQuality.High) =>
             argImage is not null
             && argImage.IsProcessableToDisk(argFilter, argRequiredQuality)

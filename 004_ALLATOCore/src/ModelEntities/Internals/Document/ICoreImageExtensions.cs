@@ -16,10 +16,10 @@ internal static class ICoreImageExtensions
 		}
 		// Non-short-circuit &, so the processability check runs even when the image is not
 		// writable.
-		return argImage.IsProcessableToDisk(ImageCore.FilteredFileTypes.None, DeveloperQuality.High) & argIsImageWritable;
+		return argImage.IsProcessableToDisk(FilteredFileTypes.None, DeveloperQuality.High) & argIsImageWritable;
 	}
 
-	internal static bool IsImageEditable(this ICoreImage argImage, ImageCore.FilteredFileTypes argFilter, bool argIsImageWritable)
+	internal static bool IsImageEditable(this ICoreImage argImage, FilteredFileTypes argFilter, bool argIsImageWritable)
 	{
 		// Editable needs a non-corrupt image that is processable at low or high quality and
 		// IC-editable; writability is combined with non-short-circuit &.

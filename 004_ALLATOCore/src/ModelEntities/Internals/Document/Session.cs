@@ -1788,7 +1788,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
          return m_imageAvailabilityChecker.IsImagePackageProcessable(argImage);
       }
 
-      public override bool IsImageEditable(ICoreImage argImage, ImageCore.FilteredFileTypes argFilter)
+      public override bool IsImageEditable(ICoreImage argImage, FilteredFileTypes argFilter)
       {
          if (IsImageTrashed(argImage))
          {
@@ -1798,7 +1798,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
          return m_imageAvailabilityChecker.IsImageEditable(argImage, argFilter);
       }
 
-      public override bool IsImageProcessableToDisk(ICoreImage argImage, ImageCore.FilteredFileTypes argFilter, DeveloperQuality argRequiredQuality = DeveloperQuality.High)
+      public override bool IsImageProcessableToDisk(ICoreImage argImage, FilteredFileTypes argFilter, DeveloperQuality argRequiredQuality = DeveloperQuality.High)
       {
          return m_imageAvailabilityChecker.IsImageProcessableToDisk(argImage, argFilter, argRequiredQuality);
       }

@@ -22,7 +22,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			return true;
 		}
 
-		public bool IsImageEditable(ICoreImage argImage, ImageCore.FilteredFileTypes argFilter)
+		public bool IsImageEditable(ICoreImage argImage, FilteredFileTypes argFilter)
 		{
 			if (argImage == null)
 			{
@@ -48,7 +48,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			return argImage.IsImagePackageProcessable(IsImageWritable(argImage));
 		}
 
-		public bool IsImageProcessableToDisk(ICoreImage argImage, ImageCore.FilteredFileTypes argFilter, DeveloperQuality argRequiredQuality = DeveloperQuality.High)
+		public bool IsImageProcessableToDisk(ICoreImage argImage, FilteredFileTypes argFilter, DeveloperQuality argRequiredQuality = DeveloperQuality.High)
 		{
 			if (argImage != null && argImage.IsProcessableToDisk(argFilter, argRequiredQuality))
 			{
