@@ -52,7 +52,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
         public bool IsImageProcessableToDisk(
             ICoreImage argImage,
             ALLATO.Common.ImageCore.FilteredFileTypes argFilter,
-            ModelEntities.DeveloperQuality argRequiredQuality = ModelEntities.DeveloperQuality.High) =>
+            DeveloperQuality argRequiredQuality = DeveloperQuality.High) =>
             argImage is not null
             && argImage.IsProcessableToDisk(argFilter, argRequiredQuality)
             && IsImageWritable(argImage);
