@@ -43,11 +43,11 @@ using ALLATO.Core.Selection;
 using ALLATO.Core.Utilities;
 using ALLATO.Core.ModelEntities;
 using FilterCategoryMetadataSlim = ALLATO.Core.ModelEntities.Persistency.BaseFilterCategoryMetadataSlim;
-using IDuplicatesCheckerDBModel = ALLATO.ModelEntities.FeatureSpecific.IDuplicatesCheckerDBModel;
-using KeywordProcess = ALLATO.ModelEntities.FeatureSpecific.KeywordProcess;
+using IDuplicatesCheckerDBModel = ALLATO.Core.Import.IDuplicatesCheckerDBModel;
 using IUndo = ALLATO.Core.UndoSupport.IUndo;
 using IUndoableAction = ALLATO.Core.UndoSupport.IUndoableAction;
 using UndoManager = ALLATO.Core.UndoSupport.UndoManager;
+using IAsyncOperationProgressHandlerArgs = ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs;
 using ALLATO.Common.ImageCore;
 using ALLATO.ModelEntities.Filters;
 
