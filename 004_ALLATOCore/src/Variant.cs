@@ -16,7 +16,7 @@ using ALLATO.Framework;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
 using Log = ALLATO.Framework.Log;
-using ModelEntities_PropertyRange = ALLATO.ModelEntities.PropertyRange;
+using ModelEntities_PropertyRange = ALLATO.Common.ImageCore.PropertyRange;
 using TraceLevel = ALLATO.Framework.Log.TraceLevel;
 using TraceTag = ALLATO.Framework.Log.TraceTag;
 using ClarityMethod = GARTARO.ModelCoreWrapper.ClarityMethod;

@@ -21,7 +21,6 @@ using ALLATO.ModelEntities;
 using ALLATO.ModelEntities.FeatureSpecific;
 using GARTARO.DataCore;
 using GARTARO.ResharperAnnotations;
-using ModelEntitiesErrors = ALLATO.ModelEntities.Errors;
 using TraceLevel = ALLATO.Framework.Log.TraceLevel;
 using TraceTag = ALLATO.Framework.Log.TraceTag;
 

@@ -10,7 +10,6 @@ using ALLATO.Framework.UserAnalytics;
 
 using System.IO;
 using ALLATO.Core.ModelEntities.Persistency;
-using Path = ALLATO.ModelEntities.Path;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Internals.Collections;
