@@ -17,7 +17,7 @@ namespace ALLATO.Core {
         /// <param name="argVariants">Variants to be check for conflict</param>
         /// <param name="argMetadataValues">Metadata values to be matched</param>
         /// <returns>KeyValuePair containing a variant UUID and corresponding list of metadatas whose set values/adjustment mismatched</returns>
-        [ResharperAnnotations.NotNull]
+        [GARTARO.ResharperAnnotations.NotNull]
         internal static List<KeyValuePair<string, List<string>>> CheckForConflicts(ICoreVariant[] argVariants, IReadOnlyPropertySet argMetadataValues) {
             var result = new List<KeyValuePair<string, List<string>>>();
 

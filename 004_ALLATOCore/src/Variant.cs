@@ -467,7 +467,7 @@ namespace ALLATO.Core
             Settings!.SetValue(nameof(BlemishProtectionMaskUUID), argNewGuid, argNoUndo);
         }
 
-        public void ResetView(PropertyAffects argAffects)
+        public void ResetView(VariantSettingsLayer.PropertyAffects argAffects)
         {
             Settings.ForceViewReset(argAffects);
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ALLATO.Core.Interfaces;
+using ALLATO.ModelEntities.FeatureSpecific;
 
 namespace ALLATO.Core.ModelEntities
 {

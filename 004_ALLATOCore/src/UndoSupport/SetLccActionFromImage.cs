@@ -1,3 +1,4 @@
+using GARTARO.ModelCoreWrapper;
 namespace ALLATO.Core.UndoSupport
 {
 

@@ -1,4 +1,5 @@
 using GARTARO.ResharperAnnotations;
+using ALLATO.Core.ModelEntities.Persistency;
 namespace ALLATO.Core.ModelEntities.Internals
 {
 

@@ -2,6 +2,7 @@ namespace ALLATO.Core.ModelEntities.Internals
 {
     using System.ComponentModel;
 using GARTARO.ResharperAnnotations;
+using ALLATO.Core.ModelEntities.Persistency;
 
 
     /// <summary>

@@ -192,7 +192,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			return data;
 		}
 
-		internal IEnumerable<PathLocationEntry> SelectPathLocations([ResharperAnnotations.CanBeNull] string argDocumentFolderPath)
+		internal IEnumerable<PathLocationEntry> SelectPathLocations([GARTARO.ResharperAnnotations.CanBeNull] string argDocumentFolderPath)
 		{
 			// A concurrent bag is returned, so callers cannot rely on the order of the rows.
 			var result = new ConcurrentBag<PathLocationEntry>();
@@ -218,7 +218,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			return result;
 		}
 
-		internal long AddNewPathLocation(CrossPlatformPath cpp, DatabasePathLocationDataStore databasePathLocationDataStore, [ResharperAnnotations.CanBeNull] string argDocumentFolderPath)
+		internal long AddNewPathLocation(CrossPlatformPath cpp, DatabasePathLocationDataStore databasePathLocationDataStore, [GARTARO.ResharperAnnotations.CanBeNull] string argDocumentFolderPath)
 		{
 			// A clone is used so concurrent callers do not overwrite each other's parameter values
 			// on the shared insert command.

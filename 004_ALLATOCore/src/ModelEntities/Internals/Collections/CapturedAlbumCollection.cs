@@ -1,5 +1,6 @@
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
+using ALLATO.Core.ModelEntities.Persistency;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {

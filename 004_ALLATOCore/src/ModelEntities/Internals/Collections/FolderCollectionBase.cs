@@ -15,6 +15,7 @@ using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.Interfaces;
 using ALLATO.FileSystem.CoreExtensions;
+using ALLATO.FileSystem.Enums;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
 {
