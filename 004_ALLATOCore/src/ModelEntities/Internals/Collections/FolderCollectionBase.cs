@@ -555,7 +555,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
             IStackDatabaseData stackData = ImageRelatedDataProvider.FetchDatabaseStackForImage ( persistencyImage, this );
 			if (stackData != null)
             {
-				Data.ImageCollectionProperties collectionProperties = ImageRelatedDataProvider.GetImageCollectionProperties ( persistencyImage, this );
+				ImageCollectionProperties collectionProperties = ImageRelatedDataProvider.GetImageCollectionProperties ( persistencyImage, this );
 
                 InsertLoadedImage ( persistencyImage, stackData, collectionProperties );
             }
@@ -590,7 +590,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 		}
 		
-		protected override Stack CreateStackForImage ( [NotNull] IInternalImage argImage, [CanBeNull] IStackDatabaseData argStackDatabaseData, [CanBeNull] Data.ImageCollectionProperties argImageCollectionProperties )
+		protected override Stack CreateStackForImage ( [NotNull] IInternalImage argImage, [CanBeNull] IStackDatabaseData argStackDatabaseData, [CanBeNull] ImageCollectionProperties argImageCollectionProperties )
 		{
 			return new StackPersistable ( this, argImage, argStackDatabaseData, argImageCollectionProperties );
 		}

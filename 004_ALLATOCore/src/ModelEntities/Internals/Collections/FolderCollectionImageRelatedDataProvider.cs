@@ -7,11 +7,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 	{
 		private readonly IImageRelatedDataProvider m_provider;
 		private readonly Persistency.IImageCollectionPropertiesPersistence m_persistence;
-		private readonly ConcurrentDictionary<IPersistencyImage, Data.ImageCollectionProperties> m_propertiesMap;
+		private readonly ConcurrentDictionary<IPersistencyImage, ImageCollectionProperties> m_propertiesMap;
 
 		public FolderCollectionImageRelatedDataProvider(IImageRelatedDataProvider argProvider, Persistency.IImageCollectionPropertiesPersistence argPersistence)
 		{
-			m_propertiesMap = new ConcurrentDictionary<IPersistencyImage, Data.ImageCollectionProperties>();
+			m_propertiesMap = new ConcurrentDictionary<IPersistencyImage, ImageCollectionProperties>();
 			m_provider = argProvider;
 			m_persistence = argPersistence;
 		}
@@ -24,9 +24,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		}
 
 		/// <inheritdoc />
-		public Data.ImageCollectionProperties GetImageCollectionProperties(IPersistencyImage argImage, ICollection collection)
+		public ImageCollectionProperties GetImageCollectionProperties(IPersistencyImage argImage, ICollection collection)
 		{
-			Data.ImageCollectionProperties retValue;
+			ImageCollectionProperties retValue;
 			// Properties are fetched from the wrapped provider once per image and then served from
 			// the map until ClearCache removes them.
 			if (m_propertiesMap.TryGetValue(argImage, out retValue))
@@ -36,7 +36,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			return imageCollectionProperties;
 		}
 
-		public void CacheProperties(IPersistencyImage argImage, Data.ImageCollectionProperties argImageCollectionProperties)
+		public void CacheProperties(IPersistencyImage argImage, ImageCollectionProperties argImageCollectionProperties)
 		{
 			m_propertiesMap[argImage] = argImageCollectionProperties;
 		}
@@ -44,7 +44,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		/// <inheritdoc />
 		public void ClearCache ( IInternalImage argImage )
 		{
-			Data.ImageCollectionProperties imageCollectionProperties;
+			ImageCollectionProperties imageCollectionProperties;
 			// If nothing was cached for the image, imageCollectionProperties stays null and is
 			// still passed to DeleteImageCollectionProperties.
 			m_propertiesMap.TryRemove((IPersistencyImage)argImage, out imageCollectionProperties);
