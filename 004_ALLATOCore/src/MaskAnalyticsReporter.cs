@@ -70,7 +70,7 @@ internal sealed class MaskAnalyticsReporter
   /// dedupe key for the life of the process.
   /// </summary>
   private readonly HashSet<string> m_reportedKeys = [];
-  private readonly Lock m_lockObject = new();
+  private readonly object m_lockObject = new();
 
   /// <summary>
   /// Runs argReportAction only the first time a given event and dedupe key pair is seen. Later
@@ -81,11 +81,10 @@ internal sealed class MaskAnalyticsReporter
     // For example, Load_ZeroSize with the key "a.msk" gives "Load_ZeroSize|a.msk".
     string fullKey = $"{argMaskEvent}|{argDedupeKey}";
 
-    using Lock.Scope scope = m_lockObject.EnterScope();
-
     // The key is recorded before the action runs. If the action throws, the pair still counts as
     // reported and is never retried. The action runs while the lock is held, so a slow action
     // delays every other TrackOnce caller.
+    lock (m_lockObject)
     if (m_reportedKeys.Add(fullKey))
     {
       argReportAction();
