@@ -8,7 +8,6 @@ using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Core.Interfaces;
 using GARTARO.ModelCoreWrapper;
-using Assert = ALLATO.Framework.Assert;
 using SideCarType = ALLATO.Core.ModelEntities.Persistency.SideCarEntry.SideCarType;
 
 // ReSharper disable ReplaceAutoPropertyWithComputedProperty
