@@ -12,5 +12,11 @@ namespace ALLATO.Framework.Extensions
 			var max = argMinMax.Max.ToDouble(null);
 			return (T)Convert.ChangeType(min + (max - min) * argValue, typeof(T));
 		}
+
+		/// <summary>Limits argValue to [argMin, argMax].</summary>
+		public static double Clamp(this double argValue, double argMin, double argMax)
+		{
+			return Math.Max(argMin, Math.Min(argMax, argValue));
+		}
 	}
 }

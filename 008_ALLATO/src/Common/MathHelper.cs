@@ -377,6 +377,35 @@ namespace ALLATO.Common
         }
 
         /// <summary>
+        /// Wraps a value around a range, as the float overload does.
+        /// </summary>
+        public static double WrapAround(double value, double min, double max)
+        {
+            double cw = max - min;
+            return ((value - min) % cw) + min;
+        }
+
+        /// <summary>
+        /// Determines the distance between two points.
+        /// </summary>
+        public static double Distance(System.Windows.Point pt1, System.Windows.Point pt2)
+        {
+            return Distance(pt1.X, pt1.Y, pt2.X, pt2.Y);
+        }
+
+        /// <summary>
+        /// The area the two rectangles share divided by the area they cover together; 0 when they
+        /// cover nothing.
+        /// </summary>
+        public static double IntersectionOverUnion(RectangleF a, RectangleF b)
+        {
+            RectangleF intersection = RectangleF.Intersect(a, b);
+            double shared = intersection.Width * intersection.Height;
+            double union = (a.Width * a.Height) + (b.Width * b.Height) - shared;
+            return union > 0 ? shared / union : 0;
+        }
+
+        /// <summary>
         /// Calculate the determinant of the 2x2 matrix with rows (a,b) and (c,d).
         /// </summary>
         /// <param name="a">a</param>

@@ -10,6 +10,13 @@ namespace ALLATO.Common
   /// </summary>
   public static class NullHelper
   {
+    /// <summary>Throws ArgumentNullException when the value is null.</summary>
+    public static void ThrowIfNull<T>([CanBeNull] T argValue) where T : class
+    {
+      if (argValue == null)
+        throw new ArgumentNullException(nameof(argValue));
+    }
+
     // ReSharper disable PossiblyImpureMethodCallOnReadonlyVariable
     // ReSharper disable SA1124
     public static void IfNotNullOrEmpty(this string s, [NotNull] NoNullAction<string> action)
