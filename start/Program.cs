@@ -9,12 +9,13 @@ using ALLATO.Core.Keyword;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
+using ALLATO.Framework.UserAnalytics;
 
 namespace ALLATO.Start
 {
     /// <summary>
-    /// Starts the libraries as the window program would (temporary files, trace log, file system,
-    /// image engine), runs the job that the verb names on the files it is given, and shuts down in
+    /// Starts the libraries as the window program would (temporary files, trace log, usage analytics,
+    /// file system, image engine), runs the job that the verb names on the files it is given, and shuts down in
     /// reverse order.
     /// </summary>
     internal static class Program
@@ -44,7 +45,9 @@ namespace ALLATO.Start
             Directory.CreateDirectory(dataFolder);
 
             EnvironmentCommonCore.Default.Initialize(new TemporaryFileManager(c_applicationName + "Temp"));
-            Log.Logging.CreateLogFile(Path.Combine(dataFolder, c_applicationName + ".log"), c_applicationName, typeof(Program).Assembly.GetName().Version.ToString(), AppDomain.CurrentDomain.BaseDirectory);
+            Version version = typeof(Program).Assembly.GetName().Version;
+            Log.Logging.CreateLogFile(Path.Combine(dataFolder, c_applicationName + ".log"), c_applicationName, version.ToString(), AppDomain.CurrentDomain.BaseDirectory);
+            UserAnalyticsMonitor.Start(version, false, Path.Combine(dataFolder, "Analytics"), c_applicationName, string.Empty, null);
             FileSystemProvider.Initialize(s_notificationWindow, c_notificationMessage);
             ImageCore.StaticInit();
             ImageCore.InitializeLogging(Path.Combine(dataFolder, "ImageCore.log"));
@@ -62,6 +65,7 @@ namespace ALLATO.Start
             {
                 ImageCore.StaticShutdown();
                 FileSystemProvider.FileSystem.Dispose();
+                UserAnalyticsMonitor.Stop();
                 Log.Logging.Terminate();
             }
         }
