@@ -77,4 +77,9 @@ namespace ALLATO.Tests.CrashReporter
             return null;
         }
     }
+
+    [CollectionDefinition("Mail", DisableParallelization = true)]
+    public class MailCollection
+    {
+    }
 }
