@@ -118,14 +118,7 @@ namespace ALLATO.FileSystem.ShellWrappers.NativeMethods
 		/// </summary>
 		internal static Pidl ILRemoveLastIDPub(Pidl pidl)
 		{
-			if (pidl == null)
-				return null;
-
-			IntPtr p = pidl.Handle;
-			if (p == IntPtr.Zero)
-				return null;
-
-			try
+			return UsingHandle(pidl, p =>
 			{
 				IntPtr copy = ILClone(p);
 				if (!ILRemoveLastID(copy))
@@ -134,11 +127,7 @@ namespace ALLATO.FileSystem.ShellWrappers.NativeMethods
 					return null;
 				}
 				return new Pidl(copy, pidl.Type);
-			}
-			finally
-			{
-				pidl.DangerousRelease();
-			}
+			});
 		}
 
 		internal static bool ILIsEqualPub(Pidl pidl1, Pidl pidl2)
@@ -157,6 +146,28 @@ namespace ALLATO.FileSystem.ShellWrappers.NativeMethods
 		/// <summary>
 		/// Runs the call with both raw pointers referenced; a closed Pidl gives the default result.
 		/// </summary>
+		/// <summary>
+		/// Calls with the Pidl's handle, held for the call; default when the Pidl is null or closed.
+		/// </summary>
+		private static T UsingHandle<T>(Pidl pidl, Func<IntPtr, T> call)
+		{
+			if (pidl == null)
+				return default(T);
+
+			IntPtr p = pidl.Handle;
+			if (p == IntPtr.Zero)
+				return default(T);
+
+			try
+			{
+				return call(p);
+			}
+			finally
+			{
+				pidl.DangerousRelease();
+			}
+		}
+
 		private static T UsingHandles<T>(Pidl pidl1, Pidl pidl2, Func<IntPtr, IntPtr, T> call)
 		{
 			IntPtr p1 = pidl1.Handle;
@@ -234,24 +245,13 @@ namespace ALLATO.FileSystem.ShellWrappers.NativeMethods
 
 		internal static ShellItemHandle SHCreateShellItemPub(Pidl pidl)
 		{
-			if (pidl == null)
-				return null;
-
-			IntPtr p = pidl.Handle;
-			if (p == IntPtr.Zero)
-				return null;
-
-			try
+			return UsingHandle(pidl, p =>
 			{
 				if (SHCreateShellItem(IntPtr.Zero, null, p, out IShellItem item) != HRESULT.S_OK || item == null)
 					return null;
 
 				return new ShellItemHandle(item);
-			}
-			finally
-			{
-				pidl.DangerousRelease();
-			}
+			});
 		}
 
 		/// <summary>
