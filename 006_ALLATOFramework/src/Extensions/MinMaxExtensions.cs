@@ -1,4 +1,5 @@
 using System;
+using ALLATO.Common;
 using ALLATO.Framework.BasicStructures;
 
 namespace ALLATO.Framework.Extensions
@@ -16,7 +17,7 @@ namespace ALLATO.Framework.Extensions
 		/// <summary>Limits argValue to [argMin, argMax].</summary>
 		public static double Clamp(this double argValue, double argMin, double argMax)
 		{
-			return Math.Max(argMin, Math.Min(argMax, argValue));
+			return MathHelper.Clamp(argValue, argMin, argMax);
 		}
 	}
 }
