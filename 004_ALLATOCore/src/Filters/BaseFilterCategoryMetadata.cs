@@ -7,7 +7,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;
 using ALLATO.ModelEntities.Filters;
-using ALLATO.ModelEntities.Filters.BBox;
 using GARTARO.ResharperAnnotations;
 using ICloneable = System.ICloneable;
 

@@ -1,4 +1,3 @@
-using GARTARO.AppCore;
 using ALLATO.Common;
 using ALLATO.Core.Database;
 using ALLATO.Framework;

@@ -9,7 +9,7 @@ namespace ALLATO.Core.Filters
     using Framework;
     using Framework.Extensions;
     using Interfaces;
-    using ModelEntities.Filters;
+    using ALLATO.ModelEntities.Filters;
     using GARTARO.ResharperAnnotations;
 
     /// <summary>

@@ -37,7 +37,7 @@ public static class BaseFilterMetadataUpdateFunctions
 
    static internal void UpdateCategoryMetadata(
       this BaseFilterCategoryMetadata argCmt,
-      ALLATO.ModelEntities.Filters.FilterCategoryType  argPropertyCategory,
+      FilterCategoryType  argPropertyCategory,
       object argOldValue,
       object argNewValue,
       string argPropertyName,
@@ -68,7 +68,7 @@ public static class BaseFilterMetadataUpdateFunctions
    static internal bool UpdateCategoryMetadataWithNewVariants(
    this BaseFilterCategoryMetadata argCmt,
    IEnumerable<IVariant> argVariantList,
-   ALLATO.ModelEntities.Filters.FilterCategoryType argFilterCategoryType)
+   FilterCategoryType argFilterCategoryType)
    {
       IBaseFilter lFilter = FilterFactory.CreateBaseFilter(argFilterCategoryType, null);
 
@@ -78,7 +78,7 @@ public static class BaseFilterMetadataUpdateFunctions
    static internal bool UpdateCategoryMetadataWithDeletedVariants(
            this BaseFilterCategoryMetadata argCmt,
            IEnumerable<IVariant> argDeletedVariantList,
-           ALLATO.ModelEntities.Filters.FilterCategoryType argFilterCategoryType)
+           FilterCategoryType argFilterCategoryType)
    {
       IBaseFilter lFilter = FilterFactory.CreateBaseFilter(argFilterCategoryType, null);
 
@@ -88,7 +88,7 @@ public static class BaseFilterMetadataUpdateFunctions
    static internal void PopulateCategoryMetadata(
       this BaseFilterCategoryMetadata argCmt,
       IEnumerable<IVariant> argVariantList,
-      ALLATO.ModelEntities.Filters.FilterCategoryType argFilterCategoryType)
+      FilterCategoryType argFilterCategoryType)
    {
       IBaseFilter lFilter = FilterFactory.CreateBaseFilter(argFilterCategoryType, null);
       lFilter.PopulateCategoryMetadata(argVariantList, argFilterCategoryType, argCmt);
@@ -102,7 +102,7 @@ public static class BaseFilterMetadataUpdateFunctions
    static internal void InvalidateCategoryMetadata(
      this BaseFilterCategoryMetadata argCmt,
      IEnumerable<IVariant> argVariantList,
-     ALLATO.ModelEntities.Filters.FilterCategoryType argFilterCategoryType,
+     FilterCategoryType argFilterCategoryType,
      CancellationToken argCancellationToken)
    {
       // The cancellation token is passed straight through to the filter, which decides when to

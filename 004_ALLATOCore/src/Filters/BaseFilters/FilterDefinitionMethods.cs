@@ -8,7 +8,7 @@ using ALLATO.Localization;
 using ALLATO.ModelEntities.Filters;
 using ALLATO.Common.ImageCore;
 using ALLATO.Common.OpenCore.PropertyStringFormatters;
-using static ALLATO.Core.Filters.BaseFilters.BaseFilterCategory;
+using static ALLATO.Core.Filters.BaseFilterCategory;
 
 namespace ALLATO.Core.Filters.BaseFilters
 {

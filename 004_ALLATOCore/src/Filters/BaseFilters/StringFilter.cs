@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ALLATO.ModelEntities.Filters;
 using GARTARO.ResharperAnnotations;
-using ALLATO.ModelEntities.Path;
+using ALLATO.Core.Interfaces;
 using Regex = System.Text.RegularExpressions.Regex;
 using System.Drawing;
 using System.Text.RegularExpressions;
