@@ -5,7 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using ALLATO.Common;
 using ALLATO.Common.OpenCore;
-using ALLATO.Common.OpenCore.MultiColor;
+using static ALLATO.Common.OpenCore.MultiColor;
 using ALLATO.Framework.Collections;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.Framework;

@@ -5,7 +5,7 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using GARTARO.ModelCoreWrapper;
-using PProcessingEngine = ALLATO.ImageCoreWrapper.ImageCore.ProcessingEngine;
+using PProcessingEngine = ALLATO.Common.ImageCore.ProcessingEngine;
 
 namespace ALLATO.Core;
 

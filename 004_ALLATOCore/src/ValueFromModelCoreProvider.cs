@@ -4,7 +4,6 @@ using System.Globalization;
 using ALLATO.Framework;
 using ALLATO.Framework.Extensions;
 using GARTARO.ModelCoreWrapper;
-using ImgCore=AutoCropManagedWrapper.ImgCore;
 
 
 

@@ -2,7 +2,6 @@ using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
-using ImgCore=AutoCropManagedWrapper.ImgCore;
 
 namespace ALLATO.Core
 {

@@ -5,7 +5,7 @@ using ImgCore;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using GARTARO.ModelCoreWrapper;
-using CropRectangle = GARTARO.ModelCoreWrapper.CropRectangle;
+using CropRectangle = ALLATO.Common.ImageCore.CropRectangle;
 using Point = System.Windows.Point;
 
 namespace ALLATO.Core;

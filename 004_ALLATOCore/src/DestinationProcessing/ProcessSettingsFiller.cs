@@ -226,7 +226,7 @@ namespace ALLATO.Core.DestinationProcessing
             }
 
             // Read out, edited as a local and stored back at the end of this method.
-            IC_LocalSettings icLocalAdjustmentsSettings = argIcProcSett.GetLocalAdjustmentsSettings(argIndex);
+            IC_LocalAdjustCfg icLocalAdjustmentsSettings = argIcProcSett.GetLocalAdjustmentsSettings(argIndex);
             argLayer.GetMaskSettings(ref icLocalAdjustmentsSettings, argPreparingSettingsForUpdateApi);
 
             if (DehazeProcessingSettingsSource.TryGetDehazeColorForLayer(argLayer, argVariantProperties, out var globalDehazeColor))

@@ -1420,7 +1420,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
         return IC_Result.resOK;
     }
 
-    public void GetMaskSettings(ref IC_LocalSettings argLayerSettings, bool argPreparingSettingsForUpdateApi)
+    public void GetMaskSettings(ref IC_LocalAdjustCfg argLayerSettings, bool argPreparingSettingsForUpdateApi)
     {
         IcSettingsFillerWrapper.GetMaskSettings(McDictionary as McLocalAdjustmentsLayer, ref argLayerSettings, argPreparingSettingsForUpdateApi);
     }

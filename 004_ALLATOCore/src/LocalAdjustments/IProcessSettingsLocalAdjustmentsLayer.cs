@@ -15,6 +15,6 @@ namespace ALLATO.Core.LocalAdjustments
 		/// <summary>
 		/// The flag says whether the settings are being prepared for the update API.
 		/// </summary>
-		void GetMaskSettings(ref IC_LocalSettings argLayerSettings, bool argPreparingSettingsForUpdateApi);
+		void GetMaskSettings(ref IC_LocalAdjustCfg argLayerSettings, bool argPreparingSettingsForUpdateApi);
 	}
 }

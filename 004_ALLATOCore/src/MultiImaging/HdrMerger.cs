@@ -4,6 +4,7 @@ using System.Linq;
 using ALLATO.Core;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
+using ALLATO.Core.DestinationProcessing;
 using ALLATO.Core.Utilities;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework;

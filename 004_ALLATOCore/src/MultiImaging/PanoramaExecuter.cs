@@ -7,6 +7,7 @@ using System.Windows;
 using ImgCore;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.ModelEntities;
+using ALLATO.Core.DestinationProcessing;
 using ALLATO.Core.Utilities;
 using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper;

@@ -266,6 +266,14 @@ namespace ALLATO.Common
         }
 
         /// <summary>
+        /// Determines whether the two values are almost equal, within 0.00001.
+        /// </summary>
+        public static bool AlmostEquals(float a, float b)
+        {
+            return AlmostEquals(a, b, 0.00001f);
+        }
+
+        /// <summary>
         /// Determines whether the two values are almost equal. That is the difference
         /// is less than a specified epsilon value.
         /// </summary>

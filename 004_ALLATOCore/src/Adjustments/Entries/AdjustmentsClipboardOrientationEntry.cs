@@ -4,7 +4,7 @@ using ALLATO.Core.LocalAdjustments;
 using ALLATO.ModelEntities;
 using GARTARO.ResharperAnnotations;
 using static System.Math;
-using static ALLATO.Framework.MathHelper;
+using static ALLATO.Common.MathHelper;
 
 
 namespace ALLATO.Core.Adjustments.Entries

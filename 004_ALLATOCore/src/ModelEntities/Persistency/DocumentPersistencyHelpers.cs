@@ -8,7 +8,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.FileSystem.Enums;
     using ALLATO.Framework;
     using ALLATO.Framework.Extensions;
-    using ALLATO.Framework.Log;
+    using static ALLATO.Framework.Log;
     using ALLATO.Framework.UserAnalytics;
     using ALLATO.ModelEntities;
 

@@ -11,7 +11,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.Core.Utilities;
     using ALLATO.FileSystem;
     using ALLATO.Framework;
-    using ALLATO.Framework.Log;
+    using static ALLATO.Framework.Log;
     using ALLATO.Framework.UserAnalytics;
     using ALLATO.ModelEntities;
     using ALLATO.ModelEntities.FeatureSpecific;

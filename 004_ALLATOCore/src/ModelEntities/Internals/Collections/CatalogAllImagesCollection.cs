@@ -12,7 +12,7 @@ using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
-using ALLATO.Framework.Log;
+using static ALLATO.Framework.Log;
 using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
