@@ -3,6 +3,7 @@ using System.Linq;
 namespace ALLATO.Core.ModelEntities.Internals.DumpModel
 {
     using System.Text;
+    using ALLATO.Core.Filters;
     using ALLATO.Framework;
 
 
