@@ -28,6 +28,7 @@ namespace ImgCore
 			public IC_MaskCompositionParameters Composition = new IC_MaskCompositionParameters { Enable = true, Opacity = 1f };
 			public IC_MaskCoverParameters Cover;
 			public byte[] Info = new byte[0];
+			public Dictionary<IC_DrawBufUserBlockType, byte[]> DataBlocks = new Dictionary<IC_DrawBufUserBlockType, byte[]>();
 			public Mask[] SubMasks = new Mask[0];
 			public Mask Next;
 
@@ -35,6 +36,7 @@ namespace ImgCore
 			{
 				var copy = (Mask)MemberwiseClone();
 				copy.SubMasks = SubMasks.Select(m => m.Copy()).ToArray();
+				copy.DataBlocks = new Dictionary<IC_DrawBufUserBlockType, byte[]>(DataBlocks);
 				return copy;
 			}
 		}
@@ -134,6 +136,29 @@ namespace ImgCore
 				Marshal.Copy(mask.Info, 0, argBuffer, mask.Info.Length);
 			}
 			return IC_Result.resOK;
+		}
+
+		/// <summary>
+		/// Keeps a copy of the caller's data block under its type.
+		/// </summary>
+		public static IC_Result IC_MaskSetDataBlock64(LocalAdjustmentsMaskHandle argMask, IC_DrawBufUserBlockType argType, ulong argLength, IntPtr argData)
+		{
+			var bytes = new byte[(int)argLength];
+			if (argLength > 0)
+				Marshal.Copy(argData, bytes, 0, bytes.Length);
+			return Change(argMask, m => m.DataBlocks[argType] = bytes);
+		}
+
+		public static IC_Result IC_MaskCoverGetType(LocalAdjustmentsMaskHandle argMask, out IC_MaskCoverType argType)
+		{
+			var mask = GetMask(argMask);
+			argType = mask?.Cover.type ?? IC_MaskCoverType.maskCoverNone;
+			return mask == null ? IC_Result.resMaskHandleError : IC_Result.resOK;
+		}
+
+		public static IC_Result IC_MaskCoverSetType(LocalAdjustmentsMaskHandle argMask, out LocalAdjustmentsMaskHandle argResult, IC_MaskCoverType argType)
+		{
+			return Derive(argMask, out argResult, m => m.Cover.type = argType);
 		}
 
 		public static IC_Result IC_SetNextMask(LocalAdjustmentsMaskHandle argMask, LocalAdjustmentsMaskHandle argNext)

@@ -604,6 +604,34 @@ namespace ImgCore
 
 		public static bool IC_HairRemovalMapIsValid(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argMapPath) => false;
 
+		/// <summary>
+		/// A retouching mask creator keeps the faces it was made for.
+		/// </summary>
+		public static IC_Result IC_RetouchingNewMaskCreatorWithFaces(ref IC_ProcessSettings argSettings, IC_DetectedFace[] argFaces, uint argFaceCount, out RetouchingMaskCreatorHandle argCreator)
+		{
+			var faces = (argFaces ?? new IC_DetectedFace[0]).Take((int)argFaceCount).ToArray();
+			argCreator = Wrap<RetouchingMaskCreatorHandle>(Add(faces));
+			return IC_Result.resOK;
+		}
+
+		/// <summary>
+		/// Segmenting a face into a mask is the AI renderer's work: a face the creator holds gives
+		/// resUnsupported and no mask.
+		/// </summary>
+		public static IC_Result IC_RetouchingMaskCreatorCreateMask(RetouchingMaskCreatorHandle argCreator, uint argFaceIndex, IC_RetouchingMaskType argMaskType, ImageCoreProcessorHandle argProcessor, string argDenoisePath, out SegmentationMaskHandle argMask)
+		{
+			argMask = null;
+			var faces = Get<IC_DetectedFace[]>(argCreator);
+			if (faces == null || argFaceIndex >= faces.Length)
+				return IC_Result.resInvalidParameter;
+			return IC_Result.resUnsupported;
+		}
+
+		/// <summary>
+		/// The area a segmentation mask covers; the stand-in makes no segmentation mask, so it is empty.
+		/// </summary>
+		public static IC_RectI IC_SegmentationMaskGetBounds(SegmentationMaskHandle argMask) => default(IC_RectI);
+
 		public static void IC_RetouchingMaskCreatorRelease(IntPtr argHandle) => Remove(argHandle);
 
 		public static IC_Result IC_SaveVideoStyleTransferSessionToFile(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argPath) => IC_Result.resUnsupported;

@@ -117,6 +117,14 @@ namespace ImgCore
 	{
 		private RetouchingMaskCreatorHandle() : base(true) { }
 
+		/// <summary>
+		/// Creates the mask of one type for the face with this index.
+		/// </summary>
+		public IC_Result CreateMask(uint argFaceIndex, IC_RetouchingMaskType argMaskType, ImageCoreProcessorHandle argProcessor, string argDenoisePath, out SegmentationMaskHandle argMask)
+		{
+			return ImgCoreDll.IC_RetouchingMaskCreatorCreateMask(this, argFaceIndex, argMaskType, argProcessor, argDenoisePath, out argMask);
+		}
+
 		protected override bool ReleaseHandle()
 		{
 			ImgCoreDll.IC_RetouchingMaskCreatorRelease(this.handle);

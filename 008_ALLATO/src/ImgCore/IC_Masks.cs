@@ -144,8 +144,8 @@ namespace ImgCore
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
     public struct IC_RectI
     {
-        public int x;
-        public int y;
+        public int left;
+        public int top;
         public int width;
         public int height;
     }

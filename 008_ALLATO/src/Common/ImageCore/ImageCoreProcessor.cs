@@ -47,6 +47,11 @@ namespace ALLATO.Common.ImageCore
 		private readonly ImgCore.ImageCoreProcessorHandle m_handle;
 
 		/// <summary>
+		/// The engine's processor, for the calls that take it directly.
+		/// </summary>
+		public ImgCore.ImageCoreProcessorHandle Handle => m_handle;
+
+		/// <summary>
 		/// Could potentially get disposed while background processes are still waiting till the status callback
 		/// gets called
 		/// </summary>
