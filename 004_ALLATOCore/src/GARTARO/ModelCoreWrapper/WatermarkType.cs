@@ -1,0 +1,12 @@
+namespace GARTARO.ModelCoreWrapper
+{
+    /// <summary>
+    /// Which watermark an output recipe puts on its images.
+    /// </summary>
+    public enum WatermarkType
+    {
+        None,
+        Text,
+        Image
+    }
+}
