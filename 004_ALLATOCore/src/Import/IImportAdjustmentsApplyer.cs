@@ -1,3 +1,5 @@
+using ALLATO.Core.UndoSupport;
+
 namespace ALLATO.Core.Import
 {
     public interface IImportAdjustmentsApplyer

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ALLATO.Core.Import.DuplicatesChecking;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.FileSystem;

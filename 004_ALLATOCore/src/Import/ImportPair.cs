@@ -2,7 +2,6 @@ using System;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.ModelEntities.Internals.Collections;
-using ALLATO.Core.ModelEntities.Internals.Image;
 
 namespace ALLATO.Core.Import
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ALLATO.Core.Persistence;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
 

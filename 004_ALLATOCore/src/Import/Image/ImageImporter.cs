@@ -17,7 +17,6 @@ using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.VideoSupport;
 using ALLATO.Common;
 using ALLATO.Core.Import.Image;
 using ALLATO.Core.Interfaces;

@@ -1,5 +1,4 @@
 using ALLATO.Core.ModelEntities;
-using ALLATO.Core.ModelEntities.MetadataSearch;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;
