@@ -73,20 +73,92 @@ namespace ALLATO.Core.DestinationProcessing
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(argPropertyName));
 		}
 
-		private T Get<T>(T argDefault, [CallerMemberName] string argName = null) => m_recipe.Get(argName, argDefault);
+		/// <summary>
+		/// The recipe's values by id: each setting of this class under its own number.
+		/// </summary>
+		private enum RecipeValue
+		{
+			SortIndex = 1, Folder, FileType, TiffBits, TiffCompression, TileDimension, SkipThumbnail, JpegQuality,
+			JpegFileSizeTargetInBytes, IncludeAdjustments, Resolution, ResolutionUnit, ShowAllProfiles, ColorProfilePath,
+			AutoOpenProgramName, AutoOpenProgramPath, ScaleType, ScaleFixed, ScaleLongEdge, ScaleShortEdge,
+			ScaleWidthByHeight, NeverUpscale, ScaleWidth, ScaleHeight, ScaleSize, ScaleUnit, DestinationFilename,
+			DestinationSubFolder, DestinationSubName, DestinationRootFolder, DestinationCustomRootFolder,
+			FileOverwriteAction, CropExportMethod, SharpeningOutputAmount, SharpeningOutputRadius,
+			SharpeningOutputThreshold, SharpeningOutputViewingDistance, SharpeningOutputViewingDistanceUnit,
+			SharpeningOutputControl, MetadataIncludeRating, MetadataIncludeCopyright, MetadataIncludeGPS,
+			MetadataIncludeCameraData, MetadataIncludeKeywords, MetadataSelectedLibrariesWhitelist,
+			MetadataIncludeAllOther, IncludeAnnotations, IncludeOverlay, IncludeGuides, IncludeMasksAsAlphaChannels,
+			IncludeContentCredentials, ContentCredentialsIncludeAuthor, ContentCredentialsAuthorName,
+			ContentCredentialsIncludeEditsAndActivity, WatermarkType, WatermarkText, WatermarkTextFontName,
+			WatermarkTextFontSize, WatermarkHTextPlacement, WatermarkVTextPlacement, WatermarkTextScale,
+			WatermarkTextOpacity, WatermarkTextColor, WatermarkTextRelativeSize, WatermarkImagePath,
+			WatermarkHImagePlacement, WatermarkVImagePlacement, WatermarkImageScale, WatermarkImageOpacity
+		}
+
+		private static int Id(string argName) => (int)(RecipeValue)Enum.Parse(typeof(RecipeValue), argName);
+
+		private bool Has(string argName) => m_recipe.GetSetKeys().Contains(Id(argName));
+
+		/// <summary>
+		/// Reads a value as the recipe keeps it: enums as numbers, doubles as invariant text.
+		/// </summary>
+		private T Get<T>(T argDefault, [CallerMemberName] string argName = null)
+		{
+			var id = Id(argName);
+			object value = null;
+			if (typeof(T) == typeof(bool) && m_recipe.TryGetBool(id, out var b))
+				value = b;
+			else if ((typeof(T) == typeof(int) || typeof(T).IsEnum) && m_recipe.TryGetInt(id, out var i))
+				value = typeof(T).IsEnum ? Enum.ToObject(typeof(T), i) : i;
+			else if (typeof(T) == typeof(float) && m_recipe.TryGetFloat(id, out var f))
+				value = f;
+			else if (typeof(T) == typeof(double) && m_recipe.TryGetString(id, out var d))
+				value = double.Parse(d, System.Globalization.CultureInfo.InvariantCulture);
+			else if (typeof(T) == typeof(string) && m_recipe.TryGetString(id, out var s))
+				value = s;
+			else if (typeof(T) == typeof(SizeF) && m_recipe.TryGetDrawingSizeF(id, out var size))
+				value = size;
+
+			return value == null ? argDefault : (T)value;
+		}
 
 		private void Set<T>(T argValue, [CallerMemberName] string argName = null)
 		{
-			if (m_recipe.Has(argName) && EqualityComparer<T>.Default.Equals(m_recipe.Get(argName, argValue), argValue))
+			if (Has(argName) && EqualityComparer<T>.Default.Equals(Get(argValue, argName), argValue))
 				return;
 
-			m_recipe.Set(argName, argValue);
+			var id = Id(argName);
+			switch (argValue)
+			{
+				case bool b:
+					m_recipe.SetBool(id, b);
+					break;
+				case Enum e:
+					m_recipe.SetInt(id, Convert.ToInt32(e));
+					break;
+				case int i:
+					m_recipe.SetInt(id, i);
+					break;
+				case float f:
+					m_recipe.SetFloat(id, f);
+					break;
+				case double d:
+					m_recipe.SetString(id, d.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+					break;
+				case SizeF size:
+					m_recipe.SetDrawingSizeF(id, size);
+					break;
+				default:
+					m_recipe.SetString(id, argValue as string ?? string.Empty);
+					break;
+			}
+
 			OnPropertyChanged(argName);
 		}
 
 		private bool Has(Feature argFeature) => m_capabilities == null || m_capabilities.HasFeature(argFeature);
 
-		public McRecipe McRecipeCopy => m_recipe.Clone();
+		public McRecipe McRecipeCopy => m_recipe.DeepCopy();
 
 		#region Recipe, name and file
 
@@ -230,8 +302,8 @@ namespace ALLATO.Core.DestinationProcessing
 
 		public void SetAutoOpenProgram(string argName, string argPath)
 		{
-			m_recipe.Set(nameof(AutoOpenProgramName), argName ?? string.Empty);
-			m_recipe.Set(nameof(AutoOpenProgramPath), argPath ?? string.Empty);
+			m_recipe.SetString(Id(nameof(AutoOpenProgramName)), argName ?? string.Empty);
+			m_recipe.SetString(Id(nameof(AutoOpenProgramPath)), argPath ?? string.Empty);
 			OnPropertyChanged(nameof(AutoOpenProgramPath));
 		}
 
@@ -267,7 +339,7 @@ namespace ALLATO.Core.DestinationProcessing
 			set
 			{
 				var oldUnit = ScaleUnit;
-				if (oldUnit == value && m_recipe.Has(nameof(ScaleUnit)))
+				if (oldUnit == value && Has(nameof(ScaleUnit)))
 					return;
 
 				double Convert(double argValue) => Math.Max(1, CalculateNewScalingUnit(oldUnit, value, argValue));
@@ -507,8 +579,8 @@ namespace ALLATO.Core.DestinationProcessing
 			get => new Font(Get(SystemFonts.DefaultFont.Name, "WatermarkTextFontName"), Get(300.0f, "WatermarkTextFontSize"));
 			set
 			{
-				m_recipe.Set("WatermarkTextFontName", value.Name);
-				m_recipe.Set("WatermarkTextFontSize", value.Size);
+				m_recipe.SetString(Id("WatermarkTextFontName"), value.Name);
+				m_recipe.SetFloat(Id("WatermarkTextFontSize"), value.Size);
 				OnPropertyChanged(nameof(WatermarkTextFont));
 			}
 		}
@@ -601,8 +673,10 @@ namespace ALLATO.Core.DestinationProcessing
 		/// </summary>
 		public void ApplyDefaultSettings()
 		{
-			var keep = new[] { nameof(SortIndex), nameof(Folder), nameof(DestinationFilename), nameof(DestinationSubFolder), nameof(DestinationSubName) };
-			m_recipe.Clear(keep);
+			var keep = new[] { nameof(SortIndex), nameof(Folder), nameof(DestinationFilename), nameof(DestinationSubFolder), nameof(DestinationSubName) }
+				.Select(Id).ToList();
+			foreach (var id in m_recipe.GetSetKeys().Where(argId => !keep.Contains(argId)))
+				m_recipe.UnSet(id);
 			m_watermarkImageReference = null;
 			OnPropertyChanged(DestinationAllProperty);
 		}
