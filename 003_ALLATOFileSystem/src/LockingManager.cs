@@ -578,6 +578,7 @@ namespace ALLATO.FileSystem
                 private ushort mCopyDestination;
                 private ushort mRenameSource;
                 private ushort mRenameDestination;
+                private ushort mCompositing;
                 private ushort mWrite;
                 private ushort mRead;
 
@@ -593,6 +594,7 @@ namespace ALLATO.FileSystem
                         if (mCopyDestination > 0) flags |= ItemLockType.CopyDestination;
                         if (mRenameSource > 0) flags |= ItemLockType.RenameSource;
                         if (mRenameDestination > 0) flags |= ItemLockType.RenameDestination;
+                        if (mCompositing > 0) flags |= ItemLockType.Compositing;
                         if (mWrite > 0) flags |= ItemLockType.Write;
                         if (mRead > 0) flags |= ItemLockType.Read;
                         return flags;
@@ -608,6 +610,7 @@ namespace ALLATO.FileSystem
                     if ((lockType & ItemLockType.CopyDestination) == ItemLockType.CopyDestination) mCopyDestination++;
                     if ((lockType & ItemLockType.RenameSource) == ItemLockType.RenameSource) mRenameSource++;
                     if ((lockType & ItemLockType.RenameDestination) == ItemLockType.RenameDestination) mRenameDestination++;
+                    if ((lockType & ItemLockType.Compositing) == ItemLockType.Compositing) mCompositing++;
                     if ((lockType & ItemLockType.Write) == ItemLockType.Write) mWrite++;
                     if ((lockType & ItemLockType.Read) == ItemLockType.Read) mRead++;
                 }
@@ -630,6 +633,8 @@ namespace ALLATO.FileSystem
                         mRenameSource--;
                     if (mRenameDestination > 0 && (lockType & ItemLockType.RenameDestination) == ItemLockType.RenameDestination)
                         mRenameDestination--;
+                    if (mCompositing > 0 && (lockType & ItemLockType.Compositing) == ItemLockType.Compositing)
+                        mCompositing--;
                     if (mWrite > 0 && (lockType & ItemLockType.Write) == ItemLockType.Write)
                         mWrite--;
                     if (mRead > 0 && (lockType & ItemLockType.Read) == ItemLockType.Read)

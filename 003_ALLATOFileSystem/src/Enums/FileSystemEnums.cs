@@ -102,9 +102,23 @@ namespace ALLATO.FileSystem.Enums
         CopyDestination = 16,
         RenameSource = 32,
         RenameDestination = 64,
+        /// <summary>
+        /// A file being written by an import copy or an HDR or panorama merge: folders watching
+        /// it leave it out until the lock is gone. Cover, PanoramaImage and PanoramaStitchingOnFile
+        /// are the names its callers lock with.
+        /// </summary>
+        Compositing = 128,
+        Cover = Compositing,
+        PanoramaImage = Compositing,
+        PanoramaStitchingOnFile = Compositing,
         Write = 8192,
         Read = 16384,
         User = 32768,
+        // The names the document's file transactions use for the same locks.
+        NotLocked = None,
+        DeleteSource = Delete,
+        LockPreventsWrite = Write,
+        LockPreventsWriteAndReadDeletion = Read,
     }
 
     /// <summary>
