@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using ALLATO.Common.ImageCore;
 using ImgCore;
 
 namespace GARTARO.COPE.Core

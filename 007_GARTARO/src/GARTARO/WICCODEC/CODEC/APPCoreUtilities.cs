@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
-using ALLATO.Common.ImageCore;
 using GARTARO.COPE.Core;
 
 namespace GARTARO.WICCODEC.CODEC
