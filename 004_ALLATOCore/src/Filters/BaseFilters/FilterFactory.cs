@@ -38,7 +38,15 @@ case FilterCategoryType.ImageProperties:
 case FilterCategoryType.PostProcessed:
 case FilterCategoryType.Camera:
 case FilterCategoryType.CameraLens:
-case FilterCategoryType.Flash:
+case FilterCategoryType.ADJUSTED:
+case FilterCategoryType.ANNOTATED:
+case FilterCategoryType.CROPPED:
+case FilterCategoryType.GEOTAGGED:
+case FilterCategoryType.JPEG:
+case FilterCategoryType.RAW:
+case FilterCategoryType.MOVIE:
+case FilterCategoryType.TIFF:
+case FilterCategoryType.PNG:
 case FilterCategoryType.Favorites:   // Yes (boolean)
 case FilterCategoryType.Ignored:
 case FilterCategoryType.Deleted:
@@ -65,9 +73,10 @@ case FilterCategoryType.IsMultiShot:
         case FilterCategoryType.WhiteBalance:
         case FilterCategoryType.ExposureProgram:
         case FilterCategoryType.FlashMode:
-        case FilterCategoryType.FileExtension:
-        case FilterCategoryType.Source:
-        case FilterCategoryType.State:
+        case FilterCategoryType.DriveMode:
+        case FilterCategoryType.ExposureMode:
+        case FilterCategoryType.MeteringMode:
+        case FilterCategoryType.MultiShotType:
             filter = new EnumFilter();
             break;
         case FilterCategoryType.ShutterSpeed:
@@ -88,10 +97,10 @@ case FilterCategoryType.IsMultiShot:
         case FilterCategoryType.AssistedReview:
             filter = new AssistedReviewFilter();
             break;
-        case FilterCategoryType.Caption:
-        case FilterCategoryType.Title:
-        case FilterCategoryType.CopyrightNotice:
-        case FilterCategoryType.EventName:
+        case FilterCategoryType.SubjectCode:
+        case FilterCategoryType.IptcImageScene:
+        case FilterCategoryType.VariantSupplementalCategories:
+        case FilterCategoryType.GettyPersonality:
             filter = new StringListFilter();
             break;
         default:

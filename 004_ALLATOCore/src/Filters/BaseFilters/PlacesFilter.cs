@@ -120,7 +120,7 @@ namespace ALLATO.Core.Filters.BaseFilters
         /// <value>The supported attributes.</value>
         public override IEnumerable<FilterAttributeType> SupportedAttributes
         {
-            get { return ALLATO.Core.Filters.BaseFilters.StringFilterAttribute.SupportedAttributes; }
+            get { return PlacesFilterAttribute.SupportedAttributes; }
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace ALLATO.Core.Filters.BaseFilters
         /// <value>The supported attributes.</value>
         public override IEnumerable<FilterAttributeType> SupportedAttributes
         {
-            get { return ALLATO.Core.Filters.BaseFilters.NumericFilterAttribute.SupportedAttributes; }
+            get { return NumericFilterAttribute.SupportedAttributes; }
         }
         
         /// <summary>
