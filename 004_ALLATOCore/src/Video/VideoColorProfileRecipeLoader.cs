@@ -28,11 +28,11 @@ public sealed class VideoColorProfileRecipeLoader : IRecipeLoader
     /// </summary>
     public IDestinationProcessingSettings Load()
     {
-        ModelCoreWrapper.McRecipe mcRecipe;
+        GARTARO.ModelCoreWrapper.McRecipe mcRecipe;
         try
         {
-            ModelCoreWrapper.McRecipePersistency.ReadFromString(m_videoProfileExportRecipeAsString, "In memory",
-                new ModelCoreWrapper.McRecipeMigrationData("", ""), out  mcRecipe);
+            GARTARO.ModelCoreWrapper.McRecipePersistency.ReadFromString(m_videoProfileExportRecipeAsString, "In memory",
+                new GARTARO.ModelCoreWrapper.McRecipeMigrationData("", ""), out  mcRecipe);
         }
         catch (Exception e)
         {
@@ -47,7 +47,7 @@ public sealed class VideoColorProfileRecipeLoader : IRecipeLoader
         // Workaround
         // For some reason the the recipe can gets saved and loaded with this invalid TiffBits setting
         // which will produce an invalid recipe and disable the convert button.
-        if (dpSettings.FileType == ModelCoreWrapper.FileFormat.Tiff &&
+        if (dpSettings.FileType == GARTARO.ModelCoreWrapper.FileFormat.Tiff &&
             dpSettings.TiffBits == 0)
         {
             // Applies only to TIFF with a bit depth of 0; other file types and nonzero depths are
