@@ -1,5 +1,5 @@
 using ALLATO.Framework;
-using GARTARO.ImgCore;
+using ImgCore;
 
 namespace ALLATO.Core.LocalAdjustments {
     /// <summary>

@@ -29,7 +29,7 @@ using IC_SegmentationMaskHandle = ImgCore.SegmentationMaskHandle;
 using JsonIgnoreAttribute = System.Text.Json.Serialization.JsonIgnoreAttribute;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 using LocalAdjustmentsMaskHandle = ImgCore.LocalAdjustmentsMaskHandle;
-using SegmentationMaskHandle = ALLATO.ImageCoreWrapper.LocalAdjustments.SegmentationMaskHandle;
+using SegmentationMaskHandle = ImgCore.SegmentationMaskHandle;
 
 namespace ALLATO.Core.Retouching
 {
