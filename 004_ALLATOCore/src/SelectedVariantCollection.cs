@@ -31,7 +31,7 @@ namespace ALLATO.Core
 
 		public const string CurrentProperty = "Current";
 
-		public ICollection Collection { get; set; }
+		public ISimpleCollection Collection { get; set; }
 
 		#region CollectionWatcher
 
@@ -39,12 +39,12 @@ namespace ALLATO.Core
 
 		public event EventHandler<VariantEventArgs> VariantRemoved;
 
-		public SelectedVariantCollection(ICollection argCollection, UndoManager argUndoManager)
+		public SelectedVariantCollection(ISimpleCollection argCollection, ALLATO.Core.UndoSupport.IUndoManager argUndoManager)
 		{
 			Collection = argCollection;
 			UndoManager = argUndoManager;
 
-			Watcher = new CollectionWatcher(argCollection);
+			Watcher = new CollectionWatcher(argCollection as ICollection);
 			Watcher.VariantsChanged += OnVariantsChanged;
 			Watcher.ImagesChanged += OnImagesChanged;
 			Watcher.StacksChanged += OnStacksChanged;
@@ -343,14 +343,14 @@ namespace ALLATO.Core
 
 		public void SelectFirst()
 		{
-			if (Collection.Stacks.Count > 0)
+			// A stack holds one image in this version.
+			var stacks = (Collection as ICollection)?.Stacks;
+			if (stacks != null && stacks.Count > 0)
 			{
-				if (Collection.Stacks[0].Images.Count > 0)
+				var image = stacks[0].Image;
+				if (image != null && image.Variants.Count > 0)
 				{
-					if (Collection.Stacks[0].Images[0].Variants.Count > 0)
-					{
-						SelectOnly(Collection.Stacks[0].Images[0].Variants[0]);
-					}
+					SelectOnly(image.Variants[0]);
 				}
 			}
 		}

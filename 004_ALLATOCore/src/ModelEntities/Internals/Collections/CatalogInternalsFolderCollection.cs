@@ -219,7 +219,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
         #region ICatalogFolderCollection
 
-        long ICatalogFolderCollection.FolderLocationDatabaseID => FolderLocation.DatabaseId;
+        public long FolderLocationDatabaseID => FolderLocation.DatabaseId;
 
         #endregion
 

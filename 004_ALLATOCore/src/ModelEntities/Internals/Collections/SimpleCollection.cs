@@ -42,7 +42,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
             UnorderedFilteredVariantsSet = new System.Collections.ObjectModel.ObservableCollection<IVariant>(m_variants);
             FilteredStacks = new CollectionBase<IImagesStack>(argDocument.UndoManager);
 
-            SelectedVariants = new Core.Selection.SelectedVariantCollection(this, argDocument.UndoManager, argDocument.MessageBus);
+            SelectedVariants = new Core.SelectedVariantCollection(this, argDocument.UndoManager);
             // The current pick starts at the first variant, or null when the sequence is empty.
             SelectedVariants.Current = argOrderedListOfVariants.FirstOrDefault();
             // The handler is attached after Current is set, so the initial pick raises no
@@ -121,7 +121,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
             throw new NotSupportedException();
         }
 
-        public void ToggleFilter(C1.ModelEntities.Filters.FilterCategoryType argCategory, object argValue)
+        public void ToggleFilter(FilterCategoryType argCategory, object argValue)
         {
             throw new NotSupportedException();
         }
@@ -133,7 +133,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
         public SearchProviderStats SearchStats { get; set; }
 
-        public void GetStatsForCategoryAsync(C1.ModelEntities.Filters.FilterCategoryType argCategoryType)
+        public void GetStatsForCategoryAsync(FilterCategoryType argCategoryType)
         {
             throw new NotSupportedException();
         }
@@ -146,7 +146,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
         public bool IsLoading { get; }
 
-        public Core.Selection.SelectedVariantCollection SelectedVariants { get; }
+        public Core.SelectedVariantCollection SelectedVariants { get; }
 
         public IVariant PrimaryVariant
         {
