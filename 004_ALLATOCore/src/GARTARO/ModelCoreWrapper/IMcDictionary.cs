@@ -69,6 +69,9 @@ namespace GARTARO.ModelCoreWrapper
         bool TryGetCameraRawCropRectangle(int argPropertyId, out CameraRawCropRectangle argValue);
         void SetCameraRawCropRectangle(int argPropertyId, CameraRawCropRectangle argValue);
 
+        bool TryGetRGB32F(int argPropertyId, out McRGB32F argValue);
+        void SetRGB32F(int argPropertyId, McRGB32F argValue);
+
         bool TryGetColorRGB(int argPropertyId, out ColorRGB argValue);
         void SetColorRGB(int argPropertyId, ColorRGB argValue);
 

@@ -194,6 +194,16 @@ namespace GARTARO.ModelCoreWrapper
             m_values[argPropertyId] = argValue;
         }
 
+        public bool TryGetRGB32F(int argPropertyId, out McRGB32F argValue)
+        {
+            return TryGet(argPropertyId, out argValue);
+        }
+
+        public void SetRGB32F(int argPropertyId, McRGB32F argValue)
+        {
+            m_values[argPropertyId] = argValue;
+        }
+
         public bool TryGetColorRGB(int argPropertyId, out ColorRGB argValue)
         {
             return TryGet(argPropertyId, out argValue);
@@ -294,7 +304,23 @@ namespace GARTARO.ModelCoreWrapper
             m_values[argPropertyId] = argValue;
         }
 
-        private bool TryGet<T>(int argPropertyId, out T argValue)
+        /// <summary>
+        /// Every set value with its id, for the settings files (<see cref="McSettingsPersistency"/>).
+        /// </summary>
+        internal IEnumerable<KeyValuePair<int, object>> GetSetValues()
+        {
+            return new List<KeyValuePair<int, object>>(m_values);
+        }
+
+        /// <summary>
+        /// Sets a value of any of the types above as read back from a settings file.
+        /// </summary>
+        internal void SetUntyped(int argPropertyId, object argValue)
+        {
+            m_values[argPropertyId] = argValue;
+        }
+
+        protected bool TryGet<T>(int argPropertyId, out T argValue)
         {
             if (m_values.TryGetValue(argPropertyId, out object value) && value is T typed)
             {

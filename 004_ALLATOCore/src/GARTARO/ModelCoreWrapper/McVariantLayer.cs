@@ -10,6 +10,25 @@ namespace GARTARO.ModelCoreWrapper
         private McLCCProfile m_lcc;
         private McICCProfile m_icc;
 
+        public McVariantLayer()
+        {
+        }
+
+        /// <summary>
+        /// A copy holding the values and side cars of argSource.
+        /// </summary>
+        public McVariantLayer(McVariantLayer argSource)
+            : base(argSource)
+        {
+            m_lcc = argSource.m_lcc;
+            m_icc = argSource.m_icc;
+        }
+
+        public McVariantLayer DeepCopy()
+        {
+            return new McVariantLayer(this);
+        }
+
         public bool TryGetLCC(out McLCCProfile argProfile)
         {
             argProfile = m_lcc;
