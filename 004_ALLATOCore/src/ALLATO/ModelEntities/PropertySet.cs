@@ -199,7 +199,7 @@ namespace ALLATO.ModelEntities
             }
         }
 
-        private void OnChanged(string argKey, object argOldValue, object argNewValue)
+        protected void OnChanged(string argKey, object argOldValue, object argNewValue)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(argKey));
             PropertyChangedOldNewVal?.Invoke(this, argKey, argOldValue, argNewValue);
