@@ -4,7 +4,6 @@ using System.Linq;
 using ALLATO.FileSystem;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework.Extensions;
-using SearchCriteriaFactory = ALLATO.Core.Filters.SearchCriteriaFactory;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
