@@ -88,5 +88,9 @@ namespace ALLATO
         TangentConnection = 77,
         CropBatchAdjust = 78,
         RecipeProofing = 79,
+        ImageMutatingRecipe = 80,
+        ProductCatalog = 81,
+        CapturePilotPersistBarcode = 82,
+        AllowExplicitCaptureSwitch = 83,
     }
 }

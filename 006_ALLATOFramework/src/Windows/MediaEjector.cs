@@ -226,7 +226,9 @@ namespace ALLATO.Framework.Windows
 		{
 			Failed = 0,
 			Unmounted = 1,
-			Ejected = 2
+			Ejected = 2,
+			CouldNotUnMount = Failed,
+			CouldNotEject = Unmounted
 		}
 
 		/// <summary>

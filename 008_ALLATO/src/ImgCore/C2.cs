@@ -81,10 +81,11 @@ namespace ImgCore
 
         /// <summary>
         /// The codes jump to 1000 here, so values 64 to 999 are unused. A range check against
-        /// resCoordinateOutsideImage would miss these two codes.
+        /// resCoordinateOutsideImage would miss these codes.
         /// </summary>
         resUnsupported = 1000, // The function is unsupported
-        resItemNotFound = 1001 // Item not found
+        resItemNotFound = 1001, // Item not found
+        icresMaskImageInteractiveMode = 1002 // A drawing call ran on the interactive mask image; not an error
     };
 
     // Local Adjustment (BriviVel Engine)
@@ -412,7 +413,8 @@ namespace ImgCore
         pqPreview_lowres,
         pqThumbnail,
         pqThumbnail_lowres,
-        pqThumbnail_embedded
+        pqThumbnail_embedded,
+        Quality = pqBest
     };
 
     // Global (BriviVel Base)
@@ -437,7 +439,10 @@ namespace ImgCore
         /// </summary>
         ruMillimeter = 0,
         ruCentimeter = 1,
-        ruInch = 2
+        ruInch = 2,
+        IC_CM = ruCentimeter,
+        IC_INCH = ruInch,
+        IC_ORIGINAL = 3
     };
 
     // Global (BriviVel Base)
@@ -496,6 +501,13 @@ namespace ImgCore
         sctScaled = 101,
         sctLarge = 102,
         sctFull = 103,
+        // The crop constraints as the model names them.
+        ICT_FreeTransform = 200,
+        ICT_Orthogonal = 201,
+        ICT_OrthogonalPortrait = 202,
+        ICT_OrthogonalLandscape = 203,
+        ICT_OrthogonalUseCallbackPortrait = 204,
+        ICT_OrthogonalUseCallbackLandscape = 205
     };
 
     // Local Adjustment (BriviVel Engine)
@@ -507,7 +519,8 @@ namespace ImgCore
         /// </summary>
         Classic = 0,
         Smooth = 1,
-        Edges = 2
+        Edges = 2,
+        IC_SMETHOD_STANDARD = Classic
     };
 
     // Local Adjustment (BriviVel Engine)

@@ -180,7 +180,16 @@ namespace ImgCore
         brushDraw,
         brushErase,
         brushAutoDraw,
-        brushAutoErase
+        brushAutoErase,
+        // The brush modes of painting, retouching and repair, as the local adjustments name them.
+        IC_BRUSH_PAINT_MASK,
+        IC_BRUSH_SMOOTH,
+        IC_BRUSH_ENHANCE,
+        IC_BRUSH_SHARPEN,
+        IC_BRUSHMODE_HEALING,
+        IC_BRUSHMODE_CLONING,
+        icbmRepairAutoHeal,
+        icbmRemove
     }
     
 	/// <summary>
@@ -220,6 +229,7 @@ namespace ImgCore
     {
         cbrvNULL,
         cbrvAbort,
+        Continue = cbrvNULL
     }
                 
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]    
@@ -257,6 +267,10 @@ namespace ImgCore
         /// </summary>
         canvasClipConstrainValid = 0,
         canvasClipConstrainFree = 0x00000100,
+        // How the crop is kept inside a distorted canvas, as the model names it.
+        ClipUsing_Fast = 4,
+        ClipUsing_PointOfView = 5,
+        ClipUsing_LargestCropArea = 6
     }
 
     /// <summary>
@@ -288,7 +302,12 @@ namespace ImgCore
         clarityMethodNeutral,
         clarityMethodPunch,
         clarityMethodClassic,
-        clarityMethodContrast
+        clarityMethodContrast,
+        // The clarity methods as the model names them.
+        Algorithm,
+        ClassicAlgorithm,
+        ClassicDLO,
+        WarmDLO
     }
 
 
@@ -352,7 +371,9 @@ namespace ImgCore
         /// enum carries no Flags attribute.
         /// </summary>
         dpfNewPath = 1,
-        dpfBrushArray = 2
+        dpfBrushArray = 2,
+        kIC_DrawPathFlagsActivePath = dpfNewPath,
+        kIC_DrawPathFlagsKeepSettingsForNextPath = 4
     }
 
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]
@@ -396,7 +417,8 @@ namespace ImgCore
         ftJPEG2000 = 5,
         ftPNG = 6,
         ftDNG = 7,
-        ftPSD = 8
+        ftPSD = 8,
+        IC_FileTypePsb = 9
     }
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]
     [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Ansi)]
@@ -415,7 +437,14 @@ namespace ImgCore
         filmSoft = 2,
         filmCubicGrain = 3,
         filmTabularGrain = 4,
-        filmHarsh = 5
+        filmHarsh = 5,
+        // The film grain types as the model names them.
+        NoFilm = 6,
+        Fine = 7,
+        Focused = 8,
+        Defined = 9,
+        Modern = 10,
+        Sharp = 11
     }
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]    
     public enum IC_FlipCanvas_t
@@ -709,7 +738,8 @@ namespace ImgCore
         LCC_OPEN_ALL = 0,
         LCC_OPEN_INFO = 0x01,
         LCC_OPEN_NO_LEGACY = 0x08,	///<  loads the LccInfo from new .lccinfo file and fails if missing.
-        LCC_OPEN_CACHED = 0x10	///<  ignore 'flags' value saved in .LCC when opening.. use current LCC cache definition. 
+        LCC_OPEN_CACHED = 0x10,	///<  ignore 'flags' value saved in .LCC when opening.. use current LCC cache definition. 
+        Silent = 0x02	///<  reports no errors while opening.
     }
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]
     [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Ansi)]

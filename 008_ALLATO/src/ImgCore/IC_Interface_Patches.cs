@@ -11,7 +11,9 @@ namespace ImgCore
     {
         mrmDirect,
         mrmScaleFree,
-        mrmScaleKeepAspectRatio
+        mrmScaleKeepAspectRatio,
+        IC_MASK_RESHAPE_FIT,
+        NoChecks
     }
 
     /// <summary>

@@ -16,6 +16,8 @@ namespace ImgCore
         RadialGradient = 2,
         Luma = 3,
         Composite = 4,
+        Parametric = 5,
+        IC_MaskType_UNIFORM = 6
     }
 
     /// <summary>
@@ -29,6 +31,7 @@ namespace ImgCore
         Subtract = 2,
         Intersect = 3,
         AsRequested = 4,
+        IC_COMPOSITE_MASK_BLEND_LUMA = 5
     }
 
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]
@@ -171,6 +174,8 @@ namespace ImgCore
         AUTO = 0,
         PORTRAIT = 1,
         BACKUP = 2,
+        Faces = 3,
+        Subject = 4
     }
 
     [Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]

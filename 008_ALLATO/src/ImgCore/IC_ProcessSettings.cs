@@ -128,6 +128,7 @@ namespace ImgCore
         Standard = 0,
         ICDenoise_ISO_CLAHE = 1,
         IC_DENOISE_AI = 2,
+        ICDenoise_Default = Standard
     }
 
     /// <summary>
@@ -204,6 +205,23 @@ namespace ImgCore
         BodySkinEvening,
         FaceSkinTone,
         BodySkinTone,
+        // The masks of the tone bands (T1 to T5), blemish (B, B2 with the neck), skin evening (S, S2
+        // with the neck), stray hair (H), and the smoothing, spot cleaning and sharpening masks.
+        IC_RetouchingMaskTypeT1,
+        IC_RetouchingMaskTypeT2,
+        IC_RetouchingMaskTypeT3,
+        IC_RetouchingMaskTypeT4,
+        IC_RetouchingMaskTypeT5,
+        IC_RetouchingMaskTypeB,
+        IC_RetouchingMaskTypeB2,
+        IC_RetouchingMaskTypeS,
+        IC_RetouchingMaskTypeS2,
+        IC_RetouchingMaskTypeH,
+        IC_RetouchingMaskType_SkinSmoothing,
+        IC_RetouchingMaskType_BodySkinSmoothing,
+        IC_RetouchingMaskType_SpotCleaning,
+        SHARPEN_SpotHealingBrush,
+        SHARPEN_StrayHairRemoval
     }
 
     /// <summary>

@@ -138,7 +138,10 @@ namespace ImgCore
     public enum IC_outputSharpeningCtrl
 	{
 		Screen,
-		Print
+		Print,
+		// Output sharpening taken from the lens tool or from the sharpening tool.
+		IC_OSHARPENING_CONTROL_LENS_TOOL,
+		IC_OSHARPENING_CONTROL_SHARPENING_TOOL
 	}
 
 	[System.Reflection.Obfuscation(Feature = "renaming", ApplyToMembers = true, Exclude = false)]

@@ -37,11 +37,12 @@ namespace ALLATO.Common.ImageCore
     [Flags]
     public enum FilteredFileTypes : short
     {
-        NONE = 0,
-        JPEG = 1,
-        TIFF = 2,
-        RAW = 4,
-        PNG = 8,
+        None = 0,
+        Jpeg = 1,
+        Tiff = 2,
+        Raw = 4,
+        Png = 8,
+        All = Jpeg | Tiff | Raw | Png,
     }
 
     public enum Orientation
@@ -63,6 +64,7 @@ namespace ALLATO.Common.ImageCore
         Thumbnail = 4,
         ThumbnailLow = 5,
         ThumbnailEmbedded = 6,
+        aaHigh = Best
     }
 
     public enum ProfileColorSpace

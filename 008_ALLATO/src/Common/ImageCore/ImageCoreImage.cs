@@ -304,17 +304,17 @@ namespace ALLATO.Common.ImageCore
         public static FilteredFileTypes ProcessFileType(string valueofInfoblockEntry)
         {
             // A null value and any value not listed below are both treated as RAW.
-            if (valueofInfoblockEntry == null) return FilteredFileTypes.RAW;
+            if (valueofInfoblockEntry == null) return FilteredFileTypes.Raw;
             switch (valueofInfoblockEntry)
             {
                 case "JPEG":
-                    return FilteredFileTypes.JPEG;
+                    return FilteredFileTypes.Jpeg;
                 case "TIFF":
-                    return FilteredFileTypes.TIFF;
+                    return FilteredFileTypes.Tiff;
                 case "PNG":
-                    return FilteredFileTypes.PNG;
+                    return FilteredFileTypes.Png;
             }
-            return FilteredFileTypes.RAW;
+            return FilteredFileTypes.Raw;
         }
 
         public bool IsProcessedFile => ImgCore.ImgCoreDll.ICIF_IsProcessed(Handle);

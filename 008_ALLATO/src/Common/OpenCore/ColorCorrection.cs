@@ -17,7 +17,12 @@ namespace ALLATO.Common.OpenCore
         {
             Basic,
             Adv,
-            Skin
+            Skin,
+            /// <summary>
+            /// Named by the colour-correction parser; the engine's correction has no pie type for
+            /// it, so a correction never reports it.
+            /// </summary>
+            MaxSmooth
         };
 
         private const char c_colorCorrectionSeparator = ',';
