@@ -1,4 +1,5 @@
 using ALLATO.Core.ModelEntities;
+using ALLATO.ModelEntities.FeatureSpecific;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace ALLATO.Core.Interfaces {
       /// <value>
       ///     The output recipes.
       /// </value>
-      IReadOnlyList<string> OutputRecipes { get; }
+      IReadOnlyList<RecipeIdentifier> OutputRecipes { get; }
       /// <summary>
       ///     Gets a value indicating whether this <see cref="IOutputRecipeProvider" /> is dirty value.
       /// </summary>
@@ -27,16 +28,16 @@ namespace ALLATO.Core.Interfaces {
       ///     Resets this set of Output Recipes to just a single Output Recipe and it's presets.
       /// </summary>
       /// <param name="argRecipeNames">The arg recipe names.</param>
-      void ResetOutputRecipes(IEnumerable<string> argRecipeNames);
+      void ResetOutputRecipes(IEnumerable<RecipeIdentifier> argRecipeNames);
       /// <summary>
       ///     Removes the given Output Recipe and it's presets from this collection.
       /// </summary>
       /// <param name="argRecipeName">Name of the arg recipe.</param>
-      void RemoveOutputRecipe(string argRecipeName);
+      void RemoveOutputRecipe(RecipeIdentifier argRecipeName);
       /// <summary>
       ///     Adds new Output Recipe and it's presets to this collections.
       /// </summary>
       /// <param name="argRecipeName">Name of the arg recipe.</param>
-      void AddOutputRecipe(string argRecipeName);
+      void AddOutputRecipe(RecipeIdentifier argRecipeName);
    }
 }

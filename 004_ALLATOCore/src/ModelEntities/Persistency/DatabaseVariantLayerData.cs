@@ -8,7 +8,7 @@ using ALLATO.ImageCoreWrapper.Dehaze;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
-using Spot = GARTARO.ModelCoreWrapper.Spot;
+using Spot = ALLATO.Core.SpotRemovalList.Spot;
 
 namespace ALLATO.Core.ModelEntities.Persistency
 {

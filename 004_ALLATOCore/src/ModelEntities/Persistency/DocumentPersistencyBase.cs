@@ -398,6 +398,52 @@ namespace ALLATO.Core.ModelEntities.Persistency
         }
 
         /// <summary>
+        ///     Kinds of collection rows the commands write; every collection of this version is a regular one.
+        /// </summary>
+        public enum CollectionType
+        {
+            Regular
+        }
+
+        /// <summary>
+        ///     Reopens the connection with or without the read-only flag. A closed database only
+        ///     takes the new state; on failure the old connection is opened again.
+        /// </summary>
+        public bool ChangeReadOnlyState(bool readOnly)
+        {
+            lock (dbCommands.SyncObject)
+            {
+                if (IsReadOnly == readOnly)
+                {
+                    return true;
+                }
+
+                if (!dbCommands.IsConnectionOpen())
+                {
+                    IsReadOnly = readOnly;
+                    return true;
+                }
+
+                try
+                {
+                    dbCommands.CloseConnection();
+                    dbCommands.SetConnectionStringAndOpenConnection(ConnectionStringBuilder.BuildConnectionString(mDatabasePath, readOnly));
+                    IsReadOnly = readOnly;
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    SetLastErrorString(ex.Message);
+                    if (!dbCommands.IsConnectionOpen())
+                    {
+                        dbCommands.SetConnectionStringAndOpenConnection(ConnectionStringBuilder.BuildConnectionString(mDatabasePath, IsReadOnly));
+                    }
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>
         ///     Close the database
         /// </summary>
         /// <returns>

@@ -11,7 +11,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using ALLATO.Core.Keyword;
     using ALLATO.Core.Filters;
     using ALLATO.ModelEntities;
-    using ALLATO.ModelEntities.FeatureSpecific.Records;
     using static ALLATO.Core.ModelEntities.ModelEntitiesErrors;
 using ALLATO.Core.Import;
 

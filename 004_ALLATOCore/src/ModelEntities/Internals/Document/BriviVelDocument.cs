@@ -188,7 +188,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
 
     public abstract bool CanGetLocations(IImage argImage);
 
-    public abstract IFileLocationInfo LocationsFromRawFile(IImage argImage);
+    public abstract ALLATO.Core.IFileLocationInfo LocationsFromRawFile(IImage argImage);
 
     public abstract IImage CreateIImage(string argFilename, bool argIsCaptured);
 

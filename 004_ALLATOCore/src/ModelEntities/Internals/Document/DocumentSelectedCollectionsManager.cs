@@ -26,7 +26,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
   /// document. Writers serialize on a monitor taken on the lock object. The read-write lock guards
   /// only the state swap, so readers can run while a writer is validating or raising events.
   /// </summary>
-  internal class DocumentSelectedCollectionsManager : Disposable, IReadWriteSynchronizationObject
+  internal class DocumentSelectedCollectionsManager : ALLATO.Framework.Disposable, IReadWriteSynchronizationObject
   {
     #region Fields
 
@@ -34,7 +34,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
     [NotNull]
     private readonly IReadWriteLockable m_readWriteStateLock = LockFactory.DefaultInstance.CreateReadWriteLock();
     private readonly List<ISelectedCollection> m_sideSelectedItems = new List<ISelectedCollection>();
-    private readonly Selection m_primarySelectedCollectionSelection;
+    private readonly Selection.Selection m_primarySelectedCollectionSelection;
     private readonly bool m_useOwnerAsEventsSender;
     private ISelectedCollection m_primarySelection;
     /// <summary>
@@ -50,7 +50,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
     {
       m_useOwnerAsEventsSender = useOwnerAsEventsSender;
       m_owner = owner;
-      m_primarySelectedCollectionSelection = new Selection(owner);
+      m_primarySelectedCollectionSelection = new Selection.Selection(owner);
     }
 
     #endregion

@@ -371,7 +371,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 			SessionFileLocationsProvider.SettingsLocationVersion settingsVersion = SessionFileLocationsProvider.NewestSettingsLocationVersion;
 
-			SessionFileLocationsProvider srcFileLocations = img.SafeGetChild<IFileLocationInfo, ICoreImage>
+			SessionFileLocationsProvider srcFileLocations = img.SafeGetChild<ALLATO.Core.IFileLocationInfo, ICoreImage>
 			(
 				i => i.FileLocationInfo
 			) as SessionFileLocationsProvider;

@@ -34,7 +34,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 	/// <summary>
 	/// The class that implements the common part for the new and the legacy file structures, for a session file.
 	/// </summary>
-	public abstract partial class FileLocationsProvidersBase : IFileLocationInfo
+	public abstract partial class FileLocationsProvidersBase : IFileLocationInfo, ALLATO.Core.IFileLocationInfo
 	{
 		#region Path Info
 		

@@ -1006,7 +1006,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
          return SessionFileLocationsProviderFactory.DefaultInstance.CanGetLocations(argImage);
       }
 
-      public override IFileLocationInfo LocationsFromRawFile(IImage argImage)
+      public override ALLATO.Core.IFileLocationInfo LocationsFromRawFile(IImage argImage)
       {
          return SessionFileLocationsProviderFactory.DefaultInstance.LocationsFromRawFile(argImage);
       }

@@ -2,6 +2,7 @@ using ALLATO.Core.Filters;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Utilities;
+using ALLATO.Core.ModelEntities.Internals.Document.ImportExport;
 using System;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
