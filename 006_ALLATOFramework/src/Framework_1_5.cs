@@ -660,6 +660,7 @@ namespace ALLATO.Framework.Threading
         UpgradableReadLock,
         WriteLock,
         Read = ReadLock, Write = WriteLock,
+        E_READ = ReadLock, E_WRITE = WriteLock,
     }
 
     public interface IReadWriteLockable
@@ -735,6 +736,10 @@ namespace ALLATO.Framework.Threading
 
         /// <summary>The locks in use cannot be abandoned, so this changes nothing.</summary>
         SuppressAbandonedException = 1 << 3,
+
+        /// <summary>The older API's name for default locking, as the document's location cache
+        /// passes it.</summary>
+        E_FIRE_INVALID_VALUE_EXCEPTION_ON_NON_LOCKED_DISPOSE = PreventRecursiveLocking | 1 << 4,
     }
 
 // --- File: Framework/Interfaces/Threading/IReadWriteSynchronizationObject.cs ---
