@@ -64,7 +64,7 @@ namespace GARTARO.ModelCoreWrapper
         /// </summary>
         public void InsertLayer(int argIndex, IMcDictionary argLayer)
         {
-            InsertLayer(argIndex, (McLocalAdjustmentsLayer)argLayer);
+            base.InsertLayer(argIndex, (McLocalAdjustmentsLayer)argLayer);
         }
 
         public McLocalAdjustmentsList DeepCopy()

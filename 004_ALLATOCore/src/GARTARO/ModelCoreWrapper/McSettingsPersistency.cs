@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Newtonsoft.Json;
 
 namespace GARTARO.ModelCoreWrapper
 {
@@ -56,7 +55,7 @@ namespace GARTARO.ModelCoreWrapper
             for (int i = 0; i < lalayers.Length(); i++)
             {
                 var layer = McSettingsXml.WriteDictionary("Layer", lalayers.GetItem(i));
-                layer.Add(new XElement("Masks", JsonConvert.SerializeObject(masks.GetMcMaskDescriptors(i))));
+                layer.Add(new XElement("Masks", McSettingsXml.ToJson(masks.GetMcMaskDescriptors(i))));
                 layers.Add(layer);
             }
             root.Add(layers);
@@ -65,9 +64,9 @@ namespace GARTARO.ModelCoreWrapper
             if (smartAdjustments != null)
                 root.Add(new XElement("SmartAdjustments", Convert.ToBase64String(smartAdjustments.GetAdjustmentsDescription())));
             if (argStyle.GetAICropReference() != null)
-                root.Add(new XElement("AICrop", JsonConvert.SerializeObject(argStyle.GetAICropReference())));
+                root.Add(new XElement("AICrop", McSettingsXml.ToJson(argStyle.GetAICropReference())));
             if (argStyle.GetAIColorGradingReference() != null)
-                root.Add(new XElement("AIColorGrading", JsonConvert.SerializeObject(argStyle.GetAIColorGradingReference())));
+                root.Add(new XElement("AIColorGrading", McSettingsXml.ToJson(argStyle.GetAIColorGradingReference())));
             argOutput = root.ToString();
         }
 
@@ -84,7 +83,7 @@ namespace GARTARO.ModelCoreWrapper
             {
                 lalayers.InsertLayer(index, McSettingsXml.ReadDictionary(layer, new McLocalAdjustmentsLayer()));
                 var maskText = layer.Element("Masks")?.Value;
-                masks.InsertDescriptors(index, maskText == null ? new McMaskDescriptor[0] : JsonConvert.DeserializeObject<McMaskDescriptor[]>(maskText));
+                masks.InsertDescriptors(index, maskText == null ? new McMaskDescriptor[0] : McSettingsXml.FromJson<McMaskDescriptor[]>(maskText));
                 index++;
             }
             argStyle.SetLALayers(lalayers);
@@ -95,10 +94,10 @@ namespace GARTARO.ModelCoreWrapper
                 argStyle.SetSmartAdjustments(new McSmartAdjustments(Convert.FromBase64String(smartAdjustments.Value)));
             var aiCrop = root.Element("AICrop");
             if (aiCrop != null)
-                argStyle.SetAICropReference(JsonConvert.DeserializeObject<McAICropReference>(aiCrop.Value));
+                argStyle.SetAICropReference(McSettingsXml.FromJson<McAICropReference>(aiCrop.Value));
             var aiColorGrading = root.Element("AIColorGrading");
             if (aiColorGrading != null)
-                argStyle.SetAIColorGradeReference(JsonConvert.DeserializeObject<McAIColorGradingReference>(aiColorGrading.Value));
+                argStyle.SetAIColorGradeReference(McSettingsXml.FromJson<McAIColorGradingReference>(aiColorGrading.Value));
         }
 
         private static XElement WriteVariant(McVariantManagedHandle argVariant)

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace GARTARO.ModelCoreWrapper
 {
@@ -18,8 +19,20 @@ namespace GARTARO.ModelCoreWrapper
 
         private static readonly JsonSerializerSettings s_jsonSettings = new JsonSerializerSettings
         {
-            TypeNameHandling = TypeNameHandling.Auto
+            TypeNameHandling = TypeNameHandling.Auto,
+            ContractResolver = new ConstructorMatchingResolver(),
+            Converters = { new ImmutableListConverter() }
         };
+
+        public static string ToJson(object argValue)
+        {
+            return JsonConvert.SerializeObject(argValue, s_jsonSettings);
+        }
+
+        public static T FromJson<T>(string argText)
+        {
+            return JsonConvert.DeserializeObject<T>(argText, s_jsonSettings);
+        }
 
         public static XElement WriteDictionary(string argName, McDictionary argDictionary)
         {
@@ -114,26 +127,27 @@ namespace GARTARO.ModelCoreWrapper
             if (argType == typeof(McSideCarID))
                 return new McSideCarID(argText);
 
-            float[] f = argType == typeof(PointF[]) ? null : ParseFloats(argText);
             if (argType == typeof(PointF))
-                return new PointF(f[0], f[1]);
+                return ParseFloats(argText, f => new PointF(f[0], f[1]));
             if (argType == typeof(ImmutablePoint))
-                return new ImmutablePoint(f[0], f[1]);
+                return ParseFloats(argText, f => new ImmutablePoint(f[0], f[1]));
             if (argType == typeof(SizeF))
-                return new SizeF(f[0], f[1]);
+                return ParseFloats(argText, f => new SizeF(f[0], f[1]));
             if (argType == typeof(Size))
-                return new Size((int)f[0], (int)f[1]);
+                return ParseFloats(argText, f => new Size((int)f[0], (int)f[1]));
             if (argType == typeof(RectangleF))
-                return new RectangleF(f[0], f[1], f[2], f[3]);
+                return ParseFloats(argText, f => new RectangleF(f[0], f[1], f[2], f[3]));
             if (argType == typeof(McRGB32F))
-                return new McRGB32F(f[0], f[1], f[2]);
+                return ParseFloats(argText, f => new McRGB32F(f[0], f[1], f[2]));
             if (argType == typeof(PointF[]))
             {
-                var all = ParseFloats(argText);
-                var points = new PointF[all.Length / 2];
-                for (int i = 0; i < points.Length; i++)
-                    points[i] = new PointF(all[2 * i], all[2 * i + 1]);
-                return points;
+                return ParseFloats(argText, f =>
+                {
+                    var points = new PointF[f.Length / 2];
+                    for (int i = 0; i < points.Length; i++)
+                        points[i] = new PointF(f[2 * i], f[2 * i + 1]);
+                    return points;
+                });
             }
             return JsonConvert.DeserializeObject(argText, argType, s_jsonSettings);
         }
@@ -143,11 +157,77 @@ namespace GARTARO.ModelCoreWrapper
             return string.Join(";", argValues.Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
         }
 
-        private static float[] ParseFloats(string argText)
+        private static object ParseFloats(string argText, Func<float[], object> argCreate)
         {
-            return argText.Split(new[] { ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
-                          .Select(x => float.Parse(x, CultureInfo.InvariantCulture))
-                          .ToArray();
+            return argCreate(argText.Split(new[] { ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                                    .Select(x => float.Parse(x, CultureInfo.InvariantCulture))
+                                    .ToArray());
+        }
+
+        /// <summary>
+        /// Values whose properties can only be given through a constructor (the model's immutable
+        /// points, faces, ...) are read back through that constructor; its parameters are named
+        /// like the properties with the "arg" prefix of this code base.
+        /// </summary>
+        private sealed class ConstructorMatchingResolver : DefaultContractResolver
+        {
+            protected override JsonObjectContract CreateObjectContract(Type argObjectType)
+            {
+                var contract = base.CreateObjectContract(argObjectType);
+                bool needsConstructor = argObjectType.IsValueType
+                                            ? contract.Properties.All(x => !x.Writable)
+                                            : argObjectType.GetConstructor(Type.EmptyTypes) == null;
+                var constructor = argObjectType.GetConstructors()
+                                               .Where(c => c.GetParameters().Length > 0)
+                                               .OrderByDescending(c => c.GetParameters().Length)
+                                               .FirstOrDefault();
+                if (!needsConstructor || constructor == null)
+                    return contract;
+
+                contract.OverrideCreator = argArgs => constructor.Invoke(argArgs);
+                contract.CreatorParameters.Clear();
+                foreach (var parameter in constructor.GetParameters())
+                {
+                    string name = parameter.Name.StartsWith("arg", StringComparison.Ordinal) && parameter.Name.Length > 3
+                                      ? parameter.Name.Substring(3)
+                                      : parameter.Name;
+                    var member = contract.Properties.GetClosestMatchProperty(name);
+                    contract.CreatorParameters.Add(new JsonProperty
+                    {
+                        PropertyName = member?.PropertyName ?? name,
+                        PropertyType = parameter.ParameterType,
+                        DeclaringType = argObjectType,
+                        ValueProvider = member?.ValueProvider,
+                        Readable = true,
+                        Writable = true
+                    });
+                }
+                return contract;
+            }
+        }
+
+        /// <summary>
+        /// The model's <see cref="ImmutableList{T}"/> as a JSON array.
+        /// </summary>
+        private sealed class ImmutableListConverter : JsonConverter
+        {
+            public override bool CanConvert(Type argObjectType)
+            {
+                return argObjectType.IsGenericType && argObjectType.GetGenericTypeDefinition() == typeof(ImmutableList<>);
+            }
+
+            public override void WriteJson(JsonWriter argWriter, object argValue, JsonSerializer argSerializer)
+            {
+                var itemType = argValue.GetType().GetGenericArguments()[0];
+                argSerializer.Serialize(argWriter, ((System.Collections.IEnumerable)argValue).Cast<object>().ToArray(), itemType.MakeArrayType());
+            }
+
+            public override object ReadJson(JsonReader argReader, Type argObjectType, object argExistingValue, JsonSerializer argSerializer)
+            {
+                var itemType = argObjectType.GetGenericArguments()[0];
+                var items = argSerializer.Deserialize(argReader, itemType.MakeArrayType());
+                return argObjectType.GetMethod(nameof(ImmutableList<object>.Create)).Invoke(null, new[] { items });
+            }
         }
     }
 }
