@@ -139,13 +139,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
             {
                 switch (args.Operation)
                 {
-                    case FileSystemInfoOperationType.Added:
+                    case FileSystemInfoOperationType.Created:
                     case FileSystemInfoOperationType.Renamed:
-                    case FileSystemInfoOperationType.ChildAdded:
-                    case FileSystemInfoOperationType.ChildRemoved:
+                    case FileSystemInfoOperationType.PathChanged:
+                    case FileSystemInfoOperationType.Unknown:
                         break;
-                    case FileSystemInfoOperationType.Changed:
-                    case FileSystemInfoOperationType.Removed:
+                    case FileSystemInfoOperationType.Updated:
+                    case FileSystemInfoOperationType.Deleted:
                         RemoveItemFromDocumentInfoCache(sender as IFileInfo);
                         break;
                     default:

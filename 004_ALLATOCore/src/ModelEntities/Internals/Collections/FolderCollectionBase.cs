@@ -190,7 +190,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			if (!sender.Equals(Directory))
 				return;
 			
-			if (args.Operation == FileSystemInfoOperationType.ItemRenamed)
+			if (args.Operation == FileSystemInfoOperationType.Renamed)
             {
                 ImageCachePathChangeNotification.FolderNameChange(args.OldFileSystemPath, args.NewFileSystemPath,
                     Folder.FileSystem);
@@ -205,7 +205,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				FolderCollectionPathChanged.RaiseEvent(this, e);
 			}
 			
-			if (args.Operation == FileSystemInfoOperationType.ResetFileSystemWatcher)
+			if (args.Operation == FileSystemInfoOperationType.PathChanged)
             {
 				OnPropertyChanged("AbsoluteFileSystemPath", true);
                 OnPropertyChanged("Folder", true);
@@ -255,9 +255,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 						Log.LogLineAndDebugFail(Log.TraceLevel.Default, Log.TraceTag.DatabaseOperations, @"The Folder collection was not cached, and not updated in the cache. Path: " + args.NewParsingPath);
 				}
 			}
-            if ( args.Operation == FileSystemInfoOperationType.ItemAdded
-                || args.Operation == FileSystemInfoOperationType.ItemRemoved
-                || args.Operation == FileSystemInfoOperationType.ItemLockStateChanged )
+            if ( args.Operation == FileSystemInfoOperationType.Created
+                || args.Operation == FileSystemInfoOperationType.Deleted
+                || args.Operation == FileSystemInfoOperationType.Updated )
 				OnPropertyChanged("IsOnline", true);
 		}
 		
@@ -290,12 +290,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				return;
 			switch (args.Operation)
 			{
-			case FileSystemInfoOperationType.ItemRemoved:
-			case FileSystemInfoOperationType.ItemAdded:
-			case FileSystemInfoOperationType.ItemChanged:
+			case FileSystemInfoOperationType.Deleted:
+			case FileSystemInfoOperationType.Created:
+			case FileSystemInfoOperationType.Updated:
 				QueueFile ( fileInfo );
 				break;
-			case FileSystemInfoOperationType.ItemRenamed:
+			case FileSystemInfoOperationType.Renamed:
 				//A rename that keeps the extension is not queued; a changed extension is handled like a changed file
 				string newFileSystemPathExtension = global::System.IO.Path.GetExtension ( args.Args.NewDisplayName );
 				string oldFileSystemPathExtension = global::System.IO.Path.GetExtension ( args.Args.OldDisplayName );
@@ -304,9 +304,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				if ( ! newFileSystemPathExtension.Equals ( oldFileSystemPathExtension ) )
 					QueueFile ( fileInfo );
 				break;
-			case FileSystemInfoOperationType.ResetFileSystemWatcher:
-			// A lock change is tracked per file through OnFileLockedStateChanged instead of here.
-			case FileSystemInfoOperationType.ItemLockStateChanged:
+			case FileSystemInfoOperationType.PathChanged:
+			case FileSystemInfoOperationType.Unknown:
 				break;
 			default:
 				throw new ArgumentOutOfRangeException();

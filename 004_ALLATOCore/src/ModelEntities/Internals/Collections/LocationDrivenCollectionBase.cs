@@ -262,14 +262,14 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			{
 				switch (args.Operation)
 				{
-					case FileSystemInfoOperationType.Content:
-					case FileSystemInfoOperationType.IsHidden:
-					case FileSystemInfoOperationType.IsReadonly:
-					case FileSystemInfoOperationType.ExistenceChanged:
+					case FileSystemInfoOperationType.Updated:
+					case FileSystemInfoOperationType.Created:
+					case FileSystemInfoOperationType.Deleted:
 						UpdateFileSystemObjectStates();
 						break;
-					case FileSystemInfoOperationType.Loation:
-					case FileSystemInfoOperationType.ParseDetails:
+					case FileSystemInfoOperationType.Renamed:
+					case FileSystemInfoOperationType.PathChanged:
+					case FileSystemInfoOperationType.Unknown:
 						break;
 					default:
 						// Any new operation type must be listed here explicitly, or this handler
