@@ -24,7 +24,7 @@ namespace ALLATO.Core.ModelEntities
 	/// Base contract for image collections: stacks, sorting, renaming, deletion and lazy content
 	/// loading.
 	/// </summary>
-	public interface ICollection : IVariantsCollection, IPopulatableSearchProvider
+	public interface ICollection : IPropertySet, IUndo, IDisposableEx, ICollectionsCollection, IPopulatableSearchProvider, ISimpleCollection, IVariantsCollection
 	{
 		IP1ReadOnlyObservableCollection<IImagesStack> Stacks { get; }
 

@@ -17,6 +17,7 @@ using ALLATO.Core.Utilities;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
+using ALLATO.Framework.Threading;
 using GARTARO.ResharperAnnotations;
 using StackList = ALLATO.Framework.Collections.IP1ReadOnlyObservableCollection<ALLATO.Core.ModelEntities.Internals.Stack>;
 
@@ -82,7 +83,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		private bool m_hasComments;
 		private ICollection m_parentCollection;
 		private IImmutableList<IVariant> m_compareVariants = ImmutableList<IVariant>.Empty;
-		private IList<IVariantSimplePersistencyData> m_variantIds = new List<IVariantSimplePersistencyData>();
+		private IProjectCollection m_project;
 		private ICollectionCounter m_counterObject;
 
 		#endregion
@@ -105,8 +106,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			DateCreated = DateTime.Now;
 			DateModified = DateCreated;
 
-			SearchCriteria = argInitialSearch ?? new SearchCriteria();
-			FiltersCriteria = argInitialFilter ?? new SearchCriteria();
+			SearchCriteria = argInitialSearch ?? new SearchCriteria(false);
+			FiltersCriteria = argInitialFilter ?? new SearchCriteria(true);
 
 			m_stacksImagesVariantsManager = new StacksImagesVariantsManager(argEnableTrashRestore);
 			m_stacksImagesVariantsManager.PropertyChanged += StacksManagerOnPropertyChanged;
@@ -126,7 +127,13 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 		#region Document
 
-		public IBriviVelDocument Document => PersistentDocument;
+		/// <summary>The document as the model's own class, with the members that only it has.</summary>
+		public BriviVelDocument Document => PersistentDocument as BriviVelDocument;
+
+		/// <summary>The document as its interface.</summary>
+		protected IBriviVelDocument IDocument => PersistentDocument;
+
+		IBriviVelDocument IDocumentProvider.Document => PersistentDocument;
 
 		IPersistentDocument IPersistencyCollection.Document => PersistentDocument;
 
@@ -190,7 +197,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		public bool IsCatalogTrashCollection => this is CatalogTrashCollection;
 
 		/// <summary>Whether the collection is one of the document's selected collections.</summary>
-		public bool IsSelectedCollection => Document?.SelectedCollections?.Contains(this) ?? false;
+		public bool IsSelectedCollection => IDocument?.SelectedCollections?.Any(c => ReferenceEquals(c.Collection, this)) ?? false;
 
 		/// <summary>Set by collections whose children follow their changes.</summary>
 		protected bool ShouldUpdateChildren { get; set; }
@@ -307,24 +314,25 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				}
 				m_parentCollection = value;
 				OnPropertyChanged(nameof(ParentCollection), false);
-				OnPropertyChanged(nameof(Project), false);
-				OnProjectChanged(false);
 			}
 		}
 
-		/// <summary>The nearest project above this collection (itself when it is one).</summary>
-		public IProjectCollection Project
+		/// <summary>The project that holds this collection, set when it is put under one.</summary>
+		public IProjectCollection Project => m_project;
+
+		/// <summary>Puts this collection and its children under a project (none with null).</summary>
+		internal void SetProject(IProjectCollection argProject, bool argIsLoadingFromSource)
 		{
-			get
+			if (!ReferenceEquals(m_project, argProject))
 			{
-				for (ICollection c = this; c != null; c = c.ParentCollection)
-				{
-					if (c is IProjectCollection project)
-					{
-						return project;
-					}
-				}
-				return null;
+				m_project = argProject;
+				OnPropertyChanged(nameof(Project), false);
+				OnProjectChanged(argIsLoadingFromSource);
+			}
+			var childProject = this as IProjectCollection ?? argProject;
+			foreach (var child in m_collections.ToList())
+			{
+				child.SetProject(childProject, argIsLoadingFromSource);
 			}
 		}
 
@@ -420,7 +428,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 		public bool CanInsertNewCollection<T>(ICollectionCreationParameters args) where T : class, ICollection
 		{
-			return CanModifyCollections && CanContainCollection(typeof(T)) && Document.CanCreateCollection<T>(args);
+			return CanModifyCollections && CanContainCollection(typeof(T)) && IDocument.CanCreateCollection<T>(args);
 		}
 
 		public T InsertNewCollection<T>(ICollectionCreationParameters args, ICollection argReferencePoint = null, bool argInsertBeforeReference = true)
@@ -430,7 +438,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			{
 				throw new InvalidOperationException("Cannot insert new collection of type " + typeof(T).Name);
 			}
-			var collection = Document.CreateCollection<T>(args);
+			var collection = IDocument.CreateCollection<T>(args);
 			var index = argReferencePoint is Collection reference ? m_collections.IndexOf(reference) : -1;
 			if (index < 0)
 			{
@@ -452,8 +460,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 			m_collections.Insert(Math.Max(0, Math.Min(argIndex, m_collections.Count)), argCollection);
 			argCollection.m_parentCollection = this;
-			argCollection.OnProjectChanged(argIsBeingLoadedFromSource);
-			(Project as ProjectCollectionBase)?.AddCollectionToProject(argCollection, argIsBeingLoadedFromSource);
+			var project = this as IProjectCollection ?? Project;
+			argCollection.SetProject(project, argIsBeingLoadedFromSource);
+			(project as ProjectCollectionBase)?.AddCollectionToProject(argCollection, argIsBeingLoadedFromSource);
 
 			if (!argIsBeingLoadedFromSource)
 			{
@@ -478,7 +487,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			{
 				return false;
 			}
-			(Project as ProjectCollectionBase)?.RemoveCollectionFromProject(argCollection);
+			((this as IProjectCollection ?? Project) as ProjectCollectionBase)?.RemoveCollectionFromProject(argCollection);
 			argCollection.m_parentCollection = null;
 			IsDirty = true;
 			OnPropertyChanged(nameof(Collections), true);
@@ -486,9 +495,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		}
 
 		/// <summary>Takes out every child and returns them.</summary>
-		protected internal IEnumerable<Collection> ClearCollectionsCore(bool argPermanent)
+		protected internal Collection[] ClearCollectionsCore(bool argPermanent)
 		{
-			var removed = m_collections.ToList();
+			var removed = m_collections.ToArray();
 			foreach (var collection in removed)
 			{
 				RemoveCollection(collection, argPermanent);
@@ -639,7 +648,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 		#region Stacks and images
 
-		public IP1ReadOnlyObservableCollection<IImagesStack> Stacks => m_stacksImagesVariantsManager.StacksReadOnlyObservableCollection;
+		public StackList Stacks => m_stacksImagesVariantsManager.StacksReadOnlyObservableCollection;
+
+		IP1ReadOnlyObservableCollection<IImagesStack> ICollection.Stacks => m_stacksImagesVariantsManager.StacksReadOnlyObservableCollection;
+
+		/// <summary>The lock of the stacks.</summary>
+		public IReadWriteSynchronizationObject StacksSynchronizationObject => m_stacksImagesVariantsManager.StacksReadWriteSynchronizationObject;
 
 		IEnumerable<IPersistencyStack> IPersistencyCollection.Stacks => m_stacksImagesVariantsManager.Stacks.OfType<IPersistencyStack>();
 
@@ -894,6 +908,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		protected virtual void OnVariantAdded(IVariant argVariant, HowVariantWasAddedEnum argHowVariantWasAdded)
 		{
 			CounterObject.AddItem(argVariant, argHowVariantWasAdded == HowVariantWasAddedEnum.LoadedFromPersistence);
+			IdsStore.AddVariant(argVariant);
 			Filter(argVariant);
 			VariantsInCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, argVariant));
 			if (argHowVariantWasAdded == HowVariantWasAddedEnum.LoadedFromPersistence)
@@ -905,6 +920,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		protected virtual void OnVariantRemoved(IVariant argVariant)
 		{
 			CounterObject.RemoveItem(argVariant);
+			IdsStore.RemoveVariant(argVariant);
 			bool wasFiltered;
 			lock (m_filteredOutVariants)
 			{
@@ -915,9 +931,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			{
 				OnPropertyChanged(nameof(FilteredVariantCount), false);
 			}
-			if (ReferenceEquals(SelectedVariants.Current, argVariant) || SelectedVariants.Contains(argVariant))
+			if (SelectedVariants.Contains(argVariant))
 			{
-				SelectedVariants.Remove(argVariant);
+				SelectedVariants.Unselect(argVariant);
 			}
 			VariantsInCollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, argVariant));
 			UpdateSearchStatsAfterVariantRemoval(argVariant);
@@ -941,7 +957,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 			else if (SelectedVariantIds != null && SelectedVariantIds.Contains(argVariant.PersistentId) && !SelectedVariants.Contains(argVariant))
 			{
-				SelectedVariants.Add(argVariant);
+				SelectedVariants.Select(argVariant);
 			}
 		}
 
@@ -1027,34 +1043,16 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			return m_stacksImagesVariantsManager.GetAllVariants();
 		}
 
-		public IEnumerable<IGrouping<long, IVariantSimplePersistencyData>> VariantIdsGroupedByImageId
-		{
-			get
-			{
-				lock (m_priorityVariantsLock)
-				{
-					return m_variantIds.GroupBy(v => v.ImageRowID).ToList();
-				}
-			}
-		}
+		/// <summary>The ids of the collection's variants grouped by image, known before the variants are loaded.</summary>
+		protected IIdsStore IdsStore { get; set; } = new IdsStore();
 
-		public IEnumerable<long> VariantIds
-		{
-			get
-			{
-				lock (m_priorityVariantsLock)
-				{
-					return m_variantIds.Select(v => v.VariantRowID).ToList();
-				}
-			}
-		}
+		public IEnumerable<IGrouping<long, IVariantSimplePersistencyData>> VariantIdsGroupedByImageId => IdsStore.VariantIdsGroupedByImageId;
+
+		public IEnumerable<long> VariantIds => IdsStore.VariantIds;
 
 		public void SetVariantIds(IList<IVariantSimplePersistencyData> argVariantDataList)
 		{
-			lock (m_priorityVariantsLock)
-			{
-				m_variantIds = argVariantDataList ?? new List<IVariantSimplePersistencyData>();
-			}
+			IdsStore.Set(argVariantDataList ?? new List<IVariantSimplePersistencyData>());
 		}
 
 		public bool RequestPriorityVariants(IEnumerable<long> VariantIds)
@@ -1107,7 +1105,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 		public bool CanAddVariants(IEnumerable<IVariant> argVariants)
 		{
-			return argVariants != null && CanModifyContents && argVariants.All(v => v?.Document == Document);
+			return argVariants != null && CanModifyContents && argVariants.All(v => v?.Document == IDocument);
 		}
 
 		public virtual bool CanDropVariantsInside(IEnumerable<IVariant> argVariants)
@@ -1175,7 +1173,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			if (wholeImages.Count > 0)
 			{
 				var method = argHandlerToken?.HowToSelectDeletionMethod ?? DeletionMethodSelectionOptions.PickLeastDangerousMethodAutomatically;
-				Document.DeleteImages(wholeImages, this, argMessageHandler, argHandlerToken, method == DeletionMethodSelectionOptions.DeleteFromDisk, true,
+				IDocument.DeleteImages(wholeImages, this, argMessageHandler, argHandlerToken, method == DeletionMethodSelectionOptions.DeleteFromDisk, true,
 					null, argSilentMode, argOnDeletionCompleted);
 			}
 
@@ -1246,15 +1244,15 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 		public void Search(ISearchCriteria argSearch)
 		{
-			SearchCriteria = argSearch ?? new SearchCriteria();
+			SearchCriteria = argSearch ?? new SearchCriteria(false);
 			OnPropertyChanged(nameof(SearchCriteria), true);
 			FilterInternal();
 		}
 
 		public void ResetSearch()
 		{
-			SearchCriteria = new SearchCriteria();
-			FiltersCriteria = new SearchCriteria();
+			SearchCriteria = new SearchCriteria(false);
+			FiltersCriteria = new SearchCriteria(true);
 			OnPropertyChanged(nameof(SearchCriteria), true);
 			OnPropertyChanged(nameof(FiltersCriteria), true);
 			FilterInternal();
@@ -1688,7 +1686,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			var cancellation = new CancellationTokenSource();
 			Interlocked.Exchange(ref m_addKeywordsCancellation, cancellation)?.Cancel();
 			var variants = GetAllVariants().ToList();
-			var library = Document?.KeywordLibrary;
+			var library = IDocument?.KeywordLibrary;
 			if (library == null)
 			{
 				return;
@@ -1701,7 +1699,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 					{
 						return;
 					}
-					library.AddKeywordsFromVariant(variant);
+					library.AddKeywords(variant.Keywords);
 				}
 			}, cancellation.Token);
 		}
@@ -1786,7 +1784,6 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				CompareVariantsIds = CompareVariants.Select(v => v.PersistentId).ToList(),
 				SearchString = SearchManager.Serialize(SearchCriteria),
 				FilterCriteria = SearchManager.Serialize(FiltersCriteria),
-				CollectionCounts = new DatabaseCollectionCountData { ImageCount = TotalNumberOfImages, VariantCount = TotalNumberOfVariants },
 			};
 			return data;
 		}
