@@ -89,6 +89,22 @@ namespace ALLATO.Framework
 			}
 		}
 
+		/// <summary>The WPF image scaled to the given size; null when it cannot be made.</summary>
+		public static BitmapSource ScaleBitmap(BitmapSource argSource, int argWidth, int argHeight)
+		{
+			try
+			{
+				var scaled = new TransformedBitmap(argSource, new ScaleTransform((double)argWidth / argSource.PixelWidth, (double)argHeight / argSource.PixelHeight));
+				scaled.Freeze();
+				return scaled;
+			}
+			catch (Exception ex)
+			{
+				Log.LogException(Log.TraceLevel.Warning, Log.TraceTag.Application, ex, "Unable to scale a bitmap");
+				return null;
+			}
+		}
+
 		/// <summary>A frozen BGRA copy of the bitmap with the given resolution.</summary>
 		public static BitmapSource BitmapToBitmapSource(Bitmap argBitmap, double argDpi)
 		{

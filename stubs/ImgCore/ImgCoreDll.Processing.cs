@@ -632,6 +632,16 @@ namespace ImgCore
 		/// </summary>
 		public static IC_RectI IC_SegmentationMaskGetBounds(SegmentationMaskHandle argMask) => default(IC_RectI);
 
+		/// <summary>
+		/// The stand-in makes no segmentation mask, so there is no bitmap of one: the handle is invalid.
+		/// </summary>
+		public static ImageCoreBitmapHandle IC_SegmentationMaskCreateFullResolutionBitmap(SegmentationMaskHandle argMask) => Wrap<ImageCoreBitmapHandle>(IntPtr.Zero);
+
+		/// <summary>
+		/// Preparing a segmentation (loading the trained models for the processor's source) is the AI's work.
+		/// </summary>
+		public static IC_Result ICP_SegmentationPreflight(ImageCoreProcessorHandle argProcessor, SegmentationSessionHandle argSession, IC_SegmentationType argType, ICPStatusCallback argCallback) => Unsupported(argProcessor);
+
 		public static void IC_RetouchingMaskCreatorRelease(IntPtr argHandle) => Remove(argHandle);
 
 		public static IC_Result IC_SaveVideoStyleTransferSessionToFile(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argPath) => IC_Result.resUnsupported;

@@ -387,9 +387,11 @@ namespace ImgCore
         public int SkipThumbnail;
         public int bits;						// 8 or 16
         public int jpegQuality;					// 1 to 100
+        public ulong fileSizeTargetInBytes;		// JPEG: the size to aim for; 0 for none.
         public Utf8Marshaled_IC_MAX_PATH destinationProfileOverride;		// ignored if empty.. ColorProfileOut profile will be used.
         public Int32 resolution;
         public IC_ResolutionUnit resolutionUnit;
+        public ImageCoreBitmapHandle destBitmapHandle;	// Empty when the output goes to the file only.
 
         /// <summary>
         /// A SafeHandle field inside a structure is not something the default marshaller handles by
@@ -401,6 +403,25 @@ namespace ImgCore
         public bool includeNonDisplayedMetadata;
         public bool includeCameraMetadata;
         public bool includeGPSMetadata;
+        public bool includeCropAsPath;
+        public bool includeMasksAsAlphaChannels;
+
+        /// <summary>
+        /// Content credentials: whether to sign, the author's name (UTF-8) and whether the edits
+        /// and activity go with them.
+        /// </summary>
+        public bool c2paSign;
+        public System.Runtime.InteropServices.SafeHandle c2paAuthor;
+        public bool c2paWithEdits;
+
+        /// <summary>
+        /// The display name of the embedded profile, as UTF-8 bytes.
+        /// </summary>
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+        public byte[] embeddedICCDisplayName;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+        public Utf8Marshaled_IC_MAX_CHANNEL_NAME[] alphaChannelNames;
 
         public int numGuides;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]

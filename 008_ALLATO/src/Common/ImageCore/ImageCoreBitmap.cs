@@ -117,6 +117,23 @@ namespace ALLATO.Common.ImageCore
             argBitmap.UnlockBits(winformsBm);
         }
 
+        /// <summary>
+        /// Copies a WPF image into a new engine bitmap, as 32-bit BGRA.
+        /// </summary>
+        public ImageCoreBitmap(System.Windows.Media.Imaging.BitmapSource argBitmap)
+        {
+            m_ownsHandle = true;
+            var source = argBitmap.Format == System.Windows.Media.PixelFormats.Bgra32
+                ? argBitmap
+                : new System.Windows.Media.Imaging.FormatConvertedBitmap(argBitmap, System.Windows.Media.PixelFormats.Bgra32, null, 0);
+            m_handle = ImgCore.ImgCoreDll.ICB_CreateARGB8(source.PixelWidth, source.PixelHeight);
+            if (m_handle.IsInvalid)
+            {
+                throw new Exception("Could not create ImageCoreBitmap");
+            }
+            source.CopyPixels(System.Windows.Int32Rect.Empty, Data, Stride * Height, Stride);
+        }
+
         public ImgCore.ImageCoreBitmapHandle Handle => m_handle;
 
         public ImgCore.IC_Result DumpToFileAsBmp(string argPath)

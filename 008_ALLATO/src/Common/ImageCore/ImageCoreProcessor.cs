@@ -201,6 +201,21 @@ namespace ALLATO.Common.ImageCore
 		}
 
 		/// <summary>
+		/// Walks the segmentation session through the stages of the given segmentation for the
+		/// current source.
+		/// </summary>
+		public ImgCore.IC_Result Preflight(ALLATO.ImageCoreWrapper.LocalAdjustments.SegmentationSession session, ImgCore.IC_SegmentationType segmentationType, ImgCore.ICPStatusCallback callback)
+		{
+			lock (m_lock) {
+				if (!IsInitialized) {
+					return ImgCore.IC_Result.resStaticInitNotCalled;
+				}
+
+				return ImgCore.ImgCoreDll.ICP_SegmentationPreflight(m_handle, session.Session, segmentationType, callback);
+			}
+		}
+
+		/// <summary>
 		/// Clears the source in ImageCore
 		/// </summary>
 		public void ClearSource()
