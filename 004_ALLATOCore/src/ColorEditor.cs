@@ -3,6 +3,7 @@ namespace ALLATO.Core;
 using System;
 using System.Linq;
 using ALLATO.Common;
+using ALLATO.Common.OpenCore;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 

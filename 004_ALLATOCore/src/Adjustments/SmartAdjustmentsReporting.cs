@@ -1,6 +1,5 @@
 using ALLATO.Framework.Threading;
 using ALLATO.Localization;
-using ALLATO.PluginContracts.SmartAdjustments.Service;
 
 #nullable enable
 

@@ -1,7 +1,6 @@
 using ALLATO.Common;
 using ALLATO.ImageCoreWrapper.Dehaze;
 using ALLATO.ModelEntities;
-using ALLATO.ModelEntities.Topography;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.Dehaze

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using ImgCore;
 using static ImgCore.ImgCoreDll;
-using ModelCoreWrapper;
+using GARTARO.ModelCoreWrapper;
 public class FaceDetectionExecutor
 {
     /// <summary>

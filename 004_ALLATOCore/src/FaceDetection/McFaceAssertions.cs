@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using ModelCoreWrapper;
+using GARTARO.ModelCoreWrapper;
 public static class McFaceAssertions
 {
     public static bool HasDuplicateFaces(IEnumerable<McFace> argFaces)

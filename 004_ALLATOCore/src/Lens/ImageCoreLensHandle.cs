@@ -257,11 +257,11 @@ namespace ALLATO.Core.Lens
 				: float.NaN;
 		}
 
-		private static ModelCoreWrapper.ImmutablePoint GetImmutablePoint(IReadOnlyPropertySet properties, string propertyName)
+		private static GARTARO.ModelCoreWrapper.ImmutablePoint GetImmutablePoint(IReadOnlyPropertySet properties, string propertyName)
 		{
 			return properties.Contains(propertyName)
-				? properties.GetValue<ModelCoreWrapper.ImmutablePoint>(propertyName)
-				: ModelCoreWrapper.ImmutablePoint.Empty;
+				? properties.GetValue<GARTARO.ModelCoreWrapper.ImmutablePoint>(propertyName)
+				: GARTARO.ModelCoreWrapper.ImmutablePoint.Empty;
 		}
 
 		public void Dispose()

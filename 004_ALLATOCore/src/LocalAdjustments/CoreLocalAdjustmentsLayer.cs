@@ -16,7 +16,6 @@ using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
-using ALLATO.ImageCoreWrapper.Image;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;

@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Windows.Threading;
 using ImgCore;
 using ALLATO.Core.LocalAdjustments.Drawing;

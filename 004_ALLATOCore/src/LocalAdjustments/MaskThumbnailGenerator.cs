@@ -6,7 +6,6 @@ using ALLATO.Framework;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;
 using ALLATO.Common;
-using AbstractionImageCore;
 using ImgCore;
 
 namespace ALLATO.Core.LocalAdjustments

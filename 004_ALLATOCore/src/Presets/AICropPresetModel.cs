@@ -52,7 +52,7 @@ public class AICropReferenceHelper
     /// Returns null when there is no composition handle. Every composition type other than Faces is
     /// stored as Subject.
     /// </summary>
-    public static ModelCoreWrapper.McAICropReference ConvertToMcAICropReference(AICropPresetModel argAICropModel)
+    public static GARTARO.ModelCoreWrapper.McAICropReference ConvertToMcAICropReference(AICropPresetModel argAICropModel)
     {
         var cropCompositionHandle = argAICropModel.AdvancedReferenceCropComposition?.CroppedCompositionHandle;
         if (cropCompositionHandle == null)
@@ -60,7 +60,7 @@ public class AICropReferenceHelper
             return null;
         }
 
-        var aiCropRef = new ModelCoreWrapper.McAICropReference();
+        var aiCropRef = new GARTARO.ModelCoreWrapper.McAICropReference();
 
         var method = argAICropModel.AutoCropCompositionType == ImgCore.IC_AutoCropCompositionType.Faces ? McAICropMethod.Faces : McAICropMethod.Subject;
         aiCropRef.SetMethod((int)method);
@@ -133,7 +133,7 @@ public class AICropReferenceHelper
     /// Inverse of ConvertToMcAICropReference. Method 0 becomes Faces and anything else becomes
     /// Subject.
     /// </summary>
-    public static AICropPresetModel SetMcAICropReference(ModelCoreWrapper.McAICropReference argMcAiCropReference)
+    public static AICropPresetModel SetMcAICropReference(GARTARO.ModelCoreWrapper.McAICropReference argMcAiCropReference)
     {
         var aiCropPresetModel = new AICropPresetModel();
 

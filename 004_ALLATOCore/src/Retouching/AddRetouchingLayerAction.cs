@@ -4,7 +4,6 @@ namespace ALLATO.Core.Retouching
     using ALLATO.Core.Resources;
     using ALLATO.Core.UndoSupport;
     using ALLATO.Framework;
-    using ALLATO.ModelEntities.Variant;
 
     /// <summary>
     /// Add a new retouching layer or existing layer.

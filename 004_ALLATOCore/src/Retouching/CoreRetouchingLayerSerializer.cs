@@ -23,11 +23,11 @@ public class CoreRetouchingLayerSerializer : IBinarySerializer<CoreRetouchingLay
 
     internal static SerializableCoreRetouchingLayer ConvertToSerializable(CoreRetouchingLayer argLayer)
     {
-        // Only the implemented mask types are written, each keyed by its LocalAdjustmentsMaskType,
+        // Only the implemented mask types are written, each keyed by its mask type,
         // so a mask of any other type is dropped on round trip.
         return new SerializableCoreRetouchingLayer(argLayer.GetValues(),
             CoreRetouchingLayer.ImplementedMaskTypes
-                .ToDictionary(t => (LocalAdjustmentsMaskType)t, argLayer.GetMaskWithType));
+                .ToDictionary(t => t, argLayer.GetMaskWithType));
     }
 
     internal static CoreRetouchingLayer ConvertFromSerializable(SerializableCoreRetouchingLayer argSerializable)

@@ -1,4 +1,5 @@
 using System.Collections.Immutable;
+using ImgCore;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 
@@ -19,7 +20,7 @@ internal static class RetouchingAnalyticsReporter
     internal const string c_skinToneMaskModifiedKey = "|MaskModification";
 
     public static void ReportRetouchingAnalyticsAfterMaskCreation(IUserAnalyticsMonitor argUserAnalyticsMonitor,
-        LocalAdjustmentsMaskType argMaskType, ICoreVariant? argParentVariant, bool argIsFirstMaskOnVariant)
+        IC_RetouchingMaskType argMaskType, ICoreVariant? argParentVariant, bool argIsFirstMaskOnVariant)
     {
         // Without a variant nothing is reported, not even the mask type event.
         if (argParentVariant == null)
@@ -65,7 +66,7 @@ internal static class RetouchingAnalyticsReporter
     }
 
     public static void ReportMaskModified(IUserAnalyticsMonitor argUserAnalyticsMonitor,
-        LocalAdjustmentsMaskType argMaskType)
+        IC_RetouchingMaskType argMaskType)
     {
         // Unknown types are skipped entirely since there is no key to report.
         if (!s_maskTypeToAnalyticsKey.TryGetValue(argMaskType, out string? analyticsKey))
@@ -87,22 +88,20 @@ internal static class RetouchingAnalyticsReporter
     /// Mask types absent here, such as hair, have dedicated report methods or are logged as
     /// unknown.
     /// </summary>
-    internal static readonly IReadOnlyDictionary<LocalAdjustmentsMaskType, string> s_maskTypeToAnalyticsKey =
-        new Dictionary<LocalAdjustmentsMaskType, string>
+    internal static readonly IReadOnlyDictionary<IC_RetouchingMaskType, string> s_maskTypeToAnalyticsKey =
+        new Dictionary<IC_RetouchingMaskType, string>
         {
-            [LocalAdjustmentsMaskType.BLEMISHES] = "Blemishes",
-            [LocalAdjustmentsMaskType.BLEMISHES_NECK] = "Blemishes Neck",
-            [LocalAdjustmentsMaskType.DARK_CIRCLES] = "Dark Circles",
-            [LocalAdjustmentsMaskType.EVEN_SKIN] = "Even Skin",
-            [LocalAdjustmentsMaskType.EVEN_SKIN_NECK] = "Even Skin Neck",
-            [LocalAdjustmentsMaskType.FACE_CONTOURING] = "Contouring",
-            [LocalAdjustmentsMaskType.TEETH_WHITENING] = "Teeth Whitening",
-            [LocalAdjustmentsMaskType.EYE_BRIGHTEN_IRIS_LEFT] = "Eye Bright Left Iris",
-            [LocalAdjustmentsMaskType.EYE_BRIGHTEN_SCLERA_LEFT] = "Eye Bright Left Sclera",
-            [LocalAdjustmentsMaskType.EYE_BRIGHTEN_IRIS_RIGHT] = "Eye Bright Right Iris",
-            [LocalAdjustmentsMaskType.EYE_BRIGHTEN_SCLERA_RIGHT] = "Eye Bright Right Sclera",
-            [LocalAdjustmentsMaskType.EVEN_SKIN_BODY] = "Even Skin Body",
-            [LocalAdjustmentsMaskType.SKIN_TONE_FACE] = "Skin Tone Face",
-            [LocalAdjustmentsMaskType.SKIN_TONE_BODY] = "Skin Tone Body"
+            [IC_RetouchingMaskType.BlemishRemoval] = "Blemishes",
+            [IC_RetouchingMaskType.DarkCirclesReduction] = "Dark Circles",
+            [IC_RetouchingMaskType.FaceSkinEvening] = "Even Skin",
+            [IC_RetouchingMaskType.FaceSculpting] = "Contouring",
+            [IC_RetouchingMaskType.TeethWhitening] = "Teeth Whitening",
+            [IC_RetouchingMaskType.EyeBrightLeftIris] = "Eye Bright Left Iris",
+            [IC_RetouchingMaskType.EyeBrightLeftSclra] = "Eye Bright Left Sclera",
+            [IC_RetouchingMaskType.EyeBrightRightIris] = "Eye Bright Right Iris",
+            [IC_RetouchingMaskType.EyeBrightRightSclra] = "Eye Bright Right Sclera",
+            [IC_RetouchingMaskType.BodySkinEvening] = "Even Skin Body",
+            [IC_RetouchingMaskType.FaceSkinTone] = "Skin Tone Face",
+            [IC_RetouchingMaskType.BodySkinTone] = "Skin Tone Body"
         }.ToImmutableDictionary();
 }

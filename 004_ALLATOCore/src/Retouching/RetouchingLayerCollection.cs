@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 
-using ALLATO.Core.Localization;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Persistency;
 using ALLATO.Core.LocalAdjustments.Serialization;

@@ -73,9 +73,12 @@ public abstract class AdjustmentsClipboardEntry : INotifyPropertyChanged {
 
   public abstract void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs);
 
-  public abstract void PasteToStylePropertySet(IPropertySet argTargetLayer, bool argAddStandAloneStyleData);
+  /// <summary>
+  /// Entries that do not go into styles (smart adjustments) leave the style untouched.
+  /// </summary>
+  public virtual void PasteToStylePropertySet(IPropertySet argTargetLayer, bool argAddStandAloneStyleData) { }
 
-  public abstract void PasteToStyleLayer(ICoreVariant argReadOnlyVariant, IPropertySet argTargetLayer, AdjustmentsClipboard.PasteOperation argOperation);
+  public virtual void PasteToStyleLayer(ICoreVariant argReadOnlyVariant, IPropertySet argTargetLayer, AdjustmentsClipboard.PasteOperation argOperation = AdjustmentsClipboard.PasteOperation.CopyApply) { }
 
   public abstract void Paste(ICoreVariant argV, AdjustmentsClipboard.PasteOperation argOperation);
 

@@ -12,9 +12,9 @@ namespace ALLATO.Core.LocalAdjustments.Mask
         /// A default SkinMaskType skips every setter, so the result keeps the default of each
         /// option; this is how all skin options are cleared.
         /// </summary>
-        public static ModelCoreWrapper.McSkinOptions SkinMaskTypeToMcSkinOptions(LocalAdjustmentsMask.SkinMaskType argSkinMaskType)
+        public static GARTARO.ModelCoreWrapper.McSkinOptions SkinMaskTypeToMcSkinOptions(LocalAdjustmentsMask.SkinMaskType argSkinMaskType)
         {
-            var ret = new ModelCoreWrapper.McSkinOptions();
+            var ret = new GARTARO.ModelCoreWrapper.McSkinOptions();
 
             // skin mask type could be default value in case we want to clear all skin mask options on LaMask,
             // in that case the options will default to 0
@@ -38,7 +38,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
         /// Copies each flag back one by one; a value written by SkinMaskTypeToMcSkinOptions reads
         /// back as the same SkinMaskType.
         /// </summary>
-        public static LocalAdjustmentsMask.SkinMaskType McSkinOptionsToSkinMaskType(ModelCoreWrapper.McSkinOptions argMcSkinOptions)
+        public static LocalAdjustmentsMask.SkinMaskType McSkinOptionsToSkinMaskType(GARTARO.ModelCoreWrapper.McSkinOptions argMcSkinOptions)
         {
             return new LocalAdjustmentsMask.SkinMaskType()
             {
