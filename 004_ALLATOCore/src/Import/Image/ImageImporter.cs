@@ -20,6 +20,8 @@ using ALLATO.ModelEntities;
 using ALLATO.Common;
 using ALLATO.Core.Import.Image;
 using ALLATO.Core.Interfaces;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
 
 namespace ALLATO.Core.Import.Image
 {
@@ -203,7 +205,7 @@ namespace ALLATO.Core.Import.Image
                 m_eventLogger?.LogError(
                     $"2. Copying of {sourceImagePath} failed during import ({ex.GetType()}).",
                     ex.Message + Environment.NewLine + ex.StackTrace,
-                    generateLogFile: true);
+                    true);
                 result = ImportImageResult.CopiesFailed;
                 return result;
             }
@@ -230,7 +232,7 @@ namespace ALLATO.Core.Import.Image
 
         private void SetCullingData(string argSourceFilePath, IImage argImg, MetadataProvider argCullingSettings)
         {
-            string key = ImporterViewModelStateSerializer.CreateImageIdString(m_fileSystem.GetFile(argSourceFilePath).DateModified,
+            string key = ImporterViewModelStateSerializer.CreateImageIdString(m_fileSystem.GetFile(argSourceFilePath, IntPtr.Zero).DateModified,
                 argSourceFilePath);
             argCullingSettings.LoadImageState(argImg, key);
         }
@@ -279,7 +281,7 @@ namespace ALLATO.Core.Import.Image
                 m_eventLogger?.LogError(
                     $"3. Backup of {argSourceFilePath} failed during import.", 
                     ex.Message + Environment.NewLine + ex.StackTrace,
-                    generateLogFile: true);
+                    true);
                 argImportResult = ImportImageResult.BackupFailed;
                 return false;
             }
@@ -542,7 +544,7 @@ namespace ALLATO.Core.Import.Image
             // update file system object to point out created image
             if (((ICoreImage)argDestinationImage).ImageFileNode?.Exist == false)
             {
-                ((ICoreImage)argDestinationImage).ImageFileNode.Refresh();
+                ((ICoreImage)argDestinationImage).ImageFileNode.Refresh(IntPtr.Zero, System.Threading.CancellationToken.None);
             }
 
             if (argSettings.IncludeAdjustments && AnyChanceThisImageHasSettings(argSourceImageIsPackage.Value, argSourceImagePath, argFileSystem))
@@ -559,10 +561,10 @@ namespace ALLATO.Core.Import.Image
             else
             {
                 firstVariantCreated = argDestinationImage.CreateVariant(
-                    engineGuid: argSettings.ProcessingEngineToUse,
-                    variantCreatedAction: argStyleSetter.OverrideVariantDefaults,
+                    engine: argSettings.ProcessingEngineToUse,
+                    overrideVariantDefaults: argStyleSetter.OverrideVariantDefaults,
                     disableDefaultLensCorrection: argSettings.DisableDefaultLensCorrection,
-                    cropAspectRatioList: argSettings.CropAspectRatios
+                    argCropAspectRatios: argSettings.CropAspectRatios
                 );
             }
 
@@ -671,7 +673,7 @@ namespace ALLATO.Core.Import.Image
                 IEnumerable<string> possibleLocations = SessionFileLocationsProvider.GetPossibleSettingsFolderLocations(isPackage);
                 imageDirectory = Path.GetDirectoryName(imagePath) ?? String.Empty;
 
-                return possibleLocations.Any(d => argFileSystem.GetDir(Path.Combine(imageDirectory, d)).Exist);
+                return possibleLocations.Any(d => argFileSystem.GetDir(Path.Combine(imageDirectory, d), IntPtr.Zero).Exist);
             }
             catch
             {
@@ -794,7 +796,7 @@ namespace ALLATO.Core.Import.Image
         {
             if (!File.Exists(argSourceFilePath))
             {
-                argEventLogger?.LogError("1. Copying of " + argSourceFilePath + " failed during import.", "The file could not be found.", generateLogFile: true);
+                argEventLogger?.LogError("1. Copying of " + argSourceFilePath + " failed during import.", "The file could not be found.", true);
 
                 return false;
             }

@@ -52,7 +52,7 @@ namespace ALLATO.Core.Import.Image
       // classification.
       if(argSourceFileClassification == null)
       {
-        if(!ImageCore.ImageCoreImage.CanHandle(argSourceImagePath, out sourceFileClassification))
+        if(!ImageCoreImage.CanHandle(argSourceImagePath, out sourceFileClassification))
         {
           Log.LogLine(Log.TraceLevel.ERROR, Log.TraceTag.GENERAL, "Import Process : ERROR : Unable to copy settings for \"" + argSourceImagePath + "\" - can't handle");
           return;
