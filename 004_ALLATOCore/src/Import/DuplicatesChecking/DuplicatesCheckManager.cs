@@ -198,7 +198,7 @@ public class DuplicatesCheckManager : IDuplicatesCheckManager, IDuplicatesCheckF
       m_duplicateCheckLog.TotalNumberOfFiles++;
       // An empty list is passed with generateFromDatabase set. ImagesFromLoadedCollection is not
       // given to this step.
-      DuplicateCheckResult fileLengthDuplicateCheckResult = m_fileLengthDuplicateCheckStep.DuplicateCheckCompareFileLength(new List<IImage>(), candidateFile, generateFromDatabase:true);
+      DuplicateCheckResult fileLengthDuplicateCheckResult = m_fileLengthDuplicateCheckStep.DuplicateCheckCompareFileLength(new List<IImage>(), candidateFile, argPerformDBCkeck: true);
 
       // On cancellation the loop stops, and neither this file nor the rest reach the result.
       // Warnings gathered so far are still logged below.

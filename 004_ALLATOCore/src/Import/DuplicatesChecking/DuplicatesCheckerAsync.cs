@@ -1,3 +1,4 @@
+using ALLATO.Core.Filters;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Import.DuplicatesChecking.Extensions;
 using ALLATO.Core.ModelEntities;
@@ -24,7 +25,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
     #endregion
 
     #region Private fields
-    private ISimpleCollection m_collection;
+    private ICollection m_collection;
     private readonly IImportSettings m_settings;
     private readonly IBriviVelDocument m_document;
     private CancellationTokenSource m_cancelDuplicateCheckTask;
@@ -37,7 +38,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
     /// <summary>
     /// Dynamic collection on which the duplicates check will be performed. Only one collection can be checked at the same time.
     /// </summary>
-    public ISimpleCollection Collection
+    public ICollection Collection
     {
       get { return m_collection; }
       set
