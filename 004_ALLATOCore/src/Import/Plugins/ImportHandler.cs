@@ -436,7 +436,7 @@ namespace ALLATO.Core.Import.Plugins
 					argUserLog.LogError(
 						I18N.CATALOG_IMPORT_GENERAL_FAILURE, 
 						ex.Message, 
-						triggerPopup: false);
+						false);
 					Log.LogException(Log.TraceLevel.Info, Log.TraceTag.General, ex, "Catalog import general failure.");
 				}
 				finally
@@ -464,7 +464,7 @@ namespace ALLATO.Core.Import.Plugins
 					counter.GetCount(VariantImportResult.PartialSuccess),
 					counter.GetCount(VariantImportResult.Failure),
 					counter.GetCount(VariantImportResult.IncompatibleFileType),
-					catalogTotal: catalogProperties?.MediaCount ?? 0);
+					argCatalogTotal: catalogProperties?.MediaCount ?? 0);
 
 				Guid measuringID = Guid.NewGuid();
 				string importerName = "Feature|Catalog importer|" + argProcessor.ImporterID;
