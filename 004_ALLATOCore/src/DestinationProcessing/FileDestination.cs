@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ALLATO.Core.Guides;
+using ALLATO.Common;
 using ALLATO.Common.ImageCore;
 using ALLATO.Core.Resources;
 using ALLATO.Framework;
@@ -318,7 +319,7 @@ namespace ALLATO.Core.DestinationProcessing
 				}
 				else
 				{
-					using (ImageCore.ImageCoreBitmap imageCoreBitmap = new ImageCore.ImageCoreBitmap(m_imageReference, false))
+					using (ImageCoreBitmap imageCoreBitmap = new ImageCoreBitmap(m_imageReference, false))
 					{
 						// Takes a managed copy of the pixels so the overlay image can be
 						// serialized without the native handle.
@@ -352,7 +353,7 @@ namespace ALLATO.Core.DestinationProcessing
 					// but the managed copy exists.
 					if (imageReference == null && argOverlayInfo.m_serializableImage != null)
 					{
-						imageReference = new ImageCore.ImageCoreBitmap(argOverlayInfo.m_serializableImage, false).Handle;
+						imageReference = new ImageCoreBitmap(argOverlayInfo.m_serializableImage, false).Handle;
 					}
 				}
 				catch (Exception e)
@@ -409,7 +410,7 @@ namespace ALLATO.Core.DestinationProcessing
 				resolution = (int)Resolution,
 				resolutionUnit = ConvertToIcResolutionUnit(ResolutionUnit),
 				destBitmapHandle = ImgCore.ImageCoreBitmapHandle.Empty,
-				tiffCompression = TiffCompression,
+				tiffCompression = (ImgCore.IC_TiffCompression)TiffCompression,
 				includeNonDisplayedMetadata = IncludeOtherMetadata,
 				includeCropAsPath = CropExportMethod == CropExportMethod.CropToJPeg,
 				includeMasksAsAlphaChannels = IncludeMasksAsAlphaChannels

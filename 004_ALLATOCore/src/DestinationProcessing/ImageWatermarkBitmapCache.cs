@@ -85,7 +85,7 @@ namespace ALLATO.Core.DestinationProcessing
             ScaledWatermark result;
 
             // A hit returns the same instance to every caller with an equal key.
-            if (s_bitmapCache.TryGet(cachedKey, testReferenceForceCacheMiss: false, value: out result))
+            if (s_bitmapCache.TryGet(cachedKey, false, out result))
                 return result;
 
             result = ScaledWatermark.ScaleWatermark(argWatermark, argScale);

@@ -166,7 +166,7 @@ namespace ALLATO.Core.DestinationProcessing
                     Log.LogLine(
                         Log.TraceLevel.Trace,
                         Log.TraceTag.None,
-                        message: $"Variant had a non-empty filmcurve that does not exist in the {nameof(ColorProfileLibrary)}. Filmcurve: {filmCurveDictKey}");
+                        $"Variant had a non-empty filmcurve that does not exist in the {nameof(ColorProfileLibrary)}. Filmcurve: {filmCurveDictKey}");
                 }
             }
 
@@ -188,7 +188,7 @@ namespace ALLATO.Core.DestinationProcessing
             {
                 if (i > 16)
                 {
-                    Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.LocalAdjustments, message: $"ERROR : Exceeding the max number of LA layers");
+                    Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.LocalAdjustments, $"ERROR : Exceeding the max number of LA layers");
                     return;
                 }
 
@@ -196,7 +196,7 @@ namespace ALLATO.Core.DestinationProcessing
                 // after it are logged and dropped.
                 if (i >= 16)
                 {
-                    Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.LocalAdjustments, message: $"ERROR : Number of ic local adjustments layers exceeds number of enabled layers.");
+                    Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.LocalAdjustments, $"ERROR : Number of ic local adjustments layers exceeds number of enabled layers.");
                     return;
                 }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.Utilities;
 
+using ALLATO.Framework;
 using ALLATO.Framework.Collections.Concurrent;
 using ALLATO.Framework.Drawing;
 using ALLATO.ImageCoreWrapper.ImageCore;

@@ -180,7 +180,7 @@ namespace ALLATO.Core.Export
 
         public void AddNewRecipe(bool argIsAutoCreated = false)
         {
-            var newDestination = DestinationManager.CreateAndAddNewUserDestination();
+            var newDestination = DestinationManager.CreateAndAddNewUserDestination(null);
             var id = new RecipeIdentifier(newDestination.Name, newDestination.Folder);
 
             // An automatically created recipe is neither enabled nor opened for editing. It is
