@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.Adjustments.Entries;
+using ALLATO.Core.Dehaze;
+using ALLATO.Common;
 using ALLATO.Core.Interfaces;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.ImageCore;
@@ -83,16 +85,28 @@ namespace ALLATO.Core.MultiImaging
 
 		public void CopyApplyAdjustmentsAndMetadata(ICoreVariant argSource, ICoreVariant argDestination, MaskRegenerationManagers argAiMaskingManager)
 		{
-			AdjustmentsClipboard adjClipboard = new AdjustmentsClipboard(false, null, null, null, null, null);
-			adjClipboard.Copy(argSource, AdjustmentsClipboardAutoSelectOptions.AutoSelect, true, argAiMaskingManager, false, false, false);
+			// The source's entries that its auto selection picks (those eligible and not at their
+			// default), without layers or brush settings.
+			var entries = new AdjustmentsClipboardEntryList(argSource.ProcessingEngine);
+			AdjustmentsClipboard.MakeListOfClipboardEntries(entries, false, false, false, EnvironmentCommon.Default.ColorProfileLibrary,
+				new NoopDehazeAutoPropertiesCalculator(), argAiMaskingManager, false, c_includeBrushSettings);
 
 			foreach (string propertyName in this.m_propertiesToExclude)
 			{
-				adjClipboard.Entries?.Remove(propertyName);
+				entries.Remove(propertyName);
 			}
 
-			// Exclusions are removed before Apply so they are never pasted to the destination.
-			adjClipboard.Apply(null, new[]{ argDestination }, null, PasteOperation.CopyApply, FilteredFileTypes.All, true, null, null, null);
+			// Exclusions are removed before the paste so they are never pasted to the destination.
+			foreach (AdjustmentsClipboardEntry entry in entries)
+			{
+				entry.Copy(argSource);
+				entry.IsChecked = entry.IsElligableForAutoSelection && !entry.IsDefaultValue;
+			}
+
+			foreach (AdjustmentsClipboardEntry entry in entries.Where(e => e.IsChecked).ToArray())
+			{
+				entry.Paste(argDestination, PasteOperation.CopyApply);
+			}
 
 			this.CopyApplyMetaData(argSource, argDestination);
 		}

@@ -215,9 +215,7 @@ namespace ALLATO.Core.MultiImaging
                     Warptype = argWarpType,
                     MaxSize = argMaxSize,
                     XmpSerializedVariantInfo = ((ICoreVariant)firstVariant)
-                        .SerializeVariantInfoAsXmp(MetadataIncludeKeywordsMode.Export, argInfluenceOnUser: true, argIncludeTags: true,
-                            argIgnoreHasUserModifiedOnlySetting: true, argIncludeAllExternalMetadata: true,
-                            argIncludeLayersInHierarchalMetadata: true),
+                        .SerializeVariantInfoAsXmp(MetadataIncludeKeywordsMode.Export),
                 };
 
                 var raw = firstVariant.GetProcessSettingsNoLocalAdjLayers(false);
