@@ -71,13 +71,13 @@ public class ReferenceImageFileProcessor : IDisposable
 
         try
         {
-            m_processor.SetSource(new SourceSettings(srcImage, srcFilePath));
+            m_processor.SetSource(new ALLATO.Common.ImageCore.SourceSettings(srcImage, srcFilePath));
             // Cleared first so only this destination is rendered, even when the processor has been
             // used before.
             m_processor.ClearFileDestinations();
             m_processor.AddFileDestination(icDestination);
                 
-            var result = m_processor.ProcessToFiles(icSettings, argDetailMode:ImgCore.IC_ProcessQuality.Quality, callback);
+            var result = m_processor.ProcessToFiles(icSettings, argDetailMode:ImgCore.IC_ProcessQuality.pqBest, callback);
             if (result == ImgCore.IC_Result.resOK)
             {
                 return true;
@@ -97,13 +97,13 @@ public class ReferenceImageFileProcessor : IDisposable
         int argCompletedItems, ref ImgCore.IC_CallbackReturnValue argReturnValue, nint cbPtr)
     {
         // Always continues; no cancellation or progress is passed back to the core.
-        argReturnValue = ImgCore.IC_CallbackReturnValue.Continue;
+        argReturnValue = ImgCore.IC_CallbackReturnValue.cbrvNULL;
     }
 
     /// <inheritdoc/>
     public void Dispose()
     {
         // The processor is disposed here, so it must not be shared with other users.
-        DisposeHelper.DisposeIfDisposable(m_processor);
+        (m_processor as IDisposable)?.Dispose();
     }
 }
