@@ -3,10 +3,9 @@ namespace ALLATO.Core.Interfaces {
     /// One path exposed three ways: display, absolute and relative; RelativePath is relevant when
     /// PathType is Relative.
     /// </summary>
-    public interface IPathProvider {
+    public interface IPathProvider : IDisplayNameProvider {
         bool IsFolder { get; }
         string DisplayPath { get; }
-        string DisplayName { get; }
         /// <summary>
         /// An unresolved path may still have a DisplayPath even when AbsoluteFileSystemPath cannot
         /// be determined.
