@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using ALLATO.Common;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;

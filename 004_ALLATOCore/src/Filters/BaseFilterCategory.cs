@@ -10,6 +10,8 @@ using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.Filters;
 
+using I18N = ALLATO.Core.Resources.I18N;
+
 /// <summary>
 /// Holds one filter category chosen from a per-subclass list of allowed categories, plus static
 /// lookups that link each category to the metadata fields and image properties it searches. The
@@ -122,62 +124,62 @@ public class BaseFilterCategory
     public static readonly BidirectionalLookup<FilterCategoryType, string> CategoryTypeToVariantPropertyNameMap = new BidirectionalLookup<FilterCategoryType, string>
     {
         // IPTC Category
-        { FilterCategoryType.COPYRIGHT, nameof(Image.IptcStatusCopyRightNotice) },
-        { FilterCategoryType.CONTACT_PERSON, nameof(Image.IptcContactCreator) },
-        { FilterCategoryType.CONTACT_TITLE, nameof(Image.IptcContactCreatorTitle) },
-        { FilterCategoryType.CONTACT_ADDRESS, nameof(Image.IptcContactAddress) },
-        { FilterCategoryType.CONTACT_CITY, nameof(Image.IptcContactCity) },
-        { FilterCategoryType.CONTACT_STATE, nameof(Image.IptcContactState) },
-        { FilterCategoryType.CONTACT_POSTALCODE, nameof(Image.IptcContactPostCode) },
-        { FilterCategoryType.CONTACT_PHONES, nameof(Image.IptcContactPhones) },
-        { FilterCategoryType.CONTACT_EMAIL, nameof(Image.IptcContactEmail) },
-        { FilterCategoryType.CONTACT_WEBSITES, nameof(Image.IptcContactWebSite) },
-        { FilterCategoryType.CONTACT_COUNTRY, nameof(Image.IptcContactCountry) },
-        { FilterCategoryType.HEADLINE, nameof(Image.IptcContentHeadline) },
-        { FilterCategoryType.CAPTION, nameof(Image.IptcContentDescription) },
-        { FilterCategoryType.CAPTION_WRITER, nameof(Image.IptcContentDescriptionWriter) },
-        { FilterCategoryType.SUPPLEMENTAL_CATEGORY, nameof(Image.IptcSupplementalCategories) },
-        { FilterCategoryType.CATEGORY, nameof(Image.IptcCategory) },
-        { FilterCategoryType.GETTY_ORIGINAL_FILENAME, nameof(Image.IptcGettyOriginalFileName) },
-        { FilterCategoryType.GETTY_PARENT_MEID, nameof(Image.IptcGettyParentMEID) },
-        { FilterCategoryType.GETTY_PERSONALITY, nameof(Image.IptcGettyPersonality) },
+        { FilterCategoryType.COPYRIGHT, "IptcStatusCopyRightNotice" },
+        { FilterCategoryType.CONTACT_PERSON, "IptcContactCreator" },
+        { FilterCategoryType.CONTACT_TITLE, "IptcContactCreatorTitle" },
+        { FilterCategoryType.CONTACT_ADDRESS, "IptcContactAddress" },
+        { FilterCategoryType.CONTACT_CITY, "IptcContactCity" },
+        { FilterCategoryType.CONTACT_STATE, "IptcContactState" },
+        { FilterCategoryType.CONTACT_POSTALCODE, "IptcContactPostCode" },
+        { FilterCategoryType.CONTACT_PHONES, "IptcContactPhones" },
+        { FilterCategoryType.CONTACT_EMAIL, "IptcContactEmail" },
+        { FilterCategoryType.CONTACT_WEBSITES, "IptcContactWebSite" },
+        { FilterCategoryType.CONTACT_COUNTRY, "IptcContactCountry" },
+        { FilterCategoryType.HEADLINE, "IptcContentHeadline" },
+        { FilterCategoryType.CAPTION, "IptcContentDescription" },
+        { FilterCategoryType.CAPTION_WRITER, "IptcContentDescriptionWriter" },
+        { FilterCategoryType.SUPPLEMENTAL_CATEGORY, "IptcSupplementalCategories" },
+        { FilterCategoryType.CATEGORY, "IptcCategory" },
+        { FilterCategoryType.GETTY_ORIGINAL_FILENAME, "IptcGettyOriginalFileName" },
+        { FilterCategoryType.GETTY_PARENT_MEID, "IptcGettyParentMEID" },
+        { FilterCategoryType.GETTY_PERSONALITY, "IptcGettyPersonality" },
 
-        { FilterCategoryType.SUBJECT_CODE,nameof(Image.IptcContentSubjectCode) },
-        { FilterCategoryType.INTELLECTUAL_GENRE, nameof(Image.IptcImageIntelGenre) },
-        { FilterCategoryType.SCENE, nameof(Image.IptcImageSceneProperty) },
-        { FilterCategoryType.PLACE, nameof(Image.IptcImageLocation) },
-        { FilterCategoryType.SUBLOCATION, nameof(Image.IptcImageLocation) },
-        { FilterCategoryType.CITY, nameof(Image.IptcImageCityProperty) },
-        { FilterCategoryType.PLACE, nameof(Image.IptcImageCityProperty) },
-        { FilterCategoryType.COUNTRY_CODE, nameof(Image.IptcImageCountryCode) },
-        { FilterCategoryType.COUNTRY_NAME, nameof(Image.IptcImageCountry) },
-        { FilterCategoryType.PLACE, nameof(Image.IptcImageCountry) },
-        { FilterCategoryType.PROVINCE, nameof(Image.IptcImageStateProperty) },
-        { FilterCategoryType.PLACE, nameof(Image.IptcImageStateProperty) },
-        { FilterCategoryType.HEADLINE_TITLE, nameof(Image.IptcStatusTitle) },
-        { FilterCategoryType.JOB_ID, nameof(Image.IptcStatusJobID) },
-        { FilterCategoryType.INSTRUCTION, nameof(Image.IptcStatusInstructions) },
-        { FilterCategoryType.CREDIT, nameof(Image.IptcStatusProvider) },
-        { FilterCategoryType.SOURCE, nameof(Image.IptcStatusSource) },
-        { FilterCategoryType.USAGE_STATUS, nameof(Image.IptcStatusUsageTerms) },
-        { FilterCategoryType.COPYRIGHT_STATUS, nameof(Image.IptcStatusCopyRightNotice) },
-        { FilterCategoryType.KEYWORD, nameof(Image.Keywords) },
-        { FilterCategoryType.RATING, nameof(Image.Rating) },
-        { FilterCategoryType.URGENCY, nameof(Image.ColorTagId) },
-        { FilterCategoryType.ORIENTATION, nameof(Image.Orientation) },
+        { FilterCategoryType.SUBJECT_CODE,"IptcContentSubjectCode" },
+        { FilterCategoryType.INTELLECTUAL_GENRE, "IptcImageIntelGenre" },
+        { FilterCategoryType.SCENE, "IptcImageSceneProperty" },
+        { FilterCategoryType.PLACE, "IptcImageLocation" },
+        { FilterCategoryType.SUBLOCATION, "IptcImageLocation" },
+        { FilterCategoryType.CITY, "IptcImageCityProperty" },
+        { FilterCategoryType.PLACE, "IptcImageCityProperty" },
+        { FilterCategoryType.COUNTRY_CODE, "IptcImageCountryCode" },
+        { FilterCategoryType.COUNTRY_NAME, "IptcImageCountry" },
+        { FilterCategoryType.PLACE, "IptcImageCountry" },
+        { FilterCategoryType.PROVINCE, "IptcImageStateProperty" },
+        { FilterCategoryType.PLACE, "IptcImageStateProperty" },
+        { FilterCategoryType.HEADLINE_TITLE, "IptcStatusTitle" },
+        { FilterCategoryType.JOB_ID, "IptcStatusJobID" },
+        { FilterCategoryType.INSTRUCTION, "IptcStatusInstructions" },
+        { FilterCategoryType.CREDIT, "IptcStatusProvider" },
+        { FilterCategoryType.SOURCE, "IptcStatusSource" },
+        { FilterCategoryType.USAGE_STATUS, "IptcStatusUsageTerms" },
+        { FilterCategoryType.COPYRIGHT_STATUS, "IptcStatusCopyRightNotice" },
+        { FilterCategoryType.KEYWORD, "Keywords" },
+        { FilterCategoryType.RATING, "Rating" },
+        { FilterCategoryType.URGENCY, "ColorTagId" },
+        { FilterCategoryType.ORIENTATION, "Orientation" },
 
         // Dynamic Properties
-        { FilterCategoryType.ADJUSTED, nameof(Image.Adjusted) },
-        { FilterCategoryType.ANNOTATED, nameof(Image.HasAnnotations) },
+        { FilterCategoryType.ADJUSTED, "Adjusted" },
+        { FilterCategoryType.ANNOTATED, "HasAnnotations" },
 
         // Metadata properties 
-        { FilterCategoryType.FILETYPE, nameof(Image.FileNameExtension) },
+        { FilterCategoryType.FILETYPE, "FileNameExtension" },
         { FilterCategoryType.DATE_CREATED, "IB_S_EXP_DATE" },
 
         // DynamicProperty of Assisted review Category : IB_I_ASSISTED_REVIEW_EYES_STATE, IB_I_ASSISTED_REVIEW_EYES_FOCUS, IB_I_ASSISTED_REVIEW_EXPOSURE
-        { FilterCategoryType.ASSISTED_REVIEW, nameof(Image.IB_I_ASSISTED_REVIEW_EYES_STATE) },
-        { FilterCategoryType.ASSISTED_REVIEW, nameof(Image.IB_I_ASSISTED_REVIEW_EYES_FOCUS) },
-        { FilterCategoryType.ASSISTED_REVIEW, nameof(Image.IB_I_ASSISTED_REVIEW_EXPOSURE) }
+        { FilterCategoryType.ASSISTED_REVIEW, "IB_I_ASSISTED_REVIEW_EYES_STATE" },
+        { FilterCategoryType.ASSISTED_REVIEW, "IB_I_ASSISTED_REVIEW_EYES_FOCUS" },
+        { FilterCategoryType.ASSISTED_REVIEW, "IB_I_ASSISTED_REVIEW_EXPOSURE" }
     };
 
     /// <summary>

@@ -32,9 +32,17 @@ internal static class SearchCriteriaExtensions
         return stackList == null ? null : Filter(stackList, argCriteria);
     }
 
-    internal static List<IVariant> Filter(IEnumerable<Stack> stacks, params ISearchCriteria[] combineWithOtherCriteria)
+    internal static List<IVariant> Filter(this IEnumerable<Stack> stacks, params ISearchCriteria[] combineWithOtherCriteria)
     {
         return stacks.GetAllVariants().Filter(CancellationToken.None, combineWithOtherCriteria);
+    }
+
+    /// <summary>
+    /// The variants of the stacks' images, stack by stack; a stack without an image adds none.
+    /// </summary>
+    private static List<IVariant> GetAllVariants(this IEnumerable<IImagesStack> argStacks)
+    {
+        return argStacks.Where(s => s?.Image != null).SelectMany(s => s.Image.Variants).ToList();
     }
 
     /// <summary>

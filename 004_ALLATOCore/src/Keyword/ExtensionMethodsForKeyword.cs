@@ -4,6 +4,7 @@ using System.Linq;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Framework;
 using ALLATO.Framework.Validation;
+using ALLATO.Framework.Collections;
 using ALLATO.ModelEntities;
 
 namespace ALLATO.Core.Keyword

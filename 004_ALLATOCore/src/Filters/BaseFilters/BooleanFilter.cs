@@ -153,9 +153,9 @@ namespace ALLATO.Core.Filters.BaseFilters
                 case FilterCategoryType.annotated:
                     return variant.HasAnnotations;
                 case FilterCategoryType.cropped:
-                    // A crop needs both an entry in the combined settings layer and a crop rectangle
+                    // A crop needs both an entry in the variant settings and a crop rectangle
                     // that is not empty.
-                    return variant.Settings.CombinedLayer.Contains("CropRawUnconstrained") && !variant.CropRawUnconstrained.IsEmpty;
+                    return variant.Settings.Contains(nameof(ICoreVariant.CropRawUnconstrained)) && !variant.CropRawUnconstrained.IsEmpty;
                 case FilterCategoryType.geotagged:
                     return false;
                 case FilterCategoryType.jpeg:

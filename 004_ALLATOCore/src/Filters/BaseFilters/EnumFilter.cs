@@ -402,11 +402,11 @@ namespace ALLATO.Core.Filters.BaseFilters
                                    v => v,
                                    v => ImageCoreI18N.TranslateMultishotTypeEnumValue((McMultiShotType)v));
                 case FilterCategoryType.Orientation:
-                    return Enum.GetValues(typeof(Orientation))
+                    return Enum.GetValues(typeof(ALLATO.Common.ImageCore.Orientation))
                                .Cast<int>()
                                .ToDictionary(
                                    v => v,
-                                   v => ImageCoreI18N.TranslateOrientationTypeEnumValue((Orientation)v));
+                                   v => ImageCoreI18N.TranslateOrientationTypeEnumValue((ALLATO.Common.ImageCore.Orientation)v));
                 default:
                     // Callers must handle null for categories this filter does not cover.
                     return null;

@@ -462,7 +462,7 @@ namespace ALLATO.Core.Filters.BaseFilters
                 case FilterCategoryType.COMMON_METER_FILTERS_MULTISHOT_TYPE:
                     return ImageCoreI18N.TranslateMultishotTypeEnumValue((GARTARO.ModelCoreWrapper.McMultiShotType)Convert.ToInt32(argCondition, CultureInfo.InvariantCulture.NumberFormat));
                 case FilterCategoryType.COMMON_METER_FILTERS_ORIENTATION:
-                    return ImageCoreI18N.TranslateOrientationTypeEnumValue((Orientation)Convert.ToInt32(argCondition, CultureInfo.InvariantCulture.NumberFormat));
+                    return ImageCoreI18N.TranslateOrientationTypeEnumValue((ALLATO.Common.ImageCore.Orientation)Convert.ToInt32(argCondition, CultureInfo.InvariantCulture.NumberFormat));
                 // Assisted review is categorical in that each condition is listed. We just
                 // translate the provided condition set into human readable string to display.
                 case FilterCategoryType.COMMON_METER_FILTERS_ASSISTED_REVIEW:

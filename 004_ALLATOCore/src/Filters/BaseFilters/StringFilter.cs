@@ -482,7 +482,7 @@ namespace ALLATO.Core.Filters.BaseFilters
         default:
           // Any other category is mapped to one or more property names. Image metadata is checked
           // first, then the variant's settings, and the first hit wins for each name.
-          List<string> tmpAttributeNames = BaseFilterCategory.GetPropertyName(argTmpCategory);
+          List<string> tmpAttributeNames = BaseFilterCategory.GetPropertyName(argTmpCategory).ToList();
 
           foreach (var attrName in tmpAttributeNames)
           {

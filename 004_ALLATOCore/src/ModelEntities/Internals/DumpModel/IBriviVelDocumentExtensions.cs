@@ -24,8 +24,8 @@ namespace ALLATO.Core.ModelEntities.Internals.DumpModel
                 yield return cat.InsideCatalogFolderCollection;
             }
 
-            // The true argument is passed unchanged to GetAllCollections.
-            foreach (ICollection collection in argDocument.GetAllCollections(true))
+            // Trash included and user collections flattened, so every collection is yielded.
+            foreach (ICollection collection in argDocument.GetAllCollections(true, true))
             {
                 yield return collection;
             }
