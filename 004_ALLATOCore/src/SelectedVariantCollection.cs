@@ -220,8 +220,8 @@ namespace ALLATO.Core
 		{
 			var variants =
 				from s in argStacks.Cast<Stack>()
-				from i in s.Images.Cast<IImage>()
-				from v in ((ICoreImage)i).CoreVariants.Cast<IVariant>()
+				where s.Image != null
+				from v in ((ICoreImage)s.Image).CoreVariants.Cast<IVariant>()
 				select v;
 			return variants.ToList();
 		}
@@ -355,6 +355,20 @@ namespace ALLATO.Core
 			}
 		}
 
+		/// <summary>Selects the last stack's image, as SelectFirst does the first one.</summary>
+		public void SelectLast()
+		{
+			var stacks = (Collection as ICollection)?.Stacks;
+			if (stacks != null && stacks.Count > 0)
+			{
+				var image = stacks[stacks.Count - 1].Image;
+				if (image != null && image.Variants.Count > 0)
+				{
+					SelectOnly(image.Variants[0]);
+				}
+			}
+		}
+
 		public void SelectSlideShowFirst()
 		{
 			var previousSelection = new List<IVariant>(this);
@@ -428,7 +442,7 @@ namespace ALLATO.Core
 
 		public void SelectAll()
 		{
-			var stacks = Collection?.Stacks;
+			var stacks = (Collection as ICollection)?.Stacks;
 			if (stacks == null)
 			{
 				return;
@@ -448,9 +462,9 @@ namespace ALLATO.Core
 				bool stackSelected = false;
 				bool stackImageSelected = false;
 
-				if (stack.Images != null)
+				if (stack.Image != null)
 				{
-					foreach (IImage image in stack.Images)
+					foreach (IImage image in new[] { stack.Image })
 					{
 						foreach (IVariant variant in image.Variants)
 						{
@@ -513,7 +527,7 @@ namespace ALLATO.Core
 			/// argVariantAddedToSelection is null, Do instead takes the full-replace branch with an
 			/// empty candidate list, and the selection becomes just the current, if it is valid.
 			/// </summary>
-			public SelectAction([NotNull] SelectedVariantCollection argOwner, IVariant argNewCurrent, IVariant argVariantAddedToSelection) : this(argOwner, argNewCurrent, null)
+			public SelectAction([NotNull] SelectedVariantCollection argOwner, IVariant argNewCurrent, IVariant argVariantAddedToSelection) : this(argOwner, argNewCurrent, (IVariant[])null)
 			{
 				m_variantAddedToSelection = argVariantAddedToSelection;
 			}

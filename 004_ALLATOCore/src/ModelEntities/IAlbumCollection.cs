@@ -4,7 +4,7 @@ namespace ALLATO.Core.ModelEntities
     /// A standard album: a user collection whose contents are added and removed by hand.
     /// </summary>
     public interface IAlbumCollection :
-        ICollection,
+        ICatalogCollection,
         IImportedImageConsumerCollection
     {
     }

@@ -4,6 +4,7 @@ namespace ALLATO.Core.ModelEntities
     /// A recent album made by a capture; it receives the captured images.
     /// </summary>
     public interface ICapturedCollection :
+        ICatalogCollection,
         IImportedImageConsumerCollection
     {
     }

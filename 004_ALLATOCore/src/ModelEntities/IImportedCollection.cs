@@ -6,6 +6,7 @@ namespace ALLATO.Core.ModelEntities
     /// imports.
     /// </summary>
     public interface IImportedCollection :
+        ICatalogCollection,
         IImportedImageConsumerCollection
     {
     }

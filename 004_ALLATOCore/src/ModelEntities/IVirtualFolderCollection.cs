@@ -4,7 +4,7 @@ namespace ALLATO.Core.ModelEntities
     /// A group: a container of other collections that holds no images of its own.
     /// </summary>
     public interface IVirtualFolderCollection :
-        ICollection,
+        ICatalogCollection,
         ICollectionsCollection
     {
     }

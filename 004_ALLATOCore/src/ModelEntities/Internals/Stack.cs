@@ -49,7 +49,7 @@ using GARTARO.ResharperAnnotations;
         /// <param name="argOwner">Reference to collection to which the properties apply.</param>
         /// <param name="argImage">Reference to image. See problem described in constructor of inherited class <see cref="StackPersistable"/></param>
         /// <param name="argImageCollectionProperties">Data holding the properties of stack depending on collection</param>
-        public Stack(ICollection argOwner, IInternalImage argImage, [CanBeNull] ImageCollectionProperties argImageCollectionProperties)
+        public Stack(ICollection argOwner, IInternalImage argImage, [CanBeNull] ImageCollectionProperties argImageCollectionProperties = null)
         {
             // Collection may be null; derived stacks check for that before subscribing to it.
             Collection = argOwner;

@@ -26,8 +26,8 @@ namespace ALLATO.Core.ModelEntities.Internals
             // Get the first image from each of the stacks to compare.
             // NOTE: A badly written implementation that adds a new stack with the same variants directly to
             // a collection wouldn't be able to find these equal stacks.
-            var image1 = argStack1.Images.FirstOrDefault();
-            var image2 = argStack2.Images.FirstOrDefault();
+            var image1 = argStack1.Image;
+            var image2 = argStack2.Image;
             
             if (image1 == null && image2 == null)
             {
@@ -46,9 +46,8 @@ namespace ALLATO.Core.ModelEntities.Internals
 
         public int GetHashCode(IImagesStack argStack)
         {
-            // XOR of the image hashes; an empty stack hashes to 0, and image order does not
-            // matter.
-            return argStack.Images.Aggregate(0, (current, image) => current ^ image.GetHashCode());
+            // The hash of the stack's one image; an empty stack hashes to 0.
+            return argStack.Image?.GetHashCode() ?? 0;
         }
     }
 }

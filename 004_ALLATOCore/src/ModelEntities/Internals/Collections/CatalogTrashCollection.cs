@@ -110,7 +110,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
             // Dropping does not add the variants directly: it trashes their images through the
             // document, and membership follows later by the trashed flag. Undo is allowed.
-            Document?.DeleteImages(argVariants.Select(v => v.Image).Distinct().ToArray(), token : handler, showProgress : false, allowAutomaticUndo : true);
+            Document?.DeleteImages(argVariants.Select(v => v.Image).Distinct().ToArray(), this, handler, null, false, false);
         }
 
         public override void AlignImageTrashedState(IInternalImage img)
@@ -146,7 +146,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
             ClearContent();
             LoadedFromDatabase = false;
 
-            Document.LoadContentForCollection(this, null);
+            Document.LoadContentForCollection(this, null, CancellationToken.None);
         }
     }
 }

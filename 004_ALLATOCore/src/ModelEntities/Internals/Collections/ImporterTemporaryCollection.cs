@@ -172,7 +172,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		{
 			// Images are gathered before the base release, because the stacks may no longer be
 			// available afterwards.
-			var allImages = CoreHelperMethods.GetAllImages(Stacks).ToArray();
+			var allImages = GetAllImages().ToArray();
 
 			base.ReleaseManagedResources();
 

@@ -783,7 +783,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			IInternalImage[] imagesToMove = allImages.Where(CanMoveImageInsideBecauseItIsntInTheFolder).ToArray();
 			if (imagesToMove.Any())
 			{
-				Document.MoveImages(imagesToMove, AbsoluteFileSystemPath, argSilentModeOptions);
+				Document.MoveImages(imagesToMove, AbsoluteFileSystemPath, argSilentModeOptions, false, true);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
 using ALLATO.Core.UndoSupport;

@@ -26,6 +26,16 @@ internal abstract class VariantBasedCollectionBase : AlbumCollectionBase, IVaria
 
 	public override bool CanModifyContents => true;
 
+	/// <summary>
+	/// The album in another catalog is a plain album with the name and the search and filter
+	/// criteria; an exact clone keeps the UUID too.
+	/// </summary>
+	public ICatalogCollection MakeCloneForAnotherCatalog(IBriviVelDocument argDestinationDocument, bool argExactClone = false)
+	{
+		var destination = (BriviVelDocument)argDestinationDocument;
+		return new AlbumCollection(Name, destination, SearchCriteria, FiltersCriteria, destination.SearchEngine, argExactClone ? UUID : null);
+	}
+
 	public override bool IsVariantBased => true;
 
 	public IReadOnlyCollection<long> VariantLinksFromDB => m_variantLinksFromDB;

@@ -1,4 +1,5 @@
 using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities.Internals.Variants;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
