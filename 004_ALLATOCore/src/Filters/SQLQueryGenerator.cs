@@ -61,8 +61,6 @@ namespace ALLATO.Core.Filters
             }
 
 
-            var lastFilter = filterList.Last();
-
             var returnValue = SQLQueryGeneratorResult.QueryResult.FoundAll;
             var atLeastOneAdded = false;
 
@@ -73,7 +71,12 @@ namespace ALLATO.Core.Filters
             {
                 if (!group.Enabled)
                     continue;
-                
+
+                // The joiner goes between the groups that are written, so a disabled group leaves
+                // none behind.
+                if (atLeastOneAdded)
+                    conditionString.Append(MatchTypeToSQL(topLevelMatchType));
+
                 atLeastOneAdded = true;
 
                 var groupResult = GetGroupFilterQueryString(group, tableHelper, conditionString);
@@ -83,12 +86,6 @@ namespace ALLATO.Core.Filters
                 // of a filtered one.
                 if (groupResult == FilterCreationResult.Unsupported)
                     returnValue = SQLQueryGeneratorResult.QueryResult.FoundSome;
-                    
-                // The joiner is skipped only after the last group in the list; disabled groups are
-                // skipped above without touching this, so a disabled last group leaves the
-                // previous joiner dangling before the closing bracket.
-                if (group != lastFilter)
-                    conditionString.Append(MatchTypeToSQL(topLevelMatchType));
             }
 
             // Every group disabled: "1" fills the outer brackets so the clause reads "( 1 )" and
@@ -204,8 +201,8 @@ namespace ALLATO.Core.Filters
                 var priorityFilterCondition = ", CASE "+ argExtendedCondition.SQLString + @" WHEN 1 THEN 20 ELSE 10 END AS PRIORITY_FILTER";
                 string priorityVariantCondition = string.Empty;
                 
-                // Without priority IDs no PRIORITY_VARIANT column is selected, yet the ORDER BY
-                // below still names it, so callers are expected to pass a list in this branch.
+                // Without priority IDs no PRIORITY_VARIANT column is selected, and the order below
+                // names only the filter priority.
                 if (argPriorityVariantIDs != null)
                 {
                     // An empty sequence produces "IN ()", which the list here does not guard
@@ -218,7 +215,7 @@ namespace ALLATO.Core.Filters
 
                 // Both priorities sort ascending, so rows with the lower priority values come
                 // first.
-                var priorityOrder = " ORDER BY PRIORITY_VARIANT, PRIORITY_FILTER";
+                var priorityOrder = argPriorityVariantIDs != null ? " ORDER BY PRIORITY_VARIANT, PRIORITY_FILTER" : " ORDER BY PRIORITY_FILTER";
 
                 queryString = @"SELECT " + argSelect + priorityFilterCondition + priorityVariantCondition + @" FROM " + argFrom + @" WHERE " + argBasicCondition + priorityOrder;
             }
@@ -240,60 +237,40 @@ namespace ALLATO.Core.Filters
             
             var filters = argBaseGroupFilter.GetFilters();
 
-            // An empty, non-null filter list would throw at Last() below; only null is caught
-            // here.
             if (filters == null) return FilterCreationResult.Ignored;
             
-            var matchType = SQL_AND;
             var returnValue = FilterCreationResult.Added;
-            var lastFilter = filters.Last();
-            var firstFilter = filters.First();
-            matchType = argBaseGroupFilter.MatchType == FiltersMatchType.MatchAll ? SQL_AND : SQL_OR;
+            var matchType = argBaseGroupFilter.MatchType == FiltersMatchType.MatchAll ? SQL_AND : SQL_OR;
 
-            // Length of the builder just before the last joiner was appended; the skip branch
-            // below removes from here, so it must be updated only when a joiner is actually
-            // written.
-            var lastLengthArgument = 0;
-            var addedArgument = false;
-
+            // Each filter is written on its own and only the written ones are joined, so a clause
+            // such as "( A AND B )" never holds a dangling or doubled AND or OR, whichever filters
+            // are skipped or disabled.
+            var addedConditions = new List<string>();
 
             argStringBuilder.Append(" ( ");
 
             foreach (var baseFilter in filters)
             {
-                var filterParseResult = GetBaseFilterQueryString(baseFilter, argTabelHelper, argStringBuilder);
+                var filterString = new StringBuilder();
+                var filterParseResult = GetBaseFilterQueryString(baseFilter, argTabelHelper, filterString);
                 // Ignored (null condition) is counted like Unsupported here, so a group with an
                 // empty condition reports Unsupported and the whole query drops from FoundAll to
                 // FoundSome.
                 if (filterParseResult == FilterCreationResult.Unsupported || filterParseResult == FilterCreationResult.Ignored)
                 {
                     returnValue = FilterCreationResult.Unsupported;
-                    
-                    // When a filter is skipped, the separator appended after the previous added
-                    // filter is cut back out, so the clause never holds two joiners in a row. The
-                    // cut starts one character before the recorded length, so it also takes the
-                    // trailing space of the previous condition text; this relies on every
-                    // condition ending in a character that may be dropped.
-                    if (baseFilter != firstFilter)
-                        argStringBuilder.Remove(lastLengthArgument - 1, matchType.Length);
-                                 
                     continue;
                 }
 
-                addedArgument = true;
-
-                // No joiner after the last filter of the group, so a clause such as "( A AND B )"
-                // never ends in a dangling AND or OR.
-                if (filterParseResult == FilterCreationResult.Added && baseFilter != lastFilter)
-                {
-                    lastLengthArgument = argStringBuilder.Length;
-                    argStringBuilder.Append(matchType);
-                }
+                if (filterParseResult == FilterCreationResult.Added)
+                    addedConditions.Add(filterString.ToString());
             }
             
+            argStringBuilder.Append(string.Join(matchType, addedConditions));
+
             // With every filter skipped the group still needs a term between its brackets; "1"
             // keeps the text valid SQL and makes the group always true.
-            if (!addedArgument)
+            if (addedConditions.Count == 0)
             {
                 argStringBuilder.Append(@"1");
             }
@@ -521,9 +498,8 @@ namespace ALLATO.Core.Filters
                 return FilterCreationResult.Added;
             }
 
-            // Only the opening bracket was written on this path; lastLength - 1 assumes the
-            // builder was not empty when the method started.
-            argStringBuilder.Remove(lastLength - 1, 1);
+            // Only the opening bracket was written on this path.
+            argStringBuilder.Remove(lastLength, 1);
             return FilterCreationResult.Unsupported;
         }
 
