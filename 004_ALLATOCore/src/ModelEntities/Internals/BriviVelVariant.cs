@@ -150,6 +150,22 @@ internal sealed class BriviVelVariant : BriviVelObjectBase, IPersistencyVariant
     internal ICoreVariant ReadOnlyWrappedVariant => WrappedVariant;
 
     /// <summary>
+    /// The undo manager the core variant records in: the document's once a core variant is
+    /// attached (see WrappedVariant).
+    /// </summary>
+    public IUndoManager UndoManager
+    {
+        get => WrappedVariant?.UndoManager ?? Document?.UndoManager;
+        set
+        {
+            if (WrappedVariant != null)
+            {
+                WrappedVariant.UndoManager = value;
+            }
+        }
+    }
+
+    /// <summary>
     /// Hands the database state over to the core variant, only in a catalog document and only once
     /// both halves are present. May be called from both setters. Whichever call sees both halves
     /// does the work.

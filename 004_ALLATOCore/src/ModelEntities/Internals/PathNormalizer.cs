@@ -1,3 +1,4 @@
+using ALLATO.Core.ModelEntities.Persistency;
 using GARTARO.ResharperAnnotations;
 namespace ALLATO.Core.ModelEntities.Internals
 {
