@@ -68,13 +68,13 @@ public static class ProcessingEngineHelper
 	/// logged and left out, not thrown.
 	/// </summary>
 	public static readonly CoProcessingEngine[] FutureEngines =
-		Enum.GetValues<CoProcessingEngine>().Where(IsProcessEngineFromFutureVersion).ToArray();
+		Enum.GetValues(typeof(CoProcessingEngine)).Cast<CoProcessingEngine>().Where(IsProcessEngineFromFutureVersion).ToArray();
 
 	public static bool IsProcessEngineFromFutureVersion(CoProcessingEngine argEngine)
 	{
 		// An engine with no mapping counts as not from a future version.
 		return argEngine.TryTranslateAppProcEngineToICProcEngine(out var icEngine,
-			nameof(IsProcessEngineFromFutureVersion)) && ProcessingEngineValues.IsProcessEngineFromFutureVersion(icEngine);
+			nameof(IsProcessEngineFromFutureVersion)) && ALLATO.Common.ImageCore.ProcessingEngineValues.IsProcessEngineFromFutureVersion(icEngine);
 	}
 
 	public static CoProcessingEngine TranslateICProcEngineToAppProcEngine(this PProcessingEngine argProcessingEngine)

@@ -397,6 +397,14 @@ namespace ImgCore
         /// </summary>
         public float x;
         public float y;
+
+        public float X => x;
+
+        public float Y => y;
+
+        public System.Drawing.PointF ToPointF() => new System.Drawing.PointF(x, y);
+
+        public System.Windows.Vector ToVector() => new System.Windows.Vector(x, y);
     };
 
     // Global (BriviVel Base)

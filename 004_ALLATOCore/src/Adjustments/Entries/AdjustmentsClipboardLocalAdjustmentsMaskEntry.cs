@@ -8,6 +8,7 @@ using ImgCore;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.Framework;
+using ALLATO.Common;
 using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Mathematics;
 using ALLATO.ImageCoreWrapper;

@@ -37,5 +37,27 @@ namespace ALLATO.Common.ImageCore
         DebugBilinear = 8,
         [EnumDescription("Quick (Debug)")]
         DebugQuick = 9,
+        [EnumDescription("Version 11 (Release)")]
+        engine1100 = 1100,
+        [EnumDescription("Version 12 (Release)")]
+        engine1200 = 1200,
+        [EnumDescription("Version 13 (Release)")]
+        current = 1300,
+        engine2400 = 2400,
+        // The names the model engine's CoProcessingEngine pairs them with.
+        engine1 = DebugVersion6,
+        engine2 = DebugVersion7,
+        engine3 = DebugEdgeAdaptiveHybrid,
+        engine4 = DebugEdgeAdaptive,
+        engine5 = DebugHardware3,
+        engine6 = DebugAHD,
+        engine7 = DebugRawCFA,
+        engine8 = DebugBilinear,
+        engine9 = DebugQuick,
+        engine600 = BriviVel6,
+        engine700 = BriviVel7,
+        engine800 = BriviVel8,
+        engine900 = BriviVel9,
+        engine1000 = BriviVel10
     }
 }

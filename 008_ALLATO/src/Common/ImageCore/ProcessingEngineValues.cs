@@ -5,7 +5,7 @@ namespace ALLATO.Common.ImageCore
 {
     public static class ProcessingEngineValues
     {
-        public const ProcessingEngine CurrentVersionEngine = ProcessingEngine.BriviVel10;
+        public const ProcessingEngine CurrentVersionEngine = ProcessingEngine.current;
         /// <summary>
         /// True when the engine is newer than CurrentVersionEngine. The comparison relies on the
         /// enum values rising with each version.
