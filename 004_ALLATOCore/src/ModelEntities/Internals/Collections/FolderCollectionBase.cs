@@ -109,7 +109,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		
 		public void RemoveFromCache ( String argPath )
 		{
-			if ( argPath.IsNullOrEmpty () )
+			if ( string.IsNullOrEmpty ( argPath ) )
 				return;
 			
 			// Callers may reach the shared cache from several threads, so every change to it takes

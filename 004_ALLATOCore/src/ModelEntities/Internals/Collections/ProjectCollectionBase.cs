@@ -509,7 +509,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
                 // A missing or unknown stored option falls back to None for output and Capture for
                 // capture.
                 OutputDestinationCollectionOption = EnumExtensions.Convert(argData.ProcessCollectionOptions, ImportToWhichAlbum.None);
-                CaptureDestinationCollectionOption = EnumExtensions.Convert(argData.CaptureCollectionOptions, ImportToWhichAlbum.Capture);
+                CaptureDestinationCollectionOption = EnumExtensions.Convert(argData.CaptureCollectionOptions, ImportToWhichAlbum.CaptureCollection);
 
                 var lastImage = RetriveLastCaptureImage(argData);
 

@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using I18N = ALLATO.Core.Resources.I18N;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections;
+
+using I18N = ALLATO.Core.Resources.I18N;
 
 /// <summary>
 /// Removes variants from a variant-based album (written from its caller, VariantsLogic); undoing

@@ -102,7 +102,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
       }
 
       // If deserialization yields null, empty criteria are used so SmartCriteria is not left null.
-      smartCriteria = SearchManager.Deserialize(argSearchString) ?? new SearchCriteria();
+      smartCriteria = SearchManager.Deserialize(argSearchString, false) ?? new SearchCriteria(false);
       // The base receives a placeholder name, and the real name is set only after the empty check.
       Name = argName;
     }
@@ -173,7 +173,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
     public override bool SetCollectionPersistencyData(IPersistencyCollectionData argData)
     {
       base.SetCollectionPersistencyData(argData);
-      smartCriteria = SearchManager.Deserialize(argData.SmartCriteria) ?? new SearchCriteria();
+      smartCriteria = SearchManager.Deserialize(argData.SmartCriteria, false) ?? new SearchCriteria(false);
       // Data just loaded from storage matches what is saved, so the dirty flag is cleared.
       IsDirty = false;
       return true;
