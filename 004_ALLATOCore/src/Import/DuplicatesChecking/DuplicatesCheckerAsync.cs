@@ -1,4 +1,5 @@
 using ALLATO.Core.Filters;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Import.DuplicatesChecking.Extensions;
 using ALLATO.Core.ModelEntities;
@@ -25,7 +26,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
     #endregion
 
     #region Private fields
-    private ICollection m_collection;
+    private ISimpleCollection m_collection;
     private readonly IImportSettings m_settings;
     private readonly IBriviVelDocument m_document;
     private CancellationTokenSource m_cancelDuplicateCheckTask;
@@ -36,9 +37,14 @@ namespace ALLATO.Core.Import.DuplicatesChecking
     public IDuplicatesCheckManager DuplicatesCheckManager { get; }
 
     /// <summary>
+    /// The collection's search, which the duplicate filter is set on (every collection the host hands in searches).
+    /// </summary>
+    private ISearchProvider SearchProvider => m_collection as ISearchProvider;
+
+    /// <summary>
     /// Dynamic collection on which the duplicates check will be performed. Only one collection can be checked at the same time.
     /// </summary>
-    public ICollection Collection
+    public ISimpleCollection Collection
     {
       get { return m_collection; }
       set
@@ -90,8 +96,8 @@ namespace ALLATO.Core.Import.DuplicatesChecking
       m_cancelDuplicateCheckTask = new CancellationTokenSource();
 
       //enable duplicate filter
-      Collection?.SearchCriteria?.SetRemoveAllFiltersExceptDuplicateFilter(true);
-      Collection?.SearchCriteria?.AddFilterIfDoesNotExist(FilterFactory.CreateEnabledFilter(FilterCategoryType.Duplication));
+      SearchProvider?.SearchCriteria?.SetRemoveAllFiltersExceptDuplicateFilter(true);
+      SearchProvider?.SearchCriteria?.AddFilterIfDoesNotExist(FilterFactory.CreateEnabledFilter(FilterCategoryType.Duplication));
 
       // The task is made as LongRunning because it loops until cancelled, and it gets its own
       // thread instead of a pool slot.
@@ -137,9 +143,9 @@ namespace ALLATO.Core.Import.DuplicatesChecking
       Stop();
       Update?.Invoke();
       //disable duplicate filter
-      Collection?.SearchCriteria?.RemoveFilter(FilterFactory.CreateEnabledFilter(FilterCategoryType.Duplication));
-      Collection?.SearchCriteria?.SetRemoveAllFiltersExceptDuplicateFilter(false);
-      Collection?.Filter();
+      SearchProvider?.SearchCriteria?.RemoveFilter(FilterFactory.CreateEnabledFilter(FilterCategoryType.Duplication));
+      SearchProvider?.SearchCriteria?.SetRemoveAllFiltersExceptDuplicateFilter(false);
+      SearchProvider?.Filter();
     }
     #endregion
 
@@ -163,7 +169,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
 
       int waitOutCounter = 0;
       OnUpdate();
-      Collection?.Filter();
+      SearchProvider?.Filter();
 
       // First search if any of the selected variants is a duplicate.
       if(Collection != null)
