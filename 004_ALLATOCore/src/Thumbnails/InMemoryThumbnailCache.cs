@@ -14,6 +14,8 @@ using GARTARO.ResharperAnnotations;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;
 using Rectangle = System.Drawing.Rectangle;
+using Image = System.Drawing.Image;
+using ColorTransformHelper = ALLATO.Common.ColorTransformHelper;
 using System.Linq;
 
 namespace ALLATO.Core.Thumbnails
@@ -138,7 +140,14 @@ namespace ALLATO.Core.Thumbnails
 				// The transform runs outside the lock because it only touches the private copy;
 				// the cached bitmap is never modified.
 				if (shouldTransformColorProfile && argThumb.ColorProfile != null && argDesiredProfile != null)
-					ColorTransformHelper.TransformBitmapInPlace(outBitmap, RenderingIntentEnum.Perceptual,  argThumb.ColorProfile, argDesiredProfile);
+					using (var transform = new ColorTransformHelper(new[]
+					       {
+						       new ColorTransformHelper.ProfileAndIntent(argThumb.ColorProfile, RenderingIntentEnum.Perceptual),
+						       new ColorTransformHelper.ProfileAndIntent(argDesiredProfile, RenderingIntentEnum.Perceptual)
+					       }, false))
+					{
+						transform.TransformBitmap(outBitmap);
+					}
 			}
 
 			// mustDisposeBitmap stays false when the cached bitmap is returned as is, so disposing

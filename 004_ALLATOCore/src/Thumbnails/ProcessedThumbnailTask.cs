@@ -13,7 +13,7 @@ namespace ALLATO.Core.Thumbnails
 			null,
 			null,
 			Rectangle.Empty,
-			CachedThumbHandleAndVersionNumber.ThumbnailQualitiesEnum.lowQuality
+			CachedThumbHandleAndVersionNumber.ThumbnailQualitiesEnum.embedded
 		);
 
 		public ProcessedThumbnailTask(ProcessThumbnailTaskResult argResult, Bitmap argSrgbData, VariantSettings.ProcessCounters argProcessCounters, Rectangle argCrop, CachedThumbHandleAndVersionNumber.ThumbnailQualitiesEnum argQuality)
