@@ -71,7 +71,7 @@ public class ReferenceImageFileProcessor : IDisposable
 
         try
         {
-            m_processor.SetSource(new ALLATO.Common.ImageCore.SourceSettings(srcImage, srcFilePath));
+            m_processor.SetSource(new ALLATO.Common.ImageCore.SourceSettings((ALLATO.Common.ImageCore.ImageCoreImage)srcImage, srcFilePath));
             // Cleared first so only this destination is rendered, even when the processor has been
             // used before.
             m_processor.ClearFileDestinations();

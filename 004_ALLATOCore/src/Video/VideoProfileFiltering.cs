@@ -84,7 +84,7 @@ namespace ALLATO.Core.Video
         private static ICoreVariant CreateVariant(ICoreVariant argVariant)
         {
             NoUndoManager undoManager = NoUndoManager.CreateForNoUndo("CreateVariant");
-            return argVariant.CoreImage.CreateCoreVariantWithoutAdding(argVariant.ProcessingEngine, copyVersionStacks: true, parentStackSetAsIndependent: false, copyLensCorrection: true, newImageUndoManager: undoManager, alignment: null);
+            return argVariant.CoreImage.CreateCoreVariantWithoutAdding(argVariant.ProcessingEngine, argDisableDefaultLensCorrection: false, argApplyEmbeddedStyle: false, argSetVariantDefaults: true, argNewVariantUndoManager: undoManager);
         }
 
         // Base characteristics.
