@@ -6,6 +6,7 @@ using ALLATO.Core.Adjustments.Entries;
 using ALLATO.Core.Keyword;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Core.UndoSupport;
+using ALLATO.Core.UndoSupport.Grouping;
 using ALLATO.Framework;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
@@ -309,7 +310,7 @@ namespace ALLATO.Core.Capture
             var metadataAsClipboardEntryList =
                 AdjustmentsClipboard.PropertySetToAdjustmentsClipboardEntryList(
                     propertiesToSet.GetValues(setMetadataPropertiesKeys.ToArray()) as IPropertySet,
-                    ProcessingEngineHelper.CurrentVersionEngine, false, null);
+                    ProcessingEngineHelper.CurrentVersionEngine, false, false, false, false, null);
 
             foreach (AdjustmentsClipboardEntry entry in metadataAsClipboardEntryList)
             {
