@@ -20,6 +20,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals;
+using ALLATO.Core.ModelEntities.Internals.Collections;
+using ALLATO.Framework;
 
     #endregion
 
