@@ -174,7 +174,7 @@ namespace ALLATO.Core
             protected override IEnumerable<IVariant> GetItemsFromIImagesStack(IImagesStack stack)
             {
                 // Unlike images and stacks, one stack can yield any number of variants.
-                return stack != null ? stack.EnumerateVariants() : new IVariant[0];
+                return stack?.Image != null ? stack.Image.Variants : (IEnumerable<IVariant>)new IVariant[0];
             }
 
             protected override int GetTotalNumberOfItemsFromCollection(ModelEntities.ICollection collection)

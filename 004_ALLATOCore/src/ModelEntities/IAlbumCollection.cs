@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace ALLATO.Core.ModelEntities
 {
     /// <summary>
@@ -7,5 +9,7 @@ namespace ALLATO.Core.ModelEntities
         ICatalogCollection,
         IImportedImageConsumerCollection
     {
+        /// <summary>Adds the images (with their variants) to the album.</summary>
+        void AddImages(IEnumerable<IImage> argImages);
     }
 }

@@ -158,6 +158,11 @@ namespace ALLATO.Core.ModelEntities
 						   bool immediateOnly = false);
 
 		/// <summary>
+		/// Position of a child among this collection's children, -1 when it is none of them.
+		/// </summary>
+		int GetChildCollectionIndex(ICollection argChildCollection);
+
+		/// <summary>
 		/// Asks that these variant ids load first; GetPriorityVariants returns the current list.
 		/// </summary>
 		bool RequestPriorityVariants(IEnumerable<long> VariantIds);

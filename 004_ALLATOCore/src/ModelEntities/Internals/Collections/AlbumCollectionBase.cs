@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
@@ -58,6 +60,15 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				lCatalog?.ImagesAddedToTheCatalog(new[] {lImage});
 			}
 		}
+
+        /// <summary>Adds each image as AddItem does; images of other classes are left out.</summary>
+        public void AddImages(IEnumerable<IImage> argImages)
+        {
+            foreach (var image in argImages.OfType<BriviVelImage>())
+            {
+                AddItem(image);
+            }
+        }
 
         public override bool CanModifyCollections => false;
 

@@ -421,7 +421,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			RemoveCollectionCore(collection);
 			if (permanent)
 			{
-				PersistentDocument.RemoveCollections(collection.FlattenCollections().Cast<IPersistencyCollection>().ToList());
+				PersistentDocument.RemoveCollections(collection.GetFlattenCollectionsList().Cast<IPersistencyCollection>().ToList());
 				collection.Dispose();
 			}
 		}
@@ -527,22 +527,26 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		/// <summary>Writes this collection and its children (not their stacks) to the database.</summary>
 		protected void InsertOrUpdateCollectionToDBWithoutInsertingStacksRecursive(Collection argCollection)
 		{
-			foreach (var collection in argCollection.FlattenCollections())
+			foreach (var collection in argCollection.GetFlattenCollectionsList())
 			{
 				PersistentDocument.InsertOrUpdateCollectionToDBWithoutInsertingStacks(collection);
 			}
 		}
 
-		private IEnumerable<Collection> FlattenCollections()
+		/// <summary>This collection followed by all its descendants, depth first.</summary>
+		internal List<Collection> GetFlattenCollectionsList()
 		{
-			yield return this;
+			var result = new List<Collection> { this };
 			foreach (var child in m_collections.ToList())
 			{
-				foreach (var c in child.FlattenCollections())
-				{
-					yield return c;
-				}
+				result.AddRange(child.GetFlattenCollectionsList());
 			}
+			return result;
+		}
+
+		public int GetChildCollectionIndex(ICollection argChildCollection)
+		{
+			return m_collections.IndexOf(argChildCollection);
 		}
 
 		public bool HasCollection(ICollection activePrj, bool immediateOnly = false)
