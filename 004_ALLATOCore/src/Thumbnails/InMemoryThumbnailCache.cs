@@ -14,7 +14,6 @@ using GARTARO.ResharperAnnotations;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;
 using Rectangle = System.Drawing.Rectangle;
-using Image = System.Drawing.Image;
 using ColorTransformHelper = ALLATO.Common.ColorTransformHelper;
 using System.Linq;
 
@@ -297,7 +296,7 @@ namespace ALLATO.Core.Thumbnails
 			/// <summary>
 			/// Width and height are clamped to the bitmap size; the crop origin is left as given.
 			/// </summary>
-			private static void NormalizeCrop(Image argBitmap, ref Rectangle argCrop)
+			private static void NormalizeCrop(System.Drawing.Image argBitmap, ref Rectangle argCrop)
 			{
 				if (argBitmap == null)
 					return;

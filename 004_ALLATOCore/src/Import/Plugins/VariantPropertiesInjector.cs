@@ -74,7 +74,7 @@ namespace ALLATO.Core.Import.Plugins
                 }
                 else
                 {
-                    set = Image.GetDefaultLayerFromXmp(argXmp, null);
+                    set = ALLATO.Core.Image.GetDefaultLayerFromXmp(argXmp, null);
                 }
 
                 if (!argKeywords.IsNullOrWhiteSpace())
