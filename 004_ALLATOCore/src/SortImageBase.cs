@@ -46,8 +46,8 @@ namespace ALLATO.Core
 
     private class VariantsSorter : SortImageBase
     {
-      private readonly IComparer<BriviVelVariant> m_variantComparer;
-      public VariantsSorter(IComparer<BriviVelVariant> argComparer) => this.m_variantComparer = argComparer;
+      private readonly IComparer<IVariant> m_variantComparer;
+      public VariantsSorter(IComparer<IVariant> argComparer) => this.m_variantComparer = argComparer;
 
       protected override int CompareCore(BriviVelImage argX, BriviVelImage argY)
       {

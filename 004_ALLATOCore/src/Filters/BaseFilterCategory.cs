@@ -291,9 +291,9 @@ BidirectionalLookup.Concatenate(
     /// </summary>
     /// <param name="argPpName">VariantPropertyName</param>
     /// <returns>Category values</returns>
-    public static IEnumerable<FilterCategoryType> GetCategoryFromVariantPropertyString(string argPpName)
+    public static FilterCategoryType[] GetCategoryFromVariantPropertyString(string argPpName)
     {
-        return CategoryTypeToVariantPropertyNameMap.GetBySecond(argPpName);
+        return CategoryTypeToVariantPropertyNameMap.GetBySecond(argPpName).ToArray();
     }
 
     /// <summary>

@@ -147,13 +147,13 @@ namespace ALLATO.Core.Filters
 
 
         /// <summary>
-        /// Reads until the closing MatchOperator element; a reader that reaches end of input
-        /// without one never leaves this loop because Name stays empty.
+        /// Reads until the closing MatchOperator element, or the end of the input when it lacks
+        /// one.
         /// </summary>
         private void ReadFilters([NotNull] XmlReader argReader)
         {
             argReader.Read();
-            while (argReader.Name != "MatchOperator")
+            while (!argReader.EOF && argReader.Name != "MatchOperator")
                 if (argReader.Name == "Condition")
                 {
                     // Condition deserialization is expected to advance the reader past the

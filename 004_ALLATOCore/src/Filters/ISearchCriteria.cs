@@ -89,7 +89,7 @@ public interface ISearchCriteria : INotifyPropertyChanged
     ///     Fetches all filters as SimpleGroupFilters regardless if they were added explicitly that way or not
     /// </summary>
     /// <param name="skipQuickSearchFilter">Skip the QuickSearch filter</param>
-    IReadOnlyList<BaseGroupFilter> GetFilters(bool skipQuickSearchFilter);
+    IReadOnlyList<BaseGroupFilter> GetFilters(bool skipQuickSearchFilter = false);
 
     /// <summary>
     ///     Remove all filters except duplicat check, used for DuplicatesCheckFilterCriteria

@@ -274,7 +274,7 @@ namespace ALLATO.Core.Filters
         }
 
         [CanBeNull]
-        public static SearchCriteria Deserialize(string argStr, bool argWillBeUsedAsFilterCriteria)
+        public static SearchCriteria Deserialize(string argStr, bool argWillBeUsedAsFilterCriteria = false)
         {
             try
             {
