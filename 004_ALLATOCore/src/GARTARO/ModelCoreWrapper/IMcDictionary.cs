@@ -18,6 +18,11 @@ namespace GARTARO.ModelCoreWrapper
 
         void UnSet(int argPropertyId);
 
+        /// <summary>
+        /// True when a value of any type is set under the id.
+        /// </summary>
+        bool IsPropertySet(int argPropertyId);
+
         void Clear();
 
         /// <summary>

@@ -38,6 +38,11 @@ namespace GARTARO.ModelCoreWrapper
             m_values.Remove(argPropertyId);
         }
 
+        public bool IsPropertySet(int argPropertyId)
+        {
+            return m_values.ContainsKey(argPropertyId);
+        }
+
         public void Clear()
         {
             m_values.Clear();
