@@ -23,10 +23,10 @@ public class BaseFilterCategory
     #region Category
 
     /// <summary>
-    /// All categories
+    /// All categories, each once (several names of the enum stand for one category)
     /// </summary>
     private static readonly List<FilterCategoryType> s_allCategories =
-        new List<FilterCategoryType>(Enum.GetValues(typeof(FilterCategoryType)) as IList<FilterCategoryType> ?? new List<FilterCategoryType>());
+        new List<FilterCategoryType>(Enum.GetValues(typeof(FilterCategoryType)).Cast<FilterCategoryType>().Distinct());
 
 
     /// <summary>

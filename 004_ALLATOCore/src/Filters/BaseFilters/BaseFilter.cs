@@ -271,7 +271,9 @@ namespace ALLATO.Core.Filters.BaseFilters
             string criterion = argReader.ReadElementString();
             argReader.ReadEndElement();
 
-            var category = (FilterCategoryType)Enum.Parse(typeof(FilterCategoryType), key, true);
+            // The name is matched exactly first: some category names differ only in case ("Title",
+            // "TITLE").
+            var category = (FilterCategoryType)Enum.Parse(typeof(FilterCategoryType), key, !Enum.IsDefined(typeof(FilterCategoryType), key));
             BaseFilter filter = FilterFactory.CreateBaseFilter(category);
             filter.Attribute = (FilterAttributeType)Enum.ToObject(typeof(FilterAttributeType), Convert.ToInt32(attribute));
             object condition = filter.DeserializeCondition(criterion);
