@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core
@@ -115,7 +116,7 @@ namespace ALLATO.Core
 
             protected override int GetTotalNumberOfItemsFromCollection(ModelEntities.ICollection collection)
             {
-                return collection != null ? collection.TotalNumberOfImages : 0;
+                return collection != null ? (int)collection.TotalNumberOfImages : 0;
             }
         }
     }
@@ -149,7 +150,7 @@ namespace ALLATO.Core
             {
                 // Stacks are totalled with TotalNumberOfImages, so this count can differ from the
                 // number of stacks yielded.
-                return collection != null ? collection.TotalNumberOfImages : 0;
+                return collection != null ? (int)collection.TotalNumberOfImages : 0;
             }
         }
     }
@@ -179,7 +180,7 @@ namespace ALLATO.Core
 
             protected override int GetTotalNumberOfItemsFromCollection(ModelEntities.ICollection collection)
             {
-                return collection != null ? collection.TotalNumberOfVariants : 0;
+                return collection != null ? (int)collection.TotalNumberOfVariants : 0;
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.ModelEntities.Internals.Collections
