@@ -36,12 +36,12 @@ namespace ALLATO.FileSystem
             return Utilities.IsDirectory(argFolderPath) && !Utilities.IsReadOnlyDirectory(argFolderPath);
         }
 
-        public static bool IsValidFileSystemPath(string argPath)
+        public static bool IsValidFileSystemPath(this string argPath)
         {
             return Utilities.IsFileSystemPathValid(argPath);
         }
 
-        public static string GetLastItemName(string argPath)
+        public static string GetLastItemName(this string argPath)
         {
             return Utilities.GetLastItemNameFromPath(argPath);
         }

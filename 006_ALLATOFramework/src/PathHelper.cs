@@ -16,7 +16,7 @@ namespace ALLATO.Framework
 			public string FullPath => Path.Combine(Directories.Concat(new[] { FileNameWithExtension ?? string.Empty }).ToArray());
 		}
 
-		public static bool PathEquals(string argPath1, string argPath2)
+		public static bool PathEquals(this string argPath1, string argPath2)
 		{
 			if (argPath1 == null || argPath2 == null)
 			{
@@ -26,7 +26,7 @@ namespace ALLATO.Framework
 			return string.Equals(Normalize(argPath1), Normalize(argPath2), StringComparison.OrdinalIgnoreCase);
 		}
 
-		public static bool IsEqualOrDescendantPath(string argParentPath, string argPath)
+		public static bool IsEqualOrDescendantPath(this string argParentPath, string argPath)
 		{
 			if (argParentPath == null || argPath == null)
 			{

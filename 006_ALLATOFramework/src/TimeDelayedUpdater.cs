@@ -4,7 +4,7 @@ using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Framework
 {
-    public class TimeDelayedUpdater
+    public class TimeDelayedUpdater : IDisposable
     {
         private readonly Action     m_callback;
         /// <summary>
@@ -30,6 +30,17 @@ namespace ALLATO.Framework
                 // ms, the callback fires once at 800 ms. A period of -1 ms makes it fire only
                 // once.
                 m_timer.Change(m_waitTime, TimeSpan.FromMilliseconds(-1));
+            }
+        }
+
+        /// <summary>
+        /// Stops the countdown; a pending update does not run.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (m_timer)
+            {
+                m_timer.Dispose();
             }
         }
 

@@ -215,7 +215,7 @@ namespace ALLATO.Core.Utilities
             }
 
             // Trailing separators are ignored and case is ignored, so "C:\A\" matches "c:\a".
-            return argAllCollectionAbsolutePaths.Any(path => string.Equals(Path.TrimEndingDirectorySeparator(path), Path.TrimEndingDirectorySeparator(argSessionFolderPath), StringComparison.InvariantCultureIgnoreCase));
+            return argAllCollectionAbsolutePaths.Any(path => path.PathEquals(argSessionFolderPath));
         }
 
         private static bool IsTrash(IFolderCollection argTrashCollection, string argPath)

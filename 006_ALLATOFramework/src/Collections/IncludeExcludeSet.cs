@@ -3,15 +3,15 @@ using System.Collections.Generic;
 namespace ALLATO.Framework.Collections
 {
 	/// <summary>
-	/// A set told by its exceptions: with IncludeByDefault every item except those in Exceptions is
-	/// included, without it only the items in Exceptions are.
+	/// A set told by its marked items: with ExcludeMarkedItems every item except the marked ones is
+	/// included, without it only the marked items are.
 	/// </summary>
 	public class IncludeExcludeSet<T>
 	{
-		public bool IncludeByDefault { get; set; }
+		public bool ExcludeMarkedItems { get; set; }
 
-		public HashSet<T> Exceptions { get; set; } = new HashSet<T>();
+		public HashSet<T> MarkedItems { get; set; } = new HashSet<T>();
 
-		public bool IsIncluded(T argItem) => IncludeByDefault != Exceptions.Contains(argItem);
+		public bool IsIncluded(T argItem) => ExcludeMarkedItems != MarkedItems.Contains(argItem);
 	}
 }

@@ -5,6 +5,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using System.Linq;
     using ALLATO.Core.Interfaces;
     using ALLATO.FileSystem;
+    using ALLATO.FileSystem.CoreExtensions;
     using ALLATO.FileSystem.Enums;
     using ALLATO.Framework;
     using ALLATO.Framework.Extensions;
