@@ -888,10 +888,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			{
 				return;
 			}
-			if (AddImageCore(image, true, argStackData, argImageCollectionProperties))
-			{
-				PersistentDocument.InsertLoadedImageIntoCollection(this, argImage, argStackData, argImageCollectionProperties);
-			}
+			// The document calls this from its InsertLoadedImageIntoCollection, which does the
+			// rest of the loading work.
+			AddImageCore(image, true, argStackData, argImageCollectionProperties);
 		}
 
 		public void InsertNewStackAfterOrBeforeSelected(IImagesStack argNewStack, IImagesStack argDestinationStack, bool argInsertBeforeSelected = false, Action argCallback = null)
@@ -1783,6 +1782,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				ParentCollection = ParentCollection as IPersistencyCollection,
 				ParentCollectionPK = (ParentCollection as Collection)?.DatabaseID,
 				ProjectPK = (Project as Collection)?.DatabaseID,
+				CollectionDocumentPK = PersistentDocument.DatabaseID,
+				SelectedInDocumentPK = IsSelectedCollection ? PersistentDocument.DatabaseID : (long?)null,
 				PrimaryVariant = PrimaryVariant?.PersistentId ?? -1,
 				SelectedVariantsIds = SelectedVariants.Select(v => v.PersistentId).ToList(),
 				CompareVariantsIds = CompareVariants.Select(v => v.PersistentId).ToList(),
