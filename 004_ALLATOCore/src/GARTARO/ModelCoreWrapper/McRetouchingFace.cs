@@ -1,13 +1,11 @@
-using System;
 using System.Drawing;
 
 namespace GARTARO.ModelCoreWrapper
 {
     /// <summary>
     /// A face found on an image for retouching: its box, the points of its eyes, nose, mouth corners and head, and the detector's confidence, importance and size ratio.
-    /// A layer without a face holds none (null); two faces are equal when all their values are.
     /// </summary>
-    public sealed class McRetouchingFace : IEquatable<McRetouchingFace>
+    public readonly struct McRetouchingFace
     {
         public McRetouchingFace(RectangleF argBoundingBox, ImmutablePoint argEye1, ImmutablePoint argEye2, ImmutablePoint argNose,
             ImmutablePoint argMouthLeft, ImmutablePoint argMouthRight, ImmutablePoint argHead,
@@ -44,24 +42,5 @@ namespace GARTARO.ModelCoreWrapper
         public float Importance { get; }
 
         public float FaceSizeRatio { get; }
-
-        public bool Equals(McRetouchingFace argOther)
-        {
-            return argOther != null
-                   && BoundingBox == argOther.BoundingBox && Eye1.Equals(argOther.Eye1) && Eye2.Equals(argOther.Eye2)
-                   && Nose.Equals(argOther.Nose) && MouthLeft.Equals(argOther.MouthLeft) && MouthRight.Equals(argOther.MouthRight)
-                   && Head.Equals(argOther.Head) && Confidence.Equals(argOther.Confidence) && Importance.Equals(argOther.Importance)
-                   && FaceSizeRatio.Equals(argOther.FaceSizeRatio);
-        }
-
-        public override bool Equals(object argObj)
-        {
-            return Equals(argObj as McRetouchingFace);
-        }
-
-        public override int GetHashCode()
-        {
-            return BoundingBox.GetHashCode() ^ Head.GetHashCode() ^ Confidence.GetHashCode();
-        }
     }
 }
