@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Data.SQLite;
 using System.Linq;
 using ALLATO.Core.Interfaces;
+using ALLATO.Core.UndoSupport;
 using ALLATO.ModelEntities;
 
 namespace ALLATO.Core.ModelEntities.Persistency

@@ -19,6 +19,16 @@ public class ImageRelatedData
         Stack = argStack;
     }
 
+    /// <summary>
+    /// The image's properties in the collection given as read with the image row; the collection
+    /// is the stack's, when there is one.
+    /// </summary>
+    internal ImageRelatedData([NotNull] ILoadImageSettings argImage, [NotNull] ImageCollectionLinkData argCollectionLink, [CanBeNull] StackDatabaseData argStack)
+        : this(argImage, new ImageCollectionPropertiesData(argCollectionLink.IsExpanded, argCollectionLink.ManualSortingIndex,
+            argStack?.CollectionDatabaseId ?? -1, argImage.ImageDatabaseID), argStack)
+    {
+    }
+
     [NotNull]
     public ILoadImageSettings Image { get; }
 

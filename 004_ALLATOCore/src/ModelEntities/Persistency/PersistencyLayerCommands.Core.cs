@@ -43,6 +43,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		private SQLiteCommand m_updateImagePath;
 		private SQLiteCommand m_selectImagesForCatalogProjectCollection;
 		private SQLiteCommand m_updateImage;
+		private readonly ThreadLocal<SQLiteCommand> m_selectMetadataCommand = new ThreadLocal<SQLiteCommand>();
 
 		public PersistencyLayerCommands(IStyleFileLoader argStylesProvider = null)
 		{
@@ -56,6 +57,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		internal IReadOnlyList<MetadataFieldInfo> ImageMetadataFields => m_imageMetadataFields;
 
 		internal IReadOnlyList<MetadataFieldInfo> VariantMetadataFields => m_variantMetadataFields;
+
+		internal IReadOnlyList<VariantFieldInfo> VariantFields => m_variantLayerFields;
 
 		#region Connection and commands
 
@@ -145,9 +148,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			m_selectSidecars = Command("SELECT * FROM ZSIDECAR");
 			m_selectImagesForCatalogProjectCollection = Command("SELECT DISTINCT IMG.*, COLLPROP.ZCOLLAPSED, COLLPROP.ZMANUALSORTINDEX FROM ZIMAGE IMG " +
 			                                                    "JOIN ZSTACKIMAGELINK L ON L.ZIMAGE = IMG.Z_PK JOIN ZSTACK S ON S.Z_PK = L.ZSTACK " +
-			                                                    "LEFT JOIN ZIMAGEINCOLLECTIONPROPERTIES COLLPROP ON COLLPROP.ZIMAGE = IMG.Z_PK AND COLLPROP.ZCOLLECTION = @ZCOLLECTIONID " +
-			                                                    "WHERE S.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION WHERE ZPROJECT = @ZCOLLECTIONID OR Z_PK = @ZCOLLECTIONID) " +
-			                                                    "AND (IMG.ZISTRASHED != 1 OR IMG.ZISTRASHED IS NULL)", "ZCOLLECTIONID");
+			                                                    "LEFT JOIN ZIMAGEINCOLLECTIONPROPERTIES COLLPROP ON COLLPROP.ZIMAGE = IMG.Z_PK AND COLLPROP.ZCOLLECTION = @ZPROJECT " +
+			                                                    "WHERE S.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION WHERE ZPROJECT = @ZPROJECT OR Z_PK = @ZPROJECT) " +
+			                                                    "AND (IMG.ZISTRASHED != 1 OR IMG.ZISTRASHED IS NULL)", "ZPROJECT");
 		}
 
 		private SQLiteCommand Command(string argSql, params string[] argParameters)
@@ -528,21 +531,23 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		{
 			var result = new List<ITrashedImageData>();
 			var locationPk = GetFolderLocationFromCollectionPk(location.DatabaseID);
-			using (var cmd = SQLiteCommandFactory.create("SELECT Z_PK, ZIMAGEFILENAME FROM ZIMAGE WHERE ZIMAGELOCATION = @location", mConn))
+			using (var cmd = SQLiteCommandFactory.create("SELECT Z_PK, ZIMAGEFILENAME, ZSIDECARPATH FROM ZIMAGE WHERE ZIMAGELOCATION = @location", mConn))
 			{
 				cmd.Parameters.AddWithValue("@location", locationPk);
 				using (var reader = cmd.CO_ExecuteReader())
 				{
 					while (reader.Read())
 					{
-						result.Add(new TrashedImageDataData(GetInt(reader["Z_PK"]), GetString(reader["ZIMAGEFILENAME"])));
+						var pk = GetInt(reader["Z_PK"]);
+						var path = System.IO.Path.Combine(location.AbsoluteFileSystemPath ?? string.Empty, GetString(reader["ZIMAGEFILENAME"]));
+						result.Add(new TrashedImageDataData(locationPk, path, GetString(reader["ZSIDECARPATH"]), null, pk));
 					}
 				}
 			}
 
 			foreach (var image in result)
 			{
-				DeleteImageRows(image.ImageDatabaseId);
+				DeleteImageRows(image.ImageDatabaseID);
 			}
 
 			DeleteCollection(location.DatabaseID);
@@ -824,6 +829,48 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			return result;
 		}
 
+		/// <summary>
+		/// The images the command selects (image rows with their properties in the collection),
+		/// each with its stack in the collection when the collection keeps stacks.
+		/// </summary>
+		private IEnumerable<ImageRelatedData> ReadImageRelatedSQLDataWithStacks(IPersistencyCollection argCollection, SQLiteCommand argCommand, HashSet<long> argImageIdsToSkip)
+		{
+			using (var reader = argCommand.CO_ExecuteReader())
+			{
+				var ordinals = new OrdinalsProvider(reader);
+				while (mConn != null && mConn.State == ConnectionState.Open && reader.Read())
+				{
+					var imageId = GetInt(reader["Z_PK"], -1);
+					if (argImageIdsToSkip != null && argImageIdsToSkip.Contains(imageId))
+					{
+						continue;
+					}
+
+					var (image, link) = FetchImageAndVariantsAndImageLinkData(reader, ordinals, imageId);
+					StackDatabaseData stack = null;
+					if (argCollection.ShouldPersistStacks)
+					{
+						using (var stackCommand = SQLiteCommandFactory.create("SELECT S.Z_PK, S.ZPICKEDIMAGE, S.ZOUTLINE, S.ZSORTORDER, S.ZCOLLECTION FROM ZSTACK S " +
+						                                                      "JOIN ZSTACKIMAGELINK L ON L.ZSTACK = S.Z_PK WHERE L.ZIMAGE = @image AND S.ZCOLLECTION = @collection", mConn))
+						{
+							stackCommand.Parameters.AddWithValue("@image", imageId);
+							stackCommand.Parameters.AddWithValue("@collection", argCollection.DatabaseID);
+							using (var stackReader = stackCommand.CO_ExecuteReader())
+							{
+								if (stackReader.Read())
+								{
+									stack = new StackDatabaseData(GetInt(stackReader["Z_PK"]), GetInt(stackReader["ZPICKEDIMAGE"]), argCollection.DatabaseID,
+										GetString(stackReader["ZOUTLINE"]) == stackExpanded, GetString(stackReader["ZSORTORDER"]));
+								}
+							}
+						}
+					}
+
+					yield return new ImageRelatedData(image, link, stack);
+				}
+			}
+		}
+
 		#endregion
 
 		#region Variants
@@ -933,7 +980,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			using (var cmd = SQLiteCommandFactory.create("UPDATE ZVARIANTLAYER SET ZSTYLEUUID = @uuid, ZNAME = @name WHERE Z_PK = @pk", mConn))
 			{
 				cmd.Parameters.AddWithValue("@uuid", argStyle.UUID.ToString("D").ToUpperInvariant());
-				cmd.Parameters.AddWithValue("@name", argStyle.Name);
+				cmd.Parameters.AddWithValue("@name", argStyle.StyleName);
 				cmd.Parameters.AddWithValue("@pk", argLayerPk);
 				cmd.CO_ExecuteNonQuery(this);
 			}

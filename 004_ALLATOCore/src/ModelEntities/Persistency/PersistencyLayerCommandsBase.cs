@@ -10,6 +10,7 @@ using System.Text;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Framework;
+using ALLATO.Common;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;
 using ALLATO.ModelEntities;
@@ -1150,7 +1151,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 try
                 {
                     Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.Database,$"Upgrading the database {argDatabasePath}");
-                    retVal = upgrader.MigrateToCurrentVersion(argVersionInfo);
+                    retVal = upgrader.MigrateToCurrentVersion(argVersionInfo, new DocumentMigrationExtraData(new Dictionary<string, float>()));
                 }
                 catch (Exception exc)
                 {

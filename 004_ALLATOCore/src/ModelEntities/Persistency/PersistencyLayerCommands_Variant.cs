@@ -1,4 +1,8 @@
 using ALLATO.Common;
+using ALLATO.Common.ImageCore;
+using ALLATO.Common.OpenCore;
+using ALLATO.Core.Correspondence;
+using Spot = ALLATO.Core.SpotRemovalList.Spot;
 using ALLATO.Core;
 using ALLATO.Core.Extensions;
 using ALLATO.Core.LocalAdjustments;
@@ -439,7 +443,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			lock (mInsertVariant)
 			{
 				ClearAllParameterValues(mInsertVariant);
-				mInsertVariant.Parameters["Z_ENT"].Value = GetEntityID(ModelEntityType.ctVariant);
+				mInsertVariant.Parameters["Z_ENT"].Value = GetEntityID(ctVariant);
 				mInsertVariant.Parameters["ZINDEX"].Value = index;
 				mInsertVariant.Parameters["ZVARIANTUUID"].Value = v.UUID;
 				mInsertVariant.Parameters["ZIMAGE"].Value = ((IPersistencyImage)v.Image).DataBaseId;
@@ -512,7 +516,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				SQLiteCommand sQLiteCommand = SQLiteCommandFactory.create("SELECT Z_PK FROM ZVARIANTLAYER " + "WHERE ZVARIANT = @variantPk " + "AND ZSTYLEUUID = @styleUuid " + "AND Z_ENT = @entityId", Connection);
 				sQLiteCommand.Parameters.AddWithValue("@variantPk", argVariantPk);
 				sQLiteCommand.Parameters.AddWithValue("@styleUuid", item.UUID.ToString("D").ToUpperInvariant());
-				sQLiteCommand.Parameters.AddWithValue("@entityId", GetEntityID(ModelEntityType.ctVariantStyleLayer));
+				sQLiteCommand.Parameters.AddWithValue("@entityId", GetEntityID(ctVariantStyleLayer));
 				long databaseId = item.GetDatabaseId(document);
 				long num = -1L;
 				object obj = sQLiteCommand.CO_ExecuteScalar(this);
@@ -526,7 +530,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				}
 				// The index is incremented after it is passed, so styles get consecutive indexes
 				// starting from the one passed in.
-				long num2 = UpdateVariantLayer(document, argVariant, item, argVariantPk, ModelEntityType.ctVariantStyleLayer, index++, databaseId);
+				long num2 = UpdateVariantLayer(document, argVariant, item, argVariantPk, ctVariantStyleLayer, index++, databaseId);
 				// The cached id is rewritten only when the layer row key has changed.
 				if (databaseId != num2)
 				{

@@ -14,6 +14,23 @@ namespace ALLATO.Core.ModelEntities.Persistency
             mCollectionDatabaseId = collectionDatabaseId;
         }
 
+        /// <summary>
+        /// A stack row as read with its collection: its picked image, outline and sort order.
+        /// </summary>
+        public StackDatabaseData(long stackRowId, long pickedImageId, long argCollectionDatabaseId, bool expanded, string sortOrder)
+            : this(stackRowId, argCollectionDatabaseId)
+        {
+            PickedImageId = pickedImageId;
+            Expanded = expanded;
+            SortOrder = sortOrder;
+        }
+
+        public long PickedImageId { get; } = -1;
+
+        public bool Expanded { get; }
+
+        public string SortOrder { get; }
+
         public long DatabaseId => mDatabaseId;
 
         public long CollectionDatabaseId => mCollectionDatabaseId;
