@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace ALLATO.Core.ModelEntities
 {
     /// <summary>
@@ -9,7 +7,5 @@ namespace ALLATO.Core.ModelEntities
         ICatalogCollection,
         IImportedImageConsumerCollection
     {
-        /// <summary>Adds the images (with their variants) to the album.</summary>
-        void AddImages(IEnumerable<IImage> argImages);
     }
 }

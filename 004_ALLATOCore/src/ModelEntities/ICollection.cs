@@ -201,6 +201,13 @@ namespace ALLATO.Core.ModelEntities
 		/// properties.
 		/// </summary>
 		bool CanInsertLoadedImage(IPersistencyImage argImage);
+
+		/// <summary>
+		/// Check CanAddImages before AddImages, which adds the images themselves to the collection.
+		/// </summary>
+		bool CanAddImages(IEnumerable<IImage> argImages);
+
+		void AddImages(IEnumerable<IImage> argImages);
 		
 		void InsertLoadedImage(IPersistencyImage argImage,
 							   IStackDatabaseData argStack,

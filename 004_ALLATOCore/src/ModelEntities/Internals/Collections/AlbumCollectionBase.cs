@@ -62,7 +62,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		}
 
         /// <summary>Adds each image as AddItem does; images of other classes are left out.</summary>
-        public void AddImages(IEnumerable<IImage> argImages)
+        public override void AddImages(IEnumerable<IImage> argImages)
         {
             foreach (var image in argImages.OfType<BriviVelImage>())
             {

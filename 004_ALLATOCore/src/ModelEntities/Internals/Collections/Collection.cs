@@ -710,6 +710,15 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			return new Stack(this, argImage, argImageCollectionProperties);
 		}
 
+		/// <summary>Whether the images may be added (CanAddImagesCore decides).</summary>
+		public bool CanAddImages(IEnumerable<IImage> argImages) => argImages != null && CanAddImagesCore(argImages);
+
+		/// <summary>Adds the images with all their stacks; callers ask CanAddImages first.</summary>
+		public virtual void AddImages(IEnumerable<IImage> argImages)
+		{
+			AddImagesCore(argImages?.OfType<IInternalImage>().ToList(), false);
+		}
+
 		protected virtual bool CanAddImagesCore(IEnumerable<IImage> argImages) => CanModifyContents;
 
 		protected virtual bool CanRemoveImagesCore(IEnumerable<IImage> argImages) => CanModifyContents;
