@@ -57,6 +57,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		[NotNull]
 		private readonly ObservableCollection<IVariant> m_unorderedFilteredVariants = new ObservableCollection<IVariant>();
 
+		/// <summary>The same variants as m_unorderedFilteredVariants, for fast membership tests.</summary>
+		[NotNull]
+		private readonly HashSet<IVariant> m_filteredInVariants = new HashSet<IVariant>();
+
 		/// <summary>Variants that the search and filter criteria leave out; the lock of the filtered state.</summary>
 		[NotNull]
 		private readonly HashSet<IVariant> m_filteredOutVariants = new HashSet<IVariant>();
@@ -796,7 +800,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				ContentModifiedDate = DateTime.Now;
 				IsDirty = true;
 			}
-			m_stacksImagesVariantsManager.MoveStacksIfNeeded();
+			m_stacksImagesVariantsManager.MoveStacksIfNeeded(new[] { stack });
 			return true;
 		}
 
@@ -857,7 +861,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		{
 			lock (m_filteredOutVariants)
 			{
-				return m_unorderedFilteredVariants.Contains(argVariant) || m_filteredOutVariants.Contains(argVariant);
+				return m_filteredInVariants.Contains(argVariant) || m_filteredOutVariants.Contains(argVariant);
 			}
 		}
 
@@ -937,7 +941,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			lock (m_filteredOutVariants)
 			{
 				m_filteredOutVariants.Remove(argVariant);
-				wasFiltered = m_unorderedFilteredVariants.Remove(argVariant);
+				wasFiltered = RemoveFilteredIn(argVariant);
 			}
 			if (wasFiltered)
 			{
@@ -1302,10 +1306,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				{
 					m_filteredOutVariants.Add(variant);
 				}
-				m_unorderedFilteredVariants.Clear();
+				ClearFilteredIn();
 				foreach (var variant in passing)
 				{
-					m_unorderedFilteredVariants.Add(variant);
+					AddFilteredIn(variant);
 				}
 			}
 			RebuildFilteredStacks();
@@ -1342,16 +1346,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				if (passes)
 				{
 					changed = m_filteredOutVariants.Remove(argVariant);
-					if (!m_unorderedFilteredVariants.Contains(argVariant))
-					{
-						m_unorderedFilteredVariants.Add(argVariant);
-						changed = true;
-					}
+					changed |= AddFilteredIn(argVariant);
 				}
 				else
 				{
 					changed = m_filteredOutVariants.Add(argVariant);
-					changed |= m_unorderedFilteredVariants.Remove(argVariant);
+					changed |= RemoveFilteredIn(argVariant);
 				}
 			}
 			if (argVariant.Image is IInternalImage image)
@@ -1434,6 +1434,33 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			return GetAllFilteredVariants().Where(v => IsVariantVisible(v)).ToList();
 		}
 
+		// The three helpers below run under the lock of m_filteredOutVariants.
+		private bool AddFilteredIn(IVariant argVariant)
+		{
+			if (!m_filteredInVariants.Add(argVariant))
+			{
+				return false;
+			}
+			m_unorderedFilteredVariants.Add(argVariant);
+			return true;
+		}
+
+		private bool RemoveFilteredIn(IVariant argVariant)
+		{
+			if (!m_filteredInVariants.Remove(argVariant))
+			{
+				return false;
+			}
+			m_unorderedFilteredVariants.Remove(argVariant);
+			return true;
+		}
+
+		private void ClearFilteredIn()
+		{
+			m_filteredInVariants.Clear();
+			m_unorderedFilteredVariants.Clear();
+		}
+
 		private void RebuildFilteredStacks()
 		{
 			lock (m_filteredStacks.WriteLock)
@@ -1495,7 +1522,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 			lock (m_filteredOutVariants)
 			{
-				return image.Variants.Any(v => m_unorderedFilteredVariants.Contains(v));
+				return image.Variants.Any(v => m_filteredInVariants.Contains(v));
 			}
 		}
 
@@ -1670,22 +1697,47 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			InternalDocument?.LoadContentForCollection(this, GetPriorityVariants().ToList(), argCancellationToken);
 		}
 
-		/// <summary>Removes all the loaded content (stacks, images and the derived state).</summary>
+		/// <summary>
+		/// Drops all the loaded content (stacks, images and the derived state) so that it can be
+		/// loaded again: nothing is removed from the database and the counts start again from zero.
+		/// </summary>
 		protected virtual void ClearContent()
 		{
-			foreach (var image in GetAllInternalImages())
+			List<KeyValuePair<IInternalImage, Stack>> loaded;
+			lock (m_stackByImage)
 			{
-				RemoveImageCore(image);
+				loaded = m_stackByImage.ToList();
+				m_stackByImage.Clear();
+			}
+			foreach (var pair in loaded)
+			{
+				DetachImage(pair.Key, pair.Value);
 			}
 			m_stacksImagesVariantsManager.ClearStacks();
 			m_stacksImagesVariantsManager.ClearTrashedStacks();
 			lock (m_filteredOutVariants)
 			{
 				m_filteredOutVariants.Clear();
-				m_unorderedFilteredVariants.Clear();
+				ClearFilteredIn();
 			}
 			RebuildFilteredStacks();
+			CounterObject = GetSimpleCounter();
+			OnPropertyChanged(nameof(TotalNumberOfImages), false);
+			OnPropertyChanged(nameof(TotalNumberOfVariants), false);
+			OnPropertyChanged(nameof(FilteredVariantCount), false);
 			LoadedFromDatabase = false;
+		}
+
+		/// <summary>Stops following an image and disposes its stack.</summary>
+		private void DetachImage(IInternalImage argImage, Stack argStack)
+		{
+			argImage.Variants.CollectionChanged -= Variants_CollectionChanged;
+			foreach (var variant in argImage.Variants.ToList())
+			{
+				variant.PropertyChangedOldNewVal -= v_PropertyChanged;
+			}
+			argStack.PropertyChanged -= StackOnPropertyChanged;
+			argStack.Dispose();
 		}
 
 		#endregion
@@ -1814,20 +1866,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		{
 			CancelAddKeywordsToLibrary();
 			Interlocked.Exchange(ref m_fillCancellation, null)?.Cancel();
-			foreach (var image in GetAllInternalImages())
-			{
-				image.Variants.CollectionChanged -= Variants_CollectionChanged;
-				foreach (var variant in image.Variants.ToList())
-				{
-					variant.PropertyChangedOldNewVal -= v_PropertyChanged;
-				}
-			}
 			lock (m_stackByImage)
 			{
-				foreach (var stack in m_stackByImage.Values)
+				foreach (var pair in m_stackByImage.ToList())
 				{
-					stack.PropertyChanged -= StackOnPropertyChanged;
-					stack.Dispose();
+					DetachImage(pair.Key, pair.Value);
 				}
 				m_stackByImage.Clear();
 			}
