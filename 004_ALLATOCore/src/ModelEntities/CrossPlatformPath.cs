@@ -12,7 +12,7 @@ namespace ALLATO.Core.ModelEntities
     /// the running platform resolves it; a relative path resolves against the document folder.
     /// Instances made with createAsCopy false share their data with the source.
     /// </summary>
-    public class CrossPlatformPath : INotifyPropertyChanged
+    public class CrossPlatformPath : INotifyPropertyChanged, ALLATO.Core.Interfaces.IPathProvider
     {
         private static readonly bool s_isWindows = Path.DirectorySeparatorChar == '\\';
         private static readonly char[] s_separators = { '\\', '/' };
@@ -102,6 +102,13 @@ namespace ALLATO.Core.ModelEntities
         internal event PathDataChangedHandler PathDataChanged;
 
         public string FileName => m_data.FileName;
+
+        public bool IsRelative => m_data.IsRelative;
+
+        /// <summary>
+        /// A location without a file name is a folder.
+        /// </summary>
+        public bool IsFolder => m_data.FileName.Length == 0;
 
         public PathType PathType => m_data.IsRelative ? PathType.RelativeToDocument : PathType.AbsoluteFileSystemPath;
 

@@ -14,6 +14,7 @@ using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.Resources;
 using ALLATO.Core.Utilities;
 using ALLATO.Framework;
+using ALLATO.Common;
 using ALLATO.Framework.DebugHelpers;
 using ALLATO.Framework.IO;
 using ALLATO.Framework.UserAnalytics;
@@ -960,7 +961,7 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
         var imgLoadSettings = FetchImage(argImagePk);
 
         // In a catalog, images in a temporary collection are never returned for duplicate checks.
-        if (document.DocumentType == BriviVelDocumentType.CATALOG && imgLoadSettings != null &&
+        if (document.DocumentType == BriviVelDocumentType.Catalog && imgLoadSettings != null &&
             CheckIfImageIsInTemporaryCollection(imgLoadSettings.ImageLocationPK))
         {
             return null!;

@@ -3,6 +3,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using File = System.IO.File;
     using System.Linq;
     using System.Threading;
     using ALLATO.Core.Filters;
@@ -499,7 +500,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 {
                     // A separate catch here keeps reader start-up failures apart from the general
                     // catch and reports them to analytics.
-                    if (!legacySessionReader.Initialize(argDocumentMigrationExtraData: argDocumentMigrationExtraData))
+                    if (!legacySessionReader.Initialize(null, argDocumentMigrationExtraData))
                     {
                         LogMigrationMessage("ERROR : Initialization of legacy database reader failed.");
                         return false;
@@ -654,7 +655,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                             itemName = legacyCollection.Name;
                             var smartAlbumCreationParams = CollectionCreationArgumentsFactory.GetParamsForISmartCollection(
                                 PreProcessCollectionName<ISmartCollection>(legacyCollection.Name, presentCollections),
-                                SearchManager.Deserialize(legacyCollection.SearchCriteria) ?? new SearchCriteria(argIsCaseSensitive: false));
+                                SearchManager.Deserialize(legacyCollection.SearchCriteria) ?? new SearchCriteria(false));
 
                             if (destinationSession.CanCreateCollection<ISmartCollection>(smartAlbumCreationParams))
                             {
@@ -820,8 +821,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
                             {
                                 // This makes sense since the collections will apply themselves. This is done for performance
                                 // reasons only.
-                                imageKey.CreateVariant(ProcessingEngineHelper.CurrentVersionEngine, exactEngine: false,
-                                    presentAspectRatios: argDocumentMigrationExtraData.AspectRatioDictionary);
+                                imageKey.CreateVariant(ProcessingEngineHelper.CurrentVersionEngine, null, false,
+                                    argDocumentMigrationExtraData.AspectRatioDictionary);
                             }
 
                             // The variants are added only if the collection accepts them;
@@ -843,7 +844,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 LogMigrationMessage("Persisting new session.");
                 // Saved synchronously so the file is complete before it is disposed. Setting the
                 // reference to null stops the finally block from deleting the new file.
-                destinationSession.PersistDocument(executeAsynchronously: false);
+                destinationSession.PersistDocument(false);
                 destinationSession.Dispose();
                 destinationSession = null;
 

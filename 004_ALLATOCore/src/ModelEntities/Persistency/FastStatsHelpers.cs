@@ -5,6 +5,7 @@ using System.Linq;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 using ALLATO.Core.Filters;
 using ALLATO.ModelEntities.Filters;
 

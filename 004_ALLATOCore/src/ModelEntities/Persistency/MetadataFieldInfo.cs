@@ -35,6 +35,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
         public bool HasModelProperty => m_modelPropertyString != null;
 
+        /// <summary>
+        /// A field loaded under its info block key as well as under its model property.
+        /// </summary>
+        public bool LoadBothModelAndInfoBlockKeys { get; protected set; }
+
         public bool IsMatchForInfoBlockKey(string argString)
         {
             return m_infoBlockKey == argString;

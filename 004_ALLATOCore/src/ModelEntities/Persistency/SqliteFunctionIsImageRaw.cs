@@ -1,6 +1,6 @@
 using System.Data.SQLite;
 using System.Diagnostics.CodeAnalysis;
-using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 
 namespace ALLATO.Core.ModelEntities.Persistency
 {
