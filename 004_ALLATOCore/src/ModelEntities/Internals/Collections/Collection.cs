@@ -188,6 +188,20 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 		public bool UserSelectedVariantsAfterLoading { get; set; }
 
+		/// <summary>A collection that needs saving makes its document need saving too.</summary>
+		public override bool IsDirty
+		{
+			get => base.IsDirty;
+			set
+			{
+				base.IsDirty = value;
+				if (value && InternalDocument != null)
+				{
+					InternalDocument.IsDirty = true;
+				}
+			}
+		}
+
 		public virtual bool IsPersistable => true;
 
 		public virtual bool ShouldPersistStacks => true;
