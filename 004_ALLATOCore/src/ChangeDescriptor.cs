@@ -10,6 +10,14 @@ namespace ALLATO.Core
     public object NewVal { get; private set; }
 
     /// <summary>
+    /// A change of argS whose values are not told.
+    /// </summary>
+    public ChangeDescriptor(string argS)
+      : this(argS, null, null)
+    {
+    }
+
+    /// <summary>
     /// No argument is checked, so the key and either value may be null.
     /// </summary>
     public ChangeDescriptor(string argS, object argOld, object argNew)

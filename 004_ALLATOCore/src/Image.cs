@@ -19,6 +19,8 @@ using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
 using ImgCore;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
 
 namespace ALLATO.Core
 {
@@ -78,6 +80,77 @@ namespace ALLATO.Core
             FileLocationInfo = argFileLocationInfo;
             m_sideCarPathProvider = argSideCarPathProvider;
             UUID = argUuid == Guid.Empty ? Guid.NewGuid() : argUuid;
+        }
+
+        /// <summary>
+        /// An image for a task alone (reading a file's settings or dates, copying its side cars):
+        /// its settings are read from its settings file when there is one, and nothing it does is
+        /// undone. argFileInfoCreationFunction gives the file nodes of the image and its side cars.
+        /// </summary>
+        public static Image CreateTemporary(string argFullpathFilename, Func<string, IFileInfo> argFileInfoCreationFunction, uint argFileClassification = 0,
+                                            string argVersionInfo = null, bool argCheckForRawAndJpg = true, IUndoManager undoManager = null,
+                                            string argCustomSettingsRootDir = null, AuthorInfo argAuthorInfo = null, IFileLocationInfo argFileLocationInfo = null)
+        {
+            if (string.IsNullOrEmpty(argFullpathFilename))
+            {
+                return null;
+            }
+
+            string settingsPath = argCustomSettingsRootDir == null
+                ? null
+                : Path.Combine(argCustomSettingsRootDir, Path.GetFileName(argFullpathFilename) + ".cos");
+            var image = new Image(argFullpathFilename, ImagePersistency.DefaultImageSettingsLoaderCallback, undoManager, argFileLocationInfo) { TempImageForTask = true };
+            var imageFile = argFileInfoCreationFunction?.Invoke(argFullpathFilename);
+            var settingsFile = settingsPath == null ? null : argFileInfoCreationFunction?.Invoke(settingsPath);
+            if (imageFile != null || settingsFile != null)
+            {
+                image.SubstituteInnerFiles(imageFile, settingsFile, null, null, null, null, null, null);
+            }
+
+            return image;
+        }
+
+        /// <summary>
+        /// The text form of a metadata value: lists joined by "; ", numbers and dates in the
+        /// invariant culture.
+        /// </summary>
+        public static string ConvertToStringRep(object argValue)
+        {
+            switch (argValue)
+            {
+                case null:
+                    return null;
+                case string text:
+                    return text;
+                case System.Collections.IEnumerable items:
+                    return string.Join("; ", items.Cast<object>().Select(ConvertToStringRep));
+                case IFormattable formattable:
+                    return formattable.ToString(null, CultureInfo.InvariantCulture);
+                default:
+                    return argValue.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Takes the size and pixel size the engine reads from the file into the settings where
+        /// they do not hold them yet.
+        /// </summary>
+        public void UpdateImageDimensionsAndPixelSizeWithInfoFromRawFileIfNeeded()
+        {
+            if (m_settings == null)
+            {
+                return;
+            }
+
+            if (m_settings.ImageDimensions.IsEmpty)
+            {
+                m_settings.ImageDimensions = ImageDimensions;
+            }
+
+            if (m_settings.PixelSize.IsEmpty)
+            {
+                m_settings.PixelSize = PixelSize;
+            }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -217,13 +290,13 @@ namespace ALLATO.Core
         {
             if (!ProxyExists || (argCheckFocusMask && !File.Exists(FocusMaskPath)))
             {
-                return IC_Result.resFileNotFound;
+                return IC_Result.resFileOpenError;
             }
 
-            return IC_Result.resOk;
+            return IC_Result.resOK;
         }
 
-        public IC_Result IsDenoiseValid() => File.Exists(DenoisePath) ? IC_Result.resOk : IC_Result.resFileNotFound;
+        public IC_Result IsDenoiseValid() => File.Exists(DenoisePath) ? IC_Result.resOK : IC_Result.resFileOpenError;
 
         public bool DenoiseIsSupported() => IsRawFile;
 
@@ -328,8 +401,27 @@ namespace ALLATO.Core
             return TryGetMetaDataValueTyped(argKey, out T value) ? value : default;
         }
 
+        /// <summary>
+        /// The value the model engine's image values hold under argKey, else the one in the
+        /// metadata block of the file.
+        /// </summary>
         public bool TryGetMetaDataValueTyped<T>(string argKey, out T argVal)
         {
+            var mcImage = m_settings?.McImage;
+            if (mcImage != null)
+            {
+                try
+                {
+                    if (ValueFromModelCoreProvider.GetValueFromModelCore(mcImage, null, argKey, out argVal))
+                    {
+                        return argVal != null;
+                    }
+                }
+                catch (InvalidCastException)
+                {
+                }
+            }
+
             if (ImageMetadata.TryGetValue(argKey, out argVal))
             {
                 return argVal != null;
@@ -477,27 +569,27 @@ namespace ALLATO.Core
 
         public string CameraModel => GetMetaDataValueString("IB_S_CAMERA_MODEL");
 
-        public string WhiteBalance => GetMetaDataValueString("IB_S_WHITEBALANCE");
+        public string WhiteBalance => GetMetaDataValueString("IB_I_EXP_WHITEBALANCE");
 
-        public string ExposureMode => GetMetaDataValueString("IB_S_EXPOSUREMODE");
+        public string ExposureMode => GetMetaDataValueString("IB_I_EXP_EXPOSUREMODE");
 
-        public string ExposureProg => GetMetaDataValueString("IB_S_EXPOSUREPROGRAM");
+        public string ExposureProg => GetMetaDataValueString("IB_I_EXP_EXPOSUREPROG");
 
-        public string FlashMode => GetMetaDataValueString("IB_S_FLASH");
+        public string FlashMode => GetMetaDataValueString("IB_I_EXP_FLASHMODE");
 
-        public string MeteringMode => GetMetaDataValueString("IB_S_METERINGMODE");
+        public string MeteringMode => GetMetaDataValueString("IB_I_EXP_METERINGMODE");
 
-        public string DriveMode => GetMetaDataValueString("IB_S_DRIVEMODE");
+        public string DriveMode => GetMetaDataValueString("IB_I_EXP_DRIVEMODE");
 
-        public float ApertureF => GetMetaDataValueTyped<float>("IB_F_APERTURE");
+        public float ApertureF => GetMetaDataValueTyped<float>("IB_F_EXP_APERTURE");
 
         public string Aperture => ApertureF > 0 ? "f/" + ApertureF.ToString("0.#", CultureInfo.InvariantCulture) : string.Empty;
 
-        public float FocalLengthF => GetMetaDataValueTyped<float>("IB_F_FOCALLENGTH");
+        public float FocalLengthF => GetMetaDataValueTyped<float>("IB_F_EXP_FOCALLENGTH");
 
         public string FocalLength => FocalLengthF > 0 ? FocalLengthF.ToString("0.#", CultureInfo.InvariantCulture) + " mm" : string.Empty;
 
-        public float ShutterSpeedF => GetMetaDataValueTyped<float>("IB_F_SHUTTERSPEED");
+        public float ShutterSpeedF => GetMetaDataValueTyped<float>("IB_F_EXP_SHUTTERSPEED");
 
         public string ShutterSpeed => ShutterSpeedF <= 0 ? string.Empty
             : ShutterSpeedF >= 1 ? ShutterSpeedF.ToString("0.#", CultureInfo.InvariantCulture) + " s"
@@ -507,11 +599,11 @@ namespace ALLATO.Core
 
         public string ISO => ISORaw > 0 ? "ISO " + ISORaw.ToString(CultureInfo.InvariantCulture) : string.Empty;
 
-        public float ExposureCompensationF => GetMetaDataValueTyped<float>("IB_F_EXPOSUREBIAS");
+        public float ExposureCompensationF => GetMetaDataValueTyped<float>("IB_F_EXP_EXPOSURECOMPENSATION");
 
         public string ExposureCompensation => ExposureCompensationF.ToString("+0.##;-0.##;0", CultureInfo.InvariantCulture) + " EV";
 
-        public float FlashCompensationF => GetMetaDataValueTyped<float>("IB_F_FLASHBIAS");
+        public float FlashCompensationF => GetMetaDataValueTyped<float>("IB_F_EXP_FLASHCOMPENSATION");
 
         public string FlashCompensation => FlashCompensationF.ToString("+0.##;-0.##;0", CultureInfo.InvariantCulture) + " EV";
 

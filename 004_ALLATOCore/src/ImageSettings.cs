@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using ALLATO.Core.UndoSupport;
+using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core
 {
@@ -67,5 +68,25 @@ namespace ALLATO.Core
         public Size ImageDimensions { get; set; }
 
         public string BitmapHash { get; set; }
+
+        /// <summary>
+        /// The pixel size (millimetres) the settings were made with.
+        /// </summary>
+        public SizeF PixelSize { get; set; }
+
+        /// <summary>
+        /// The engine's classification of the image file.
+        /// </summary>
+        public uint ImageClassification { get; set; }
+
+        /// <summary>
+        /// The image-level values of the model engine (values read from the raw file).
+        /// </summary>
+        public McImage McImage { get; set; } = new McImage();
+
+        public McImage GetMcImageDeepCopy()
+        {
+            return McImage?.DeepCopy();
+        }
     }
 }

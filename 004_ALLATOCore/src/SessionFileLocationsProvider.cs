@@ -17,6 +17,7 @@ using Session = ALLATO.Core.ModelEntities.Internals.Document.Session;
 using ALLATO.Core.Interfaces;
 using ALLATO.ModelEntities;
 using LogTag = ALLATO.Framework.Log.TraceTag;
+using File = System.IO.File;
 
 namespace ALLATO.Core;
 

@@ -21,7 +21,7 @@ namespace ALLATO.Core
         [NotNull] private static readonly BlockingCollection<DataToSave> s_mIDsToSave = new BlockingCollection<DataToSave>(400); // give space for 400 items which is more than we ever need
         [NotNull] private static readonly object SingleAccessToDiskCache = new object();
 
-        public static void AddFileToBeSaved(string argFilename, Image argThumbnail, VariantSettings.ProcessCounters argProcessCounters, Rectangle argCrop)
+        public static void AddFileToBeSaved(string argFilename, System.Drawing.Image argThumbnail, VariantSettings.ProcessCounters argProcessCounters, Rectangle argCrop)
         {
             if (string.IsNullOrWhiteSpace(argFilename)) return;
             var current = new DataToSave {File = argFilename, Thumb = argThumbnail, UserComment = SerializeVersionInfo(argProcessCounters, argCrop)};
@@ -152,7 +152,7 @@ namespace ALLATO.Core
             return parsedLong;
         }
 
-        private static void WriteJpgToDisk(Image argBitmap, string argDestinationPath, string argExifUserComment, int argJpgQuality)
+        private static void WriteJpgToDisk(System.Drawing.Image argBitmap, string argDestinationPath, string argExifUserComment, int argJpgQuality)
         {
             var codecParam = new EncoderParameters(1);
             var jpgImageEncoderInfo = ImageCodecInfo.GetImageEncoders().FirstOrDefault(e => e.MimeType == "image/jpeg");
@@ -259,7 +259,7 @@ namespace ALLATO.Core
         private struct DataToSave
         {
             public string File;
-            public Image Thumb;
+            public System.Drawing.Image Thumb;
             public string UserComment;
         }
 

@@ -28,6 +28,7 @@ using ImgCore;
 using ClarityMethod = GARTARO.ModelCoreWrapper.ClarityMethod;
 using CropRectangle = ALLATO.Common.ImageCore.CropRectangle;
 using PropertyRange = ALLATO.Common.ImageCore.PropertyRange;
+using Range = ALLATO.Common.Range;
 
 namespace ALLATO.Core
 {
@@ -45,7 +46,6 @@ namespace ALLATO.Core
         private IRetouchingLayerCollection m_retouchingLayersCurrentlyMonitoredForPropertyChangedEvents;
         private readonly Dictionary<McSideCarID, McLCCProfile> m_lccSideCars = new Dictionary<McSideCarID, McLCCProfile>();
         private readonly Dictionary<McSideCarID, McICCProfile> m_iccSideCars = new Dictionary<McSideCarID, McICCProfile>();
-        private CoProcessingEngine m_processingEngine;
         private bool m_settingsLoaded;
         private bool m_isModifiedFromDatabase;
         private long m_databaseId = -1;
@@ -59,8 +59,9 @@ namespace ALLATO.Core
         {
             m_coreImage = argCoreImage;
             m_uuid = argUuid == Guid.Empty ? Guid.NewGuid() : argUuid;
-            m_processingEngine = argEngine;
             base.Settings = argSettings ?? new VariantSettings();
+            Settings.ProcessingEngine = argEngine;
+            Settings.UndoManager = argUndoManager;
             m_processHistory = new LazyProcessHistory(Settings.McVariant);
             m_settingsLoaded = argSettings != null;
             ListenToLocalAdjustmentsLayers(Settings.LocalAdjustmentsLayers);
@@ -82,7 +83,23 @@ namespace ALLATO.Core
         /// </summary>
         public int VariantIndex => m_coreImage?.CoreVariants?.IndexOf(this) ?? -1;
 
-        public CoProcessingEngine ProcessingEngine => m_processingEngine;
+        public CoProcessingEngine ProcessingEngine => Settings.ProcessingEngine;
+
+        /// <summary>
+        /// The undo manager the variant's changes are recorded in; its settings record in it too.
+        /// </summary>
+        public override IUndoManager UndoManager
+        {
+            get => base.UndoManager;
+            set
+            {
+                base.UndoManager = value;
+                if (Settings != null)
+                {
+                    Settings.UndoManager = value;
+                }
+            }
+        }
 
         public bool SettingsLoaded => m_settingsLoaded;
 
@@ -236,6 +253,16 @@ namespace ALLATO.Core
             return keys;
         });
 
+        /// <summary>
+        /// The settings layer's key of the variant property argPropertyName; false for names that
+        /// are no registered variant property.
+        /// </summary>
+        internal static bool TryGetPropertyKey(string argPropertyName, out ulong argKey)
+        {
+            argKey = 0;
+            return argPropertyName != null && s_propertyKeys.Value.TryGetValue(argPropertyName, out argKey);
+        }
+
         private static IEnumerable<string> PropertiesWhere(Func<ulong, bool> argPredicate) =>
             s_propertyKeys.Value.Where(p => argPredicate(p.Value)).Select(p => p.Key).ToArray();
 
@@ -295,13 +322,13 @@ namespace ALLATO.Core
 
         public void UpdateProcessingEngine(IColorProfileLibrary argColorProfileLibrary, Dictionary<string, float> argCropAspectRatios)
         {
-            CoProcessingEngine newest = PossibleProcessingEngineUpdateValues().DefaultIfEmpty(m_processingEngine).Max();
-            if (newest == m_processingEngine)
+            CoProcessingEngine newest = PossibleProcessingEngineUpdateValues().DefaultIfEmpty(ProcessingEngine).Max();
+            if (newest == ProcessingEngine)
             {
                 return;
             }
 
-            m_processingEngine = newest;
+            Settings.ProcessingEngine = newest;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(ProcessingEngine)));
         }
 
@@ -310,12 +337,12 @@ namespace ALLATO.Core
         /// </summary>
         public CoProcessingEngine[] PossibleProcessingEngineUpdateValues()
         {
-            return Enum.GetValues(typeof(CoProcessingEngine)).Cast<CoProcessingEngine>().Where(e => e > m_processingEngine).ToArray();
+            return Enum.GetValues(typeof(CoProcessingEngine)).Cast<CoProcessingEngine>().Where(e => e > ProcessingEngine).ToArray();
         }
 
         public void ForceSetProcessingEngineValueAsAFavorForImageCoreDebug(CoProcessingEngine argValue)
         {
-            m_processingEngine = argValue;
+            Settings.ProcessingEngine = argValue;
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(ProcessingEngine)));
         }
 
@@ -570,42 +597,53 @@ namespace ALLATO.Core
 
         #region Annotations
 
-        public Annotations Annotations => GetValue<Annotations>();
+        public Annotations Annotations => Settings.Annotations;
 
         public bool HasAnnotations => Annotations?.Lines.Count > 0;
 
         public void AddAnnotationsLine(AnnotationsLine argAnnotationsLine)
         {
-            var annotations = CopyAnnotations();
-            annotations.Lines.Add(argAnnotationsLine);
-            SetAnnotations(annotations);
+            if (Settings.Annotations == null)
+            {
+                Settings.SetAnnotationsNoUndo(new Annotations());
+            }
+
+            DoOrRun(new AddAnnotationsLineAction(Settings, argAnnotationsLine));
         }
 
         public void RemoveAnnotationsLineAt(int argIndex)
         {
-            var annotations = CopyAnnotations();
-            if (argIndex < 0 || argIndex >= annotations.Lines.Count)
+            if (argIndex < 0 || argIndex >= (Annotations?.Lines.Count ?? 0))
             {
                 return;
             }
 
-            annotations.Lines.RemoveAt(argIndex);
-            SetAnnotations(annotations);
+            DoOrRun(new RemoveAnnotationsLineAction(Settings, argIndex));
         }
 
         public void ResetAnnotations()
         {
-            Settings.UnsetValue(nameof(Annotations));
+            DoOrRun(new ResetAnnotationsAction(Settings));
         }
 
         public void SetAnnotations(Annotations argAnnotations)
         {
-            Settings.SetValue(nameof(Annotations), argAnnotations);
+            DoOrRun(new SetAnnotationsAction(Settings, argAnnotations));
         }
 
-        private Annotations CopyAnnotations()
+        /// <summary>
+        /// Runs argAction through the undo manager, or directly without one.
+        /// </summary>
+        private void DoOrRun(UndoableAction argAction)
         {
-            return Annotations == null ? new Annotations() : Annotations.DeserializeFromString(Annotations.SerializeToString());
+            if (UndoManager != null)
+            {
+                UndoManager.Do(argAction);
+            }
+            else
+            {
+                argAction.Do();
+            }
         }
 
         #endregion
@@ -657,8 +695,7 @@ namespace ALLATO.Core
                 return null;
             }
 
-            var info = new IC_LCCInfo();
-            return ImgCoreDll.IC_GetLCCInfo(handle, ref info) == IC_Result.resOk ? info : (IC_LCCInfo?)null;
+            return ImgCoreDll.IC_LCCGetInfo(handle, out IC_LCCInfo info) == IC_Result.resOK ? info : (IC_LCCInfo?)null;
         }
 
         /// <summary>

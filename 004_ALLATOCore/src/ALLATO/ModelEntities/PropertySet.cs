@@ -132,7 +132,7 @@ namespace ALLATO.ModelEntities
             return false;
         }
 
-        public void SetValue<TValue>(string argKey, TValue argValue)
+        public virtual void SetValue<TValue>(string argKey, TValue argValue)
         {
             object oldValue;
             lock (m_values)
@@ -152,7 +152,7 @@ namespace ALLATO.ModelEntities
         /// <summary>
         /// Sets every value of argValues; a key holding <see cref="NoValue"/> is unset.
         /// </summary>
-        public void SetValues(IReadOnlyPropertySet argValues)
+        public virtual void SetValues(IReadOnlyPropertySet argValues)
         {
             foreach (string key in argValues.GetSetKeys())
             {
@@ -168,7 +168,7 @@ namespace ALLATO.ModelEntities
             }
         }
 
-        public void UnsetValue(string argKey)
+        public virtual void UnsetValue(string argKey)
         {
             object oldValue;
             lock (m_values)
@@ -184,7 +184,7 @@ namespace ALLATO.ModelEntities
             OnChanged(argKey, oldValue, null);
         }
 
-        public void Clear()
+        public virtual void Clear()
         {
             KeyValuePair<string, object>[] removed;
             lock (m_values)

@@ -26,6 +26,8 @@ using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
 using ImgCore;
+using Directory = System.IO.Directory;
+using File = System.IO.File;
 
 namespace ALLATO.Core.ModelEntities.Internals;
 
@@ -78,7 +80,7 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
                          ImageSettingsLoaderCallback argSettingsLoaderCallback,
                          string argSidecarPath,
                          ILoadImageSettings argDatabaseImageData,
-                         DateTime argImportDate,
+                         DateTime? argImportDate,
                          ImageConstructFlags argFlags,
                          bool argCheckForDuplicate,
                          uint? argFileClassification,
@@ -96,7 +98,7 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
         m_settingsLoaderCallback = argSettingsLoaderCallback;
         SideCarPath = argSidecarPath;
         m_databaseImageData = argDatabaseImageData;
-        ImportDate = argImportDate == default ? (DateTime?)null : argImportDate;
+        ImportDate = argImportDate;
         m_flags = argFlags;
         m_fileClassification = argFileClassification;
         m_imageFileName = argImageFileName;
@@ -118,6 +120,22 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
     public event EventHandler ImageLocationChanged;
 
     public event ImageDatabaseIdChangedHandler DatabaseIdChanged;
+
+    /// <summary>
+    /// Raised when the file of the image moved: with its old and new path.
+    /// </summary>
+    internal event PathChangedHandler ImageFilePathChanged;
+
+    /// <summary>
+    /// Raised when the duplicate state of the image changed.
+    /// </summary>
+    public event EventHandler HasIsDuplicateStatusChanged;
+
+    /// <summary>
+    /// Raised with new raw file hashes of the image, for the document to store them; the handler
+    /// sets the model's Success.
+    /// </summary>
+    internal event Action<IDuplicatesCheckerDBModel> UpdateHashesForImage;
 
     public event PropertyChangedEventHandlerWithOldValue PropertyChangedOldNewVal;
 
@@ -279,9 +297,12 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
         IsSeenForTheFirstTime = false;
     }
 
+    /// <summary>
+    /// Takes the hashes of argImage and hands them to the document to store; true when stored.
+    /// </summary>
     public bool OnUpdateHashesForImage(IDuplicatesCheckerDBModel argImage)
     {
-        if (argImage == null || argImage.DataBaseID != DataBaseId)
+        if (argImage == null)
         {
             return false;
         }
@@ -289,7 +310,44 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
         RawImageFullHash = argImage.FullHash;
         RawImageQuickHash = argImage.QuickHash;
         HashGenerationDate = argImage.HashDate;
-        return true;
+        argImage.DataBaseID = DataBaseId;
+        argImage.Success = false;
+        UpdateHashesForImage?.Invoke(argImage);
+        return argImage.Success;
+    }
+
+    /// <summary>
+    /// True once the document removed the image (<see cref="NotifyDeleted"/>).
+    /// </summary>
+    public bool IsDeleted { get; private set; }
+
+    internal void NotifyDeleted()
+    {
+        if (IsDeleted)
+        {
+            return;
+        }
+
+        IsDeleted = true;
+        Deleted?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// A hash of the path (case ignored), cheap to compare.
+    /// </summary>
+    internal int AbsoluteFileSystemPathHash => StringComparer.OrdinalIgnoreCase.GetHashCode(AbsoluteFileSystemPath);
+
+    /// <summary>
+    /// The SHA-256 of the path (case ignored), as hex; equal only for equal paths.
+    /// </summary>
+    internal string AbsoluteFileSystemPathSecureHash
+    {
+        get
+        {
+            using var sha = System.Security.Cryptography.SHA256.Create();
+            byte[] hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(AbsoluteFileSystemPath.ToUpperInvariant()));
+            return BitConverter.ToString(hash).Replace("-", string.Empty);
+        }
     }
 
     public bool IsCapture => (m_flags & ImageConstructFlags.IsCapture) == ImageConstructFlags.IsCapture;
@@ -360,7 +418,7 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
 
     public bool BelongsToAtLeastOneCloudCollection => m_variants.Any(v => v.AssociatedCloudCollections.Count > 0);
 
-    public bool BelongsToNonCloudCollection => m_stacks.Any(s => s.Owner is not ICloudCollection);
+    public bool BelongsToNonCloudCollection => m_stacks.Any(s => s.Collection is not ICloudCollection);
 
     public bool HasOnlyPreview => WrappedImage.HasOnlyPreview;
 
@@ -530,11 +588,27 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
     /// </summary>
     public void ChangePathTo(string argNewAbsoluteFileSystemPath)
     {
-        if (!CanChangePathTo(argNewAbsoluteFileSystemPath))
+        if (CanChangePathTo(argNewAbsoluteFileSystemPath))
         {
-            return;
+            ForceChangePathTo(argNewAbsoluteFileSystemPath);
         }
+    }
 
+    /// <summary>
+    /// The new name of the file, in the same folder.
+    /// </summary>
+    internal void ForceSetFileName(string argNewName)
+    {
+        ForceChangePathTo(Path.Combine(m_folderLocation?.AbsoluteFileSystemPath ?? string.Empty, argNewName));
+    }
+
+    /// <summary>
+    /// Like <see cref="ChangePathTo"/>, without asking whether the path may change (the file was
+    /// moved already).
+    /// </summary>
+    internal void ForceChangePathTo(string argNewAbsoluteFileSystemPath)
+    {
+        string oldPath = AbsoluteFileSystemPath;
         m_imageFileName = Path.GetFileName(argNewAbsoluteFileSystemPath);
         string directory = Path.GetDirectoryName(argNewAbsoluteFileSystemPath);
         if (!string.Equals(directory, m_folderLocation?.AbsoluteFileSystemPath, StringComparison.Ordinal))
@@ -547,6 +621,7 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
 
         m_wrappedImage?.SubstituteInnerFiles(FileSystemProvider.FileInfoProvider?.GetFileInfo(argNewAbsoluteFileSystemPath), null, null, null, null, null, null, null);
         OnPropertyChanged(new PropertyChangedEventArgs(nameof(AbsoluteFileSystemPath)));
+        ImageFilePathChanged?.Invoke(this, oldPath, AbsoluteFileSystemPath);
     }
 
     public bool MakeAbsolute() => m_folderLocation?.MakeAbsolute() == true;
@@ -576,7 +651,16 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
     public EDuplicatesCheckerImageStatus IsDuplicate
     {
         get => WrappedImage.IsDuplicate;
-        set => WrappedImage.IsDuplicate = value;
+        set
+        {
+            if (WrappedImage.IsDuplicate == value)
+            {
+                return;
+            }
+
+            WrappedImage.IsDuplicate = value;
+            HasIsDuplicateStatusChanged?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     public bool IsEditableImageType() => WrappedImage.IsEditableImageType();

@@ -455,7 +455,7 @@ internal sealed class BriviVelVariant : BriviVelObjectBase, IPersistencyVariant
         // get usable bounds.
         if (IsLimitedReadOnly)
         {
-            return Variant.GetDefaultPropertyRange(argPropertyName);
+            return Variant.GetDefaultPropertyRange(argPropertyName).GetValueOrDefault();
         }
         return WrappedVariant.GetPropertyRange(argPropertyName);
     }
