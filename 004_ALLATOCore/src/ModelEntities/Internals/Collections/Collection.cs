@@ -615,13 +615,26 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			set => m_counterObject = value ?? GetSimpleCounter();
 		}
 
-		/// <summary>A counter of images and variants that raises the count change of this collection.</summary>
+		/// <summary>
+		/// An exact counter of images and variants, starting from what is loaded now, that raises the
+		/// count changes of this collection.
+		/// </summary>
 		[NotNull]
 		protected ICollectionCounter GetSimpleCounter()
 		{
+			long images;
+			lock (m_stackByImage)
+			{
+				images = m_stackByImage.Count;
+			}
+			long variants;
+			lock (m_filteredOutVariants)
+			{
+				variants = m_filteredInVariants.Count + m_filteredOutVariants.Count;
+			}
 			return new Counters.CollectionCounter(
-				new Counter(() => OnPropertyChanged(nameof(TotalNumberOfImages), false), 0),
-				new Counter(() => OnPropertyChanged(nameof(TotalNumberOfVariants), false), 0));
+				new Counter(() => OnPropertyChanged(nameof(TotalNumberOfImages), false), images),
+				new Counter(() => OnPropertyChanged(nameof(TotalNumberOfVariants), false), variants));
 		}
 
 		/// <summary>Counts known from the database before the content is loaded.</summary>
