@@ -518,7 +518,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			var removed = m_collections.ToArray();
 			foreach (var collection in removed)
 			{
-				RemoveCollection(collection, argPermanent);
+				RemoveCollectionCore(collection);
+			}
+			if (argPermanent && removed.Length > 0)
+			{
+				PersistentDocument.RemoveCollections(removed.SelectMany(c => c.GetFlattenCollectionsList()).Cast<IPersistencyCollection>().ToList());
 			}
 			return removed;
 		}
