@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows;
 using ImgCore;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
+using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using GARTARO.ModelCoreWrapper;
 using CropRectangle = ALLATO.Common.ImageCore.CropRectangle;

@@ -169,7 +169,20 @@ namespace ImgCore
 
 		public static IC_Result IC_MaskInvert(LocalAdjustmentsMaskHandle argMask) => Change(argMask, m => m.Inverted = !m.Inverted);
 
-		public static IC_Result IC_MaskFill(LocalAdjustmentsMaskHandle argMask) => Change(argMask, m => { m.Filled = true; m.Inverted = false; m.Type = IC_MaskType.Rasterized; });
+		public static IC_Result IC_MaskFill(LocalAdjustmentsMaskHandle argMask) => Change(argMask, m => { m.Filled = true; m.Inverted = false; m.Strokes = 0; m.Type = IC_MaskType.Rasterized; });
+
+		/// <summary>
+		/// A painted mask with no strokes on it (empty, or filled and then homogenized) has one value
+		/// everywhere: 0 empty, its density filled, the other way round when inverted.
+		/// </summary>
+		public static IC_Result IC_MaskIsConstant(LocalAdjustmentsMaskHandle argMask, out bool argIsConstant, out float argDensity)
+		{
+			var mask = GetMask(argMask);
+			argIsConstant = mask != null && mask.Type == IC_MaskType.Rasterized && mask.SubMasks.Length == 0 && mask.Strokes == 0;
+			var density = mask != null && mask.Filled ? mask.Density : 0f;
+			argDensity = mask != null && mask.Inverted ? 1f - density : density;
+			return mask == null ? IC_Result.resMaskHandleError : IC_Result.resOK;
+		}
 
 		public static IC_Result IC_MaskClear(LocalAdjustmentsMaskHandle argMask, out LocalAdjustmentsMaskHandle argResult)
 		{

@@ -600,6 +600,20 @@ namespace ImgCore
 
 		public static void IC_ReleaseDustDetector(IntPtr argHandle) => Remove(argHandle);
 
+		/// <summary>
+		/// Finding dust is the trained detector's work: no spots.
+		/// </summary>
+		public static IC_Result ICP_GetAutoDust(ImageCoreProcessorHandle argProcessor, DustDetectorHandle argDetector, ref IC_ProcessSettings argSettings, int argMinSize, int argMaxSpots, out IC_SpotRemovalList argSpots)
+		{
+			argSpots = default(IC_SpotRemovalList);
+			return Unsupported(argProcessor);
+		}
+
+		/// <summary>
+		/// Exporting the detector's tiles needs the rendered image: no tiles are added.
+		/// </summary>
+		public static IC_Result ICP_DustTrainingExportProcessedTiles(ImageCoreProcessorHandle argProcessor, DustDetectorHandle argDetector, ref IC_ProcessSettings argSettings, int argTileSize, string argPathWithoutExtension, List<IC_DustTileInformation> argTiles) => Unsupported(argProcessor);
+
 		public static IC_Result IC_CreateHairRemovalMap2(ImageCoreProcessorHandle argProcessor, IC_DetectedFace[] argFaces, uint argFaceCount, string argMapPath, string argDenoisePath) => IC_Result.resUnsupported;
 
 		public static bool IC_HairRemovalMapIsValid(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argMapPath) => false;

@@ -43,6 +43,14 @@ namespace ALLATO.Framework.NativeInterop
 			return memory;
 		}
 
+		/// <summary>Copies one struct into unmanaged memory; the caller destroys and frees it.</summary>
+		public static IntPtr ToNative<T>(this T argItem) where T : struct
+		{
+			var memory = Marshal.AllocHGlobal(Marshal.SizeOf<T>());
+			Marshal.StructureToPtr(argItem, memory, false);
+			return memory;
+		}
+
 		/// <summary>Reads argCount structs laid out one after another at argMemory; none for a null pointer.</summary>
 		public static T[] ToManagedArray<T>(this IntPtr argMemory, long argCount) where T : struct
 		{

@@ -156,6 +156,10 @@ namespace ImgCore
         public float wbR;
         public float wbG;
         public float wbB;
+        /// <summary>
+        /// The mask arrow a repair path covers.
+        /// </summary>
+        public int coverArrowID;
     };
 
     // Global (BriviVel Base)

@@ -92,6 +92,15 @@ namespace ImgCore
         {
             localAdjust[argIndex] = argSettings;
         }
+
+        /// <summary>
+        /// The mask of the local adjustment at this index; the handle must stay open while the
+        /// settings are used.
+        /// </summary>
+        public void SetLocalAdjustmentsMaskHandle(int argIndex, LocalAdjustmentsMaskHandle argMask)
+        {
+            localAdjust[argIndex].maskHdl = argMask.DangerousGetHandle();
+        }
     }
 
     /// <summary>

@@ -289,6 +289,43 @@ namespace ALLATO.Common.ImageCore
             }
         }
 
+        // The conversions as a variant's geometry (a copy of its process settings) asks for them.
+
+        public static SizeF GetCanvasSize(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings)
+        {
+            return GetCanvasSize(ref settings.ProcessSettings);
+        }
+
+        public static PointF[] Raw2Canvas(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params PointF[] points)
+        {
+            return Raw2Canvas(ref settings.ProcessSettings, points);
+        }
+
+        public static PointF[] Canvas2Raw(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params PointF[] points)
+        {
+            return Canvas2Raw(ref settings.ProcessSettings, points);
+        }
+
+        public static System.Windows.Point[] Raw2Canvas(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params System.Windows.Point[] points)
+        {
+            return Array.ConvertAll(Raw2Canvas(ref settings.ProcessSettings, Array.ConvertAll(points, p => new PointF((float)p.X, (float)p.Y))), p => new System.Windows.Point(p.X, p.Y));
+        }
+
+        public static System.Windows.Point[] Canvas2Raw(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params System.Windows.Point[] points)
+        {
+            return Array.ConvertAll(Canvas2Raw(ref settings.ProcessSettings, Array.ConvertAll(points, p => new PointF((float)p.X, (float)p.Y))), p => new System.Windows.Point(p.X, p.Y));
+        }
+
+        public static ALLATO.ImageCoreWrapper.CoordinateSystem.CanvasCoordinate[] Raw2Canvas(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params ALLATO.ImageCoreWrapper.CoordinateSystem.RawCoordinate[] points)
+        {
+            return Array.ConvertAll(Raw2Canvas(ref settings.ProcessSettings, Array.ConvertAll(points, p => new PointF(p.X, p.Y))), p => new ALLATO.ImageCoreWrapper.CoordinateSystem.CanvasCoordinate(p.X, p.Y));
+        }
+
+        public static ALLATO.ImageCoreWrapper.CoordinateSystem.RawCoordinate[] Canvas2Raw(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params ALLATO.ImageCoreWrapper.CoordinateSystem.CanvasCoordinate[] points)
+        {
+            return Array.ConvertAll(Canvas2Raw(ref settings.ProcessSettings, Array.ConvertAll(points, p => new PointF(p.X, p.Y))), p => new ALLATO.ImageCoreWrapper.CoordinateSystem.RawCoordinate(p.X, p.Y));
+        }
+
         public static PointF Canvas2Raw(ref IC_ProcessSettings settings, PointF pCanvas)
         {
             var point = new IC_POINTF { x = pCanvas.X, y = pCanvas.Y };

@@ -141,6 +141,20 @@ namespace ALLATO.Common.ImageCore
             return ImgCore.ImgCoreDll.ICB_DumpToFile(m_handle, argPath);
         }
 
+        /// <summary>
+        /// A frozen WPF copy of the pixels (premultiplied BGRA); null for an empty bitmap.
+        /// </summary>
+        public System.Windows.Media.Imaging.BitmapSource ToBitmapSourceDeepCopy()
+        {
+            if (Width <= 0 || Height <= 0 || Stride <= 0)
+            {
+                return null;
+            }
+            var source = System.Windows.Media.Imaging.BitmapSource.Create(Width, Height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null, Data, Stride * Height, Stride);
+            source.Freeze();
+            return source;
+        }
+
         public Bitmap ToClonedBitmap(bool argUsePremultipliedAlpha = true)
         {
             int width = Width;

@@ -55,6 +55,8 @@ namespace ALLATO.Common.ImageCore
         /// </summary>
         private static readonly int s_endPackageIsHangingIfItTakesLongerThanXms = (int)TimeSpan.FromSeconds(30).TotalMilliseconds;
         
+        public IReadOnlyList<BitmapJob> BitmapJobs => m_bitmapJobs;
+
         public void AddJob([NotNull] BitmapJob argJob)
         {
             m_bitmapJobs.Add(argJob);
@@ -385,6 +387,26 @@ namespace ALLATO.Common.ImageCore
                 m_customCallback  = argCallback;
                 m_jobSettings     = new PackageJobSettings(ref argSettings);
             }
+
+            /// <summary>
+            /// A job for a part of the image the job settings describe (their own crop and scale).
+            /// </summary>
+            public BitmapJob(ProcessQuality argQuality, ReferenceCountedIDisposable<ImageCoreTargetID>? argTargetId,
+                [NotNull] ImageCoreBitmap argResult, ImgCore.ICPStatusCallback? argCallback,
+                [NotNull] ImageCorePackage.PackageJobSettings argJobSettings)
+            {
+                m_quality  = argQuality;
+                Result     = argResult;
+                m_targetId = argTargetId?.GetObjectReferenceIPromiseToDispose();
+                m_privateCallback = OnStatusCallback;
+                m_customCallback  = argCallback;
+                m_jobSettings     = argJobSettings;
+            }
+
+            /// <summary>
+            /// True when the job ended with a bitmap that has pixels.
+            /// </summary>
+            public bool ResultIsValidBitmap => Task.IsCompleted && Task.Result != null && Result.Width > 0 && Result.Height > 0;
 
             private void OnStatusCallback(ImgCore.IC_CallbackType argMessagetype, int argValue, ref ImgCore.IC_CallbackReturnValue argReturnvalue, IntPtr argContext)
             {

@@ -71,7 +71,7 @@ namespace ALLATO.Common.ImageCore
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		public delegate void LogCallback([In]ref StringBuilder sb, int messageType);
 
-		private bool IsInitialized
+		public bool IsInitialized
 		{
 			get
 			{
@@ -110,6 +110,13 @@ namespace ALLATO.Common.ImageCore
 		/// A local "built in" processor
 		/// </summary>
 		/// <param name="name"></param>
+		/// <summary>
+		/// A local processor under the class's name.
+		/// </summary>
+		public ImageCoreProcessor() : this(nameof(ImageCoreProcessor))
+		{
+		}
+
 		public ImageCoreProcessor(string name)
 		{
 			m_name = name;
@@ -757,6 +764,37 @@ namespace ALLATO.Common.ImageCore
 				}
 
 				return ImgCore.ImgCoreDll.ICP_GetAutoExposure(m_handle, ref processSettings, out autoExposure) == ImgCore.IC_Result.resOK;
+			}
+		}
+
+		/// <summary>
+		/// Finds dust spots on the current image with the detector: at most argMaxSpots spots of at
+		/// least argMinSize. False when the engine found none or cannot look.
+		/// </summary>
+		public bool GetAutoDust(ImgCore.DustDetectorHandle argDetector, ref ImgCore.IC_ProcessSettings argProcessSettings, int argMinSize, int argMaxSpots, out ImgCore.IC_SpotRemovalList argSpots)
+		{
+			lock (m_lock) {
+				argSpots = default(ImgCore.IC_SpotRemovalList);
+				if (!IsInitialized) {
+					return false;
+				}
+
+				return ImgCore.ImgCoreDll.ICP_GetAutoDust(m_handle, argDetector, ref argProcessSettings, argMinSize, argMaxSpots, out argSpots) == ImgCore.IC_Result.resOK;
+			}
+		}
+
+		/// <summary>
+		/// Writes the tiles the dust detector looks at, for training, and lists them.
+		/// </summary>
+		public List<ImgCore.IC_DustTileInformation> DustTrainingExportProcessedTiles(ImgCore.DustDetectorHandle argDetector, ref ImgCore.IC_ProcessSettings argProcessSettings, int argTileSize, string argPathWithoutExtension)
+		{
+			lock (m_lock) {
+				var tiles = new List<ImgCore.IC_DustTileInformation>();
+				if (IsInitialized) {
+					ImgCore.ImgCoreDll.ICP_DustTrainingExportProcessedTiles(m_handle, argDetector, ref argProcessSettings, argTileSize, argPathWithoutExtension, tiles);
+				}
+
+				return tiles;
 			}
 		}
 
