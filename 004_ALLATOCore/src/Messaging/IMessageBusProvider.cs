@@ -9,5 +9,10 @@ namespace ALLATO.Core.Messaging
 	public interface IMessageBusProvider : IMessageBroadcaster
 	{
 		IMessageBus GetForDocument(IBriviVelDocument argDocument);
+
+		/// <summary>
+		/// The bus of messages that belong to no document.
+		/// </summary>
+		IMessageBus GlobalBus { get; }
 	}
 }

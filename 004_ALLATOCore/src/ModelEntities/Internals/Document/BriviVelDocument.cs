@@ -49,6 +49,7 @@ using IUndoableAction = ALLATO.Core.UndoSupport.IUndoableAction;
 using UndoManager = ALLATO.Core.UndoSupport.UndoManager;
 using IAsyncOperationProgressHandlerArgs = ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs;
 using ALLATO.Common.ImageCore;
+using ALLATO.Common;
 using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document;
@@ -137,7 +138,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
 
         // The constructor sets UUID to a new value; loaded persistency data overwrites it later.
         UUID = Guid.NewGuid();
-        m_selectedCollectionsManager = new DocumentSelectedCollectionsManager(this);
+        m_selectedCollectionsManager = new DocumentSelectedCollectionsManager(this, true);
         m_selectedCollectionsManager.PrimarySelectedCollectionChanged += OnSelectedCollectionsManagerPrimaryCollectionChanged;
         m_selectedCollectionsManager.CollectionsSelectionChanged += OnSelectedCollectionsManagerCollectionsSelectionChanged;
         m_documentImageImportManager = new DocumentImageImportManager(m_messageBusRegistry.GlobalBus);
@@ -493,7 +494,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
     /// <inheritdoc cref="ISelectedCollectionsProvider"/>>
     public void RemoveFromSelectionRecursively(ICollection collection)
     {
-        m_selectedCollectionsManager.RemoveFromSelection(collection);
+        m_selectedCollectionsManager.RemoveFromSelection(collection, true);
     }
 
     /// <inheritdoc cref="ISelectedCollectionsProvider"/>>
@@ -1542,7 +1543,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
 
         // Loading catalog data into a session or the reverse is refused before any field is
         // changed.
-        if (this.DocumentType != data.DocumentType) throw new ArgumentException($"While settings document data, the document type does not match the source type. Cannot continue");
+        if (this.DocumentType != (BriviVelDocumentType)data.DocumentType) throw new ArgumentException($"While settings document data, the document type does not match the source type. Cannot continue");
 
         this.DateCreated = data.DocumentDateCreated;
         this.DateModified = data.DocumentDateModified;
@@ -1703,74 +1704,74 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
 
     public bool CapturePilotPortSetByUser
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotPortSetByUser));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotPortSetByUser), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotPortSetByUser));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotPortSetByUser), value);
     }
 
     public string CapturePilotPassword
     {
-        get => m_nonUndoableProperties.GetValue<string>(nameof(DatabaseDocumentData.CapturePilotPassword));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotPassword), value);
+        get => m_nonUndoableProperties.GetValue<string>(nameof(CapturePilotPassword));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotPassword), value);
     }
 
     public ushort CapturePilotPort
     {
-        get => m_nonUndoableProperties.GetValue<ushort>(nameof(DatabaseDocumentData.CapturePilotPort));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotPort), value);
+        get => m_nonUndoableProperties.GetValue<ushort>(nameof(CapturePilotPort));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotPort), value);
     }
 
     public ushort CapturePilotWebPort
     {
-        get => m_nonUndoableProperties.GetValue<ushort>(nameof(DatabaseDocumentData.CapturePilotWebPort));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotWebPort), value);
+        get => m_nonUndoableProperties.GetValue<ushort>(nameof(CapturePilotWebPort));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotWebPort), value);
     }
 
     public string CapturePilotName
     {
-        get => m_nonUndoableProperties.GetValue<string>(nameof(DatabaseDocumentData.CapturePilotName));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotName), value);
+        get => m_nonUndoableProperties.GetValue<string>(nameof(CapturePilotName));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotName), value);
     }
 
     public bool CapturePilotCanSetColorTagging
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanSetColorTagging));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanSetColorTagging), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanSetColorTagging));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanSetColorTagging), value);
     }
 
     public bool CapturePilotCanSetRatingWeb
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanSetRatingWeb));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanSetRatingWeb), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanSetRatingWeb));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanSetRatingWeb), value);
     }
 
     public bool CapturePilotCanSetColorTaggingWeb
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanSetColorTaggingWeb));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanSetColorTaggingWeb), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanSetColorTaggingWeb));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanSetColorTaggingWeb), value);
     }
 
     public bool CapturePilotCanPublishApps
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanPublishApps));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanPublishApps), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanPublishApps));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanPublishApps), value);
     }
 
     public bool CapturePilotCanPublishWeb
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanPublishWeb));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanPublishWeb), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanPublishWeb));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanPublishWeb), value);
     }
 
     public bool CapturePilotWebPortSetByUser
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotWebPortSetByUser));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotWebPortSetByUser), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotWebPortSetByUser));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotWebPortSetByUser), value);
     }
 
     public bool CapturePilotCanSetRating
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanSetRating));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanSetRating), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanSetRating));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanSetRating), value);
     }
 
     public bool CapturePilotCanCapture
@@ -1778,21 +1779,21 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
         // Without the explicit capture switch feature this always reads false, even after a true
         // value has been stored.
         get => Caps.Has(Feature.AllowExplicitCaptureSwitch) ? 
-                   m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanCapture)) : 
+                   m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanCapture)) : 
                    false;
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanCapture), value);
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanCapture), value);
     }
 
     public bool CapturePilotCanAdjustImages
     {
-        get => m_nonUndoableProperties.GetValue<bool>(nameof(DatabaseDocumentData.CapturePilotCanAdjustImages));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotCanAdjustImages), value);
+        get => m_nonUndoableProperties.GetValue<bool>(nameof(CapturePilotCanAdjustImages));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotCanAdjustImages), value);
     }
 
     public string CapturePilotWebServerTheme
     {
-        get => m_nonUndoableProperties.GetValue<string>(nameof(DatabaseDocumentData.CapturePilotWebServerTheme));
-        set => m_nonUndoableProperties.SetValue(nameof(DatabaseDocumentData.CapturePilotWebServerTheme), value);
+        get => m_nonUndoableProperties.GetValue<string>(nameof(CapturePilotWebServerTheme));
+        set => m_nonUndoableProperties.SetValue(nameof(CapturePilotWebServerTheme), value);
     }
     /// <summary>
     /// Fetches images related to argument folder location with handling duplicate of cross platform paths
@@ -1816,7 +1817,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
             // A missing file is enough for a session; a catalog must also not already hold an
             // image at that path in its database, since catalog images can be referenced there
             // without the file being present.
-            if (this is ISessionDocument || !(this as ICatalogDocument).ImageAlreadyExistsInDatabaseBasedOnPath(argFullpathfilename))
+            if (this is ISessionDocument || !(this as ICatalogDocument).ImageAlreadyExistsInDatabaseBasedOnPath(argFullpathfilename, false))
             {
                 return argFullpathfilename;
             }
@@ -1842,7 +1843,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
 
             if (!fileExists)
             {
-                if (this is ISessionDocument || !(this as ICatalogDocument).ImageAlreadyExistsInDatabaseBasedOnPath(newFullpath))
+                if (this is ISessionDocument || !(this as ICatalogDocument).ImageAlreadyExistsInDatabaseBasedOnPath(newFullpath, false))
                 {
                     return newFullpath;
                 }
@@ -2169,7 +2170,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
         documentPersistency?.DeleteImageCollectionProperties(argProperties);
     }
 
-    public bool CollectionsLoaded { get=>GetValue<bool>(); private set=>SetValue(value); }
+    public bool CollectionsLoaded { get=>GetValue<bool>(nameof(CollectionsLoaded)); private set=>SetValue(nameof(CollectionsLoaded), value); }
 
     public IntPtr SyncCoreHandle => SyncCoreDocumentManager?.SyncCoreDocumentInstance.SyncCoreHandle ?? IntPtr.Zero;
 
