@@ -5,6 +5,7 @@ using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.FileSystem;
+using ALLATO.FileSystem.CoreExtensions;
 using ALLATO.Framework;
 using ALLATO.Core.Interfaces;
 using GARTARO.ModelCoreWrapper;
@@ -307,7 +308,7 @@ namespace ALLATO.Core {
             }
             // Deletion uses the base class operations with both flags set, unlike rename and move,
             // which use the session provider's helper.
-            argOperations = MoveCopyDeleteOperations(argImg, string.Empty, true, true);
+            argOperations = MoveCopyDeleteOperations(argImg, string.Empty, true, true, false);
             return true;
         }
 

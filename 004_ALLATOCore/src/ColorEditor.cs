@@ -179,9 +179,9 @@ public static class ToolDefaults
             ImgCoreDll.ColorCorrection_GetPredefinedSlices(ref oc_colorCorrectionList);
             // Only the first count entries of the native buffer are used; the rest of the array is
             // ignored.
-            var correctionsList = oc_colorCorrectionList.corrections.Take((int)oc_colorCorrectionList.count).Select(x => ColorCorrectionInteropUtils.CreateCCUsingOC_CC(x, true));
-            ColorCorrection globalColorCorrection = ColorCorrectionInteropUtils.CreateGlobalColorCorrection(CorrectionType.basic);
-            return new ColorCorrectionList(correctionsList.Concat(new[] {globalColorCorrection}));
+            var correctionsList = oc_colorCorrectionList.corrections.Take((int)oc_colorCorrectionList.count).Select(x => new ColorCorrection(x, true));
+            ColorCorrection globalColorCorrection = new ColorCorrection(ColorCorrection.CorrectionType.Basic);
+            return ColorCorrectionList.CreateNewList(correctionsList.Concat(new[] {globalColorCorrection}));
         }
     }
 
