@@ -225,6 +225,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
         public bool IsReadOnly { get; protected set; }
 
         /// <summary>
+        ///     The side car table of the document's database.
+        /// </summary>
+        internal ISideCarStore SideCarStore => dbCommands;
+
+        /// <summary>
         ///     Persist all known equipments to database.
         /// </summary>
         public abstract DbResult Persist(bool argCommitAsync);

@@ -17,6 +17,7 @@ using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.ModelEntities.Internals.Document.ImportExport;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Resources;
+using ALLATO.Core.Selection;
 using ALLATO.Core.Sync.Interfaces;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
@@ -66,7 +67,6 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			IsReadonly = argOpenAsReadOnly;
 			GenerateFullCatalogReferencedFolderCollectionsTree = argGenerateFullReferencedFoldersTree;
 			m_showContentsOfSubfolders = argShowContentsOfSubfolders;
-			PropertySet = new PropertySet();
 			Path = argPath;
 			FolderPath = System.IO.Path.GetDirectoryName(argPath);
 		}
@@ -88,10 +88,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			if (retCode == ModelEntitiesErrors.DbResult.DatabaseNotFound && !IsReadonly)
 			{
 				retCode = documentPersistency.OpenDatabase(Path, true, argDocumentMigrationExtraData, argSkipValidation);
-				created = retCode == ModelEntitiesErrors.DbResult.Success;
+				created = retCode == ModelEntitiesErrors.DbResult.Ok;
 			}
 
-			if (retCode != ModelEntitiesErrors.DbResult.Success)
+			if (retCode != ModelEntitiesErrors.DbResult.Ok)
 			{
 				throw new DocumentCreationException(Path, retCode);
 			}
@@ -148,7 +148,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 		ICollection ICatalogDocument.TrashCollection => TrashCollection;
 
-		public ICatalogFolderCollection InsideCatalogFolderCollection => m_insideCatalogFolderCollection;
+		public ICatalogFolderCollection InsideCatalogFolderCollection => m_insideCatalogFolderCollection as ICatalogFolderCollection;
 
 		public IP1ReadOnlyObservableCollection<ICatalogReferenceFolderCollection> CatalogReferencedFolderCollections => m_referencedFolders;
 
@@ -169,19 +169,19 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		public void SetSelectsCollection(ICollection collection)
 		{
 			m_selectsCollection = collection;
-			OnPropertyChanged(nameof(SelectsCollection), fireUndoRedoEvent: true);
+			OnPropertyChanged(new PropertyChangedEventArgs(nameof(SelectsCollection)));
 		}
 
 		public void SetOutputsCollection(ICollection collection)
 		{
 			m_outputsCollection = collection;
-			OnPropertyChanged(nameof(OutputsCollection), fireUndoRedoEvent: true);
+			OnPropertyChanged(new PropertyChangedEventArgs(nameof(OutputsCollection)));
 		}
 
 		public void SetCaptureCollection(ICollection collection)
 		{
 			m_captureCollection = collection;
-			OnPropertyChanged(nameof(CaptureCollection), fireUndoRedoEvent: true);
+			OnPropertyChanged(new PropertyChangedEventArgs(nameof(CaptureCollection)));
 		}
 
 		public void AddCatalogReferencedFolder(string absoluteFileSystemPath)
@@ -193,7 +193,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 			var location = GetOrCreateFolderLocation(absoluteFileSystemPath, PathType.Absolute);
 			var folder = new CatalogFolderCollection(location, this, true, null, null, FileSystem, SearchEngine, m_showError,
-				new FolderCollectionImageRelatedDataProvider(this, documentPersistency));
+				new FolderCollectionImageRelatedDataProvider(this, this));
 			m_referencedFolders.Add(folder);
 			IsDirty = true;
 		}
@@ -202,7 +202,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		{
 			var location = data.FolderLocationData != null ? GetOrCreateFolderLocation(data.FolderLocationData) : null;
 			var folder = new CatalogFolderCollection(data, location, this, FileSystem, SearchEngine, m_showError,
-				new FolderCollectionImageRelatedDataProvider(this, documentPersistency));
+				new FolderCollectionImageRelatedDataProvider(this, this));
 			m_referencedFolders.Add(folder);
 			return folder;
 		}
@@ -237,7 +237,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		{
 			BeforeToggleShowHideSubfoldersContent?.Invoke(this, EventArgs.Empty);
 			m_showContentsOfSubfolders = !m_showContentsOfSubfolders;
-			OnPropertyChanged(nameof(ShowContentsOfSubfolders), fireUndoRedoEvent: false);
+			OnPropertyChanged(new PropertyChangedEventArgs(nameof(ShowContentsOfSubfolders)), false);
 			AfterToggleShowHideSubfoldersContent?.Invoke(this, EventArgs.Empty);
 		}
 
@@ -302,7 +302,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			var imageIds = collection.Images.OfType<IPersistencyImage>().Select(i => i.DataBaseId).ToList();
 			return new ImageDeletionExecutor(imageIds, ids =>
 			{
-				argBlockingAction?.Execute(() =>
+				argBlockingAction?.ExecuteBlockingAction(() =>
 				{
 					if (collection is CatalogFolderCollection folder)
 					{
@@ -558,7 +558,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			}
 			if (collection.ParentCollection != null)
 			{
-				return collection.ParentCollection.GetChildCollectionIndex(collection) + GetCollectionIndex(collection.ParentCollection);
+				return collection.ParentCollection.GetChildCollectionIndex(collection) + GetCollectionIndex((Collection)collection.ParentCollection);
 			}
 			return long.MaxValue;
 		}
@@ -613,7 +613,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 			foreach (var image in images.OfType<IPersistencyImage>())
 			{
-				documentPersistency.PersistImageSynchronously(image);
+				documentPersistency.PersistImagesSynchronously(new[] { image });
 			}
 		}
 
@@ -844,7 +844,83 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			ISessionImportImageProcessor argImageProcessor = null, CancellationToken argCancellationToken = default)
 		{
 			var operationHandler = new SessionToCatalogImportOperationHandler(this, argProgressSink, argConflictResolver, argImageProcessor, argLocalizer, argCancellationToken);
-			SessionImporter.Import(this, operationHandler, argDocumentMigrationExtraData, argSessionDatabasePath, argDestinationProject, argFlags);
+			var tempDirPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "BriviVel");
+			try
+			{
+				var contents = new SessionImportContents();
+				var progressToken = operationHandler.StartStage(SessionImportStage.Initialization);
+				using (var reader = SessionContentsReader.InitializeSessionReader(argSessionDatabasePath, progressToken, operationHandler.CancellationToken, tempDirPath,
+					       documentPersistency.VersionContentProvider, argDocumentMigrationExtraData))
+				{
+					progressToken = operationHandler.StartStage(SessionImportStage.DatabaseReadout);
+					reader.ReadSessionContents(contents, progressToken, operationHandler, argDocumentMigrationExtraData);
+				}
+
+				// The images are referenced where they are: each one joins the catalog (all images),
+				// and each album of the session becomes an album of the destination with its images.
+				var destination = (ICollectionsCollection)(argDestinationProject ?? (IProjectCollection)RootCollection);
+				using (var imagesToken = operationHandler.StartStage(SessionImportStage.ImportOfImages))
+				{
+					foreach (var album in contents.Albums.Where(a => !a.Skip))
+					{
+						operationHandler.CancellationToken.ThrowIfCancellationRequested();
+						var images = contents.GetImagesInCollection(album).Where(i => !i.Skip).Select(ImportSessionImage).Where(i => i != null).ToList();
+						if (album.CollectionType == SessionImportContents.Collection.Type.SmartAlbum)
+						{
+							continue;
+						}
+
+						var albumCollection = new AlbumCollection(album.Name, this, null, null, SearchEngine);
+						destination.AddCollection(albumCollection);
+						album.InCatalogCollection = albumCollection;
+						if (albumCollection.CanAddImages(images))
+						{
+							albumCollection.AddImages(images);
+						}
+					}
+
+					foreach (var folder in contents.Folders.Concat(contents.Favorites).Where(f => !f.Skip))
+					{
+						foreach (var image in contents.GetImagesInCollection(folder).Where(i => !i.Skip))
+						{
+							ImportSessionImage(image);
+						}
+					}
+				}
+			}
+			finally
+			{
+				if (Directory.Exists(tempDirPath))
+				{
+					Directory.Delete(tempDirPath, true);
+				}
+
+				operationHandler.Terminate();
+			}
+		}
+
+		/// <summary>
+		/// The catalog's image for a session image that exists on disk (made and put into all images
+		/// when it is new to the catalog).
+		/// </summary>
+		private IImage ImportSessionImage(SessionImportContents.Image argImage)
+		{
+			var path = System.IO.Path.Combine(argImage.Location.AbsoluteFileSystemPath, argImage.FileName);
+			if (!File.Exists(path))
+			{
+				return null;
+			}
+
+			var existing = GetExistingImageForPath(path);
+			if (existing != null)
+			{
+				return existing;
+			}
+
+			var image = CreateIImage(path, false);
+			InjectImage(image);
+			argImage.HasBeenImported = true;
+			return image;
 		}
 
 		#endregion

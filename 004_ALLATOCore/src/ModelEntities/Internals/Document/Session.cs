@@ -138,7 +138,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
          if (retCode == ModelEntitiesErrors.DbResult.DatabaseNotFound)
          {
             retCode = this.documentPersistency.OpenDatabase(this.Path, true, argDocumentMigrationExtraData, argSkipValidation);
-            if (retCode == ModelEntitiesErrors.DbResult.Success)
+            if (retCode == ModelEntitiesErrors.DbResult.Ok)
             {
                AddCollectionsForNewDocument();
 
@@ -148,7 +148,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
             }
          }
 
-         if (retCode != ModelEntitiesErrors.DbResult.Success)
+         if (retCode != ModelEntitiesErrors.DbResult.Ok)
          {
             throw new DocumentCreationException(this.Path, retCode);
          }
@@ -1325,7 +1325,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
          if (collection.ParentCollection != null)
          {
             return collection.ParentCollection.GetChildCollectionIndex(collection) +
-                   GetCollectionIndex(collection.ParentCollection);
+                   GetCollectionIndex((Collection)collection.ParentCollection);
          }
 
          return long.MaxValue;
@@ -1924,7 +1924,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                using (var sessionReader = SessionContentsReader.InitializeSessionReader(argSessionDatabasePath,
                                                                                        progressToken, operationHandler.CancellationToken, tempDirPath,
                                                                                        documentPersistency.VersionContentProvider, argDocumentMigrationExtraData,
-                                                                                       argDestinationSessionFolderPath: destinationSessionFolderPath))
+                                                                                       argDestinationDatabasePath: destinationSessionFolderPath))
                {
                    if (operationHandler.CancellationToken.IsCancellationRequested)
                    {
