@@ -660,10 +660,10 @@ namespace ImgCore
 
 		public static IC_Result IC_SaveVideoStyleTransferSessionToFile(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argPath) => IC_Result.resUnsupported;
 
-		public static IC_Result IC_AutoCropExtractComposition(ImageCoreProcessorHandle argProcessor, ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, IC_AutoCropCompositionType argType, out AutoCropCompositionHandle argComposition)
+		public static AutoCropCompositionHandle IC_AutoCropExtractComposition(ImageCoreProcessorHandle argProcessor, ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, IC_AutoCropCompositionType argType, out IC_Result argResult)
 		{
-			argComposition = Wrap<AutoCropCompositionHandle>(IntPtr.Zero);
-			return IC_Result.resUnsupported;
+			argResult = IC_Result.resUnsupported;
+			return Wrap<AutoCropCompositionHandle>(IntPtr.Zero);
 		}
 
 		public static void IC_AutoCropCompositionRelease(IntPtr argHandle) => Remove(argHandle);
@@ -680,16 +680,16 @@ namespace ImgCore
 
 		public static IC_RectF IC_AutoCropGetMatchingRect(IC_AutoCropGuides argSource, IC_AutoCropGuides argTarget, IC_AutoCropSizePriority argPriority) => default(IC_RectF);
 
-		public static IC_Result IC_AutoCropCompositionLimitToCrop(AutoCropCompositionHandle argComposition, ref IC_ProcessSettings argSettings, out AutoCropCompositionHandle argResult)
+		public static AutoCropCompositionHandle IC_AutoCropCompositionLimitToCrop(AutoCropCompositionHandle argComposition, ref IC_ProcessSettings argSettings, out IC_Result argResult)
 		{
-			argResult = Wrap<AutoCropCompositionHandle>(IntPtr.Zero);
-			return IC_Result.resUnsupported;
+			argResult = IC_Result.resUnsupported;
+			return Wrap<AutoCropCompositionHandle>(IntPtr.Zero);
 		}
 
-		public static IC_Result IC_AutoCropCompositionTransformToCanvasCoordinateSpace(AutoCropCompositionHandle argComposition, ref IC_ProcessSettings argSettings, out AutoCropCompositionHandle argResult)
+		public static AutoCropCompositionHandle IC_AutoCropCompositionTransformToCanvasCoordinateSpace(AutoCropCompositionHandle argComposition, ref IC_ProcessSettings argSettings, out IC_Result argResult)
 		{
-			argResult = Wrap<AutoCropCompositionHandle>(IntPtr.Zero);
-			return IC_Result.resUnsupported;
+			argResult = IC_Result.resUnsupported;
+			return Wrap<AutoCropCompositionHandle>(IntPtr.Zero);
 		}
 
 		public static IC_Result ColorCorrection_GetPredefinedSlices(ref OC_ColorCorrectionList argList)

@@ -5,8 +5,36 @@ using System.Collections.Generic;
 namespace ALLATO.Framework.Collections
 {
 	/// <summary>A list guarded by a lock; enumeration walks a copy.</summary>
-	public class ThreadSafeList<T> : IEnumerable<T>
+	public class ThreadSafeList<T> : IList<T>, IReadOnlyList<T>
 	{
+		public T this[int argIndex]
+		{
+			get { lock (m_list) return m_list[argIndex]; }
+			set { lock (m_list) m_list[argIndex] = value; }
+		}
+
+		public bool IsReadOnly => false;
+
+		public int IndexOf(T argItem)
+		{
+			lock (m_list) return m_list.IndexOf(argItem);
+		}
+
+		public void Insert(int argIndex, T argItem)
+		{
+			lock (m_list) m_list.Insert(argIndex, argItem);
+		}
+
+		public void RemoveAt(int argIndex)
+		{
+			lock (m_list) m_list.RemoveAt(argIndex);
+		}
+
+		public void CopyTo(T[] argArray, int argArrayIndex)
+		{
+			lock (m_list) m_list.CopyTo(argArray, argArrayIndex);
+		}
+
 		public int Count
 		{
 			get { lock (m_list) return m_list.Count; }

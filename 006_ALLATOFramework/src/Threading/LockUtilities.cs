@@ -7,10 +7,10 @@ namespace ALLATO.Framework.Threading
     {
         /// <summary>
         /// Returns null for a null target or for a lock this thread already holds, so callers
-        /// should dispose with ?. or using.
+        /// should dispose with ?. or using. Without a type the lock is a read lock.
         /// </summary>
         public static IDisposable LockDisposable(this IReadWriteLockable argTarget, 
-            LockType argType, LockingOptions argOptions = LockingOptions.Default)
+            LockType argType = LockType.ReadLock, LockingOptions argOptions = LockingOptions.Default)
         {
             if (argTarget == null)
                 return null;

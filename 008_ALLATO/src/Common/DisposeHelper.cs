@@ -19,6 +19,15 @@ namespace ALLATO.Common
         }
 
         /// <summary>
+        /// Disposes the object when it is disposable and clears the caller's reference.
+        /// </summary>
+        public static void SafeDisposeIfDisposable<T>(ref T argObj) where T : class
+        {
+            (argObj as IDisposable)?.Dispose();
+            argObj = null;
+        }
+
+        /// <summary>
         /// The value of a Lazy that was never created is not created just to dispose it.
         /// </summary>
         public static void SafeDispose<T>(Lazy<T> argObj) where T : class, IDisposable

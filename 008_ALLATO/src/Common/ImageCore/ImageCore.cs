@@ -296,6 +296,14 @@ namespace ALLATO.Common.ImageCore
             return GetCanvasSize(ref settings.ProcessSettings);
         }
 
+        /// <summary>
+        /// The crop limited to the image, about its centre, keeping its aspect ratio.
+        /// </summary>
+        public static CropRectangle LimitCropSize(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, CropRectangle desiredCrop)
+        {
+            return LimitCropSize(ref settings.ProcessSettings, desiredCrop, IC_AnchorPoint.apCenter, IC_ResizeCropType.rcKeepAspect);
+        }
+
         public static PointF[] Raw2Canvas(ALLATO.ImageCoreWrapper.ImageCore.GeometryProcessSettings settings, params PointF[] points)
         {
             return Raw2Canvas(ref settings.ProcessSettings, points);
