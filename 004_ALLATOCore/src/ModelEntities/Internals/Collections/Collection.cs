@@ -1323,7 +1323,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			List<IVariant> passing;
 			if (HasSomeToSearch())
 			{
-				passing = SearchManager.Search(this, out _, CancellationToken.None).ToList();
+				// The search reads every variant of the stacks' images; only this collection's own
+				// variants make its result set.
+				var members = new HashSet<IVariant>(all);
+				passing = SearchManager.Search(this, out _, CancellationToken.None).Where(members.Contains).ToList();
 			}
 			else
 			{
