@@ -1058,7 +1058,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				return;
 			}
 			m_statsEngine?.UpdateVariantSearchStatsOnPropertyChangedAsync(this, variant, argPropertyName, argOldVal, argNewVal, variant.GetMetadataSnapshot());
-			if (HasSomeToSearch())
+			if (HasSomeToSearch() || SearchManager.IsAnyGlobalFilterEnabled())
 			{
 				Filter(variant);
 			}
@@ -1321,7 +1321,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		{
 			var all = GetAllVariants().ToList();
 			List<IVariant> passing;
-			if (HasSomeToSearch())
+			if (HasSomeToSearch() || SearchManager.IsAnyGlobalFilterEnabled())
 			{
 				// The search reads every variant of the stacks' images; only this collection's own
 				// variants make its result set.
@@ -1373,7 +1373,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			{
 				return;
 			}
-			var passes = !HasSomeToSearch() || SearchManager.Filter(this, argVariant).Any();
+			var passes = !(HasSomeToSearch() || SearchManager.IsAnyGlobalFilterEnabled()) || SearchManager.Filter(this, argVariant).Any();
 			bool changed;
 			lock (m_filteredOutVariants)
 			{
