@@ -95,45 +95,45 @@ internal sealed class MaskAnalyticsReporter
     IC_Result argIcResult, int argBytesLength)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Load|FromPackage",
       ToJson(
-        KeyValuePair.Create("Result", $"{argIcResult}"),
-        KeyValuePair.Create("BytesLength", $"{argBytesLength}")));
+        new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+        new KeyValuePair<string, string>("BytesLength", $"{argBytesLength}")));
 
   internal void TrackLoadFailedByFromFileError(
     IC_Result argIcResult, ulong argFileSize, uint argOffset, bool argLoadInExternalProcess)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Load|FromFile",
       ToJson(
-        KeyValuePair.Create("Result", $"{argIcResult}"),
-        KeyValuePair.Create("FileSize", $"{argFileSize}"),
-        KeyValuePair.Create("Offset", $"{argOffset}"),
-        KeyValuePair.Create("LoadExternal", $"{argLoadInExternalProcess}")));
+        new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+        new KeyValuePair<string, string>("FileSize", $"{argFileSize}"),
+        new KeyValuePair<string, string>("Offset", $"{argOffset}"),
+        new KeyValuePair<string, string>("LoadExternal", $"{argLoadInExternalProcess}")));
 
   internal void TrackLoadFailedByFromBufferError(
     IC_Result argIcResult, ulong argBytesLength)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Load|FromBuffer",
       ToJson(
-        KeyValuePair.Create("Result", $"{argIcResult}"),
-        KeyValuePair.Create("BytesLength", $"{argBytesLength}")));
+        new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+        new KeyValuePair<string, string>("BytesLength", $"{argBytesLength}")));
 
   internal void TrackLoadFailedByFileNotExists(
     bool argDirectoryExists, bool argLoadInExternalProcess)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Load|FileNotExists",
       ToJson(
-        KeyValuePair.Create("DirectoryExists", $"{argDirectoryExists}"),
-        KeyValuePair.Create("LoadExternal", $"{argLoadInExternalProcess}")));
+        new KeyValuePair<string, string>("DirectoryExists", $"{argDirectoryExists}"),
+        new KeyValuePair<string, string>("LoadExternal", $"{argLoadInExternalProcess}")));
 
   internal void TrackLoadFailedByZeroSize(
     FileAttributes argFileAttributes, string argCreationTimeFormatted, string argLastWriteTimeFormatted)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Load|ZeroSizeFile",
       ToJson(
-        KeyValuePair.Create("FileAttributes", $"{argFileAttributes}"),
-        KeyValuePair.Create("CreationTime", $"{argCreationTimeFormatted}"),
-        KeyValuePair.Create("LastWriteTime", $"{argLastWriteTimeFormatted}")));
+        new KeyValuePair<string, string>("FileAttributes", $"{argFileAttributes}"),
+        new KeyValuePair<string, string>("CreationTime", $"{argCreationTimeFormatted}"),
+        new KeyValuePair<string, string>("LastWriteTime", $"{argLastWriteTimeFormatted}")));
 
   internal void TrackLoadFailedByInvalidMask(string argSource, ulong argBytesLength)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Load|InvalidMask",
       ToJson(
-        KeyValuePair.Create("Source", $"{argSource}"),
-        KeyValuePair.Create("BytesLength", $"{argBytesLength}")));
+        new KeyValuePair<string, string>("Source", $"{argSource}"),
+        new KeyValuePair<string, string>("BytesLength", $"{argBytesLength}")));
 
   internal void TrackLoadFailedByException(string argCaller, Exception argException, string argOtherDetails = "")
     => TrackException(c_loadFailedKey, argCaller, argException, argOtherDetails);
@@ -149,9 +149,9 @@ internal sealed class MaskAnalyticsReporter
     int lastError = Marshal.GetLastWin32Error();
     UserAnalyticsMonitor.TrackFeature("MaskFail|Load|MissingEntryPoint",
       ToJson(
-        KeyValuePair.Create("Caller", argCaller),
-        KeyValuePair.Create("LastNativeError", $"{lastError}"),
-        KeyValuePair.Create("Message", $"{argException.Message}")));
+        new KeyValuePair<string, string>("Caller", argCaller),
+        new KeyValuePair<string, string>("LastNativeError", $"{lastError}"),
+        new KeyValuePair<string, string>("Message", $"{argException.Message}")));
   }
 
   /// <summary>
@@ -164,12 +164,12 @@ internal sealed class MaskAnalyticsReporter
     int lastError = Marshal.GetLastWin32Error();
     UserAnalyticsMonitor.TrackFeature("MaskFail|Load|NativeException",
       ToJson(
-        KeyValuePair.Create("Caller", argCaller),
-        KeyValuePair.Create("LastNativeError", $"{lastError}"),
-        KeyValuePair.Create("ErrorCode", $"{argException.ErrorCode}"),
-        KeyValuePair.Create("Inner", $"{argException.InnerException?.GetType()}" ?? ""),
-        KeyValuePair.Create("Message", $"{argException.Message}"),
-        KeyValuePair.Create("InnerMsg", $"{argException.InnerException?.Message}" ?? "")));
+        new KeyValuePair<string, string>("Caller", argCaller),
+        new KeyValuePair<string, string>("LastNativeError", $"{lastError}"),
+        new KeyValuePair<string, string>("ErrorCode", $"{argException.ErrorCode}"),
+        new KeyValuePair<string, string>("Inner", $"{argException.InnerException?.GetType()}" ?? ""),
+        new KeyValuePair<string, string>("Message", $"{argException.Message}"),
+        new KeyValuePair<string, string>("InnerMsg", $"{argException.InnerException?.Message}" ?? "")));
   }
 
   /// <summary>
@@ -180,10 +180,10 @@ internal sealed class MaskAnalyticsReporter
     UpdateLocalAdjustmentsResults argResult, ulong argDataSize, bool argRecompressMask)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Save|ToPackage", ToJson(
       [
-        KeyValuePair.Create("Result", $"{argResult.Result}"),
-        KeyValuePair.Create("UpdateEipPackageResult", $"{argResult.UpdateEipPackageResult}"),
-        KeyValuePair.Create("DataSize", $"{argDataSize}"),
-        KeyValuePair.Create("RecompressMask", $"{argRecompressMask}"),
+        new KeyValuePair<string, string>("Result", $"{argResult.Result}"),
+        new KeyValuePair<string, string>("UpdateEipPackageResult", $"{argResult.UpdateEipPackageResult}"),
+        new KeyValuePair<string, string>("DataSize", $"{argDataSize}"),
+        new KeyValuePair<string, string>("RecompressMask", $"{argRecompressMask}"),
       ]));
 
   internal void TrackLoadFailedBySaveToBuffer()
@@ -194,9 +194,9 @@ internal sealed class MaskAnalyticsReporter
     => UserAnalyticsMonitor.TrackFeature(
       "MaskFail|Save|SaveLinkedMaskListAsBuffer", ToJson(
       [
-        KeyValuePair.Create("Result", $"{argIcResult}"),
-        KeyValuePair.Create("FileSize", $"{argFileSize}"),
-        KeyValuePair.Create("RecompressMask", $"{argRecompressMask}"),
+        new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+        new KeyValuePair<string, string>("FileSize", $"{argFileSize}"),
+        new KeyValuePair<string, string>("RecompressMask", $"{argRecompressMask}"),
       ]));
 
   internal void TrackSaveFailedByUnauthorizedAccess()
@@ -212,8 +212,8 @@ internal sealed class MaskAnalyticsReporter
   internal void TrackSaveFailedByInvalidMask(ulong argFileSize, bool argRecompressMask)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Save|InvalidMask", ToJson(
       [
-        KeyValuePair.Create("FileSize", $"{argFileSize}"),
-        KeyValuePair.Create("RecompressMask", $"{argRecompressMask}"),
+        new KeyValuePair<string, string>("FileSize", $"{argFileSize}"),
+        new KeyValuePair<string, string>("RecompressMask", $"{argRecompressMask}"),
       ]));
 
   internal void TrackSaveFailedByMaskFromExternalProcess()
@@ -221,8 +221,8 @@ internal sealed class MaskAnalyticsReporter
 
   internal void TrackSaveFailedBySetNextMask(string argCaller, IC_Result argIcResult)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Save|CouldNotSetNext", ToJson(
-      KeyValuePair.Create("Caller", $"{argCaller}"),
-      KeyValuePair.Create("Result", $"{argIcResult}")));
+      new KeyValuePair<string, string>("Caller", $"{argCaller}"),
+      new KeyValuePair<string, string>("Result", $"{argIcResult}")));
 
   internal void TrackSaveFailedByException(
     string argCaller, Exception argException, string argOtherDetails = "")
@@ -234,15 +234,15 @@ internal sealed class MaskAnalyticsReporter
   internal void TrackSaveFailedByDuplicateVariantMasks(bool argIsPackageFile, Guid[] argMaskGuids)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Save|DuplicateVariantMasks", ToJson(
       [
-        KeyValuePair.Create("IsPackage", $"{argIsPackageFile}"),
-        KeyValuePair.Create("Masks", $"{string.Join(",", argMaskGuids)}")
+        new KeyValuePair<string, string>("IsPackage", $"{argIsPackageFile}"),
+        new KeyValuePair<string, string>("Masks", $"{string.Join(",", argMaskGuids)}")
       ]));
 
   internal void TrackSaveFailedByDuplicateImageMasks(bool argIsPackageFile, Guid[] argMaskGuids)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Save|DuplicateImageMasks", ToJson(
       [
-        KeyValuePair.Create("IsPackage", $"{argIsPackageFile}"),
-        KeyValuePair.Create("Masks", $"{string.Join(",", argMaskGuids)}")
+        new KeyValuePair<string, string>("IsPackage", $"{argIsPackageFile}"),
+        new KeyValuePair<string, string>("Masks", $"{string.Join(",", argMaskGuids)}")
       ]));
 
   #endregion
@@ -260,11 +260,11 @@ internal sealed class MaskAnalyticsReporter
     IMaskDrawingAction argOperation)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Brushing|PerformDrawingOperations", ToJson(
       [
-        KeyValuePair.Create("MaskType", argMaskType?.ToString() ?? "NULL"),
-        KeyValuePair.Create("IsPathDrawingInProgress", $"{argIsPathDrawingInProgress}"),
-        KeyValuePair.Create("IsAutoMasking", $"{argIsAutomasking}"),
-        KeyValuePair.Create("IsMagicBrushing", $"{argIsMagicbrushing}"),
-        KeyValuePair.Create("Operation", $"{argOperation.GetType()}")
+        new KeyValuePair<string, string>("MaskType", argMaskType?.ToString() ?? "NULL"),
+        new KeyValuePair<string, string>("IsPathDrawingInProgress", $"{argIsPathDrawingInProgress}"),
+        new KeyValuePair<string, string>("IsAutoMasking", $"{argIsAutomasking}"),
+        new KeyValuePair<string, string>("IsMagicBrushing", $"{argIsMagicbrushing}"),
+        new KeyValuePair<string, string>("Operation", $"{argOperation.GetType()}")
       ]));
 
   internal void TrackBrushingFailedByBeginPath(
@@ -274,17 +274,17 @@ internal sealed class MaskAnalyticsReporter
   ) => UserAnalyticsMonitor.TrackFeature(
     "MaskFail|Brushing|BeginPath", ToJson(
     [
-      KeyValuePair.Create("Result", $"{argIcResult}"),
-      KeyValuePair.Create("BrushMode", $"{argBrushMode}"),
-      KeyValuePair.Create("AirBrushEnabled", $"{argAirBrushEnabled}"),
+      new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+      new KeyValuePair<string, string>("BrushMode", $"{argBrushMode}"),
+      new KeyValuePair<string, string>("AirBrushEnabled", $"{argAirBrushEnabled}"),
     ]));
 
   internal void TrackBrushingFailedByDrawPath(IC_Result argIcResult, bool argDoCreateNewPath)
     => UserAnalyticsMonitor.TrackFeature(
       "MaskFail|Brushing|DrawPath", ToJson(
       [
-        KeyValuePair.Create("Result", $"{argIcResult}"),
-        KeyValuePair.Create("DoCreateNewPath", $"{argDoCreateNewPath}"),
+        new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+        new KeyValuePair<string, string>("DoCreateNewPath", $"{argDoCreateNewPath}"),
       ]));
 
   internal void TrackBrushingFailedByEndPath(
@@ -294,9 +294,9 @@ internal sealed class MaskAnalyticsReporter
     => UserAnalyticsMonitor.TrackFeature(
       "MaskFail|Brushing|EndPath", ToJson(
       [
-        KeyValuePair.Create("Result", $"{argIcResult}"),
-        KeyValuePair.Create("IsAutoMasking", $"{argIsAutoMasking}"),
-        KeyValuePair.Create("IsMagicBrushing", $"{argIsMagicBrushing}"),
+        new KeyValuePair<string, string>("Result", $"{argIcResult}"),
+        new KeyValuePair<string, string>("IsAutoMasking", $"{argIsAutoMasking}"),
+        new KeyValuePair<string, string>("IsMagicBrushing", $"{argIsMagicBrushing}"),
       ]));
 
   /// <summary>
@@ -313,12 +313,12 @@ internal sealed class MaskAnalyticsReporter
     => UserAnalyticsMonitor.TrackFeature(
       "MaskFail|Brushing|RadialSetMask", ToJson(
       [
-        KeyValuePair.Create("Res", $"{argIcResult}"),
-        KeyValuePair.Create("Fill", $"{argFill}"),
-        KeyValuePair.Create("Scale", $"{argInnerScale:0.00}"),
-        KeyValuePair.Create("Center", Format(argCenter)),
-        KeyValuePair.Create("Loc0", Format(argLocus0)),
-        KeyValuePair.Create("Loc1", Format(argLocus1)),
+        new KeyValuePair<string, string>("Res", $"{argIcResult}"),
+        new KeyValuePair<string, string>("Fill", $"{argFill}"),
+        new KeyValuePair<string, string>("Scale", $"{argInnerScale:0.00}"),
+        new KeyValuePair<string, string>("Center", Format(argCenter)),
+        new KeyValuePair<string, string>("Loc0", Format(argLocus0)),
+        new KeyValuePair<string, string>("Loc1", Format(argLocus1)),
       ]));
 
   #endregion
@@ -332,19 +332,19 @@ internal sealed class MaskAnalyticsReporter
   internal void TrackEditFailedByExtractSubMasks(
     string argOperationNameForLogging, bool argAffectMainMaskIfNoSubmaskSelected, IC_Result argIcResult)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|ExtractSubMasks", ToJson(
-      KeyValuePair.Create("Operation", argOperationNameForLogging),
-      KeyValuePair.Create("OnlyAffectMainMask", $"{argAffectMainMaskIfNoSubmaskSelected}"),
-      KeyValuePair.Create("Result", $"{argIcResult}")));
+      new KeyValuePair<string, string>("Operation", argOperationNameForLogging),
+      new KeyValuePair<string, string>("OnlyAffectMainMask", $"{argAffectMainMaskIfNoSubmaskSelected}"),
+      new KeyValuePair<string, string>("Result", $"{argIcResult}")));
 
   internal void TrackEditFailedByCombineSubMasks(string argOperationNameForLogging, IC_Result argIcResult)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|CombineSubMasks", ToJson(
-      KeyValuePair.Create("Operation", argOperationNameForLogging),
-      KeyValuePair.Create("Result", $"{argIcResult}")));
+      new KeyValuePair<string, string>("Operation", argOperationNameForLogging),
+      new KeyValuePair<string, string>("Result", $"{argIcResult}")));
 
   internal void TrackEditFailedByCallbackOperationFailed(string argOperationNameForLogging, IC_Result argIcResult)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|CallbackOperationFailed", ToJson([
-      KeyValuePair.Create("Operation", argOperationNameForLogging),
-      KeyValuePair.Create("Result", $"{argIcResult}"),
+      new KeyValuePair<string, string>("Operation", argOperationNameForLogging),
+      new KeyValuePair<string, string>("Result", $"{argIcResult}"),
     ]));
 
   internal void TrackEditFailedByCallbackOperationInvalidMask(string argOperationNameForLogging)
@@ -357,8 +357,8 @@ internal sealed class MaskAnalyticsReporter
   internal void TrackEditFailedByCloneLayerWhileDrawingBufferNotEmpty(string argCaller, bool argIsDrawingInProgress)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|CloneLayerWhileDrawingBufferNotEmpty",
       ToJson(
-        KeyValuePair.Create("Caller", Format(argCaller)),
-        KeyValuePair.Create("IsDrawingInProgress", Format(argIsDrawingInProgress.ToString()))
+        new KeyValuePair<string, string>("Caller", Format(argCaller)),
+        new KeyValuePair<string, string>("IsDrawingInProgress", Format(argIsDrawingInProgress.ToString()))
       ));
 
   internal void TrackEditWarningByCloneWhileDrawInProgress(string argCaller)
@@ -366,18 +366,18 @@ internal sealed class MaskAnalyticsReporter
 
   internal void TrackEditFailedByCloneHandleWasNull(string argCaller, IC_MaskCoverType? argMaskType)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|CloneHandleWasNull",
-      ToJson(KeyValuePair.Create("Caller", Format(argCaller)),
-        KeyValuePair.Create("MaskType", Format(argMaskType))));
+      ToJson(new KeyValuePair<string, string>("Caller", Format(argCaller)),
+        new KeyValuePair<string, string>("MaskType", Format(argMaskType))));
 
   internal void TrackEditFailedByCloneFailed(string argCaller, IC_MaskCoverType? argMaskType = null)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|CloneFailed",
-      ToJson(KeyValuePair.Create("Caller", Format(argCaller)),
-        KeyValuePair.Create("MaskType", Format(argMaskType))));
+      ToJson(new KeyValuePair<string, string>("Caller", Format(argCaller)),
+        new KeyValuePair<string, string>("MaskType", Format(argMaskType))));
 
   internal void TrackEditFailedByCloneInvalid(string argCaller, IC_MaskCoverType? argMaskType = null)
     => UserAnalyticsMonitor.TrackFeature("MaskFail|Edit|CloneInvalid",
-      ToJson(KeyValuePair.Create("Caller", Format(argCaller)),
-        KeyValuePair.Create("MaskType", Format(argMaskType))));
+      ToJson(new KeyValuePair<string, string>("Caller", Format(argCaller)),
+        new KeyValuePair<string, string>("MaskType", Format(argMaskType))));
 
   /// <summary>
   /// Sends at most the first 30 characters of the message. Math.Min keeps the range valid for
@@ -428,9 +428,9 @@ internal sealed class MaskAnalyticsReporter
     string argKey, string argCaller, Exception argException, string argOtherDetails = "")
     => UserAnalyticsMonitor.TrackFeature($"{argKey}|Exception", ToJson(
       [
-        KeyValuePair.Create("Caller", $"{argCaller}"),
-        KeyValuePair.Create("Other", $"{argOtherDetails}"),
-        KeyValuePair.Create("ErrorType", $"{argException.GetType()}")
+        new KeyValuePair<string, string>("Caller", $"{argCaller}"),
+        new KeyValuePair<string, string>("Other", $"{argOtherDetails}"),
+        new KeyValuePair<string, string>("ErrorType", $"{argException.GetType()}")
       ]));
 
   /// <summary>

@@ -125,19 +125,19 @@ namespace ALLATO.Core.Dehaze
                 {
                     using (undoManager.UndoGroupingKeepAllScope(Localize.ACTION_MENU_RECALCULATE_HAZE_COLOR))
                     {
-                        argLayer.SetValue(nameof(argLayer.CalculatedDehazeColor), argCalculatedDehazeColor);
-                        argLayer.SetValue(nameof(argLayer.DehazeColor), DehazeOperations.UndefinedHazeColor);
+                        argLayer.SetValue(DehazePropertyNames.CalculatedDehazeColor, argCalculatedDehazeColor);
+                        argLayer.SetValue(DehazePropertyNames.DehazeColor, DehazeOperations.UndefinedHazeColor);
                     }
                 }
                 else
                 {
-                    argLayer.SetValue(nameof(argLayer.CalculatedDehazeColor), argCalculatedDehazeColor);
-                    argLayer.SetValue(nameof(argLayer.DehazeColor), DehazeOperations.UndefinedHazeColor);
+                    argLayer.SetValue(DehazePropertyNames.CalculatedDehazeColor, argCalculatedDehazeColor);
+                    argLayer.SetValue(DehazePropertyNames.DehazeColor, DehazeOperations.UndefinedHazeColor);
                 }
             }
             else
             {
-                argLayer.SetValueNoUndo(nameof(argLayer.CalculatedDehazeColor), argCalculatedDehazeColor);
+                argLayer.SetValueNoUndo(DehazePropertyNames.CalculatedDehazeColor, argCalculatedDehazeColor);
             }
         }
     }

@@ -64,7 +64,7 @@ namespace ALLATO.Core.Dehaze
 
         public static ColorRGB CalculateInitialAutoHazeColor([NotNull] IReadOnlyPropertySet argVariantProperties)
         {
-            var whiteBalance = argVariantProperties.GetValue<ColorRGB>(WhiteBalancePropertyNames.WhiteBalance);
+            var whiteBalance = argVariantProperties.GetValue<ColorRGB>(PropertyNames.WhiteBalance);
             return DehazeOperations.CalculateInitialAutoHazeColor(whiteBalance);
         }
 

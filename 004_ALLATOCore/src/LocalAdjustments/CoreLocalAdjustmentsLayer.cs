@@ -9,11 +9,14 @@ using ALLATO.Core.LocalAdjustments.Wrapper.Interfaces;
 using ALLATO.Core.Messaging.ModelMessages;
 using ALLATO.Core.Resources;
 using ALLATO.Core.UndoSupport;
+using ALLATO.Core.UndoSupport.Grouping;
+using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.Framework;
 using ALLATO.Framework.Collections;
 using ALLATO.Framework.Messaging;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper;
+using ALLATO.Common;
 using ALLATO.Common.ImageCore;
 using ALLATO.ImageCoreWrapper.CoordinateSystem;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
@@ -554,7 +557,7 @@ public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsL
             // variant's list, no mask snapshot is taken.
             int undoAffectedLayerIndex = layers?.IndexOf(this, true) ?? -1;
             if (undoAffectedLayerIndex > -1)
-                iGroupingUndoManager.Do(new UndoableMaskStateAction(argUndoActionName, argVariant, undoAffectedLayerIndex, null));
+                UndoManager.Do(new UndoableMaskStateAction(argUndoActionName, argVariant, undoAffectedLayerIndex, null));
         }
     }
 

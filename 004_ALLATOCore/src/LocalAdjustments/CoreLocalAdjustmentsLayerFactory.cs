@@ -24,7 +24,7 @@ public static class CoreLocalAdjustmentsLayerFactory
     {
         // Without an undo manager the layer gets a temporary one that records no undo steps,
         // tagged with this method's name.
-        argUndoManager ??= UndoSupport.NoUndoManager.CreateForTemporaryUse(nameof(CreateWithProperties));
+        argUndoManager ??= ALLATO.Core.UndoSupport.NoUndoManager.CreateForTemporaryUse(nameof(CreateWithProperties));
         return new CoreLocalAdjustmentsLayer(argMask, argProperties, argUndoManager);
     }
 

@@ -323,8 +323,8 @@ namespace ALLATO.Core.LocalAdjustments
                 // Clamp returns its input unchanged only when the input lies in 0..Count. Any
                 // other value counts as out of range, so the move is rejected and logged, and the
                 // collection is left unchanged.
-                if (MathHelper.Clamp(argSrcIndex, 0, arraySize) != argSrcIndex ||
-                    MathHelper.Clamp(argDstIndex, 0, arraySize) != argDstIndex)
+                if (ALLATO.Common.MathHelper.Clamp(argSrcIndex, 0, arraySize) != argSrcIndex ||
+                    ALLATO.Common.MathHelper.Clamp(argDstIndex, 0, arraySize) != argDstIndex)
                 {
                     Log.LogLineAndDebugFail($"Out of range swapping for local adjustments layer collection. From: {argSrcIndex} To: {argDstIndex} Count: {arraySize}");
                     return false;

@@ -1084,8 +1084,8 @@ namespace ALLATO.Core.LocalAdjustments
 
 			var responsibleForDrawingThisControl = new BeginRepairRetainedDrawPathFactory();
 			var beginDrawPathAction = responsibleForDrawingThisControl.CreateAutoHeal(
-				coreImageHandle: handle,
-				argIsAirBrushEnabled: argIsAirBrushEnabled,
+				argImageHandle: handle,
+				argAirBrushEnabled: argIsAirBrushEnabled,
 				argErrorCallbackBeginDrawFailed: argErrorCallbackBeginDrawFailed
 			);
 
@@ -1122,11 +1122,11 @@ namespace ALLATO.Core.LocalAdjustments
 
 			var responsibleForDrawingThisControl = new BeginRepairRetainedDrawPathFactory();
 			var beginDrawPathAction = responsibleForDrawingThisControl.CreateManualUsingNewArrow(
-				coreImageHandle: handle,
-				manualRepairMode: argManualRepairMode,
-				sourcePoint: argSourcePoint,
-				targetPointInImageCoordinates: argTargetPoint,
-				argIsAirBrushEnabled: argIsAirBrushEnabled,
+				argImageHandle: handle,
+				argManualRepairMode: argManualRepairMode,
+				argSourcePoint: argSourcePoint,
+				argTargetPoint: argTargetPoint,
+				argAirBrushEnabled: argIsAirBrushEnabled,
 				argCallbackArrowCreated: argCallbackArrowCreated,
 				argErrorCallbackBeginDrawFailed: argErrorCallbackBeginDrawFailed
 			);
@@ -1155,10 +1155,10 @@ namespace ALLATO.Core.LocalAdjustments
 
 			var responsibleForDrawingThisControl = new BeginRepairRetainedDrawPathFactory();
 			var beginDrawPathAction = responsibleForDrawingThisControl.CreateManualUsingExistingArrow(
-				coreImageHandle: handle,
-				manualRepairMode: argManualRepairMode,
+				argImageHandle: handle,
+				argManualRepairMode: argManualRepairMode,
 				argArrowId: argArrowId,
-				argIsAirBrushEnabled: argIsAirBrushEnabled,
+				argAirBrushEnabled: argIsAirBrushEnabled,
 				argErrorCallbackBeginDrawFailed: argErrorCallbackBeginDrawFailed
 			);
 
@@ -1181,8 +1181,8 @@ namespace ALLATO.Core.LocalAdjustments
 
 			var responsibleForDrawingThisControl = new BeginRepairRetainedDrawPathFactory();
 			var beginDrawPathAction = responsibleForDrawingThisControl.CreateForErase(
-				coreImageHandle: handle,
-				argIsAirBrushEnabled: argIsAirBrushEnabled,
+				argImageHandle: handle,
+				argAirBrushEnabled: argIsAirBrushEnabled,
 				argErrorCallbackBeginDrawFailed: argErrorCallbackBeginDrawFailed
 			);
 
@@ -1416,9 +1416,9 @@ namespace ALLATO.Core.LocalAdjustments
 
 
 			var res = handle.PerformOperationOnMainMask(
-				methodName: nameof(SetNewMask),
+				argOperationNameForLogging: nameof(SetNewMask),
 				out var newCaret,
-				operationOnMainMask: operationOnMainMask,
+				argFunc: operationOnMainMask,
 				argAffectMainMaskIfNoSubmaskSelected: argAffectMainMaskIfNoSubmaskSelected
 			);
 
@@ -1662,9 +1662,9 @@ namespace ALLATO.Core.LocalAdjustments
 			}
 			
 			var res = argMaskHandle.PerformOperationOnMainMask(
-				methodName: nameof(FeatherMaskOperation),
+				argOperationNameForLogging: nameof(FeatherMaskOperation),
 				out var newCaret,
-				operationOnMainMask: doFeather,
+				argFunc: doFeather,
 				argAffectMainMaskIfNoSubmaskSelected: false
 			);
 

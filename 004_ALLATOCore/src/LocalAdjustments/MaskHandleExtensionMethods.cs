@@ -12,6 +12,14 @@ namespace ALLATO.Core.LocalAdjustments;
 public static class MaskHandleExtensionMethods
 {
     /// <summary>
+    /// Whether the mask is an adjustment, clone or heal mask.
+    /// </summary>
+    public static CoreCloneMethod GetMaskType(this LocalAdjustmentsMaskHandle argMaskHandle)
+    {
+        return ALLATO.ImageCoreWrapper.LocalAdjustments.MaskBasicOperations.GetMaskType(argMaskHandle);
+    }
+
+    /// <summary>
     /// Returns an IC_MaskType indicating the type of the mask handle.
     /// </summary>
     /// <param name="argMaskHandle"></param>

@@ -77,8 +77,8 @@ public class SubMaskHandles
             return typedMaskHandles.FirstOrDefault(m => (m.MaskType == argMaskType) ^ argInvert).Mask;
         }
         
-        LocalAdjustmentsMaskHandle mainMaskHandle = MaskHandleByType(IC_MaskType.LocalAdjustmentsCompositeRequiresAdditionalFieldIC, true); 
-        LocalAdjustmentsMaskHandle lumaMaskHandle = MaskHandleByType(IC_MaskType.LocalAdjustmentsCompositeRequiresAdditionalFieldIC, false);
+        LocalAdjustmentsMaskHandle mainMaskHandle = MaskHandleByType(IC_MaskType.Luma, true); 
+        LocalAdjustmentsMaskHandle lumaMaskHandle = MaskHandleByType(IC_MaskType.Luma, false);
 
         // A composite with only luminosity parts has no main part to edit and is rejected.
         if (mainMaskHandle != null)

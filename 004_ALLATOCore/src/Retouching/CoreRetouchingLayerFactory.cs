@@ -19,6 +19,6 @@ public class CoreRetouchingLayerFactory
         // Without a caller-supplied manager a temporary no-undo manager is used, so edits on a
         // deserialized layer record no undo history.
         return new CoreRetouchingLayer(argProperties,
-            argUndoManager ?? UndoSupport.NoUndoManager.CreateForTemporaryUse("CreateRetouchingLayerWithProperties"));
+            argUndoManager ?? ALLATO.Core.UndoSupport.NoUndoManager.CreateForTemporaryUse("CreateRetouchingLayerWithProperties"));
     }
 }

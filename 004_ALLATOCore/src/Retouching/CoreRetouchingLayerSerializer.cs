@@ -1,3 +1,4 @@
+using ImgCore;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Serialization;
 
@@ -39,8 +40,9 @@ public class CoreRetouchingLayerSerializer : IBinarySerializer<CoreRetouchingLay
 
         // Every stored mask is set as read, overwriting whatever the new layer already holds for
         // that type.
-        foreach ((LocalAdjustmentsMaskType maskType, LocalAdjustmentsMask mask) in argSerializable.Masks)
+        foreach (var entry in argSerializable.Masks)
         {
+            var (maskType, mask) = (entry.Key, entry.Value);
             layer.SetMaskWithType(maskType, mask);
         }
         

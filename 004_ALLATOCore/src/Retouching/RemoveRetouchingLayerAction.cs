@@ -1,4 +1,5 @@
 using System.Drawing;
+using ImgCore;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.UndoSupport;
 using ALLATO.Core.Resources;
@@ -95,7 +96,7 @@ internal class RemoveRetouchingLayerAction : UndoableAction
 
     private void AddNewLayer(SerializableCoreRetouchingLayer argSerializableLayer)
     {
-        var argLayer = new CoreRetouchingLayer(argSerializableLayer.Properties, UndoSupport.NoUndoManager.CreateForTemporaryUse("AddNewLayer"));
+        var argLayer = new CoreRetouchingLayer(argSerializableLayer.Properties, ALLATO.Core.UndoSupport.NoUndoManager.CreateForTemporaryUse("AddNewLayer"));
 
         SetMasks(argLayer, argSerializableLayer);
 
@@ -107,8 +108,9 @@ internal class RemoveRetouchingLayerAction : UndoableAction
     private static void SetMasks(CoreRetouchingLayer argLayer, SerializableCoreRetouchingLayer argSerializedLayer)
     {
         // Only fills mask types the target layer lacks; masks already present are kept.
-        foreach ((LocalAdjustmentsMaskType maskType, LocalAdjustmentsMask mask) in argSerializedLayer.Masks)
+        foreach (var entry in argSerializedLayer.Masks)
         {
+            var (maskType, mask) = (entry.Key, entry.Value);
             if (argLayer.GetMaskWithType(maskType) == null)
             {
                 argLayer.SetMaskWithType(maskType, mask);

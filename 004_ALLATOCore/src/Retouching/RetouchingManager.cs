@@ -505,7 +505,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
             ? (argFacesViewModel.RetouchingLayersAdaptor.Layers?.Where(l => l.Face != null).ToArray() ?? [])
             : [(ICoreRetouchingLayer)selectedPropertySet];
 
-        var masksArray = m_retouchingPropertyNameToMaskTypeArray.GetValueOrDefault(argPropertyName) ?? [];
+        var masksArray = (m_retouchingPropertyNameToMaskTypeArray.TryGetValue(argPropertyName, out var maskTypes) ? maskTypes : null) ?? [];
         bool maskRecalculationNeeded = false;
 
         if (argPropertyName == nameof(IRetouchingFacesViewModel.IncludeNeckInBlemishRemoval))

@@ -3,6 +3,7 @@ using ImgCore;
 using ALLATO.Common;
 using ALLATO.Core.FaceDetection;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.Common.ImageCore;
@@ -75,7 +76,7 @@ public class RetouchingMaskCreator
 				IC_RetouchingNewMaskCreatorWithFaces(ref icProcessSettings, detectedFaces, (uint)detectedFaces.Length, out handle),
 				"IC_RetouchingNewMaskCreatorWithFaces");
 
-		ArgumentNullException.ThrowIfNull(handle);
+		if (handle == null) throw new ArgumentNullException(nameof(handle));
 
 		Handle = handle;
 

@@ -95,7 +95,7 @@ public class SerializableCoreRetouchingLayer : ISerializable
 
 			foreach (var maskType in CoreRetouchingLayer.ImplementedMaskTypes)
 			{
-				var maskTypeName = Enum.GetName(maskType) ?? "";
+				var maskTypeName = Enum.GetName(typeof(IC_RetouchingMaskType), maskType) ?? "";
 				// An absent entry leaves the type out of the dictionary, while a zero-length entry
 				// is stored as a null mask. The two cases mean different things to readers.
 				var serializedData = argInfo.GetValue(maskTypeName, typeof(byte[])) as byte[];
@@ -126,7 +126,7 @@ public class SerializableCoreRetouchingLayer : ISerializable
 			var serializedMask = maskEntry.Value == null
 				? []
 				: m_maskSerializer.SerializeCanThrow(maskEntry.Value);
-			argInfo.AddValue(Enum.GetName(maskEntry.Key), serializedMask);
+			argInfo.AddValue(Enum.GetName(typeof(IC_RetouchingMaskType), maskEntry.Key), serializedMask);
 		}
 	}
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using ImgCore;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper.ImageCore;
 using ALLATO.Common.ImageCore;

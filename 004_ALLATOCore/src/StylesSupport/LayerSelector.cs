@@ -57,3 +57,30 @@ public class LayerSelectorTopMost : ILayerSelector
         return LayerSelectorError.NoLayers;
     }
 }
+
+public class LayerSelectorNewLayer : ILayerSelector
+{
+    [NotNull]
+    public static ILayerSelector Instance { get; } = new LayerSelectorNewLayer();
+
+    /// <summary>
+    /// Adds a new adjustment layer on top and selects it; MaxLayersReached when the variant takes
+    /// no more layers, NoLayers without a variant.
+    /// </summary>
+    public LayerSelectorError SelectLayer(ICoreVariant argVariant, out LocalAdjustments.CoreLocalAdjustmentsLayer? argLayer)
+    {
+        argLayer = null;
+        if (argVariant == null)
+        {
+            return LayerSelectorError.NoLayers;
+        }
+        if (!argVariant.LocalAdjustmentsLayers.CanMoreLayersBeAdded())
+        {
+            return LayerSelectorError.MaxLayersReached;
+        }
+
+        argLayer = LocalAdjustments.CoreLocalAdjustmentsLayerFactory.CreateAdjustmentLayer(argVariant.CoreImage, argVariant);
+        argVariant.LocalAdjustmentsLayers.Add(argLayer, argVariant.CoreImage);
+        return LayerSelectorError.NoError;
+    }
+}

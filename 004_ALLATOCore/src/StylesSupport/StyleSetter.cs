@@ -12,6 +12,7 @@ using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.MatchLook;
 using ALLATO.Core.Presets;
 using ALLATO.Core.UndoSupport;
+using ALLATO.Core.UndoSupport.Grouping;
 using ALLATO.Framework;
 using ALLATO.Framework.UserAnalytics;
 using ALLATO.ImageCoreWrapper.Automation;
@@ -369,7 +370,7 @@ namespace ALLATO.Core.StylesSupport
 						StyleApplicationResultInfo argErrors = new StyleApplicationResultInfo(StyleApplicationResultInfo.ConvertLayerSelectorErrorToStyleSetterError(argTargetLayerSelector.SelectLayer(coreVariant, out CoreLocalAdjustmentsLayer laLayer)));
 						if (!argErrors.Any && laLayer != null)
 						{
-							coreVariant.LocalAdjustmentsLayers.SelectedLayerIndex = coreVariant.LocalAdjustmentsLayers.IndexOf(laLayer, setSelected: true);
+							coreVariant.LocalAdjustmentsLayers.SelectedLayerIndex = coreVariant.LocalAdjustmentsLayers.IndexOf(laLayer, argCountDisabledLayers: true);
 						}
 						if (!argErrors.Any)
 						{

@@ -2,6 +2,7 @@ using ALLATO.Core.Adjustments;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
 using System.Linq;
@@ -273,18 +274,18 @@ namespace ALLATO.Core.StylesSupport
 			localAdjustmentsLayer.SetValuesNotUndo(setPairs);
 
 			// White balance is special and needs to be recalculated.
-			if (nonMaskKeysArray.Contains(nameof(CoreLocalAdjustmentsLayer.WhiteBalanceTemperature)))
+			if (nonMaskKeysArray.Contains(nameof(ICoreVariant.WhiteBalanceTemperature)))
 			{
 				// Assumes the tint key is present whenever the temperature key is.
-				float localWhiteBalanceTemperature = setPairs.GetValue<float>(nameof(CoreLocalAdjustmentsLayer.WhiteBalanceTemperature));
-				float localWhiteBalanceTint = setPairs.GetValue<float>(nameof(CoreLocalAdjustmentsLayer.WhiteBalanceTint));
+				float localWhiteBalanceTemperature = setPairs.GetValue<float>(nameof(ICoreVariant.WhiteBalanceTemperature));
+				float localWhiteBalanceTint = setPairs.GetValue<float>(nameof(ICoreVariant.WhiteBalanceTint));
 				ImageCoreWrapper.ImageCore.IImageCoreImage img = argV.CoreImage.Handle;
 				if (img != null)
 				{
 					// The stored temperature and tint are turned into RGB using the current image,
 					// so the same style can give different RGB on different images.
 					img.ConvertTemperatureAndTintToRedGreenBlue(localWhiteBalanceTemperature, localWhiteBalanceTint, out float r, out float g, out float b);
-					localAdjustmentsLayer.SetValue(nameof(CoreLocalAdjustmentsLayer.WhiteBalance), new Common.ColorRGB(r, g, b));
+					localAdjustmentsLayer.SetValue(nameof(ICoreVariant.WhiteBalance), new Common.ColorRGB(r, g, b));
 				}
 			}
 

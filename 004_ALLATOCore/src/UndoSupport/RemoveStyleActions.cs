@@ -99,7 +99,7 @@ internal class RemoveVariantStyleAction : RemoveStyleAction
         m_variant = argVariant;
         m_preventLayerDeletion = preventLayerDeletion;
         m_removeProperties = removeProperties;
-        m_areCurvesTouched = AddStyleAction.LensProperties.Any(k => m_styleKeys.Contains(k));
+        m_areCurvesTouched = AddVariantStyleAction.LensProperties.Any(k => m_styleKeys.Contains(k));
     }
 
     protected override void UpdateAfterRemoveStyle()

@@ -27,7 +27,7 @@ namespace ALLATO.Core.UndoSupport
         public override void Do()
         {
             // Unset keys come back as PropertySet.NoValue, which unsets them again on undo.
-            m_undoValues = m_destinationLayer.GetValues(AddStyleAction.LensProperties.ToArray());
+            m_undoValues = m_destinationLayer.GetValues(AddVariantStyleAction.LensProperties.ToArray());
             ActualApplication();
         }
 

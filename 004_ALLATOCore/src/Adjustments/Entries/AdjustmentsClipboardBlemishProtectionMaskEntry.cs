@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using ImgCore;
 using Newtonsoft.Json;
 using ALLATO.Core.LocalAdjustments;
+using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.ModelEntities;
 using static ALLATO.Core.Adjustments.AdjustmentsClipboard;

@@ -16,7 +16,7 @@ namespace ALLATO.Core.Adjustments.Entries
 		private bool m_curveCopied;
 		private PointF[] m_curve;
 
-		public AdjustmentsClipboardLensLightFallOff() : base(nameof(ICoreVariant.LensLightFallOff)) { }
+		public AdjustmentsClipboardLensLightFallOff() : base("LensLightFallOff") { }
 
 		public override System.Collections.Generic.IEnumerable<string> AffectedProperties => new[] { "LensLightFallOffAmount" };
 

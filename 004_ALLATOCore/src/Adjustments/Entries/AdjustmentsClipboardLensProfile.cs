@@ -84,7 +84,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			copiedFromPropertySet = true;
 			lensIdDefault = DefaultCopy(argPs, nameof(ICoreVariant.LensId), out lensId);
 			// The revision has no default flag of its own; it follows lensIdDefault.
-			DefaultCopy(argPs, nameof(ICoreVariant.LensRevisionId), out lensRevisionId);
+			DefaultCopy(argPs, nameof(ICoreVariant.LensRevisionID), out lensRevisionId);
 			shiftDefault = DefaultCopy(argPs, nameof(ICoreVariant.Shift), out shift);
 			shiftDirectionDefault = DefaultCopy(argPs, nameof(ICoreVariant.ShiftDirection), out shiftDirection);
 			tiltDefault = DefaultCopy(argPs, nameof(ICoreVariant.Tilt), out tilt);
@@ -117,7 +117,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			if (!lensIdDefault || !copiedFromPropertySet)
 			{
 				argTargetLayer.SetValue(nameof(ICoreVariant.LensId), lensId);
-				argTargetLayer.SetValue(nameof(ICoreVariant.LensRevisionId), lensRevisionId);
+				argTargetLayer.SetValue(nameof(ICoreVariant.LensRevisionID), lensRevisionId);
 			}
 
 			if (!shiftDefault || !copiedFromPropertySet)

@@ -18,7 +18,7 @@ namespace ALLATO.Core.Adjustments.Entries
 		private bool m_transverseCurveCopied;
 		private PointF[] m_transverseCurve;
 
-		public AdjustmentsClipboardLensRadialBlur() : base(nameof(ICoreVariant.LensRadialBlur)) { }
+		public AdjustmentsClipboardLensRadialBlur() : base("LensRadialBlur") { }
 
 		public override System.Collections.Generic.IEnumerable<string> AffectedProperties => new[] { "LensRadialBlurAmount" };
 

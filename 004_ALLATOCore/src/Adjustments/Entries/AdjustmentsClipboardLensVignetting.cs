@@ -20,7 +20,7 @@ namespace ALLATO.Core.Adjustments.Entries
 		/// </summary>
 		private VignettingCenter center = VignettingCenter.skhLVC_ImageCenter;
 
-		public AdjustmentsClipboardLensVignetting() : base(nameof(ICoreVariant.LensVignetting)) { }
+		public AdjustmentsClipboardLensVignetting() : base("LensVignetting") { }
 
 		public override System.Collections.Generic.IEnumerable<string> AffectedProperties => new[] {
 				"LensVignettingAmount",

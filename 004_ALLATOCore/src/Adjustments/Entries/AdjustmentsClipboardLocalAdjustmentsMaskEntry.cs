@@ -8,6 +8,8 @@ using ImgCore;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Mask;
 using ALLATO.Framework;
+using ALLATO.Framework.Collections;
+using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.Common;
 using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Mathematics;
@@ -96,8 +98,8 @@ namespace ALLATO.Core.Adjustments.Entries
       // Marked default first so that every early return leaves the entry as "nothing copied"; it
       // only becomes non-default once a mask handle has been cloned.
       IsDefaultValue = true;
-      SelectPoint = argPs.GetValue<PointF>(LocalAdjustmentsLayer.LayerSelectPoint);
-      var temp = argPs.GetValue<LocalAdjustmentsMask>(LocalAdjustmentsLayer.Mask);
+      SelectPoint = argPs.GetValue<PointF>(CoreLocalAdjustmentsLayer.LayerSelectPointProperty);
+      var temp = argPs.GetValue<LocalAdjustmentsMask>(CoreLocalAdjustmentsLayer.LocalAdjustmentsMaskProperty);
       var sourceImage = argV?.CoreImage;
 
       if (argV == null || sourceImage == null)
@@ -154,7 +156,7 @@ namespace ALLATO.Core.Adjustments.Entries
       var transformMode = RotationToMaskTransformMode(m_sourceRotation, destinationRotation);
 
       // if we need to transform the mask
-      if (transformMode != CoreMaskReshapeTransform.NONE
+      if (transformMode != CoreMaskReshapeTransform.mrtNone
         || ((destinationImageHandle is not null) && ImgCoreDll.IC_MaskMatch(destinationImageHandle, copiedMaskHandle) < 1))
       {
         var resultMaskType = MaskBasicOperations.GetMaskType(copiedMaskHandle);
@@ -174,7 +176,7 @@ namespace ALLATO.Core.Adjustments.Entries
           var destinationWidth = argDestinationVariant.ImageDimensions.Width;
           var destinationHeight = argDestinationVariant.ImageDimensions.Height;
 
-          const CoreMaskReshapeMode reshapeMode = CoreMaskReshapeMode.SCALE_TO_FIT;
+          const CoreMaskReshapeMode reshapeMode = CoreMaskReshapeMode.IC_MASK_RESHAPE_FIT;
 
           // Checked after the flag work above; with no image there is nothing to size a new mask
           // against, so the paste does nothing.
@@ -238,7 +240,7 @@ namespace ALLATO.Core.Adjustments.Entries
                           SelectPoint.ToIC_POINTF(),
                           out var pointOut);
 
-            argTargetLayer.SetValue(LocalAdjustmentsLayer.LayerSelectPoint, pointOut.ToPointF());
+            argTargetLayer.SetValue(CoreLocalAdjustmentsLayer.LayerSelectPointProperty, pointOut.ToPointF());
           }
 
           // Each submask is reshaped separately with the same transform. Null results are dropped,
@@ -259,7 +261,7 @@ namespace ALLATO.Core.Adjustments.Entries
 
           newMask.Name = m_maskName ?? string.Empty;
 
-          argTargetLayer.SetValue(LocalAdjustmentsLayer.Mask, newMask);
+          argTargetLayer.SetValue(CoreLocalAdjustmentsLayer.LocalAdjustmentsMaskProperty, newMask);
         }
         catch (Exception)
         {
@@ -285,8 +287,8 @@ namespace ALLATO.Core.Adjustments.Entries
             newMask!.Fill(0);
           }
         }
-        argTargetLayer.SetValue(LocalAdjustmentsLayer.Mask, newMask);
-        argTargetLayer.SetValue(LocalAdjustmentsLayer.LayerSelectPoint, SelectPoint);
+        argTargetLayer.SetValue(CoreLocalAdjustmentsLayer.LocalAdjustmentsMaskProperty, newMask);
+        argTargetLayer.SetValue(CoreLocalAdjustmentsLayer.LayerSelectPointProperty, SelectPoint);
       }
     }
 
@@ -318,8 +320,8 @@ namespace ALLATO.Core.Adjustments.Entries
 
     /// <summary>
     /// Maps a rotation difference to a mask transform. Only exact quarter turns after normalizing
-    /// produce a transform. Example: source 90 and destination 0 gives 90, which is a horizontal
-    /// mirror plus an XY swap. Any other angle gives NONE.
+    /// produce a transform. Example: source 90 and destination 0 gives a 90 degree turn. Any other
+    /// angle gives none.
     /// </summary>
     public static CoreMaskReshapeTransform RotationToMaskTransformMode(float argSourceRotation, float argDestinationRotation)
     {
@@ -329,21 +331,20 @@ namespace ALLATO.Core.Adjustments.Entries
 
       if (difference == AngleInDegrees.Angle90)
       {
-        return CoreMaskReshapeTransform.MIRROR_HORIZONTAL | CoreMaskReshapeTransform.SWAP_XY;
+        return CoreMaskReshapeTransform.mrtRotate90;
       }
 
       if (difference == AngleInDegrees.Angle180)
       {
-        return CoreMaskReshapeTransform.MIRROR_HORIZONTAL |
-               CoreMaskReshapeTransform.MIRROR_VERTICAL;
+        return CoreMaskReshapeTransform.mrtRotate180;
       }
 
       if (difference == AngleInDegrees.Angle270)
       {
-        return CoreMaskReshapeTransform.MIRROR_VERTICAL | CoreMaskReshapeTransform.SWAP_XY;
+        return CoreMaskReshapeTransform.mrtRotate270;
       }
 
-      return CoreMaskReshapeTransform.NONE;
+      return CoreMaskReshapeTransform.mrtNone;
     }
 
     /// <summary>
@@ -385,7 +386,7 @@ namespace ALLATO.Core.Adjustments.Entries
       {
         switch (maskType.Value)
         {
-          case CoreMaskType.IC_MASKTYPE_PARAMETRIC_LINEAR:
+          case CoreMaskType.LinearGradient:
             var lgmp = argHandle.GetLinearGradientMaskParameters();
             if (lgmp != null)
             {
@@ -414,7 +415,7 @@ namespace ALLATO.Core.Adjustments.Entries
             Log.LogLineAndDebugFail("ConvertHandleToMaskDescriptor failed extracting linear gradient parameters even though the mask indicates it has one");
             break;
 
-          case CoreMaskType.IC_MASKTYPE_PARAMETRIC_RADIAL:
+          case CoreMaskType.RadialGradient:
             var rgmp = argHandle.GetRadialMaskParameters();
             if (rgmp != null)
             {
@@ -442,8 +443,8 @@ namespace ALLATO.Core.Adjustments.Entries
 
             Log.LogLineAndDebugFail("ConvertHandleToMaskDescriptor failed extracting radial gradient parameters even though the mask indicates it has one");
             break;
-          case CoreMaskType.IC_MASKTYPE_LUMA_RANGE:
-            if (ImgCoreDll.IC_MaskRangeLumaGet(argHandle, out var lumaParams) != Result.IC_NOERROR)
+          case CoreMaskType.Luma:
+            if (ImgCoreDll.IC_MaskRangeLumaGet(argHandle, out var lumaParams) != Result.resOK)
             {
               Log.LogLineAndDebugFail("ConvertHandleToMaskDescriptor failed extracting luma range even though the mask indicates it has one");
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using ALLATO.Core.LocalAdjustments;
+using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.Core.Retouching;
 using ALLATO.ImageCoreWrapper;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;

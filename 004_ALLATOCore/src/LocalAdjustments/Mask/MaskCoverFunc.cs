@@ -3,6 +3,8 @@
 
 using ImgCore;
 using ALLATO.Framework;
+using ALLATO.ImageCoreWrapper;
+using ALLATO.Core.LocalAdjustments.Wrapper;
 using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using GARTARO.ResharperAnnotations;
 
@@ -14,6 +16,15 @@ namespace ALLATO.Core.LocalAdjustments.Mask
     /// </summary>
     internal static class MaskCoverFunc
     {
+        /// <summary>
+        /// The cover (type and clone/heal positions) the engine keeps with the mask.
+        /// </summary>
+        internal static IC_MaskCoverParameters GetCoverParameters([NotNull] LocalAdjustmentsMaskHandle argMaskHandle)
+        {
+            IcException.ThrowOnError(ImgCoreDll.IC_MaskCoverGet(argMaskHandle, out IC_MaskCoverParameters parameters), nameof(ImgCoreDll.IC_MaskCoverGet), nameof(GetCoverParameters));
+            return parameters;
+        }
+
         /// <summary>
         /// Returns true without doing anything for masks that are not repair layer masks, so
         /// callers can invoke it for any mask type.

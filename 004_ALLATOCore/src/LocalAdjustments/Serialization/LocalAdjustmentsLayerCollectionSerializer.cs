@@ -22,7 +22,7 @@ namespace ALLATO.Core.LocalAdjustments.Serialization
             var layers = new LocalAdjustmentsLayerCollection(argUndoManager, null);
             foreach (var l in argSerializableLayers.Layers)
             {
-                layers.AddWithNoUndo(l);
+                layers.AddWithNoUndo(l, false);
             }
 
             return layers;
