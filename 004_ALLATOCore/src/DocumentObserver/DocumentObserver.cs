@@ -171,7 +171,7 @@ namespace ALLATO.Core.DocumentObserver
         case ICatalogDocument catalogDocument:
           switch (argEventArgs.PropertyName)
           {
-            case nameof(IDocument.Name):
+            case nameof(IBriviVelDocument.Name):
               m_messageBus.Post(new DocumentChangedMessage(DocumentChangeType.Name));
               break;
             case nameof(ICatalogDocument.CaptureCollection):
@@ -275,10 +275,10 @@ namespace ALLATO.Core.DocumentObserver
         if (variant is null) return;
         switch (argEventArgs.PropertyName)
         {
-          case nameof(IVariant.RatingProperty):
+          case nameof(IVariant.Rating):
             m_messageBus.Post(new VariantChangedMessage(variant.UUID, argCollectionUuid, variant.Image.UUID, VariantChangeType.MetadataRating));
             break;
-          case nameof(IVariant.ColorTagIdProperty):
+          case nameof(IVariant.ColorTagId):
             m_messageBus.Post(new VariantChangedMessage(variant.UUID, argCollectionUuid, variant.Image.UUID, VariantChangeType.MetadataColorTag));
             break;
           default:

@@ -15,7 +15,7 @@ namespace ALLATO.Core.ModelEntities
             if (argEditMultiple)
             {
                 var selection = argDocument?.PrimarySelectedCollectionSelection?.SelectedVariants;
-                return selection ?? Array.Empty<IVariant>();
+                return (IReadOnlyList<IVariant>)selection?.ToList() ?? Array.Empty<IVariant>();
             }
             else
             {

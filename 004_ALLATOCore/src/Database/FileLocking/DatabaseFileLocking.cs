@@ -1,3 +1,4 @@
+using ALLATO.Common;
 using ALLATO.Framework;
 using System;
 using System.Collections.Generic;

@@ -1005,7 +1005,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
         m_messageBusRegistry.RemoveForDocument(this);
         m_documentObserver?.Dispose();
         m_documentObserver = null;
-        DisposeHelper.DisposeIfDisposable(m_syncCoreDocumentManager);
+        (m_syncCoreDocumentManager as IDisposable)?.Dispose();
 
         base.ReleaseManagedResources();
     }

@@ -148,7 +148,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 		ICollection ICatalogDocument.TrashCollection => TrashCollection;
 
-		public ICatalogFolderCollection InsideCatalogFolderCollection => m_insideCatalogFolderCollection as ICatalogFolderCollection;
+		public ICatalogFolderCollection InsideCatalogFolderCollection => (object)m_insideCatalogFolderCollection as ICatalogFolderCollection;
 
 		public IP1ReadOnlyObservableCollection<ICatalogReferenceFolderCollection> CatalogReferencedFolderCollections => m_referencedFolders;
 
@@ -262,7 +262,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				return false;
 			}
 
-			return !argLookOnlyForOfflineImages || !File.Exists(argFullPathName);
+			return !argLookOnlyForOfflineImages || !System.IO.File.Exists(argFullPathName);
 		}
 
 		public bool ImagesAlreadyExistInDatabaseBasedOnPath(IList<KeyValuePair<IImage, string>> argImageToNameMap)
@@ -307,7 +307,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 					if (collection is CatalogFolderCollection folder)
 					{
 						m_referencedFolders.Remove(folder);
-						documentPersistency.RemoveLocationAndAllContent(folder);
+						DeleteImagesSynchronously(folder.Images.OfType<IPersistencyImage>().ToList());
+						DeleteCollection(folder);
 					}
 				});
 			});
@@ -329,7 +330,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			bool ok;
 			try
 			{
-				Directory.CreateDirectory(backupFolder);
+				System.IO.Directory.CreateDirectory(backupFolder);
 				ok = documentPersistency.BackupDatabase(backupFolder, shouldTestIntegrityBeforeBackup, shouldOptimizeBeforeBackup, progressSink);
 			}
 			catch (Exception ex)
@@ -890,9 +891,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			}
 			finally
 			{
-				if (Directory.Exists(tempDirPath))
+				if (System.IO.Directory.Exists(tempDirPath))
 				{
-					Directory.Delete(tempDirPath, true);
+					System.IO.Directory.Delete(tempDirPath, true);
 				}
 
 				operationHandler.Terminate();
@@ -906,7 +907,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		private IImage ImportSessionImage(SessionImportContents.Image argImage)
 		{
 			var path = System.IO.Path.Combine(argImage.Location.AbsoluteFileSystemPath, argImage.FileName);
-			if (!File.Exists(path))
+			if (!System.IO.File.Exists(path))
 			{
 				return null;
 			}

@@ -69,7 +69,7 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 			string[] array = ActiveProjectRoutedProperties;
 			foreach (string argPropertyName in array)
 			{
-				OnPropertyChanged(argPropertyName, fireUndoRedoEvent: true);
+				OnPropertyChanged(argPropertyName, true);
 			}
 		}
 	}
@@ -100,7 +100,7 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 	{
 		if (Array.Exists(ActiveProjectRoutedProperties, (string x) => x == e.PropertyName))
 		{
-			OnPropertyChanged(e.PropertyName, fireUndoRedoEvent: true);
+			OnPropertyChanged(e.PropertyName, true);
 		}
 	}
 

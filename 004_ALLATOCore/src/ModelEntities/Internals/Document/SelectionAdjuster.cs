@@ -27,7 +27,7 @@ public class SelectionAdjuster
 		// the snapshot.
 		if (selectedVariantsCollection.Count <= 0)
 		{
-			selectedVariantsCollection.SelectNone(true);
+			selectedVariantsCollection.SelectNone();
 			return;
 		}
 		List<IVariant> list = new List<IVariant>();
@@ -41,7 +41,7 @@ public class SelectionAdjuster
 			}
 		}
 		// When no snapshot variant belongs to the given images, SelectOnly gets an empty array.
-		selectedVariantsCollection.SelectOnly(argValueIsSystemDefined: true, list.ToArray());
+		selectedVariantsCollection.SelectOnly(list.ToArray());
 	}
 
 	public void Revert()
@@ -50,11 +50,11 @@ public class SelectionAdjuster
 		// selection.
 		if (m_selectionBeforeExecution.Count > 0)
 		{
-			selectedVariantsCollection.SelectOnly(argValueIsSystemDefined: true, m_selectionBeforeExecution.ToArray());
+			selectedVariantsCollection.SelectOnly(m_selectionBeforeExecution.ToArray());
 		}
 		else
 		{
-			selectedVariantsCollection.SelectNone(true);
+			selectedVariantsCollection.SelectNone();
 		}
 	}
 }

@@ -2568,7 +2568,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                        continue;
                    }
                    var searchCriteria = SearchManager.Deserialize(album.SearchCriteria);
-                   var filterCriteria = SearchManager.Deserialize(album.FilterCriteria, isFilter: true);
+                   var filterCriteria = SearchManager.Deserialize(album.FilterCriteria, true);
                    ICollection newAlbum = null;
                    if (!string.IsNullOrWhiteSpace(album.SmartCriteria))
                    {

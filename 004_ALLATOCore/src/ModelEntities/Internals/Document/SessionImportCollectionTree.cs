@@ -131,7 +131,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 					throw new InvalidOperationException("Group name must be specified first");
 				}
 				ICollectionCreationParameters iparams = CollectionCreationArgumentsFactory.GetParamsForIVirtualFolderCollection(m_groupName);
-				m_group = m_root.InsertNewCollection<IVirtualFolderCollection>(iparams, null, verifyValidity: true);
+				m_group = m_root.InsertNewCollection<IVirtualFolderCollection>(iparams, null);
 				ExpandCollectionTree(m_group);
 				return m_group;
 			}
@@ -157,15 +157,15 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				{
 					if (m_albumCollectionData.SearchCriteria != null)
 					{
-						argSearchCriteria = SearchManager.Deserialize(m_albumCollectionData.SearchCriteria, bIsFilter: false);
+						argSearchCriteria = SearchManager.Deserialize(m_albumCollectionData.SearchCriteria, false);
 					}
 					if (m_albumCollectionData.FilterCriteria != null)
 					{
-						argStrongFilterCriteria = SearchManager.Deserialize(m_albumCollectionData.FilterCriteria, bIsFilter: true);
+						argStrongFilterCriteria = SearchManager.Deserialize(m_albumCollectionData.FilterCriteria, true);
 					}
 				}
 				ICollectionCreationParameters iparams = CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection(m_albumName, argSearchCriteria, argStrongFilterCriteria);
-				m_album = argParent.InsertNewCollection<IAlbumCollection>(iparams, null, verifyValidity: true);
+				m_album = argParent.InsertNewCollection<IAlbumCollection>(iparams, null);
 				ExpandCollectionTree(m_album);
 				// Sort order is applied only when collection data was given.
 				if (m_albumCollectionData == null)

@@ -61,7 +61,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 				}
 				catch (Exception ex)
 				{
-					UserAnalytics.UserAnalyticsMonitor.TrackException(notifyServer: false, argException, "Session Importer : Reader dispose call");
+					ALLATO.Framework.UserAnalytics.UserAnalyticsMonitor.TrackException(false, argException, "Session Importer : Reader dispose call");
 					Log.LogLineAndDebugFail($"Session Importer : ERROR : Exception in session reader : unable to dispose reader... {ex} : {ex.Message}");
 				}
 				// Cancellation is rethrown as is; any other failure becomes a session import
@@ -70,7 +70,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 				{
 					throw;
 				}
-				UserAnalytics.UserAnalyticsMonitor.TrackException(notifyServer: false, argException, "Session Importer : Reader initialization failed");
+				ALLATO.Framework.UserAnalytics.UserAnalyticsMonitor.TrackException(false, argException, "Session Importer : Reader initialization failed");
 				Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.ExternalDocument, $"ERROR : Exception in session reader initialization : {argException} : {argException.Message}");
 				throw new Import.SessionImportFailedException(Import.SessionImportFailedException.FailReasonType.DatabaseInitialization, "Reader initialization failed", argException);
 			}

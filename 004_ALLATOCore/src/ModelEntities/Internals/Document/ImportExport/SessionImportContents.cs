@@ -47,7 +47,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
         }
 
         public Collection AddSpecialFolder(SessionFolderType argType, CrossPlatformPath argPath
-            , [NotNull] string argSearchCriteria, [NotNull] string argFilterCriteria, [NotNull] string argSortOrder)
+            , [NotNull] string argSearchCriteria = "", [NotNull] string argFilterCriteria = "", [NotNull] string argSortOrder = "")
         {
             if (argPath == null)
             {
@@ -142,7 +142,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
         }
 
         public Collection AddFavoriteFolder(CrossPlatformPath argPath
-            , [NotNull] string argSearchCriteria, [NotNull] string argFilterCriteria, [NotNull] string argSortOrder)
+            , [NotNull] string argSearchCriteria = "", [NotNull] string argFilterCriteria = "", [NotNull] string argSortOrder = "")
         {
             if (argPath == null)
             {
@@ -169,7 +169,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
         }
 
         public Collection AddSessionFolder(CrossPlatformPath argPath
-            , [NotNull] string argSearchCriteria, [NotNull] string argFilterCriteria, [NotNull] string argSortOrder)
+            , [NotNull] string argSearchCriteria = "", [NotNull] string argFilterCriteria = "", [NotNull] string argSortOrder = "")
         {
             if (argPath == null)
             {
@@ -194,7 +194,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
         }
 
         public Collection AddSmartAlbum(string argName, [NotNull] string argSmartCriteria
-            , [NotNull] string argSearchCriteria, [NotNull] string argFilterCriteria, [NotNull] string argSortOrder)
+            , [NotNull] string argSearchCriteria = "", [NotNull] string argFilterCriteria = "", [NotNull] string argSortOrder = "")
         {
             // Smart albums have no path, so they are never merged by path and each call creates a
             // new one.
@@ -205,7 +205,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
             return c;
         }
 
-        public Collection AddAlbum([NotNull] string argName, [NotNull] string argSearchCriteria, [NotNull] string argFilterCriteria, [NotNull] string argSortOrder)
+        public Collection AddAlbum([NotNull] string argName, [NotNull] string argSearchCriteria = "", [NotNull] string argFilterCriteria = "", [NotNull] string argSortOrder = "")
         {
             CollectionImpl c = new CollectionImpl(this, Collection.Type.Album, argName, null, argSearchCriteria, argFilterCriteria, null, argSortOrder);
             m_collectionIdLUT.Add(c.Id, c);
