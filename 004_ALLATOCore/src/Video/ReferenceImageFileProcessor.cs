@@ -77,7 +77,7 @@ public class ReferenceImageFileProcessor : IDisposable
             m_processor.ClearFileDestinations();
             m_processor.AddFileDestination(icDestination);
                 
-            var result = m_processor.ProcessToFiles(icSettings, argDetailMode:ImgCore.IC_ProcessQuality.pqBest, callback);
+            var result = m_processor.ProcessToFiles(icSettings, argDetailMode:ImgCore.IC_ProcessQuality.Quality, callback);
             if (result == ImgCore.IC_Result.resOK)
             {
                 return true;
@@ -97,7 +97,7 @@ public class ReferenceImageFileProcessor : IDisposable
         int argCompletedItems, ref ImgCore.IC_CallbackReturnValue argReturnValue, nint cbPtr)
     {
         // Always continues; no cancellation or progress is passed back to the core.
-        argReturnValue = ImgCore.IC_CallbackReturnValue.cbrvNULL;
+        argReturnValue = ImgCore.IC_CallbackReturnValue.Continue;
     }
 
     /// <inheritdoc/>
