@@ -38,7 +38,7 @@ public interface ICoreImage : IWhiteBalanceConverter, IDisposableEx, IDisposable
     /// <summary>
     /// argUndoable controls whether removing the variant is recorded for undo.
     /// </summary>
-    void RemoveVariant(int index, bool argUndoable);
+    void RemoveVariant(int index, bool argUndoable = true);
 
     void MoveVariant(int oldIndex, int newIndex);
 
@@ -111,7 +111,7 @@ public interface ICoreImage : IWhiteBalanceConverter, IDisposableEx, IDisposable
     /// argBypassCache forces a new check instead of a cached result; argCheckFocusMask also
     /// includes the focus mask in the check.
     /// </summary>
-    ImgCore.IC_Result IsProxyValid(bool argBypassCache, bool argCheckFocusMask);
+    ImgCore.IC_Result IsProxyValid(bool argBypassCache = false, bool argCheckFocusMask = false);
     ImgCore.IC_Result IsDenoiseValid();
 
     bool DenoiseIsSupported();
@@ -309,7 +309,7 @@ public interface ICoreImage : IWhiteBalanceConverter, IDisposableEx, IDisposable
     /// Creates a variant, adds it to the image, and lets argOverrideVariantDefaults change the
     /// defaults before use.
     /// </summary>
-    ICoreVariant CreateCoreVariant(CoProcessingEngine argEngine, Action<ICoreVariant, IPropertySet> argOverrideVariantDefaults, bool argDisableDefaultLensCorrection, Dictionary<string, float> argCropAspectRatios = null);
+    ICoreVariant CreateCoreVariant(CoProcessingEngine argEngine, Action<ICoreVariant, IPropertySet> argOverrideVariantDefaults = null, bool argDisableDefaultLensCorrection = false, Dictionary<string, float> argCropAspectRatios = null);
 
     /// <summary>
     /// Creates a variant that is not added to CoreVariants; the flags choose which defaults and

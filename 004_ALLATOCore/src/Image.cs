@@ -89,7 +89,7 @@ namespace ALLATO.Core
         /// </summary>
         public static Image CreateTemporary(string argFullpathFilename, Func<string, IFileInfo> argFileInfoCreationFunction, uint argFileClassification = 0,
                                             string argVersionInfo = null, bool argCheckForRawAndJpg = true, IUndoManager undoManager = null,
-                                            string argCustomSettingsRootDir = null, AuthorInfo argAuthorInfo = null, IFileLocationInfo argFileLocationInfo = null)
+                                            string argCustomSettingsRootDir = null, string argAuthorInfo = null, IFileLocationInfo argFileLocationInfo = null)
         {
             if (string.IsNullOrEmpty(argFullpathFilename))
             {
@@ -98,7 +98,7 @@ namespace ALLATO.Core
 
             string settingsPath = argCustomSettingsRootDir == null
                 ? null
-                : Path.Combine(argCustomSettingsRootDir, Path.GetFileName(argFullpathFilename) + ".cos");
+                : SessionFileLocationsProvider.GetLocalSettingsFilePath(argFullpathFilename, false, SessionFileLocationsProvider.NewestSettingsLocationVersion, argCustomSettingsRootDir);
             var image = new Image(argFullpathFilename, ImagePersistency.DefaultImageSettingsLoaderCallback, undoManager, argFileLocationInfo) { TempImageForTask = true };
             var imageFile = argFileInfoCreationFunction?.Invoke(argFullpathFilename);
             var settingsFile = settingsPath == null ? null : argFileInfoCreationFunction?.Invoke(settingsPath);
@@ -108,6 +108,63 @@ namespace ALLATO.Core
             }
 
             return image;
+        }
+
+        /// <summary>
+        /// The variant values an XMP packet holds: rating, keywords, title and caption, creator,
+        /// copyright, headline and the IPTC location fields, under the variant's property names.
+        /// argDefaults (when given) are set first.
+        /// </summary>
+        public static PropertySet GetDefaultLayerFromXmp(string argXmp, IReadOnlyPropertySet argDefaults)
+        {
+            var set = argDefaults == null ? new PropertySet() : PropertySet.CombineValues(argDefaults, null);
+            if (string.IsNullOrWhiteSpace(argXmp))
+            {
+                return set;
+            }
+
+            const string xmp = "http://ns.adobe.com/xap/1.0/";
+            const string dc = "http://purl.org/dc/elements/1.1/";
+            const string photoshop = "http://ns.adobe.com/photoshop/1.0/";
+            const string iptcCore = "http://iptc.org/std/Iptc4xmpCore/1.0/xmlns/";
+            var reader = new SimpleXMPReader(argXmp);
+            if (reader.TryGetSimpleProperty(xmp, "Rating", out string rating) && int.TryParse(rating, NumberStyles.Integer, CultureInfo.InvariantCulture, out int ratingValue))
+            {
+                set.SetValue(nameof(ICoreVariant.Rating), ratingValue);
+            }
+
+            if (reader.TryGetListProperty(dc, "subject", out IEnumerable<string> keywords))
+            {
+                set.SetValue(nameof(ICoreVariant.Keywords), (IReadOnlyList<string>)keywords.ToList().AsReadOnly());
+            }
+
+            void Simple(string argNamespace, string argName, string argProperty)
+            {
+                if (reader.TryGetSimpleProperty(argNamespace, argName, out string value) && !string.IsNullOrEmpty(value))
+                {
+                    set.SetValue(argProperty, value);
+                }
+            }
+
+            void First(string argNamespace, string argName, string argProperty)
+            {
+                if (reader.TryGetListProperty(argNamespace, argName, out IEnumerable<string> values) && values.FirstOrDefault() is { Length: > 0 } value)
+                {
+                    set.SetValue(argProperty, value);
+                }
+            }
+
+            First(dc, "description", nameof(ICoreVariant.IptcDescription));
+            First(dc, "creator", nameof(ICoreVariant.IptcCreator));
+            First(dc, "rights", nameof(ICoreVariant.IptcCopyrightNotice));
+            First(dc, "title", nameof(ICoreVariant.IptcStatusTitle));
+            Simple(photoshop, "Headline", nameof(ICoreVariant.IptcHeadline));
+            Simple(photoshop, "City", nameof(ICoreVariant.IptcImageCity));
+            Simple(photoshop, "State", nameof(ICoreVariant.IptcImageState));
+            Simple(photoshop, "Country", nameof(ICoreVariant.IptcImageCountry));
+            Simple(iptcCore, "Location", nameof(ICoreVariant.IptcImageLocation));
+            Simple(iptcCore, "CountryCode", nameof(ICoreVariant.IptcImageCountryCode));
+            return set;
         }
 
         /// <summary>
@@ -213,7 +270,8 @@ namespace ALLATO.Core
             return m_sideCarPathProvider?.Invoke(argType) ?? Path.ChangeExtension(FullpathFilename, argExtension);
         }
 
-        public string SettingsPath => m_settingsFile?.FileSystemPath ?? FileLocationInfo?.SettingsFile ?? FullpathFilename + ".cos";
+        public string SettingsPath => m_settingsFile?.FileSystemPath ?? FileLocationInfo?.SettingsFile
+            ?? SessionFileLocationsProvider.GetLocalSettingsFilePath(FullpathFilename, IsPackageFile, SessionFileLocationsProvider.NewestSettingsLocationVersion, null);
 
         public string ProxyPath => SideCarPath(PrivateSideCarType.ProxyFile, m_proxyFile, ".cop");
 
@@ -760,7 +818,7 @@ namespace ALLATO.Core
 
         public McVariantManagedHandle[] GetMcVariantsDeepCopy() => m_variants.Select(v => v.Settings.GetMcVariantDeepCopy()).ToArray();
 
-        public ICoreVariant CreateCoreVariant(CoProcessingEngine argEngine, Action<ICoreVariant, IPropertySet> argOverrideVariantDefaults, bool argDisableDefaultLensCorrection,
+        public ICoreVariant CreateCoreVariant(CoProcessingEngine argEngine, Action<ICoreVariant, IPropertySet> argOverrideVariantDefaults = null, bool argDisableDefaultLensCorrection = false,
                                               Dictionary<string, float> argCropAspectRatios = null)
         {
             LoadSettings();
@@ -808,7 +866,7 @@ namespace ALLATO.Core
             }
         }
 
-        public void RemoveVariant(int index, bool argUndoable)
+        public void RemoveVariant(int index, bool argUndoable = true)
         {
             if (index < 0 || index >= m_variants.Count)
             {

@@ -224,12 +224,16 @@ namespace ALLATO.Core
 
         #region What properties affect, ranges
 
-        public enum PropertyAffects
+        /// <summary>
+        /// What a property affects, as the settings layer's registry says (its enum's values under
+        /// the variant's name).
+        /// </summary>
+        public static class PropertyAffects
         {
-            Nothing = VariantSettingsLayer.PropertyAffects.Nothing,
-            Detail = VariantSettingsLayer.PropertyAffects.Detail,
-            Color = VariantSettingsLayer.PropertyAffects.Color,
-            Geometry = VariantSettingsLayer.PropertyAffects.Geometry,
+            public const VariantSettingsLayer.PropertyAffects Nothing = VariantSettingsLayer.PropertyAffects.Nothing;
+            public const VariantSettingsLayer.PropertyAffects Detail = VariantSettingsLayer.PropertyAffects.Detail;
+            public const VariantSettingsLayer.PropertyAffects Color = VariantSettingsLayer.PropertyAffects.Color;
+            public const VariantSettingsLayer.PropertyAffects Geometry = VariantSettingsLayer.PropertyAffects.Geometry;
         }
 
         private static readonly Lazy<Dictionary<string, ulong>> s_propertyKeys = new Lazy<Dictionary<string, ulong>>(() =>
@@ -278,11 +282,11 @@ namespace ALLATO.Core
         public static readonly IReadOnlyCollection<string> PropertiesAffectingSync =
             PropertiesWhere(VariantSettingsLayer.IsPersistableProperty).ToList().AsReadOnly();
 
-        public static PropertyAffects WhatDoesThePropertyAffect(string argPropertyName)
+        public static VariantSettingsLayer.PropertyAffects WhatDoesThePropertyAffect(string argPropertyName)
         {
             if (argPropertyName != null && s_propertyKeys.Value.TryGetValue(argPropertyName, out ulong key))
             {
-                return (PropertyAffects)VariantSettingsLayer.GetPropertyAffects(key);
+                return VariantSettingsLayer.GetPropertyAffects(key);
             }
 
             return PropertyAffects.Nothing;

@@ -32,7 +32,7 @@ namespace ALLATO.Core
         private int m_layoutSuspensions;
         private int m_undoDisabled;
         private int m_writingWithoutUndo;
-        private Variant.PropertyAffects m_affectsWhileSuspended;
+        private VariantSettingsLayer.PropertyAffects m_affectsWhileSuspended;
         private ILocalAdjustmentsLayerCollection m_localAdjustmentsLayers;
         private IRetouchingLayerCollection m_retouchingLayers;
         private string m_annotations;
@@ -537,7 +537,7 @@ namespace ALLATO.Core
         /// Ends one suspension; the last one counts the largest of argAffects and what the changes
         /// made while suspended affect.
         /// </summary>
-        public void ResumeLayout(Variant.PropertyAffects argAffects)
+        public void ResumeLayout(VariantSettingsLayer.PropertyAffects argAffects)
         {
             if (m_layoutSuspensions == 0)
             {
@@ -557,7 +557,7 @@ namespace ALLATO.Core
             }
         }
 
-        private void CountChange(Variant.PropertyAffects argAffects)
+        private void CountChange(VariantSettingsLayer.PropertyAffects argAffects)
         {
             if (m_layoutSuspensions > 0)
             {
@@ -577,7 +577,7 @@ namespace ALLATO.Core
         /// </summary>
         public void ForceViewReset(VariantSettingsLayer.PropertyAffects argAffects)
         {
-            IncrementCounters((Variant.PropertyAffects)argAffects);
+            IncrementCounters(argAffects);
             OnChanged(nameof(Counters), null, Counters);
         }
 
@@ -600,7 +600,7 @@ namespace ALLATO.Core
         /// Every change needs a sync; detail needs a new high-resolution render; colour and
         /// geometry need both renders.
         /// </summary>
-        private void IncrementCounters(Variant.PropertyAffects argAffects)
+        private void IncrementCounters(VariantSettingsLayer.PropertyAffects argAffects)
         {
             IncrementSyncCounter();
             if (argAffects >= Variant.PropertyAffects.Detail)
