@@ -167,9 +167,9 @@ namespace ImgCore
 			return Change(argMask, m => m.Next = next);
 		}
 
-		public static IC_Result IC_MaskInvert(LocalAdjustmentsMaskHandle argMask) => Change(argMask, m => m.Inverted = !m.Inverted);
+		public static IC_Result IC_MaskInvert(LocalAdjustmentsMaskHandle argMask, out LocalAdjustmentsMaskHandle argResult) => Derive(argMask, out argResult, m => m.Inverted = !m.Inverted);
 
-		public static IC_Result IC_MaskFill(LocalAdjustmentsMaskHandle argMask) => Change(argMask, m => { m.Filled = true; m.Inverted = false; m.Strokes = 0; m.Type = IC_MaskType.Rasterized; });
+		public static IC_Result IC_MaskFill(LocalAdjustmentsMaskHandle argMask, out LocalAdjustmentsMaskHandle argResult) => Derive(argMask, out argResult, m => { m.Filled = true; m.Inverted = false; m.Strokes = 0; m.Type = IC_MaskType.Rasterized; });
 
 		/// <summary>
 		/// A painted mask with no strokes on it (empty, or filled and then homogenized) has one value
@@ -278,6 +278,13 @@ namespace ImgCore
 			return Derive(argMask, out argResult, m => m.Composition = parameters);
 		}
 
+		public static IC_Result IC_MaskCoverGet(LocalAdjustmentsMaskHandle argMask, out IC_MaskCoverParameters argParameters)
+		{
+			var mask = GetMask(argMask);
+			argParameters = mask?.Cover ?? default(IC_MaskCoverParameters);
+			return mask == null ? IC_Result.resMaskHandleError : IC_Result.resOK;
+		}
+
 		public static IC_Result IC_MaskCoverSet(LocalAdjustmentsMaskHandle argMask, ref IC_MaskCoverParameters argParameters)
 		{
 			var parameters = argParameters;
@@ -348,6 +355,11 @@ namespace ImgCore
 		public static IC_Result IC_MaskFromColorCorrections(LocalAdjustmentsMaskHandle argMask, ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings)
 		{
 			return GetMask(argMask) == null ? IC_Result.resMaskHandleError : IC_Result.resUnsupported;
+		}
+
+		public static IC_Result IC_MaskRefine(LocalAdjustmentsMaskHandle argMask, out LocalAdjustmentsMaskHandle argResult, ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, ref IC_MaskRefineParam argParameters, int argMaskIndex)
+		{
+			return IC_MaskRefine(argMask, out argResult, argImage, ref argSettings, ref argParameters);
 		}
 
 		public static IC_Result IC_MaskRefine(LocalAdjustmentsMaskHandle argMask, out LocalAdjustmentsMaskHandle argResult, ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, ref IC_MaskRefineParam argParameters)

@@ -62,7 +62,7 @@ namespace ALLATO.Core.Lens
 		[CanBeNull]
 		public static ImageCoreLensHandle LensDBOpenDefault(IImageCoreImage image, out IC_LensSetting argLensSetting)
 		{
-			var handle = Framework.NullHelper.SafeGetChild(image, (i) => i.Handle);
+			var handle = ALLATO.Common.NullHelper.SafeGetChild(image, (i) => i.Handle);
 			if (handle != null)
 			{
 				var result = ImgCoreDll.IC_LensDBOpenDefault2(
@@ -94,7 +94,7 @@ namespace ALLATO.Core.Lens
 
 		public static ImageCoreLensHandle[] LensDBOpenMatch(IVariant argVariant)
 		{
-			var handle = argVariant?.CoreImage?.Handle is { } coreImage ? Framework.NullHelper.SafeGetChild(coreImage, (i) => i.Handle) : null;
+			var handle = argVariant?.CoreImage?.Handle is { } coreImage ? ALLATO.Common.NullHelper.SafeGetChild(coreImage, (i) => i.Handle) : null;
 			if (handle != null)
 			{
 				var lensSetting = LensSettingsFromPropertySet(argVariant);

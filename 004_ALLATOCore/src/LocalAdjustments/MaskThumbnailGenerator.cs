@@ -52,10 +52,10 @@ namespace ALLATO.Core.LocalAdjustments
                 // transparent.
                 settings.localAdjustShowColor = new IC_RGB32(255, 255, 255);
                 settings.localAdjustShowAlpha = 255;
-                settings.localAdjustShowHdl = argMaskHandle;
+                settings.localAdjustShowHdl = argMaskHandle.DangerousGetHandle();
                 // The mask goes in both the show slot and the first local adjustment slot, so
                 // layer 0 is the one rendered.
-                settings.localAdjust[0].maskHdl = argMaskHandle;
+                settings.localAdjust[0].maskHdl = argMaskHandle.DangerousGetHandle();
 
                 // Display color profile (used for Show Mask visualization)
                 if (settings.colorProfileList.count != 2)

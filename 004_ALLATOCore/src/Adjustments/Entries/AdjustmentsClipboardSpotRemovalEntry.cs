@@ -1,5 +1,6 @@
 using GARTARO.ResharperAnnotations;
 using ALLATO.Core.SpotRemoval;
+using ALLATO.Common;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;

@@ -289,6 +289,16 @@ namespace ALLATO.Common.ImageCore
 		/// <param name="statusCallback"></param>
 		/// <param name="argOnlyProcessOverlays"></param>
 		/// <returns></returns>
+		/// <summary>
+		/// Processes the image into the bitmap on a processor of its own, made for this call.
+		/// </summary>
+		public static ImgCore.IC_Result ProcessToBitmap(string argFilenameForProfiling, ImageCoreBitmap bitmap, ALLATO.ImageCoreWrapper.ImageCore.IImageCoreImage image, ref ImgCore.IC_ProcessSettings processSettings, ProcessQuality quality, ReferenceCountedIDisposable<ImageCoreTargetID> targetID, ImgCore.ICPStatusCallback statusCallback, bool argOnlyProcessOverlays)
+		{
+			using (var processor = new ImageCoreProcessor(argFilenameForProfiling)) {
+				return processor.ProcessToBitmap(argFilenameForProfiling, bitmap, new SourceSettings(image as ImageCoreImage, null), ref processSettings, quality, Size.Empty, false, targetID, statusCallback, argOnlyProcessOverlays);
+			}
+		}
+
 		public ImgCore.IC_Result ProcessToBitmap(string argFilenameForProfiling, ImageCoreBitmap bitmap, SourceSettings setSourceSettings, ref ImgCore.IC_ProcessSettings processSettings, ProcessQuality quality, Size proxySize, bool forceLoad, ReferenceCountedIDisposable<ImageCoreTargetID> targetID, ImgCore.ICPStatusCallback statusCallback, bool argOnlyProcessOverlays = false)
 		{
 			lock (m_lock) {

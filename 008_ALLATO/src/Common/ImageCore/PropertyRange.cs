@@ -25,6 +25,19 @@ namespace ALLATO.Common.ImageCore
             localRange = default(Range);
         }
 
+        /// <summary>
+        /// No range at all: what a property without limits reports.
+        /// </summary>
+        public static readonly PropertyRange Empty = default(PropertyRange);
+
+        /// <summary>
+        /// A range that applies to local adjustment layers only; the global range is empty.
+        /// </summary>
+        public static PropertyRange CreateLocalRangeOnly(float argStart, float argEnd)
+        {
+            return new PropertyRange(default(Range), new Range(argStart, argEnd));
+        }
+
         public bool HasLocalRange() { return !localRange.IsEmpty; }
 
         public Range GlobalRange { get { return globalRange; } }
