@@ -1,6 +1,5 @@
 // Missing part: packing an exported variant's image (Utilities/Export), the rest of PackageManager.
 using System.IO;
-using ALLATO.Core.Interfaces;
 
 namespace ALLATO.Core.Package
 {
@@ -9,9 +8,9 @@ namespace ALLATO.Core.Package
 		/// <summary>
 		/// Packs the variant's image file with its settings file into a package beside it, of the
 		/// same name with the package extension, replacing one that is there. The settings file
-		/// already names its author.
+		/// already names the application that wrote it.
 		/// </summary>
-		public static bool PackImage(ICoreVariant argVariant, AuthorInfo argAuthorInfo)
+		public static bool PackImage(ICoreVariant argVariant, string argApplicationName)
 		{
 			ICoreImage image = argVariant.CoreImage;
 			return PackImage(Path.ChangeExtension(image.FullpathFilename, PackageExtension), image.FullpathFilename,
