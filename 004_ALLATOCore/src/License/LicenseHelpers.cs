@@ -7,6 +7,8 @@ using ALLATO.Localization;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.License;
+    using I18N = ALLATO.Localization.I18N;
+
 
 public static class LicenseHelpers
 {

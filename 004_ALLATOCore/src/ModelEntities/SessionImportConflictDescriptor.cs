@@ -4,6 +4,8 @@ using ALLATO.Framework;
 using ALLATO.FileSystem;
 namespace ALLATO.Core.ModelEntities
 {
+    using Directory = System.IO.Directory;
+
     /// <summary>
     /// Describes one import conflict and records the single resolution the caller picks from the
     /// allowed set.

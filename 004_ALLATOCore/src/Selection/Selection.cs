@@ -1,3 +1,4 @@
+using ALLATO.Framework.Collections;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using ALLATO.Core.Interfaces;

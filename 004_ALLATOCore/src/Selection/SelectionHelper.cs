@@ -1,3 +1,4 @@
+using ALLATO.Framework.Collections;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals.Collections;

@@ -4,6 +4,8 @@ using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport;
+    using I18N = ALLATO.Core.Resources.I18N;
+
 
 /// <summary>
 /// The undoable action for adding an <see cref="AnnotationsLine"/>.

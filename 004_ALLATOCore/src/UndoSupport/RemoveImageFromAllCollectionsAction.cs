@@ -7,6 +7,8 @@ using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.UndoSupport;
 using GARTARO.ResharperAnnotations;
 namespace ALLATO.Core.UndoSupport;
+    using I18N = ALLATO.Core.Resources.I18N;
+
 
 #region Image undo actions
 

@@ -7,6 +7,8 @@ using ALLATO.Core.Resources;
 using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport;
+    using I18N = ALLATO.Core.Resources.I18N;
+
 
 /// <summary>
 /// Removes images from an album (their variants, or all of them); undoing puts them back.
@@ -46,7 +48,7 @@ internal class RemoveImagesFromAlbumAction : UndoableAction
         m_album.AddVariants(m_removedVariants);
     }
 
-    public override string Name => I18N.REMOVE_IMAGE_FROM_ALBUM;
+    public override string Name => I18N.CATALOG_REMOVE_IMAGE_FROM_ALBUM;
 }
 
 /// <summary>

@@ -14,6 +14,9 @@ using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport
 {
+    using I18N = ALLATO.Core.Resources.I18N;
+    using ALLATO.Framework.Collections;
+
 
     /// <summary> Undoable action allowing deletion of the referenced image(s) </summary>
     public class RemoveReferencedImagesFromDocument : UndoableAction

@@ -4,6 +4,8 @@ using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport
 {
+    using I18N = ALLATO.Core.Resources.I18N;
+
     public class ResetAnnotationsAction : UndoableAction
     {
         [NotNull] private readonly VariantSettings m_owner;

@@ -4,6 +4,8 @@ using GARTARO.ResharperAnnotations;
 
 namespace ALLATO.Core.UndoSupport
 {
+    using I18N = ALLATO.Core.Resources.I18N;
+
     public class SetAnnotationsAction : UndoableAction
     {
         [NotNull]

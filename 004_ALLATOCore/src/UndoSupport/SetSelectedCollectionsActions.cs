@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace ALLATO.Core.UndoSupport
 {
+    using I18N = ALLATO.Core.Resources.I18N;
+
     /// <summary>
     ///     Undo/redo actions to perform when changing selection among the collections.
     /// </summary>

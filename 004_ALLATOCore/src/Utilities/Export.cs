@@ -8,6 +8,9 @@ using ALLATO.Framework;
 
 namespace ALLATO.Core.Utilities
 {
+    using File = System.IO.File;
+    using Directory = System.IO.Directory;
+
     public class Export
     {
         public enum ExportType

@@ -31,6 +31,9 @@ using ImgCore;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {
+	using File = System.IO.File;
+	using Directory = System.IO.Directory;
+
 	/// <summary>
 	/// A catalog: a document that keeps its images in its own folder (the internal originals) or
 	/// references them in place, with the standard collections all images, recent imports, recent

@@ -43,6 +43,9 @@ using ALLATO.ModelEntities.Filters;
 
 namespace ALLATO.Core.ModelEntities.Internals.Document
 {
+    using File = System.IO.File;
+    using Directory = System.IO.Directory;
+
    internal sealed partial class Session : ProjectBasedDocument<SessionRootProjectCollection>, IPersistentSession
    {
       #region Private fields
