@@ -111,7 +111,7 @@ public interface ICoreImage : IWhiteBalanceConverter, IDisposableEx, IDisposable
     /// argBypassCache forces a new check instead of a cached result; argCheckFocusMask also
     /// includes the focus mask in the check.
     /// </summary>
-    ImgCore.IC_Result IsProxyValid(bool argBypassCache = false, bool argCheckFocusMask = false);
+    ImgCore.IC_Result IsProxyValid(bool argThrowIfInvalid = false, bool argAutoUpdate = false);
     ImgCore.IC_Result IsDenoiseValid();
 
     bool DenoiseIsSupported();

@@ -344,14 +344,23 @@ namespace ALLATO.Core
             }
         }
 
-        public IC_Result IsProxyValid(bool argBypassCache, bool argCheckFocusMask)
+        /// <summary>
+        /// resOK when the proxy file is there; argThrowIfInvalid throws instead of answering
+        /// resProxyNotFound. Proxies are the engine's to make, so argAutoUpdate makes none here.
+        /// </summary>
+        public IC_Result IsProxyValid(bool argThrowIfInvalid = false, bool argAutoUpdate = false)
         {
-            if (!ProxyExists || (argCheckFocusMask && !File.Exists(FocusMaskPath)))
+            if (ProxyExists)
             {
-                return IC_Result.resFileOpenError;
+                return IC_Result.resOK;
             }
 
-            return IC_Result.resOK;
+            if (argThrowIfInvalid)
+            {
+                throw new FileNotFoundException("The proxy of the image is missing.", ProxyPath);
+            }
+
+            return IC_Result.resProxyNotFound;
         }
 
         public IC_Result IsDenoiseValid() => File.Exists(DenoisePath) ? IC_Result.resOK : IC_Result.resFileOpenError;

@@ -313,11 +313,11 @@ namespace ALLATO.Core
         }
 
         /// <summary>
-        /// The rotation a set of values adds to the image's own: the rotation adjustment, 0 when unset.
+        /// The part of argAngle off the nearest quarter turn (93 gives 3, 268 gives -2).
         /// </summary>
-        public static float GetRotationAdjustment(IReadOnlyPropertySet argValues)
+        public static float GetRotationAdjustment(float argAngle)
         {
-            return argValues?.GetValue(nameof(RotationAdjustment), 0f) ?? 0f;
+            return argAngle - (float)Math.Round(argAngle / 90f) * 90f;
         }
 
         #endregion

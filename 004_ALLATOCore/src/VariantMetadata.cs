@@ -11,20 +11,20 @@ namespace ALLATO.Core
         public VariantMetadata(string argIptcImageCountry, string argIptcImageState, string argIptcImageCity, string argIptcImageLocation,
             McAssistedReviewData argMcAssistedReviewData)
         {
-            IptcImageCountry = argIptcImageCountry;
-            IptcImageState = argIptcImageState;
-            IptcImageCity = argIptcImageCity;
-            IptcImageLocation = argIptcImageLocation;
+            ImageCountry = argIptcImageCountry;
+            ImageState = argIptcImageState;
+            ImageCity = argIptcImageCity;
+            ImageLocation = argIptcImageLocation;
             McAssistedReviewData = argMcAssistedReviewData;
         }
 
-        public string IptcImageCountry { get; }
+        public string ImageCountry { get; }
 
-        public string IptcImageState { get; }
+        public string ImageState { get; }
 
-        public string IptcImageCity { get; }
+        public string ImageCity { get; }
 
-        public string IptcImageLocation { get; }
+        public string ImageLocation { get; }
 
         public McAssistedReviewData McAssistedReviewData { get; }
     }

@@ -735,7 +735,7 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
 
     public bool ProxyExists => WrappedImage.ProxyExists;
 
-    public ImgCore.IC_Result IsProxyValid(bool argBypassCache, bool argCheckFocusMask) => WrappedImage.IsProxyValid(argBypassCache, argCheckFocusMask);
+    public ImgCore.IC_Result IsProxyValid(bool argThrowIfInvalid, bool argAutoUpdate) => WrappedImage.IsProxyValid(argThrowIfInvalid, argAutoUpdate);
 
     public ImgCore.IC_Result IsDenoiseValid() => WrappedImage.IsDenoiseValid();
 
