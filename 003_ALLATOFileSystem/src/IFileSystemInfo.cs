@@ -44,7 +44,7 @@ namespace ALLATO.FileSystem
         /// <summary>
         /// Blocks until the shell data is reloaded; BeginRefresh is the non-blocking form.
         /// </summary>
-        void Refresh(IntPtr window, CancellationToken cancellationToken);
+        void Refresh(IntPtr window = default, CancellationToken cancellationToken = default);
 
         void ReleaseResources();
 

@@ -478,7 +478,7 @@ namespace ALLATO.Common.ImageCore
         /// it returns resOK without calling the engine. Jobs are disposed afterwards, so an
         /// instance cannot run the same jobs twice.
         /// </summary>
-        public ImgCore.IC_Result Run([NotNull] ImageCoreImage argImage, ref ImgCore.IC_ProcessSettings argSettings, Guid? argUuidOfImageThatIsBeingProcessed = default, Stopwatch? argEndPackageStopWatch = default)
+        public ImgCore.IC_Result Run([NotNull] ALLATO.ImageCoreWrapper.ImageCore.IImageCoreImage argImage, ref ImgCore.IC_ProcessSettings argSettings, Guid? argUuidOfImageThatIsBeingProcessed = default, Stopwatch? argEndPackageStopWatch = default)
         {
             if (!m_bitmapJobs.Any() && !m_histogramJobs.Any() && !m_readoutJobs.Any())
                 return ImgCore.IC_Result.resOK;
