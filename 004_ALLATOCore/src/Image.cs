@@ -816,7 +816,7 @@ namespace ALLATO.Core
                 var existing = m_variants.FirstOrDefault(v => ReferenceEquals(v.Settings, wanted[i]));
                 if (existing == null)
                 {
-                    m_variants.Insert(Math.Min(i, m_variants.Count), new Variant(this, Guid.Empty, CoProcessingEngine.engine9, wanted[i], UndoManager));
+                    m_variants.Insert(Math.Min(i, m_variants.Count), new Variant(this, Guid.Empty, wanted[i].ProcessingEngine, wanted[i], UndoManager));
                 }
                 else if (m_variants.IndexOf(existing) != i)
                 {

@@ -58,8 +58,11 @@ namespace ALLATO.Core
             : base(argUndoManager)
         {
             m_coreImage = argCoreImage;
-            m_uuid = argUuid == Guid.Empty ? Guid.NewGuid() : argUuid;
             base.Settings = argSettings ?? new VariantSettings();
+            // The id given wins over the one the settings carry; a variant without either gets a
+            // new one, which its settings keep from then on.
+            m_uuid = argUuid != Guid.Empty ? argUuid : Settings.UUID != Guid.Empty ? Settings.UUID : Guid.NewGuid();
+            Settings.UUID = m_uuid;
             Settings.ProcessingEngine = argEngine;
             Settings.UndoManager = argUndoManager;
             m_processHistory = new LazyProcessHistory(Settings.McVariant);

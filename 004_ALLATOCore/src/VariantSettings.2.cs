@@ -63,7 +63,7 @@ namespace ALLATO.Core
 
         public IUndoManager UndoManager { get; set; }
 
-        public CoProcessingEngine ProcessingEngine { get; set; } = CoProcessingEngine.engine9;
+        public CoProcessingEngine ProcessingEngine { get; set; } = ProcessingEngineHelper.CurrentVersionEngine;
 
         /// <summary>
         /// True once all values are in (a store filled in one go is fully loaded).
@@ -85,6 +85,15 @@ namespace ALLATO.Core
         public string OfflineProperties { get; set; }
 
         public string ProductId { get; set; }
+
+        /// <summary>
+        /// The id of the variant these settings belong to (Guid.Empty until one is given).
+        /// </summary>
+        public Guid UUID
+        {
+            get => GetValue(nameof(UUID), Guid.Empty);
+            set => SetValueWithoutUndo(nameof(UUID), value);
+        }
 
         public DateTime LastMetadataModificationDate
         {

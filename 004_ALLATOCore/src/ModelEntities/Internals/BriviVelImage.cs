@@ -186,7 +186,19 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
             return m_settingsLoaderCallback(argImage);
         }
 
-        return m_databaseImageData?.LoadPartially(this) ?? ImageSettings.CreateEmpty(argImage);
+        if (m_databaseImageData == null)
+        {
+            return ImageSettings.CreateEmpty(argImage);
+        }
+
+        // The variants loaded from the database keep their records' ids.
+        var settings = m_databaseImageData.LoadPartially(this);
+        foreach (var loader in m_databaseImageData.VariantSettingsLoader.Where(l => l.VariantSettings != null))
+        {
+            loader.VariantSettings.UUID = loader.UUID;
+        }
+
+        return settings;
     }
 
     private void OnWrappedImagePropertyChanged(object argSender, PropertyChangedEventArgs argArgs)
@@ -223,7 +235,20 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
             var existing = m_variants.Cast<BriviVelVariant>().FirstOrDefault(v => ReferenceEquals(v.ReadOnlyWrappedVariant, coreVariants[i]));
             if (existing == null)
             {
-                m_variants.Insert(Math.Min(i, m_variants.Count), new BriviVelVariant(Document, this, coreVariants[i]));
+                // A variant with a database record is made from it, so it keeps its record ids.
+                IDatabaseVariantData data = m_databaseImageData?.VariantSettingsLoader.FirstOrDefault(l => l.UUID == coreVariants[i].UUID);
+                BriviVelVariant variant;
+                if (data != null)
+                {
+                    variant = new BriviVelVariant(Document, this, data);
+                    variant.SetCoreVariant(coreVariants[i]);
+                }
+                else
+                {
+                    variant = new BriviVelVariant(Document, this, coreVariants[i]);
+                }
+
+                m_variants.Insert(Math.Min(i, m_variants.Count), variant);
             }
             else if (m_variants.IndexOf(existing) != i)
             {
@@ -458,11 +483,14 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
 
     #region Variants
 
+    /// <summary>
+    /// The variants, made from the image's settings (loaded on first use).
+    /// </summary>
     public IP1ReadOnlyObservableCollection<IVariant> Variants
     {
         get
         {
-            _ = WrappedImage;
+            WrappedImage.LoadSettings();
             return m_variants;
         }
     }
