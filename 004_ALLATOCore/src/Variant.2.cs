@@ -100,6 +100,9 @@ namespace ALLATO.Core
                 if (Settings != null)
                 {
                     Settings.UndoManager = value;
+                    // The layers record in the variant's undo manager too.
+                    m_localAdjustmentsLayersCurrentlyMonitoredForPropertyChangedEvents?.UpdateOwningVariantInformation(this, value);
+                    m_retouchingLayersCurrentlyMonitoredForPropertyChangedEvents?.UpdateOwningVariantInformation(this, value);
                 }
             }
         }
