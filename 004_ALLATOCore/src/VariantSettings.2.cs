@@ -237,6 +237,15 @@ namespace ALLATO.Core
         }
 
         /// <summary>
+        /// Whether argKey is set on the variant (an adjustment); with date true, a value of the
+        /// defaults layer counts too.
+        /// </summary>
+        public bool Contains(string argKey, bool date)
+        {
+            return Contains(argKey) || (date && m_defaults.Contains(argKey));
+        }
+
+        /// <summary>
         /// The default of argKey (the defaults layer's value), the type's default when it has none.
         /// </summary>
         public T GetDefaultValue<T>(string argKey)
