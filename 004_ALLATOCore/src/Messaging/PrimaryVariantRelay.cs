@@ -7,10 +7,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-using Variant = ALLATO.Core.IVariant;
-
 namespace ALLATO.Core.Messaging
 {
+    using Variant = ALLATO.Core.IVariant;
+
     /// <summary>
     /// Forwards property changes of each document's primary variant to that document's bus. It does
     /// this by moving a PropertyChanged subscription from the old primary to the new one.

@@ -106,6 +106,19 @@ namespace ALLATO.Core.ModelEntities
         public bool IsRelative => m_data.IsRelative;
 
         /// <summary>
+        /// The folder of this location: the same location without its file name.
+        /// </summary>
+        public CrossPlatformPath Parent
+        {
+            get
+            {
+                var parent = new CrossPlatformPath(this);
+                parent.m_data.FileName = string.Empty;
+                return parent;
+            }
+        }
+
+        /// <summary>
         /// A location without a file name is a folder.
         /// </summary>
         public bool IsFolder => m_data.FileName.Length == 0;

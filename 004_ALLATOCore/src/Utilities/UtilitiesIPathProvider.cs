@@ -23,7 +23,7 @@ namespace ALLATO.Core.Utilities
             public int GetHashCode(IPathProvider argObj) => argObj?.GetHashCode() ?? 0;
         }
 
-        public static bool ArePathsEqual(IPathProvider argPathA, IPathProvider argPathB)
+        public static bool ArePathsEqual(this IPathProvider argPathA, IPathProvider argPathB)
         {
             // Reference check first, so two nulls compare equal.
             if (argPathA == argPathB)

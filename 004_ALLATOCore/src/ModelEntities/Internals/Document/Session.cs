@@ -17,6 +17,7 @@ using ALLATO.Core.Filters;
 using ALLATO.Core.Import;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.Keyword;
+using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.LocalAdjustments.Persistency;
 using ALLATO.Core.Messaging;
 using ALLATO.Core.ModelEntities.Internals.Collections;
@@ -821,7 +822,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
             return RootCollection;
          }
 
-         var parentFolderPathProvider = parentDirectoryInfo.FullName.ToIPathProvider();
+         var parentFolderPathProvider = parentDirectoryInfo.FullName.ToIPathProvider(true);
          var parentFolderCollection = Collections.OfType<ISessionFolderCollection>().FlattenAllCollections().SingleOrDefault(collection => collection.ArePathsEqual(parentFolderPathProvider));
          if (parentFolderCollection == null)
          {
@@ -1458,7 +1459,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
       {
          var importTime = DateTime.UtcNow;
 
-         return CreateImageForPath(argFilename, ImageSettings.CreateEmpty, argIsCaptured, importTime);
+         return ((IBriviVelDocument)this).CreateImageForPath(argFilename, ImageSettings.CreateEmpty, argIsCaptured, importTime);
       }
 
       #endregion
@@ -1547,7 +1548,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                {
                   image.IsDirty |= ImageSettings.DirtyEnum.SettingsFileDirty;
 
-                  if (ex.Error == SideCarsPersistencyException.ErrorType.OngoingXmlOperation)
+                  if (ex.Error == SideCarsPersistencyException.ErrorType.DrawingInProgressWhileSavingMask)
                   {
                      Log.LogLine(Log.TraceLevel.DEBUG, Log.TraceTag.IMAGE_CORE, "Warning: Can't save image settings for '" + image.FullpathFilename + "' due to mask path drawing is in progress. Wait and retry the save at a later point.");
                   }
@@ -2282,7 +2283,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                                        if (replacementImagePath.IsPathResolved)
                                        {
                                            var possibleNewImagePath = System.IO.Path.Combine(replacementImagePath.AbsoluteFileSystemPath, image.FileName);
-                                           if (File.Exists(possibleNewImagePath) && ImageCore.ImageCoreImage.CanHandle(possibleNewImagePath))
+                                           if (File.Exists(possibleNewImagePath) && ImageCoreImage.CanHandle(possibleNewImagePath))
                                            {
                                                argSessionContents.ReplaceImagePath(image, replacementImagePath, image.FileName);
                                                break;
@@ -2325,7 +2326,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                                                isResolved = true;
                                                break;
                                            case SessionImportConflictDescriptor.ConflictResolutionValue.UseReplacementPath:
-                                               if (File.Exists(conflictResolutionDecision.ReplacementPath) && ImageCore.ImageCoreImage.CanHandle(conflictResolutionDecision.ReplacementPath))
+                                               if (File.Exists(conflictResolutionDecision.ReplacementPath) && ImageCoreImage.CanHandle(conflictResolutionDecision.ReplacementPath))
                                                {
                                                    var newPath = new CrossPlatformPath(conflictResolutionDecision.ReplacementPath, true);
                                                    if (image.Location.IsRelative)
@@ -2387,7 +2388,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                                                fileExists = true;
                                                break;
                                            case SessionImportConflictDescriptor.ConflictResolutionValue.UseReplacementPath:
-                                               if (File.Exists(conflictResolutionDecision.ReplacementPath) && ImageCore.ImageCoreImage.CanHandle(conflictResolutionDecision.ReplacementPath))
+                                               if (File.Exists(conflictResolutionDecision.ReplacementPath) && ImageCoreImage.CanHandle(conflictResolutionDecision.ReplacementPath))
                                                {
                                                    var replacementPath = new CrossPlatformPath(conflictResolutionDecision.ReplacementPath, true);
 
@@ -2650,7 +2651,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                    //Prep capture section
                    using (var imagePrepToken = argProgressToken.GetSubOperationToken(0))
                    {
-                       var captureFolder = argOperationHandler.Session.FileSystem.GetDir(path.AbsoluteFileSystemPath, argOperationHandler.Session.BoundWindowHandle, true, throwIfNotResolvable: true);
+                       var captureFolder = argOperationHandler.Session.FileSystem.GetDir(path.AbsoluteFileSystemPath, argOperationHandler.Session.BoundWindowHandle, true);
                        if (captureFolder == null)
                        {
                            Log.LogLineAndDebugFail($"Session Importer : Error : Failed to get directory : {path.AbsoluteFileSystemPath} ({path.DisplayPath})");
@@ -2670,7 +2671,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
                            try
                            {
-                               if (!ImageCore.ImageCoreImage.CanHandle(capturedFile.FileSystemPath))
+                               if (!ImageCoreImage.CanHandle(capturedFile.FileSystemPath))
                                {
                                    continue;
                                }
