@@ -158,8 +158,14 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
 
                 if (image == null)
                 {
+                    // The document's file locations say where the private side cars are; asked
+                    // when a path is needed, as they read this image.
+                    Guid.TryParse(m_databaseImageData?.ImageUUID, out Guid uuid);
                     image = new Image(AbsoluteFileSystemPath, LoadSettingsOfCoreImage, Document?.UndoManager, null,
-                                      argType => Document is IInternalDocument ? null : null);
+                                      argType => Document is { } document && document.CanGetLocations(this)
+                                          ? document.LocationsFromRawFile(this)?.GetPrivateSideCarPath(this, argType)
+                                          : null,
+                                      uuid);
                     if (shared)
                     {
                         s_sharedCoreImages.AddImageToCache(image);
