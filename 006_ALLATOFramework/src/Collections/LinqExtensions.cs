@@ -33,6 +33,24 @@ namespace ALLATO.Framework.Collections
         }
 
         /// <summary>
+        /// The index of the first item that matches, or -1 when none does.
+        /// </summary>
+        public static int IndexOfFirst<T>([NotNull] this IEnumerable<T> argSource, [NotNull] Func<T, bool> argPredicate)
+        {
+            var index = 0;
+            foreach (var item in argSource)
+            {
+                if (argPredicate(item))
+                {
+                    return index;
+                }
+                index++;
+            }
+
+            return -1;
+        }
+
+        /// <summary>
         /// The items that are not null, in order.
         /// </summary>
         public static IEnumerable<T> NoNulls<T>([NotNull] this IEnumerable<T> argSource) where T : class

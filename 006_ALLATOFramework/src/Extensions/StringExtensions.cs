@@ -6,6 +6,10 @@ namespace ALLATO.Framework.Extensions
 {
 	public static class StringExtensions
 	{
+		public static bool IsNullOrEmpty(this string argText) => string.IsNullOrEmpty(argText);
+
+		public static bool IsNullOrWhiteSpace(this string argText) => string.IsNullOrWhiteSpace(argText);
+
 		/// <summary>The text with its first character in upper case.</summary>
 		public static string UpperFirstChar(this string argText) =>
 			string.IsNullOrEmpty(argText) ? argText : char.ToUpper(argText[0]) + argText.Substring(1);

@@ -6,6 +6,11 @@ namespace ALLATO.Framework.Threading {
       public ActionQueue(string argQueueName, TimeSpan argDisposeTimeout) : base(argQueueName, argDisposeTimeout) { }
 
       /// <summary>
+      /// A queue under the class's name that waits a second for its last action when disposed.
+      /// </summary>
+      public ActionQueue() : this(nameof(ActionQueue), TimeSpan.FromSeconds(1)) { }
+
+      /// <summary>
       /// Runs the actions one at a time in order; one failing action is logged and does not stop
       /// the rest.
       /// </summary>

@@ -18,6 +18,13 @@ public class Cache<TKey, TValue>
 		m_valueDisposeAction = argValueDisposeAction;
 	}
 
+	/// <summary>
+	/// A cache without a limit on the number of items.
+	/// </summary>
+	public Cache() : this(uint.MaxValue)
+	{
+	}
+
 	private uint m_maxNumberOfItems;
 
 	///<transl><cs>

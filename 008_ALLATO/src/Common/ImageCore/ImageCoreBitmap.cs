@@ -142,15 +142,17 @@ namespace ALLATO.Common.ImageCore
         }
 
         /// <summary>
-        /// A frozen WPF copy of the pixels (premultiplied BGRA); null for an empty bitmap.
+        /// A frozen WPF copy of the pixels (BGRA, premultiplied or not as ToClonedBitmap reads
+        /// them); null for an empty bitmap.
         /// </summary>
-        public System.Windows.Media.Imaging.BitmapSource ToBitmapSourceDeepCopy()
+        public System.Windows.Media.Imaging.BitmapSource ToBitmapSourceDeepCopy(bool argUsePremultipliedAlpha = true)
         {
             if (Width <= 0 || Height <= 0 || Stride <= 0)
             {
                 return null;
             }
-            var source = System.Windows.Media.Imaging.BitmapSource.Create(Width, Height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32, null, Data, Stride * Height, Stride);
+            var format = argUsePremultipliedAlpha ? System.Windows.Media.PixelFormats.Pbgra32 : System.Windows.Media.PixelFormats.Bgra32;
+            var source = System.Windows.Media.Imaging.BitmapSource.Create(Width, Height, 96, 96, format, null, Data, Stride * Height, Stride);
             source.Freeze();
             return source;
         }
