@@ -84,8 +84,9 @@ namespace ALLATO.Core.AiCore
                 generatedSpots.Add(
                     new Spot(
                         result.spot_size[num],
-                        new ImmutablePoint(result.spot_pos[num].ToPointF()),
-                        (int)result.spot_type[num]));
+                        result.spot_pos[num].x,
+                        result.spot_pos[num].y,
+                        (IC_SpotRemovalType)(int)result.spot_type[num]));
             }
 
             argSpots = ImmutableList<Spot>.Create(generatedSpots);

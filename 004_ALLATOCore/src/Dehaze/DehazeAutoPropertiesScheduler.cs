@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ALLATO.Common;
 using ALLATO.Core.LocalAdjustments;
 using ALLATO.Core.Messaging.ModelMessages;
 using ALLATO.Framework;
@@ -20,6 +21,11 @@ namespace ALLATO.Core.Dehaze
         [CanBeNull]
         private readonly IDehazeAutoColorProcessingQueue m_dehazeAutoColorProcessingQueue;
 
+        internal DehazeAutoPropertiesScheduler([CanBeNull] IDehazeAutoColorProcessingQueue argDehazeAutoColorProcessingQueue)
+        {
+            m_dehazeAutoColorProcessingQueue = argDehazeAutoColorProcessingQueue;
+        }
+
         /// <summary>
         /// Property changes arrive keyed by property name, and this list names the two that Handle
         /// acts on.
@@ -27,7 +33,7 @@ namespace ALLATO.Core.Dehaze
         IEnumerable<string> IHandleKeyedMessage<VariantPropertyChangedMessage, string>.KeyFilter { get; } = new List<string>
         {
             DehazePropertyNames.DehazeAmount,
-            CoreLocalAdjustmentsLayers.LayersName,
+            "LocalAdjustmentsLayers",
         };
         public Guid Id { get; } = Guid.NewGuid();
 

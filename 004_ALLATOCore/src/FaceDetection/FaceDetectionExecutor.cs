@@ -61,7 +61,7 @@ public class FaceDetectionExecutor
             return detectedFaces;
         }
 
-        using ImageCoreWrapper.ImageCore.ImageCoreBitmap? tempBitmap = new(argBitmap, true);
+        using ALLATO.Common.ImageCore.ImageCoreBitmap? tempBitmap = new(argBitmap, true);
         using ImageCoreBitmapHandle? bitmapHandle = tempBitmap.Handle;
         if (bitmapHandle != null)
         {

@@ -1,5 +1,6 @@
 using System;
 using ALLATO.Framework.Utilities;
+using ALLATO.Core.Utilities;
 using GARTARO.ModelCoreWrapper;
 using System.Runtime.InteropServices;
 using static ALLATO.Framework.Log;

@@ -125,7 +125,7 @@ namespace ALLATO.Core.LCC
             try
             {
                 argDestinationLayer.SetValue<ModelCore.McLCCProfile>("LCCSideCarInMemory", argSideCar);
-                argVariant.FillLensCurves(shouldTerminate: false, propertySet: argDestinationLayer, updatePreviewImages: false);
+                argVariant.FillLensCurves(false, argDestinationLayer, false);
             }
             catch { }
         }

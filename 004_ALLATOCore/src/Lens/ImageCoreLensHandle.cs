@@ -261,7 +261,7 @@ namespace ALLATO.Core.Lens
 		{
 			return properties.Contains(propertyName)
 				? properties.GetValue<GARTARO.ModelCoreWrapper.ImmutablePoint>(propertyName)
-				: GARTARO.ModelCoreWrapper.ImmutablePoint.Empty;
+				: default(GARTARO.ModelCoreWrapper.ImmutablePoint);
 		}
 
 		public void Dispose()

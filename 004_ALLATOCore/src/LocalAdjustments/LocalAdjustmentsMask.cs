@@ -161,7 +161,7 @@ namespace ALLATO.Core.LocalAdjustments
 			return newMask;
 		}
 
-		public static LocalAdjustmentsMask CloneHandleAndCreateMaskFromThat(LocalAdjustmentsMaskHandle argHandle, GeneratedMaskContentsType argMaskContents, SkinMaskType argSkinMaskType, string? argName = null)
+		public static LocalAdjustmentsMask CloneHandleAndCreateMaskFromThat(LocalAdjustmentsMaskHandle argHandle, GeneratedMaskContentsType argMaskContents = GeneratedMaskContentsType.None, SkinMaskType argSkinMaskType = default, string? argName = null)
 		{
 			var newMask = new LocalAdjustmentsMask(CreateGuid(), MaskMissingErrorBroadcaster.DefaultInstance, LocalAdjustmentsMemoryUsageControl.Instance);
 #pragma warning disable CS0618

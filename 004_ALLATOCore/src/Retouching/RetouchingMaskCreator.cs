@@ -50,8 +50,8 @@ public class RetouchingMaskCreator
 		// than the layer list.
 		var detectedFaces = useMcFaces
 			? variant.Select(x => x.Face)
-				.NoNulls()
-				.Select(f => f.ToIcDetectedFace()).ToArray() :
+				.Where(f => f.HasValue)
+				.Select(f => f.Value.ToIcDetectedFace()).ToArray() :
 			[];
 
 		// IsFaceValid is true only when both dimensions are below 10. A stored face that fails

@@ -78,8 +78,8 @@ namespace ALLATO.Core.Retouching
             // Collect the detected faces directly from the retouching layers
             var icFaces = m_variant.RetouchingLayers
                 .Select(x => x.Face)
-                .NoNulls()
-                .Select(f => McRetouchingFaceHelper.ToIcDetectedFace(f))
+                .Where(f => f.HasValue)
+                .Select(f => McRetouchingFaceHelper.ToIcDetectedFace(f.Value))
                 .ToArray();
 
             // With no detected faces there is nothing to build a map for, so no source is set and

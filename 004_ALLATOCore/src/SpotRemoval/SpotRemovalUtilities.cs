@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Collections.Generic;
 using ALLATO.Core.SpotRemoval;
+using static ALLATO.Core.SpotRemovalList;
 
 namespace ALLATO.Core.SpotRemoval
 {
@@ -84,7 +85,7 @@ namespace ALLATO.Core.SpotRemoval
 				System.Windows.Point bottom = bounds[3];
 				// Geometric mean of width and height, halved: a 10 by 40 box gives sqrt(400)/2 =
 				// 10.
-				result.Add((float)Math.Sqrt(left.DistanceTo(right) * top.DistanceTo(bottom)) / 2f);
+				result.Add((float)Math.Sqrt((right - left).Length * (bottom - top).Length) / 2f);
 			}
 			return result.ToArray();
 		}

@@ -63,7 +63,7 @@ public class AdjustmentsClipboardDehazeAmountEntry : AdjustmentsClipboardEntry {
     if (argReadOnlyVariant is not null &&
         IsAutoHazeColorCalculationRequired(m_sourceDehazeAmount, m_sourceManualHazeColor, argReadOnlyVariant)) {
       // The calculation is started before the amount is written to the layer.
-      var job = DehazeAutoColorProcessingQueueItem.CreateForBackgroundLayer(argReadOnlyVariant);
+      var job = DehazeAutoColorProcessingQueueItem.CreateForBackgroundLayer(argReadOnlyVariant, argIsManualRecalculate: false);
       m_job.Do(job);
     }
 
@@ -72,7 +72,7 @@ public class AdjustmentsClipboardDehazeAmountEntry : AdjustmentsClipboardEntry {
 
   public override void Paste([NotNull] ICoreVariant argTargetVariant, AdjustmentsClipboard.PasteOperation argOperation) {
     if (IsAutoHazeColorCalculationRequired(m_sourceDehazeAmount, m_sourceManualHazeColor, argTargetVariant)) {
-      var job = DehazeAutoColorProcessingQueueItem.CreateForBackgroundLayer(argTargetVariant);
+      var job = DehazeAutoColorProcessingQueueItem.CreateForBackgroundLayer(argTargetVariant, argIsManualRecalculate: false);
       m_job.Do(job);
     }
 

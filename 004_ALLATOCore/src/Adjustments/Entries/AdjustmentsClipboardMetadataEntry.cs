@@ -22,7 +22,7 @@ namespace ALLATO.Core.Adjustments.Entries
     {
       // IsDefaultValue records the result of DefaultCopy for Key, and Value takes whatever it
       // produced.
-      IsDefaultValue = DefaultCopy(argPs, Key, out var value);
+      IsDefaultValue = DefaultCopy(argPs, Key, out T value);
       Value = value;
     }
 

@@ -53,7 +53,7 @@ namespace ALLATO.Core.Adjustments.Entries
     public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)
     {
       var defaultValue = argV?.Settings?.GetDefaultValue<float>("Rotation") ?? 0f;
-      m_notSetAtAll = DefaultCopy(argPs, "Rotation", out var angle);
+      m_notSetAtAll = DefaultCopy(argPs, "Rotation", out float angle);
       // Removes the fine part from a stored angle. Example: 93 with an adjustment of 3 keeps 90.
       m_angle = angle - GetAdjustment(angle);
 

@@ -55,14 +55,14 @@ namespace ALLATO.Core.Adjustments.Entries
         {
             DefaultCopy(argPs, "SpotRemovalList", out ImmutableList<SpotRemovalList.Spot> spotRemovalList);
 			// Only spots of this entry's type count; a null list counts as no spots.
-			bool containsSpots = NullHelper.SafeGetChild(spotRemovalList, sl => sl.Any(s => s.Type == (int)spotType));
+			bool containsSpots = NullHelper.SafeGetChild(spotRemovalList, sl => sl.Any(s => s.Type == spotType));
             IsDefaultValue = !containsSpots;
             // Forced-unchecked entries still keep their spots so a manual paste can use them.
             if (forceUnchecked)
                 IsDefaultValue = true;
             if (containsSpots)
 			{
-                IEnumerable<Spot> iEnumerable = NullHelper.SafeGetChild( spotRemovalList, sl => sl.Where( s => s.Type == (int)spotType ) );
+                IEnumerable<Spot> iEnumerable = NullHelper.SafeGetChild( spotRemovalList, sl => sl.Where( s => s.Type == spotType ) );
                 SetSavedSpots(iEnumerable);
                 if (argV != null)
 				{
@@ -96,10 +96,10 @@ namespace ALLATO.Core.Adjustments.Entries
         private void SetSavedSpots( [NotNull] IEnumerable<Spot> argSpots )
 		{
 			// Callers already filter by type, so this filter removes nothing in normal use.
-			IEnumerable<Spot> newSpots = argSpots.Where( s => s.Type == (int)spotType );
+			IEnumerable<Spot> newSpots = argSpots.Where( s => s.Type == spotType );
 			if (newSpots.Count( ) != newSpots.Count( ))
 			{
-				IEnumerable<Spot> disturbingSpots = argSpots.Where( s => s.Type != (int)spotType ).Distinct( );
+				IEnumerable<Spot> disturbingSpots = argSpots.Where( s => s.Type != spotType ).Distinct( );
 				Log.LogLineAndDebugFail( $"ERROR Entry contains other spot types than this type of entry should. Entry spot type: '{spotType}'. Not relevant spot types: '{string.Join( ",", disturbingSpots )}'" );
 			}
 			savedSpots = ImmutableList<Spot>.Create( newSpots );
@@ -110,9 +110,9 @@ namespace ALLATO.Core.Adjustments.Entries
 			if (argV == null)
 				return;
 			ImmutableList<Spot> argVSpotRemovalList = argV.SpotRemovalList;
-			bool containsSpots = NullHelper.SafeGetChild( argVSpotRemovalList, sl => sl.Any( s => s.Type == (int)spotType ) );
+			bool containsSpots = NullHelper.SafeGetChild( argVSpotRemovalList, sl => sl.Any( s => s.Type == spotType ) );
 
-			IEnumerable<Spot> iEnumerable = NullHelper.SafeGetChild( argVSpotRemovalList, sl => sl.Where( s => s.Type == (int)spotType ) );
+			IEnumerable<Spot> iEnumerable = NullHelper.SafeGetChild( argVSpotRemovalList, sl => sl.Where( s => s.Type == spotType ) );
             IsDefaultValue = iEnumerable == null || !containsSpots;
             if (forceUnchecked)
 				IsDefaultValue = true;
@@ -137,11 +137,11 @@ namespace ALLATO.Core.Adjustments.Entries
 			{
 				// This entry's spots go first, then the target's spots of other types are kept;
 				// target spots of this type are replaced.
-				var realSpots = savedSpots.Where( x => x.Type == (int)spotType ).ToList();
+				var realSpots = savedSpots.Where( x => x.Type == spotType ).ToList();
 
 				ImmutableList<Spot> spotRemovalList = argTargetLayer.GetValue<ImmutableList<Spot>>("SpotRemovalList");
 				if (spotRemovalList != null)
-					realSpots.AddRange( spotRemovalList.Where( x => x.Type != (int)spotType ) );
+					realSpots.AddRange( spotRemovalList.Where( x => x.Type != spotType ) );
                 argTargetLayer.SetValue("SpotRemovalList", ImmutableList<Spot>.Create(realSpots));
 				// Canvas size and image dimensions are written only when known, so a later paste
 				// can rescale the spots.
@@ -190,7 +190,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			}
 
             if (spotRemovalList != null && realSpots != null)
-				realSpots.AddRange( spotRemovalList.Where( x => x.Type != (int)spotType ) );
+				realSpots.AddRange( spotRemovalList.Where( x => x.Type != spotType ) );
 
             // This is always written, so pasting with no spots clears target spots of this type
             // while keeping other types.
@@ -208,7 +208,7 @@ namespace ALLATO.Core.Adjustments.Entries
 
                 // Target spots of other types are kept; its spots of this type are replaced.
                 if (argV.SpotRemovalList != null)
-					realSpots.AddRange( argV.SpotRemovalList.Where( x => x.Type != (int)spotType ) );
+					realSpots.AddRange( argV.SpotRemovalList.Where( x => x.Type != spotType ) );
 				argV.SpotRemovalList = ImmutableList<Spot>.Create( realSpots );
 			}
 		}
@@ -238,7 +238,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			SizeF targetImageDimensions = (SizeF)argV.ImageDimensions;
 			float imageArea = targetImageDimensions.Width * targetImageDimensions.Height;
 			List<Spot> realSpots = new List<Spot>( );
-			foreach (Spot spot in relativeSpotsRaw.Where( x => x.Type == (int)spotType ))
+			foreach (Spot spot in relativeSpotsRaw.Where( x => x.Type == spotType ))
 			{
 				System.Windows.Point position = new System.Windows.Point((targetImageDimensions.Width * spot.Position.X), (targetImageDimensions.Height * spot.Position.Y));
 				// Relative radius holds spot area as a fraction of image area, so target radius =
@@ -250,7 +250,7 @@ namespace ALLATO.Core.Adjustments.Entries
 				// at this position.
 				float minAllowedRadValue = SpotRemovalUtilities.SpotRadiusCanvasToRaw( 5.0f, position, geometryTransformer, true );
 				float maxAllowedRadValue = SpotRemovalUtilities.SpotRadiusCanvasToRaw( 100.0f, position, geometryTransformer, true );
-				var s = new Spot( Math.Max( Math.Min( targetRadius, maxAllowedRadValue ), minAllowedRadValue ), new ImmutablePoint( position ), spot.Type );
+				var s = new Spot( Math.Max( Math.Min( targetRadius, maxAllowedRadValue ), minAllowedRadValue ), (float)position.X, (float)position.Y, spot.Type );
 				realSpots.Add( s );
 			}
 			return realSpots;
@@ -268,13 +268,13 @@ namespace ALLATO.Core.Adjustments.Entries
 				SizeF imageDimensions = argSrcImageDimensions;
 				foreach (Spot spot in argSpots)
 				{
-					if (spot.Type == (int)argSpottype)
+					if (spot.Type == argSpottype)
 					{
 						PointF position = spot.Position.ToPointF();
 						// Position becomes a fraction of width and height; radius becomes circle
 						// area over image area. Example: radius 20 on 4000x3000 gives
 						// pi*400/12000000 ≈ 0.000105, and position (2000, 1500) gives (0.5, 0.5).
-						Spot spot2 = new Spot( (float)(System.Math.PI * spot.Radius * spot.Radius) / (argSrcImageDimensions.Width * argSrcImageDimensions.Height), (new ImmutablePoint( position.X / imageDimensions.Width, position.Y / imageDimensions.Height )), spot.Type );
+						Spot spot2 = new Spot( (float)(System.Math.PI * spot.Radius * spot.Radius) / (argSrcImageDimensions.Width * argSrcImageDimensions.Height), position.X / imageDimensions.Width, position.Y / imageDimensions.Height, spot.Type );
 						spots.Add( spot2 );
 					}
 				}
