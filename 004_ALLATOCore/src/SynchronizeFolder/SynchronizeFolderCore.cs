@@ -13,7 +13,7 @@ using ALLATO.Framework;
 using System.Collections.Generic;
 using System.IO;
 using ALLATO.Framework.IO;
-using ALLATO.ImageCoreWrapper.ImageCore;
+using ALLATO.Common.ImageCore;
 using GARTARO.ResharperAnnotations;
 using static ALLATO.Core.SynchronizeFolder.SynchronizeFolderCore;
 // ReSharper disable SuggestVarOrType_Elsewhere
@@ -146,11 +146,11 @@ namespace ALLATO.Core.SynchronizeFolder
             {
                 // A model image is fetched or created for each path, because paths whose files are
                 // gone are still passed in.
-                var image = document.GetOrCreateImageForPath(path);
+                var image = document.GetOrCreateImageForPath(path, ImageSettings.CreateEmpty);
                 imagesToBeDeletedAsModelObjects.Add(image);
             }
 
-            document.DeleteImages(imagesToBeDeletedAsModelObjects, argMessageHandler: argMessageHandler);
+            document.DeleteImages(imagesToBeDeletedAsModelObjects, null, argMessageHandler, null, true, true);
 
             // This runs only after the deletion returns, and not at all if it throws.
             if (argActivityStop != null)
@@ -255,7 +255,7 @@ namespace ALLATO.Core.SynchronizeFolder
                 // A fresh sidecar path, stamped with the current UTC time, is made for each file,
                 // because the original file no longer exists.
                 string path = ((ICatalogDocument) document).CreateSidecarPathForFile(filePath, DateTime.UtcNow);
-                IImage image = document.GetOrCreateImageForPath(filePath, coreImage => new ImageSettings(coreImage.UndoManager), argMetadataPath: path);
+                IImage image = document.GetOrCreateImageForPath(filePath, coreImage => new ImageSettings(coreImage.UndoManager), sidecarPath: path);
                 if (image != null)
                 {
                     imagesToBeAdded.Add(image);

@@ -72,6 +72,14 @@ namespace ALLATO.ModelEntities
 	}
 
 	/// <summary>
+	/// The clarity settings of the second clarity model.
+	/// </summary>
+	public static class Clarity2Model
+	{
+		public const string ClarityMethod = nameof(ClarityMethod);
+	}
+
+	/// <summary>
 	/// The names of a variant's settings by group, as the database layer columns carry them.
 	/// </summary>
 	public static class VariantInfo

@@ -760,7 +760,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                                 // No need to update the metadata version of the image for these simple image references in a session, it
                                 // will be time/location queried when clicked anyway.
                                 imageKey = destinationSession.GetOrCreateImageForPath(imagePathToUse,
-                                    ImagePersistency.DefaultImageSettingsLoaderCallback, updateDocumentWhenFilePathChanges: false);
+                                    ImagePersistency.DefaultImageSettingsLoaderCallback);
 
                                 if (imageKey != null)
                                 {

@@ -108,7 +108,7 @@ namespace ALLATO.Core.ModelEntities.Persistency {
         /// Text categories always need post-processing, whatever the switch below says; the switch
         /// only decides the non-text ones.
         /// </summary>
-        internal static bool CategoryFastStatsRequiresPostProcessing(FilterCategoryType argCategory) {
+        internal static bool CategoryFastStatsRequiresPostProcessing(this FilterCategoryType argCategory) {
             var filterType = FilterDefinitionMethods.GetFilterValueType(argCategory);
             if (filterType == FilterValueType.Text) {
                 return true;

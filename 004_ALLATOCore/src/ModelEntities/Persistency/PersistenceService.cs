@@ -399,36 +399,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			return GetCollectionVariantIds(argCollection as IPersistencyCollection, cancellationToken);
 		}
 
-		/// <summary>
-		/// The images a collection holds: the whole document for all images, the trashed ones for
-		/// the trash, the folder's images for folder collections, and the stacked images otherwise.
-		/// </summary>
-		private IList<long> ImageIdsOf(IPersistencyCollection argCollection)
-		{
-			if (argCollection is ICatalogAllImagesCollection)
-			{
-				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISTRASHED IS NULL OR ZISTRASHED != 1 ORDER BY Z_PK");
-			}
-			if (argCollection is ITrashCollection)
-			{
-				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISTRASHED = 1 ORDER BY Z_PK");
-			}
-			if (argCollection is ICatalogInternalsFolderCollection)
-			{
-				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISINSIDECATALOG = 1 AND (ZISTRASHED IS NULL OR ZISTRASHED != 1) ORDER BY Z_PK");
-			}
-			if (argCollection is IProjectCollection)
-			{
-				return GetProjectImagesId(argCollection.DatabaseID);
-			}
-			if (argCollection is ILocationBasedCollection || argCollection is IFolderCollection)
-			{
-				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZIMAGELOCATION = (SELECT ZLOCATION FROM ZCOLLECTION WHERE Z_PK = @pk) " +
-				                "AND (ZISTRASHED IS NULL OR ZISTRASHED != 1) ORDER BY Z_PK", ("@pk", argCollection.DatabaseID));
-			}
-			return QueryIds("SELECT DISTINCT L.ZIMAGE FROM ZSTACKIMAGELINK L JOIN ZSTACK S ON S.Z_PK = L.ZSTACK JOIN ZIMAGE I ON I.Z_PK = L.ZIMAGE " +
-			                "WHERE S.ZCOLLECTION = @pk AND (I.ZISTRASHED IS NULL OR I.ZISTRASHED != 1) ORDER BY S.Z_PK", ("@pk", argCollection.DatabaseID));
-		}
+		private IList<long> ImageIdsOf(IPersistencyCollection argCollection) => m_commands.ImageIdsOf(argCollection);
 
 		public bool IsImageTemporary(long argImageLocationPk)
 		{

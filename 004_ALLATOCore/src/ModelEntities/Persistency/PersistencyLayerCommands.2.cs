@@ -118,7 +118,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 								if (layer != null)
 								{
 									layerTree = layerTree ?? new LocalAdjustmentsLayerCollection();
-									layerTree.AddWithNoUndo(layer);
+									layerTree.AddWithNoUndo(layer, true);
 								}
 							}
 						}

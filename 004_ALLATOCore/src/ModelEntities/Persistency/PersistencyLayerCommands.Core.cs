@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Linq;
 using System.Threading;
+using ALLATO.Core.Filters;
 using ALLATO.Core.Import;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Collections;
@@ -990,6 +991,112 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		public List<ProcessHistory> GetVariantProcessHistory(long argVariantId)
 		{
 			return new List<ProcessHistory>();
+		}
+
+		#endregion
+
+		#region Collection contents and search statistics
+
+		/// <summary>
+		/// The statistics of a category over the given variants: {0} is the value's expression,
+		/// {1} the variant ids; the variant, its image, its metadata and its combined layer are at hand.
+		/// </summary>
+		internal const string c_getCategoryStatsCommandSql =
+			"SELECT {0} AS VALUE, COUNT(DISTINCT ZV.Z_PK) FROM ZVARIANT ZV JOIN ZIMAGE ZI ON ZI.Z_PK = ZV.ZIMAGE " +
+			"LEFT JOIN ZVARIANTMETADATA ZM ON ZM.ZVARIANT = ZV.Z_PK LEFT JOIN ZVARIANTLAYER ZL ON ZL.Z_PK = ZV.ZCOMBINEDSETTINGS " +
+			"WHERE ZV.Z_PK IN ({1}) GROUP BY VALUE";
+
+		internal bool CanGetFastSearchStatsForCategoryForCollection(ICollection argCollection, FilterCategoryType argCategory)
+		{
+			return argCollection is IPersistencyCollection collection && collection.DatabaseID > 0
+			       && FastStatsHelpers.IsCategorySupportedForFastStats(argCategory);
+		}
+
+		/// <summary>
+		/// A metadata column serves a category when the category's metadata name is its info block
+		/// key or names its column.
+		/// </summary>
+		private static bool CompareCategoryToColumnName(string argCategoryName, MetadataFieldInfo argColumn)
+		{
+			return argCategoryName != null
+			       && (argColumn.IsMatchForInfoBlockKey(argCategoryName)
+			           || string.Equals(argColumn.DatabaseKey, "Z" + argCategoryName, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// The variants of the images the collection holds, in the collection's image order.
+		/// </summary>
+		internal IEnumerable<long> GetVariantIdsForCollectionCore(ICollection argCollection, CancellationToken argCancellationToken)
+		{
+			if (!(argCollection is IPersistencyCollection collection))
+			{
+				return null;
+			}
+
+			var result = new List<long>();
+			foreach (var imageId in ImageIdsOf(collection))
+			{
+				if (argCancellationToken.IsCancellationRequested)
+				{
+					return null;
+				}
+
+				result.AddRange(QueryIds("SELECT Z_PK FROM ZVARIANT WHERE ZIMAGE = @image ORDER BY ZINDEX", ("@image", imageId)));
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The images a collection holds: the whole document for all images, the trashed ones for
+		/// the trash, the catalog's own for its originals folder, the folder's images for folder
+		/// collections, the project's albums' for a project, and the stacked images otherwise.
+		/// </summary>
+		internal IList<long> ImageIdsOf(IPersistencyCollection argCollection)
+		{
+			if (argCollection is ICatalogAllImagesCollection)
+			{
+				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISTRASHED IS NULL OR ZISTRASHED != 1 ORDER BY Z_PK");
+			}
+			if (argCollection is ITrashCollection)
+			{
+				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISTRASHED = 1 ORDER BY Z_PK");
+			}
+			if (argCollection is ICatalogInternalsFolderCollection)
+			{
+				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISINSIDECATALOG = 1 AND (ZISTRASHED IS NULL OR ZISTRASHED != 1) ORDER BY Z_PK");
+			}
+			if (argCollection is IProjectCollection)
+			{
+				return QueryIds("SELECT DISTINCT L.ZIMAGE FROM ZSTACKIMAGELINK L JOIN ZSTACK S ON S.Z_PK = L.ZSTACK " +
+				                "WHERE S.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION WHERE ZPROJECT = @id OR Z_PK = @id)", ("@id", argCollection.DatabaseID));
+			}
+			if (argCollection is ILocationBasedCollection || argCollection is IFolderCollection)
+			{
+				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZIMAGELOCATION = (SELECT ZLOCATION FROM ZCOLLECTION WHERE Z_PK = @pk) " +
+				                "AND (ZISTRASHED IS NULL OR ZISTRASHED != 1) ORDER BY Z_PK", ("@pk", argCollection.DatabaseID));
+			}
+			return QueryIds("SELECT DISTINCT L.ZIMAGE FROM ZSTACKIMAGELINK L JOIN ZSTACK S ON S.Z_PK = L.ZSTACK JOIN ZIMAGE I ON I.Z_PK = L.ZIMAGE " +
+			                "WHERE S.ZCOLLECTION = @pk AND (I.ZISTRASHED IS NULL OR I.ZISTRASHED != 1) ORDER BY S.Z_PK", ("@pk", argCollection.DatabaseID));
+		}
+
+		internal List<long> QueryIds(string argSql, params (string Name, object Value)[] argParameters)
+		{
+			var result = new List<long>();
+			using (var cmd = SQLiteCommandFactory.create(argSql, mConn))
+			{
+				foreach (var parameter in argParameters)
+				{
+					cmd.Parameters.AddWithValue(parameter.Name, parameter.Value);
+				}
+				using (var reader = cmd.CO_ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						result.Add(GetInt(reader[0]));
+					}
+				}
+			}
+			return result;
 		}
 
 		#endregion

@@ -19,6 +19,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
     using Log = Framework.Log;
     using NotNullAttribute = GARTARO.ResharperAnnotations.NotNullAttribute;
 using ALLATO.Core.Filters;
+using static ALLATO.Core.Filters.BaseFilters.DateFilter;
 using ALLATO.Core.ModelEntities.Internals;
 using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Framework;

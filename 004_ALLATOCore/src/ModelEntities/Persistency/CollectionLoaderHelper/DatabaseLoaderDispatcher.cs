@@ -168,7 +168,7 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
                         query.ImageCollection,
                         query.stackDatabaseData,
                         query.cancellationToken,
-                        result);
+                        result as DatabaseImageData);
 
                     this.loadedFullCollection.TryGetValue(query.ImageCollection, out var loadedFullCollection);
                     this.processedJobCounter.TryGetValue(query.ImageCollection, out var procesedValue);
