@@ -18,7 +18,7 @@ public static class ColorCorrectionListInterop
     {
         // Equal lists are swapped for the shared cached instance so common lists are not
         // duplicated; any other list comes back unchanged.
-        return (argCache ?? ColorCorrectionListsCache.DefaultInstance).TryToGetFromCache(new ColorCorrectionList(argCorrections));
+        return ColorCorrectionList.CreateNewList(argCorrections, argCache ?? ColorCorrectionListsCache.DefaultInstance);
     }
 
     public static ColorCorrectionList CreateNewListWithItemReplaced(this ColorCorrectionList thisCCL,

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using ALLATO.Common;
+using ALLATO.Common.OpenCore;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Core.Adjustments.Entries;
 using ALLATO.Core.Dehaze;

@@ -274,7 +274,7 @@ namespace ALLATO.Core.CrossPlatformWrapping
 		{
 			var colorlist = (ALLATO.Common.OpenCore.ColorCorrectionList) argValue;
 			// A null list is stored as an empty correction list.
-			argLayer.SetColorCorrectionList(PropertyEnumName, colorlist ?? new ALLATO.Common.OpenCore.ColorCorrectionList());
+			argLayer.SetColorCorrectionList(PropertyEnumName, colorlist ?? ALLATO.Common.OpenCore.ColorCorrectionList.Empty);
 		}
 	}
 

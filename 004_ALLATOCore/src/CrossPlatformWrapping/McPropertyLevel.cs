@@ -1,3 +1,4 @@
+using ALLATO.Common;
 namespace ALLATO.Core.CrossPlatformWrapping
 {
    using System.Collections.Generic;

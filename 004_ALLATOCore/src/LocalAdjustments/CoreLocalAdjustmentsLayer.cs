@@ -34,6 +34,8 @@ using Submask = ALLATO.Core.LocalAdjustments.Wrapper.Interfaces.Submask;
 
 namespace ALLATO.Core.LocalAdjustments;
 
+using I18N = ALLATO.Core.Resources.I18N;
+
 public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsLayer
 {
     private readonly bool m_initializing;

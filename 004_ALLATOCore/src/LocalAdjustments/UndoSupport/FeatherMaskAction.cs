@@ -3,6 +3,8 @@ using ALLATO.Core.Resources;
 
 namespace ALLATO.Core.LocalAdjustments.UndoSupport
 {
+	using I18N = ALLATO.Core.Resources.I18N;
+
 	/// <summary>
 	/// Undo action for feathering a LocalAdjustments layer mask.
 	/// </summary>
