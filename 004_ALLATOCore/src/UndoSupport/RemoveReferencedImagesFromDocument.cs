@@ -168,15 +168,14 @@ namespace ALLATO.Core.UndoSupport
         {
             // A new temp directory per Do, so repeated redo does not reuse settings exported by an
             // earlier run.
-            m_exportDir = EnvironmentCommon.Default.TemporaryFileManager.GetTempSubDirectory();
+            m_exportDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "BriviVel", Guid.NewGuid().ToString("N"));
             try
             {
                 // Exports the original's settings so Undo can copy them back; a failure is only
                 // logged, and the removal still goes ahead.
-                Export.ExportOriginal(m_imageToRemove, migrateSettingsLinkToDocument: true, exportProcessedVariants: false,
-                    exportPreviewsForMissingVariants: false, createLoupeForProcessedVariants: null,
-                    fileSystem: m_document.FileSystem, logEvent: null, anonSettings: null,
-                    clientName: nameof(RemoveReferenceFromDocumentAction), argExportDir: m_exportDir);
+                Utilities.Export.ExportOriginal(m_imageToRemove, argIncludeSettings: true, argExportAsEip: false, argExportRawfile: false,
+                    argFilePathDuplicationHandled: true, argDestinationFile: null, fs: m_document.FileSystem, finalEIPDestination: null, filePath: null,
+                    argAuthorInfo: m_document.AuthorInfo.EngineeringName, argCropAspectRatios: null, argCustomSettingsRootDir: m_exportDir);
             }
             catch (Exception e)
             {
@@ -197,7 +196,7 @@ namespace ALLATO.Core.UndoSupport
         {
             // Undo needs a prior Do, because m_imagePath and m_exportDir are only set there.
             var sidecarPath = m_document.CreateSidecarPathForFile(m_imagePath, DateTime.Now);
-            BriviVelImage newImg = m_document.GetOrCreateImageForPath(m_imagePath, false, (image) => new ImageSettings(), updateMetadata: false, captureDateTimeUtc: DateTime.UtcNow, sidecarPath: sidecarPath);
+            BriviVelImage newImg = m_document.GetOrCreateImageForPath(m_imagePath, false, (image) => new ImageSettings(), false, DateTime.UtcNow, sidecarPath);
             if (newImg == null)
             {
                 Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.TaskQueue, "Undoing remove of referenced image failed - the image file cannot be loaded");
@@ -206,7 +205,7 @@ namespace ALLATO.Core.UndoSupport
             // Settings are loaded before the exported copy overwrites them, so the overwrite
             // applies to an initialised settings object.
             newImg.LoadSettings();
-            ImageSettingsImporter.CopyImageSettings(m_imagePath, newImg, SettingsCopyMethod.Overwrite, m_document.FileSystem, m_exportDir);
+            ImageSettingsImporter.CopyImageSettings(m_imagePath, newImg, SettingsCopyMethod.Overwrite, m_document.FileSystem, null, m_exportDir);
             newImg.HasTrashedFlag = m_wasTrashed;
             // The image is registered with the catalog before it is added to collections.
             m_document.ImagesAddedToTheCatalog(new[] { newImg });

@@ -144,7 +144,11 @@ namespace ALLATO.Core.Utilities
                 Directory.CreateDirectory(Path.GetDirectoryName(finalEIPDestination));
 
                 // overwrite file if it exist since the user wants to replace the image
-                File.Move(tempPath, finalEIPDestination, argFilePathDuplicationHandled);
+                if (argFilePathDuplicationHandled && File.Exists(finalEIPDestination))
+                {
+                    File.Delete(finalEIPDestination);
+                }
+                File.Move(tempPath, finalEIPDestination);
 
                 // Do the same with any exported xmp file
                 string tempXmpPath = Path.ChangeExtension(tempPath, "xmp");
@@ -155,7 +159,11 @@ namespace ALLATO.Core.Utilities
                     {
                         // A failed sidecar move is logged and does not fail the export, since the
                         // package itself was already moved.
-                        File.Move(tempXmpPath, finalEIPXmpPath, argFilePathDuplicationHandled);
+                        if (argFilePathDuplicationHandled && File.Exists(finalEIPXmpPath))
+                        {
+                            File.Delete(finalEIPXmpPath);
+                        }
+                        File.Move(tempXmpPath, finalEIPXmpPath);
                     }
                 }
                 catch (Exception ex)

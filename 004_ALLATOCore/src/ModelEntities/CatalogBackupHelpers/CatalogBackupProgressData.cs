@@ -25,7 +25,7 @@ internal class CatalogBackupProgressDataFinishingStage : CatalogBackupProgressDa
 {
 	public CatalogBackupProgressDataFinishingStage()
 	{
-		CurrentStage = CatalogBackupStage.FinishingStage;
+		CurrentStage = CatalogBackupStage.Finishing;
 	}
 }
 
@@ -33,7 +33,7 @@ internal class CatalogBackupProgressDataPreperationStage : CatalogBackupProgress
 {
 	public CatalogBackupProgressDataPreperationStage()
 	{
-		CurrentStage = CatalogBackupStage.PreparationStage;
+		CurrentStage = CatalogBackupStage.Preparation;
 	}
 }
 
@@ -41,7 +41,7 @@ internal class CatalogBackupProgressDataAdjustmentsFolderStage : CatalogBackupPr
 {
 	public CatalogBackupProgressDataAdjustmentsFolderStage()
 	{
-		CurrentStage = CatalogBackupStage.AdjustmentsFolderBackupStage;
+		CurrentStage = CatalogBackupStage.AdjustmentsBackingUp;
 	}
 }
 
@@ -53,28 +53,28 @@ internal class CatalogBackupProgressDataDatabaseBackupStage : CatalogBackupProgr
 	/// </summary>
 	public CatalogBackupProgressDataDatabaseBackupStage(DataCoreProgressEventArgs args)
 	{
-		CurrentStage = CatalogBackupStage.DatabaseBackup;
+		CurrentStage = CatalogBackupStage.DatabaseBackingUp;
 
 		switch (args.SourceType)
 		{
 			case EnumProgressSource.SecondaryDatabase:
 			{
-				CurrentStage = CatalogBackupStage.SecondaryDatabaseBackup;
+				CurrentStage = CatalogBackupStage.Verification;
 			}
 			break;
 			case EnumProgressSource.PrimaryDatabase:
 			{
-				CurrentStage = CatalogBackupStage.PrimaryDatabaseBackup;
+				CurrentStage = CatalogBackupStage.Verification;
 			}
 			break;
 			case EnumProgressSource.DatabaseBackup:
 			{
-				CurrentStage = CatalogBackupStage.DatabaseBackup;
+				CurrentStage = CatalogBackupStage.DatabaseBackingUp;
 			}
 			break;
 			default:
 			{
-				CurrentStage = CatalogBackupStage.DatabaseBackup;
+				CurrentStage = CatalogBackupStage.DatabaseBackingUp;
 			}
 			break;
 		}
