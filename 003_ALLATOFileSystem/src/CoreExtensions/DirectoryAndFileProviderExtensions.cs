@@ -17,6 +17,30 @@ namespace ALLATO.FileSystem.CoreExtensions
 			return argProvider.GetFile(argPath, IntPtr.Zero);
 		}
 
+		/// <summary>
+		/// The directory at the absolute file system path. With mustExist false a directory that
+		/// does not exist is given too; a path naming a file gives null, or throws with
+		/// throwIfNotDirectory; an empty path gives null with allowEmpty and throws otherwise.
+		/// </summary>
+		public static IDirectoryInfo GetDir(this IDirectoryAndFileProvider argProvider, string path, bool mustExist, bool throwIfNotDirectory, bool allowEmpty)
+		{
+			if (string.IsNullOrEmpty(path))
+			{
+				if (allowEmpty)
+					return null;
+				throw new ArgumentException("No directory path given.", nameof(path));
+			}
+
+			if (System.IO.File.Exists(path))
+			{
+				if (throwIfNotDirectory)
+					throw new ArgumentException("The path names a file, not a directory: " + path, nameof(path));
+				return null;
+			}
+
+			return argProvider.GetDir(path, IntPtr.Zero, true, false, mustExist);
+		}
+
 		public static bool ArePathsEqual(this string argPath1, string argPath2)
 		{
 			return FileSystemUtilities.ArePathsEqual(argPath1, argPath2);

@@ -33,6 +33,17 @@ namespace ALLATO.Framework.Collections
         }
 
         /// <summary>
+        /// Runs the action on each item, in order.
+        /// </summary>
+        public static void ForEach<T>([NotNull] this IEnumerable<T> argSource, [NotNull] Action<T> argAction)
+        {
+            foreach (var item in argSource)
+            {
+                argAction(item);
+            }
+        }
+
+        /// <summary>
         /// The index of the first item that matches, or -1 when none does.
         /// </summary>
         public static int IndexOfFirst<T>([NotNull] this IEnumerable<T> argSource, [NotNull] Func<T, bool> argPredicate)

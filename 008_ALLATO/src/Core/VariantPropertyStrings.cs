@@ -9,6 +9,15 @@ namespace ALLATO.Core
     /// </summary>
     public static class VariantPropertyStrings
     {
+        /// <summary>
+        /// The property that holds the text form of a list property (its items joined), e.g.
+        /// "KeywordsStringRep" for "Keywords".
+        /// </summary>
+        public static string GetCorrespondingPropertyStringRepFromProperty(string argProperty)
+        {
+            return argProperty + "StringRep";
+        }
+
         public const string ProcessingEngineProperty = "ProcessingEngine";
         public const string LoadedStateProperty = "LoadedState";
         public const string FilmCurveProperty = "FilmCurve";

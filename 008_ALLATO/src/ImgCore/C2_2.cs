@@ -118,17 +118,11 @@ namespace ImgCore
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
     public struct IC_Preferences
     {
-        // Control the write priority of the IPTC tag "Application Notes": 0x00DC
-        //  -1: Write to both COM.IPTCINFO_[APPLICATION_NOTES_15|APPLICATION_NOTES_18] which is default
-        //  0: Write to COM.IPTCINFO_[APPLICATION_NOTES_15]
-        //  1: Write to COM.IPTCINFO_[APPLICATION_NOTES_18]
-       public int IPTCReadPriorityApplicationNotesTag;
+        // The order in which IPTC data is read from the "Application Notes" tag (0x00DC) and the
+        // IPTC NAA tag (0x04): the lower number is read first.
+        public uint IPTCReadPriorityApplicationNotesTag;
 
-        // Control the write priority of the IPTC NAA tag: 0x04
-        //  -1: Write to both COM.IPTCINFO_SPECIAL_INSTRUCTIONS_16 and COM.IPTCINFO_CITATION_15 which is default
-        //  0: Write to COM.IPTCINFO_SPECIAL_INSTRUCTIONS_16
-        //  1: Write to COM.IPTCINFO_CITATION_15
-        public int IPTCReadPriorityIPTCNAATag;
+        public uint IPTCReadPriorityIPTCNAATag;
     };
 
     // Global (BriviVel Base)

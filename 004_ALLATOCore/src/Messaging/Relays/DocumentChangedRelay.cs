@@ -5,6 +5,7 @@ namespace ALLATO.Core.Messaging.Relays
 
 	using ALLATO.Core.Interfaces;
 	using ALLATO.Core.ModelEntities;
+	using ALLATO.Common;
 	using ALLATO.Framework;
 
 	/// <summary>

@@ -9,6 +9,7 @@ using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.FileSystem;
+using ALLATO.FileSystem.CoreExtensions;
 using ALLATO.FileSystem.Enums;
 using ALLATO.Framework;
 using ALLATO.ModelEntities;

@@ -209,6 +209,38 @@ namespace ALLATO.Common.OpenCore.PropertyStringFormatters
         }
     }
 
+    public class PropertyWhiteBalanceObjectFormatter : IPropertyObjectFormatter
+    {
+        [NotNull]
+        private readonly PropertyEnumBasedObjectFormatter m_formatter = new PropertyEnumBasedObjectFormatter(
+            iVal => ImageCoreI18N.TranslateWhiteBalanceEnumValue((IC_POMDWhiteBalance_t) iVal));
+
+        public string Format(object argOrgValue)
+        {
+            return m_formatter.Format(argOrgValue);
+        }
+    }
+
+    /// <summary>
+    /// A focal length given as a float or double, rounded to whole millimetres like
+    /// PropertyFocalLengthFormatter, e.g. 35.6 gives "36 mm"; any other type gives null.
+    /// </summary>
+    public class PropertyFocalLengthObjectFormatter : IPropertyObjectFormatter
+    {
+        public string Format(object argOrgValue)
+        {
+            switch (argOrgValue)
+            {
+                case float floatValue:
+                    return string.Format(CultureInfo.InvariantCulture, "{0, 0:f0} mm", floatValue);
+                case double doubleValue:
+                    return string.Format(CultureInfo.InvariantCulture, "{0, 0:f0} mm", doubleValue);
+            }
+
+            return null;
+        }
+    }
+
     public class PropertyMeteringModeStringFormatter : IPropertyStringFormatter
     {
         [NotNull]
