@@ -23,6 +23,7 @@ using ALLATO.ImageCoreWrapper.LocalAdjustments;
 using ALLATO.Localization;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
+using GARTARO.MC2ICWrapper;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1842,6 +1842,19 @@ namespace ALLATO.Core.LocalAdjustments
 		/// Changed submask list order should only be assumed, if replacement submask and affected submasks have the same submask name as the old submask(s).
 		/// </summary>
 		/// <param name="argSubmasks"></param>
+		/// <summary>
+		/// Takes the luminosity submasks out of the mask; the other submasks stay.
+		/// </summary>
+		public void RemoveLumaMask()
+		{
+			var submasks = Submasks.ToList();
+			if (!submasks.Any(sm => sm.GetImageCoreMaskType() == IC_MaskType.Luma))
+			{
+				return;
+			}
+			ReplaceSubMasks(submasks.Where(sm => sm.GetImageCoreMaskType() != IC_MaskType.Luma).ToList());
+		}
+
 		public void ReplaceSubMasks(IReadOnlyList<LocalAdjustmentsMaskHandle> argSubmasks)
 		{
 			// A single submask replaces the main handle directly, taking its generator and skin

@@ -105,7 +105,7 @@ namespace ALLATO.Core.Presets
             BitmapDecoder decoder = new TiffBitmapDecoder(argStream, BitmapCreateOptions.IgnoreColorProfile | BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.Default);
             foreach (var frame in decoder.Frames)
             {
-                var imageCoreBitmap = new ImageCoreBitmap(new FormatConvertedBitmap(frame, PixelFormats.Rgb24, null, 0.0), ImgCore.PixelFormat.At);
+                var imageCoreBitmap = new ImageCoreBitmap(new FormatConvertedBitmap(frame, PixelFormats.Rgb24, null, 0.0));
                 yield return imageCoreBitmap;
             }
         }

@@ -321,7 +321,7 @@ namespace ALLATO.Core.Retouching
 				CollectionDirty = true;
 			}
 			// Raised outside the locks so handlers can read the collection without blocking.
-			OnPropertyChanged(nameof(RetouchingLayers));
+			OnPropertyChanged(nameof(ICoreVariant.RetouchingLayers));
 		}
 
 		public void Add(CoreRetouchingLayer argLayer)
@@ -360,7 +360,7 @@ namespace ALLATO.Core.Retouching
 				}
 				CollectionDirty = true;
 			}
-			OnPropertyChanged(nameof(RetouchingLayers));
+			OnPropertyChanged(nameof(ICoreVariant.RetouchingLayers));
 			return true;
 		}
 
@@ -517,12 +517,12 @@ namespace ALLATO.Core.Retouching
 
 		private void BlemishMask_ContentChanged()
 		{
-			OnPropertyChanged(nameof(IRetouchingLayerCollection.Mask));
+			OnPropertyChanged(nameof(IRetouchingLayerCollection.BlemishRemovalProtectionMask));
 		}
 
 		private void StrayHairMask_ContentChanged()
 		{
-			OnPropertyChanged(nameof(IRetouchingLayerCollection.Mask));
+			OnPropertyChanged(nameof(IRetouchingLayerCollection.StrayHairProtectionMask));
 		}
 
 		public CoreRetouchingLayer? GetRetouchingLayerForFace(RectangleF argFaceBoundingBox)

@@ -69,15 +69,15 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
     /// </summary>
     private readonly Dictionary<string, IC_RetouchingMaskType[]> m_retouchingPropertyNameToMaskTypeArray = new Dictionary<string, IC_RetouchingMaskType[]>()
     {
-        { nameof(CoreRetouchingLayer.Band1CorrectionAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT1 } },
-        { nameof(CoreRetouchingLayer.Band2CorrectionAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT2 } },
-        { nameof(CoreRetouchingLayer.Band3CorrectionAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT3 } },
-        { nameof(CoreRetouchingLayer.Band4CorrectionAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT4 } },
-        { nameof(CoreRetouchingLayer.Band5CorrectionAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT5 } },
+        { "Band1CorrectionAmount", new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT1 } },
+        { "Band2CorrectionAmount", new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT2 } },
+        { "Band3CorrectionAmount", new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT3 } },
+        { "Band4CorrectionAmount", new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT4 } },
+        { "Band5CorrectionAmount", new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeT5 } },
         { nameof(CoreRetouchingLayer.BlemishRemovalAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeB } },
-        { nameof(CoreRetouchingLayer.SkinEvenAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeS } },
-		{ nameof(IRetouchingFacesViewModel.IncludeNeckInBlemishRemoval), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeB, IC_RetouchingMaskType.IC_RetouchingMaskTypeB2 } },
-		{ nameof(IRetouchingFacesViewModel.IncludeNeckInSkinEvening), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeS, IC_RetouchingMaskType.IC_RetouchingMaskTypeS2 } },
+        { "SkinEvenAmount", new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeS } },
+		{ nameof(ICoreVariant.IncludeNeckInBlemishRemoval), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeB, IC_RetouchingMaskType.IC_RetouchingMaskTypeB2 } },
+		{ nameof(ICoreVariant.IncludeNeckInSkinEvening), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeS, IC_RetouchingMaskType.IC_RetouchingMaskTypeS2 } },
 		{ nameof(CoreRetouchingLayer.StrayHairRemovalOuterAmount), new IC_RetouchingMaskType[] { IC_RetouchingMaskType.IC_RetouchingMaskTypeH } },
 	};
 
@@ -431,6 +431,14 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
         }
     }
 
+    /// <summary>
+    /// The value stored under the name, or null when the set is missing or lacks it.
+    /// </summary>
+    private static TValue? TryGetValue<TValue>(IReadOnlyPropertySet? argPropertySet, string argPropertyName) where TValue : struct
+    {
+        return argPropertySet != null && argPropertySet.TryGetValue(argPropertyName, out TValue value) ? value : null;
+    }
+
     public TValue? GetValue<TValue>(string argPropertyName, IRetouchingFacesViewModel argFacesViewmodel) where TValue : struct
     {
         if (TryGetValue<TValue>(SelectedRetouchingLayer(argFacesViewmodel), argPropertyName) is { } layerValue)
@@ -508,7 +516,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
         var masksArray = (m_retouchingPropertyNameToMaskTypeArray.TryGetValue(argPropertyName, out var maskTypes) ? maskTypes : null) ?? [];
         bool maskRecalculationNeeded = false;
 
-        if (argPropertyName == nameof(IRetouchingFacesViewModel.IncludeNeckInBlemishRemoval))
+        if (argPropertyName == nameof(ICoreVariant.IncludeNeckInBlemishRemoval))
         {
             // The neck toggles always rebuild exactly one mask, even if masks already exist. false
             // gives the face-only type (B or S), and true gives the neck type (B2 or S2).
@@ -517,7 +525,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
                 : [IC_RetouchingMaskType.IC_RetouchingMaskTypeB2];
             maskRecalculationNeeded = true;
         }
-        else if (argPropertyName == nameof(IRetouchingFacesViewModel.IncludeNeckInSkinEvening))
+        else if (argPropertyName == nameof(ICoreVariant.IncludeNeckInSkinEvening))
         {
             masksArray = (object?)argValue is false
                 ? [IC_RetouchingMaskType.IC_RetouchingMaskTypeS]
@@ -713,8 +721,8 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
             case IC_RetouchingMaskType.IC_RetouchingMaskTypeB:
             case IC_RetouchingMaskType.IC_RetouchingMaskTypeB2:
                 // Check layer-specific override first, fallback to variant setting
-                bool includeBlemish = TryGetValue<bool>(argPropertySet, nameof(IRetouchingFacesViewModel.IncludeNeckInBlemishRemoval))
-                                      ?? argVariant?.GetValue<bool>(nameof(IRetouchingFacesViewModel.IncludeNeckInBlemishRemoval)) 
+                bool includeBlemish = TryGetValue<bool>(argPropertySet, nameof(ICoreVariant.IncludeNeckInBlemishRemoval))
+                                      ?? argVariant?.GetValue<bool>(nameof(ICoreVariant.IncludeNeckInBlemishRemoval)) 
                                       ?? true;
                 
                 // With neither a layer nor a variant value, the default of true selects the
@@ -724,8 +732,8 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
             case IC_RetouchingMaskType.IC_RetouchingMaskTypeS:
             case IC_RetouchingMaskType.IC_RetouchingMaskTypeS2:
                 // Check layer-specific override first, fallback to variant setting
-                bool includeEvening = TryGetValue<bool>(argPropertySet, nameof(IRetouchingFacesViewModel.IncludeNeckInSkinEvening))
-                                      ?? argVariant?.GetValue<bool>(nameof(IRetouchingFacesViewModel.IncludeNeckInSkinEvening)) 
+                bool includeEvening = TryGetValue<bool>(argPropertySet, nameof(ICoreVariant.IncludeNeckInSkinEvening))
+                                      ?? argVariant?.GetValue<bool>(nameof(ICoreVariant.IncludeNeckInSkinEvening)) 
                                       ?? true;
 
                 return includeEvening ? IC_RetouchingMaskType.IC_RetouchingMaskTypeS2 : IC_RetouchingMaskType.IC_RetouchingMaskTypeS;

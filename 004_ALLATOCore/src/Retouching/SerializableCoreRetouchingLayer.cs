@@ -176,8 +176,8 @@ public class SerializableCoreRetouchingLayer : ISerializable
 
 		nameof(CoreRetouchingLayer.EyeBrightBothScleraAmount),
 
-		nameof(CoreRetouchingLayer.IncludeNeckInBlemishRemoval),
-		nameof(CoreRetouchingLayer.IncludeNeckInSkinEvening),
+		nameof(ICoreVariant.IncludeNeckInBlemishRemoval),
+		nameof(ICoreVariant.IncludeNeckInSkinEvening),
 		nameof(CoreRetouchingLayer.StrayHairRemovalInnerAmount),
 		nameof(CoreRetouchingLayer.StrayHairRemovalOuterAmount),
 

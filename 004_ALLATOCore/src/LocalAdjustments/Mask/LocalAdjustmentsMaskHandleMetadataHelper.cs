@@ -43,7 +43,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
         /// Reads one metadata entry. False when the handle is null or invalid, has no metadata, has
         /// no such key, or the stored value is not a T.
         /// </summary>
-        public static bool TryGetMetadataValue<T>(LocalAdjustmentsMaskHandle argMaskHandle, string argKey, out T argValue)
+        public static bool TryGetMetadataValue<T>(this LocalAdjustmentsMaskHandle argMaskHandle, string argKey, out T argValue)
         {
             argValue = default;
             if (!TryReadMetadata(argMaskHandle, out Dictionary<string, JsonElement> metadata) || !metadata.TryGetValue(argKey, out JsonElement element))

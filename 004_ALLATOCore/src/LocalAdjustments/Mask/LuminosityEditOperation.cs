@@ -28,7 +28,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 		{
 			m_imageHandle = argVariant.CoreImage.Handle.Handle;
 			m_processSettings = argVariant.GetICProcessSettings();
-			m_maskIndex = argVariant.LocalAdjustmentsLayers.IndexOf(argMask);
+			m_maskIndex = argVariant.LocalAdjustmentsLayers.IndexOf(argMask, false);
 
 			m_inputMask = argMask;
 			var originalHandle = argMask.GetHandle();
