@@ -189,7 +189,7 @@ namespace ALLATO.Core.LocalAdjustments
             {
                 // Drawing in progress gets its own retry message, because the save can succeed
                 // later.
-                if (exc.Error == SideCarsPersistencyError.MaskPathDrawingInProgress)
+                if (exc.Error == SideCarsPersistencyException.ErrorType.DrawingInProgressWhileSavingMask)
                 {
                     errorMessage = "Warning: Cannot save mask, due to mask path drawing is in progress. Wait and retry the save at a later point.";
                 }
