@@ -456,7 +456,7 @@ namespace ImgCore
 		/// <summary>
 		/// The lens database is the engine's own file format; the stand-in knows no lenses.
 		/// </summary>
-		public static IC_Result IC_LensDBOpenID(int argLensId, out LensHandle argLens)
+		public static IC_Result IC_LensDBOpenID(string argLensId, out LensHandle argLens)
 		{
 			argLens = LensHandle.NullHandle;
 			return IC_Result.resItemNotFound;

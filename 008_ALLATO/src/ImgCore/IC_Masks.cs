@@ -228,7 +228,8 @@ namespace ImgCore
     [StructLayout(LayoutKind.Sequential, Pack = 4)]
     public struct IC_LensSettingLCC
     {
-        public int lensID;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 40)]
+        public string lensID;
         public IC_LensType lensType;
         public IC_LensSetting lensSettings;
     }

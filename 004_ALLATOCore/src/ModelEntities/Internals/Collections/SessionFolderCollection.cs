@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ALLATO.FileSystem;
 using ALLATO.FileSystem.Enums;
+using ALLATO.Framework.Collections;
 using ALLATO.Framework.Extensions;
 using ALLATO.Core.Filters;
 using ALLATO.Core.ModelEntities.Internals.Document;
