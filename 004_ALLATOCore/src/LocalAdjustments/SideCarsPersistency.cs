@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
+using Directory = System.IO.Directory;
 using ALLATO.Core.LocalAdjustments.Serialization;
 using ImgCore;
 
@@ -102,7 +104,7 @@ namespace ALLATO.Core.LocalAdjustments
 			}
 
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllBytes(path, MaskSidecarFormat.Write(masks));
+			File.WriteAllBytes(path, MaskSidecarFormat.Write(masks, argImage.ImageDimensions));
 			return !verify || File.Exists(path);
 		}
 	}
