@@ -37,7 +37,7 @@ namespace ALLATO.Core.LocalAdjustments;
 
 using I18N = ALLATO.Core.Resources.I18N;
 
-public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsLayer
+public class CoreLocalAdjustmentsLayer : UndoPropertySet, ICoreLocalAdjustmentsLayer, IProcessSettingsLocalAdjustmentsLayer
 {
     private readonly bool m_initializing;
 
