@@ -37,6 +37,14 @@ namespace ALLATO.Tests.FileSystem
 			}
 			Assert.False(m_fileSystem.HasPathAnyOfLocks(file, ItemLockType.Read));
 
+			// An import copy locks its destination as Cover: folders read that as the compositing
+			// lock and leave the file out until the lock is gone.
+			using (m_fileSystem.LockPaths(ItemLockType.Cover, file))
+			{
+				Assert.True(m_fileSystem.HasPathAnyOfLocks(file, ItemLockType.Compositing));
+			}
+			Assert.False(m_fileSystem.HasPathAnyOfLocks(file, ItemLockType.Compositing));
+
 			IFileInfo item = m_fileSystem.GetFile(file, IntPtr.Zero);
 			var changes = new BlockingCollection<ItemLockType>();
 			item.LockStateChanged += (sender, args) => changes.Add(args.CurrentLock);
