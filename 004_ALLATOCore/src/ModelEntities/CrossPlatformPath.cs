@@ -330,6 +330,25 @@ namespace ALLATO.Core.ModelEntities
                    && (argParentToSubstitute.ArePathsEqual(this) || argParentToSubstitute.IsParentTo(this));
         }
 
+        /// <summary>
+        /// Moves the path from under argParentToSubstitute to under argSubstitutingParent (the part
+        /// below the parent stays); false when that cannot be done.
+        /// </summary>
+        public bool SetParentPath(CrossPlatformPath argParentToSubstitute, CrossPlatformPath argSubstitutingParent)
+        {
+            if (!CanSetParentPath(argParentToSubstitute, argSubstitutingParent))
+            {
+                return false;
+            }
+
+            string oldParent = argParentToSubstitute.AbsoluteFileSystemPath.TrimEnd(s_separators);
+            string below = AbsoluteFileSystemPath.Substring(Math.Min(oldParent.Length, AbsoluteFileSystemPath.Length)).TrimStart(s_separators);
+            SetFileSystemPath(string.IsNullOrEmpty(below)
+                ? argSubstitutingParent.AbsoluteFileSystemPath
+                : Path.Combine(argSubstitutingParent.AbsoluteFileSystemPath, below));
+            return true;
+        }
+
         public bool ArePathsEqual(CrossPlatformPath argOther)
         {
             return argOther != null && argOther.IdentificationNormalizedPath == IdentificationNormalizedPath;

@@ -567,6 +567,13 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			return long.MaxValue;
 		}
 
+		public override void InsertLoadedImageIntoCollection(ICollection argCollectionToAddImageTo, IPersistencyImage argImage, IStackDatabaseData argStack,
+			ImageCollectionProperties argImageCollectionProperties)
+		{
+			argCollectionToAddImageTo.InsertLoadedImage(argImage, argStack, argImageCollectionProperties);
+			base.InsertLoadedImageIntoCollection(argCollectionToAddImageTo, argImage, argStack, argImageCollectionProperties);
+		}
+
 		public override void GetSearchStatsAsync(ICollection argCollection)
 		{
 			SearchEngine.GetSearchStatsFastAsync(argCollection);
