@@ -10,6 +10,11 @@ public interface IImageCoreImage
 {
     ImageCoreImageHandle Handle { get; }
 
+    /// <summary>
+    /// The image file's metadata as an XMP packet.
+    /// </summary>
+    string GetMetadataInXMPFormat();
+
     void ConvertTemperatureAndTintToRedGreenBlue(float argKelvin, float argTint, out float argRed, out float argGreen, out float argBlue);
 
     void ConvertRedGreenBlueToTemperatureAndTint(float argRed, float argGreen, float argBlue, out float argKelvin, out float argTint);
