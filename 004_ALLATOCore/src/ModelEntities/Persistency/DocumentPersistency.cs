@@ -661,7 +661,7 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
             dataProviderDependingOnCollectionType = () => dbCommands.LoadGivenImagesFromProject(argImageIDs,
                 argCollection.ShouldPersistStacks, argCollection.DatabaseID, argCollection.Project.DatabaseID);
         }
-        else if (argCollection is ProjectCollection)
+        else if (argCollection is ProjectCollectionBase)
         {
             dataProviderDependingOnCollectionType = () => dbCommands.LoadGivenImagesFromProject(argImageIDs,
                 argCollection.ShouldPersistStacks, argCollection.DatabaseID);
@@ -888,7 +888,7 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
                 argPrioritizedVariantIds, argImagesToSkip);
         }
 
-        if (argCollection is ProjectCollection catalogProjectCollection)
+        if (argCollection is ProjectCollectionBase catalogProjectCollection)
         {
             return dbCommands.LoadContentForProjectCollectionInCatalog(catalogProjectCollection, argImagesToSkip);
         }

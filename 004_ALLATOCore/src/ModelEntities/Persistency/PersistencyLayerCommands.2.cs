@@ -378,7 +378,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 					#pragma warning disable CA1305
 					sql = string.Format(sql, string.Join(",", variantIDs), projectId);
 				}
-				else if (argCollection is ProjectCollection)
+				else if (argCollection is ProjectCollectionBase)
 				{
 					sql += @" AND ZS.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION where ZPROJECT = {1})";
 					#pragma warning disable CA1305
