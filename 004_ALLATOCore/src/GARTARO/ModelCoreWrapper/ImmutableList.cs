@@ -26,6 +26,14 @@ namespace GARTARO.ModelCoreWrapper
 
         public int Count => m_items.Length;
 
+        /// <summary>
+        /// A new list without the item at argIndex; this one stays as it is.
+        /// </summary>
+        public ImmutableList<T> RemoveAtInNew(int argIndex)
+        {
+            return Create(m_items.Take(argIndex).Concat(m_items.Skip(argIndex + 1)));
+        }
+
         public T this[int argIndex] => m_items[argIndex];
 
         public IEnumerator<T> GetEnumerator()
