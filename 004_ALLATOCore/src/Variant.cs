@@ -721,24 +721,24 @@ namespace ALLATO.Core
                         // Full layer opacity, on the 0 to 100 scale used by this property.
                         argLaLayer.SetValue(property, 100.0f);
                         break;
-                    case nameof(CoreLocalAdjustmentsLayer.GradationCurve):
+                    case nameof(ICoreVariant.GradationCurve):
                         // An identity curve from (0,0) to (1,1) maps every input to itself. Each
                         // call builds a new array, so layers never share one.
-                        argLaLayer.SetValue(nameof(CoreLocalAdjustmentsLayer.GradationCurve), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
+                        argLaLayer.SetValue(nameof(ICoreVariant.GradationCurve), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
                         break;
-                    case nameof(CoreLocalAdjustmentsLayer.GradationCurveRed):
-                        argLaLayer.SetValue(nameof(CoreLocalAdjustmentsLayer.GradationCurveRed), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
+                    case nameof(ICoreVariant.GradationCurveRed):
+                        argLaLayer.SetValue(nameof(ICoreVariant.GradationCurveRed), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
                         break;
-                    case nameof(CoreLocalAdjustmentsLayer.GradationCurveGreen):
-                        argLaLayer.SetValue(nameof(CoreLocalAdjustmentsLayer.GradationCurveGreen), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
+                    case nameof(ICoreVariant.GradationCurveGreen):
+                        argLaLayer.SetValue(nameof(ICoreVariant.GradationCurveGreen), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
                         break;
-                    case nameof(CoreLocalAdjustmentsLayer.GradationCurveBlue):
-                        argLaLayer.SetValue(nameof(CoreLocalAdjustmentsLayer.GradationCurveBlue), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
+                    case nameof(ICoreVariant.GradationCurveBlue):
+                        argLaLayer.SetValue(nameof(ICoreVariant.GradationCurveBlue), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
                         break;
-                    case nameof(CoreLocalAdjustmentsLayer.GradationCurveY):
-                        argLaLayer.SetValue(nameof(CoreLocalAdjustmentsLayer.GradationCurveY), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
+                    case nameof(ICoreVariant.GradationCurveY):
+                        argLaLayer.SetValue(nameof(ICoreVariant.GradationCurveY), new PointF[] { new PointF(0f, 0f), new PointF(1f, 1f) });
                         break;
-                    case nameof(CoreLocalAdjustmentsLayer.SelectedBasicColorCorrection):
+                    case nameof(ICoreVariant.SelectedBasicColorCorrection):
                         //keep the selected correction unchanged during a reset to defaults
                         break;
                     // Anything not listed is unset on the layer, so the layer falls back to

@@ -141,9 +141,9 @@ namespace ALLATO.Core.ModelEntities.Internals
                 {
                     pathType = PathType.DocumentMember;
                 }
-                else if (document.DocumentType == BriviVelDocument.DocumentTypeEnum.Captures)
+                else if (document.DocumentType == BriviVelDocumentType.Session)
                 {
-                    // For a Captures document, a file under the document folder counts as a
+                    // For a session (the document that holds captures), a file under the document folder counts as a
                     // document member and anything else as external; for other document types the
                     // path type stays null and GetOrCreateFolderLocation decides.
                     pathType = FileSystemUtilities.IsParentTo(document.FolderPath, absoluteFileSystemPath, false) ? PathType.DocumentMember : PathType.External;
