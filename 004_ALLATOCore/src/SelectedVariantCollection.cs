@@ -290,6 +290,11 @@ namespace ALLATO.Core
 
 		public void Unselect(params IVariant[] argVariants)
 		{
+			Unselect(argVariants, false);
+		}
+
+		public void Unselect(IVariant[] argVariants, bool argNoUndo)
+		{
 			var oldSelection = new List<IVariant>(this);
 			IVariant selectedVariant = Current;
 
@@ -300,7 +305,7 @@ namespace ALLATO.Core
 
 			var newCurrent = oldSelection.Contains(selectedVariant) ? selectedVariant : null;
 
-			SetSelectionAndCurrent(newCurrent, oldSelection.ToArray());
+			SetSelectionAndCurrent(newCurrent, oldSelection.ToArray(), argNoUndo);
 		}
 
 		public void SelectOnly(params IVariant[] argVariants)
