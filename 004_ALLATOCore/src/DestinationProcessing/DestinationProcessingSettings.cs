@@ -36,7 +36,7 @@ namespace ALLATO.Core.DestinationProcessing
 		private string m_filename;
 		private bool m_defaultValues;
 		private bool m_updateDisabled;
-		private BitmapSource m_watermarkImageReference;
+		private object m_watermarkImageReference;
 		private string m_destinationFilename;
 		private string m_destinationSubFolder;
 		private string m_watermarkText;
@@ -553,11 +553,11 @@ namespace ALLATO.Core.DestinationProcessing
 
 		public bool TextWatermarkVisible => WatermarkType == WatermarkType.Text;
 
-		public Size WatermarkImageSize => m_watermarkImageReference == null
-			? Size.Empty
-			: new Size(m_watermarkImageReference.PixelWidth, m_watermarkImageReference.PixelHeight);
+		public Size WatermarkImageSize => m_watermarkImageReference is BitmapSource image
+			? new Size(image.PixelWidth, image.PixelHeight)
+			: Size.Empty;
 
-		public BitmapSource WatermarkImageReference
+		public object WatermarkImageReference
 		{
 			get => m_watermarkImageReference;
 			set { m_watermarkImageReference = value; OnPropertyChanged(nameof(WatermarkImageReference)); }
@@ -623,7 +623,7 @@ namespace ALLATO.Core.DestinationProcessing
 			try
 			{
 				if (!string.IsNullOrEmpty(WatermarkImagePath) && File.Exists(WatermarkImagePath))
-					WatermarkImageReference = BitmapHelper.LoadImageAndConvertToColorSpace(WatermarkImagePath, argFullProofProfilePath, 0);
+					LoadWatermarkImage(argFullProofProfilePath);
 				else
 					WatermarkImagePath = string.Empty;
 			}
@@ -631,6 +631,11 @@ namespace ALLATO.Core.DestinationProcessing
 			{
 				Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.Developer, "Could not load file as watermark: {0}", WatermarkImagePath);
 			}
+		}
+
+		private void LoadWatermarkImage(string argFullProofProfilePath)
+		{
+			WatermarkImageReference = BitmapHelper.LoadImageAndConvertToColorSpace(WatermarkImagePath, argFullProofProfilePath, 0);
 		}
 
 		public ImageCoreBitmapHandle CreateTextWatermarkBitmap(string argText, float argScale, IEventLogger argEventLog)
@@ -644,7 +649,7 @@ namespace ALLATO.Core.DestinationProcessing
 			if (m_watermarkImageReference == null)
 				return null;
 
-			return ImageWatermarkBitmapCache.GetBitmap(m_watermarkImageReference, argScale, argEventLog).ScaledImage?.Handle;
+			return ImageWatermarkBitmapCache.GetBitmap((BitmapSource)m_watermarkImageReference, argScale, argEventLog).ScaledImage?.Handle;
 		}
 
 		#endregion

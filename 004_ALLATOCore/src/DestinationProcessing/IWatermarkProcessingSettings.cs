@@ -21,7 +21,11 @@ public interface IWatermarkProcessingSettings
     #region ImageWatermark
 
     Size WatermarkImageSize { get; }
-    BitmapSource WatermarkImageReference { get; set; }
+    /// <summary>
+    /// The loaded watermark image, a WPF BitmapSource; typed object so that recipes load where WPF
+    /// does not (Mono resolves every interface member's types when it loads an implementing class).
+    /// </summary>
+    object WatermarkImageReference { get; set; }
 
     #endregion
 
