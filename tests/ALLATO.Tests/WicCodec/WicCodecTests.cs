@@ -1,6 +1,3 @@
-// Runs once the codec files build: ImageCoreBasedDecoder (through MetadataInfo) waits on ALLATO.Core.ICoreVariant,
-// APPCoreUtilities also on ProcessingEngine.PE1200 of ALLATO.Common.ImageCore. Define WIC_CODEC_BUILDS then.
-#if WIC_CODEC_BUILDS
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
@@ -119,4 +116,3 @@ public class WicCodecTests : IDisposable
         public void Dispose() => m_file.Dispose();
     }
 }
-#endif
