@@ -35,7 +35,7 @@ public class SessionFileLocationsProvider : FileLocationsProvidersBase
     /// order, and Older maps to the unversioned "Settings" folder.
     /// </summary>
     [NotNull]
-    private static readonly Dictionary<SettingsLocationVersion, string> s_knownSettingsLocations = new()
+    private static readonly Dictionary<SettingsLocationVersion, string> s_knownSettingsLocations = new Dictionary<SettingsLocationVersion, string>
     {
         { SettingsLocationVersion.Settings1690, "BriviVel\\Settings1690" },
         { SettingsLocationVersion.Settings1680, "BriviVel\\Settings1680" },
@@ -63,7 +63,7 @@ public class SessionFileLocationsProvider : FileLocationsProvidersBase
         { SettingsLocationVersion.Settings50, "BriviVel\\Settings50" },
         { SettingsLocationVersion.Settings45, "BriviVel\\Settings45" },
         { SettingsLocationVersion.Older, "BriviVel\\Settings" }
-    };
+    }.ToDictionary(p => p.Key, p => p.Value.Replace('\\', Path.DirectorySeparatorChar)); // the folders' separator is the system's
 
     /// <summary>
     /// The first key in s_knownSettingsLocations is taken as the newest version, so new settings

@@ -960,7 +960,10 @@ namespace ALLATO.Core
                 description.Add(Bag(dc + "subject", keywords));
             }
 
-            var xmpmeta = new System.Xml.Linq.XElement(System.Xml.Linq.XNamespace.Get("adobe:ns:meta/") + "xmpmeta",
+            var meta = System.Xml.Linq.XNamespace.Get("adobe:ns:meta/");
+            var xmpmeta = new System.Xml.Linq.XElement(meta + "xmpmeta",
+                new System.Xml.Linq.XAttribute(System.Xml.Linq.XNamespace.Xmlns + "x", meta.NamespaceName),
+                new System.Xml.Linq.XAttribute(System.Xml.Linq.XNamespace.Xmlns + "rdf", rdf.NamespaceName),
                 new System.Xml.Linq.XElement(rdf + "RDF", description));
             return xmpmeta.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
