@@ -254,7 +254,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				       "ZUUID = @uuid, ZROOTCOLLECTION = @root, ZBACKUPDATE = @backupDate, ZLASTBACKUPROOTLOCATION = @backupRoot, ZLASTBACKUPFOLDERLOCATION = @backupFolder, " +
 				       "ZHOTFOLDERLOCATION = @hotFolder, ZOUTPUTCOUNTER = @outputCounter, ZOUTPUTCOUNTERINCREMENT = @outputIncrement, ZBARCODEVALUE = @barcode, " +
 				       "ZNEXTCAPTUREKEYWORDS = @nextKeywords, ZNEXTCAPTUREMETADATA = @nextMetadata, ZNEXTCAPTUREBACKUPENABLED = @nextBackup, " +
-				       "ZNEXTCAPTUREBACKUPDESTINATION = @nextBackupDestination, ZGUIDESSETTINGS = @guides, ZAUTHOR = @author WHERE Z_PK = @pk", mConn))
+				       "ZNEXTCAPTUREBACKUPDESTINATION = @nextBackupDestination, ZGUIDESSETTINGS = @guides WHERE Z_PK = @pk", mConn))
 			{
 				cmd.Parameters.AddWithValue("@conflicts", documentData.DocumentImportConflictCounter);
 				cmd.Parameters.AddWithValue("@selected", documentData.SelectedCollectionPK);
@@ -281,7 +281,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				cmd.Parameters.AddWithValue("@nextBackup", documentData.NextCaptureBackupEnabled);
 				cmd.Parameters.AddWithValue("@nextBackupDestination", documentData.NextCaptureBackupDestination);
 				cmd.Parameters.AddWithValue("@guides", documentData.GuidesSettings);
-				cmd.Parameters.AddWithValue("@author", versionInfo?.EngineeringName);
 				cmd.Parameters.AddWithValue("@pk", documentData.DocumentPK);
 				return cmd.CO_ExecuteNonQuery(this) == 1 ? DbResult.Ok : DbResult.Error;
 			}

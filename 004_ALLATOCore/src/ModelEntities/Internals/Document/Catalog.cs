@@ -284,12 +284,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				return false;
 			}
 
-			if (!AllImagesCollection.CanAddImages(new[] { image }))
-			{
-				return false;
-			}
-
-			AllImagesCollection.AddImages(new[] { image });
+			AllImagesCollection.InjectImages(new[] { image });
+			PersistImageAfterImport(image);
 			ImagesAddedToTheCatalog(new[] { newImg });
 			return true;
 		}
