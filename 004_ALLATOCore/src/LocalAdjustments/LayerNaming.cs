@@ -8,6 +8,8 @@ using ALLATO.Localization;
 
 namespace ALLATO.Core.LocalAdjustments;
 
+using I18N = ALLATO.Localization.I18N;
+
 public static class LayerNaming
 {
     /// <summary>Based on all layer names so far gets next name to use for new layer.

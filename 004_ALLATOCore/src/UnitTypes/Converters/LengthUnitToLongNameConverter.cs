@@ -3,6 +3,8 @@ using ALLATO.Localization;
 
 namespace ALLATO.Core.UnitTypes.Converters;
 
+using I18N = ALLATO.Localization.I18N;
+
 /// <summary>
 /// Convert <see cref="LengthUnits"/> to corresponding long name string.
 /// </summary>

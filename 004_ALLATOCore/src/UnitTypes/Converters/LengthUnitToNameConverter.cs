@@ -4,6 +4,8 @@ using ALLATO.Localization;
 
 namespace ALLATO.Core.UnitTypes.Converters;
 
+using I18N = ALLATO.Localization.I18N;
+
 /// <summary>
 /// Convert <see cref="LengthUnits"/> to corresponding name string.
 /// </summary>
