@@ -192,8 +192,11 @@ namespace ALLATO.Core.Thumbnails
 			/// Cleared once a WPF source wraps the bitmap, since that source then keeps using it.
 			/// </summary>
 			private bool m_shouldDisposeBitmap;
+			/// <summary>
+			/// The WPF source made from the bitmap, typed object so the class loads where WPF does not.
+			/// </summary>
 			[CanBeNull]
-			private SystemDrawingBitmapBitmapSource m_alreadyConvertedBitmapSource;
+			private object m_alreadyConvertedBitmapSource;
 
 			public ThreadSafeThumbnail([NotNull] Bitmap argBitmap, Rectangle argCrop, bool argShouldDisposeBitmap)
 			{
@@ -222,7 +225,7 @@ namespace ALLATO.Core.Thumbnails
 				// The converted source is cached and frozen, so repeated calls return the same
 				// object.
 				if (m_alreadyConvertedBitmapSource != null)
-					return m_alreadyConvertedBitmapSource;
+					return (BitmapSource)m_alreadyConvertedBitmapSource;
 
 				lock (m_bitmap)
 				{
