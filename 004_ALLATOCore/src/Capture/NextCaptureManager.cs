@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using ALLATO.Common;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.Adjustments.Entries;
 using ALLATO.Core.Keyword;
@@ -310,7 +311,7 @@ namespace ALLATO.Core.Capture
             var metadataAsClipboardEntryList =
                 AdjustmentsClipboard.PropertySetToAdjustmentsClipboardEntryList(
                     propertiesToSet.GetValues(setMetadataPropertiesKeys.ToArray()) as IPropertySet,
-                    ProcessingEngineHelper.CurrentVersionEngine, false, false, false, false, null);
+                    ProcessingEngineHelper.CurrentVersionEngine, false, false, false, false, EnvironmentCommon.Default.ColorProfileLibrary);
 
             foreach (AdjustmentsClipboardEntry entry in metadataAsClipboardEntryList)
             {
