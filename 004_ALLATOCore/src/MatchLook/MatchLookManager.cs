@@ -20,6 +20,13 @@ namespace ALLATO.Core.MatchLook
 
         public MatchLookModel Model { get; }
 
+        /// <summary>
+        /// Whether the tool applies a look on a new layer (the model's setting). The style setter
+        /// asks here, so applying any style does not load the model, whose WPF thumbnails Mono
+        /// cannot load.
+        /// </summary>
+        public bool ApplyToNewLayer => Model.ApplyToNewLayer;
+
         public void ApplyPresetOnLayer(ICoreVariant argVariant, MatchLookPresetModel argPreset, ref CoreLocalAdjustmentsLayer argLayer, IMatchLookErrorHandler argErrorHandler)
         {
             var settings = GetBackgroundLayerStyleSettings(argVariant, argPreset);

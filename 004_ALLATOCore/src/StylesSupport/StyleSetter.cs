@@ -103,7 +103,7 @@ namespace ALLATO.Core.StylesSupport
 						laLayer.MatchLook = true;
 						argMatchLookManager.ApplyPresetOnLayer(argV, matchLookPresetModel, ref laLayer, null);
 					}
-					else if (argMatchLookManager.Model.ApplyToNewLayer)
+					else if (argMatchLookManager.ApplyToNewLayer)
 					{
 						CoreLocalAdjustmentsLayer val = argMatchLookManager.ApplyPresetOnNewLayer(argV, matchLookPresetModel);
 						// The new layer takes the style's UUID so it is tied to this style.
@@ -321,7 +321,7 @@ namespace ALLATO.Core.StylesSupport
 			{
 				if (argStyle.IsMatchLookStyle() && argMatchLookManager != null)
 				{
-					StyleApplyAnalyticsReporter.TrackApplyMatchLookStyle(argTargetLayerSelector is LayerSelectorNewLayer || argMatchLookManager.Model.ApplyToNewLayer, argVariants.Count());
+					StyleApplyAnalyticsReporter.TrackApplyMatchLookStyle(argTargetLayerSelector is LayerSelectorNewLayer || argMatchLookManager.ApplyToNewLayer, argVariants.Count());
 				}
 				else
 				{
