@@ -58,6 +58,11 @@ namespace ALLATO.Tests.Import
 
             var scale = new ScaleCalc(new Size(6000, 4000), jpeg);
             Assert.Equal((2048, 1365), (scale.ScaledPixelWidth, scale.ScaledPixelHeight));
+
+            // The recipe's text watermark is drawn once for a text and scale, then taken from the cache.
+            var watermark = jpeg.CreateTextWatermarkBitmap("Studio", 1f, null);
+            Assert.True(ImgCore.ImgCoreDll.ICB_GetWidth(watermark) > 0);
+            Assert.Same(watermark, jpeg.CreateTextWatermarkBitmap("Studio", 1f, null));
         }
     }
 }
