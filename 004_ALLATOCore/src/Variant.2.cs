@@ -825,7 +825,8 @@ namespace ALLATO.Core
         #region Process settings
 
         /// <summary>
-        /// The engine's process settings for this variant: its defaults with the variant's crop.
+        /// The engine's process settings for this variant: the engine's defaults filled from the
+        /// variant's values, layers and crop (<see cref="ProcessSettingsFiller"/>).
         /// </summary>
         public IC_ProcessSettings GetICProcessSettings()
         {
@@ -834,13 +835,15 @@ namespace ALLATO.Core
 
         public IC_ProcessSettings GetICProcessSettings(out List<int> argUsedRetouchingLayers, bool argDefaultDenoiseSettingsIfFileMissing = true)
         {
+            IC_ProcessSettings settings = ImageCoreProcessor.GetDefaultProcessSettings();
             argUsedRetouchingLayers = new List<int>();
-            for (int i = 0; i < (RetouchingLayers?.Count ?? 0); i++)
+            if (CoreImage != null)
             {
-                argUsedRetouchingLayers.Add(i);
+                ProcessSettingsFiller.FillProcessSettings(ref settings, ProcessingEngine, CoreImage, this, LocalAdjustmentsLayers, RetouchingLayers,
+                                                          argDefaultDenoiseSettingsIfFileMissing, out argUsedRetouchingLayers);
             }
 
-            return GetProcessSettingsCore(true);
+            return settings;
         }
 
         public ICProcessSettings GetProcessSettings()
@@ -849,24 +852,16 @@ namespace ALLATO.Core
             return new ICProcessSettings(ref settings);
         }
 
+        /// <summary>
+        /// The process settings of the variant's own values, without its layers; without the
+        /// keystone correction when argIncludeKeystone is false.
+        /// </summary>
         public ICProcessSettings GetProcessSettingsNoLocalAdjLayers(bool argIncludeKeystone = true)
         {
-            IC_ProcessSettings settings = GetProcessSettingsCore(argIncludeKeystone);
-            settings.localAdjust = new IC_LocalAdjustCfg[IC_ProcessSettings.LocalAdjustCount];
-            return new ICProcessSettings(ref settings);
-        }
-
-        private IC_ProcessSettings GetProcessSettingsCore(bool argIncludeKeystone)
-        {
             IC_ProcessSettings settings = ImageCoreProcessor.GetDefaultProcessSettings();
-            if (Settings.Contains(nameof(CropRawUnconstrained)))
+            if (CoreImage != null)
             {
-                CropRectangle crop = CropRawUnconstrained;
-                settings.cropIsRelative = false;
-                settings.cropCenterX = crop.Center.X;
-                settings.cropCenterY = crop.Center.Y;
-                settings.cropWidth = crop.Size.Width;
-                settings.cropHeight = crop.Size.Height;
+                ProcessSettingsFiller.FillProcessSettings(ref settings, ProcessingEngine, GetValues(), CoreImage, false);
             }
 
             if (!argIncludeKeystone)
@@ -874,7 +869,7 @@ namespace ALLATO.Core
                 settings.geometryKeystone = default;
             }
 
-            return settings;
+            return new ICProcessSettings(ref settings);
         }
 
         /// <summary>
