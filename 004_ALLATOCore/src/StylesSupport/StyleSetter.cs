@@ -260,7 +260,7 @@ namespace ALLATO.Core.StylesSupport
 				}
 				finally
 				{
-					new RemoveVariantStyleAction(argV, style, preventLayerDeletion: false, inUndoableGroup: true, removeLaLayers: true).Do();
+					new RemoveVariantStyleAction(argV, style, undoable: false, inUndoableGroup: true, removeLaLayers: true).Do();
 				}
 			}
 			finally

@@ -82,34 +82,42 @@ public class RemoveStyleAction(VariantSettings argSettings, IStyle argStyle, boo
 
 /// <summary>
 /// Removes a style from a variant: with <c>removeLaLayers</c> also the local adjustment layers
-/// the style added (those carrying its UUID), unless <c>preventLayerDeletion</c> keeps them; with
-/// <c>removeProperties</c> also the style's adjustment values from the variant's own values. Lens
-/// values are refreshed when the style set any of them.
+/// the style added (those carrying its UUID), each removal recorded for undo when
+/// <c>undoable</c>; with <c>removeProperties</c> also the style's adjustment values from the
+/// variant's own values. Lens values are refreshed when the style set any of them.
 /// </summary>
 internal class RemoveVariantStyleAction : RemoveStyleAction
 {
     private readonly ICoreVariant m_variant;
-    private readonly bool m_preventLayerDeletion;
+    private readonly bool m_undoable;
     private readonly bool m_removeProperties;
     private readonly bool m_areCurvesTouched;
 
-    public RemoveVariantStyleAction(ICoreVariant argVariant, IStyle argStyle, bool preventLayerDeletion, bool inUndoableGroup = false, bool removeLaLayers = true, bool removeProperties = false)
+    public RemoveVariantStyleAction(ICoreVariant argVariant, IStyle argStyle, bool undoable, bool inUndoableGroup = false, bool removeLaLayers = true, bool removeProperties = false)
         : base(argVariant.Settings, argStyle, true, inUndoableGroup, removeLaLayers)
     {
         m_variant = argVariant;
-        m_preventLayerDeletion = preventLayerDeletion;
+        m_undoable = undoable;
         m_removeProperties = removeProperties;
         m_areCurvesTouched = AddVariantStyleAction.LensProperties.Any(k => m_styleKeys.Contains(k));
     }
 
     protected override void UpdateAfterRemoveStyle()
     {
-        if (m_removeLaLayers && !m_preventLayerDeletion)
+        if (m_removeLaLayers)
         {
             Guid uuid = m_style.UUID;
-            foreach (CoreLocalAdjustmentsLayer layer in m_variant.LocalAdjustmentsLayers.Where(l => l.GetValue<Guid>("UUID") == uuid).ToList())
+            var layers = m_variant.LocalAdjustmentsLayers;
+            foreach (CoreLocalAdjustmentsLayer layer in layers.Where(l => l.GetValue<Guid>("UUID") == uuid).ToList())
             {
-                m_variant.LocalAdjustmentsLayers.Remove(layer, m_variant.CoreImage);
+                if (m_undoable)
+                {
+                    layers.Remove(layer, m_variant.CoreImage);
+                }
+                else
+                {
+                    layers.RemoveAtNoUndo(layers.IndexOf(layer, true));
+                }
             }
         }
         if (m_removeProperties)
