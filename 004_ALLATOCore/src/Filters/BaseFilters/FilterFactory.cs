@@ -69,7 +69,6 @@ case FilterCategoryType.IsMultiShot:
             filter = new PlacesFilter();
             break;
         case FilterCategoryType.Orientation:
-        case FilterCategoryType.Brightness:
         case FilterCategoryType.WhiteBalance:
         case FilterCategoryType.ExposureProgram:
         case FilterCategoryType.FlashMode:
