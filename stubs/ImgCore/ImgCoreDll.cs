@@ -281,13 +281,13 @@ namespace ImgCore
 		}
 
 		/// <summary>
-		/// The metadata block holds what the file itself says: name, format and size. The other
-		/// blocks (ranges, defaults) come from the engine's camera tables and are empty.
+		/// The common and metadata blocks hold what the file itself says: name, format and size.
+		/// The other blocks (ranges, defaults) come from the engine's camera tables and are empty.
 		/// </summary>
 		public static string IC_GetInfoBlockTransitional(ImageCoreImageHandle argHandle, int argEngine, IC_InfoBlockType argType)
 		{
 			var image = Get<ImageFile>(argHandle);
-			if (image == null || argType != IC_InfoBlockType.infbMetaData)
+			if (image == null || (argType != IC_InfoBlockType.infbMetaData && argType != IC_InfoBlockType.infbCommon))
 				return string.Empty;
 			return InfoLine("IB_S_BASIC_FILENAME", Path.GetFileName(image.Path))
 				+ InfoLine("IB_S_EXP_FORMAT", image.Format)
