@@ -4,7 +4,7 @@ namespace ALLATO.Core.ModelEntities
     /// The catalog collection of the images stored inside the catalog package.
     /// </summary>
     public interface ICatalogInternalsFolderCollection :
-        ICatalogCollection,
+        ICatalogFolderCollection,
         ISimpleCollection
     {
     }

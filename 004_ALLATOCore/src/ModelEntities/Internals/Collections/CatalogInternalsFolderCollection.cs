@@ -219,7 +219,13 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
         #region ICatalogFolderCollection
 
-        public long FolderLocationDatabaseID => FolderLocation.DatabaseId;
+        long ICatalogFolderCollection.FolderLocationDatabaseID => FolderLocation.DatabaseId;
+
+        /// <summary>Loads the whole content now, on the calling thread.</summary>
+        public void LoadAllImagesInCollection()
+        {
+            FillCollection(System.Threading.CancellationToken.None);
+        }
 
         #endregion
 
