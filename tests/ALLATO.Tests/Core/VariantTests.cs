@@ -1,0 +1,103 @@
+using System;
+using PointF = System.Drawing.PointF;
+using System.IO;
+using System.Linq;
+using ALLATO.Common;
+using ALLATO.Core;
+using ALLATO.Core.UndoSupport;
+using ALLATO.ModelEntities;
+using GARTARO.ModelCoreWrapper;
+using Xunit;
+
+namespace ALLATO.Tests.Core
+{
+    public class VariantTests
+    {
+        [Fact]
+        public void KeywordsChangeAsAListAndAreReportedAsMetadata()
+        {
+            var variant = new Variant(null, Guid.Empty, CoProcessingEngine.engine9, null, null);
+            var changed = new System.Collections.Generic.List<string>();
+            variant.MetadataPropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            Assert.True(variant.AddKeyword("Paris"));
+            Assert.False(variant.AddKeyword("Paris"));
+            Assert.True(variant.AddKeywords(new[] { "Anna", "Paris" }));
+            Assert.True(variant.ReplaceKeywordAt(1, "Bob"));
+            Assert.False(variant.RemoveKeywordAt(2));
+            Assert.True(variant.InsertKeyword(0, "France"));
+
+            Assert.Equal(new[] { "France", "Paris", "Bob" }, variant.Keywords);
+            Assert.Contains(nameof(ICoreVariant.Keywords), changed);
+        }
+
+        [Fact]
+        public void ValuesChangeThroughTheUndoManager()
+        {
+            var undo = new UndoManager(null);
+            var variant = new Variant(null, Guid.Empty, CoProcessingEngine.engine9, null, undo);
+
+            variant.Exposure = 1.5f;
+            variant.Rotation = 90f;
+            Assert.True(variant.IsModified);
+
+            undo.Undo();
+            Assert.Equal(0f, variant.Rotation);
+            undo.Undo();
+            Assert.Equal(0f, variant.Exposure);
+            Assert.False(variant.IsModified);
+
+            undo.Redo();
+            Assert.Equal(1.5f, variant.Exposure);
+            Assert.Equal(VariantSettingsLayer.PropertyAffects.Geometry, Variant.WhatDoesThePropertyAffect(nameof(ICoreVariant.Rotation)));
+        }
+
+        [Fact]
+        public void SettingsFileKeepsTheVariantsOfAnImage()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "allato-variant-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            try
+            {
+                string file = Path.Combine(directory, "photo.jpg");
+                File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+
+                var image = Image.CreateTemporary(file, null);
+                image.LoadSettings();
+                Assert.Empty(image.CoreVariants);
+                var variant = (Variant)image.CreateCoreVariant(CoProcessingEngine.engine9);
+                variant.Exposure = 0.75f;
+                variant.Rating = 3;
+                ImagePersistency.WriteToFile(image, "test");
+
+                var reopened = Image.CreateTemporary(file, null);
+                reopened.LoadSettings();
+                var read = (Variant)Assert.Single(reopened.CoreVariants);
+                Assert.Equal(0.75f, read.Exposure);
+                Assert.Equal(3, read.Rating);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
+
+        [Fact]
+        public void LensValuesAreStoredAsOneTextAndReadBackByTheirTypes()
+        {
+            var values = new PropertySet();
+            values.SetValue(nameof(ICoreVariant.LensLightFallOffValid), true);
+            values.SetValue(nameof(ICoreVariant.LensLightFallOffAmount), 42f);
+            values.SetValue(nameof(ICoreVariant.LensLightFallOffCurve), new[] { new PointF(0f, 0f), new PointF(1f, 0.5f) });
+
+            string text = ImagePersistency.LensLightFallOffStr(values);
+            var read = new PropertySet();
+            var flags = VariantSettings.LensLayerSettingsAffectingCurves.None;
+            ImagePersistency.SetLensLightFallOff(read, "LensLightFalloff", text, ref flags);
+
+            Assert.True(read.GetValue<bool>(nameof(ICoreVariant.LensLightFallOffValid)));
+            Assert.Equal(42f, read.GetValue<float>(nameof(ICoreVariant.LensLightFallOffAmount)));
+            Assert.Equal(new[] { new PointF(0f, 0f), new PointF(1f, 0.5f) }, read.GetValue<PointF[]>(nameof(ICoreVariant.LensLightFallOffCurve)));
+        }
+    }
+}
