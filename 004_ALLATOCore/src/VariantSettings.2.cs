@@ -502,8 +502,14 @@ namespace ALLATO.Core
             }
 
             copy.SetStyles(m_styles.McList.DeepCopy());
+            // The layer holds only the values it has ids for; the copy's full values are kept
+            // beside it, for SetMcRepresentation to restore them all.
+            s_valuesOfCopies.Add(copy, GetValues());
             return copy;
         }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<McVariantManagedHandle, IReadOnlyPropertySet> s_valuesOfCopies =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<McVariantManagedHandle, IReadOnlyPropertySet>();
 
         /// <summary>
         /// Takes over argHandle as the engine's variant: the values of argModifiedKeys as its layer
@@ -512,7 +518,9 @@ namespace ALLATO.Core
         public void SetMcRepresentation(McVariantManagedHandle argHandle, IEnumerable<string> argModifiedKeys, bool argStyleAddedOrRemoved = false, bool quiet = false)
         {
             McVariant.SetFrom(argHandle);
-            var layer = new McVariantLayerWrapper(argHandle.Layer);
+            IReadOnlyPropertySet layer = s_valuesOfCopies.TryGetValue(argHandle, out IReadOnlyPropertySet values)
+                ? values
+                : new McVariantLayerWrapper(argHandle.Layer);
             WithoutUndo(() =>
             {
                 foreach (string key in argModifiedKeys ?? Enumerable.Empty<string>())
