@@ -9,7 +9,8 @@ namespace GARTARO.ModelCoreWrapper
     public enum MC_LOCALADJUSTMENTSLAYER_FIELD
     {
         /// <summary>
-        /// Every point value (single points and point lists) other than the mask's.
+        /// Every point on the image (such as the layer's select point) other than the mask's, whose
+        /// geometry the mask keeps; curves are values, not points on the image, and stay.
         /// </summary>
         MC_LOCALADJUSTMENTSLAYER_POINT_VALUES_EXECPT_MASK
     }
@@ -36,14 +37,14 @@ namespace GARTARO.ModelCoreWrapper
 
         /// <summary>
         /// Unsets the values of the given group. The mask is kept as its id (a Guid), so no point
-        /// value belongs to it.
+        /// value of the layer belongs to it.
         /// </summary>
         public void UnSet(MC_LOCALADJUSTMENTSLAYER_FIELD argField)
         {
             if (argField != MC_LOCALADJUSTMENTSLAYER_FIELD.MC_LOCALADJUSTMENTSLAYER_POINT_VALUES_EXECPT_MASK)
                 return;
 
-            var pointIds = GetSetValues().Where(x => x.Value is PointF || x.Value is PointF[] || x.Value is ImmutablePoint)
+            var pointIds = GetSetValues().Where(x => x.Value is PointF || x.Value is ImmutablePoint)
                                          .Select(x => x.Key)
                                          .ToList();
             foreach (int id in pointIds)
