@@ -1,12 +1,15 @@
 // Stand-in for the model engine's own settings file format (variant settings, styles, recipes): the
 // engine that reads and writes those files cannot be had here. A dictionary is written as XML
-// elements <E K="id" T="type" V="value"/>; simple values as invariant text, other values as JSON.
+// elements <E K="id" T="type" V="value"/>; simple values as invariant text, values that serialise
+// themselves in their own form, other values as JSON.
 // Files are read back by this same code; files of the real engine are not understood.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -108,6 +111,13 @@ namespace GARTARO.ModelCoreWrapper
                 case RectangleF r: return Floats(r.X, r.Y, r.Width, r.Height);
                 case McRGB32F c: return Floats(c.R, c.G, c.B);
                 case PointF[] points: return string.Join(" ", points.Select(p => Floats(p.X, p.Y)));
+                case ISerializable serializable when SerializationConstructor(argValue.GetType()) != null:
+                    var info = new SerializationInfo(argValue.GetType(), new FormatterConverter());
+                    serializable.GetObjectData(info, new StreamingContext(StreamingContextStates.Persistence));
+                    var entries = new Dictionary<string, object>();
+                    foreach (SerializationEntry entry in info)
+                        entries[entry.Name] = entry.Value;
+                    return JsonConvert.SerializeObject(entries, s_jsonSettings);
                 default: return JsonConvert.SerializeObject(argValue, s_jsonSettings);
             }
         }
@@ -149,7 +159,27 @@ namespace GARTARO.ModelCoreWrapper
                     return points;
                 });
             }
+            var serializationConstructor = SerializationConstructor(argType);
+            if (serializationConstructor != null)
+            {
+                var info = new SerializationInfo(argType, new FormatterConverter());
+                foreach (var entry in JsonConvert.DeserializeObject<Dictionary<string, object>>(argText, s_jsonSettings))
+                    info.AddValue(entry.Key, entry.Value);
+                return serializationConstructor.Invoke(new object[] { info, new StreamingContext(StreamingContextStates.Persistence) });
+            }
             return JsonConvert.DeserializeObject(argText, argType, s_jsonSettings);
+        }
+
+        /// <summary>
+        /// A value that serialises itself (ISerializable, such as a colour correction list) is
+        /// written in its own form and read back through its serialisation constructor.
+        /// </summary>
+        private static ConstructorInfo SerializationConstructor(Type argType)
+        {
+            return typeof(ISerializable).IsAssignableFrom(argType)
+                       ? argType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                                                new[] { typeof(SerializationInfo), typeof(StreamingContext) }, null)
+                       : null;
         }
 
         private static string Floats(params float[] argValues)
