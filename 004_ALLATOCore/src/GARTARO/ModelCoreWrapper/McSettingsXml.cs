@@ -207,9 +207,11 @@ namespace GARTARO.ModelCoreWrapper
                 bool needsConstructor = argObjectType.IsValueType
                                             ? contract.Properties.All(x => !x.Writable)
                                             : argObjectType.GetConstructor(Type.EmptyTypes) == null;
+                // The constructor whose parameters name the most properties, the fewest others.
                 var constructor = argObjectType.GetConstructors()
                                                .Where(c => c.GetParameters().Length > 0)
-                                               .OrderByDescending(c => c.GetParameters().Length)
+                                               .OrderByDescending(c => c.GetParameters().Count(x => contract.Properties.GetClosestMatchProperty(PropertyName(x)) != null))
+                                               .ThenBy(c => c.GetParameters().Count(x => contract.Properties.GetClosestMatchProperty(PropertyName(x)) == null))
                                                .FirstOrDefault();
                 if (!needsConstructor || constructor == null)
                     return contract;
@@ -218,9 +220,7 @@ namespace GARTARO.ModelCoreWrapper
                 contract.CreatorParameters.Clear();
                 foreach (var parameter in constructor.GetParameters())
                 {
-                    string name = parameter.Name.StartsWith("arg", StringComparison.Ordinal) && parameter.Name.Length > 3
-                                      ? parameter.Name.Substring(3)
-                                      : parameter.Name;
+                    string name = PropertyName(parameter);
                     var member = contract.Properties.GetClosestMatchProperty(name);
                     contract.CreatorParameters.Add(new JsonProperty
                     {
@@ -233,6 +233,13 @@ namespace GARTARO.ModelCoreWrapper
                     });
                 }
                 return contract;
+            }
+
+            private static string PropertyName(ParameterInfo argParameter)
+            {
+                return argParameter.Name.StartsWith("arg", StringComparison.Ordinal) && argParameter.Name.Length > 3
+                           ? argParameter.Name.Substring(3)
+                           : argParameter.Name;
             }
         }
 
@@ -249,7 +256,10 @@ namespace GARTARO.ModelCoreWrapper
             public override void WriteJson(JsonWriter argWriter, object argValue, JsonSerializer argSerializer)
             {
                 var itemType = argValue.GetType().GetGenericArguments()[0];
-                argSerializer.Serialize(argWriter, ((System.Collections.IEnumerable)argValue).Cast<object>().ToArray(), itemType.MakeArrayType());
+                var items = ((System.Collections.IEnumerable)argValue).Cast<object>().ToArray();
+                var array = Array.CreateInstance(itemType, items.Length);
+                Array.Copy(items, array, items.Length);
+                argSerializer.Serialize(argWriter, array, array.GetType());
             }
 
             public override object ReadJson(JsonReader argReader, Type argObjectType, object argExistingValue, JsonSerializer argSerializer)
