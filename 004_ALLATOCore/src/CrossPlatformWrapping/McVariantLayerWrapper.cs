@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using ALLATO.Common;
-using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 using GARTARO.ResharperAnnotations;
 
