@@ -13,13 +13,16 @@ namespace GARTARO.ModelCoreWrapper
         public AnnotationsLine(IEnumerable<Point> argPoints, Color argColor, double argWidth)
         {
             Points = argPoints?.ToArray() ?? new Point[0];
-            Color = argColor;
+            m_argb = new[] { argColor.A, argColor.R, argColor.G, argColor.B };
             Width = argWidth;
         }
 
         public IReadOnlyList<Point> Points { get; }
 
-        public Color Color { get; }
+        /// <summary>Kept as bytes: a field of the WPF colour type would make the class unloadable where WPF doesn't run.</summary>
+        private readonly byte[] m_argb;
+
+        public Color Color => Color.FromArgb(m_argb[0], m_argb[1], m_argb[2], m_argb[3]);
 
         public double Width { get; }
     }
