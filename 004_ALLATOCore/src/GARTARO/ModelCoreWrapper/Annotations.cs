@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using System.Windows.Media;
 
 namespace GARTARO.ModelCoreWrapper
 {
@@ -26,7 +25,7 @@ namespace GARTARO.ModelCoreWrapper
                 }
 
                 text.Append(line.Width.ToString("R", CultureInfo.InvariantCulture)).Append('|');
-                text.AppendFormat(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}|", line.Color.A, line.Color.R, line.Color.G, line.Color.B);
+                text.AppendFormat(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}|", line.Argb[0], line.Argb[1], line.Argb[2], line.Argb[3]);
                 text.Append(string.Join(";", line.Points.Select(p =>
                     p.X.ToString("R", CultureInfo.InvariantCulture) + "," + p.Y.ToString("R", CultureInfo.InvariantCulture))));
             }
@@ -52,7 +51,7 @@ namespace GARTARO.ModelCoreWrapper
 
                 double width = double.Parse(parts[0], CultureInfo.InvariantCulture);
                 uint argb = uint.Parse(parts[1].TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                Color color = Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+                byte[] color = { (byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb };
                 IEnumerable<Point> points = parts[2].Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries).Select(p =>
                 {
                     string[] xy = p.Split(',');
