@@ -1,0 +1,197 @@
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Data.SQLite;
+using System.Drawing;
+using System.Drawing.Imaging;
+using ALLATO.Core;
+using ALLATO.Core.Components.Library;
+using ALLATO.Core.ModelEntities.Internals.Collections;
+using ALLATO.Core.Utilities;
+using ALLATO.Core.Filters;
+using ALLATO.Core.Import;
+using ALLATO.Core.Import.Statistics;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.ModelEntities.Internals.Document;
+using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.Core.Package;
+using ALLATO.Core.StylesSupport;
+using ALLATO.Core.UndoSupport;
+using ALLATO.FileSystem;
+using ALLATO.Framework.Collections;
+using ALLATO.ModelEntities;
+using GARTARO.ModelCoreWrapper;
+using Xunit;
+
+namespace ALLATO.Tests.Import;
+
+/// <summary>
+/// Images imported from a folder (as a card would be) into a session by copy, as the host's silent import does.
+/// </summary>
+public class ImportIntoSessionTests : IDisposable
+{
+    private readonly string m_folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
+
+    public ImportIntoSessionTests() => Directory.CreateDirectory(m_folder);
+
+    public void Dispose()
+    {
+        SQLiteConnection.ClearAllPools();
+        try { Directory.Delete(m_folder, true); } catch (IOException) { }
+    }
+
+    private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
+
+    [Fact]
+    public void ImagesOfAFolderAreCopiedIntoTheSession()
+    {
+        string card = Path.Combine(m_folder, "card");
+        Directory.CreateDirectory(card);
+        foreach (var name in new[] { "a.jpg", "b.jpg", "c.jpg" })
+            using (var bitmap = new Bitmap(40, 30)) bitmap.Save(Path.Combine(card, name), ImageFormat.Jpeg);
+        string capture = Path.Combine(m_folder, "Session", "Capture");
+        Directory.CreateDirectory(capture);
+
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = (ISessionDocument)DocumentFactory.CreateDocument(Path.Combine(m_folder, "Session", "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
+            new Operations(), fs, DocumentFactory.CreationFlags.None, false,
+            new AppSettings(), new MetadataHandler(), s_author,
+            new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
+            new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
+            new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var settings = new Settings { FromFolder = card, ToFolder = capture + Path.DirectorySeparatorChar };
+            settings.SetDocument(document);
+            var importer = new HeadlessImportIntoSession(document, fs, settings, new Functions(), new Prepare(capture));
+            var done = new AutoResetEvent(false);
+            RunWorkerCompletedEventArgs completed = null;
+            document.ImageImportManager.ImportCompleted += (s, e) => { completed = e; done.Set(); };
+
+            Assert.True(importer.PerformSilentImport(Directory.GetFiles(card).ToList(), false));
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.Null(completed.Error);
+            Assert.Equal(3, ((ImportResults)completed.Result).ImagesCopied);
+            Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n));
+
+            // A folder with no image in it imports nothing.
+            string notes = Path.Combine(m_folder, "notes");
+            Directory.CreateDirectory(notes);
+            File.WriteAllText(Path.Combine(notes, "readme.txt"), "no image");
+            settings.FromFolder = notes;
+            Assert.True(importer.PerformSilentImport(Directory.GetFiles(notes).ToList(), false));
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
+            Assert.Null(completed.Error);
+            Assert.Equal(0, ((ImportResults)completed.Result).ImagesCopied);
+            Assert.Equal(3, Directory.GetFiles(capture).Length);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    private sealed class Settings : IImportSettings
+    {
+        private IBriviVelDocument m_document;
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public string FromFolder { get; set; }
+        public bool IncludeSubFolders { get; set; }
+        public string ToFolder { get; set; }
+        public ImportFolderType ToFolderType { get; set; } = ImportFolderType.RegularFolder;
+        public ImportToWhichAlbum ToAlbum { get; set; }
+        public string BackupFolder { get; set; }
+        public SubfolderCreationMethod SubfolderCreation { get; set; }
+        public string SubfolderName { get; set; }
+        public string TokenBasedSubfolder { get; set; }
+        public string Copyright { get; set; }
+        public string Caption { get; set; }
+        public bool EjectSourceMedia { get; set; }
+        public bool BackUpEnabled { get; set; }
+        public bool AlwaysShowFromFolder { get; set; }
+        public ImportOpenFolderBehaviour OpenFolderBehavior { get; set; }
+        public bool AutoAdjust { get; set; }
+        public CoProcessingEngine ProcessingEngineToUse => CoProcessingEngine.current;
+        public PackagingOption ImportToPackage => PackagingOption.Never;
+        public bool DisableDefaultLensCorrection => false;
+        public SerializableDictionary<string, float> CropAspectRatios { get; } = new SerializableDictionary<string, float>();
+        public bool IncludeAdjustments { get; set; }
+        public string StyleUUIDs { get; set; }
+        public IStyleInLibrary[] Styles { get; set; } = new IStyleInLibrary[0];
+        public IBriviVelDocument GetDocument() => m_document;
+        public void SetDocument(IBriviVelDocument argDocument) => m_document = argDocument;
+        public DateTime ImportTime { get; set; } = DateTime.Now;
+        public string BackupPath => BackupFolder;
+        public bool IgnoreDuplicates { get; set; } = true;
+    }
+
+    private sealed class Functions : IImportHelperFunctionsProvider
+    {
+        public string RetrieveNameForImportImage(string argDestinationPath, IImage argSourceVariant, string argClipboardData) => argSourceVariant.FileNameWithoutExtension;
+        public string RetrieveSubfolderPathForImportImage(IImage argSourceVariant, string argClipboardData) => string.Empty;
+        public string RetrieveClipBoardDataForNamingToken() => string.Empty;
+        public void SetStyle(IStyle argStyle, IVariant argVariant) { }
+        public void OverrideVariantDefaults(ICoreVariant argV, IPropertySet argTarget) { }
+        public void ApplyStylesOnProxyReady(IVariant argVariant, string argImageFullPath, IReadOnlyCollection<IStyleInLibrary> argStyles) { }
+        public bool OverwriteWarning(string argPath) => false;
+        public void AutoAdjustOnProxyReady(string argImageFullPath, AutoAdjustParameters argSettings) { }
+    }
+
+    private sealed class Prepare : IImportPrepareSessionHelper
+    {
+        private readonly string m_dir;
+        public Prepare(string argDir) => m_dir = argDir;
+        public (IImportedImageConsumerCollection, string) PrepareForSessionImport(IImportSettings argImporterSettings) => (null, m_dir);
+    }
+
+    private sealed class ContentProvider : IDocumentContentProvider
+    {
+        public IDestinationDocumentManager DestinationDocumentManager => null;
+        public string DocumentName => "Session";
+        public AuthorInfo VersionInfo => s_author;
+        public IImageMetadataHandler SyncMetadataHandler => null;
+    }
+
+    private sealed class Operations : IImageFileSystemOperationsProvider
+    {
+        public void DeleteImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImage, PostImageOperationCallback argOperationCallback, SilentModeOptions argSilentModeOptions, bool argChangeSelection) { }
+        public void MoveImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImages, SilentModeOptions argSilentModeOptions, PostImageOperationCallback postImageOperationCallback, string destinationDirectoryAbsolutePath, bool argLabelAsTrashing, bool argChangeSelection, Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>> argOnMoveCompleted = null) { }
+    }
+
+    private sealed class AppSettings : IAppSettingsProvider, IDefaultSortSettingsProvider, IPrioritizedCategoriesProvider
+    {
+        public IDefaultSortSettingsProvider DefaultSortSettingsProvider => this;
+        public IPrioritizedCategoriesProvider PrioritizedCategoriesProvider => this;
+        public SortedOrder DefaultSortOrder => SortedOrder.filename;
+        public bool DefaultSortOrderAscending => true;
+        public event NotifyCollectionChangedEventHandler PrioritizedCategoriesChanged { add { } remove { } }
+        public IEnumerable<FilterCategoryType> PrioritizedCategories => new FilterCategoryType[0];
+    }
+
+    private sealed class MetadataHandler : IImageMetadataHandler
+    {
+        public void ReloadMetadataWithActivity(IBriviVelDocument argDocument, ICollection argCollection, IImage argImage) { }
+        public void ReloadMetadataSilent(IImage argImage) { }
+        public void SetTotalNumberOfItemsToReloadMetadata(IBriviVelDocument argSource, long argTotal) { }
+        public void NotifyReloadMetadataDone(IBriviVelDocument argSource) { }
+        public void SyncMetadataIfNeeded(IImage image) { }
+    }
+
+    private sealed class Progress : IProgressUpdate
+    {
+        public void UpdateTrashImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argArgs, bool argRestoring) { }
+        public void UpdateRemoveReferencedImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argProgress) { }
+    }
+
+    private sealed class NoSortError : IErrorWhenManuallySorting
+    {
+        public void Show() { }
+    }
+
+    private sealed class FoldersBridge : ISessionFoldersAppSettingsBridge
+    {
+        public bool SessionFoldersEnabled { get; set; } = true;
+        public bool SessionOutputHierarchyEnabled { get; set; }
+    }
+}
