@@ -1,8 +1,8 @@
 // Stand-in for the native image engine (ImgCoreDll.dll): processors, packages, crop geometry,
 // lenses and lens cast calibrations. See ImgCoreDll.cs. Everything that would need the renderer
-// (processing to bitmaps or files, auto adjustments, picking colours, AI analysis) answers
-// resUnsupported; what is only kept (processors, file destinations, priorities, callbacks, crop
-// boxes, LCC data) is kept and answered from.
+// (processing to bitmaps, auto adjustments, picking colours, AI analysis) answers resUnsupported;
+// processing to files writes blank images of the output size; what is only kept (processors, file
+// destinations, priorities, callbacks, crop boxes, LCC data) is kept and answered from.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -106,11 +106,107 @@ namespace ImgCore
 
 		public static IC_Result ICP_Preload(ImageCoreProcessorHandle argHandle, string argRawFileName, string argProxyFileName, ref IC_ProcessSettings argSettings, IC_ProcessQuality argQuality) => Unsupported(argHandle);
 
-		public static IC_Result ICP_ProcessToFiles(ImageCoreProcessorHandle argHandle, ref IC_ProcessSettings argSettings, IC_ProcessQuality argQuality) => Unsupported(argHandle);
+		private static readonly Dictionary<IC_FileType, System.Drawing.Imaging.ImageFormat> s_fileFormats = new Dictionary<IC_FileType, System.Drawing.Imaging.ImageFormat>
+		{
+			{ IC_FileType.ftJPEG, System.Drawing.Imaging.ImageFormat.Jpeg }, { IC_FileType.ftTIFF, System.Drawing.Imaging.ImageFormat.Tiff },
+			{ IC_FileType.ftPNG, System.Drawing.Imaging.ImageFormat.Png }, { IC_FileType.ftBMP, System.Drawing.Imaging.ImageFormat.Bmp },
+		};
+
+		/// <summary>
+		/// Writes each file destination as a blank image (the stand-in renders nothing) of the output
+		/// size: the crop, or the whole source, times the crop scale. JPEG, TIFF, PNG and BMP are
+		/// written through System.Drawing; other file types are unsupported. The status callback
+		/// hears the progress after each file and may abort.
+		/// </summary>
+		public static IC_Result ICP_ProcessToFiles(ImageCoreProcessorHandle argHandle, ref IC_ProcessSettings argSettings, IC_ProcessQuality argQuality)
+		{
+			var processor = Get<Processor>(argHandle);
+			if (processor == null)
+				return IC_Result.resInvalidProcessorRef;
+			var image = Get<ImageFile>(processor.Source);
+			if (image == null)
+				return Report(processor, IC_Result.resMissingSource);
+			if (processor.FileDestinations.Count == 0)
+				return Report(processor, IC_Result.resMissingDestination);
+
+			var settings = argSettings;
+			if (settings.imageProcessSettings.rawWidth <= 0 || settings.imageProcessSettings.rawHeight <= 0)
+			{
+				settings.imageProcessSettings.rawWidth = image.Width;
+				settings.imageProcessSettings.rawHeight = image.Height;
+			}
+			var crop = CropBox(ref settings);
+			float scale = settings.cropScale > 0 ? settings.cropScale : 1f;
+			int width = Math.Max(1, (int)Math.Round(crop.width * scale));
+			int height = Math.Max(1, (int)Math.Round(crop.height * scale));
+
+			for (int i = 0; i < processor.FileDestinations.Count; i++)
+			{
+				var destination = processor.FileDestinations[i];
+				if (!s_fileFormats.TryGetValue(destination.fileType, out var format))
+					return Report(processor, IC_Result.resUnsupported);
+				try
+				{
+					using (var bitmap = new System.Drawing.Bitmap(width, height))
+						bitmap.Save(destination.fileName.Value, format);
+				}
+				catch (Exception)
+				{
+					return Report(processor, IC_Result.resWriteFailed);
+				}
+
+				var returnValue = IC_CallbackReturnValue.cbrvNULL;
+				processor.StatusCallback?.Invoke(IC_CallbackType.cbtProgress, (i + 1) * 100 / processor.FileDestinations.Count, ref returnValue, IntPtr.Zero);
+				if (returnValue == IC_CallbackReturnValue.cbrvAbort)
+				{
+					returnValue = IC_CallbackReturnValue.cbrvNULL;
+					processor.StatusCallback?.Invoke(IC_CallbackType.cbtAborted, 0, ref returnValue, IntPtr.Zero);
+					return IC_Result.resAborted;
+				}
+			}
+
+			var doneValue = IC_CallbackReturnValue.cbrvNULL;
+			processor.StatusCallback?.Invoke(IC_CallbackType.cbtDone, 0, ref doneValue, IntPtr.Zero);
+			return IC_Result.resOK;
+		}
+
+		/// <summary>
+		/// Tells the processor's status callback of the error and gives the error back.
+		/// </summary>
+		private static IC_Result Report(Processor argProcessor, IC_Result argResult)
+		{
+			var returnValue = IC_CallbackReturnValue.cbrvNULL;
+			argProcessor.StatusCallback?.Invoke(IC_CallbackType.cbtError, (int)argResult, ref returnValue, IntPtr.Zero);
+			return argResult;
+		}
 
 		public static IC_Result ICP_CreateDNG(ImageCoreProcessorHandle argHandle, string argFileName) => Unsupported(argHandle);
 
-		public static IC_Result ICP_CreateFileProxy(ImageCoreProcessorHandle argHandle, string argProxyFileName, IC_CacheFlags argCacheFlags, bool argOverwrite, bool argCacheRawData, int argProxySize) => Unsupported(argHandle);
+		/// <summary>
+		/// A proxy in the stand-in's own form: a text file naming the source and its size (the
+		/// engine's proxies hold the preview data it renders).
+		/// </summary>
+		public static IC_Result ICP_CreateFileProxy(ImageCoreProcessorHandle argHandle, string argProxyFileName, IC_CacheFlags argCacheFlags, bool argOverwrite, bool argCacheRawData, int argProxySize)
+		{
+			var processor = Get<Processor>(argHandle);
+			if (processor == null)
+				return IC_Result.resInvalidProcessorRef;
+			var image = Get<ImageFile>(processor.Source);
+			if (image == null)
+				return IC_Result.resMissingSource;
+			if (System.IO.File.Exists(argProxyFileName) && !argOverwrite)
+				return IC_Result.resFileAlreadyExists;
+			try
+			{
+				System.IO.File.WriteAllText(argProxyFileName, image.Path + "\n" + image.Width + "x" + image.Height + "\n");
+			}
+			catch (Exception)
+			{
+				return IC_Result.resWriteFailed;
+			}
+			image.ProxyPath = argProxyFileName;
+			return IC_Result.resOK;
+		}
 
 		public static IC_Result ICP_PickWhiteBalance(ImageCoreProcessorHandle argHandle, ref IC_ProcessSettings argSettings, float argX, float argY, int argSampleSize, out float argRed, out float argGreen, out float argBlue)
 		{
