@@ -2,7 +2,8 @@
 // is a raw renderer that cannot be had here; this managed class gives the entry points the code
 // calls. It keeps what it is given (handles it handed out, image files and their sizes, bitmaps,
 // gradation curves, colour profiles read from their files, masks and their sizes, settings) and
-// answers from that. It renders nothing: calls that would need the renderer answer resUnsupported.
+// answers from that. It renders nothing: calls that would need the renderer answer resUnsupported,
+// and processing to files writes blank images of the output size.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
