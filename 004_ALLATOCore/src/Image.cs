@@ -807,7 +807,7 @@ namespace ALLATO.Core
             {
                 if (!wanted.Contains(variant.Settings))
                 {
-                    m_variants.Remove(variant);
+                    RemoveVariantFromList(variant);
                 }
             }
 
@@ -816,13 +816,45 @@ namespace ALLATO.Core
                 var existing = m_variants.FirstOrDefault(v => ReferenceEquals(v.Settings, wanted[i]));
                 if (existing == null)
                 {
-                    m_variants.Insert(Math.Min(i, m_variants.Count), new Variant(this, Guid.Empty, wanted[i].ProcessingEngine, wanted[i], UndoManager));
+                    AddVariant(Math.Min(i, m_variants.Count), new Variant(this, Guid.Empty, wanted[i].ProcessingEngine, wanted[i], UndoManager));
                 }
                 else if (m_variants.IndexOf(existing) != i)
                 {
                     m_variants.Move(m_variants.IndexOf(existing), i);
                 }
             }
+        }
+
+        /// <summary>
+        /// A change of a variant's value leaves the image's database record and settings file to
+        /// be written, and its metadata too for a metadata value.
+        /// </summary>
+        private void OnVariantValueChanged(object argSender, string argPropertyName, object argOldValue, object argNewValue)
+        {
+            if (m_settings == null)
+            {
+                return;
+            }
+
+            var dirty = ImageSettings.DirtyEnum.DBDirty | ImageSettings.DirtyEnum.SettingsFileDirty;
+            if (argPropertyName != null && VariantPropertyStrings.MetaDataPropertiesAndIds.ContainsKey(argPropertyName))
+            {
+                dirty |= ImageSettings.DirtyEnum.MetaDirty;
+            }
+
+            m_settings.IsDirty |= dirty;
+        }
+
+        private void AddVariant(int argIndex, ICoreVariant argVariant)
+        {
+            argVariant.PropertyChangedOldNewVal += OnVariantValueChanged;
+            m_variants.Insert(argIndex, argVariant);
+        }
+
+        private void RemoveVariantFromList(ICoreVariant argVariant)
+        {
+            argVariant.PropertyChangedOldNewVal -= OnVariantValueChanged;
+            m_variants.Remove(argVariant);
         }
 
         public McVariantManagedHandle[] GetMcVariantsDeepCopy() => m_variants.Select(v => v.Settings.GetMcVariantDeepCopy()).ToArray();
@@ -834,7 +866,7 @@ namespace ALLATO.Core
             var variant = CreateCoreVariantWithoutAdding(argEngine, argDisableDefaultLensCorrection, true, true, UndoManager, this);
             argOverrideVariantDefaults?.Invoke(variant, variant);
             m_settings.Variants.Add(variant.Settings);
-            m_variants.Add(variant);
+            AddVariant(m_variants.Count, variant);
             m_settings.IsDirty |= ImageSettings.DirtyEnum.AllDataDirty;
             return variant;
         }
@@ -883,7 +915,7 @@ namespace ALLATO.Core
             }
 
             var variant = m_variants[index];
-            m_variants.Remove(variant);
+            RemoveVariantFromList(variant);
             m_settings?.Variants.Remove(variant.Settings);
             if (m_settings != null)
             {

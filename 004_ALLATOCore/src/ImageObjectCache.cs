@@ -20,8 +20,11 @@ internal class ImageObjectCache : IWeakEventListener
 
 	public ImageObjectCache()
 	{
-		// Weak listening keeps the process-wide notifier from holding this cache alive.
-		System.ComponentModel.PropertyChangedEventManager.AddListener(ImageCachePathChangeNotification.DefaultInstance, this, string.Empty);
+		// WindowsBase's PropertyChangedEventManager is not implemented under Mono. The one cache
+		// (the document images' shared core images) lives as long as the process, so a plain
+		// subscription delivers what the weak one did.
+		ImageCachePathChangeNotification.DefaultInstance.PropertyChanged += (argSender, argArgs) =>
+			ReceiveWeakEvent(typeof(System.ComponentModel.PropertyChangedEventManager), argSender, argArgs);
 	}
 
 	public void AddImageToCache(Image image)

@@ -276,8 +276,15 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
             }
         }
 
-        foreach (var variant in m_variants.ToArray())
+        bool shared = (m_flags & ImageConstructFlags.ShareCoreImages) == ImageConstructFlags.ShareCoreImages;
+        foreach (BriviVelVariant variant in m_variants.ToArray())
         {
+            // The variants of a shared core image stay with it, for the next image of the file.
+            if (shared)
+            {
+                variant.SetCoreVariant(null);
+            }
+
             variant.Dispose();
         }
 
