@@ -1,0 +1,149 @@
+using System.Collections.Specialized;
+using System.Data.SQLite;
+using ALLATO.Core;
+using ALLATO.Core.Components.Library;
+using ALLATO.Core.Filters;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.ModelEntities.Internals.Collections;
+using ALLATO.Core.ModelEntities.Internals.Document;
+using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.Core.UndoSupport;
+using ALLATO.Core.Utilities;
+using ALLATO.FileSystem;
+using GARTARO.ModelCoreWrapper;
+using Xunit;
+
+namespace ALLATO.Tests.Collections;
+
+/// <summary>
+/// A session's albums, smart albums and favourite folders, created, moved and deleted through the
+/// document and its collections, then saved.
+/// </summary>
+public class SessionCollectionsTests : IDisposable
+{
+    private readonly string m_folder = Path.Combine(Path.GetTempPath(), "collections-" + Guid.NewGuid().ToString("N"));
+
+    public SessionCollectionsTests() => Directory.CreateDirectory(m_folder);
+
+    public void Dispose()
+    {
+        SQLiteConnection.ClearAllPools();
+        try { Directory.Delete(m_folder, true); } catch (IOException) { }
+    }
+
+    private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
+
+    private IBriviVelDocument OpenSession() =>
+        DocumentFactory.CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
+            new Operations(), FileSystemFactory.CreateWithoutNotifications(), DocumentFactory.CreationFlags.None, false,
+            new AppSettings(), new MetadataHandler(), s_author,
+            new CreateVariantParameters(() => CoProcessingEngine.engine1, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
+            new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
+            new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
+
+    [Fact]
+    public void AlbumsSmartAlbumsAndFavouritesAreCreatedMovedAndDeleted()
+    {
+        string favouritePath = Path.Combine(m_folder, "Favourite");
+        Directory.CreateDirectory(favouritePath);
+
+        var document = OpenSession();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            Assert.True(document.CanAddCollection(album), "can add");
+            document.AddCollection(album);
+            var other = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Other"));
+            document.AddCollection(other);
+            var smart = document.CreateCollection<ISmartCollection>(CollectionCreationArgumentsFactory.GetParamsForISmartCollection("Smart", new SearchCriteria(false)));
+            document.AddCollection(smart);
+            var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(favouritePath));
+            document.AddCollection(favourite);
+
+            // Moving "Other" in front of "Album".
+            document.AddCollection(other, album, true);
+            var names = document.Collections.Select(c => c.Name).ToList();
+            Assert.True(names.IndexOf("Other") < names.IndexOf("Album"), string.Join(",", names));
+            Assert.Equal(1, names.Count(n => n == "Other"));
+
+            Assert.True(document.CanDeleteCollection(smart), "can delete");
+            document.DeleteCollection(smart);
+            Assert.DoesNotContain("Smart", document.Collections.Select(c => c.Name));
+            Assert.Equal(0, album.TotalNumberOfImages);
+            Assert.Contains(favourite, document.Collections);
+
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.PersistDocument(false));
+        }
+        finally
+        {
+            document.Dispose();
+        }
+
+        // The stored rows: both albums in their order, the favourite, no smart album.
+        SQLiteConnection.ClearAllPools();
+        using var connection = new SQLiteConnection("Data Source=" + Path.Combine(m_folder, "Session.cosessiondb"));
+        connection.Open();
+        using var command = new SQLiteCommand("SELECT ZNAME FROM ZCOLLECTION WHERE ZNAME IN ('Album', 'Other', 'Smart') ORDER BY ZINDEX", connection);
+        var stored = new List<string>();
+        using (var reader = command.ExecuteReader())
+        {
+            while (reader.Read())
+            {
+                stored.Add(reader.GetString(0));
+            }
+        }
+        Assert.Equal(new[] { "Other", "Album" }, stored);
+    }
+
+    private sealed class ContentProvider : IDocumentContentProvider
+    {
+        public IDestinationDocumentManager DestinationDocumentManager => null;
+        public string DocumentName => "Session";
+        public AuthorInfo VersionInfo => s_author;
+        public IImageMetadataHandler SyncMetadataHandler => null;
+    }
+
+    private sealed class Operations : IImageFileSystemOperationsProvider
+    {
+        public void DeleteImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImage, PostImageOperationCallback argOperationCallback, SilentModeOptions argSilentModeOptions, bool argChangeSelection) { }
+        public void MoveImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImages, SilentModeOptions argSilentModeOptions, PostImageOperationCallback postImageOperationCallback, string destinationDirectoryAbsolutePath, bool argLabelAsTrashing, bool argChangeSelection, Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>> argOnMoveCompleted = null) { }
+    }
+
+    private sealed class AppSettings : IAppSettingsProvider, IDefaultSortSettingsProvider, IPrioritizedCategoriesProvider
+    {
+        public IDefaultSortSettingsProvider DefaultSortSettingsProvider => this;
+        public IPrioritizedCategoriesProvider PrioritizedCategoriesProvider => this;
+        public SortedOrder DefaultSortOrder => SortedOrder.filename;
+        public bool DefaultSortOrderAscending => true;
+        public event NotifyCollectionChangedEventHandler PrioritizedCategoriesChanged { add { } remove { } }
+        public IEnumerable<FilterCategoryType> PrioritizedCategories => new FilterCategoryType[0];
+    }
+
+    private sealed class MetadataHandler : IImageMetadataHandler
+    {
+        public void ReloadMetadataWithActivity(IBriviVelDocument argDocument, ICollection argCollection, IImage argImage) { }
+        public void ReloadMetadataSilent(IImage argImage) { }
+        public void SetTotalNumberOfItemsToReloadMetadata(IBriviVelDocument argSource, long argTotal) { }
+        public void NotifyReloadMetadataDone(IBriviVelDocument argSource) { }
+        public void SyncMetadataIfNeeded(IImage image) { }
+    }
+
+    private sealed class Progress : IProgressUpdate
+    {
+        public void UpdateTrashImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argArgs, bool argRestoring) { }
+        public void UpdateRemoveReferencedImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argProgress) { }
+    }
+
+    private sealed class NoSortError : IErrorWhenManuallySorting
+    {
+        public void Show() { }
+    }
+
+    private sealed class FoldersBridge : ISessionFoldersAppSettingsBridge
+    {
+        public bool SessionFoldersEnabled { get; set; } = true;
+        public bool SessionOutputHierarchyEnabled { get; set; }
+    }
+}
