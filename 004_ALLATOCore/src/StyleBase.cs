@@ -28,6 +28,36 @@ namespace ALLATO.Core
 			VariantPropertyStrings.StyleProcessingEngineProperty
 		};
 
+		/// <summary>
+		/// Ids under which the style keys live in the style's engine layer, beside the variant
+		/// layer's own ids, so they go wherever the layer goes (the variant's copies and undo
+		/// snapshots of its style stack, which rebuild styles from their layers).
+		/// </summary>
+		private enum StylePropertyId
+		{
+			StyleName = 9000,
+			UUID,
+			StyleSource,
+			StyleModified,
+			StyleProcessingEngine
+		}
+
+		private static readonly Dictionary<string, McProperty> s_crossPlatformProperties =
+			new Dictionary<string, McProperty>(McVariantLayerWrapper.s_crossPlatformProperties)
+			{
+				{ VariantPropertyStrings.StyleNameProperty, new McPropertyString((int)StylePropertyId.StyleName) },
+				{ VariantPropertyStrings.StyleUUIDProperty, new McPropertyGuid((int)StylePropertyId.UUID) },
+				{ VariantPropertyStrings.StyleSourceProperty, new McPropertyString((int)StylePropertyId.StyleSource) },
+				{ VariantPropertyStrings.StyleModifiedProperty, new McPropertyBool((int)StylePropertyId.StyleModified) },
+				{ VariantPropertyStrings.StyleProcessingEngineProperty, new McPropertyEnumWithMapping<CoProcessingEngine>((int)StylePropertyId.StyleProcessingEngine, (l, p) => l.TryGetInt(p, out int v) ? (CoProcessingEngine?)v : null, (l, p, v) => l.SetInt(p, (int)v)) }
+			};
+
+		private static readonly Dictionary<int, List<string>> s_mcPlatformEnumToCoPropertyString = BuildPlatformEnumToCoPropertyStringDict(s_crossPlatformProperties);
+
+		protected override Dictionary<string, McProperty> CrossPlatformProperties => s_crossPlatformProperties;
+
+		protected override Dictionary<int, List<string>> McPlatformEnumToCoPropertyString => s_mcPlatformEnumToCoPropertyString;
+
 		private bool m_checkmark;
 		private List<LocalAdjLayerInStyleDescriptor> m_localAdjDescriptors = new List<LocalAdjLayerInStyleDescriptor>();
 

@@ -9,8 +9,8 @@ namespace ALLATO.Core.StylesSupport
 {
 	/// <summary>
 	/// A style, preset or style brush loaded from a file of a style folder, with its smart
-	/// adjustments and AI crop and colour grading references. A style without a name, UUID or
-	/// source gets them from its file.
+	/// adjustments and AI crop and colour grading references. Its name is its file's; a style
+	/// without a UUID or source gets a new UUID and its file as source.
 	/// </summary>
 	public class StyleInLibrary : StyleBase, IStyleInLibrary
 	{
@@ -47,7 +47,7 @@ namespace ALLATO.Core.StylesSupport
 			SmartAdjustmentsCalculator = argSmartAdjustments;
 			AICropReference = argAICropReference;
 			AIColorGradingReference = argAIColorGradingReference;
-			if (!Contains(VariantPropertyStrings.StyleNameProperty))
+			if (!string.IsNullOrEmpty(FullPathFilename) || !Contains(VariantPropertyStrings.StyleNameProperty))
 			{
 				SetValue(VariantPropertyStrings.StyleNameProperty, FileNameWithoutExtension);
 			}

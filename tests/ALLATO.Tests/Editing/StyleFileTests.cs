@@ -19,6 +19,7 @@ public class StyleFileTests
             var style = new StyleInLibrary(new McVariantLayer(), path, StyleOrigins.UserStyleFolderFromCO5, new string[0]);
             style.SetValue("Exposure", 0.5f);
             style.SetValue("Saturation", 12f);
+            style.SetValue("StyleName", "Renamed since");
             StylePersistency.WriteStyleToFile(path, style);
 
             IStyleInLibrary loaded = new StyleFileLoader().Load(path, StyleOrigins.UserStyleFolderFromCO5, root);
@@ -27,7 +28,6 @@ public class StyleFileTests
             Assert.Equal(12f, loaded.GetValue<float>("Saturation"));
             Assert.Equal("Warm", loaded.StyleName);
             Assert.Equal(new[] { "Portraits" }, loaded.RelativeSourceDirectory);
-            Assert.NotEqual(style.UUID, loaded.UUID);
             Assert.True(loaded.IsStyle);
             Assert.Empty(loaded.LocalAdjDescriptors);
         }
