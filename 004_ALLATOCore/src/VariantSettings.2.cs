@@ -423,15 +423,30 @@ namespace ALLATO.Core
             return m_styles.Select(s => new Style(s)).ToList();
         }
 
+        /// <summary>
+        /// Puts argStyle on top of the styles in effect and sets the values it holds (all but its
+        /// own name, id, source, modified flag and engine) on the variant.
+        /// </summary>
         public void AddStyle(IStyle argStyle, bool argAlertVariantListChanged, bool argQuiet = false)
         {
             m_styles.Add(new Style(argStyle));
+            WithoutUndo(() =>
+            {
+                foreach (string key in StyleValueKeys(argStyle))
+                {
+                    base.SetValue(key, argStyle.GetValueUntyped(key));
+                }
+            });
             if (!argQuiet)
             {
                 OnChanged(VariantPropertyStrings.Style, null, argStyle);
             }
         }
 
+        /// <summary>
+        /// Takes argStyle out of the styles in effect; each value it set goes back to that of the
+        /// topmost remaining style that sets it, or is unset.
+        /// </summary>
         public void RemoveStyle(IStyle argStyle, bool argAlertVariantListChanged)
         {
             var styles = m_styles.ToList();
@@ -442,8 +457,27 @@ namespace ALLATO.Core
             }
 
             m_styles.RemoveAt(index);
+            styles.RemoveAt(index);
+            WithoutUndo(() =>
+            {
+                foreach (string key in StyleValueKeys(argStyle))
+                {
+                    var remaining = styles.LastOrDefault(s => s.Contains(key));
+                    if (remaining != null)
+                    {
+                        base.SetValue(key, remaining.GetValueUntyped(key));
+                    }
+                    else
+                    {
+                        base.UnsetValue(key);
+                    }
+                }
+            });
             OnChanged(VariantPropertyStrings.Style, argStyle, null);
         }
+
+        private static IEnumerable<string> StyleValueKeys(IStyle argStyle) =>
+            argStyle.GetSetKeys().Except(StyleBase.SpecialStyleProperties).ToArray();
 
         public void SetStyles(IEnumerable<IStyle> argStyles, bool argQuiet)
         {
@@ -504,12 +538,28 @@ namespace ALLATO.Core
             copy.SetStyles(m_styles.McList.DeepCopy());
             // The layer holds only the values it has ids for; the copy's full values are kept
             // beside it, for SetMcRepresentation to restore them all.
-            s_valuesOfCopies.Add(copy, GetValues());
+            s_valuesOfCopies.Add(copy, new CopiedValues(GetValues(), GetStylesDeepCopy()));
             return copy;
         }
 
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<McVariantManagedHandle, IReadOnlyPropertySet> s_valuesOfCopies =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<McVariantManagedHandle, IReadOnlyPropertySet>();
+        /// <summary>
+        /// The values and styles of a copy of the engine variant, beside it.
+        /// </summary>
+        private sealed class CopiedValues
+        {
+            public CopiedValues(IReadOnlyPropertySet argValues, List<Style> argStyles)
+            {
+                Values = argValues;
+                Styles = argStyles;
+            }
+
+            public IReadOnlyPropertySet Values { get; }
+
+            public List<Style> Styles { get; }
+        }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<McVariantManagedHandle, CopiedValues> s_valuesOfCopies =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<McVariantManagedHandle, CopiedValues>();
 
         /// <summary>
         /// Takes over argHandle as the engine's variant: the values of argModifiedKeys as its layer
@@ -518,9 +568,8 @@ namespace ALLATO.Core
         public void SetMcRepresentation(McVariantManagedHandle argHandle, IEnumerable<string> argModifiedKeys, bool argStyleAddedOrRemoved = false, bool quiet = false)
         {
             McVariant.SetFrom(argHandle);
-            IReadOnlyPropertySet layer = s_valuesOfCopies.TryGetValue(argHandle, out IReadOnlyPropertySet values)
-                ? values
-                : new McVariantLayerWrapper(argHandle.Layer);
+            s_valuesOfCopies.TryGetValue(argHandle, out CopiedValues copied);
+            IReadOnlyPropertySet layer = copied?.Values ?? new McVariantLayerWrapper(argHandle.Layer);
             WithoutUndo(() =>
             {
                 foreach (string key in argModifiedKeys ?? Enumerable.Empty<string>())
@@ -537,7 +586,19 @@ namespace ALLATO.Core
             });
             if (argStyleAddedOrRemoved)
             {
-                m_styles = new StyleCollection(argHandle.GetStyles() ?? new McStyleList(), StyleOrigins.ContainedInVariant, 0);
+                if (copied != null)
+                {
+                    m_styles = new StyleCollection();
+                    foreach (var style in copied.Styles)
+                    {
+                        m_styles.Add(new Style(style));
+                    }
+                }
+                else
+                {
+                    m_styles = new StyleCollection(argHandle.GetStyles() ?? new McStyleList(), StyleOrigins.ContainedInVariant, 0);
+                }
+
                 if (!quiet)
                 {
                     OnChanged(VariantPropertyStrings.Style, null, null);
