@@ -62,7 +62,7 @@ namespace ALLATO.Core.StylesSupport
 		}
 
 		/// <summary>
-		/// A new instance of a library style (its own UUID) with the given values.
+		/// A new instance of a library style with the given values (the same style: its UUID too).
 		/// </summary>
 		public static StyleInLibrary StyleFromPropertySet(IReadOnlyPropertySet argValues, CoProcessingEngine argEngine, StyleOrigins argOrigin, string argFullPathFilename, List<LocalAdjLayerInStyleDescriptor> argLocalAdjDescriptors, McSmartAdjustments argSmartAdjustments, McAICropReference argAICropReference, McAIColorGradingReference argAIColorGradingReference)
 		{
@@ -82,7 +82,6 @@ namespace ALLATO.Core.StylesSupport
 				}
 			}
 			style.ProcessingEngine = argEngine;
-			style.UUID = Guid.NewGuid();
 			return style;
 		}
 
