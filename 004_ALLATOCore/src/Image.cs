@@ -626,7 +626,20 @@ namespace ALLATO.Core
 
         public IList<WhiteBalancePreset> GetWhiteBalancePresets() => new List<WhiteBalancePreset>();
 
-        public IVariantPropertyRangesSource GetVariantPropertyRangesSource(CoProcessingEngine argEngine) => null;
+        private static readonly Lazy<Dictionary<string, RangeEntryInfo>> s_knownRanges =
+            new Lazy<Dictionary<string, RangeEntryInfo>>(() => RangeEntryInfoConverter.ConvertToRangeEntryInfos(RangeDefinitions.ValidVariantPropertyRanges));
+
+        private VariantPropertyRangeReader m_rangeReader;
+
+        /// <summary>
+        /// The ranges of the variant values the engine reads from the file for argEngine; null
+        /// when the engine cannot open the file.
+        /// </summary>
+        public IVariantPropertyRangesSource GetVariantPropertyRangesSource(CoProcessingEngine argEngine)
+        {
+            m_rangeReader ??= new VariantPropertyRangeReader(s_knownRanges.Value);
+            return m_rangeReader.GetVariantPropertyRangesSource(EngineImage, argEngine);
+        }
 
         #endregion
 
