@@ -216,21 +216,21 @@ namespace ALLATO.Core
 		/// Flattens stacks to images to variants. Items must be Stack instances and images must
 		/// implement ICoreImage, or Cast throws InvalidCastException.
 		/// </summary>
-		private IList<IVariant> RetrieveVariantsFromStacks(IEnumerable argStacks)
+		private List<IVariant> RetrieveVariantsFromStacks(IEnumerable argStacks)
 		{
 			var variants =
 				from s in argStacks.Cast<Stack>()
 				where s.Image != null
-				from v in ((ICoreImage)s.Image).CoreVariants.Cast<IVariant>()
+				from v in s.Image.Variants
 				select v;
 			return variants.ToList();
 		}
 
-		private IList<IVariant> RetrieveVariantsFromImages(IEnumerable argImages)
+		private List<IVariant> RetrieveVariantsFromImages(IEnumerable argImages)
 		{
 			var variants =
 				from i in argImages.Cast<IImage>()
-				from v in ((ICoreImage)i).CoreVariants.Cast<IVariant>()
+				from v in i.Variants
 				select v;
 			return variants.ToList();
 		}

@@ -968,6 +968,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		{
 			CounterObject.RemoveItem(argVariant);
 			IdsStore.RemoveVariant(argVariant);
+			// A variant that leaves the collection loses its in-memory link too (variant-based
+			// collections keep their links here; their logic deletes the stored link).
+			lock (m_variantLinksLockMe)
+			{
+				m_variantLinksLockMe.RemoveWhere(l => ReferenceEquals(l.Variant, argVariant));
+			}
 			bool wasFiltered;
 			lock (m_filteredOutVariants)
 			{
