@@ -2,10 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ALLATO.Common.ImageCore;
 using ALLATO.Common.OpenCore;
 using ALLATO.Core;
+using ALLATO.Core.Import;
+using ALLATO.Core.Import.Statistics;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core.Keyword;
+using ALLATO.Core.ModelEntities;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
@@ -31,6 +36,8 @@ namespace ALLATO.Start
             ["ls"] = List,
             ["info"] = Info,
             ["keywords"] = Keywords,
+            ["open"] = Open,
+            ["import"] = Import,
         };
 
         private static int Main(string[] args)
@@ -121,6 +128,82 @@ namespace ALLATO.Start
             foreach (string keyword in library.GetKeywords().OrderBy(k => k, StringComparer.Ordinal))
                 Console.WriteLine(keyword);
             return 0;
+        }
+
+        /// <summary>Runs <paramref name="argJob"/> on the catalog or session at <paramref name="argPath"/> (created when there is none) and closes it.</summary>
+        private static int WithDocument(string argPath, Func<IBriviVelDocument, int> argJob)
+        {
+            IBriviVelDocument document = Host.OpenDocument(Path.GetFullPath(argPath));
+            try
+            {
+                return argJob(document);
+            }
+            finally
+            {
+                document.Dispose();
+            }
+        }
+
+        /// <summary>open DOCUMENT: opens the catalog or session (a new one when there is none) and lists its collections.</summary>
+        private static int Open(string[] args)
+        {
+            if (args.Length != 1)
+                return 1;
+            return WithDocument(args[0], document =>
+            {
+                Console.WriteLine(document.DocumentType + " " + Path.GetFullPath(args[0]));
+                foreach (var collection in document.GetAllCollections(false, true))
+                    Console.WriteLine(collection.Name);
+                return 0;
+            });
+        }
+
+        /// <summary>import DOCUMENT FOLDER: copies the images of a folder (as a card would be) into the document and prints the count.</summary>
+        private static int Import(string[] args)
+        {
+            if (args.Length != 2 || !Exists(Path.GetFullPath(args[1]), true))
+                return 1;
+            return WithDocument(args[0], document =>
+            {
+                string documentFolder = Path.GetDirectoryName(Path.GetFullPath(args[0]));
+                var settings = new ImportSettings { FromFolder = Path.GetFullPath(args[1]) };
+                settings.SetDocument(document);
+                IHeadlessImporter importer;
+                if (document is ISessionDocument session)
+                {
+                    settings.ToFolder = Path.Combine(documentFolder, "Capture") + Path.DirectorySeparatorChar;
+                    Directory.CreateDirectory(settings.ToFolder);
+                    importer = new HeadlessImportIntoSession(session, FileSystemProvider.FileSystem, settings, settings, settings);
+                }
+                else
+                {
+                    settings.ToFolder = CatalogFolderPaths.OriginalsDirectory(documentFolder) + Path.DirectorySeparatorChar;
+                    Directory.CreateDirectory(settings.ToFolder);
+                    importer = new HeadlessImportIntoCatalog((ICatalogDocument)document, FileSystemProvider.FileSystem, settings, settings);
+                }
+                var done = new ManualResetEvent(false);
+                ImportResults results = default;
+                Exception error = null;
+                document.ImageImportManager.ImportCompleted += (s, e) => { results = e.Error == null ? (ImportResults)e.Result : default; error = e.Error; done.Set(); };
+                List<string> files = Directory.GetFiles(settings.FromFolder).ToList();
+                if (files.Count == 0)
+                {
+                    Console.Error.WriteLine("error: no files to import in " + settings.FromFolder);
+                    return 1;
+                }
+                if (!importer.PerformSilentImport(files, false, null) || !done.WaitOne(TimeSpan.FromMinutes(10)))
+                {
+                    Console.Error.WriteLine("error: the import did not run");
+                    return 1;
+                }
+                if (error != null)
+                {
+                    Console.Error.WriteLine("error: " + error.Message);
+                    return 1;
+                }
+                Console.WriteLine("imported " + results.ImagesCopied + " images into " + settings.ToFolder);
+                return 0;
+            });
         }
     }
 }
