@@ -645,7 +645,16 @@ namespace ALLATO.Core
 
         #region Camera values
 
-        public DateTime? DateTaken { get; set; }
+        private DateTime? m_dateTaken;
+
+        /// <summary>
+        /// The capture date: as set, else as the file's metadata tells it.
+        /// </summary>
+        public DateTime? DateTaken
+        {
+            get => m_dateTaken ?? (TryGetMetaDataValueTyped("IB_S_EXP_DATE", out DateTime date) ? date : (DateTime?)null);
+            set => m_dateTaken = value;
+        }
 
         public string CameraModel => GetMetaDataValueString("IB_S_CAMERA_MODEL");
 
