@@ -73,7 +73,6 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
     private long m_dataBaseId = -1;
     private bool m_hasTrashedFlag;
     private string m_displayName;
-    private bool m_forceSave;
 
     public BriviVelImage(ImageDBCachedProperties argCachedProperties,
                          BriviVelDocument argDocument,
@@ -437,10 +436,15 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
         }
     }
 
+    /// <summary>
+    /// Saves the image's settings and record through its document, whether or not anything changed
+    /// (what an imported image relies on to be persisted).
+    /// </summary>
     public void SetForceSave()
     {
-        m_forceSave = true;
+        WrappedImage.LoadSettings();
         IsDirty |= ImageSettings.DirtyEnum.AllDataDirty;
+        Document?.SaveDirtyImages(new IImage[] { this });
     }
 
     public bool IsLocationWritable
