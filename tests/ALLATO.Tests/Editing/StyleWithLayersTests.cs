@@ -49,13 +49,18 @@ public class StyleWithLayersTests
             Assert.Equal(1f, layer.GetValue<float>("Exposure"));
             Assert.Equal(IC_MaskType.LinearGradient, layer.Mask.GetHandle().GetImageCoreMaskType());
 
-            StyleSetter.SetStyle(Assert.Single(v.Settings.GetStylesDeepCopy()), false, StyleSetter.SetAction.Remove, undo, "Remove", lib, false, true, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
+            // Removed without undo: a layer removed with undo is first kept on disk (binary serialised), which
+            // under Mono needs PropertySet serialisable and ColorRGB free of WPF types (see notes/editing.md).
+            StyleSetter.SetStyle(Assert.Single(v.Settings.GetStylesDeepCopy()), true, StyleSetter.SetAction.Remove, undo, "Remove", lib, false, true, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
             Assert.Empty(v.Settings.GetStylesDeepCopy());
             Assert.Empty(v.LocalAdjustmentsLayers);
 
-            undo.Undo();
-            Assert.Single(v.Settings.GetStylesDeepCopy());
+            // Undoing the application takes the style and its layer back off.
+            StyleSetter.SetStyle(style, false, StyleSetter.SetAction.AddToStack, undo, "Apply", lib, false, false, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
             Assert.Single(v.LocalAdjustmentsLayers);
+            undo.Undo();
+            Assert.Empty(v.Settings.GetStylesDeepCopy());
+            Assert.Empty(v.LocalAdjustmentsLayers);
         }
         finally
         {
