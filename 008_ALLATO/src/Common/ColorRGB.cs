@@ -92,16 +92,6 @@ namespace ALLATO.Common
             return Color.FromArgb((int)(255.0f * R), (int)(255.0f * G), (int)(255.0f * B));
         }
 
-        public System.Windows.Media.Color ToWPFColor()
-        {
-            Normalize();
-            // The byte casts do not clamp, so channels must stay within 0..1 for a meaningful
-            // result.
-            return System.Windows.Media.Color.FromRgb((byte)(255.0f * R),
-                                                      (byte)(255.0f * G),
-                                                      (byte)(255.0f * B));
-        }
-
         public override string ToString()
         {
             return ToString(string.Empty, null);
@@ -153,6 +143,23 @@ namespace ALLATO.Common
         public static bool operator !=(ColorRGB lhs, ColorRGB rhs)
         {
             return !lhs.Equals(rhs);
+        }
+    }
+
+    /// <summary>
+    /// The WPF conversion stands outside ColorRGB: a serializer that reads every method of the
+    /// type (BinaryFormatter under Mono) would otherwise need WPF to serialize a colour.
+    /// </summary>
+    public static class ColorRGBExtensions
+    {
+        public static System.Windows.Media.Color ToWPFColor(this ColorRGB argColor)
+        {
+            argColor.Normalize();
+            // The byte casts do not clamp, so channels must stay within 0..1 for a meaningful
+            // result.
+            return System.Windows.Media.Color.FromRgb((byte)(255.0f * argColor.R),
+                                                      (byte)(255.0f * argColor.G),
+                                                      (byte)(255.0f * argColor.B));
         }
     }
 }
