@@ -613,11 +613,6 @@ namespace ALLATO.Core
 
         public void AddAnnotationsLine(AnnotationsLine argAnnotationsLine)
         {
-            if (Settings.Annotations == null)
-            {
-                Settings.SetAnnotationsNoUndo(new Annotations());
-            }
-
             DoOrRun(new AddAnnotationsLineAction(Settings, argAnnotationsLine));
         }
 

@@ -368,9 +368,9 @@ namespace ALLATO.Core
         #region Annotations
 
         /// <summary>
-        /// A copy of the annotations (each read gives a new one); null when there are none.
+        /// A copy of the annotations (each read gives a new one); empty when there are none.
         /// </summary>
-        public Annotations Annotations => m_annotations == null ? null : Annotations.DeserializeFromString(m_annotations);
+        public Annotations Annotations => m_annotations == null ? new Annotations() : Annotations.DeserializeFromString(m_annotations);
 
         public void SetAnnotationsNoUndo(Annotations argAnnotations)
         {
