@@ -170,7 +170,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			var folder = m_commands.AddNewPathLocation(new CrossPlatformPath(backupDocumentFolderPath, false), store, null);
 			Execute("UPDATE ZDOCUMENTCONTENT SET ZBACKUPDATE = @date, ZBACKUPROOTPATH = @rootPath, ZBACKUPDOCUMENTFOLDERPATH = @folderPath, " +
 			        "ZLASTBACKUPROOTLOCATION = @root, ZLASTBACKUPFOLDERLOCATION = @folder",
-				("@date", backupDateTime), ("@rootPath", backupRootPath), ("@folderPath", backupDocumentFolderPath), ("@root", root), ("@folder", folder));
+				("@date", PersistencyLayerCommandsBase.Date2Single(backupDateTime)), ("@rootPath", backupRootPath), ("@folderPath", backupDocumentFolderPath), ("@root", root), ("@folder", folder));
 		}
 
 		public void UpdateCapturePilot(ICapturePilotServerSettingsProvider serverSettingsProvider) => m_commands.UpdateCapturePilot(serverSettingsProvider);

@@ -10,8 +10,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
 	/// Puts the collections read from the document's database into the document: the root project
 	/// takes its own row, the standard collections and the others are made by the document by their
 	/// entity, children after their parents, and each loaded collection is announced to the
-	/// persistency (selection, variant ids, statistics). The rows are gathered as they are read and
-	/// put in when the reading is complete, on the loading thread.
+	/// persistency (selection, variant ids, statistics). The rows are gathered as they are read; when
+	/// the reading is complete they are put in on this class's own thread, so the document's load
+	/// (which holds the database lock) is not waiting on the queries that the new collections queue.
 	/// </summary>
 	internal sealed class PersistencyLayerCollectionsAddingThread : ICollectionsAdding
 	{
@@ -19,6 +20,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		private readonly List<DatabaseCollectionData> m_pending = new List<DatabaseCollectionData>();
 		private IDocumentPersistencyCollectionLoadingInternalSink m_sink;
 		private IPersistencyDocumentData m_documentData;
+		private Thread m_thread;
 
 		public PersistencyLayerCollectionsAddingThread(CancellationToken argCancellationToken)
 		{
@@ -44,13 +46,22 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				return;
 			}
 
+			var pending = m_pending.ToList();
+			m_pending.Clear();
+			m_thread = new Thread(() => AddCollections(pending)) { IsBackground = true, Name = "[Adding collections to the document]" };
+			m_thread.Start();
+		}
+
+		private void AddCollections(List<DatabaseCollectionData> argPending)
+		{
+
 			var document = m_sink.Document;
 			var loaded = new Dictionary<long, ICollection>();
 
 			// The root project is the document's own; its row carries the keys of the standard
 			// collections.
-			var rootData = m_pending.FirstOrDefault(d => d.DatabaseID == m_documentData?.DocumentRootCollectionPK)
-			               ?? m_pending.FirstOrDefault(d => d.ParentCollectionPK == null && m_sink.GetEntityName(d.CollectionENT) == PersistencyLayerCommandsBase.ctProject);
+			var rootData = argPending.FirstOrDefault(d => d.DatabaseID == m_documentData?.DocumentRootCollectionPK)
+			               ?? argPending.FirstOrDefault(d => d.ParentCollectionPK == null && m_sink.GetEntityName(d.CollectionENT) == PersistencyLayerCommandsBase.ctProject);
 			if (rootData != null && document.RootCollection is IPersistencyCollection root)
 			{
 				root.SetCollectionPersistencyData(rootData);
@@ -59,7 +70,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				loaded[rootData.DatabaseID] = document.RootCollection;
 			}
 
-			var remaining = m_pending.Where(d => d != rootData).ToList();
+			var remaining = argPending.Where(d => d != rootData).ToList();
 			while (remaining.Count > 0 && !m_cancellationToken.IsCancellationRequested)
 			{
 				// Parents first: a row whose parent is not in yet waits for the next round.
@@ -97,7 +108,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				}
 			}
 
-			m_pending.Clear();
 			m_sink.CollectionsLoadedFromDatabase();
 		}
 

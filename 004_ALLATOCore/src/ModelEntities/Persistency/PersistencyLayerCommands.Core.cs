@@ -254,7 +254,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				       "ZUUID = @uuid, ZROOTCOLLECTION = @root, ZBACKUPDATE = @backupDate, ZLASTBACKUPROOTLOCATION = @backupRoot, ZLASTBACKUPFOLDERLOCATION = @backupFolder, " +
 				       "ZHOTFOLDERLOCATION = @hotFolder, ZOUTPUTCOUNTER = @outputCounter, ZOUTPUTCOUNTERINCREMENT = @outputIncrement, ZBARCODEVALUE = @barcode, " +
 				       "ZNEXTCAPTUREKEYWORDS = @nextKeywords, ZNEXTCAPTUREMETADATA = @nextMetadata, ZNEXTCAPTUREBACKUPENABLED = @nextBackup, " +
-				       "ZNEXTCAPTUREBACKUPDESTINATION = @nextBackupDestination, ZGUIDESSETTINGS = @guides WHERE Z_PK = @pk", mConn))
+				       "ZNEXTCAPTUREBACKUPDESTINATION = @nextBackupDestination, ZGUIDESSETTINGS = @guides WHERE Z_PK = (CASE WHEN @pk > 0 THEN @pk ELSE (SELECT MIN(Z_PK) FROM ZDOCUMENTCONTENT) END)", mConn))
 			{
 				cmd.Parameters.AddWithValue("@conflicts", documentData.DocumentImportConflictCounter);
 				cmd.Parameters.AddWithValue("@selected", documentData.SelectedCollectionPK);
@@ -265,11 +265,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				cmd.Parameters.AddWithValue("@allImages", documentData.CatalogAllImagesCollectionPK);
 				cmd.Parameters.AddWithValue("@recentImports", documentData.CatalogRecentImportsCollectionPK);
 				cmd.Parameters.AddWithValue("@recentCaptures", documentData.CatalogRecentCapturesCollectionPK);
-				cmd.Parameters.AddWithValue("@created", documentData.DocumentDateCreated ?? DateTime.UtcNow);
-				cmd.Parameters.AddWithValue("@modified", DateTime.UtcNow);
+				cmd.Parameters.AddWithValue("@created", Date2Single(documentData.DocumentDateCreated ?? DateTime.UtcNow));
+				cmd.Parameters.AddWithValue("@modified", Date2Single(DateTime.UtcNow));
 				cmd.Parameters.AddWithValue("@uuid", documentData.DocumentUUID.ToString("D").ToUpperInvariant());
 				cmd.Parameters.AddWithValue("@root", documentData.DocumentRootCollectionPK);
-				cmd.Parameters.AddWithValue("@backupDate", documentData.LastDocumentBackupDate);
+				cmd.Parameters.AddWithValue("@backupDate", Date2Single(documentData.LastDocumentBackupDate));
 				cmd.Parameters.AddWithValue("@backupRoot", documentData.LastBackupRootLocation);
 				cmd.Parameters.AddWithValue("@backupFolder", documentData.LastBackupFolderLocation);
 				cmd.Parameters.AddWithValue("@hotFolder", documentData.HotFolderPathLocation);
@@ -750,7 +750,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				cmd.Parameters["ZISINSIDECATALOG"].Value = i.IsDocumentManaged;
 				cmd.Parameters["ZIMAGECLASSIFICATION"].Value = (long)i.ImageClassificationMask;
 				cmd.Parameters["ZIMAGEUUID"].Value = i.UUID.ToString("D").ToUpperInvariant();
-				cmd.Parameters["ZIMPORTDATE"].Value = i.ImportDate;
+				cmd.Parameters["ZIMPORTDATE"].Value = Date2Single(i.ImportDate);
 				cmd.Parameters["ZSIDECARPATH"].Value = i.SideCarPath;
 				cmd.Parameters["ZAUTHOR"].Value = AuthorInfo?.EngineeringName;
 				cmd.Parameters["ZINDEX"].Value = index;
@@ -806,7 +806,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			{
 				cmd.Parameters.AddWithValue("@full", argImage.FullHash);
 				cmd.Parameters.AddWithValue("@quick", argImage.QuickHash);
-				cmd.Parameters.AddWithValue("@date", argImage.HashDate);
+				cmd.Parameters.AddWithValue("@date", Date2Single(argImage.HashDate));
 				cmd.Parameters.AddWithValue("@pk", argImage.DataBaseID);
 				return cmd.CO_ExecuteNonQuery(this) == 1;
 			}
