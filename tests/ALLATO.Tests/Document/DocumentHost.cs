@@ -1,0 +1,110 @@
+using System.Collections.Specialized;
+using System.Data.SQLite;
+using ALLATO.Core;
+using ALLATO.Core.Components.Library;
+using ALLATO.Core.Filters;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.ModelEntities.Internals.Collections;
+using ALLATO.Core.ModelEntities.Internals.Document;
+using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.Core.UndoSupport;
+using ALLATO.Core.Utilities;
+using ALLATO.FileSystem;
+using GARTARO.ModelCoreWrapper;
+
+namespace ALLATO.Tests.Document;
+
+/// <summary>
+/// The host program's pieces a document is opened with (as the window program hands them in), and a
+/// test folder that goes away with the test.
+/// </summary>
+public abstract class DocumentHost : IDisposable
+{
+    protected readonly string m_folder = Path.Combine(Path.GetTempPath(), "docjobs-" + Guid.NewGuid().ToString("N"));
+
+    protected DocumentHost() => Directory.CreateDirectory(m_folder);
+
+    public virtual void Dispose()
+    {
+        SQLiteConnection.ClearAllPools();
+        try { Directory.Delete(m_folder, true); } catch (IOException) { }
+    }
+
+    protected static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
+
+    private static readonly object s_fileSystemLock = new object();
+
+    /// <summary>The program's file system, set up once as the host does at start.</summary>
+    protected static IFileSystem ProgramFileSystem()
+    {
+        lock (s_fileSystemLock)
+        {
+            if (FileSystemProvider.FileSystem == null)
+            {
+                FileSystemProvider.Initialize(new IntPtr(1), 0x8000);
+            }
+            return FileSystemProvider.FileSystem;
+        }
+    }
+
+    /// <summary>Creates or opens the session (a .cosessiondb path) or catalog at <paramref name="argPath"/>.</summary>
+    protected static IBriviVelDocument CreateDocument(string argPath, BriviVelDocumentType argType) =>
+        DocumentFactory.CreateDocument(argPath, new ContentProvider(Path.GetFileNameWithoutExtension(argPath)), argType,
+            new Operations(), ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
+            new AppSettings(), new MetadataHandler(), s_author,
+            new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
+            new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
+            new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
+
+    private sealed class ContentProvider : IDocumentContentProvider
+    {
+        public ContentProvider(string argName) => DocumentName = argName;
+        public IDestinationDocumentManager DestinationDocumentManager => null;
+        public string DocumentName { get; }
+        public AuthorInfo VersionInfo => s_author;
+        public IImageMetadataHandler SyncMetadataHandler => null;
+    }
+
+    private sealed class Operations : IImageFileSystemOperationsProvider
+    {
+        public void DeleteImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImage, PostImageOperationCallback argOperationCallback, SilentModeOptions argSilentModeOptions, bool argChangeSelection) { }
+        public void MoveImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImages, SilentModeOptions argSilentModeOptions, PostImageOperationCallback postImageOperationCallback, string destinationDirectoryAbsolutePath, bool argLabelAsTrashing, bool argChangeSelection, Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>> argOnMoveCompleted = null) { }
+    }
+
+    private sealed class AppSettings : IAppSettingsProvider, IDefaultSortSettingsProvider, IPrioritizedCategoriesProvider
+    {
+        public IDefaultSortSettingsProvider DefaultSortSettingsProvider => this;
+        public IPrioritizedCategoriesProvider PrioritizedCategoriesProvider => this;
+        public SortedOrder DefaultSortOrder => SortedOrder.filename;
+        public bool DefaultSortOrderAscending => true;
+        public event NotifyCollectionChangedEventHandler PrioritizedCategoriesChanged { add { } remove { } }
+        public IEnumerable<FilterCategoryType> PrioritizedCategories => new FilterCategoryType[0];
+    }
+
+    private sealed class MetadataHandler : IImageMetadataHandler
+    {
+        public void ReloadMetadataWithActivity(IBriviVelDocument argDocument, ICollection argCollection, IImage argImage) { }
+        public void ReloadMetadataSilent(IImage argImage) { }
+        public void SetTotalNumberOfItemsToReloadMetadata(IBriviVelDocument argSource, long argTotal) { }
+        public void NotifyReloadMetadataDone(IBriviVelDocument argSource) { }
+        public void SyncMetadataIfNeeded(IImage image) { }
+    }
+
+    private sealed class Progress : IProgressUpdate
+    {
+        public void UpdateTrashImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argArgs, bool argRestoring) { }
+        public void UpdateRemoveReferencedImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argProgress) { }
+    }
+
+    private sealed class NoSortError : IErrorWhenManuallySorting
+    {
+        public void Show() { }
+    }
+
+    private sealed class FoldersBridge : ISessionFoldersAppSettingsBridge
+    {
+        public bool SessionFoldersEnabled { get; set; } = true;
+        public bool SessionOutputHierarchyEnabled { get; set; }
+    }
+}

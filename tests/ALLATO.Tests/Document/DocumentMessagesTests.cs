@@ -1,0 +1,85 @@
+using ALLATO.Core;
+using ALLATO.Core.DocumentObserver.Messages;
+using ALLATO.Core.Messaging;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.Utilities;
+using ALLATO.Framework.Messaging;
+using Xunit;
+
+namespace ALLATO.Tests.Document;
+
+/// <summary>
+/// Changes to a session's collections and to the variants in them reach the document observer's bus as messages, and a message
+/// broadcast through the program's bus provider reaches the document's own bus while the document is open.
+/// </summary>
+public class DocumentMessagesTests : DocumentHost
+{
+    private sealed class Handler<T> : IHandleMessage<T>
+    {
+        public Guid Id { get; } = Guid.NewGuid();
+        public List<T> Received { get; } = new List<T>();
+        public void Handle(T argMessage) => Received.Add(argMessage);
+    }
+
+    private sealed class Ping { }
+
+    [Fact]
+    public void CollectionAndVariantChangesArePostedAndBroadcastsReachTheOpenDocument()
+    {
+        string shoot = Path.Combine(m_folder, "Shoot");
+        Directory.CreateDirectory(shoot);
+        using (var bitmap = new System.Drawing.Bitmap(40, 30))
+            bitmap.Save(Path.Combine(shoot, "a.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+
+        var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
+        var inDocument = new Handler<CollectionInDocumentChangedMessage>();
+        var variantsIn = new Handler<VariantInCollectionChangedMessage>();
+        var variantChanges = new Handler<VariantChangedMessage>();
+        var pings = new Handler<Ping>();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            IMessageBus observerBus = document.DocumentObserver.MessageBus;
+            observerBus.Subscribe(inDocument);
+            observerBus.Subscribe(variantsIn);
+            observerBus.Subscribe(variantChanges);
+            document.MessageBus.Subscribe(pings);
+
+            var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
+            document.AddCollection(favourite);
+            using (favourite.RequestPopulateContents())
+            {
+                var deadline = DateTime.Now.AddSeconds(30);
+                while (favourite.GetAllVariants().Count < 1 && DateTime.Now < deadline)
+                    Thread.Sleep(50);
+            }
+            IVariant variant = favourite.GetAllVariants().Single();
+
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            document.AddCollection(album);
+            album.AddVariants(new[] { variant });
+            variantChanges.Received.Clear();
+            variant.Rating = 3;
+            album.RemoveVariants(new[] { variant });
+            document.DeleteCollection(album);
+
+            Assert.Equal(new[] { CollectionInDocumentChangeType.Added, CollectionInDocumentChangeType.Added, CollectionInDocumentChangeType.Removed },
+                inDocument.Received.Select(m => m.argChangeType).ToArray());
+            Assert.Equal(new Guid[] { favourite.UUID, album.UUID, album.UUID }, inDocument.Received.Select(m => m.argCollectionUuid).ToArray());
+            Assert.Contains(new VariantInCollectionChangedMessage(album.UUID, variant.UUID, variant.Image.UUID, VariantInCollectionChangeType.Added), variantsIn.Received);
+            Assert.Contains(new VariantInCollectionChangedMessage(album.UUID, variant.UUID, null, VariantInCollectionChangeType.Removed), variantsIn.Received);
+            Assert.Contains(new VariantChangedMessage(variant.UUID, album.UUID, variant.Image.UUID, VariantChangeType.MetadataRating), variantChanges.Received);
+
+            MessageBusProvider.DefaultInstance.Broadcast(new Ping());
+            Assert.Single(pings.Received);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+
+        // A closed document's bus hears no more broadcasts.
+        MessageBusProvider.DefaultInstance.Broadcast(new Ping());
+        Assert.Single(pings.Received);
+    }
+}
