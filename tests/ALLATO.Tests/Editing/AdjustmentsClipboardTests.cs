@@ -1,4 +1,9 @@
+using System.Drawing;
+using System.Drawing.Imaging;
 using ALLATO.Common.ColorProfiles;
+using ALLATO.Core;
+using ALLATO.Core.UndoSupport;
+using ALLATO.FileSystem;
 using ALLATO.Core.Adjustments;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
@@ -39,6 +44,50 @@ public class AdjustmentsClipboardTests
         finally
         {
             Directory.Delete(empty, true);
+        }
+    }
+
+    [Fact]
+    public void ASetZeroIsCopiedLikeAnyValueAndPastingToAVariantKeepsItsOtherValues()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.Paste." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            var library = new ColorProfileLibrary(dir, dir, dir);
+            var source = new PropertySet();
+            source.SetValue("Exposure", 1.5f);
+            source.SetValue("Contrast", 0f);
+
+            var entries = AdjustmentsClipboard.PropertySetToAdjustmentsClipboardEntryList(source, CoProcessingEngine.current, true, true, false, false, library);
+            // "Default" is "not set": a value set to zero is offered checked and stays active even with
+            // "do not copy zero values"; a value not set (saturation) is not offered at all.
+            Assert.True(entries["Contrast"].IsChecked);
+            Assert.True(entries["Contrast"].IsActive);
+            Assert.True(entries["Exposure"].IsChecked);
+            Assert.DoesNotContain(entries, e => e.Name == "Saturation");
+
+            string jpg = Path.Combine(dir, "a.jpg");
+            using (var bitmap = new Bitmap(40, 30)) bitmap.Save(jpg, ImageFormat.Jpeg);
+            IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+            var undo = new UndoManager(new ALLATO.Framework.Messaging.StandardMessageBus());
+            var image = ALLATO.Core.Image.CreateTemporary(jpg, f => fs.GetFile(f, IntPtr.Zero, true), undoManager: undo);
+            ICoreVariant target = image.CoreVariants.FirstOrDefault() ?? image.CreateCoreVariant(CoProcessingEngine.current);
+            target.SetValue("Contrast", 30f);
+            target.SetValue("Saturation", 12f);
+
+            foreach (var entry in entries.Where(e => e.IsChecked && e.IsActive))
+            {
+                entry.Paste(target, AdjustmentsClipboard.PasteOperation.CopyApply);
+            }
+
+            Assert.Equal(1.5f, target.GetValue<float>("Exposure"));
+            Assert.Equal(0f, target.GetValue<float>("Contrast"));
+            Assert.Equal(12f, target.GetValue<float>("Saturation"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
         }
     }
 }
