@@ -302,7 +302,7 @@ namespace ALLATO.Core
         public static void SetVignetting(IPropertySet argSet, string argKey, string argText) => UnpackValues(argSet, argText);
 
         /// <summary>
-        /// The set values among argKeys as "Name:value" items; empty when none is set.
+        /// The set values among argKeys as "Name:value" items; null when none is set.
         /// </summary>
         private static string PackValues(IReadOnlyPropertySet argSet, string[] argKeys)
         {
@@ -316,7 +316,7 @@ namespace ALLATO.Core
                 }
             }
 
-            return string.Join(c_itemSeparator.ToString(), items);
+            return items.Count == 0 ? null : string.Join(c_itemSeparator.ToString(), items);
         }
 
         /// <summary>

@@ -304,9 +304,17 @@ namespace ALLATO.Core
             return m_combined ?? CombineValues(m_defaults, this);
         }
 
+        /// <summary>
+        /// The combined layer (the values in effect, as the database keeps them) becomes the
+        /// variant's values.
+        /// </summary>
         public void SetCombined(IReadOnlyPropertySet argCombined)
         {
             m_combined = argCombined;
+            if (argCombined != null)
+            {
+                WithoutUndo(() => base.SetValues(argCombined));
+            }
         }
 
         /// <summary>

@@ -186,19 +186,16 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
 
     private ImageSettings LoadSettingsOfCoreImage(ICoreImage argImage)
     {
-        if (m_settingsLoaderCallback != null)
-        {
-            return m_settingsLoaderCallback(argImage);
-        }
-
+        // The document's database record, when there is one, wins over the loader given (which
+        // reads the settings file).
         if (m_databaseImageData == null)
         {
-            return ImageSettings.CreateEmpty(argImage);
+            return m_settingsLoaderCallback?.Invoke(argImage) ?? ImageSettings.CreateEmpty(argImage);
         }
 
         // The variants loaded from the database keep their records' ids.
         var settings = m_databaseImageData.LoadPartially(this);
-        foreach (var loader in m_databaseImageData.VariantSettingsLoader.Where(l => l.VariantSettings != null))
+        foreach (var loader in m_databaseImageData.VariantSettingsLoader.Where(l => l.VariantSettings != null && l.UUID != Guid.Empty))
         {
             loader.VariantSettings.UUID = loader.UUID;
         }
@@ -241,16 +238,11 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
             if (existing == null)
             {
                 // A variant with a database record is made from it, so it keeps its record ids.
-                IDatabaseVariantData data = m_databaseImageData?.VariantSettingsLoader.FirstOrDefault(l => l.UUID == coreVariants[i].UUID);
-                BriviVelVariant variant;
+                IDatabaseVariantData data = m_databaseImageData?.VariantSettingsLoader.FirstOrDefault(l => ReferenceEquals(l.VariantSettings, coreVariants[i].Settings));
+                var variant = new BriviVelVariant(Document, this, coreVariants[i]);
                 if (data != null)
                 {
-                    variant = new BriviVelVariant(Document, this, data);
-                    variant.SetCoreVariant(coreVariants[i]);
-                }
-                else
-                {
-                    variant = new BriviVelVariant(Document, this, coreVariants[i]);
+                    variant.DatabaseData = data;
                 }
 
                 m_variants.Insert(Math.Min(i, m_variants.Count), variant);
