@@ -27,7 +27,6 @@ namespace ALLATO.Core
     {
         private readonly PropertySet m_defaults = new PropertySet();
         private readonly WithoutUndoView m_withoutUndo;
-        private IReadOnlyPropertySet m_combined;
         private StyleCollection m_styles = new StyleCollection();
         private int m_layoutSuspensions;
         private int m_undoDisabled;
@@ -297,11 +296,11 @@ namespace ALLATO.Core
         }
 
         /// <summary>
-        /// The combined layer: as the database gave it, or the adjustments over the defaults.
+        /// The combined layer: the adjustments over the defaults.
         /// </summary>
         public IReadOnlyPropertySet GetCombined(bool argIncludeSideCarBuffers)
         {
-            return m_combined ?? CombineValues(m_defaults, this);
+            return CombineValues(m_defaults, this);
         }
 
         /// <summary>
@@ -310,7 +309,6 @@ namespace ALLATO.Core
         /// </summary>
         public void SetCombined(IReadOnlyPropertySet argCombined)
         {
-            m_combined = argCombined;
             if (argCombined != null)
             {
                 WithoutUndo(() => base.SetValues(argCombined));
