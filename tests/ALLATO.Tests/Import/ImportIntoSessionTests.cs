@@ -42,48 +42,65 @@ public class ImportIntoSessionTests : IDisposable
 
     private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
 
-    [Fact]
-    public void ImagesOfAFolderAreCopiedIntoTheSession()
-    {
-        string card = Path.Combine(m_folder, "card");
-        Directory.CreateDirectory(card);
-        foreach (var name in new[] { "a.jpg", "b.jpg", "c.jpg" })
-            using (var bitmap = new Bitmap(40, 30)) bitmap.Save(Path.Combine(card, name), ImageFormat.Jpeg);
-        string capture = Path.Combine(m_folder, "Session", "Capture");
-        Directory.CreateDirectory(capture);
-
-        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
-        var document = (ISessionDocument)DocumentFactory.CreateDocument(Path.Combine(m_folder, "Session", "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
-            new Operations(), fs, DocumentFactory.CreationFlags.None, false,
+    private ISessionDocument OpenSession(IFileSystem argFileSystem) =>
+        (ISessionDocument)DocumentFactory.CreateDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Session")).FullName, "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
+            new Operations(), argFileSystem, DocumentFactory.CreationFlags.None, false,
             new AppSettings(), new MetadataHandler(), s_author,
             new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
             new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
+
+    private static string Card(string argFolder, params string[] argNames)
+    {
+        Directory.CreateDirectory(argFolder);
+        // Each image of its own size, so no two files are alike.
+        foreach (var name in argNames)
+            using (var bitmap = new Bitmap(40 + name[0], 30)) bitmap.Save(Path.Combine(argFolder, name), ImageFormat.Jpeg);
+        return argFolder;
+    }
+
+    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo)
+    {
+        var settings = new Settings { FromFolder = argFrom, ToFolder = argTo + Path.DirectorySeparatorChar };
+        settings.SetDocument(argDocument);
+        var importer = new HeadlessImportIntoSession(argDocument, argFileSystem, settings, new Functions(), new Prepare(argTo));
+        var done = new ManualResetEventSlim();
+        RunWorkerCompletedEventArgs completed = null;
+        RunWorkerCompletedEventHandler handler = (s, e) => { completed = e; done.Set(); };
+        argDocument.ImageImportManager.ImportCompleted += handler;
+        try
+        {
+            Assert.True(importer.PerformSilentImport(Directory.GetFiles(argFrom).ToList(), false));
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+        }
+        finally
+        {
+            argDocument.ImageImportManager.ImportCompleted -= handler;
+        }
+        Assert.Null(completed.Error);
+        return (ImportResults)completed.Result;
+    }
+
+    [Fact]
+    public void ImagesOfAFolderAreCopiedIntoTheSession()
+    {
+        string card = Card(Path.Combine(m_folder, "card"), "a.jpg", "b.jpg", "c.jpg");
+        string capture = Path.Combine(m_folder, "Session", "Capture");
+        Directory.CreateDirectory(capture);
+
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = OpenSession(fs);
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            var settings = new Settings { FromFolder = card, ToFolder = capture + Path.DirectorySeparatorChar };
-            settings.SetDocument(document);
-            var importer = new HeadlessImportIntoSession(document, fs, settings, new Functions(), new Prepare(capture));
-            var done = new AutoResetEvent(false);
-            RunWorkerCompletedEventArgs completed = null;
-            document.ImageImportManager.ImportCompleted += (s, e) => { completed = e; done.Set(); };
-
-            Assert.True(importer.PerformSilentImport(Directory.GetFiles(card).ToList(), false));
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
-            Assert.Null(completed.Error);
-            Assert.Equal(3, ((ImportResults)completed.Result).ImagesCopied);
+            Assert.Equal(3, Import(document, fs, card, capture).ImagesCopied);
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n));
 
             // A folder with no image in it imports nothing.
             string notes = Path.Combine(m_folder, "notes");
             Directory.CreateDirectory(notes);
             File.WriteAllText(Path.Combine(notes, "readme.txt"), "no image");
-            settings.FromFolder = notes;
-            Assert.True(importer.PerformSilentImport(Directory.GetFiles(notes).ToList(), false));
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
-            Assert.Null(completed.Error);
-            Assert.Equal(0, ((ImportResults)completed.Result).ImagesCopied);
+            Assert.Equal(0, Import(document, fs, notes, capture).ImagesCopied);
             Assert.Equal(3, Directory.GetFiles(capture).Length);
         }
         finally
