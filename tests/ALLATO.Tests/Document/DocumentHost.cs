@@ -49,12 +49,13 @@ public abstract class DocumentHost : IDisposable
     }
 
     /// <summary>Creates or opens the session (a .cosessiondb path) or catalog at <paramref name="argPath"/>.</summary>
-    protected static IBriviVelDocument CreateDocument(string argPath, BriviVelDocumentType argType) =>
+    protected static IBriviVelDocument CreateDocument(string argPath, BriviVelDocumentType argType,
+        Func<IBriviVelDocument, ALLATO.Core.Sync.Interfaces.ISyncCoreDocumentManager> argSyncManagerFactory = null) =>
         DocumentFactory.CreateDocument(argPath, new ContentProvider(Path.GetFileNameWithoutExtension(argPath)), argType,
             new Operations(), ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
             new AppSettings(), new MetadataHandler(), s_author,
             new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
-            new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
+            new Progress(), argSyncManagerFactory ?? (d => null), new PersistenceService(s_author), new NoSortError(),
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
 
     private sealed class ContentProvider : IDocumentContentProvider
