@@ -1,0 +1,77 @@
+using ALLATO.Core;
+using ALLATO.Core.Filters;
+using ALLATO.Core.Filters.BaseFilters;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.Utilities;
+using ALLATO.ModelEntities.Filters;
+using ALLATO.Tests.Document;
+using Xunit;
+
+namespace ALLATO.Tests.Search;
+
+/// <summary>
+/// A document collection searched by criteria: filters on rating, keywords and file kind, combined with "all" and
+/// "any", over the variants of a session's folder.
+/// </summary>
+public class VariantSearchTests : DocumentHost
+{
+    [Fact]
+    public void CollectionIsSearchedByRatingKeywordAndFileKind()
+    {
+        string shoot = Path.Combine(m_folder, "Shoot");
+        Directory.CreateDirectory(shoot);
+        foreach (var name in new[] { "boat.jpg", "harbour.jpg" })
+            using (var bitmap = new System.Drawing.Bitmap(40, 30))
+                bitmap.Save(Path.Combine(shoot, name), System.Drawing.Imaging.ImageFormat.Jpeg);
+
+        var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
+            document.AddCollection(folder);
+            using (folder.RequestPopulateContents())
+            {
+                var deadline = DateTime.Now.AddSeconds(30);
+                while (folder.GetAllVariants().Count < 2 && DateTime.Now < deadline)
+                    Thread.Sleep(50);
+            }
+            var variants = folder.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
+            variants["harbour"].Rating = 4;
+            variants["boat"].Rating = 2;
+            variants["boat"].AddKeyword("sea");
+
+            string[] Found(ISearchCriteria argCriteria)
+            {
+                folder.Search(argCriteria);
+                return folder.GetAllFilteredVariants().Select(v => v.Image.DisplayName).OrderBy(n => n).ToArray();
+            }
+
+            var criteria = new SearchCriteria(false) { MatchType = FiltersMatchType.MatchAll };
+            BaseFilter rating = FilterFactory.CreateEnabledFilter(FilterCategoryType.Rating);
+            rating.Attribute = FilterAttributeType.GreaterThanOrEqual;
+            rating.Condition = 4;
+            criteria.AddFilter(rating);
+            Assert.Equal(new[] { "harbour" }, Found(criteria));
+
+            BaseFilter keyword = FilterFactory.CreateEnabledFilter(FilterCategoryType.Keywords);
+            keyword.Attribute = FilterAttributeType.Contains;
+            keyword.Condition = "sea";
+            criteria.AddFilter(keyword);
+            Assert.Empty(Found(criteria));
+            criteria.MatchType = FiltersMatchType.MatchAny;
+            Assert.Equal(new[] { "boat", "harbour" }, Found(criteria));
+
+            // As the global "no JPEG" filter: a JPEG filter looking for false.
+            var noJpeg = new SearchCriteria(false);
+            BaseFilter jpeg = FilterFactory.CreateEnabledFilter(FilterCategoryType.JPEG);
+            jpeg.Condition = false;
+            noJpeg.AddFilter(jpeg);
+            Assert.Empty(Found(noJpeg));
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+}
