@@ -19,10 +19,9 @@ public sealed class MessageBusProvider : IMessageBusRegistry, IMessageBusProvide
 	private readonly Func<IMessageBus> m_busFactory;
 
 	/// <summary>
-	/// A plain dictionary with no lock, so registering, removing or broadcasting from several
-	/// threads at once is not guarded here.
+	/// Documents open, close and broadcast from several threads, so the map is a concurrent one.
 	/// </summary>
-	private readonly Dictionary<IBriviVelDocument, IMessageBus> m_documentBusses;
+	private readonly ConcurrentDictionary<IBriviVelDocument, IMessageBus> m_documentBusses;
 
 	/// <summary>Initializes new instance</summary>
 	internal MessageBusProvider(Func<IMessageBus> argBusFactory)
@@ -31,7 +30,7 @@ public sealed class MessageBusProvider : IMessageBusRegistry, IMessageBusProvide
 		// The global bus is made once here and is never replaced, so it lives as long as the
 		// provider.
 		GlobalBus = argBusFactory();
-		m_documentBusses = new Dictionary<IBriviVelDocument, IMessageBus>();
+		m_documentBusses = new ConcurrentDictionary<IBriviVelDocument, IMessageBus>();
 	}
 
 	/// <inheritdoc />
@@ -91,7 +90,7 @@ public sealed class MessageBusProvider : IMessageBusRegistry, IMessageBusProvide
 	public void RemoveForDocument(IBriviVelDocument argDocument)
 	{
 		// Removing an unknown document does nothing; the bus that is removed is not disposed here.
-		m_documentBusses.Remove(argDocument);
+		m_documentBusses.TryRemove(argDocument, out _);
 	}
 }
 
