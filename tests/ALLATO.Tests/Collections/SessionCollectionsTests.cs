@@ -34,9 +34,24 @@ public class SessionCollectionsTests : IDisposable
 
     private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
 
+    private static readonly object s_fileSystemLock = new object();
+
+    /// <summary>The program's file system, set up once as the host does at start.</summary>
+    private static IFileSystem ProgramFileSystem()
+    {
+        lock (s_fileSystemLock)
+        {
+            if (FileSystemProvider.FileSystem == null)
+            {
+                FileSystemProvider.Initialize(new IntPtr(1), 0x8000);
+            }
+            return FileSystemProvider.FileSystem;
+        }
+    }
+
     private IBriviVelDocument OpenSession() =>
         DocumentFactory.CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
-            new Operations(), FileSystemFactory.CreateWithoutNotifications(), DocumentFactory.CreationFlags.None, false,
+            new Operations(), ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
             new AppSettings(), new MetadataHandler(), s_author,
             new CreateVariantParameters(() => CoProcessingEngine.engine1, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
             new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
@@ -95,6 +110,57 @@ public class SessionCollectionsTests : IDisposable
             }
         }
         Assert.Equal(new[] { "Other", "Album" }, stored);
+    }
+
+    [Fact]
+    public void AFolderShowsItsImagesAndAnAlbumTakesAndLosesTheirVariants()
+    {
+        string folder = Path.Combine(m_folder, "Shoot");
+        Directory.CreateDirectory(folder);
+        foreach (var name in new[] { "a.jpg", "b.jpg" })
+        {
+            using var bitmap = new System.Drawing.Bitmap(40, 30);
+            bitmap.Save(Path.Combine(folder, name), System.Drawing.Imaging.ImageFormat.Jpeg);
+        }
+
+        var document = OpenSession();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(folder));
+            document.AddCollection(favourite);
+            using (favourite.RequestPopulateContents())
+            {
+                var deadline = DateTime.Now.AddSeconds(30);
+                while (favourite.GetAllVariants().Count < 2 && DateTime.Now < deadline)
+                {
+                    Thread.Sleep(50);
+                }
+            }
+            Assert.Equal(new[] { "a.jpg", "b.jpg" }, favourite.GetAllImages().Select(i => Path.GetFileName(i.AbsoluteFileSystemPath)).OrderBy(n => n));
+            Assert.Equal(2, favourite.Stacks.Count);
+
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Picks"));
+            document.AddCollection(album);
+            var variants = favourite.GetAllVariants().ToList();
+            Assert.True(album.CanAddVariants(variants));
+            album.AddVariants(variants);
+            Assert.Equal(2, album.TotalNumberOfVariants);
+            Assert.Equal(2, album.GetAllVariants().Count);
+
+            // The selected variant that leaves the album leaves its selection too.
+            album.SelectedVariants.SelectOnly(variants[0]);
+            Assert.Same(variants[0], album.PrimaryVariant);
+            album.RemoveVariants(new[] { variants[0] });
+            Assert.Equal(1, album.TotalNumberOfVariants);
+            Assert.Equal(new[] { variants[1] }, album.GetAllVariants());
+            Assert.Empty(album.SelectedVariants);
+            Assert.Null(album.PrimaryVariant);
+        }
+        finally
+        {
+            document.Dispose();
+        }
     }
 
     private sealed class ContentProvider : IDocumentContentProvider
