@@ -396,9 +396,8 @@ namespace ALLATO.Core.SynchronizeFolder
                 // Contains on the HashSet from GetImagesToBeImported is a hash lookup.
                 if (!argImageFilesAccordingToFileSystem.Contains(dbImage))
                 {
-                    // Plain concatenation, so AbsoluteFileSystemPath must already end in a
-                    // separator.
-                    string path = argCollection.AbsoluteFileSystemPath + dbImage;
+                    // Joined with a separator whether or not the folder's path ends in one.
+                    string path = Path.Combine(argCollection.AbsoluteFileSystemPath, dbImage);
 
                     imgsToDelete.Add(path);
                     argPresyncOperationProgress.ImagesToDeleteSoFar++;
