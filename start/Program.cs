@@ -11,6 +11,8 @@ using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.Keyword;
 using ALLATO.Core.ModelEntities;
+using ALLATO.Core.StylesSupport;
+using ALLATO.Common.ColorProfiles;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
@@ -38,6 +40,7 @@ namespace ALLATO.Start
             ["keywords"] = Keywords,
             ["open"] = Open,
             ["import"] = Import,
+            ["style"] = Style,
         };
 
         private static int Main(string[] args)
@@ -202,6 +205,37 @@ namespace ALLATO.Start
                     return 1;
                 }
                 Console.WriteLine("imported " + results.ImagesCopied + " images into " + settings.ToFolder);
+                return 0;
+            });
+        }
+
+        /// <summary>style DOCUMENT IMAGE STYLEFILE: applies a style file to an image of the document (run import first) and prints the style and its values on each variant.</summary>
+        private static int Style(string[] args)
+        {
+            if (args.Length != 3 || !Exists(Path.GetFullPath(args[2]), false))
+                return 1;
+            return WithDocument(args[0], document =>
+            {
+                string stylePath = Path.GetFullPath(args[2]);
+                IStyleInLibrary style = new StyleFileLoader().Load(stylePath, StyleOrigins.UserStyleFolderFromCO5, Path.GetDirectoryName(stylePath));
+                IImage image = document.GetImage(Path.GetFullPath(args[1]));
+                if (style == null || image == null)
+                {
+                    Console.Error.WriteLine("error: " + (style == null ? "not a style file: " + args[2] : "not in the document: " + args[1]));
+                    return 1;
+                }
+                string profilesFolder = Path.Combine(Path.GetTempPath(), c_applicationName, "Profiles");
+                Directory.CreateDirectory(profilesFolder);
+                var variants = image.Variants.Cast<ICoreVariant>().ToList();
+                StyleSetter.SetStyle(style, true, StyleSetter.SetAction.AddToStack, null, "Apply", new ColorProfileLibrary(profilesFolder, profilesFolder, profilesFolder), false, false, null,
+                    LayerSelectorStyleLayer.Instance, null, null, null, false, variants);
+                document.SaveDirtyImages(new[] { image });
+                foreach (ICoreVariant variant in variants)
+                {
+                    Console.WriteLine(string.Join(", ", variant.Settings.GetStylesDeepCopy().Select(s => s.StyleName)));
+                    foreach (string key in style.GetSetKeys().Except(StyleBase.SpecialStyleProperties))
+                        Console.WriteLine(key + "\t" + variant.Settings.GetValue<object>(key));
+                }
                 return 0;
             });
         }
