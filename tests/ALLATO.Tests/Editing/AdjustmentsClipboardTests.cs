@@ -90,4 +90,40 @@ public class AdjustmentsClipboardTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void CopyingAnImageCompletelyAddsOneVariantPerSourceVariantWithItsValues()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.CopyAll." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+            var undo = new UndoManager(new ALLATO.Framework.Messaging.StandardMessageBus());
+            ALLATO.Core.Image Load(string name)
+            {
+                string jpg = Path.Combine(dir, name);
+                using (var bitmap = new Bitmap(40, 30)) bitmap.Save(jpg, ImageFormat.Jpeg);
+                var image = ALLATO.Core.Image.CreateTemporary(jpg, f => fs.GetFile(f, IntPtr.Zero, true), undoManager: undo);
+                if (!image.CoreVariants.Any()) image.CreateCoreVariant(CoProcessingEngine.current);
+                return image;
+            }
+            var source = Load("a.jpg");
+            source.CoreVariants.First().SetValue("Exposure", 1f);
+            source.CreateCoreVariant(CoProcessingEngine.current).SetValue("Exposure", 2f);
+            var destination = Load("b.jpg");
+            destination.CoreVariants.First().SetValue("Contrast", 5f);
+
+            AdjustmentsClipboard.CopyImageSettingsAndVariantSettingsCompletely(source, destination, false, new Dictionary<string, float>());
+
+            var variants = destination.CoreVariants.ToArray();
+            Assert.Equal(3, variants.Length);
+            Assert.Equal(5f, variants[0].GetValue<float>("Contrast"));
+            Assert.Equal(new[] { 1f, 2f }, variants.Skip(1).Select(v => v.GetValue<float>("Exposure")));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }
