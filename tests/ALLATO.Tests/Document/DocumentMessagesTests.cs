@@ -1,6 +1,9 @@
+using System.ComponentModel;
 using ALLATO.Core;
 using ALLATO.Core.DocumentObserver.Messages;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core.Messaging;
+using ALLATO.Core.Messaging.Relays;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.Utilities;
 using ALLATO.Framework.Messaging;
@@ -22,6 +25,18 @@ public class DocumentMessagesTests : DocumentHost
     }
 
     private sealed class Ping { }
+
+    /// <summary>The host's document provider (the open document of the window).</summary>
+    private sealed class DocumentProvider : IDocumentProvider
+    {
+        private IBriviVelDocument m_document;
+        public event PropertyChangedEventHandler PropertyChanged;
+        public IBriviVelDocument Document
+        {
+            get => m_document;
+            set { m_document = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Document))); }
+        }
+    }
 
     [Fact]
     public void CollectionAndVariantChangesArePostedAndBroadcastsReachTheOpenDocument()
@@ -57,6 +72,21 @@ public class DocumentMessagesTests : DocumentHost
 
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
             document.AddCollection(album);
+
+            // The relay follows the provider's document and the document's primary collection.
+            var provider = new DocumentProvider();
+            using var relay = new DocumentChangedRelay(provider);
+            var documents = new List<DocumentChangedEventArgs>();
+            var primaries = new List<PrimaryCollectionChangedEventArgs>();
+            relay.DocumentChanged += (s, e) => documents.Add(e);
+            relay.ActiveCollectionChanged += (s, e) => primaries.Add(e);
+            provider.Document = document;
+            Assert.Same(document, Assert.Single(documents).NewDocument);
+            primaries.Clear();
+            document.SelectOnly(CollectionSelectionFactory.CreateCollectionSelection(album));
+            Assert.Same(album, primaries.Last().NewPrimaryCollection);
+            Assert.Same(album, relay.ActiveCollection);
+
             album.AddVariants(new[] { variant });
             variantChanges.Received.Clear();
             variant.Rating = 3;

@@ -39,7 +39,7 @@ namespace ALLATO.Core.Messaging.Relays
 			// PropertyChangedEventManager holds the handler weakly, so the provider does not keep
 			// this relay alive. The provider must implement INotifyPropertyChanged or this cast
 			// throws.
-			PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)m_documentProvider, OnProviderDocumentChanged, nameof(IDocumentProvider.Document));
+			ALLATO.PropertyChangedEventManager.AddHandler((INotifyPropertyChanged)m_documentProvider, OnProviderDocumentChanged, nameof(IDocumentProvider.Document));
 			m_logger = argLogger;
 
 			// No handlers can be attached yet, so this only sets up the collection relay and
@@ -136,7 +136,7 @@ namespace ALLATO.Core.Messaging.Relays
 		/// </summary>
 		public void Dispose()
 		{
-			PropertyChangedEventManager.RemoveHandler((INotifyPropertyChanged)m_documentProvider, OnProviderDocumentChanged, nameof(IDocumentProvider.Document));
+			ALLATO.PropertyChangedEventManager.RemoveHandler((INotifyPropertyChanged)m_documentProvider, OnProviderDocumentChanged, nameof(IDocumentProvider.Document));
 			// The document is cleared before the handlers are dropped, so subscribers still get
 			// the final change to null.
 			Document = null;
