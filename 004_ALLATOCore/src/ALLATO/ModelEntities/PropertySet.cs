@@ -11,6 +11,7 @@ namespace ALLATO.ModelEntities
     /// and clearing raise PropertyChanged and PropertyChangedOldNewVal for each key changed, after
     /// the change, outside the lock.
     /// </summary>
+    [System.Serializable]
     public class PropertySet : IPropertySetWithOldNewChangeNotification
     {
         /// <summary>
@@ -21,8 +22,10 @@ namespace ALLATO.ModelEntities
 
         private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 
+        [field: System.NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
+        [field: System.NonSerialized]
         public event PropertyChangedEventHandlerWithOldValue PropertyChangedOldNewVal;
 
         /// <summary>
