@@ -16,6 +16,11 @@ namespace ALLATO.Framework
 			var temporaryPath = argFilePath + FileConstants.TemporaryFileExtensionNew;
 			using (var file = new FileStream(temporaryPath, FileMode.Create, FileAccess.Write))
 			{
+				// The whole content is written, also from a stream its writer left at the end.
+				if (argContent.CanSeek)
+				{
+					argContent.Position = 0;
+				}
 				argContent.CopyTo(file);
 			}
 

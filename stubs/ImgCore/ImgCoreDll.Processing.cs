@@ -754,7 +754,25 @@ namespace ImgCore
 
 		public static void IC_RetouchingMaskCreatorRelease(IntPtr argHandle) => Remove(argHandle);
 
-		public static IC_Result IC_SaveVideoStyleTransferSessionToFile(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argPath) => IC_Result.resUnsupported;
+		/// <summary>
+		/// The engine's style transfer session is its own format (the look measured from the
+		/// rendered image); the stand-in writes one in its own form: the source and its size.
+		/// </summary>
+		public static IC_Result IC_SaveVideoStyleTransferSessionToFile(ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, string argPath)
+		{
+			var image = Get<ImageFile>(argImage);
+			if (image == null)
+				return IC_Result.resInvalidParameter;
+			try
+			{
+				System.IO.File.WriteAllText(argPath, image.Path + "\n" + image.Width + "x" + image.Height + "\n");
+			}
+			catch (Exception)
+			{
+				return IC_Result.resWriteFailed;
+			}
+			return IC_Result.resOK;
+		}
 
 		public static AutoCropCompositionHandle IC_AutoCropExtractComposition(ImageCoreProcessorHandle argProcessor, ImageCoreImageHandle argImage, ref IC_ProcessSettings argSettings, IC_AutoCropCompositionType argType, out IC_Result argResult)
 		{

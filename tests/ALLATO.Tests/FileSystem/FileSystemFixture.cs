@@ -16,7 +16,9 @@ namespace ALLATO.Tests.FileSystem
 		public IFileSystem FileSystem { get; } = FileSystemFactory.Create(new IntPtr(1), NotificationMessage);
 	}
 
-	[CollectionDefinition("FileSystem")]
+	// Run on their own: the file watcher's reports reach the file system through the thread pool,
+	// which the other tests keep busy, and the notification test times them.
+	[CollectionDefinition("FileSystem", DisableParallelization = true)]
 	public class FileSystemCollection : ICollectionFixture<FileSystemFixture>
 	{
 	}
