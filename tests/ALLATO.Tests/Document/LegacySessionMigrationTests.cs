@@ -2,6 +2,7 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ALLATO.Core;
+using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Persistency;
 using Xunit;
@@ -35,6 +36,56 @@ public class LegacySessionMigrationTests : DocumentHost
         " ZCAPTURENAMINGNAME STRING, ZCAPTURENAMINGFORMAT STRING, ZCAPTURENAMINGTOKENBASEDFORMAT STRING);" +
         "INSERT INTO ZSESSION VALUES (4, 1, 1, 3, NULL, NULL, NULL, 12, 2, 0, 1, 0, 1, 'Shoot', '{0}_{1}', NULL);";
 
+    private string WriteOldSession(string argMore = "")
+    {
+        string oldFile = Path.Combine(m_folder, "Shoot.session");
+        using var connection = new SQLiteConnection("Data Source=" + oldFile);
+        connection.Open();
+        using var command = new SQLiteCommand(c_oldSession + argMore, connection);
+        command.ExecuteNonQuery();
+        return oldFile;
+    }
+
+    private static bool Migrate(string argOldFile, ref string argNewName, IMigrationConlictResolver argResolver) =>
+        DocumentPersistencyHelpers.MigratePre7SessionDatabaseFile(argOldFile, s_author,
+            new DocumentMigrationExtraData(new Dictionary<string, float>()), ref argNewName, path =>
+            {
+                var created = (ISessionDocument)CreateDocument(path, BriviVelDocumentType.Session);
+                created.LoadDocument();
+                return created;
+            }, argResolver);
+
+    private sealed class Resolver : IMigrationConlictResolver
+    {
+        private readonly MigrationConflictResolveMethod m_method;
+        public Resolver(MigrationConflictResolveMethod argMethod) => m_method = argMethod;
+        public MigrationConflictResolveMethod ResolveDatabaseExistsConflict(ref string newFileName) => m_method;
+        public MigrationConflictResolveMethod ResolveAlbumImageMissingConflict(ref string imagePath, string containingAlbumName) => m_method;
+    }
+
+    [Fact]
+    public void ATakenNameStopsTheMigrationOrIsNumberedAsTheResolverSays()
+    {
+        // Its album has no images: beside another session file the migrated session makes none (see the README).
+        string oldFile = WriteOldSession("DELETE FROM ZIMAGEINDEX;");
+        // A session migrated before has the name.
+        string taken = Path.Combine(m_folder, "Shoot.cosessiondb");
+        var before = CreateDocument(taken, BriviVelDocumentType.Session);
+        before.LoadDocument();
+        before.Dispose();
+        SQLiteConnection.ClearAllPools();
+        long length = new FileInfo(taken).Length;
+
+        string newName = "Shoot.cosessiondb";
+        Assert.False(Migrate(oldFile, ref newName, null));
+        Assert.Equal(length, new FileInfo(taken).Length);
+
+        Assert.True(Migrate(oldFile, ref newName, new Resolver(MigrationConflictResolveMethod.GenerateNewValue)));
+        Assert.Equal("Shoot_1.cosessiondb", newName);
+        Assert.Equal(new[] { "Shoot.cosessiondb", "Shoot.session", "Shoot_1.cosessiondb" }, Directory.GetFiles(m_folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        Assert.Equal(length, new FileInfo(taken).Length);
+    }
+
     [Fact]
     public void OldSessionIsMigratedIntoANewSessionFile()
     {
@@ -42,22 +93,10 @@ public class LegacySessionMigrationTests : DocumentHost
         Directory.CreateDirectory(Path.Combine(m_folder, "Capture"));
         using (var bitmap = new Bitmap(40, 30))
             bitmap.Save(Path.Combine(m_folder, "Capture", "a.jpg"), ImageFormat.Jpeg);
-        string oldFile = Path.Combine(m_folder, "Shoot.session");
-        using (var connection = new SQLiteConnection("Data Source=" + oldFile))
-        {
-            connection.Open();
-            using var command = new SQLiteCommand(c_oldSession, connection);
-            command.ExecuteNonQuery();
-        }
+        string oldFile = WriteOldSession();
 
         string newName = "Shoot.cosessiondb";
-        Assert.True(DocumentPersistencyHelpers.MigratePre7SessionDatabaseFile(oldFile, s_author,
-            new DocumentMigrationExtraData(new Dictionary<string, float>()), ref newName, path =>
-            {
-                var created = (ISessionDocument)CreateDocument(path, BriviVelDocumentType.Session);
-                created.LoadDocument();
-                return created;
-            }));
+        Assert.True(Migrate(oldFile, ref newName, null));
         Assert.Equal("Shoot.cosessiondb", newName);
         Assert.Equal(new[] { "Shoot.cosessiondb", "Shoot.session" }, Directory.GetFiles(m_folder).Select(Path.GetFileName).OrderBy(n => n));
 
