@@ -23,7 +23,18 @@ namespace ALLATO.Core.Messaging
 		private readonly IMessageBusProvider m_messageBusProvider;
 		private readonly Dictionary<IBriviVelDocument, BusBoundHandler> m_handlers;
 
-		Guid IIdentifiable.Id { get; }
+		Guid IIdentifiable.Id { get; } = Guid.NewGuid();
+
+		/// <summary>
+		/// Follows the documents added to and removed from the provider's global bus.
+		/// </summary>
+		public PrimaryVariantRelay( IMessageBusProvider argMessageBusProvider )
+		{
+			m_messageBusProvider = argMessageBusProvider;
+			m_handlers = new Dictionary<IBriviVelDocument, BusBoundHandler>();
+			argMessageBusProvider.GlobalBus.Subscribe<DocumentAddedMessage>( this );
+			argMessageBusProvider.GlobalBus.Subscribe<DocumentRemovedMessage>( this );
+		}
 
 		void IHandleMessage<DocumentAddedMessage>.Handle( DocumentAddedMessage argMessage )
 		{

@@ -3,6 +3,7 @@ using ALLATO.Core;
 using ALLATO.Core.DocumentObserver.Messages;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.Messaging;
+using ALLATO.Core.Messaging.ModelMessages;
 using ALLATO.Core.Messaging.Relays;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.Utilities;
@@ -88,8 +89,20 @@ public class DocumentMessagesTests : DocumentHost
             Assert.Same(album, relay.ActiveCollection);
 
             album.AddVariants(new[] { variant });
+
+            // The primary variant relay, told by the host that the document was added, hands on its
+            // primary variant's changes.
+            var primaryChanges = new Handler<PrimaryVariantPropertyChangedMessage>();
+            document.MessageBus.Subscribe(primaryChanges);
+            document.PrimarySelectedCollectionSelection.PrimaryVariant = variant;
+            var primaryRelay = new PrimaryVariantRelay(MessageBusProvider.DefaultInstance);
+            MessageBusProvider.DefaultInstance.GlobalBus.Post(new DocumentAddedMessage(document));
+
             variantChanges.Received.Clear();
             variant.Rating = 3;
+            Assert.Contains(primaryChanges.Received, m => m.Variant == variant && m.PropertyName == nameof(IVariant.Rating));
+            MessageBusProvider.DefaultInstance.GlobalBus.Post(new DocumentRemovedMessage(document));
+            GC.KeepAlive(primaryRelay);
             album.RemoveVariants(new[] { variant });
             document.DeleteCollection(album);
 
