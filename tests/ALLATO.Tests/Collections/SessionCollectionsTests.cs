@@ -113,36 +113,34 @@ public class SessionCollectionsTests : IDisposable
     }
 
     [Fact]
-    public void AFolderShowsItsImagesAndAnAlbumTakesAndLosesTheirVariants()
+    public void FavouritesShowTheirImagesAndAnAlbumTakesAndLosesTheirVariants()
     {
-        string folder = Path.Combine(m_folder, "Shoot");
-        Directory.CreateDirectory(folder);
-        foreach (var name in new[] { "a.jpg", "b.jpg" })
-        {
-            using var bitmap = new System.Drawing.Bitmap(40, 30);
-            bitmap.Save(Path.Combine(folder, name), System.Drawing.Imaging.ImageFormat.Jpeg);
-        }
-
         var document = OpenSession();
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(folder));
-            document.AddCollection(favourite);
-            using (favourite.RequestPopulateContents())
+            // One image per folder, the folders filled one after the other: a folder adds its files
+            // on several workers at once.
+            var favourites = new[] { "a", "b" }.Select(name => AddFavouriteWithOneImage(document, name)).ToList();
+            Assert.Equal(new[] { "a.jpg", "b.jpg" }, favourites.SelectMany(f => f.GetAllImages()).Select(i => Path.GetFileName(i.AbsoluteFileSystemPath)));
+            Assert.All(favourites, f => Assert.Equal(1, f.Stacks.Count));
+
+            // The session's "all images" smart album follows the favourites while its content is requested.
+            var allImages = document.Collections.OfType<ISmartCollection>().First();
+            using (allImages.RequestPopulateContents())
             {
                 var deadline = DateTime.Now.AddSeconds(30);
-                while (favourite.GetAllVariants().Count < 2 && DateTime.Now < deadline)
+                while (allImages.TotalNumberOfImages < 2 && DateTime.Now < deadline)
                 {
                     Thread.Sleep(50);
                 }
+                Assert.Equal(2, allImages.TotalNumberOfImages);
+                Assert.Equal(2, allImages.GetAllVariants().Count);
             }
-            Assert.Equal(new[] { "a.jpg", "b.jpg" }, favourite.GetAllImages().Select(i => Path.GetFileName(i.AbsoluteFileSystemPath)).OrderBy(n => n));
-            Assert.Equal(2, favourite.Stacks.Count);
 
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Picks"));
             document.AddCollection(album);
-            var variants = favourite.GetAllVariants().ToList();
+            var variants = favourites.SelectMany(f => f.GetAllVariants()).ToList();
             Assert.True(album.CanAddVariants(variants));
             album.AddVariants(variants);
             Assert.Equal(2, album.TotalNumberOfVariants);
@@ -161,6 +159,27 @@ public class SessionCollectionsTests : IDisposable
         {
             document.Dispose();
         }
+    }
+
+    private IFolderCollection AddFavouriteWithOneImage(IBriviVelDocument argDocument, string argName)
+    {
+        string folder = Path.Combine(m_folder, argName);
+        Directory.CreateDirectory(folder);
+        using (var bitmap = new System.Drawing.Bitmap(40, 30))
+        {
+            bitmap.Save(Path.Combine(folder, argName + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+        }
+        var favourite = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(folder));
+        argDocument.AddCollection(favourite);
+        using (favourite.RequestPopulateContents())
+        {
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (favourite.GetAllVariants().Count < 1 && DateTime.Now < deadline)
+            {
+                Thread.Sleep(50);
+            }
+        }
+        return favourite;
     }
 
     private sealed class ContentProvider : IDocumentContentProvider

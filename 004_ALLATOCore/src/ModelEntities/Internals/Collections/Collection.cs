@@ -1704,7 +1704,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		/// <summary>Schedules the fill of this collection on the document's filling thread.</summary>
 		protected void FillCollection()
 		{
-			if (LoadedFromDatabase || InternalDocument == null)
+			if (InternalDocument == null)
 			{
 				return;
 			}
@@ -1727,10 +1727,13 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 		}
 
-		/// <summary>Loads the stored content of this collection through the document.</summary>
+		/// <summary>
+		/// Loads the stored content of this collection through the document, once: a collection
+		/// loaded from the database (or with nothing stored) only runs its own filling.
+		/// </summary>
 		protected virtual void FillCollectionImpl(CancellationToken argCancellationToken)
 		{
-			if (argCancellationToken.IsCancellationRequested)
+			if (argCancellationToken.IsCancellationRequested || LoadedFromDatabase)
 			{
 				return;
 			}
