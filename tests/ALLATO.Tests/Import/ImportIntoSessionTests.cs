@@ -9,6 +9,7 @@ using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.Utilities;
 using ALLATO.Core.Filters;
 using ALLATO.Core.Import;
+using ALLATO.Core.Import.Persistence;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
@@ -57,6 +58,55 @@ public class ImportIntoSessionTests : IDisposable
         foreach (var name in argNames)
             using (var bitmap = new Bitmap(40 + name[0], 30)) bitmap.Save(Path.Combine(argFolder, name), ImageFormat.Jpeg);
         return argFolder;
+    }
+
+    [Fact]
+    public void PicksAndRatingsOfTheImporterAreSavedAndRestored()
+    {
+        string card = Card(Path.Combine(m_folder, "card"), "a.jpg", "b.jpg");
+        string stateFile = Path.Combine(m_folder, "importer.json");
+        // The program's file system, which the host starts with its window (images find their file nodes through it).
+        if (FileSystemProvider.FileSystem == null)
+            FileSystemProvider.Initialize(new IntPtr(1), 0x0400);
+        IFileSystem fs = FileSystemProvider.FileSystem;
+        var document = OpenSession(fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            IImporterTempCollection Show(LoadedImporterViewModelStateSnapshot argLastState)
+            {
+                var candidates = document.CreateImporterTempCollection(new MetadataProvider(argLastState));
+                foreach (var file in Directory.GetFiles(card).OrderBy(f => f))
+                    Assert.True(candidates.AddFileIfCanHandle(file, CoProcessingEngine.current, null, false, false, fs));
+                return candidates;
+            }
+
+            // The user rates a.jpg and unpicks b.jpg; the importer saves its state.
+            var shown = Show(null);
+            var a = shown.GetAllVariants().Single(v => v.Image.FileName == "a.jpg");
+            a.Rating = 4;
+            var picks = new Picks();
+            picks.TogglePick(shown.GetAllVariants().Single(v => v.Image.FileName == "b.jpg").Image, false);
+            ImporterViewModelStateSerializer.Save(null, card, picks, shown, stateFile);
+
+            // Shown again, the card's images get their rating back and the picks are as they were.
+            var last = new LoadedImporterViewModelStateSnapshot(card, stateFile);
+            var again = Show(last);
+            Assert.Equal(4, again.GetAllVariants().Single(v => v.Image.FileName == "a.jpg").Rating);
+            Assert.Equal(0, again.GetAllVariants().Single(v => v.Image.FileName == "b.jpg").Rating);
+            var restored = new Picks();
+            last.LoadLastPickedState(restored);
+            Assert.True(restored.IsPicked(again.GetAllVariants().Single(v => v.Image.FileName == "a.jpg").Image));
+            Assert.False(restored.IsPicked(again.GetAllVariants().Single(v => v.Image.FileName == "b.jpg").Image));
+            // State saved for another folder is not used.
+            var elsewhere = new Picks();
+            new LoadedImporterViewModelStateSnapshot(m_folder, stateFile).LoadLastPickedState(elsewhere);
+            Assert.True(elsewhere.IsEverythingPicked());
+        }
+        finally
+        {
+            document.Dispose();
+        }
     }
 
     private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo)
@@ -153,6 +203,34 @@ public class ImportIntoSessionTests : IDisposable
         public void ApplyStylesOnProxyReady(IVariant argVariant, string argImageFullPath, IReadOnlyCollection<IStyleInLibrary> argStyles) { }
         public bool OverwriteWarning(string argPath) => false;
         public void AutoAdjustOnProxyReady(string argImageFullPath, AutoAdjustParameters argSettings) { }
+    }
+
+    /// <summary>
+    /// The importer screen's picks, as the host keeps them: every image picked but the marked ones, or only them.
+    /// </summary>
+    private sealed class Picks : IPickedImages
+    {
+        private IncludeExcludeSet<string> m_state = new IncludeExcludeSet<string> { ExcludeMarkedItems = true };
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+        public event EventHandler<PickedImagesChangedEventArgs> PickedImagesChanged { add { } remove { } }
+        public int Count => m_state.MarkedItems.Count;
+        public bool PickAll { get => m_state.ExcludeMarkedItems; set => m_state.ExcludeMarkedItems = value; }
+        public bool IsEverythingPicked() => m_state.ExcludeMarkedItems && m_state.MarkedItems.Count == 0;
+        public bool IsAnythingPicked() => m_state.ExcludeMarkedItems || m_state.MarkedItems.Count > 0;
+        public ISimpleCollection ActiveCollection { get; set; }
+        public bool IsPicked(IImage argImage) => m_state.IsIncluded(ImporterViewModelStateSerializer.CreateImageIdString((ICoreImage)argImage));
+        public void TogglePick(IImage argImage, bool argPick, bool argLoadedState = false)
+        {
+            string id = ImporterViewModelStateSerializer.CreateImageIdString((ICoreImage)argImage);
+            if (argPick == m_state.ExcludeMarkedItems) m_state.MarkedItems.Remove(id); else m_state.MarkedItems.Add(id);
+        }
+        public void TogglePicks(IReadOnlyCollection<IImage> argImages, bool argPick, bool argLoadedState = false)
+        {
+            foreach (var image in argImages) TogglePick(image, argPick, argLoadedState);
+        }
+        public IncludeExcludeSet<string> CreatePickedFilesList() => DumpState();
+        public IncludeExcludeSet<string> DumpState() => new IncludeExcludeSet<string> { ExcludeMarkedItems = m_state.ExcludeMarkedItems, MarkedItems = new HashSet<string>(m_state.MarkedItems) };
+        public void ReplaceState(IncludeExcludeSet<string> argState) => m_state = argState;
     }
 
     private sealed class Prepare : IImportPrepareSessionHelper
