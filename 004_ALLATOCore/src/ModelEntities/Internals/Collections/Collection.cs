@@ -150,7 +150,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		[NotNull]
 		protected IImageRelatedDataProvider ImageRelatedDataProvider => m_imageRelatedDataProvider;
 
-		/// <summary>The lock that guards the stacks.</summary>
+		/// <summary>The collection's read/write lock; smart albums assert that they do not hold its write lock.</summary>
 		[NotNull]
 		protected ReaderWriterLockSlim CollectionLocks { get; } = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
