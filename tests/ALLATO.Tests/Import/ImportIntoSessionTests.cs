@@ -51,6 +51,13 @@ public class ImportIntoSessionTests : IDisposable
             new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
 
+    private static IAlbumCollection Album(ISessionDocument argDocument)
+    {
+        var album = argDocument.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Imported"));
+        argDocument.AddCollection(album);
+        return album;
+    }
+
     private static string Card(string argFolder, params string[] argNames)
     {
         Directory.CreateDirectory(argFolder);
@@ -109,11 +116,11 @@ public class ImportIntoSessionTests : IDisposable
         }
     }
 
-    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo)
+    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum)
     {
         var settings = new Settings { FromFolder = argFrom, ToFolder = argTo + Path.DirectorySeparatorChar };
         settings.SetDocument(argDocument);
-        var importer = new HeadlessImportIntoSession(argDocument, argFileSystem, settings, new Functions(), new Prepare(argTo));
+        var importer = new HeadlessImportIntoSession(argDocument, argFileSystem, settings, new Functions(), new Prepare(argTo, (IImportedImageConsumerCollection)argAlbum));
         var done = new ManualResetEventSlim();
         RunWorkerCompletedEventArgs completed = null;
         RunWorkerCompletedEventHandler handler = (s, e) => { completed = e; done.Set(); };
@@ -143,15 +150,18 @@ public class ImportIntoSessionTests : IDisposable
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            Assert.Equal(3, Import(document, fs, card, capture).ImagesCopied);
+            var album = Album(document);
+            Assert.Equal(3, Import(document, fs, card, capture, album).ImagesCopied);
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(3, album.TotalNumberOfImages);
 
             // A folder with no image in it imports nothing.
             string notes = Path.Combine(m_folder, "notes");
             Directory.CreateDirectory(notes);
             File.WriteAllText(Path.Combine(notes, "readme.txt"), "no image");
-            Assert.Equal(0, Import(document, fs, notes, capture).ImagesCopied);
+            Assert.Equal(0, Import(document, fs, notes, capture, album).ImagesCopied);
             Assert.Equal(3, Directory.GetFiles(capture).Length);
+            Assert.Equal(3, album.TotalNumberOfImages);
         }
         finally
         {
@@ -233,11 +243,15 @@ public class ImportIntoSessionTests : IDisposable
         public void ReplaceState(IncludeExcludeSet<string> argState) => m_state = argState;
     }
 
+    /// <summary>
+    /// The host's preparation of a session import: the album the images go to and their folder.
+    /// </summary>
     private sealed class Prepare : IImportPrepareSessionHelper
     {
         private readonly string m_dir;
-        public Prepare(string argDir) => m_dir = argDir;
-        public (IImportedImageConsumerCollection, string) PrepareForSessionImport(IImportSettings argImporterSettings) => (null, m_dir);
+        private readonly IImportedImageConsumerCollection m_album;
+        public Prepare(string argDir, IImportedImageConsumerCollection argAlbum) { m_dir = argDir; m_album = argAlbum; }
+        public (IImportedImageConsumerCollection, string) PrepareForSessionImport(IImportSettings argImporterSettings) => (m_album, m_dir);
     }
 
     private sealed class ContentProvider : IDocumentContentProvider
