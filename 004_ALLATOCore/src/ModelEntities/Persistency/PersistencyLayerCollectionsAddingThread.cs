@@ -66,7 +66,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			{
 				root.SetCollectionPersistencyData(rootData);
 				root.DatabaseID = rootData.DatabaseID;
-				root.LoadedFromDatabase = true;
 				loaded[rootData.DatabaseID] = document.RootCollection;
 			}
 
@@ -95,6 +94,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
 						if (collection == null)
 						{
 							continue;
+						}
+
+						// The row's key stays with the collection, which the loading and the
+						// next save of it go by.
+						if (collection is IPersistencyCollection persistencyCollection && persistencyCollection.DatabaseID <= 0)
+						{
+							persistencyCollection.DatabaseID = data.DatabaseID;
 						}
 
 						loaded[data.DatabaseID] = collection;

@@ -73,7 +73,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			mRollback = Command("ROLLBACK");
 			mSelectEntities = Command("SELECT Z_ENT, Z_NAME AS ZNAME FROM Z_PRIMARYKEY");
 			mSelectDocument = Command("SELECT * FROM ZDOCUMENTCONTENT ORDER BY Z_PK LIMIT 1");
-			mSelectCollections = Command("SELECT * FROM ZCOLLECTION WHERE ZDOCUMENT = @ZDOCUMENT OR ZDOCUMENT IS NULL ORDER BY ZPARENT, ZCOLLECTIONINDEX", "ZDOCUMENT");
+			// A document database holds one document, so all its collections are the document's.
+			mSelectCollections = Command("SELECT * FROM ZCOLLECTION ORDER BY ZPARENT, ZCOLLECTIONINDEX");
 			mInsertCollection = Command("INSERT INTO ZCOLLECTION (Z_ENT, Z_OPT, ZDOCUMENT) VALUES (@Z_ENT, 1, @ZDOCUMENT); SELECT last_insert_rowid();", "Z_ENT", "ZDOCUMENT");
 			mUpdateCollection = Command("UPDATE ZCOLLECTION SET ZNAME = @ZNAME, ZLOCATION = @ZLOCATION, ZPARENT = @ZPARENT, ZINDEX = @ZINDEX, ZCOLLECTIONINDEX = @ZCOLLECTIONINDEX, " +
 			                            "ZCOLLAPSED = @ZCOLLAPSED, ZSORTORDER = @ZSORTORDER, ZSORTASCENDING = @ZSORTASCENDING, ZPROJECT = @ZPROJECT, ZSELECTEDINDOCUMENT = @ZSELECTEDINDOCUMENT, " +
@@ -393,7 +394,6 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		internal override SQLiteDataReader SelectCollections(long documentPK)
 		{
-			mSelectCollections.Parameters["ZDOCUMENT"].Value = documentPK;
 			return mSelectCollections.CO_ExecuteReader();
 		}
 

@@ -502,11 +502,6 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				AddLoadedCollectionToParent(newCollection, collectionData);
 			}
 
-			if (newCollection is IPersistencyCollection persistencyCollection)
-			{
-				persistencyCollection.LoadedFromDatabase = true;
-			}
-
 			return newCollection as T;
 		}
 
