@@ -408,8 +408,9 @@ namespace ALLATO.Core
             string.Concat(argCorrections.Select(c => c.Serialize()));
 
         /// <summary>
-        /// The colour corrections of the text into the basic colour corrections; a correction that
-        /// cannot be read is told in argErrors and left out.
+        /// The colour corrections of the text (the basic, advanced and skin corrections written one
+        /// after the other) back into their three lists by their kind; a correction that cannot be
+        /// read is told in argErrors and left out.
         /// </summary>
         public static void SetSelectiveColor(IPropertySet argSet, string argText, List<SettingsParserError> argErrors)
         {
@@ -426,9 +427,19 @@ namespace ALLATO.Core
                 }
             }
 
-            if (corrections.Count > 0)
+            var byKind = new[]
             {
-                argSet.SetValue(nameof(ICoreVariant.BasicColorCorrection), ColorCorrectionList.CreateNewList(corrections));
+                (ColorCorrection.CorrectionType.Basic, nameof(ICoreVariant.BasicColorCorrection)),
+                (ColorCorrection.CorrectionType.Adv, nameof(ICoreVariant.AdvancedColorCorrections)),
+                (ColorCorrection.CorrectionType.Skin, nameof(ICoreVariant.SkinColorCorrections)),
+            };
+            foreach (var (kind, key) in byKind)
+            {
+                var ofKind = corrections.Where(c => c.Type == kind).ToList();
+                if (ofKind.Count > 0)
+                {
+                    argSet.SetValue(key, ColorCorrectionList.CreateNewList(ofKind));
+                }
             }
         }
 
