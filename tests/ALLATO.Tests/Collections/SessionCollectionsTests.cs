@@ -161,6 +161,30 @@ public class SessionCollectionsTests : IDisposable
         }
     }
 
+    [Fact]
+    public void ASessionFolderHoldsTheFolderBelowIt()
+    {
+        var document = OpenSession();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            string shootPath = Path.Combine(m_folder, "Shoot");
+            Directory.CreateDirectory(Path.Combine(shootPath, "Day1"));
+            var shoot = document.CreateCollection<ISessionFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shootPath));
+            document.AddCollection(shoot);
+            var day = document.CreateCollection<ISessionFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(Path.Combine(shootPath, "Day1")));
+            Assert.True(shoot.CanAddCollection(day));
+            shoot.AddCollection(day);
+            Assert.Same(shoot, day.ParentCollection);
+            Assert.Equal(new ICollection[] { day }, shoot.Collections);
+            Assert.DoesNotContain(day, document.Collections);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
     private IFolderCollection AddFavouriteWithOneImage(IBriviVelDocument argDocument, string argName)
     {
         string folder = Path.Combine(m_folder, argName);
