@@ -54,13 +54,13 @@ public class DataCoreTests : IDisposable
     {
         string path = Create("session.db", EnumDatabaseType.DatabaseTypeSession);
         Sql(path, @"INSERT INTO ZPATHLOCATION (Z_PK, ZWINROOT, ZRELATIVEPATH, ZISRELATIVE) VALUES (1, 'C:\', 'Capture', 1), (2, 'D:\', 'Shoot', 0), (3, 'C:\', 'Capture', 1);
-            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZCAPTURECOLLECTION) VALUES (1, 7, 'Capture', 1, 1);
-            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZSEARCHCRITERIA) VALUES (2, 7, 'Shoot', 2, 'red');
-            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME) VALUES (5, 38, 'Lost');
-            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME) VALUES (3, 6, 'Picks');
-            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZSMARTCRITERIA) VALUES (4, 9, 'Rated', 'rating>3');
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZCAPTURECOLLECTION) VALUES (11, 7, 'Capture', 1, 11);
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZLOCATION, ZSEARCHCRITERIA) VALUES (12, 7, 'Shoot', 2, 'red');
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME) VALUES (15, 38, 'Lost');
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME) VALUES (13, 6, 'Picks');
+            INSERT INTO ZCOLLECTION (Z_PK, Z_ENT, ZNAME, ZSMARTCRITERIA) VALUES (14, 9, 'Rated', 'rating>3');
             INSERT INTO ZIMAGE (Z_PK, ZIMAGEFILENAME, ZIMAGELOCATION) VALUES (1, 'a.iiq', 3);
-            INSERT INTO ZSTACK (Z_PK, ZCOLLECTION) VALUES (1, 3);
+            INSERT INTO ZSTACK (Z_PK, ZCOLLECTION) VALUES (1, 13);
             INSERT INTO ZSTACKIMAGELINK (ZSTACK, ZIMAGE) VALUES (1, 1);");
 
         using var content = DataCoreFactory.GetSessionReader(path);
