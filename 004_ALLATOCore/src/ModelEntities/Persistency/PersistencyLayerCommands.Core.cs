@@ -108,9 +108,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			mInsertImage = Command("INSERT INTO ZIMAGE (Z_ENT, Z_OPT, ZIMAGEFILENAME) VALUES (@Z_ENT, 1, @ZIMAGEFILENAME); SELECT last_insert_rowid();", "Z_ENT", "ZIMAGEFILENAME");
 			m_updateImage = Command("UPDATE ZIMAGE SET ZIMAGEFILENAME = @ZIMAGEFILENAME, ZIMAGELOCATION = @ZIMAGELOCATION, ZDISPLAYNAME = @ZDISPLAYNAME, ZISTRASHED = @ZISTRASHED, " +
 			                        "ZISINSIDECATALOG = @ZISINSIDECATALOG, ZIMAGECLASSIFICATION = @ZIMAGECLASSIFICATION, ZIMAGEUUID = @ZIMAGEUUID, ZIMPORTDATE = @ZIMPORTDATE, " +
-			                        "ZSIDECARPATH = @ZSIDECARPATH, ZAUTHOR = @ZAUTHOR, ZINDEX = @ZINDEX WHERE Z_PK = @Z_PK",
+			                        "ZSIDECARPATH = @ZSIDECARPATH, ZAUTHOR = @ZAUTHOR, ZINDEX = @ZINDEX, ZFILE_SIZE = @ZFILE_SIZE WHERE Z_PK = @Z_PK",
 				"ZIMAGEFILENAME", "ZIMAGELOCATION", "ZDISPLAYNAME", "ZISTRASHED", "ZISINSIDECATALOG", "ZIMAGECLASSIFICATION", "ZIMAGEUUID", "ZIMPORTDATE",
-				"ZSIDECARPATH", "ZAUTHOR", "ZINDEX", "Z_PK");
+				"ZSIDECARPATH", "ZAUTHOR", "ZINDEX", "ZFILE_SIZE", "Z_PK");
 			mDeleteImage = Command("DELETE FROM ZIMAGE WHERE Z_PK = @Z_PK", "Z_PK");
 			mRenameImage = Command("UPDATE ZIMAGE SET ZIMAGEFILENAME = @ZIMAGEFILENAME WHERE Z_PK = @Z_PK", "ZIMAGEFILENAME", "Z_PK");
 			m_updateImagePath = Command("UPDATE ZIMAGE SET ZIMAGELOCATION = @NEWPATH_PK WHERE Z_PK = @Z_PK AND (ZIMAGELOCATION = @OLDPATH_PK OR @OLDPATH_PK IS NULL OR ZIMAGELOCATION IS NULL)",
@@ -754,6 +754,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				cmd.Parameters["ZSIDECARPATH"].Value = i.SideCarPath;
 				cmd.Parameters["ZAUTHOR"].Value = AuthorInfo?.EngineeringName;
 				cmd.Parameters["ZINDEX"].Value = index;
+				long? fileSize = null;
+				try { fileSize = (i as ICoreImage)?.FileSize; } catch (System.Exception) { }
+				cmd.Parameters["ZFILE_SIZE"].Value = fileSize;
 				cmd.Parameters["Z_PK"].Value = i.DataBaseId;
 				cmd.CO_ExecuteNonQuery(this);
 			}

@@ -445,7 +445,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				ClearAllParameterValues(mInsertVariant);
 				mInsertVariant.Parameters["Z_ENT"].Value = GetEntityID(ctVariant);
 				mInsertVariant.Parameters["ZINDEX"].Value = index;
-				mInsertVariant.Parameters["ZVARIANTUUID"].Value = v.UUID;
+				mInsertVariant.Parameters["ZVARIANTUUID"].Value = v.UUID.ToString("D").ToUpperInvariant();
 				mInsertVariant.Parameters["ZIMAGE"].Value = ((IPersistencyImage)v.Image).DataBaseId;
 				// These date values are kept outside the lock so the later update writes the very
 				// same values as the insert.
