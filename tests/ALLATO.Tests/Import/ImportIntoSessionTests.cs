@@ -9,6 +9,7 @@ using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.Utilities;
 using ALLATO.Core.Filters;
 using ALLATO.Core.Import;
+using ALLATO.Core.Import.DuplicatesChecking;
 using ALLATO.Core.Import.Persistence;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
@@ -136,6 +137,33 @@ public class ImportIntoSessionTests : IDisposable
         }
         Assert.Null(completed.Error);
         return (ImportResults)completed.Result;
+    }
+
+    [Fact]
+    public void CandidatesAlreadyInTheSessionAreFoundAsDuplicates()
+    {
+        string card = Card(Path.Combine(m_folder, "card"), "a.jpg", "b.jpg");
+        string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Session", "Capture")).FullName;
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = OpenSession(fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            Assert.Equal(2, Import(document, fs, card, capture, Album(document)).ImagesCopied);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.PersistDocument(false));
+
+            // A second card: a copy of a.jpg under another name, and a new image.
+            string second = Card(Path.Combine(m_folder, "second"), "d.jpg");
+            File.Copy(Path.Combine(card, "a.jpg"), Path.Combine(second, "a-copy.jpg"));
+            var check = new DuplicatesCheckManager(document.CheckAndFetchDuplicatesFromDB);
+            var fresh = check.CheckIfNoDuplicateExists(Directory.GetFiles(second).OrderBy(f => f).ToList(), CancellationToken.None);
+
+            Assert.Equal(new[] { Path.Combine(second, "d.jpg") }, fresh);
+        }
+        finally
+        {
+            document.Dispose();
+        }
     }
 
     [Fact]
