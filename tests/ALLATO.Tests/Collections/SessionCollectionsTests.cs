@@ -17,7 +17,7 @@ using Xunit;
 namespace ALLATO.Tests.Collections;
 
 /// <summary>
-/// A session's albums, smart albums and favourite folders, created, moved and deleted through the
+/// A session's albums, smart albums and favourite folders, created, renamed, moved and deleted through the
 /// document and its collections, then saved.
 /// </summary>
 public class SessionCollectionsTests : IDisposable
@@ -58,7 +58,7 @@ public class SessionCollectionsTests : IDisposable
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
 
     [Fact]
-    public void AlbumsSmartAlbumsAndFavouritesAreCreatedMovedAndDeleted()
+    public void AlbumsSmartAlbumsAndFavouritesAreCreatedRenamedMovedAndDeleted()
     {
         string favouritePath = Path.Combine(m_folder, "Favourite");
         Directory.CreateDirectory(favouritePath);
@@ -67,7 +67,7 @@ public class SessionCollectionsTests : IDisposable
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("New album"));
             Assert.True(document.CanAddCollection(album), "can add");
             document.AddCollection(album);
             var other = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Other"));
@@ -76,6 +76,9 @@ public class SessionCollectionsTests : IDisposable
             document.AddCollection(smart);
             var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(favouritePath));
             document.AddCollection(favourite);
+
+            Assert.False(album.CanSetName(" "));
+            Assert.True(album.Rename("Album"));
 
             // Moving "Other" in front of "Album".
             document.AddCollection(other, album, true);

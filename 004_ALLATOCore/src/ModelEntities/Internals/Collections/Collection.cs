@@ -262,9 +262,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 		}
 
-		public virtual bool CanRename => false;
+		/// <summary>A user collection can be renamed and shared; the fixed, recent and folder ones say otherwise.</summary>
+		public virtual bool CanRename => true;
 
-		public virtual bool CanShare => false;
+		public virtual bool CanShare => true;
 
 		public virtual bool CanSetName(string argNewName)
 		{
