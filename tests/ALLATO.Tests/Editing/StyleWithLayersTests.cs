@@ -17,7 +17,7 @@ namespace ALLATO.Tests.Editing;
 public class StyleWithLayersTests
 {
     [Fact]
-    public void StyleWithALinearGradientLayerAddsThatLayerAndRemovingTheStyleRemovesIt()
+    public void StyleWithALinearGradientLayerAddsThatLayerRemovingTheStyleRemovesItAndUndoBringsItBack()
     {
         string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.StyleLayers." + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
@@ -49,15 +49,18 @@ public class StyleWithLayersTests
             Assert.Equal(1f, layer.GetValue<float>("Exposure"));
             Assert.Equal(IC_MaskType.LinearGradient, layer.Mask.GetHandle().GetImageCoreMaskType());
 
-            // Removed without undo: a layer removed with undo is first kept on disk (binary serialised), which
-            // under Mono needs PropertySet serialisable and ColorRGB free of WPF types (see notes/editing.md).
-            StyleSetter.SetStyle(Assert.Single(v.Settings.GetStylesDeepCopy()), true, StyleSetter.SetAction.Remove, undo, "Remove", lib, false, true, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
+            StyleSetter.SetStyle(Assert.Single(v.Settings.GetStylesDeepCopy()), false, StyleSetter.SetAction.Remove, undo, "Remove", lib, false, true, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
             Assert.Empty(v.Settings.GetStylesDeepCopy());
             Assert.Empty(v.LocalAdjustmentsLayers);
 
-            // Undoing the application takes the style and its layer back off.
-            StyleSetter.SetStyle(style, false, StyleSetter.SetAction.AddToStack, undo, "Apply", lib, false, false, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
-            Assert.Single(v.LocalAdjustmentsLayers);
+            // The removed layer was kept (on disk) for undo: undo brings the style and its layer back, with its values.
+            undo.Undo();
+            Assert.Single(v.Settings.GetStylesDeepCopy());
+            var back = Assert.Single(v.LocalAdjustmentsLayers);
+            Assert.Equal(1f, back.GetValue<float>("Exposure"));
+            Assert.Equal(layer.Mask.GUID, back.Mask.GUID);
+
+            // Undoing the application takes the style and its layer off again.
             undo.Undo();
             Assert.Empty(v.Settings.GetStylesDeepCopy());
             Assert.Empty(v.LocalAdjustmentsLayers);
