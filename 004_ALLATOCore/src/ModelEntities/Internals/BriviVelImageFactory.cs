@@ -161,6 +161,15 @@ namespace ALLATO.Core.ModelEntities.Internals
                 {
                     storedFolderLocation = imageData.ImageCrossPlatformPath.getCorrectedPath();
                 }
+
+                // A location stored relative to the document is resolved against the document's
+                // folder.
+                if (!storedFolderLocation.IsPathResolved && storedFolderLocation.PathType == PathType.RelativeToDocument)
+                {
+                    storedFolderLocation.GetPersistencyData(out string windowsRoot, out string macRoot, out string subPath, out string fileName,
+                                                            out _, out bool isRelative, out string baseFolder, out string baseCatalog);
+                    storedFolderLocation = new CrossPlatformPath(windowsRoot, macRoot, subPath, fileName, document.FolderPath, isRelative, baseFolder, baseCatalog);
+                }
                 // Database records look up their folder by the stored location key together with
                 // the path, whereas file-system records look it up by directory name.
                 folderLocation = document.GetOrCreateFolderLocation(imageData.ImageLocationPK, storedFolderLocation);
