@@ -18,7 +18,7 @@ namespace ALLATO.Tests.Collections;
 
 /// <summary>
 /// A session's albums, smart albums and favourite folders, created, renamed, moved and deleted through the
-/// document and its collections, then saved.
+/// document and its collections, then saved and read back.
 /// </summary>
 public class SessionCollectionsTests : IDisposable
 {
@@ -113,6 +113,21 @@ public class SessionCollectionsTests : IDisposable
             }
         }
         Assert.Equal(new[] { "Other", "Album" }, stored);
+
+        // Reopened, the session has them again, in their order.
+        var reopened = OpenSession();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+            Assert.True(Task.Run(() => reopened.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+            var names = reopened.Collections.Select(c => c.Name).ToList();
+            Assert.True(names.IndexOf("Other") >= 0 && names.IndexOf("Other") < names.IndexOf("Album"), string.Join(",", names));
+            Assert.DoesNotContain("Smart", names);
+        }
+        finally
+        {
+            reopened.Dispose();
+        }
     }
 
     [Fact]
