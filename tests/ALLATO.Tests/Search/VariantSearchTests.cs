@@ -11,40 +11,45 @@ namespace ALLATO.Tests.Search;
 
 /// <summary>
 /// A document collection searched by criteria: filters on rating, keywords and file kind, combined with "all" and
-/// "any", over the variants of a session's folder.
+/// "any", over the variants of a session's album.
 /// </summary>
 public class VariantSearchTests : DocumentHost
 {
     [Fact]
-    public void CollectionIsSearchedByRatingKeywordAndFileKind()
+    public void AlbumIsSearchedByRatingKeywordAndFileKind()
     {
-        string shoot = Path.Combine(m_folder, "Shoot");
-        Directory.CreateDirectory(shoot);
-        foreach (var name in new[] { "boat.jpg", "harbour.jpg" })
-            using (var bitmap = new System.Drawing.Bitmap(40, 30))
-                bitmap.Save(Path.Combine(shoot, name), System.Drawing.Imaging.ImageFormat.Jpeg);
-
         var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
-            document.AddCollection(folder);
-            using (folder.RequestPopulateContents())
+            // One image per folder (the folder fill's workers race on the database with several), both put in an album.
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            document.AddCollection(album);
+            foreach (var name in new[] { "boat", "harbour" })
             {
-                var deadline = DateTime.Now.AddSeconds(30);
-                while (folder.GetAllVariants().Count < 2 && DateTime.Now < deadline)
-                    Thread.Sleep(50);
+                string shoot = Path.Combine(m_folder, name);
+                Directory.CreateDirectory(shoot);
+                using (var bitmap = new System.Drawing.Bitmap(40, 30))
+                    bitmap.Save(Path.Combine(shoot, name + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+                var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
+                document.AddCollection(folder);
+                using (folder.RequestPopulateContents())
+                {
+                    var deadline = DateTime.Now.AddSeconds(30);
+                    while (folder.GetAllVariants().Count < 1 && DateTime.Now < deadline)
+                        Thread.Sleep(50);
+                }
+                album.AddVariants(folder.GetAllVariants());
             }
-            var variants = folder.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
+            var variants = album.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
             variants["harbour"].Rating = 4;
             variants["boat"].Rating = 2;
             variants["boat"].AddKeyword("sea");
 
             string[] Found(ISearchCriteria argCriteria)
             {
-                folder.Search(argCriteria);
-                return folder.GetAllFilteredVariants().Select(v => v.Image.DisplayName).OrderBy(n => n).ToArray();
+                album.Search(argCriteria);
+                return album.GetAllFilteredVariants().Select(v => v.Image.DisplayName).OrderBy(n => n).ToArray();
             }
 
             var criteria = new SearchCriteria(false) { MatchType = FiltersMatchType.MatchAll };
