@@ -9,6 +9,7 @@ using ALLATO.Core;
 using ALLATO.Core.Import;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
+using ALLATO.Core.Utilities;
 using ALLATO.Core.Keyword;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.StylesSupport;
@@ -147,6 +148,31 @@ namespace ALLATO.Start
             }
         }
 
+        /// <summary>
+        /// The image at <paramref name="argPath"/> once the document has loaded it: a catalog's images come with its
+        /// "all images" collection, a session's with the folder collection of the image's folder.
+        /// </summary>
+        private static IImage FindImage(IBriviVelDocument argDocument, string argPath)
+        {
+            argDocument.WaitForDocumentToCompleteCollectionLoading();
+            ICollection collection;
+            if (argDocument is ICatalogDocument catalog)
+            {
+                collection = catalog.AllImagesCollection;
+            }
+            else
+            {
+                collection = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(Path.GetDirectoryName(argPath)));
+                argDocument.AddCollection(collection);
+            }
+            using (collection.RequestPopulateContents())
+            {
+                IImage image = null;
+                SpinWait.SpinUntil(() => (image = collection.GetAllImages().FirstOrDefault(i => string.Equals(Path.Combine(i.PathToImageDirectory, i.FileName), argPath, StringComparison.OrdinalIgnoreCase))) != null, TimeSpan.FromSeconds(30));
+                return image;
+            }
+        }
+
         /// <summary>open DOCUMENT: opens the catalog or session (a new one when there is none) and lists its collections.</summary>
         private static int Open(string[] args)
         {
@@ -218,7 +244,7 @@ namespace ALLATO.Start
             {
                 string stylePath = Path.GetFullPath(args[2]);
                 IStyleInLibrary style = new StyleFileLoader().Load(stylePath, StyleOrigins.UserStyleFolderFromCO5, Path.GetDirectoryName(stylePath));
-                IImage image = document.GetImage(Path.GetFullPath(args[1]));
+                IImage image = FindImage(document, Path.GetFullPath(args[1]));
                 if (style == null || image == null)
                 {
                     Console.Error.WriteLine("error: " + (style == null ? "not a style file: " + args[2] : "not in the document: " + args[1]));
