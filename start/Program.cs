@@ -6,6 +6,8 @@ using System.Threading;
 using ALLATO.Common.ImageCore;
 using ALLATO.Common.OpenCore;
 using ALLATO.Core;
+using ALLATO.Core.Filters;
+using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Import;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
@@ -42,6 +44,7 @@ namespace ALLATO.Start
             ["open"] = Open,
             ["import"] = Import,
             ["style"] = Style,
+            ["search"] = Search,
         };
 
         private static int Main(string[] args)
@@ -149,10 +152,10 @@ namespace ALLATO.Start
         }
 
         /// <summary>
-        /// The image at <paramref name="argPath"/> once the document has loaded it: a catalog's images come with its
-        /// "all images" collection, a session's with the folder collection of the image's folder.
+        /// Runs <paramref name="argJob"/> on the collection that holds the images the import verb brought in, once loaded:
+        /// a catalog's "all images", a session's capture folder.
         /// </summary>
-        private static IImage FindImage(IBriviVelDocument argDocument, string argPath)
+        private static int WithImportedImages(IBriviVelDocument argDocument, Func<ICollection, int> argJob)
         {
             argDocument.WaitForDocumentToCompleteCollectionLoading();
             ICollection collection;
@@ -162,15 +165,23 @@ namespace ALLATO.Start
             }
             else
             {
-                collection = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(Path.GetDirectoryName(argPath)));
+                collection = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(Path.Combine(argDocument.FolderPath, "Capture")));
                 argDocument.AddCollection(collection);
             }
             using (collection.RequestPopulateContents())
             {
-                IImage image = null;
-                SpinWait.SpinUntil(() => (image = collection.GetAllImages().FirstOrDefault(i => string.Equals(Path.Combine(i.PathToImageDirectory, i.FileName), argPath, StringComparison.OrdinalIgnoreCase))) != null, TimeSpan.FromSeconds(30));
-                return image;
+                SpinWait.SpinUntil(() => collection.GetAllImages().Any(), TimeSpan.FromSeconds(30));
+                return argJob(collection);
             }
+        }
+
+        /// <summary>The image at <paramref name="argPath"/> among <paramref name="argCollection"/>'s, or null after an error message.</summary>
+        private static IImage FindImage(ICollection argCollection, string argPath)
+        {
+            IImage image = argCollection.GetAllImages().FirstOrDefault(i => string.Equals(Path.Combine(i.PathToImageDirectory, i.FileName), Path.GetFullPath(argPath), StringComparison.OrdinalIgnoreCase));
+            if (image == null)
+                Console.Error.WriteLine("error: not in the document: " + argPath);
+            return image;
         }
 
         /// <summary>open DOCUMENT: opens the catalog or session (a new one when there is none) and lists its collections.</summary>
@@ -240,14 +251,15 @@ namespace ALLATO.Start
         {
             if (args.Length != 3 || !Exists(Path.GetFullPath(args[2]), false))
                 return 1;
-            return WithDocument(args[0], document =>
+            return WithDocument(args[0], document => WithImportedImages(document, images =>
             {
                 string stylePath = Path.GetFullPath(args[2]);
                 IStyleInLibrary style = new StyleFileLoader().Load(stylePath, StyleOrigins.UserStyleFolderFromCO5, Path.GetDirectoryName(stylePath));
-                IImage image = FindImage(document, Path.GetFullPath(args[1]));
+                IImage image = FindImage(images, args[1]);
                 if (style == null || image == null)
                 {
-                    Console.Error.WriteLine("error: " + (style == null ? "not a style file: " + args[2] : "not in the document: " + args[1]));
+                    if (style == null)
+                        Console.Error.WriteLine("error: not a style file: " + args[2]);
                     return 1;
                 }
                 string profilesFolder = Path.Combine(Path.GetTempPath(), c_applicationName, "Profiles");
@@ -263,7 +275,26 @@ namespace ALLATO.Start
                         Console.WriteLine(key + "\t" + variant.Settings.GetValue<object>(key));
                 }
                 return 0;
-            });
+            }));
+        }
+
+        /// <summary>search DOCUMENT TEXT: the imported images whose file name holds the text, through the collection's search.</summary>
+        private static int Search(string[] args)
+        {
+            if (args.Length != 2)
+                return 1;
+            return WithDocument(args[0], document => WithImportedImages(document, images =>
+            {
+                var criteria = new SearchCriteria(false);
+                BaseFilter filter = FilterFactory.CreateEnabledFilter(FilterCategoryType.FileName);
+                filter.Attribute = FilterAttributeType.Contains;
+                filter.Condition = args[1];
+                criteria.AddFilter(filter);
+                ((ISearchProvider)images).Search(criteria);
+                foreach (IVariant variant in ((ISimpleCollection)images).GetAllFilteredVariants().OrderBy(v => v.Image.FileName, StringComparer.Ordinal))
+                    Console.WriteLine(variant.Image.FileName);
+                return 0;
+            }));
         }
     }
 }
