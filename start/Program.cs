@@ -16,6 +16,8 @@ using ALLATO.Core.Keyword;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Common.ColorProfiles;
+using ALLATO.Core.Adjustments;
+using GARTARO.ModelCoreWrapper;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
 using ALLATO.Framework.IO;
@@ -45,6 +47,7 @@ namespace ALLATO.Start
             ["import"] = Import,
             ["style"] = Style,
             ["search"] = Search,
+            ["copy-adjustments"] = CopyAdjustments,
         };
 
         private static int Main(string[] args)
@@ -184,6 +187,14 @@ namespace ALLATO.Start
             return image;
         }
 
+        /// <summary>The colour profile library, over an empty folder of the program's: the engine's profiles are not part of these libraries.</summary>
+        private static ColorProfileLibrary ProfileLibrary()
+        {
+            string profilesFolder = Path.Combine(Path.GetTempPath(), c_applicationName, "Profiles");
+            Directory.CreateDirectory(profilesFolder);
+            return new ColorProfileLibrary(profilesFolder, profilesFolder, profilesFolder);
+        }
+
         /// <summary>open DOCUMENT: opens the catalog or session (a new one when there is none) and lists its collections.</summary>
         private static int Open(string[] args)
         {
@@ -262,10 +273,8 @@ namespace ALLATO.Start
                         Console.Error.WriteLine("error: not a style file: " + args[2]);
                     return 1;
                 }
-                string profilesFolder = Path.Combine(Path.GetTempPath(), c_applicationName, "Profiles");
-                Directory.CreateDirectory(profilesFolder);
                 var variants = image.Variants.Cast<ICoreVariant>().ToList();
-                StyleSetter.SetStyle(style, true, StyleSetter.SetAction.AddToStack, null, "Apply", new ColorProfileLibrary(profilesFolder, profilesFolder, profilesFolder), false, false, null,
+                StyleSetter.SetStyle(style, true, StyleSetter.SetAction.AddToStack, null, "Apply", ProfileLibrary(), false, false, null,
                     LayerSelectorStyleLayer.Instance, null, null, null, false, variants);
                 document.SaveDirtyImages(new[] { image });
                 foreach (ICoreVariant variant in variants)
@@ -293,6 +302,31 @@ namespace ALLATO.Start
                 ((ISearchProvider)images).Search(criteria);
                 foreach (IVariant variant in ((ISimpleCollection)images).GetAllFilteredVariants().OrderBy(v => v.Image.FileName, StringComparer.Ordinal))
                     Console.WriteLine(variant.Image.FileName);
+                return 0;
+            }));
+        }
+
+        /// <summary>copy-adjustments DOCUMENT FROM-IMAGE TO-IMAGE: copies the adjustments set on one image's variant and pastes them to the other's, printing each pasted value.</summary>
+        private static int CopyAdjustments(string[] args)
+        {
+            if (args.Length != 3)
+                return 1;
+            return WithDocument(args[0], document => WithImportedImages(document, images =>
+            {
+                IImage from = FindImage(images, args[1]);
+                IImage to = from == null ? null : FindImage(images, args[2]);
+                if (to == null)
+                    return 1;
+                var source = (ICoreVariant)from.Variants.First();
+                var target = (ICoreVariant)to.Variants.First();
+                var entries = AdjustmentsClipboard.PropertySetToAdjustmentsClipboardEntryList(source, CoProcessingEngine.current, false, true, false, false, ProfileLibrary());
+                foreach (var entry in entries.Where(e => e.IsChecked && e.IsActive))
+                {
+                    entry.Paste(target, AdjustmentsClipboard.PasteOperation.CopyApply);
+                    foreach (string key in entry.AffectedProperties)
+                        Console.WriteLine(key + "\t" + target.GetValue<object>(key));
+                }
+                document.SaveDirtyImages(new[] { to });
                 return 0;
             }));
         }
