@@ -17,6 +17,7 @@ using ALLATO.Core.ModelEntities;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Core.Adjustments;
+using ALLATO.Core.DestinationProcessing;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
@@ -48,6 +49,7 @@ namespace ALLATO.Start
             ["style"] = Style,
             ["search"] = Search,
             ["copy-adjustments"] = CopyAdjustments,
+            ["recipe"] = Recipe,
         };
 
         private static int Main(string[] args)
@@ -69,6 +71,9 @@ namespace ALLATO.Start
             ImageCore.StaticInit();
             ImageCore.InitializeLogging(Path.Combine(dataFolder, "ImageCore.log"));
             OpenCore.OpenCore_Initialize();
+            DestinationSerializer.UserRecipesRootPath = Path.Combine(dataFolder, "Recipes");
+            DestinationSerializer.AppRecipesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Recipes");
+            DestinationSerializer.LastSettingsRecipesPath = Path.Combine(dataFolder, "Recipes", DestinationSerializer.C_LASTSETTINGSFOLDER);
             try
             {
                 return verb(args.Skip(1).ToArray());
@@ -329,6 +334,36 @@ namespace ALLATO.Start
                 document.SaveDirtyImages(new[] { to });
                 return 0;
             }));
+        }
+
+        /// <summary>
+        /// recipe [FOLDER NAME FILETYPE LONG-EDGE]: saves an output recipe of that file type (jpg, tif, png, psd, ...) and
+        /// long edge in pixels into a folder of the user's recipes, then lists the recipes as the program loads them.
+        /// </summary>
+        private static int Recipe(string[] args)
+        {
+            if (args.Length != 0 && args.Length != 4)
+                return 1;
+            if (args.Length == 4)
+            {
+                if (!Enum.TryParse(args[2], true, out FileFormat fileType) || !int.TryParse(args[3], out int longEdge))
+                {
+                    Console.Error.WriteLine("error: not a file type and a size in pixels: " + args[2] + " " + args[3]);
+                    return 1;
+                }
+                string folder = Path.Combine(DestinationSerializer.UserRecipesRootPath, args[0]);
+                Directory.CreateDirectory(folder);
+                var recipe = new DestinationProcessingSettings(new McRecipe(), null) { Filename = Path.Combine(folder, args[1] + DestinationSerializer.C_EXTENSION) };
+                recipe.FileType = fileType;
+                recipe.ScaleUnit = ScalingUnit.Pixels;
+                recipe.ScaleType = ScalingMethod.Longest;
+                recipe.ScaleLongEdge = longEdge;
+                DestinationSerializer.SerializeToXml(recipe);
+            }
+            foreach (var folder in DestinationSerializer.LoadRecipeFolders(ProfileLibrary(), null, null))
+                foreach (var recipe in folder.RecipeList)
+                    Console.WriteLine(folder.Name + "/" + recipe.Name + "\t" + recipe.FileTypeString + "\t" + recipe.ScaleType + " " + recipe.ScaleLongEdge);
+            return 0;
         }
     }
 }
