@@ -6,13 +6,6 @@ using Xunit;
 
 namespace ALLATO.Tests.Framework
 {
-    /// <summary>Runs on its own: the ping waits on the thread pool, which the document tests keep busy.</summary>
-    [CollectionDefinition("Network", DisableParallelization = true)]
-    public class NetworkCollection
-    {
-    }
-
-    [Collection("Network")]
     public class NetworkConnectionMonitorTests
     {
         private sealed class StateHandler : IHandleMessage<NetworkConnectionStateMessage>
