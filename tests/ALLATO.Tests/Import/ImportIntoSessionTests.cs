@@ -28,7 +28,7 @@ using Xunit;
 namespace ALLATO.Tests.Import;
 
 /// <summary>
-/// Images imported from a folder (as a card would be) into a session by copy, as the host's silent import does.
+/// Images imported from a folder (as a card would be) into a session, as the host's silent import does.
 /// </summary>
 public class ImportIntoSessionTests : IDisposable
 {
@@ -45,7 +45,10 @@ public class ImportIntoSessionTests : IDisposable
     private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
 
     private ISessionDocument OpenSession(IFileSystem argFileSystem) =>
-        (ISessionDocument)DocumentFactory.CreateDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Session")).FullName, "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
+        (ISessionDocument)OpenDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Session")).FullName, "Session.cosessiondb"), BriviVelDocumentType.Session, argFileSystem);
+
+    private static IBriviVelDocument OpenDocument(string argPath, BriviVelDocumentType argType, IFileSystem argFileSystem) =>
+        DocumentFactory.CreateDocument(argPath, new ContentProvider(), argType,
             new Operations(), argFileSystem, DocumentFactory.CreationFlags.None, false,
             new AppSettings(), new MetadataHandler(), s_author,
             new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
@@ -117,18 +120,21 @@ public class ImportIntoSessionTests : IDisposable
         }
     }
 
-    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum)
+    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum, string argBackup = null) =>
+        Import(argDocument, argFrom, argTo + Path.DirectorySeparatorChar, s => new HeadlessImportIntoSession(argDocument, argFileSystem, s, new Functions(), new Prepare(argTo, (IImportedImageConsumerCollection)argAlbum)), argBackup);
+
+    private static ImportResults Import(IBriviVelDocument argDocument, string argFrom, string argToFolder, Func<Settings, IHeadlessImporter> argImporter, string argBackup = null)
     {
-        var settings = new Settings { FromFolder = argFrom, ToFolder = argTo + Path.DirectorySeparatorChar };
+        var settings = new Settings { FromFolder = argFrom, ToFolder = argToFolder, BackUpEnabled = argBackup != null, BackupFolder = argBackup };
         settings.SetDocument(argDocument);
-        var importer = new HeadlessImportIntoSession(argDocument, argFileSystem, settings, new Functions(), new Prepare(argTo, (IImportedImageConsumerCollection)argAlbum));
+        var importer = argImporter(settings);
         var done = new ManualResetEventSlim();
         RunWorkerCompletedEventArgs completed = null;
         RunWorkerCompletedEventHandler handler = (s, e) => { completed = e; done.Set(); };
         argDocument.ImageImportManager.ImportCompleted += handler;
         try
         {
-            Assert.True(importer.PerformSilentImport(Directory.GetFiles(argFrom).ToList(), false));
+            Assert.True(importer.PerformSilentImport(Directory.GetFiles(argFrom).ToList(), false, null));
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
         }
         finally
@@ -179,8 +185,11 @@ public class ImportIntoSessionTests : IDisposable
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
             var album = Album(document);
-            Assert.Equal(3, Import(document, fs, card, capture, album).ImagesCopied);
+            // With a backup copy of each image.
+            string backup = Path.Combine(m_folder, "backup");
+            Assert.Equal(3, Import(document, fs, card, capture, album, backup).ImagesCopied);
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(3, album.TotalNumberOfImages);
 
             // A folder with no image in it imports nothing.
