@@ -171,6 +171,11 @@ namespace ALLATO.Core.CrossPlatformWrapping
             {"IptcStatusSource", new McPropertyString((int)McVariantPropertyEnum.IptcStatusSource)},
             {"IptcCopyrightNotice", new McPropertyString((int)McVariantPropertyEnum.IptcCopyrightNotice)},
             {"IptcUsageTerms", new McPropertyString((int)McVariantPropertyEnum.IptcUsageTerms)},
+            {"Keywords", new McPropertyStringListToString((int)McVariantPropertyEnum.Keywords)},
+            {"IptcSubjectCode", new McPropertyStringListToString((int)McVariantPropertyEnum.IptcSubjectCode)},
+            {"IptcImageScene", new McPropertyStringListToString((int)McVariantPropertyEnum.IptcImageScene)},
+            {"IptcContentSupplementalCategories", new McPropertyStringListToString((int)McVariantPropertyEnum.IptcContentSupplementalCategories)},
+            {"IptcGettyPersonality", new McPropertyStringListToString((int)McVariantPropertyEnum.IptcGettyPersonality)},
             {"Aperture", new McPropertyFloat((int)McVariantPropertyEnum.Aperture)},
             {"FocalLength", new McPropertyFloat((int)McVariantPropertyEnum.FocalLength)},
             {"Shift", new McPropertyFloat((int)McVariantPropertyEnum.Shift)},
@@ -291,11 +296,20 @@ namespace ALLATO.Core.CrossPlatformWrapping
         };
 
         /// <summary>
-        /// Built after s_crossPlatformProperties, which static initialization order guarantees here.
+        /// A variant's layer holds the variant's id too; a style's layer (StyleBase) keeps its own
+        /// "UUID" beside the values above.
         /// </summary>
-        private static readonly Dictionary<int, List<string>> s_mcPlatformEnumToCoPropertyString = BuildPlatformEnumToCoPropertyStringDict(s_crossPlatformProperties);
+        private static readonly Dictionary<string, McProperty> s_variantProperties = new Dictionary<string, McProperty>(s_crossPlatformProperties)
+        {
+            {"UUID", new McPropertyGuid((int)McVariantPropertyEnum.UUID)},
+        };
 
-        [NotNull] protected override Dictionary<string, McProperty> CrossPlatformProperties => s_crossPlatformProperties;
+        /// <summary>
+        /// Built after s_variantProperties, which static initialization order guarantees here.
+        /// </summary>
+        private static readonly Dictionary<int, List<string>> s_mcPlatformEnumToCoPropertyString = BuildPlatformEnumToCoPropertyStringDict(s_variantProperties);
+
+        [NotNull] protected override Dictionary<string, McProperty> CrossPlatformProperties => s_variantProperties;
 
         [NotNull] protected override Dictionary<int, List<string>> McPlatformEnumToCoPropertyString => s_mcPlatformEnumToCoPropertyString;
     }

@@ -191,6 +191,12 @@ namespace GARTARO.ModelCoreWrapper
         Test14,
         Test15,
         Test16,
-        Orientation
+        Orientation,
+        Keywords,
+        IptcSubjectCode,
+        IptcImageScene,
+        IptcContentSupplementalCategories,
+        IptcGettyPersonality,
+        UUID
     }
 }
