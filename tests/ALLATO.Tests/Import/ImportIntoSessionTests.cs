@@ -192,13 +192,17 @@ public class ImportIntoSessionTests : IDisposable
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(3, album.TotalNumberOfImages);
 
+            // The same card again: the copies take free names beside the first ones.
+            Assert.Equal(3, Import(document, fs, card, capture, album).ImagesCopied);
+            Assert.Equal(new[] { "a.jpg", "a_1.jpg", "b.jpg", "b_1.jpg", "c.jpg", "c_1.jpg" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+
             // A folder with no image in it imports nothing.
             string notes = Path.Combine(m_folder, "notes");
             Directory.CreateDirectory(notes);
             File.WriteAllText(Path.Combine(notes, "readme.txt"), "no image");
             Assert.Equal(0, Import(document, fs, notes, capture, album).ImagesCopied);
-            Assert.Equal(3, Directory.GetFiles(capture).Length);
-            Assert.Equal(3, album.TotalNumberOfImages);
+            Assert.Equal(6, Directory.GetFiles(capture).Length);
+            Assert.Equal(6, album.TotalNumberOfImages);
         }
         finally
         {
