@@ -9,6 +9,7 @@ using ALLATO.Core.ModelEntities.Internals.Collections;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using IAsyncOperationProgressHandlerArgs = ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs;
+using ALLATO.Core.Utilities;
 using ALLATO.FileSystem;
 using GARTARO.ModelCoreWrapper;
 using Xunit;
@@ -107,7 +108,35 @@ public class DocumentTests : IDisposable
             Assert.True(SpinWait.SpinUntil(() => reopened.AllImagesCollection.Images.Count() == files.Length, TimeSpan.FromSeconds(30)));
         }
         Assert.Equal(files.Select(Path.GetFileName).OrderBy(n => n), reopened.AllImagesCollection.Images.Select(i => i.FileName).OrderBy(n => n));
+        Assert.Equal("a.png", reopened.GetImage(files[0])?.FileName);
         reopened.Dispose();
+    }
+
+    [Fact]
+    public void CatalogKeepsItsImportAlbumAndItsStandardCollectionsOnce()
+    {
+        string path = Path.Combine(m_folder, "Albums.cocatalogdb");
+        var catalog = (ICatalogDocument)Open(path, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+        Assert.True(Task.Run(() => catalog.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+        var album = catalog.CreateCollection<IImportedCollection>(CollectionCreationArgumentsFactory.GetParamsForIImportedCollection());
+        catalog.RecentImportsCollection.AddRecentCollection(album);
+        var names = catalog.GetAllCollections(false, true).Select(c => c.Name).ToList();
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+        catalog.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        for (int i = 0; i < 2; i++)
+        {
+            var reopened = (ICatalogDocument)Open(path, BriviVelDocumentType.Catalog);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+            Assert.True(Task.Run(() => reopened.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(names, reopened.GetAllCollections(false, true).Select(c => c.Name).ToList());
+            Assert.IsAssignableFrom<IImportedCollection>(Assert.Single(reopened.RecentImportsCollection.Collections));
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.PersistDocument(false));
+            reopened.Dispose();
+            SQLiteConnection.ClearAllPools();
+        }
     }
 
     [Fact]

@@ -364,9 +364,26 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
             return r;
         }
 
-        // Once loaded, collections are not loaded a second time.
+        // Once loaded, collections are not loaded a second time. A database created with the
+        // document has none to load: its standard collections are the document's own, which are
+        // now complete.
         if (State >= PersistencyState.Loaded)
         {
+            if (document is BriviVelDocument createdDocument && !createdDocument.CollectionsLoaded)
+            {
+                // The root project is the root row the new database has (row 1 unless the
+                // document row names another).
+                if (document.RootCollection is IPersistencyCollection root && root.DatabaseID <= 0)
+                {
+                    lock (dbCommands.SyncObject)
+                    {
+                        root.DatabaseID = dbCommands.TryGetDocumentData(out var createdData) && createdData.DocumentRootCollectionPK > 0
+                            ? createdData.DocumentRootCollectionPK
+                            : 1;
+                    }
+                }
+                createdDocument.MarkAsHavingLoadedCollections();
+            }
             return ModelEntitiesErrors.DbResult.Ok;
         }
 

@@ -1107,7 +1107,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		internal DatabasePathLocationDataStore GetPathLocationsStore()
 		{
-			return m_pathLocations ?? (m_pathLocations = DatabasePathLocationDataStore.Create(this, null));
+			// The stored relative locations resolve against the document's folder (the database's).
+			return m_pathLocations ?? (m_pathLocations = DatabasePathLocationDataStore.Create(this,
+				string.IsNullOrEmpty(DatabasePath) ? null : System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(DatabasePath))));
 		}
 
 		public long InsertNewPathLocation(CrossPlatformPath argCpp, DatabasePathLocationDataStore argDatabasePathLocationDataStore, string argDocumentFolderPath)

@@ -386,6 +386,50 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			}
 		}
 
+		/// <summary>
+		/// A catalog also makes smart collections and the imported and captured albums; the callers
+		/// list the latter two in the recent imports or captures themselves.
+		/// </summary>
+		protected override bool CanCreateCollectionInternal(Type argRequestedType, ICollectionCreationParameters arg)
+		{
+			if (argRequestedType == typeof(ISmartCollection) || argRequestedType == typeof(ICatalogSmartCollection))
+			{
+				return arg != null && !string.IsNullOrWhiteSpace(arg.Name);
+			}
+
+			return base.CanCreateCollectionInternal(argRequestedType, arg);
+		}
+
+		protected override ICollection CreateCollectionInternal(Type argRequestedType, ICollectionCreationParameters arg)
+		{
+			if (arg == null)
+			{
+				throw new ArgumentNullException(nameof(arg));
+			}
+
+			if (argRequestedType == typeof(IImportedCollection))
+			{
+				return new ImportedAlbumCollection(this, null, arg.InitialSearchCriteria, arg.InitialFilterCriteria, SearchEngine);
+			}
+
+			if (argRequestedType == typeof(ICapturedCollection))
+			{
+				return new CapturedAlbumCollection(this, null, arg.InitialSearchCriteria, arg.InitialFilterCriteria, SearchEngine);
+			}
+
+			if (argRequestedType == typeof(ISmartCollection) || argRequestedType == typeof(ICatalogSmartCollection))
+			{
+				if (string.IsNullOrWhiteSpace(arg.Name))
+				{
+					throw new ArgumentException("Name");
+				}
+
+				return new CatalogSmartCollection(arg.Name, arg.SmartCriteria, this, arg.InitialSearchCriteria, arg.InitialFilterCriteria, SearchEngine);
+			}
+
+			return base.CreateCollectionInternal(argRequestedType, arg);
+		}
+
 		protected override bool IsKnownCollection(ICollection argCollection)
 		{
 			return base.IsKnownCollection(argCollection)
@@ -404,15 +448,32 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		{
 			var cols = new List<ICollection> { AllImagesCollection, RecentImportsCollection, RecentCapturesCollection, TrashCollection, m_insideCatalogFolderCollection };
 			cols.AddRange(m_referencedFolders);
+			// The recent albums are written in full with their recent collection: one made before
+			// the recent collection had its row was first written without its parent's key.
 			if (RecentImportsCollection != null)
 			{
+				foreach (var recentAlbum in RecentImportsCollection.Collections)
+				{
+					recentAlbum.IsDirty = true;
+				}
 				cols.AddRange(RecentImportsCollection.Collections);
 			}
 			if (RecentCapturesCollection != null)
 			{
+				foreach (var recentAlbum in RecentCapturesCollection.Collections)
+				{
+					recentAlbum.IsDirty = true;
+				}
 				cols.AddRange(RecentCapturesCollection.Collections);
 			}
-			cols.AddRange(GetAllCollectionsWIthChildrenRecursive(RootCollection));
+			if (RootCollection != null)
+			{
+				// The root's row names the standard collections by key (recent imports and captures
+				// are both virtual folders in the database); it comes after them, so their keys are
+				// known, and is written in full every time.
+				RootCollection.IsDirty = true;
+				cols.AddRange(GetAllCollectionsWIthChildrenRecursive(RootCollection));
+			}
 			return cols.Where(c => c != null);
 		}
 
