@@ -28,7 +28,7 @@ using Xunit;
 namespace ALLATO.Tests.Import;
 
 /// <summary>
-/// Images imported from a folder (as a card would be) into a session, as the host's silent import does.
+/// Images imported from a folder (as a card would be) into a session or a catalog, as the host's silent import does.
 /// </summary>
 public class ImportIntoSessionTests : IDisposable
 {
@@ -203,6 +203,45 @@ public class ImportIntoSessionTests : IDisposable
             Assert.Equal(0, Import(document, fs, notes, capture, album).ImagesCopied);
             Assert.Equal(6, Directory.GetFiles(capture).Length);
             Assert.Equal(6, album.TotalNumberOfImages);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    [Fact]
+    public void ImagesOfAFolderAreCopiedOrReferencedIntoTheCatalog()
+    {
+        string card = Card(Path.Combine(m_folder, "card"), "a.jpg", "b.jpg", "c.jpg");
+        string second = Card(Path.Combine(m_folder, "second"), "d.jpg");
+        string path = Path.Combine(m_folder, "Catalog", "Catalog.cocatalogdb");
+        string originals = Directory.CreateDirectory(CatalogFolderPaths.OriginalsDirectory(Path.GetDirectoryName(path))).FullName;
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+
+        var document = (ICatalogDocument)OpenDocument(path, BriviVelDocumentType.Catalog, fs);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+        // Into the catalog's own folder, as the host's import into the catalog asks for it.
+        Assert.Equal(3, Import(document, card, CatalogFileLocationsProvider.InternalCatalogRootPath, s => new HeadlessImportIntoCatalog(document, fs, s, new Functions())).ImagesCopied);
+        // By reference the image stays where it is.
+        Import(document, second, ImportProcess.ExternalCatalogReference, s => new HeadlessImportIntoCatalog(document, fs, s, new Functions()));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.PersistDocument(false));
+        document.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        // Reopened, the catalog holds the three copies (in its originals folder) and the referenced image.
+        document = (ICatalogDocument)OpenDocument(path, BriviVelDocumentType.Catalog, fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            Assert.True(Task.Run(() => document.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+            using (document.AllImagesCollection.RequestPopulateContents())
+                Assert.True(SpinWait.SpinUntil(() => document.AllImagesCollection.Images.Count() == 4, TimeSpan.FromSeconds(30)));
+            var paths = document.AllImagesCollection.Images.Select(i => i.AbsoluteFileSystemPath).ToList();
+            Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" },
+                paths.Where(p => p.StartsWith(originals + Path.DirectorySeparatorChar) && File.Exists(p)).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Contains(Path.Combine(second, "d.jpg"), paths);
+            Assert.Single(Directory.GetFiles(second));
         }
         finally
         {
