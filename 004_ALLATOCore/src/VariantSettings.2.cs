@@ -11,6 +11,7 @@ using ALLATO.Core.Retouching;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Core.UndoSupport;
 using ALLATO.ModelEntities;
+using ALLATO.PluginContracts.Serialization;
 using GARTARO.ModelCoreWrapper;
 
 namespace ALLATO.Core
@@ -391,7 +392,7 @@ namespace ALLATO.Core
 
         public ILocalAdjustmentsLayerCollection LocalAdjustmentsLayers
         {
-            get => m_localAdjustmentsLayers ??= new LocalAdjustmentsLayerCollection(UndoManager);
+            get => m_localAdjustmentsLayers ??= LocalAdjustmentsLayersOf(McVariant.LALayers);
             set
             {
                 var old = m_localAdjustmentsLayers;
@@ -408,13 +409,41 @@ namespace ALLATO.Core
 
         public IRetouchingLayerCollection RetouchingLayers
         {
-            get => m_retouchingLayers ??= new RetouchingLayerCollection(UndoManager);
+            get => m_retouchingLayers ??= RetouchingLayersOf(McVariant.RetLayers);
             set
             {
                 var old = m_retouchingLayers;
                 m_retouchingLayers = value;
                 OnChanged(nameof(RetouchingLayers), old, value);
             }
+        }
+
+        /// <summary>
+        /// The layers the engine's variant holds (as read from a settings file), each local
+        /// adjustment layer with the mask its id names.
+        /// </summary>
+        private LocalAdjustmentsLayerCollection LocalAdjustmentsLayersOf(McLocalAdjustmentsList argLayers)
+        {
+            var layers = new LocalAdjustmentsLayerCollection(UndoManager);
+            for (int i = 0; i < argLayers.Length(); i++)
+            {
+                argLayers.GetItem(i).TryGetGuid((int)EnumMcAdjustmentPropertyName.Mask, out Guid maskId);
+                var mask = LocalAdjustmentsMask.CreateMaskFromGuid(maskId);
+                layers.AddWithNoUndo(CoreLocalAdjustmentsLayerFactory.CreateWithProperties(mask, new McLocalAdjustmentsLayerWrapper(argLayers.GetItem(i)), UndoManager), true);
+            }
+
+            return layers;
+        }
+
+        private RetouchingLayerCollection RetouchingLayersOf(McRetouchingLayerList argLayers)
+        {
+            var layers = new RetouchingLayerCollection(UndoManager);
+            for (int i = 0; i < argLayers.Length(); i++)
+            {
+                layers.AddWithNoUndo(CoreRetouchingLayerFactory.CreateRetouchingLayerWithProperties(new McRetouchingLayerWrapper(argLayers.GetItem(i)), UndoManager));
+            }
+
+            return layers;
         }
 
         #endregion
@@ -526,11 +555,13 @@ namespace ALLATO.Core
 
         /// <summary>
         /// A copy of the engine's variant with the values of these settings in its layer (those
-        /// the layer can hold) and the styles in effect.
+        /// the layer can hold), the local adjustment and retouching layers and the styles in effect.
         /// </summary>
         public McVariantManagedHandle GetMcVariantDeepCopy(bool argIncludeSideCarBuffers = false)
         {
             var copy = McVariant.GetDeepCopy();
+            LocalAdjustmentsLayers.CopyInsideMcVariant(copy);
+            RetouchingLayers.CopyInsideMcVariant(copy);
             var layer = new McVariantLayerWrapper(copy.Layer);
             foreach (string key in GetSetKeys())
             {

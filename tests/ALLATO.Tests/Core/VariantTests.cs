@@ -60,14 +60,17 @@ namespace ALLATO.Tests.Core
             try
             {
                 string file = Path.Combine(directory, "photo.jpg");
-                File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+                using (var bitmap = new System.Drawing.Bitmap(40, 30)) bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
 
-                var image = Image.CreateTemporary(file, null);
+                var image = Image.CreateTemporary(file, null, undoManager: new UndoManager(new ALLATO.Framework.Messaging.StandardMessageBus()));
                 image.LoadSettings();
                 Assert.Empty(image.CoreVariants);
                 var variant = (Variant)image.CreateCoreVariant(CoProcessingEngine.engine9);
                 variant.Exposure = 0.75f;
                 variant.Rating = 3;
+                var layer = ALLATO.Core.LocalAdjustments.CoreLocalAdjustmentsLayerFactory.CreateAdjustmentLayer(image, variant, "Sky");
+                variant.LocalAdjustmentsLayers.Add(layer, image);
+                layer.SetValue("Exposure", -1f);
                 ImagePersistency.WriteToFile(image, "test");
 
                 var reopened = Image.CreateTemporary(file, null);
@@ -75,6 +78,10 @@ namespace ALLATO.Tests.Core
                 var read = (Variant)Assert.Single(reopened.CoreVariants);
                 Assert.Equal(0.75f, read.Exposure);
                 Assert.Equal(3, read.Rating);
+                var readLayer = Assert.Single(read.LocalAdjustmentsLayers);
+                Assert.Equal("Sky", readLayer.Name);
+                Assert.Equal(-1f, readLayer.GetValue<float>("Exposure"));
+                Assert.Equal(layer.Mask.GUID, readLayer.Mask.GUID);
             }
             finally
             {
