@@ -120,12 +120,13 @@ public class ImportIntoSessionTests : IDisposable
         }
     }
 
-    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum, string argBackup = null) =>
-        Import(argDocument, argFrom, argTo + Path.DirectorySeparatorChar, s => new HeadlessImportIntoSession(argDocument, argFileSystem, s, new Functions(), new Prepare(argTo, (IImportedImageConsumerCollection)argAlbum)), argBackup);
+    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum, Action<Settings> argSettings = null) =>
+        Import(argDocument, argFrom, argTo + Path.DirectorySeparatorChar, s => new HeadlessImportIntoSession(argDocument, argFileSystem, s, new Functions(), new Prepare(argTo, (IImportedImageConsumerCollection)argAlbum)), argSettings);
 
-    private static ImportResults Import(IBriviVelDocument argDocument, string argFrom, string argToFolder, Func<Settings, IHeadlessImporter> argImporter, string argBackup = null)
+    private static ImportResults Import(IBriviVelDocument argDocument, string argFrom, string argToFolder, Func<Settings, IHeadlessImporter> argImporter, Action<Settings> argSettings = null)
     {
-        var settings = new Settings { FromFolder = argFrom, ToFolder = argToFolder, BackUpEnabled = argBackup != null, BackupFolder = argBackup };
+        var settings = new Settings { FromFolder = argFrom, ToFolder = argToFolder };
+        argSettings?.Invoke(settings);
         settings.SetDocument(argDocument);
         var importer = argImporter(settings);
         var done = new ManualResetEventSlim();
@@ -187,7 +188,7 @@ public class ImportIntoSessionTests : IDisposable
             var album = Album(document);
             // With a backup copy of each image.
             string backup = Path.Combine(m_folder, "backup");
-            Assert.Equal(3, Import(document, fs, card, capture, album, backup).ImagesCopied);
+            Assert.Equal(3, Import(document, fs, card, capture, album, s => { s.BackUpEnabled = true; s.BackupFolder = backup; }).ImagesCopied);
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, Directory.GetFiles(backup).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(3, album.TotalNumberOfImages);
@@ -203,6 +204,38 @@ public class ImportIntoSessionTests : IDisposable
             Assert.Equal(0, Import(document, fs, notes, capture, album).ImagesCopied);
             Assert.Equal(6, Directory.GetFiles(capture).Length);
             Assert.Equal(6, album.TotalNumberOfImages);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    [Fact]
+    public void SettingsOfTheImagesComeAlongWhenImportedWithTheirAdjustments()
+    {
+        // A session's images, one of them rated, are imported into another session with their adjustments.
+        string card = Card(Path.Combine(m_folder, "card"), "a.jpg", "b.jpg");
+        string capture = Path.Combine(m_folder, "Session", "Capture");
+        Directory.CreateDirectory(capture);
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = OpenSession(fs);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+        Import(document, fs, card, capture, Album(document));
+        var image = document.GetImage(Path.Combine(capture, "a.jpg"));
+        image.Variants.First().Rating = 3;
+        document.SaveDirtyImages(new[] { image });
+        document.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        string other = Directory.CreateDirectory(Path.Combine(m_folder, "Other", "Capture")).FullName;
+        document = (ISessionDocument)OpenDocument(Path.Combine(m_folder, "Other", "Other.cosessiondb"), BriviVelDocumentType.Session, fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            Assert.Equal(2, Import(document, fs, capture, other, Album(document), s => s.IncludeAdjustments = true).ImagesCopied);
+            Assert.Equal(3, document.GetImage(Path.Combine(other, "a.jpg")).Variants.First().Rating);
+            Assert.Equal(0, document.GetImage(Path.Combine(other, "b.jpg")).Variants.First().Rating);
         }
         finally
         {
