@@ -154,13 +154,13 @@ namespace ALLATO.Core
                 }
             }
 
-            First(dc, "description", nameof(ICoreVariant.IptcDescription));
-            First(dc, "creator", nameof(ICoreVariant.IptcCreator));
-            First(dc, "rights", nameof(ICoreVariant.IptcCopyrightNotice));
+            First(dc, "description", VariantPropertyStrings.IptcContentDescriptionProperty);
+            First(dc, "creator", VariantPropertyStrings.IptcContactCreatorProperty);
+            First(dc, "rights", VariantPropertyStrings.IptcStatusCopyRightNoticeProperty);
             First(dc, "title", nameof(ICoreVariant.IptcStatusTitle));
-            Simple(photoshop, "Headline", nameof(ICoreVariant.IptcHeadline));
-            Simple(photoshop, "City", nameof(ICoreVariant.IptcImageCity));
-            Simple(photoshop, "State", nameof(ICoreVariant.IptcImageState));
+            Simple(photoshop, "Headline", VariantPropertyStrings.IptcContentHeadlineProperty);
+            Simple(photoshop, "City", VariantPropertyStrings.IptcImageCityProperty);
+            Simple(photoshop, "State", VariantPropertyStrings.IptcImageStateProperty);
             Simple(photoshop, "Country", nameof(ICoreVariant.IptcImageCountry));
             Simple(iptcCore, "Location", nameof(ICoreVariant.IptcImageLocation));
             Simple(iptcCore, "CountryCode", nameof(ICoreVariant.IptcImageCountryCode));

@@ -1632,8 +1632,8 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcContentCategory
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContentCategoryProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContentCategoryProperty);
         }
 
         [Category("Metadata")]
@@ -1672,15 +1672,15 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcCreator
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContactCreatorProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContactCreatorProperty);
         }
 
         [Category("Metadata")]
         public String IptcCreatorTitle
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContactCreatorTitleProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContactCreatorTitleProperty);
         }
 
         [Category("Metadata")]
@@ -1707,8 +1707,8 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcContactPostcode
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContactPostCodeProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContactPostCodeProperty);
         }
 
         [Category("Metadata")]
@@ -1721,43 +1721,43 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcPhones
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContactPhonesProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContactPhonesProperty);
         }
 
         [Category("Metadata")]
         public String IptcEmails
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContactEmailProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContactEmailProperty);
         }
 
         [Category("Metadata")]
         public String IptcWebSites
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContactWebSiteProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContactWebSiteProperty);
         }
 
         [Category("Metadata")]
         public String IptcHeadline
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContentHeadlineProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContentHeadlineProperty);
         }
 
         [Category("Metadata")]
         public String IptcDescription
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContentDescriptionProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContentDescriptionProperty);
         }
 
         [Category("Metadata")]
         public String IptcDescriptionWriter
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcContentDescriptionWriterProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcContentDescriptionWriterProperty);
         }
 
         public DateTime LastMetadataModificationDate
@@ -1788,8 +1788,8 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcImageIntellectualGenre
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcImageIntelGenreProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcImageIntelGenreProperty);
         }
 
         [Category("Metadata")]
@@ -1802,15 +1802,15 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcImageCity
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcImageCityProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcImageCityProperty);
         }
 
         [Category("Metadata")]
         public String IptcImageState
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcImageStateProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcImageStateProperty);
         }
 
         [Category("Metadata")]
@@ -1865,15 +1865,15 @@ namespace ALLATO.Core
         [Category("Metadata")]
         public String IptcCopyrightNotice
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcStatusCopyRightNoticeProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcStatusCopyRightNoticeProperty);
         }
 
         [Category("Metadata")]
         public String IptcUsageTerms
         {
-            get => GetValue<String>();
-            set => SetValue(value);
+            get => GetValue<String>(VariantPropertyStrings.IptcStatusUsageTermsProperty);
+            set => SetValue(value, VariantPropertyStrings.IptcStatusUsageTermsProperty);
         }
 
         [Category("Lens selection")]

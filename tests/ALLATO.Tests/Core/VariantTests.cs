@@ -32,6 +32,26 @@ namespace ALLATO.Tests.Core
         }
 
         [Fact]
+        public void IptcValuesAreTheOnesStoredUnderTheModelsKeys()
+        {
+            var variant = new Variant(null, Guid.Empty, CoProcessingEngine.engine9, null, null);
+            var changed = new System.Collections.Generic.List<string>();
+            variant.MetadataPropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            // As the import sets its copyright and caption.
+            var values = new PropertySet();
+            values.SetValue("IptcStatusCopyRightNotice", "(c) me");
+            values.SetValue("IptcContentDescription", "Caption");
+            variant.Settings.SetAdjustmentsNotUndo(values);
+            Assert.Equal("(c) me", variant.IptcCopyrightNotice);
+            Assert.Equal("Caption", variant.IptcDescription);
+
+            variant.IptcHeadline = "Headline";
+            Assert.Equal("Headline", variant.Settings.GetValue<string>("IptcContentHeadline"));
+            Assert.Contains("IptcContentHeadline", changed);
+        }
+
+        [Fact]
         public void ValuesChangeThroughTheUndoManager()
         {
             var undo = new UndoManager(null);
