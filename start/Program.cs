@@ -155,6 +155,7 @@ namespace ALLATO.Start
             }
             finally
             {
+                document.PersistDocument(false);
                 document.Dispose();
             }
         }
@@ -178,15 +179,16 @@ namespace ALLATO.Start
             }
             using (collection.RequestPopulateContents())
             {
-                SpinWait.SpinUntil(() => collection.GetAllImages().Any(), TimeSpan.FromSeconds(30));
+                SpinWait.SpinUntil(() => collection.GetAllImages().Any() && collection.GetAllImages().Count() >= collection.TotalNumberOfImages, TimeSpan.FromSeconds(30));
                 return argJob(collection);
             }
         }
 
-        /// <summary>The image at <paramref name="argPath"/> among <paramref name="argCollection"/>'s, or null after an error message.</summary>
+        /// <summary>The image with this path or file name among <paramref name="argCollection"/>'s, or null after an error message.</summary>
         private static IImage FindImage(ICollection argCollection, string argPath)
         {
-            IImage image = argCollection.GetAllImages().FirstOrDefault(i => string.Equals(Path.Combine(i.PathToImageDirectory, i.FileName), Path.GetFullPath(argPath), StringComparison.OrdinalIgnoreCase));
+            IImage image = null;
+            SpinWait.SpinUntil(() => (image = argCollection.GetAllImages().FirstOrDefault(i => string.Equals(i.AbsoluteFileSystemPath, Path.GetFullPath(argPath), StringComparison.OrdinalIgnoreCase) || i.FileName == argPath)) != null, TimeSpan.FromSeconds(10));
             if (image == null)
                 Console.Error.WriteLine("error: not in the document: " + argPath);
             return image;
@@ -233,8 +235,9 @@ namespace ALLATO.Start
                 }
                 else
                 {
-                    settings.ToFolder = CatalogFolderPaths.OriginalsDirectory(documentFolder) + Path.DirectorySeparatorChar;
-                    Directory.CreateDirectory(settings.ToFolder);
+                    // The host's import into the catalog's own folder names it by its token.
+                    settings.ToFolder = CatalogFileLocationsProvider.InternalCatalogRootPath;
+                    Directory.CreateDirectory(CatalogFolderPaths.OriginalsDirectory(documentFolder));
                     importer = new HeadlessImportIntoCatalog((ICatalogDocument)document, FileSystemProvider.FileSystem, settings, settings);
                 }
                 var done = new ManualResetEvent(false);
@@ -257,7 +260,7 @@ namespace ALLATO.Start
                     Console.Error.WriteLine("error: " + error.Message);
                     return 1;
                 }
-                Console.WriteLine("imported " + results.ImagesCopied + " images into " + settings.ToFolder);
+                Console.WriteLine("imported " + results.ImagesCopied + " images");
                 return 0;
             });
         }
