@@ -13,13 +13,17 @@ using ALLATO.Core.Import.DuplicatesChecking;
 using ALLATO.Core.Import.Persistence;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
+using ALLATO.Core.MultiImaging;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.ModelEntities.Internals.Document;
 using ALLATO.Core.ModelEntities.Persistency;
 using ALLATO.Core.Package;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Core.UndoSupport;
+using ALLATO.Common.ImageCore;
 using ALLATO.FileSystem;
+using ALLATO.Framework.IO;
+using ALLATO.ImageCoreWrapper.MultiImaging;
 using ALLATO.Framework.Collections;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
@@ -28,7 +32,8 @@ using Xunit;
 namespace ALLATO.Tests.Import;
 
 /// <summary>
-/// Images imported from a folder (as a card would be) into a session or a catalog, as the host's silent import does.
+/// Images imported from a folder (as a card would be) into a session or a catalog, as the host's silent import does,
+/// and what is done with them next (duplicate check, HDR merge).
 /// </summary>
 public class ImportIntoSessionTests : IDisposable
 {
@@ -280,6 +285,49 @@ public class ImportIntoSessionTests : IDisposable
         {
             document.Dispose();
         }
+    }
+
+    [Fact]
+    public void AnHdrMergeOfImportedImagesIsNamedPastTheExistingMergesAndLeavesNoPartialFile()
+    {
+        string card = Card(Path.Combine(m_folder, "card"), "IMG_1.jpg", "IMG_2.jpg");
+        string capture = Path.Combine(m_folder, "Session", "Capture");
+        Directory.CreateDirectory(capture);
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = OpenSession(fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            Import(document, fs, card, capture, Album(document));
+            File.WriteAllText(Path.Combine(capture, "IMG_2_HDR.dng"), "");
+            File.WriteAllText(Path.Combine(capture, "IMG_2_HDR3.dng"), "");
+            var variants = new[] { "IMG_1.jpg", "IMG_2.jpg" }.Select(n => document.GetImage(Path.Combine(capture, n)).Variants.First()).ToList();
+            var files = new OutputFiles();
+            var errors = new List<string>();
+
+            // The engine's stand-in merges nothing, so the merger removes what it may have begun to write.
+            ImageCore.StaticInit();
+            new HdrMerger(files, (f, e) => errors.Add(f + " " + e), n => true, v => { })
+                .MergeHdr(variants[0], variants, document, new HdrMergeSettings(), () => { }, (d, c, i) => { });
+
+            Assert.Empty(errors);
+            Assert.Equal(new[] { Path.Combine(capture, "IMG_2_HDR4.dng") }, files.Deleted);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    /// <summary>The host's file services, which see a partly written merge output.</summary>
+    private sealed class OutputFiles : IFileServices
+    {
+        public readonly List<string> Deleted = new List<string>();
+        public void Copy(string argSourceFileName, string argDestFileName) { }
+        public void Move(string argSourceFileName, string argDestFileName) { }
+        public void Delete(string argPath) => Deleted.Add(argPath);
+        public bool Exists(string argPath) => true;
+        public void WriteAllLines(string argPath, IEnumerable<string> argContents) { }
     }
 
     private sealed class Settings : IImportSettings
