@@ -140,6 +140,39 @@ public class DocumentTests : IDisposable
     }
 
     [Fact]
+    public void SessionImportedIntoACatalogBringsTheImagesOfItsCaptureFolder()
+    {
+        string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
+        string capture = Path.Combine(m_folder, "Shoot", "Capture");
+        Directory.CreateDirectory(capture);
+        var files = new[] { "a.png", "b.png" }.Select((n, i) => MakeImage(n, 30 + i)).Select(f => { string to = Path.Combine(capture, Path.GetFileName(f)); File.Move(f, to); return to; }).ToArray();
+        var session = Open(sessionPath, BriviVelDocumentType.Session);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+        Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
+        session.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        string catalogPath = Path.Combine(m_folder, "Catalog", "Catalog.cocatalogdb");
+        Directory.CreateDirectory(Path.GetDirectoryName(catalogPath));
+        var catalog = (ICatalogDocument)Open(catalogPath, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+        catalog.ImportSession(new DocumentMigrationExtraData(new Dictionary<string, float>()), sessionPath);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+        catalog.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        var reopened = (ICatalogDocument)Open(catalogPath, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+        Assert.True(Task.Run(() => reopened.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+        foreach (var file in files)
+        {
+            Assert.Single(reopened.GetImage(file).Variants);
+        }
+        reopened.Dispose();
+    }
+
+    [Fact]
     public void SessionIsCreatedAndReopenedAsASession()
     {
         string path = Path.Combine(m_folder, "Session", "Tests.cosessiondb");

@@ -942,11 +942,29 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 						}
 					}
 
-					foreach (var folder in contents.Folders.Concat(contents.Favorites).Where(f => !f.Skip))
+					// A folder of the session (capture, selects, output, favourites, session folders;
+					// not its trash) holds the images on disk in it.
+					var trash = contents.GetSpecialFolder(SessionImportContents.SessionFolderType.Trash);
+					foreach (var folder in contents.Folders.Concat(contents.Favorites).Distinct().Where(f => !f.Skip && f != trash))
 					{
 						foreach (var image in contents.GetImagesInCollection(folder).Where(i => !i.Skip))
 						{
 							ImportSessionImage(image);
+						}
+
+						var folderPath = folder.Path?.IsPathResolved == true ? folder.Path.AbsoluteFileSystemPath : null;
+						if (folderPath == null || !System.IO.Directory.Exists(folderPath))
+						{
+							continue;
+						}
+
+						foreach (var file in System.IO.Directory.GetFiles(folderPath).OrderBy(p => p, StringComparer.OrdinalIgnoreCase))
+						{
+							operationHandler.CancellationToken.ThrowIfCancellationRequested();
+							if (ALLATO.Common.ImageCore.ImageCoreImage.CanHandle(file, out _))
+							{
+								ImportSessionImage(file);
+							}
 						}
 					}
 				}
@@ -968,21 +986,31 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		/// </summary>
 		private IImage ImportSessionImage(SessionImportContents.Image argImage)
 		{
-			var path = System.IO.Path.Combine(argImage.Location.AbsoluteFileSystemPath, argImage.FileName);
-			if (!System.IO.File.Exists(path))
+			var image = ImportSessionImage(System.IO.Path.Combine(argImage.Location.AbsoluteFileSystemPath, argImage.FileName));
+			if (image != null)
+			{
+				argImage.HasBeenImported = true;
+			}
+			return image;
+		}
+
+		private IImage ImportSessionImage(string argPath)
+		{
+			if (!System.IO.File.Exists(argPath))
 			{
 				return null;
 			}
 
-			var existing = GetExistingImageForPath(path);
+			var existing = GetExistingImageForPath(argPath) ?? GetImage(argPath);
 			if (existing != null)
 			{
 				return existing;
 			}
 
-			var image = CreateIImage(path, false);
+			// The image comes with its variant, as an imported one does.
+			var image = CreateIImage(argPath, false);
+			CreateVariantForImageIfNoVariantsInserted(image);
 			InjectImage(image);
-			argImage.HasBeenImported = true;
 			return image;
 		}
 
