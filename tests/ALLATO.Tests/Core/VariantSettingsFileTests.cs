@@ -30,6 +30,7 @@ namespace ALLATO.Tests.Core
                 variant.AddKeyword("family|kids");
                 variant.AddIptcSubjectCode("01000000");
                 variant.AddGettyPersonality("Jane Doe");
+                variant.IptcCopyrightNotice = "Studio";
                 ImagePersistency.WriteToFile(image, "test");
 
                 var reopened = Image.CreateTemporary(file, null);
@@ -40,6 +41,7 @@ namespace ALLATO.Tests.Core
                 Assert.Equal(new[] { "01000000" }, read.IptcSubjectCode);
                 Assert.Equal(new[] { "Jane Doe" }, read.IptcGettyPersonality);
                 Assert.Empty(read.IptcImageScene);
+                Assert.Equal("Studio", read.IptcCopyrightNotice);
             }
             finally
             {
