@@ -262,6 +262,27 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			return DbResult.Ok;
 		}
 
+		/// <summary>
+		/// A location row read with a collection row: its key and its path (relative ones resolved
+		/// against the document folder by the store).
+		/// </summary>
+		private sealed class StoredLocationIdentificationData : ILocationIdentificationData
+		{
+			private readonly CrossPlatformPath m_path;
+
+			public StoredLocationIdentificationData(PathLocationEntry argEntry)
+			{
+				DatabaseId = argEntry.PK;
+				m_path = new CrossPlatformPath(argEntry.CrossPlatformPath);
+			}
+
+			public long DatabaseId { get; set; }
+
+			public bool SupportsDatabaseIdSet => true;
+
+			public CrossPlatformPath PathDetails => new CrossPlatformPath(m_path);
+		}
+
 		private DatabaseCollectionData ReadCollection(SQLiteDataReader argReader)
 		{
 			object Value(string argColumn) => argReader[argColumn];
@@ -270,7 +291,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			ILocationIdentificationData Location(long? argPk)
 			{
 				var entry = argPk.HasValue ? store.FromID(argPk.Value) : null;
-				return entry == null ? null : new LocationIdentificationData(entry.CrossPlatformPath);
+				return entry == null ? null : new StoredLocationIdentificationData(entry);
 			}
 
 			return new DatabaseCollectionData

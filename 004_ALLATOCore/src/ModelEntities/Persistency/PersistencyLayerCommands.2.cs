@@ -197,7 +197,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			// A concurrent bag is returned, so callers cannot rely on the order of the rows.
 			var result = new ConcurrentBag<PathLocationEntry>();
 
-			using (SQLiteDataReader reader = m_selectPathLocations.CO_ExecuteReader())
+			// A clone per call: folder collections fill on several workers at once, and two readers
+			// on one prepared command throw "DataReader already active".
+			using (var cmd = (SQLiteCommand)m_selectPathLocations.Clone())
+			using (SQLiteDataReader reader = cmd.CO_ExecuteReader())
 			{
 				while (reader.Read())
 				{

@@ -29,7 +29,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		private readonly ThreadLocal<ReusableObjectList<SQLiteCommand>> m_getAllVariantLayersDataForVariantIdSqlExceptForCombinedLayerSqlCommandReusablesList = new ThreadLocal<ReusableObjectList<SQLiteCommand>>();
 		private readonly ThreadLocal<ReusableObjectList<SQLiteCommand>> m_getVariantLayerDataForCombinedClonedAndLocalAdjLayerSqlCommandReusablesList = new ThreadLocal<ReusableObjectList<SQLiteCommand>>();
 		private static OrdinalsProvider s_ordinalsForGetImageDataQuery;
-		private DatabasePathLocationDataStore m_pathLocations;
+		private volatile DatabasePathLocationDataStore m_pathLocations;
+		private readonly object m_pathLocationsLock = new object();
 		private SQLiteTransaction m_transaction;
 		private int m_transactionDepth;
 
@@ -1108,8 +1109,17 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		internal DatabasePathLocationDataStore GetPathLocationsStore()
 		{
 			// The stored relative locations resolve against the document's folder (the database's).
-			return m_pathLocations ?? (m_pathLocations = DatabasePathLocationDataStore.Create(this,
-				string.IsNullOrEmpty(DatabasePath) ? null : System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(DatabasePath))));
+			// Made once, also when several workers ask at the same time.
+			var store = m_pathLocations;
+			if (store != null)
+			{
+				return store;
+			}
+			lock (m_pathLocationsLock)
+			{
+				return m_pathLocations ?? (m_pathLocations = DatabasePathLocationDataStore.Create(this,
+					string.IsNullOrEmpty(DatabasePath) ? null : System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(DatabasePath))));
+			}
 		}
 
 		public long InsertNewPathLocation(CrossPlatformPath argCpp, DatabasePathLocationDataStore argDatabasePathLocationDataStore, string argDocumentFolderPath)

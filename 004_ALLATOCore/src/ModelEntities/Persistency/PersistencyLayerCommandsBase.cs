@@ -861,6 +861,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
             {
                 collectionEntity = m_entitiesByName[ctCatalogAllImagesCollection].Z_ENT;
             }
+            else if (c is ISessionFolderCollection)
+            {
+                // Before the folders: a session folder is the loader's own entity.
+                collectionEntity = m_entitiesByName[DatabaseEntities.SessionFolderCollection].Z_ENT;
+            }
             else if (c is IFolderCollection)
             {
                 collectionEntity = m_entitiesByName[ctFolder].Z_ENT;

@@ -387,12 +387,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		}
 
 		/// <summary>
-		/// A catalog also makes smart collections and the imported and captured albums; the callers
+		/// A catalog also makes smart collections, groups (virtual folders) and the imported and captured albums; the callers
 		/// list the latter two in the recent imports or captures themselves.
 		/// </summary>
 		protected override bool CanCreateCollectionInternal(Type argRequestedType, ICollectionCreationParameters arg)
 		{
-			if (argRequestedType == typeof(ISmartCollection) || argRequestedType == typeof(ICatalogSmartCollection))
+			if (argRequestedType == typeof(ISmartCollection) || argRequestedType == typeof(ICatalogSmartCollection) || argRequestedType == typeof(IVirtualFolderCollection))
 			{
 				return arg != null && !string.IsNullOrWhiteSpace(arg.Name);
 			}
@@ -425,6 +425,16 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				}
 
 				return new CatalogSmartCollection(arg.Name, arg.SmartCriteria, this, arg.InitialSearchCriteria, arg.InitialFilterCriteria, SearchEngine);
+			}
+
+			if (argRequestedType == typeof(IVirtualFolderCollection))
+			{
+				if (string.IsNullOrWhiteSpace(arg.Name))
+				{
+					throw new ArgumentException("Name");
+				}
+
+				return new VirtualFolderCollection(this, arg.Name, arg.InitialSearchCriteria, arg.InitialFilterCriteria, SearchEngine);
 			}
 
 			return base.CreateCollectionInternal(argRequestedType, arg);
