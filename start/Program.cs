@@ -18,6 +18,7 @@ using ALLATO.Core.StylesSupport;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.DestinationProcessing;
+using ALLATO.Core.Video;
 using GARTARO.ModelCoreWrapper;
 using ALLATO.FileSystem;
 using ALLATO.Framework;
@@ -50,6 +51,7 @@ namespace ALLATO.Start
             ["search"] = Search,
             ["copy-adjustments"] = CopyAdjustments,
             ["recipe"] = Recipe,
+            ["process"] = Process,
         };
 
         private static int Main(string[] args)
@@ -367,6 +369,43 @@ namespace ALLATO.Start
                 foreach (var recipe in folder.RecipeList)
                     Console.WriteLine(folder.Name + "/" + recipe.Name + "\t" + recipe.FileTypeString + "\t" + recipe.ScaleType + " " + recipe.ScaleLongEdge);
             return 0;
+        }
+
+        /// <summary>process DOCUMENT IMAGE RECIPEFILE: renders the image's first variant through an output recipe into the document's Output folder.</summary>
+        private static int Process(string[] args)
+        {
+            if (args.Length != 3 || !Exists(Path.GetFullPath(args[2]), false))
+                return 1;
+            return WithDocument(args[0], document => WithImportedImages(document, images =>
+            {
+                IImage found = FindImage(images, args[1]);
+                if (found == null)
+                    return 1;
+                var image = (ICoreImage)found;
+                ICoreVariant variant = image.CoreVariants[0];
+                if (!image.ProxyExists)
+                {
+                    // The window program's preview pipeline makes the proxy; the engine's stand-in renders none, so the file stands in.
+                    Directory.CreateDirectory(Path.GetDirectoryName(image.ProxyPath));
+                    File.Copy(found.AbsoluteFileSystemPath, image.ProxyPath);
+                }
+                IDestinationProcessingSettings recipe = DestinationSerializer.LoadDestinationProcessingSettings(Path.GetFullPath(args[2]), ProfileLibrary(), null, null);
+                string output = Path.Combine(document.FolderPath, "Output", image.FileNameWithoutExtension + "." + recipe.FileType.ToString().ToLowerInvariant());
+                Directory.CreateDirectory(Path.GetDirectoryName(output));
+                var destination = new FileDestination { FileName = output };
+                DestinationProcessingSettings.PrepareFileDestination(recipe, destination, System.Drawing.Size.Round(VariantGeometryTransformer.FromVariant(variant).CropCanvasConstrained.Size));
+                using (var processor = new ReferenceImageFileProcessor(new ImageCoreProcessor()))
+                {
+                    if (!processor.ProcessToDisk(variant, destination))
+                    {
+                        Console.Error.WriteLine("error: the image was not processed: " + args[1]);
+                        return 1;
+                    }
+                }
+                using (var written = System.Drawing.Image.FromFile(output))
+                    Console.WriteLine("processed " + args[1] + " through " + recipe.Name + " into " + output + " (" + written.Width + " x " + written.Height + ")");
+                return 0;
+            }));
         }
     }
 }
