@@ -28,7 +28,7 @@ namespace ALLATO.Start
     /// </summary>
     internal sealed class Host : IDocumentContentProvider, IImageFileSystemOperationsProvider, IAppSettingsProvider,
         IDefaultSortSettingsProvider, IPrioritizedCategoriesProvider, IImageMetadataHandler, IProgressUpdate,
-        IErrorWhenManuallySorting, ISessionFoldersAppSettingsBridge
+        IErrorWhenManuallySorting, ISessionFoldersAppSettingsBridge, IUserLog
     {
         /// <summary>A document whose file name ends so is a session; any other new document is a catalog.</summary>
         public const string SessionExtension = ".cosessiondb";
@@ -84,6 +84,16 @@ namespace ALLATO.Start
         public void UpdateRemoveReferencedImagesProgress(Core.UndoSupport.IAsyncOperationProgressHandlerArgs argProgress) { }
 
         public void Show() => Console.Error.WriteLine("error: this collection can't be sorted by hand");
+
+        public bool LogError(string argDescription, string argDetails, bool argSilent = false) => Log("error: ", argDescription, argDetails);
+        public bool LogInfo(string argDescription, string argDetails = null, bool argSilent = false) => Log(string.Empty, argDescription, argDetails);
+        public bool LogWarning(string argDescription, string argDetails, bool argSilent = false) => Log("warning: ", argDescription, argDetails);
+
+        private static bool Log(string argKind, string argDescription, string argDetails)
+        {
+            Console.Error.WriteLine(argKind + argDescription + (string.IsNullOrEmpty(argDetails) ? string.Empty : " (" + argDetails + ")"));
+            return true;
+        }
 
         public bool SessionFoldersEnabled { get; set; } = true;
         public bool SessionOutputHierarchyEnabled { get; set; }

@@ -15,6 +15,7 @@ using ALLATO.Core.Utilities;
 using ALLATO.Core.Keyword;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.StylesSupport;
+using ALLATO.Core.SynchronizeFolder;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Core.Adjustments;
 using ALLATO.Core.DestinationProcessing;
@@ -52,6 +53,7 @@ namespace ALLATO.Start
             ["copy-adjustments"] = CopyAdjustments,
             ["recipe"] = Recipe,
             ["process"] = Process,
+            ["sync-folder"] = SyncFolder,
         };
 
         private static int Main(string[] args)
@@ -406,6 +408,49 @@ namespace ALLATO.Start
                     Console.WriteLine("processed " + args[1] + " through " + recipe.Name + " into " + output + " (" + written.Width + " x " + written.Height + ")");
                 return 0;
             }));
+        }
+
+        /// <summary>
+        /// sync-folder CATALOG FOLDER: synchronises a folder that the catalog references with the disk: files added on disk
+        /// are imported where they are, images whose files are gone are gathered in the missing-images album; prints both
+        /// and the folder's images afterwards.
+        /// </summary>
+        private static int SyncFolder(string[] args)
+        {
+            if (args.Length != 2 || !Exists(Path.GetFullPath(args[1]), true))
+                return 1;
+            return WithDocument(args[0], document =>
+            {
+                if (!(document is ICatalogDocument catalog))
+                {
+                    Console.Error.WriteLine("error: folders are synchronised in a catalog: " + args[0]);
+                    return 1;
+                }
+                string folderPath = Path.GetFullPath(args[1]);
+                catalog.AddCatalogReferencedFolder(folderPath);
+                var folder = (ICatalogFolderCollection)catalog.CatalogReferencedFolderCollections.First(c => FileSystemUtilities.ArePathsEqual(c.AbsoluteFileSystemPath, folderPath));
+                var data = SynchronizeFolderCore.PreSynchronizeCatalogFolderCollection(folder, false, false, new Host())?.ToList();
+                if (data == null)
+                    return 1;
+                foreach (string path in data.SelectMany(d => d.ImagesToBeImported))
+                    Console.WriteLine("import\t" + path);
+                foreach (string path in data.SelectMany(d => d.ImagesToBeDeleted))
+                    Console.WriteLine("missing\t" + path);
+                if (data.Any(d => d.ImagesToBeDeleted.Any()))
+                    SynchronizeFolderCore.PopulateMissingImagesCollection(data, SynchronizeFolderCore.CreateMissingImagesCollection(data, false));
+                if (data.Any(d => d.ImagesToBeImported.Any()))
+                {
+                    var done = new ManualResetEvent(false);
+                    catalog.ImageImportManager.ImportCompleted += (s, e) => done.Set();
+                    var settings = new ImportSettings { FromFolder = folderPath, ToFolder = ImportProcess.ExternalCatalogReference };
+                    settings.SetDocument(document);
+                    SynchronizeFolderCore.ExecuteImportOperations(data, settings, settings, null, FileSystemProvider.FileSystem);
+                    done.WaitOne(TimeSpan.FromMinutes(10));
+                }
+                foreach (string name in folder.GetImageFileNamesFromDatabase().OrderBy(n => n, StringComparer.Ordinal))
+                    Console.WriteLine(name);
+                return 0;
+            });
         }
     }
 }
