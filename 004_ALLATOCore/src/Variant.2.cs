@@ -526,41 +526,41 @@ namespace ALLATO.Core
             Settings.SetValue(nameof(Keywords), (IReadOnlyList<string>)(argNewKeywords ?? Enumerable.Empty<string>()).Distinct().ToList().AsReadOnly());
         }
 
-        public IReadOnlyList<string> IptcSubjectCode => GetStringList(nameof(IptcSubjectCode));
+        public IReadOnlyList<string> IptcSubjectCode => GetStringList(VariantPropertyStrings.IptcContentSubjectCodeProperty);
 
-        public bool AddIptcSubjectCode(string argSubjectCode) => AddToList(nameof(IptcSubjectCode), argSubjectCode);
+        public bool AddIptcSubjectCode(string argSubjectCode) => AddToList(VariantPropertyStrings.IptcContentSubjectCodeProperty, argSubjectCode);
 
-        public bool RemoveIptcSubjectCode(string argSubjectCode) => RemoveFromList(nameof(IptcSubjectCode), argSubjectCode);
+        public bool RemoveIptcSubjectCode(string argSubjectCode) => RemoveFromList(VariantPropertyStrings.IptcContentSubjectCodeProperty, argSubjectCode);
 
-        public bool RemoveIptcSubjectCodeAt(int argIndex) => RemoveFromListAt(nameof(IptcSubjectCode), argIndex);
+        public bool RemoveIptcSubjectCodeAt(int argIndex) => RemoveFromListAt(VariantPropertyStrings.IptcContentSubjectCodeProperty, argIndex);
 
-        public bool ReplaceIptcSubjectCodeAt(int argIndex, string argReplaceWith) => ReplaceInListAt(nameof(IptcSubjectCode), argIndex, argReplaceWith);
+        public bool ReplaceIptcSubjectCodeAt(int argIndex, string argReplaceWith) => ReplaceInListAt(VariantPropertyStrings.IptcContentSubjectCodeProperty, argIndex, argReplaceWith);
 
-        public bool InsertIptcSubjectCode(int argIndex, string argSubjectCode) => InsertInList(nameof(IptcSubjectCode), argIndex, argSubjectCode);
+        public bool InsertIptcSubjectCode(int argIndex, string argSubjectCode) => InsertInList(VariantPropertyStrings.IptcContentSubjectCodeProperty, argIndex, argSubjectCode);
 
-        public IReadOnlyList<string> IptcImageScene => GetStringList(nameof(IptcImageScene));
+        public IReadOnlyList<string> IptcImageScene => GetStringList(VariantPropertyStrings.IptcImageSceneProperty);
 
-        public bool AddIptcImageScene(string argScene) => AddToList(nameof(IptcImageScene), argScene);
+        public bool AddIptcImageScene(string argScene) => AddToList(VariantPropertyStrings.IptcImageSceneProperty, argScene);
 
-        public bool RemoveIptcImageScene(string argScene) => RemoveFromList(nameof(IptcImageScene), argScene);
+        public bool RemoveIptcImageScene(string argScene) => RemoveFromList(VariantPropertyStrings.IptcImageSceneProperty, argScene);
 
-        public bool RemoveIptcImageSceneAt(int argIndex) => RemoveFromListAt(nameof(IptcImageScene), argIndex);
+        public bool RemoveIptcImageSceneAt(int argIndex) => RemoveFromListAt(VariantPropertyStrings.IptcImageSceneProperty, argIndex);
 
-        public bool ReplaceIptcImageSceneAt(int argIndex, string argReplaceWith) => ReplaceInListAt(nameof(IptcImageScene), argIndex, argReplaceWith);
+        public bool ReplaceIptcImageSceneAt(int argIndex, string argReplaceWith) => ReplaceInListAt(VariantPropertyStrings.IptcImageSceneProperty, argIndex, argReplaceWith);
 
-        public bool InsertIptcImageScene(int argIndex, string argScene) => InsertInList(nameof(IptcImageScene), argIndex, argScene);
+        public bool InsertIptcImageScene(int argIndex, string argScene) => InsertInList(VariantPropertyStrings.IptcImageSceneProperty, argIndex, argScene);
 
-        public IReadOnlyList<string> IptcContentSupplementalCategories => GetStringList(nameof(IptcContentSupplementalCategories));
+        public IReadOnlyList<string> IptcContentSupplementalCategories => GetStringList(VariantPropertyStrings.IptcContentSupplementalCategoriesProperty);
 
-        public bool AddSupplementalCategory(string argCategory) => AddToList(nameof(IptcContentSupplementalCategories), argCategory);
+        public bool AddSupplementalCategory(string argCategory) => AddToList(VariantPropertyStrings.IptcContentSupplementalCategoriesProperty, argCategory);
 
-        public bool RemoveSupplementalCategory(string argCategory) => RemoveFromList(nameof(IptcContentSupplementalCategories), argCategory);
+        public bool RemoveSupplementalCategory(string argCategory) => RemoveFromList(VariantPropertyStrings.IptcContentSupplementalCategoriesProperty, argCategory);
 
-        public bool RemoveSupplementalCategoryAt(int argIndex) => RemoveFromListAt(nameof(IptcContentSupplementalCategories), argIndex);
+        public bool RemoveSupplementalCategoryAt(int argIndex) => RemoveFromListAt(VariantPropertyStrings.IptcContentSupplementalCategoriesProperty, argIndex);
 
-        public bool ReplaceSupplementalCategoryAt(int argIndex, string argReplaceWith) => ReplaceInListAt(nameof(IptcContentSupplementalCategories), argIndex, argReplaceWith);
+        public bool ReplaceSupplementalCategoryAt(int argIndex, string argReplaceWith) => ReplaceInListAt(VariantPropertyStrings.IptcContentSupplementalCategoriesProperty, argIndex, argReplaceWith);
 
-        public bool InsertSupplementalCategory(int argIndex, string argCategory) => InsertInList(nameof(IptcContentSupplementalCategories), argIndex, argCategory);
+        public bool InsertSupplementalCategory(int argIndex, string argCategory) => InsertInList(VariantPropertyStrings.IptcContentSupplementalCategoriesProperty, argIndex, argCategory);
 
         public IReadOnlyList<string> IptcGettyPersonality => GetStringList(nameof(IptcGettyPersonality));
 

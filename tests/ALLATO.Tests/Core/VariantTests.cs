@@ -49,6 +49,10 @@ namespace ALLATO.Tests.Core
             variant.IptcHeadline = "Headline";
             Assert.Equal("Headline", variant.Settings.GetValue<string>("IptcContentHeadline"));
             Assert.Contains("IptcContentHeadline", changed);
+
+            // The lists too, under the keys the search filters read.
+            variant.AddIptcSubjectCode("01000000");
+            Assert.Equal(new[] { "01000000" }, variant.Settings.GetValue<System.Collections.Generic.IReadOnlyList<string>>("IptcContentSubjectCode"));
         }
 
         [Fact]
