@@ -28,6 +28,14 @@ public class DocumentTests : IDisposable
 
     public DocumentTests() => Directory.CreateDirectory(m_folder);
 
+    // A document runs its loading and saving queues on pool threads that wait for work; with the
+    // pool's default minimum, the timed tests running beside these wait for a pool thread.
+    static DocumentTests()
+    {
+        ThreadPool.GetMinThreads(out int workers, out int ports);
+        ThreadPool.SetMinThreads(Math.Max(workers, 32), ports);
+    }
+
     public void Dispose()
     {
         SQLiteConnection.ClearAllPools();
@@ -102,7 +110,7 @@ public class DocumentTests : IDisposable
         // The database decides the type, whatever type the caller asks for.
         var reopened = (ICatalogDocument)Open(path, BriviVelDocumentType.Session);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
-        Assert.True(Task.Run(() => reopened.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+        Assert.True(SpinWait.SpinUntil(() => reopened.CollectionsLoaded, TimeSpan.FromSeconds(30)));
         using (reopened.AllImagesCollection.RequestPopulateContents())
         {
             Assert.True(SpinWait.SpinUntil(() => reopened.AllImagesCollection.Images.Count() == files.Length, TimeSpan.FromSeconds(30)));
@@ -113,12 +121,36 @@ public class DocumentTests : IDisposable
     }
 
     [Fact]
+    public void ACatalogImageDeletedGoesToTheTrashAndStaysThereAfterReopening()
+    {
+        string path = Path.Combine(m_folder, "Trash.cocatalogdb");
+        var files = new[] { MakeImage("t1.png", 31), MakeImage("t2.png", 41) };
+        var catalog = (ICatalogDocument)Open(path, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+        var images = files.Select(f => catalog.CreateIImage(f, false)).ToList();
+        Assert.All(images, i => Assert.True(catalog.InjectImage(i)));
+        catalog.DeleteImages(new[] { images[0] }, catalog.AllImagesCollection, null, null, false, false);
+        Assert.True(catalog.IsImageTrashed(images[0]));
+        Assert.False(catalog.IsImageTrashed(images[1]));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+        catalog.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        var reopened = (ICatalogDocument)Open(path, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+        Assert.True(SpinWait.SpinUntil(() => reopened.CollectionsLoaded, TimeSpan.FromSeconds(30)));
+        Assert.True(reopened.IsImageTrashed(reopened.GetImage(files[0])));
+        Assert.False(reopened.IsImageTrashed(reopened.GetImage(files[1])));
+        reopened.Dispose();
+    }
+
+    [Fact]
     public void CatalogKeepsItsImportAlbumAndItsStandardCollectionsOnce()
     {
         string path = Path.Combine(m_folder, "Albums.cocatalogdb");
         var catalog = (ICatalogDocument)Open(path, BriviVelDocumentType.Catalog);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
-        Assert.True(Task.Run(() => catalog.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+        Assert.True(SpinWait.SpinUntil(() => catalog.CollectionsLoaded, TimeSpan.FromSeconds(30)));
         var album = catalog.CreateCollection<IImportedCollection>(CollectionCreationArgumentsFactory.GetParamsForIImportedCollection());
         catalog.RecentImportsCollection.AddRecentCollection(album);
         var names = catalog.GetAllCollections(false, true).Select(c => c.Name).ToList();
@@ -130,7 +162,7 @@ public class DocumentTests : IDisposable
         {
             var reopened = (ICatalogDocument)Open(path, BriviVelDocumentType.Catalog);
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
-            Assert.True(Task.Run(() => reopened.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(SpinWait.SpinUntil(() => reopened.CollectionsLoaded, TimeSpan.FromSeconds(30)));
             Assert.Equal(names, reopened.GetAllCollections(false, true).Select(c => c.Name).ToList());
             Assert.IsAssignableFrom<IImportedCollection>(Assert.Single(reopened.RecentImportsCollection.Collections));
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.PersistDocument(false));
@@ -164,7 +196,7 @@ public class DocumentTests : IDisposable
 
         var reopened = (ICatalogDocument)Open(catalogPath, BriviVelDocumentType.Catalog);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
-        Assert.True(Task.Run(() => reopened.WaitForDocumentToCompleteCollectionLoading()).Wait(TimeSpan.FromSeconds(30)));
+        Assert.True(SpinWait.SpinUntil(() => reopened.CollectionsLoaded, TimeSpan.FromSeconds(30)));
         foreach (var file in files)
         {
             Assert.Single(reopened.GetImage(file).Variants);

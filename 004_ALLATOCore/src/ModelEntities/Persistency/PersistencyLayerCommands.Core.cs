@@ -632,6 +632,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		internal override DbResult DeleteStack(IPersistentDocument document, IPersistencyStack s)
 		{
+			// A stack that never had its row has nothing to delete.
+			if (s?.DatabaseData == null || s.DatabaseData.DatabaseId <= 0)
+			{
+				return DbResult.Ok;
+			}
 			DeleteImageIndex(document, s);
 			mDeleteStack.Parameters["Z_PK"].Value = s.DatabaseData.DatabaseId;
 			mDeleteStack.CO_ExecuteNonQuery(this);
@@ -648,6 +653,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		internal override DbResult DeleteImageIndex(IPersistentDocument document, IPersistencyStack s)
 		{
+			if (s?.DatabaseData == null || s.DatabaseData.DatabaseId <= 0)
+			{
+				return DbResult.Ok;
+			}
 			mDeleteImageIndex.Parameters["ZSTACK"].Value = s.DatabaseData.DatabaseId;
 			mDeleteImageIndex.CO_ExecuteNonQuery(this);
 			return DbResult.Ok;

@@ -1507,8 +1507,14 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
     /// <returns></returns>
     public BriviVelImage GetOrCreateImage(ILoadImageSettings data)
     {
-        return ImageCache.GetImageOrCreate(data, ImagePersistency.DefaultImageSettingsLoaderCallback,
+        var image = ImageCache.GetImageOrCreate(data, ImagePersistency.DefaultImageSettingsLoaderCallback,
                                            ImageConstructFlags);
+        // An image stored as trashed (ZISTRASHED) comes back in the trash of a catalog.
+        if (image != null && data != null && data.IsImageTrashed && this is ICatalogDocument)
+        {
+            image.HasTrashedFlag = true;
+        }
+        return image;
     }
 
     /// <summary>

@@ -728,7 +728,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 		public override bool IsImageTrashed(ICoreImage argImage)
 		{
-			return argImage is IImage image && TrashCollection != null && TrashCollection.Images.Contains(image);
+			return (argImage as BriviVelImage)?.HasTrashedFlag == true
+			       || (argImage is IImage image && TrashCollection != null && TrashCollection.Images.Contains(image));
 		}
 
 		public override ImageDeletionOptions GetDeletionOptions(IImage argImg, ICollection argCollection)
@@ -765,7 +766,14 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				UndoManager.Do(new RemoveImageFromAllCollectionsAction(image));
 			}
 
+			// The trashed flag is what the trash collection follows and what the image row keeps
+			// (ZISTRASHED), so the image is in the trash again after reopening.
+			foreach (var image in images)
+			{
+				image.HasTrashedFlag = true;
+			}
 			TrashCollection?.AddImages(images);
+			documentPersistency?.TrashImages(images.Cast<IPersistencyImage>().Where(i => i.DataBaseId > 0).ToList());
 			IsDirty = true;
 			argOnDeletionCompleted?.Invoke(images.Select(i => i.FullpathFilename), Enumerable.Empty<KeyValuePair<IFileSystemAtomicOperation, bool>>());
 		}
