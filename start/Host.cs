@@ -59,7 +59,7 @@ namespace ALLATO.Start
         public string DocumentName => c_documentName;
         private const string c_documentName = "ALLATO";
         public AuthorInfo VersionInfo => s_author;
-        public IImageMetadataHandler SyncMetadataHandler => null;
+        public IImageMetadataHandler SyncMetadataHandler => this;
 
         public void DeleteImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImage, PostImageOperationCallback argOperationCallback, SilentModeOptions argSilentModeOptions, bool argChangeSelection) =>
             Console.Error.WriteLine("error: deleting image files is done in the window program");
