@@ -52,6 +52,14 @@ namespace ALLATO.Start
                 document.Dispose();
                 throw new IOException("the document could not be opened (" + result + "): " + argPath);
             }
+            document.WaitForDocumentToCompleteCollectionLoading();
+            if (document is ISessionDocument session && session.CaptureFolderCollection == null)
+            {
+                // A new session captures into the Capture folder beside it, as the window program sets it up.
+                string capture = Path.Combine(document.FolderPath, "Capture");
+                Directory.CreateDirectory(capture);
+                ((Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture);
+            }
             return document;
         }
 

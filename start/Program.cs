@@ -11,7 +11,6 @@ using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Import;
 using ALLATO.Core.Import.Statistics;
 using ALLATO.Core.Interfaces;
-using ALLATO.Core.Utilities;
 using ALLATO.Core.Keyword;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.StylesSupport;
@@ -170,20 +169,10 @@ namespace ALLATO.Start
         /// </summary>
         private static int WithImportedImages(IBriviVelDocument argDocument, Func<ICollection, int> argJob)
         {
-            argDocument.WaitForDocumentToCompleteCollectionLoading();
-            ICollection collection;
-            if (argDocument is ICatalogDocument catalog)
-            {
-                collection = catalog.AllImagesCollection;
-            }
-            else
-            {
-                collection = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(Path.Combine(argDocument.FolderPath, "Capture")));
-                argDocument.AddCollection(collection);
-            }
+            ICollection collection = argDocument is ICatalogDocument catalog ? catalog.AllImagesCollection : ((ISessionDocument)argDocument).CaptureFolderCollection;
             using (collection.RequestPopulateContents())
             {
-                SpinWait.SpinUntil(() => collection.GetAllImages().Any() && collection.GetAllImages().Count() >= collection.TotalNumberOfImages, TimeSpan.FromSeconds(30));
+                SpinWait.SpinUntil(() => collection.GetAllImages().Any() && ((ISimpleCollection)collection).GetAllVariants().Count() >= collection.TotalNumberOfImages, TimeSpan.FromSeconds(30));
                 return argJob(collection);
             }
         }
@@ -233,8 +222,7 @@ namespace ALLATO.Start
                 IHeadlessImporter importer;
                 if (document is ISessionDocument session)
                 {
-                    settings.ToFolder = Path.Combine(documentFolder, "Capture") + Path.DirectorySeparatorChar;
-                    Directory.CreateDirectory(settings.ToFolder);
+                    settings.ToFolder = session.CaptureFolderCollection.AbsoluteFileSystemPath + Path.DirectorySeparatorChar;
                     importer = new HeadlessImportIntoSession(session, FileSystemProvider.FileSystem, settings, settings, settings);
                 }
                 else
