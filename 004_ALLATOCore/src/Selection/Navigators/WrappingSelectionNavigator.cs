@@ -73,9 +73,9 @@ public class WrappingSelectionNavigator : SelectionNavigator
       .Skip(stepCount)
       .FirstOrDefault();
 
-    // A null result here means the walk ran off the end. It wraps to the first variant in the
-    // direction of travel when only the selection is walked, but clamps to the last variant when
-    // the whole collection is walked. In both cases wrapped is reported true.
+    // A null result here means the walk ran off the end: it wraps to the first variant in the
+    // direction of travel, whether the selection or the whole collection is walked, and wrapped
+    // is reported true.
     bool wrapped = next == null;
     if (selectionOnly)
     {
@@ -84,7 +84,7 @@ public class WrappingSelectionNavigator : SelectionNavigator
       return (next, false, wrapped);
     }
 
-    next ??= enumerableSource.LastOrDefault();
+    next ??= enumerableSource.FirstOrDefault();
 
     return (next, true, wrapped);
   }
