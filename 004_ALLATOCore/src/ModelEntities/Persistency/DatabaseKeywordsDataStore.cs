@@ -98,9 +98,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
         }
 
         /// <summary>
-        /// Looks up an existing keyword by name and parent. On a match it returns the cached entry;
-        /// otherwise it returns an entry with ID -1, which nothing writes to the database. Returns
-        /// null only when the lookup throws.
+        /// Looks up an existing keyword by name and parent, or inserts it, and returns its entry.
+        /// Returns null only when the lookup or the insert throws.
         /// </summary>
         public KeywordEntry AddNewKeyword(string keyword, long parentID)
         {
@@ -113,15 +112,20 @@ namespace ALLATO.Core.ModelEntities.Persistency
                     command.Parameters["ZNAME"].Value = keyword;
                     command.Parameters["ZPARENT"].Value = parentID;
                     object res = command.ExecuteScalar();
-                    bool hasResult = command.ExecuteScalar() != null;
-                    if (hasResult)
+                    if (res != null)
                     {
-                        // The cached entry is returned, so a row added to the database after
-                        // Create gives null here.
-                        return FromID(PersistencyLayerCommandsBase.GetInt(res));
+                        return FromID(PersistencyLayerCommandsBase.GetInt(res)) ?? new KeywordEntry(PersistencyLayerCommandsBase.GetInt(res), keyword, parentID);
                     }
                 }
-                return new KeywordEntry(-1,keyword,parentID);
+                using (SQLiteCommand insert = (SQLiteCommand) mInsertKeyword.Clone())
+                {
+                    insert.Parameters["Z_ENT"].Value = dbCommands.GetEntityID(entityName);
+                    insert.Parameters["ZNAME"].Value = keyword;
+                    insert.Parameters["ZPARENT"].Value = parentID;
+                    KeywordEntry entry = new KeywordEntry(PersistencyLayerCommandsBase.GetInt(insert.ExecuteScalar()), keyword, parentID);
+                    mKeywords.Add(entry);
+                    return entry;
+                }
             }
             catch (Exception ex)
             {
