@@ -1,0 +1,58 @@
+using ALLATO.Core;
+using ALLATO.Core.Filters;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.Utilities;
+using ALLATO.ModelEntities.Filters;
+using ALLATO.Tests.Document;
+using Xunit;
+
+namespace ALLATO.Tests.Search;
+
+/// <summary>
+/// Search statistics: the document's stats engine counts a session album's variants per value of a category.
+/// </summary>
+public class SearchStatsTests : DocumentHost
+{
+    [Fact]
+    public void AlbumStatsCountTheFileTypes()
+    {
+        var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            document.AddCollection(album);
+            // One image per folder (the folder fill's workers race on the database with several).
+            foreach (var (name, format) in new[] { ("a.jpg", System.Drawing.Imaging.ImageFormat.Jpeg), ("b.png", System.Drawing.Imaging.ImageFormat.Png), ("c.jpg", System.Drawing.Imaging.ImageFormat.Jpeg) })
+            {
+                string shoot = Path.Combine(m_folder, name.Replace('.', '_'));
+                Directory.CreateDirectory(shoot);
+                using (var bitmap = new System.Drawing.Bitmap(40, 30))
+                    bitmap.Save(Path.Combine(shoot, name), format);
+                var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
+                document.AddCollection(folder);
+                using (folder.RequestPopulateContents())
+                {
+                    var deadline = DateTime.Now.AddSeconds(30);
+                    while (folder.GetAllVariants().Count < 1 && DateTime.Now < deadline)
+                        Thread.Sleep(50);
+                }
+                album.AddVariants(folder.GetAllVariants());
+            }
+
+            var provider = (ISearchProvider)album;
+            provider.GetStatsForCategoryAsync(FilterCategoryType.Filetype);
+            var metadata = provider.SearchStats.GetCategoryMetadata(FilterCategoryType.Filetype);
+            // The file type is the image format read from the file (IB_S_EXP_FORMAT).
+            long Count(string argType) => metadata.FlatListFields.Where(f => string.Equals(Convert.ToString(f.Value), argType, StringComparison.OrdinalIgnoreCase)).Sum(f => f.Count);
+            Assert.True(SpinWait.SpinUntil(() => Count("jpeg") + Count("png") == 3, TimeSpan.FromSeconds(20)));
+            Assert.Equal(2, Count("jpeg"));
+            Assert.Equal(1, Count("png"));
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+}
