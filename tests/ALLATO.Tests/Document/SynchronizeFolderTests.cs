@@ -72,6 +72,10 @@ public class SynchronizeFolderTests : DocumentHost
             Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
             Assert.Null(completed.Error);
             Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, folder.GetImageFileNamesFromDatabase().OrderBy(n => n));
+
+            // The image whose file is gone loses its reference.
+            SynchronizeFolderCore.DeleteImages(() => { }, second);
+            Assert.Equal(new[] { "b.jpg", "c.jpg" }, folder.GetImageFileNamesFromDatabase().OrderBy(n => n));
             Assert.Empty(log.Warnings);
         }
         finally

@@ -749,8 +749,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				return ImageDeletionOptions.RemoveFromCollectionOnly | ImageDeletionOptions.Trash;
 			}
 
-			return ImageDeletionOptions.Trash;
+			// A referenced image may also lose its reference (Trash still comes first unless trashing is skipped).
+			return argImg.IsDocumentManaged ? ImageDeletionOptions.Trash : ImageDeletionOptions.Trash | ImageDeletionOptions.RemoveReference;
 		}
+
+		protected override void DeleteReferencedImagesAsync(IEnumerable<IImage> argImages, SilentModeOptions argSilentModeOptions, bool argChangeSelection) =>
+			DeleteImagesSynchronously(argImages.OfType<IPersistencyImage>().ToList());
 
 		/// <summary>
 		/// Trashing in a catalog keeps the files where they are: the images leave every collection
