@@ -400,7 +400,7 @@ namespace ALLATO.Start
 
         /// <summary>
         /// sync-folder CATALOG FOLDER: synchronises a folder that the catalog references with the disk: files added on disk
-        /// are imported where they are, images whose files are gone are gathered in the missing-images album; prints both
+        /// are imported where they are, images whose files are gone lose their reference; prints both
         /// and the folder's images afterwards.
         /// </summary>
         private static int SyncFolder(string[] args)
@@ -423,9 +423,9 @@ namespace ALLATO.Start
                 foreach (string path in data.SelectMany(d => d.ImagesToBeImported))
                     Console.WriteLine("import\t" + path);
                 foreach (string path in data.SelectMany(d => d.ImagesToBeDeleted))
-                    Console.WriteLine("missing\t" + path);
+                    Console.WriteLine("remove\t" + path);
                 if (data.Any(d => d.ImagesToBeDeleted.Any()))
-                    SynchronizeFolderCore.PopulateMissingImagesCollection(data, SynchronizeFolderCore.CreateMissingImagesCollection(data, false));
+                    SynchronizeFolderCore.DeleteImages(() => { }, data);
                 if (data.Any(d => d.ImagesToBeImported.Any()))
                 {
                     var done = new ManualResetEvent(false);
