@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ALLATO.Core.Filters;
 using ALLATO.Framework;
@@ -183,6 +184,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
                     {
                         var propertyString = VariantPropertyStrings.GetCorrespondingPropertyStringRepFromProperty(key);
                         argDestination.SetValue(propertyString, strVal);
+                        // The list too (its items joined by "; " in the text form), which the variant reads.
+                        argDestination.SetValue(key, (IReadOnlyList<string>)strVal.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries).ToList().AsReadOnly());
                     }
                     else
                     {
@@ -276,7 +279,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
                                 var propertyString =
                                     VariantPropertyStrings.GetCorrespondingPropertyStringRepFromProperty(
                                         m_modelPropertyString);
-                                metaValue = pps.GetValue<string>(propertyString);
+                                // The list itself, in its text form, when no text form is set.
+                                metaValue = pps.GetValue(propertyString, Image.ConvertToStringRep(pps.GetValueUntyped(m_modelPropertyString)));
                             }
                             else
                             {

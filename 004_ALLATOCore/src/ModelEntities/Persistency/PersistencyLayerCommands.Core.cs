@@ -30,6 +30,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		private readonly ThreadLocal<ReusableObjectList<SQLiteCommand>> m_getVariantLayerDataForCombinedClonedAndLocalAdjLayerSqlCommandReusablesList = new ThreadLocal<ReusableObjectList<SQLiteCommand>>();
 		private static OrdinalsProvider s_ordinalsForGetImageDataQuery;
 		private volatile DatabasePathLocationDataStore m_pathLocations;
+		private DatabaseKeywordsDataStore m_keywords;
 		private readonly object m_pathLocationsLock = new object();
 		private SQLiteTransaction m_transaction;
 		private int m_transactionDepth;
@@ -68,6 +69,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		{
 			mConn = argConnection;
 			m_pathLocations = null;
+			m_keywords = null;
 
 			mBeginTransaction = Command("BEGIN");
 			mCommit = Command("COMMIT");
@@ -945,6 +947,72 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				argUpdate ? argVariant.AdjustmentsLayerDataBaseID : -1);
 			argVariant.CombinedLayerDataBaseID = UpdateVariantLayer(document, argVariant, argVariant.Settings.GetCombined(false), argVariantPk, ctVariantCombinedLayer, 2,
 				argUpdate ? argVariant.CombinedLayerDataBaseID : -1);
+			UpdateVariantMetadata(argVariant, argVariantPk, argVariant.CombinedLayerDataBaseID, argVariant.Settings.GetCombined(false));
+		}
+
+		/// <summary>
+		/// Writes the variant's metadata row (the one its combined layer's ZMETADATA names, inserted
+		/// when there is none) and replaces its keyword rows: one per level of each keyword path.
+		/// </summary>
+		private void UpdateVariantMetadata(IPersistencyVariant argVariant, long argVariantPk, long argLayerPk, IReadOnlyPropertySet argValues)
+		{
+			long metadataPk;
+			using (var select = SQLiteCommandFactory.create("SELECT ZMETADATA FROM ZVARIANTLAYER WHERE Z_PK = @pk", mConn))
+			{
+				select.Parameters.AddWithValue("@pk", argLayerPk);
+				metadataPk = GetInt(select.CO_ExecuteScalar(this));
+			}
+			if (metadataPk <= 0)
+			{
+				using (var insert = SQLiteCommandFactory.create("INSERT INTO ZVARIANTMETADATA (Z_ENT, Z_OPT, ZVARIANT) VALUES (@ent, 1, @variant); SELECT last_insert_rowid();", mConn))
+				{
+					insert.Parameters.AddWithValue("@ent", GetEntityID(ctVariantMetadata));
+					insert.Parameters.AddWithValue("@variant", argVariantPk);
+					metadataPk = (long)insert.CO_ExecuteScalar(this);
+				}
+				using (var link = SQLiteCommandFactory.create("UPDATE ZVARIANTLAYER SET ZMETADATA = @metadata WHERE Z_PK = @pk", mConn))
+				{
+					link.Parameters.AddWithValue("@metadata", metadataPk);
+					link.Parameters.AddWithValue("@pk", argLayerPk);
+					link.CO_ExecuteNonQuery(this);
+				}
+			}
+
+			using (var cmd = SQLiteCommandFactory.create("UPDATE ZVARIANTMETADATA SET " + BuildVariantMetadataUpdateList() + " WHERE Z_PK = @Z_PK", mConn))
+			{
+				cmd.Parameters.AddWithValue("@Z_PK", metadataPk);
+				AddMetadataParameters(cmd, m_variantMetadataUpdateFields);
+				foreach (var field in m_variantMetadataUpdateFields)
+				{
+					cmd.Parameters[field.DatabaseKey].Value = field.GetVariantMetadataValue(argVariant, argValues) ?? DBNull.Value;
+				}
+				cmd.CO_ExecuteNonQuery(this);
+			}
+
+			if (m_keywords == null)
+			{
+				m_keywords = DatabaseKeywordsDataStore.Create(this);
+			}
+			using (var cmd = SQLiteCommandFactory.create("DELETE FROM ZVARIANTKEYWORDS WHERE ZVARIANT = @variant", mConn))
+			{
+				cmd.Parameters.AddWithValue("@variant", argVariantPk);
+				cmd.CO_ExecuteNonQuery(this);
+			}
+			foreach (var keyword in argVariant.Keywords)
+			{
+				long parent = 0;
+				foreach (var name in keyword.Split('|'))
+				{
+					parent = m_keywords.AddNewKeyword(name, parent)?.KeywordID ?? -1;
+					using (var cmd = SQLiteCommandFactory.create("INSERT INTO ZVARIANTKEYWORDS (Z_ENT, Z_OPT, ZVARIANT, ZKEYWORD) VALUES (@ent, 1, @variant, @keyword)", mConn))
+					{
+						cmd.Parameters.AddWithValue("@ent", GetEntityID("VariantKeyword"));
+						cmd.Parameters.AddWithValue("@variant", argVariantPk);
+						cmd.Parameters.AddWithValue("@keyword", parent);
+						cmd.CO_ExecuteNonQuery(this);
+					}
+				}
+			}
 		}
 
 		/// <summary>
