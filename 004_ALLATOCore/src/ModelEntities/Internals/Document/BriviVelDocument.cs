@@ -369,7 +369,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
     }
 
     /// <inheritdoc cref="IDocumentObserver"/>>
-    public IDocumentObserver DocumentObserver => m_documentObserver ?? new global::ALLATO.Core.DocumentObserver.DocumentObserver(this);
+    public IDocumentObserver DocumentObserver => m_documentObserver ??= new global::ALLATO.Core.DocumentObserver.DocumentObserver(this);
 
     /// <inheritdoc cref="ISelectedCollectionsProvider"/>>
     public IEnumerable<ISelectedCollection> SelectedCollections => m_selectedCollectionsManager.SelectedCollections;
