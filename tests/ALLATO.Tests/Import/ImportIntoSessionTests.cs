@@ -140,7 +140,7 @@ public class ImportIntoSessionTests : IDisposable
         argDocument.ImageImportManager.ImportCompleted += handler;
         try
         {
-            Assert.True(importer.PerformSilentImport(Directory.GetFiles(argFrom).ToList(), false, null));
+            Assert.True(importer.PerformSilentImport(Directory.GetFiles(argFrom).OrderBy(f => f, StringComparer.Ordinal).ToList(), false, null));
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
         }
         finally
@@ -209,6 +209,35 @@ public class ImportIntoSessionTests : IDisposable
             Assert.Equal(0, Import(document, fs, notes, capture, album).ImagesCopied);
             Assert.Equal(6, Directory.GetFiles(capture).Length);
             Assert.Equal(6, album.TotalNumberOfImages);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    [Fact]
+    public void ARawAndItsJpegAreImportedTogetherWithTheRawsSidecar()
+    {
+        // A card with a "raw" (a TIFF: the stand-in engine reads no raw format), its JPEG and the raw's XMP side car;
+        // in name order the two images are next to each other and go as one pair.
+        string card = Card(Path.Combine(m_folder, "card"), "a.jpg");
+        using (var bitmap = new Bitmap(50, 20)) bitmap.Save(Path.Combine(card, "a.tif"), ImageFormat.Tiff);
+        File.WriteAllText(Path.Combine(card, "a.xmp"), "<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"/>");
+        string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Session", "Capture")).FullName;
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = OpenSession(fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var album = Album(document);
+            Assert.Equal(2, Import(document, fs, card, capture, album).ImagesCopied);
+            Assert.Equal(new[] { "a.jpg", "a.tif", "a.xmp" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Equal(2, album.TotalNumberOfImages);
+
+            // Imported again, the raw takes a free name and its side car follows that name.
+            Assert.Equal(2, Import(document, fs, card, capture, album).ImagesCopied);
+            Assert.Equal(new[] { "a.jpg", "a.tif", "a.xmp", "a_1.jpg", "a_1.tif", "a_1.xmp" }, Directory.GetFiles(capture).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
         }
         finally
         {
