@@ -28,7 +28,7 @@ namespace GARTARO.ModelCoreWrapper
             m_values = new Dictionary<int, object>(argSource.m_values);
         }
 
-        public IEnumerable<int> GetSetKeys()
+        public virtual IEnumerable<int> GetSetKeys()
         {
             return new List<int>(m_values.Keys);
         }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using ALLATO.PluginContracts.Serialization;
+
 namespace GARTARO.ModelCoreWrapper
 {
     /// <summary>
@@ -22,6 +25,17 @@ namespace GARTARO.ModelCoreWrapper
         {
             m_lcc = argSource.m_lcc;
             m_icc = argSource.m_icc;
+        }
+
+        /// <summary>
+        /// The set ids, the side cars' ids (those the layer's property map gives them) among them.
+        /// </summary>
+        public override IEnumerable<int> GetSetKeys()
+        {
+            var keys = new List<int>(base.GetSetKeys());
+            if (m_lcc != null) keys.Add((int)EnumMcAdjustmentPropertyName.LCCSideCar);
+            if (m_icc != null) keys.Add((int)EnumMcAdjustmentPropertyName.ICCSideCar);
+            return keys;
         }
 
         public McVariantLayer DeepCopy()
