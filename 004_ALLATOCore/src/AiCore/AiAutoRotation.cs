@@ -43,8 +43,8 @@ namespace ALLATO.Core.AiCore
 					var products = ALLATO.Common.EnvironmentCommon.Default.ColorProfileLibrary.GetProductFromID(argVariant.ProductId);
 					// Only the first licensed profile and first film curve are used; their paths
 					// are passed as null when none exist.
-					var profile = products.ColorProfilesRespectingLicense.FirstOrDefault();
-					var filmCurve = products.FilmCurves.FirstOrDefault();
+					var profile = products?.ColorProfilesRespectingLicense.FirstOrDefault();
+					var filmCurve = products?.FilmCurves.FirstOrDefault();
 					error = (ImgCore.IC_Result)m_autoRotator.CalculateAutoRotationAngleAdjustment(null != coreImage ? coreImage.Settings?.GetMcImageDeepCopy() : null, variantSettings.GetMcVariantDeepCopy(false), handle.DangerousGetHandle(), coreImage.ProxyPath, profile?.Path, filmCurve?.Path, out float angle);
 
 					if (ImgCore.IC_Result.resOK != error)
