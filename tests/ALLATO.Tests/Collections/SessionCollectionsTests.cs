@@ -1,17 +1,9 @@
-using System.Collections.Specialized;
 using System.Data.SQLite;
 using ALLATO.Core;
-using ALLATO.Core.Components.Library;
 using ALLATO.Core.Filters;
-using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
-using ALLATO.Core.ModelEntities.Internals.Collections;
-using ALLATO.Core.ModelEntities.Internals.Document;
-using ALLATO.Core.ModelEntities.Persistency;
-using ALLATO.Core.UndoSupport;
 using ALLATO.Core.Utilities;
-using ALLATO.FileSystem;
-using GARTARO.ModelCoreWrapper;
+using ALLATO.Tests.Document;
 using Xunit;
 
 namespace ALLATO.Tests.Collections;
@@ -20,42 +12,9 @@ namespace ALLATO.Tests.Collections;
 /// A session's albums, smart albums and favourite folders, created, renamed, moved and deleted through the
 /// document and its collections, then saved and read back.
 /// </summary>
-public class SessionCollectionsTests : IDisposable
+public class SessionCollectionsTests : DocumentHost
 {
-    private readonly string m_folder = Path.Combine(Path.GetTempPath(), "collections-" + Guid.NewGuid().ToString("N"));
-
-    public SessionCollectionsTests() => Directory.CreateDirectory(m_folder);
-
-    public void Dispose()
-    {
-        SQLiteConnection.ClearAllPools();
-        try { Directory.Delete(m_folder, true); } catch (IOException) { }
-    }
-
-    private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
-
-    private static readonly object s_fileSystemLock = new object();
-
-    /// <summary>The program's file system, set up once as the host does at start.</summary>
-    private static IFileSystem ProgramFileSystem()
-    {
-        lock (s_fileSystemLock)
-        {
-            if (FileSystemProvider.FileSystem == null)
-            {
-                FileSystemProvider.Initialize(new IntPtr(1), 0x8000);
-            }
-            return FileSystemProvider.FileSystem;
-        }
-    }
-
-    private IBriviVelDocument OpenSession() =>
-        DocumentFactory.CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), new ContentProvider(), BriviVelDocumentType.Session,
-            new Operations(), ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
-            new AppSettings(), new MetadataHandler(), s_author,
-            new CreateVariantParameters(() => CoProcessingEngine.engine1, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
-            new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
-            new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
+    private IBriviVelDocument OpenSession() => CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
 
     [Fact]
     public void AlbumsSmartAlbumsAndFavouritesAreCreatedRenamedMovedAndDeleted()
@@ -222,55 +181,5 @@ public class SessionCollectionsTests : IDisposable
             }
         }
         return favourite;
-    }
-
-    private sealed class ContentProvider : IDocumentContentProvider
-    {
-        public IDestinationDocumentManager DestinationDocumentManager => null;
-        public string DocumentName => "Session";
-        public AuthorInfo VersionInfo => s_author;
-        public IImageMetadataHandler SyncMetadataHandler => null;
-    }
-
-    private sealed class Operations : IImageFileSystemOperationsProvider
-    {
-        public void DeleteImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImage, PostImageOperationCallback argOperationCallback, SilentModeOptions argSilentModeOptions, bool argChangeSelection) { }
-        public void MoveImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImages, SilentModeOptions argSilentModeOptions, PostImageOperationCallback postImageOperationCallback, string destinationDirectoryAbsolutePath, bool argLabelAsTrashing, bool argChangeSelection, Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>> argOnMoveCompleted = null) { }
-    }
-
-    private sealed class AppSettings : IAppSettingsProvider, IDefaultSortSettingsProvider, IPrioritizedCategoriesProvider
-    {
-        public IDefaultSortSettingsProvider DefaultSortSettingsProvider => this;
-        public IPrioritizedCategoriesProvider PrioritizedCategoriesProvider => this;
-        public SortedOrder DefaultSortOrder => SortedOrder.filename;
-        public bool DefaultSortOrderAscending => true;
-        public event NotifyCollectionChangedEventHandler PrioritizedCategoriesChanged { add { } remove { } }
-        public IEnumerable<FilterCategoryType> PrioritizedCategories => new FilterCategoryType[0];
-    }
-
-    private sealed class MetadataHandler : IImageMetadataHandler
-    {
-        public void ReloadMetadataWithActivity(IBriviVelDocument argDocument, ICollection argCollection, IImage argImage) { }
-        public void ReloadMetadataSilent(IImage argImage) { }
-        public void SetTotalNumberOfItemsToReloadMetadata(IBriviVelDocument argSource, long argTotal) { }
-        public void NotifyReloadMetadataDone(IBriviVelDocument argSource) { }
-        public void SyncMetadataIfNeeded(IImage image) { }
-    }
-
-    private sealed class Progress : IProgressUpdate
-    {
-        public void UpdateTrashImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argArgs, bool argRestoring) { }
-        public void UpdateRemoveReferencedImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argProgress) { }
-    }
-
-    private sealed class NoSortError : IErrorWhenManuallySorting
-    {
-        public void Show() { }
-    }
-
-    private sealed class FoldersBridge : ISessionFoldersAppSettingsBridge
-    {
-        public bool SessionFoldersEnabled { get; set; } = true;
-        public bool SessionOutputHierarchyEnabled { get; set; }
     }
 }
