@@ -359,7 +359,8 @@ public class ImportIntoSessionTests : IDisposable
         public void WriteAllLines(string argPath, IEnumerable<string> argContents) { }
     }
 
-    private sealed class Settings : IImportSettings
+    /// <summary>The import dialog's settings as the host keeps them (also the folder synchronisation test's).</summary>
+    internal sealed class Settings : IImportSettings
     {
         private IBriviVelDocument m_document;
         public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
@@ -393,7 +394,7 @@ public class ImportIntoSessionTests : IDisposable
         public bool IgnoreDuplicates { get; set; } = true;
     }
 
-    private sealed class Functions : IImportHelperFunctionsProvider
+    internal sealed class Functions : IImportHelperFunctionsProvider
     {
         public string RetrieveNameForImportImage(string argDestinationPath, IImage argSourceVariant, string argClipboardData) => argSourceVariant.FileNameWithoutExtension;
         public string RetrieveSubfolderPathForImportImage(IImage argSourceVariant, string argClipboardData) => string.Empty;
