@@ -48,12 +48,14 @@ public abstract class DocumentHost : IDisposable
         }
     }
 
-    /// <summary>Creates or opens the session (a .cosessiondb path) or catalog at <paramref name="argPath"/>.</summary>
+    /// <summary>Creates or opens the session (a .cosessiondb path) or catalog at <paramref name="argPath"/>, whose search
+    /// statistics count the host's prioritized categories.</summary>
     protected static IBriviVelDocument CreateDocument(string argPath, BriviVelDocumentType argType,
-        Func<IBriviVelDocument, ALLATO.Core.Sync.Interfaces.ISyncCoreDocumentManager> argSyncManagerFactory = null) =>
+        Func<IBriviVelDocument, ALLATO.Core.Sync.Interfaces.ISyncCoreDocumentManager> argSyncManagerFactory = null,
+        FilterCategoryType[] argPrioritizedCategories = null) =>
         DocumentFactory.CreateDocument(argPath, new ContentProvider(Path.GetFileNameWithoutExtension(argPath)), argType,
             new Operations(), ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
-            new AppSettings(), new MetadataHandler(), s_author,
+            new AppSettings { PrioritizedCategories = argPrioritizedCategories ?? new FilterCategoryType[0] }, new MetadataHandler(), s_author,
             new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
             new Progress(), argSyncManagerFactory ?? (d => null), new PersistenceService(s_author), new NoSortError(),
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
@@ -80,7 +82,7 @@ public abstract class DocumentHost : IDisposable
         public SortedOrder DefaultSortOrder => SortedOrder.filename;
         public bool DefaultSortOrderAscending => true;
         public event NotifyCollectionChangedEventHandler PrioritizedCategoriesChanged { add { } remove { } }
-        public IEnumerable<FilterCategoryType> PrioritizedCategories => new FilterCategoryType[0];
+        public IEnumerable<FilterCategoryType> PrioritizedCategories { get; set; }
     }
 
     private sealed class MetadataHandler : IImageMetadataHandler

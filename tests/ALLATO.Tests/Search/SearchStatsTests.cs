@@ -10,7 +10,8 @@ using Xunit;
 namespace ALLATO.Tests.Search;
 
 /// <summary>
-/// Search statistics: the document's stats engine counts a session album's variants per value of a category.
+/// Search statistics: the document's stats engine counts a collection's variants per value of a category, in memory
+/// for a session album and from the database for a reopened catalog.
 /// </summary>
 public class SearchStatsTests : DocumentHost
 {
@@ -53,6 +54,44 @@ public class SearchStatsTests : DocumentHost
         finally
         {
             document.Dispose();
+        }
+    }
+
+    [Fact]
+    public void AReopenedCatalogCountsItsFileTypesInTheDatabase()
+    {
+        string path = Path.Combine(m_folder, "Stats.cocatalogdb");
+        var catalog = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+        foreach (var (name, format) in new[] { ("a.jpg", System.Drawing.Imaging.ImageFormat.Jpeg), ("b.png", System.Drawing.Imaging.ImageFormat.Png), ("c.jpg", System.Drawing.Imaging.ImageFormat.Jpeg) })
+        {
+            string file = Path.Combine(m_folder, name);
+            using (var bitmap = new System.Drawing.Bitmap(30, 20))
+                bitmap.Save(file, format);
+            var image = catalog.CreateIImage(file, false);
+            catalog.CreateVariantForImageIfNoVariantsInserted(image);
+            Assert.True(catalog.InjectImage(image));
+            catalog.SaveDirtyImages(new[] { image });
+        }
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+        catalog.Dispose();
+        System.Data.SQLite.SQLiteConnection.ClearAllPools();
+
+        var reopened = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog, argPrioritizedCategories: new[] { FilterCategoryType.Filetype });
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+            Assert.True(SpinWait.SpinUntil(() => reopened.CollectionsLoaded, TimeSpan.FromSeconds(30)));
+            var metadata = ((ISearchProvider)reopened.AllImagesCollection).SearchStats.GetCategoryMetadata(FilterCategoryType.Filetype);
+            // The database names the file type by its extension (GETIMAGEEXTENSION).
+            long Count(string argType) => metadata.FlatListFields.Where(f => string.Equals(Convert.ToString(f.Value), argType, StringComparison.OrdinalIgnoreCase)).Sum(f => f.Count);
+            Assert.True(SpinWait.SpinUntil(() => metadata.WasPrefetchedFromPersistence && Count(".jpg") + Count(".png") == 3, TimeSpan.FromSeconds(20)));
+            Assert.Equal(2, Count(".jpg"));
+            Assert.Equal(1, Count(".png"));
+        }
+        finally
+        {
+            reopened.Dispose();
         }
     }
 }

@@ -84,8 +84,21 @@ namespace ALLATO.Core.ModelEntities.Persistency {
                 case FilterCategoryType.ItemNameLike:
                 case FilterCategoryType.ColorspaceProfile:
                 case FilterCategoryType.CaptureSession:
+                case FilterCategoryType.Cropped:
+                case FilterCategoryType.Modified:
+                case FilterCategoryType.Png:
+                case FilterCategoryType.Raw:
+                case FilterCategoryType.Raster:
+                case FilterCategoryType.Filetype:
+                case FilterCategoryType.VariantName:
+                case FilterCategoryType.Place:
+                case FilterCategoryType.Date:
+                case FilterCategoryType.Resolution:
+                case FilterCategoryType.ExposureCompensation:
+                case FilterCategoryType.FlashCompensation:
                     return true;
                 case FilterCategoryType.None:
+                case FilterCategoryType.Watermark:
                 case FilterCategoryType.CustomResolution:
                 case FilterCategoryType.AspectRatio:
                 case FilterCategoryType.AspectRatioOrientation:
@@ -169,6 +182,18 @@ namespace ALLATO.Core.ModelEntities.Persistency {
                 case FilterCategoryType.HasTable:
                 case FilterCategoryType.HasUnrenderedElements:
                 case FilterCategoryType.HasThumbnail:
+                case FilterCategoryType.Cropped:
+                case FilterCategoryType.Modified:
+                case FilterCategoryType.Png:
+                case FilterCategoryType.Raw:
+                case FilterCategoryType.Raster:
+                case FilterCategoryType.Filetype:
+                case FilterCategoryType.VariantName:
+                case FilterCategoryType.Place:
+                case FilterCategoryType.Date:
+                case FilterCategoryType.Resolution:
+                case FilterCategoryType.ExposureCompensation:
+                case FilterCategoryType.FlashCompensation:
                     return false;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(argCategory));

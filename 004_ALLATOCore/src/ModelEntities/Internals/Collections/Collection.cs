@@ -30,7 +30,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 	/// the counts and the persistency data, and turns image and variant changes into the virtual
 	/// On* hooks that the subclasses refine.
 	/// </summary>
-	internal abstract class Collection : UndoPropertySet, ICollection, ICollectionsCollection, ISimpleCollection, IPersistencyCollection
+	internal abstract class Collection : UndoPropertySet, ICollection, ICollectionsCollection, ISimpleCollection, IPersistencyCollection, ICollectionFastStatsProvider
 	{
 		#region Fields
 
@@ -138,6 +138,15 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		protected IBriviVelDocument IDocument => PersistentDocument;
 
 		IBriviVelDocument IDocumentProvider.Document => PersistentDocument;
+
+		bool ICollectionFastStatsProvider.CanGetFastSearchStatsForCategory(FilterCategoryType argCategory) =>
+			Document?.CanGetFastSearchStatsForCategoryForCollection(this, argCategory) ?? false;
+
+		IEnumerable<BaseFilterCategoryMetadataSlim> ICollectionFastStatsProvider.GetFastStatsForCategory(FilterCategoryType argCategory, CancellationToken argCancellationToken) =>
+			Document?.GetFastStatsForCategoryForCollection(this, argCategory, argCancellationToken);
+
+		IDictionary<FilterCategoryType, IEnumerable<BaseFilterCategoryMetadataSlim>> ICollectionFastStatsProvider.GetFastStatsForCategories(IEnumerable<FilterCategoryType> argCategories, CancellationToken argCancellationToken) =>
+			Document?.GetFastStatsForCategoriesForCollection(this, argCategories, argCancellationToken, null);
 
 		IPersistentDocument IPersistencyCollection.Document => PersistentDocument;
 
