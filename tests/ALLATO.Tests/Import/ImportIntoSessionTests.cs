@@ -246,6 +246,60 @@ public class ImportIntoSessionTests : IDisposable
     }
 
     [Fact]
+    public void ImagesCopiedFromACardAreErasedFromItWhenAsked()
+    {
+        // A card holds its images under DCIM at the root of its drive; the test makes only what is not there yet.
+        string dcim = Path.Combine(Directory.GetDirectoryRoot(m_folder), "DCIM");
+        bool madeDcim = !Directory.Exists(dcim);
+        string card = Path.Combine(dcim, "import-" + Guid.NewGuid().ToString("N"));
+        string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Session", "Capture")).FullName;
+        IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+        var document = OpenSession(fs);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var album = Album(document);
+            Func<Settings, IHeadlessImporter> erasing = s => new ImportAndErase(document, fs, s, new Prepare(capture, (IImportedImageConsumerCollection)album));
+            // From a folder of a drive with no DCIM at its root nothing is erased.
+            if (madeDcim)
+            {
+                string folder = Card(Path.Combine(m_folder, "folder"), "c.jpg");
+                Assert.Equal(1, Import(document, folder, capture + Path.DirectorySeparatorChar, erasing).ImagesCopied);
+                Assert.True(File.Exists(Path.Combine(folder, "c.jpg")));
+            }
+
+            // A raw (a TIFF for the stand-in engine) with its JPEG and XMP side car, and one more JPEG.
+            Card(card, "a.jpg", "b.jpg");
+            using (var bitmap = new Bitmap(50, 20)) bitmap.Save(Path.Combine(card, "a.tif"), ImageFormat.Tiff);
+            File.WriteAllText(Path.Combine(card, "a.xmp"), "<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"/>");
+            var results = Import(document, card, capture + Path.DirectorySeparatorChar, erasing);
+            Assert.Equal(3, results.ImagesCopied);
+            Assert.Equal(0, results.DeletesFailed);
+            Assert.Superset(new HashSet<string> { "a.jpg", "a.tif", "a.xmp", "b.jpg" }, new HashSet<string>(Directory.GetFiles(capture).Select(Path.GetFileName)));
+            Assert.Empty(Directory.GetFiles(card));
+        }
+        finally
+        {
+            document.Dispose();
+            if (Directory.Exists(card)) Directory.Delete(card, true);
+            if (madeDcim && Directory.Exists(dcim)) Directory.Delete(dcim);
+        }
+    }
+
+    /// <summary>The host's import by copy with "erase the images from the card" chosen.</summary>
+    private sealed class ImportAndErase : HeadlessImportIntoSession
+    {
+        public ImportAndErase(ISessionDocument argDocument, IFileSystem argFileSystem, Settings argSettings, IImportPrepareSessionHelper argPrepare)
+            : base(argDocument, argFileSystem, argSettings, new Functions(), argPrepare) { }
+
+        public override ImportArgs CreateImportArgsForDocument(IList<string> argFiles, string argImportToPath = "")
+        {
+            var args = base.CreateImportArgsForDocument(argFiles, argImportToPath);
+            return new ImportArgs(null, args.Settings, argFiles, args.FileSystem, args.FunctionsProvider, new ImportByCopySettings(true), null, null, null, args.RecentImportCollection);
+        }
+    }
+
+    [Fact]
     public void SettingsOfTheImagesComeAlongWhenImportedWithTheirAdjustments()
     {
         // A session's images, one of them rated, are imported into another session with their adjustments.
