@@ -29,9 +29,9 @@ public class ExportPanoramaMergeSettings
 
 /// <summary>
 /// The engine's panorama stitcher: the images added with their process settings, a status
-/// callback, preview and stitch to file. Stitching is the image engine's own work, which its
-/// stand-in does not do: a preview fails with <see cref="PanoramaStitchingException"/> and a
-/// stitch to file reports that no file was made.
+/// callback, preview and stitch to file. A preview is the image engine's own work, which its
+/// stand-in does not do: it fails with <see cref="PanoramaStitchingException"/>. A stitch to file
+/// is the engine stand-in's <see cref="ImgCoreDll.IC_PanoramaProcessToFile"/>.
 /// </summary>
 public static class PanoramaStitcher
 {
@@ -66,9 +66,17 @@ public static class PanoramaStitcher
         }
     }
 
+    /// <summary>
+    /// False when the engine made no file; a cancel throws.
+    /// </summary>
     public static bool ProcessPanoramaToFile(ExportPanoramaMergeSettings argSettings, ref IC_ProcessSettings argProcessSettings, string argOutputFilePath)
     {
-        return false;
+        lock (s_lock)
+        {
+            if (s_cancelled)
+                throw new PanoramaStitchingException(PanoramaStitchingException.ExceptionType.Cancelled);
+            return ImgCoreDll.IC_PanoramaProcessToFile(s_images.Select(i => i.Image).ToArray(), (int)argSettings.MaxSize.Width, (int)argSettings.MaxSize.Height, argOutputFilePath, s_statusCallback) == IC_Result.resOK;
+        }
     }
 
     /// <summary>
