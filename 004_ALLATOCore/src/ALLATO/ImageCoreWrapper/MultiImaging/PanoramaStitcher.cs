@@ -71,12 +71,17 @@ public static class PanoramaStitcher
     /// </summary>
     public static bool ProcessPanoramaToFile(ExportPanoramaMergeSettings argSettings, ref IC_ProcessSettings argProcessSettings, string argOutputFilePath)
     {
+        ImageCoreImageHandle[] images;
+        ICPStatusCallback callback;
         lock (s_lock)
         {
             if (s_cancelled)
                 throw new PanoramaStitchingException(PanoramaStitchingException.ExceptionType.Cancelled);
-            return ImgCoreDll.IC_PanoramaProcessToFile(s_images.Select(i => i.Image).ToArray(), (int)argSettings.MaxSize.Width, (int)argSettings.MaxSize.Height, argOutputFilePath, s_statusCallback) == IC_Result.resOK;
+            images = s_images.Select(i => i.Image).ToArray();
+            callback = s_statusCallback;
         }
+        // Outside the lock, so a cancel can come in while the engine works.
+        return ImgCoreDll.IC_PanoramaProcessToFile(images, (int)argSettings.MaxSize.Width, (int)argSettings.MaxSize.Height, argOutputFilePath, callback) == IC_Result.resOK;
     }
 
     /// <summary>
