@@ -1,5 +1,6 @@
 using ALLATO.Core;
 using ALLATO.Core.Filters;
+using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.Interfaces;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.Utilities;
@@ -73,6 +74,14 @@ public class SearchStatsTests : DocumentHost
             Assert.True(catalog.InjectImage(image));
             catalog.SaveDirtyImages(new[] { image });
         }
+        // A smart album of the PNGs: its statistics come from the variants its criteria select in the database.
+        var pngs = new SearchCriteria(false);
+        BaseFilter fileType = FilterFactory.CreateEnabledFilter(FilterCategoryType.Filetype);
+        fileType.Attribute = FilterAttributeType.Equals;
+        fileType.Condition = "PNG";
+        pngs.AddFilter(fileType);
+        var smart = catalog.CreateCollection<ISmartCollection>(CollectionCreationArgumentsFactory.GetParamsForISmartCollection("PNG", pngs));
+        catalog.AddCollection(smart);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
         catalog.Dispose();
         System.Data.SQLite.SQLiteConnection.ClearAllPools();
@@ -88,6 +97,10 @@ public class SearchStatsTests : DocumentHost
             Assert.True(SpinWait.SpinUntil(() => metadata.WasPrefetchedFromPersistence && Count(".jpg") + Count(".png") == 3, TimeSpan.FromSeconds(20)));
             Assert.Equal(2, Count(".jpg"));
             Assert.Equal(1, Count(".png"));
+
+            var smartMetadata = ((ISearchProvider)reopened.Collections.Single(c => c.Name == "PNG")).SearchStats.GetCategoryMetadata(FilterCategoryType.Filetype);
+            Assert.True(SpinWait.SpinUntil(() => smartMetadata.WasPrefetchedFromPersistence, TimeSpan.FromSeconds(20)));
+            Assert.Equal(new[] { ".png=1" }, smartMetadata.FlatListFields.Select(f => Convert.ToString(f.Value).ToLowerInvariant() + "=" + f.Count));
         }
         finally
         {

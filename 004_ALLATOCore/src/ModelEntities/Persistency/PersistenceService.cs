@@ -371,14 +371,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		public long GetFolderLocationFromCollectionPk(long argCollectionId) => m_commands.GetFolderLocationFromCollectionPk(argCollectionId);
 
-		/// <summary>
-		/// The images of the project's collections (and of the project itself).
-		/// </summary>
-		public IList<long> GetProjectImagesId(long argProjectId)
-		{
-			return QueryIds("SELECT DISTINCT L.ZIMAGE FROM ZSTACKIMAGELINK L JOIN ZSTACK S ON S.Z_PK = L.ZSTACK " +
-			                "WHERE S.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION WHERE ZPROJECT = @id OR Z_PK = @id)", ("@id", argProjectId));
-		}
+		public IList<long> GetProjectImagesId(long argProjectId) => m_commands.ProjectImageIds(argProjectId);
 
 		public IEnumerable<long> GetImagesInCollection(CrossPlatformPath argPath)
 		{
@@ -387,9 +380,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		}
 
 		/// <summary>
-		/// Hands the collection the ids of its variants, in the collection's order.
+		/// Hands the collection the ids of its variants, in the collection's order (a smart collection's
+		/// that meet its criteria).
 		/// </summary>
-		public DbResult GetCollectionVariantIds(IPersistencyCollection argCollection, CancellationToken argCancellationToken)
+		public DbResult GetCollectionVariantIds(IPersistencyCollection argCollection, CancellationToken argCancellationToken) =>
+			SetCollectionVariantIds(argCollection, (argCollection as ISmartCollection)?.ToDatabaseQueryConditionForSmartCollection(m_commands.MetadataFields), argCancellationToken);
+
+		private DbResult SetCollectionVariantIds(IPersistencyCollection argCollection, string argCondition, CancellationToken argCancellationToken)
 		{
 			if (argCollection == null)
 			{
@@ -405,7 +402,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 					return DbResult.Error;
 				}
 
-				foreach (var variantId in QueryIds("SELECT Z_PK FROM ZVARIANT WHERE ZIMAGE = @image ORDER BY ZINDEX", ("@image", imageId)))
+				foreach (var variantId in m_commands.VariantIdsOf(imageId, argCondition))
 				{
 					data.Add(new VariantSimplePersistencyData(imageId, variantId));
 				}
@@ -417,7 +414,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		public DbResult GetVariantIdsWithFilteringInMind(ICollection argCollection, CancellationToken cancellationToken)
 		{
-			return GetCollectionVariantIds(argCollection as IPersistencyCollection, cancellationToken);
+			return SetCollectionVariantIds(argCollection as IPersistencyCollection, argCollection?.ToDatabaseQueryCondition(m_commands.MetadataFields), cancellationToken);
 		}
 
 		private IList<long> ImageIdsOf(IPersistencyCollection argCollection) => m_commands.ImageIdsOf(argCollection);

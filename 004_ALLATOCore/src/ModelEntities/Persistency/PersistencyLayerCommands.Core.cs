@@ -753,6 +753,18 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		private void UpdateImageRow(IPersistentDocument document, IPersistencyImage i, long index)
 		{
+			// The image's metadata columns first, so that the row's own values below (the file size) win.
+			using (var metadata = SQLiteCommandFactory.create("UPDATE ZIMAGE SET " + BuildImageMetadataUpdateList() + " WHERE Z_PK = @Z_PK", mConn))
+			{
+				metadata.Parameters.AddWithValue("@Z_PK", i.DataBaseId);
+				AddMetadataParameters(metadata, m_imageMetadataUpdateFields);
+				foreach (var field in m_imageMetadataUpdateFields)
+				{
+					metadata.Parameters[field.DatabaseKey].Value = (i is IImage image ? field.GetMetadataToPersistFromImage(image) : null) ?? DBNull.Value;
+				}
+				metadata.CO_ExecuteNonQuery(this);
+			}
+
 			using (var cmd = (SQLiteCommand)m_updateImage.Clone())
 			{
 				cmd.Parameters["ZIMAGEFILENAME"].Value = i.FileName;
@@ -1104,7 +1116,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		}
 
 		/// <summary>
-		/// The variants of the images the collection holds, in the collection's image order.
+		/// The variants of the images the collection holds, in the collection's image order; a smart
+		/// collection's are those that meet its criteria.
 		/// </summary>
 		internal IEnumerable<long> GetVariantIdsForCollectionCore(ICollection argCollection, CancellationToken argCancellationToken)
 		{
@@ -1113,6 +1126,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				return null;
 			}
 
+			var condition = (argCollection as ISmartCollection)?.ToDatabaseQueryConditionForSmartCollection(MetadataFields);
 			var result = new List<long>();
 			foreach (var imageId in ImageIdsOf(collection))
 			{
@@ -1121,19 +1135,50 @@ namespace ALLATO.Core.ModelEntities.Persistency
 					return null;
 				}
 
-				result.AddRange(QueryIds("SELECT Z_PK FROM ZVARIANT WHERE ZIMAGE = @image ORDER BY ZINDEX", ("@image", imageId)));
+				result.AddRange(VariantIdsOf(imageId, condition));
 			}
 			return result;
 		}
 
 		/// <summary>
+		/// The images of the project's collections (and of the project itself); the root project, in
+		/// no other, holds the whole document's untrashed images.
+		/// </summary>
+		internal IList<long> ProjectImageIds(long argProjectId)
+		{
+			if (QueryIds("SELECT Z_PK FROM ZCOLLECTION WHERE Z_PK = @id AND IFNULL(ZPROJECT, -1) < 0", ("@id", argProjectId)).Count > 0)
+			{
+				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISTRASHED IS NULL OR ZISTRASHED != 1 ORDER BY Z_PK");
+			}
+			return QueryIds("SELECT DISTINCT L.ZIMAGE FROM ZSTACKIMAGELINK L JOIN ZSTACK S ON S.Z_PK = L.ZSTACK " +
+			                "WHERE S.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION WHERE ZPROJECT = @id OR Z_PK = @id)", ("@id", argProjectId));
+		}
+
+		/// <summary>The variant and image metadata columns, in the order the statistics match them.</summary>
+		internal IReadOnlyList<MetadataFieldInfo> MetadataFields => VariantMetadataFields.Concat(ImageMetadataFields).ToList();
+
+		/// <summary>
+		/// The variants of an image in their order that meet the condition (SQL over the variant, its
+		/// image, its metadata and its combined layer, as the search criteria write it); all without one.
+		/// </summary>
+		internal IList<long> VariantIdsOf(long argImageId, string argCondition) =>
+			QueryIds("SELECT ZV.Z_PK FROM ZVARIANT ZV JOIN ZIMAGE ZI ON ZI.Z_PK = ZV.ZIMAGE LEFT JOIN ZVARIANTMETADATA ZM ON ZM.ZVARIANT = ZV.Z_PK " +
+			         "LEFT JOIN ZVARIANTLAYER ZL ON ZL.Z_PK = ZV.ZCOMBINEDSETTINGS WHERE ZV.ZIMAGE = @image" +
+			         (string.IsNullOrWhiteSpace(argCondition) ? "" : " AND (" + argCondition + ")") + " ORDER BY ZV.ZINDEX", ("@image", argImageId));
+
+		/// <summary>
 		/// The images a collection holds: the whole document for all images, the trashed ones for
 		/// the trash, the catalog's own for its originals folder, the folder's images for folder
-		/// collections, the project's albums' for a project, and the stacked images otherwise.
+		/// collections, the project's albums' for a project, its project's (the whole document's
+		/// without one) for a smart collection, and the stacked images otherwise.
 		/// </summary>
 		internal IList<long> ImageIdsOf(IPersistencyCollection argCollection)
 		{
-			if (argCollection is ICatalogAllImagesCollection)
+			if (argCollection is ISmartCollection && argCollection.Project is IPersistencyCollection project)
+			{
+				return ImageIdsOf(project);
+			}
+			if (argCollection is ICatalogAllImagesCollection || argCollection is ISmartCollection)
 			{
 				return QueryIds("SELECT Z_PK FROM ZIMAGE WHERE ZISTRASHED IS NULL OR ZISTRASHED != 1 ORDER BY Z_PK");
 			}
@@ -1147,8 +1192,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			if (argCollection is IProjectCollection)
 			{
-				return QueryIds("SELECT DISTINCT L.ZIMAGE FROM ZSTACKIMAGELINK L JOIN ZSTACK S ON S.Z_PK = L.ZSTACK " +
-				                "WHERE S.ZCOLLECTION IN (SELECT Z_PK FROM ZCOLLECTION WHERE ZPROJECT = @id OR Z_PK = @id)", ("@id", argCollection.DatabaseID));
+				return ProjectImageIds(argCollection.DatabaseID);
 			}
 			if (argCollection is ILocationBasedCollection || argCollection is IFolderCollection)
 			{
