@@ -949,7 +949,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 					foreach (var album in contents.Albums.Where(a => !a.Skip))
 					{
 						operationHandler.CancellationToken.ThrowIfCancellationRequested();
-						var images = contents.GetImagesInCollection(album).Where(i => !i.Skip).Select(ImportSessionImage).Where(i => i != null).ToList();
+						var images = contents.GetImagesInCollection(album).Where(i => !i.Skip).Select(i => ImportSessionImage(i, operationHandler, argDocumentMigrationExtraData)).Where(i => i != null).ToList();
 						if (album.CollectionType == SessionImportContents.Collection.Type.SmartAlbum)
 						{
 							continue;
@@ -971,7 +971,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 					{
 						foreach (var image in contents.GetImagesInCollection(folder).Where(i => !i.Skip))
 						{
-							ImportSessionImage(image);
+							ImportSessionImage(image, operationHandler, argDocumentMigrationExtraData);
 						}
 
 						var folderPath = folder.Path?.IsPathResolved == true ? folder.Path.AbsoluteFileSystemPath : null;
@@ -985,7 +985,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 							operationHandler.CancellationToken.ThrowIfCancellationRequested();
 							if (ALLATO.Common.ImageCore.ImageCoreImage.CanHandle(file, out _))
 							{
-								ImportSessionImage(file);
+								ImportSessionImage(file, operationHandler, argDocumentMigrationExtraData);
 							}
 						}
 					}
@@ -1006,9 +1006,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 		/// The catalog's image for a session image that exists on disk (made and put into all images
 		/// when it is new to the catalog).
 		/// </summary>
-		private IImage ImportSessionImage(SessionImportContents.Image argImage)
+		private IImage ImportSessionImage(SessionImportContents.Image argImage, SessionImportOperationHandler argHandler, DocumentMigrationExtraData argExtraData)
 		{
-			var image = ImportSessionImage(System.IO.Path.Combine(argImage.Location.AbsoluteFileSystemPath, argImage.FileName));
+			var image = ImportSessionImage(System.IO.Path.Combine(argImage.Location.AbsoluteFileSystemPath, argImage.FileName), argHandler, argExtraData);
 			if (image != null)
 			{
 				argImage.HasBeenImported = true;
@@ -1016,7 +1016,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			return image;
 		}
 
-		private IImage ImportSessionImage(string argPath)
+		private IImage ImportSessionImage(string argPath, SessionImportOperationHandler argHandler, DocumentMigrationExtraData argExtraData)
 		{
 			if (!System.IO.File.Exists(argPath))
 			{
@@ -1029,8 +1029,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 				return existing;
 			}
 
-			// The image comes with its variant, as an imported one does.
+			// The host's processor (when one is handed in) gives the image the session's settings;
+			// without them the image comes with its variant, as an imported one does.
 			var image = CreateIImage(argPath, false);
+			argHandler.PostProcessImage(image, argPath, true, SessionImportConflictDescriptor.ConflictResolutionValue.Ignore, FileSystem, argExtraData.AspectRatioDictionary);
 			CreateVariantForImageIfNoVariantsInserted(image);
 			InjectImage(image);
 			return image;

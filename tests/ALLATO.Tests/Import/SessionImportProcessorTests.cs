@@ -1,0 +1,72 @@
+using System.Data.SQLite;
+using System.Drawing;
+using System.Drawing.Imaging;
+using ALLATO.Core;
+using ALLATO.Core.Import;
+using ALLATO.Core.Interfaces;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.ModelEntities.Persistency;
+using ALLATO.Core.Utilities;
+using ALLATO.Tests.Document;
+using GARTARO.ModelCoreWrapper;
+using Xunit;
+
+namespace ALLATO.Tests.Import;
+
+/// <summary>
+/// A session imported into a catalog with the host's image processor (job 5): each new image takes the settings
+/// that the session keeps beside its file.
+/// </summary>
+public class SessionImportProcessorTests : DocumentHost
+{
+    [Fact]
+    public void SessionImportedIntoACatalogGivesItsImagesTheSessionsSettings()
+    {
+        string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Shoot", "Capture")).FullName;
+        string file = Path.Combine(capture, "a.png");
+        using (var bitmap = new Bitmap(30, 20)) bitmap.Save(file, ImageFormat.Png);
+        // The session's settings file beside the image: two variants, the second rated.
+        var settings = ALLATO.Core.Image.CreateTemporary(file, null);
+        settings.LoadSettings();
+        settings.CreateCoreVariant(CoProcessingEngine.current);
+        settings.CreateCoreVariant(CoProcessingEngine.current).Rating = 4;
+        ImagePersistency.WriteToFile(settings, "test");
+
+        string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
+        var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+        Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
+        session.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        string catalogPath = Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Catalog")).FullName, "Catalog.cocatalogdb");
+        var catalog = CreateDocument(catalogPath, BriviVelDocumentType.Catalog);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+            catalog.ImportSession(new DocumentMigrationExtraData(new Dictionary<string, float>()), sessionPath,
+                argImageProcessor: new SessionImportImageProcessor(new ImportIntoSessionTests.Functions(), CoProcessingEngine.current));
+            var image = catalog.GetImage(file);
+            Assert.Equal(new[] { 0, 4 }, image.Variants.Select(v => v.Rating).ToArray());
+            Assert.Equal("a", ((ICoreImage)image).SourceFilename);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+        }
+        finally
+        {
+            catalog.Dispose();
+        }
+        SQLiteConnection.ClearAllPools();
+        var reopened = CreateDocument(catalogPath, BriviVelDocumentType.Catalog);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+            Assert.Equal(new[] { 0, 4 }, reopened.GetImage(file).Variants.Select(v => v.Rating).ToArray());
+        }
+        finally
+        {
+            reopened.Dispose();
+        }
+    }
+}
+
