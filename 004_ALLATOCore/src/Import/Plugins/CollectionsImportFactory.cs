@@ -83,13 +83,13 @@ namespace ALLATO.Core.Import.Plugins
           foreach (String albumId in argAlbumIds)
           {
             ICollection col;
-            // Skips album ids this image already joined, ids not created during the import, and
-            // variant-based albums, which are filled per variant instead.
+            // Skips album ids this image already joined and ids not created during the import;
+            // variant-based albums are filled per variant instead, but count as joined.
             if (!usedAlbumIds.Contains(albumId)
-              && m_importedAlbums.TryGetValue(albumId, out col)
-              && !col.IsVariantBased)
+              && m_importedAlbums.TryGetValue(albumId, out col))
             {
-              col.AddVariants(argImage.Variants);
+              if (!col.IsVariantBased)
+                col.AddVariants(argImage.Variants);
               usedAlbumIds.Add(albumId);
             }
           }
