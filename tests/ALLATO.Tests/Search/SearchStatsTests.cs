@@ -47,7 +47,7 @@ public class SearchStatsTests : DocumentHost
             provider.GetStatsForCategoryAsync(FilterCategoryType.Filetype);
             var metadata = provider.SearchStats.GetCategoryMetadata(FilterCategoryType.Filetype);
             // The file type is the image format read from the file (IB_S_EXP_FORMAT).
-            long Count(string argType) => metadata.FlatListFields.Where(f => string.Equals(Convert.ToString(f.Value), argType, StringComparison.OrdinalIgnoreCase)).Sum(f => f.Count);
+            long Count(string argType) => Read(() => metadata.FlatListFields.Where(f => string.Equals(Convert.ToString(f.Value), argType, StringComparison.OrdinalIgnoreCase)).Sum(f => f.Count));
             Assert.True(SpinWait.SpinUntil(() => Count("jpeg") + Count("png") == 3, TimeSpan.FromSeconds(20)));
             Assert.Equal(2, Count("jpeg"));
             Assert.Equal(1, Count("png"));
@@ -93,18 +93,28 @@ public class SearchStatsTests : DocumentHost
             Assert.True(SpinWait.SpinUntil(() => reopened.CollectionsLoaded, TimeSpan.FromSeconds(30)));
             var metadata = ((ISearchProvider)reopened.AllImagesCollection).SearchStats.GetCategoryMetadata(FilterCategoryType.Filetype);
             // The database names the file type by its extension (GETIMAGEEXTENSION).
-            long Count(string argType) => metadata.FlatListFields.Where(f => string.Equals(Convert.ToString(f.Value), argType, StringComparison.OrdinalIgnoreCase)).Sum(f => f.Count);
+            long Count(string argType) => Read(() => metadata.FlatListFields.Where(f => string.Equals(Convert.ToString(f.Value), argType, StringComparison.OrdinalIgnoreCase)).Sum(f => f.Count));
             Assert.True(SpinWait.SpinUntil(() => metadata.WasPrefetchedFromPersistence && Count(".jpg") + Count(".png") == 3, TimeSpan.FromSeconds(20)));
             Assert.Equal(2, Count(".jpg"));
             Assert.Equal(1, Count(".png"));
 
             var smartMetadata = ((ISearchProvider)reopened.Collections.Single(c => c.Name == "PNG")).SearchStats.GetCategoryMetadata(FilterCategoryType.Filetype);
             Assert.True(SpinWait.SpinUntil(() => smartMetadata.WasPrefetchedFromPersistence, TimeSpan.FromSeconds(20)));
-            Assert.Equal(new[] { ".png=1" }, smartMetadata.FlatListFields.Select(f => Convert.ToString(f.Value).ToLowerInvariant() + "=" + f.Count));
+            Assert.Equal(new[] { ".png=1" }, Read(() => smartMetadata.FlatListFields.Select(f => Convert.ToString(f.Value).ToLowerInvariant() + "=" + f.Count).ToList()));
         }
         finally
         {
             reopened.Dispose();
+        }
+    }
+
+    /// <summary>Reads the counts, again when the stats engine's thread changed them meanwhile.</summary>
+    private static T Read<T>(Func<T> argRead)
+    {
+        while (true)
+        {
+            try { return argRead(); }
+            catch (InvalidOperationException) { }
         }
     }
 }
