@@ -82,7 +82,7 @@ public interface IActivity
 	void ChangeDisplayName(string argDisplayName);
 	void ChangePrimaryDisplayName(string argDisplayName);
 
-	void ChangeIcon(ImageSource argIcon);
+	void ChangeIcon(object argIcon);
 }
 
 /// <transl><cs>

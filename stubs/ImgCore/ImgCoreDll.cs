@@ -196,6 +196,8 @@ namespace ImgCore
 		private static readonly Dictionary<string, string> s_formats = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
 		{
 			{ ".jpg", "JPEG" }, { ".jpeg", "JPEG" }, { ".tif", "TIFF" }, { ".tiff", "TIFF" }, { ".png", "PNG" }, { ".bmp", "BMP" },
+			// A DNG (the multi-image outputs) is a TIFF-structured file.
+			{ ".dng", "TIFF" },
 		};
 
 		private static string InfoLine(string argName, string argValue)
