@@ -60,7 +60,7 @@ public class ImportIntoSessionTests : IDisposable
             new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
 
-    private static IAlbumCollection Album(ISessionDocument argDocument)
+    internal static IAlbumCollection Album(ISessionDocument argDocument)
     {
         var album = argDocument.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Imported"));
         argDocument.AddCollection(album);
@@ -125,10 +125,10 @@ public class ImportIntoSessionTests : IDisposable
         }
     }
 
-    private static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum, Action<Settings> argSettings = null) =>
+    internal static ImportResults Import(ISessionDocument argDocument, IFileSystem argFileSystem, string argFrom, string argTo, IAlbumCollection argAlbum, Action<Settings> argSettings = null) =>
         Import(argDocument, argFrom, argTo + Path.DirectorySeparatorChar, s => new HeadlessImportIntoSession(argDocument, argFileSystem, s, new Functions(), new Prepare(argTo, (IImportedImageConsumerCollection)argAlbum)), argSettings);
 
-    private static ImportResults Import(IBriviVelDocument argDocument, string argFrom, string argToFolder, Func<Settings, IHeadlessImporter> argImporter, Action<Settings> argSettings = null)
+    internal static ImportResults Import(IBriviVelDocument argDocument, string argFrom, string argToFolder, Func<Settings, IHeadlessImporter> argImporter, Action<Settings> argSettings = null)
     {
         var settings = new Settings { FromFolder = argFrom, ToFolder = argToFolder };
         argSettings?.Invoke(settings);
