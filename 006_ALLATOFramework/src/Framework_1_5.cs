@@ -38,12 +38,12 @@ namespace ALLATO.Framework
         /// argDelayCreation defaults to a zero TimeSpan, meaning no delay; a nonzero value
         /// postpones creation by that span.
         /// </summary>
-        IActivity CreateNewActivity(string argType, string[] argDisplayNames, long argTotalSteps, ImageSource argActivityBitmap, bool argCanCancel, bool argDocumentDependent = true, TimeSpan argDelayCreation = new TimeSpan(), bool argAutoShow = true, bool argStart = true, bool argNotCancelledOnShutdown = false);
+        IActivity CreateNewActivity(string argType, string[] argDisplayNames, long argTotalSteps, object argActivityBitmap, bool argCanCancel, bool argDocumentDependent = true, TimeSpan argDelayCreation = new TimeSpan(), bool argAutoShow = true, bool argStart = true, bool argNotCancelledOnShutdown = false);
         /// <summary>
         /// Unlike CreateNewActivity, this overload takes no document-dependent, start or shutdown
         /// flags, so the implementation's defaults apply to those.
         /// </summary>
-        IActivity CreateActivityWithCustomId(string argCustomId, string argType, string[] argDisplayNames, long argTotalSteps, ImageSource argActivityBitmap, bool argCanCancel, TimeSpan argDelayCreation = new TimeSpan(), bool argAutoShow = true);
+        IActivity CreateActivityWithCustomId(string argCustomId, string argType, string[] argDisplayNames, long argTotalSteps, object argActivityBitmap, bool argCanCancel, TimeSpan argDelayCreation = new TimeSpan(), bool argAutoShow = true);
         void CancelAllActivities();
 
     }

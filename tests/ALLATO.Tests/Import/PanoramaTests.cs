@@ -51,7 +51,7 @@ public class PanoramaTests : DocumentHost
             IImage panorama = null;
             bool stitched = false;
             PanoramaExecuter.Instance.AddImages(variants);
-            PanoramaExecuter.Instance.StitchPanoramaAsync(variants, WarpType.Cylindrical, System.Windows.Size.Empty, () => new Activity(),
+            PanoramaExecuter.Instance.StitchPanoramaAsync(variants, WarpType.Cylindrical, System.Windows.Size.Empty, () => new CatalogImportPluginTests.Activity { Id = "panorama", DisplayNames = new[] { "Panorama" } },
                 (d, c, i, ok) => { panorama = i; stitched = ok; done.Set(); }, document, new MaskRegenerationManagers(null, null));
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
 
@@ -70,38 +70,5 @@ public class PanoramaTests : DocumentHost
         {
             document.Dispose();
         }
-    }
-
-    /// <summary>The host's activity for the stitch, as its activity list gives it.</summary>
-    private sealed class Activity : IActivity
-    {
-        public long TotalSteps { get; set; }
-        public double CurrentStep { get; set; }
-        public bool IsDefined => true;
-        public bool IsCancelled => false;
-        public bool NotCancelledOnShutdown => false;
-        public bool InsertDetailsBelow { get; set; }
-        public string Id => "panorama";
-        public string[] DisplayNames => new[] { "Panorama" };
-        public event EventHandler<ActivityProgressStateEventArgs> NotifyActivityProgress { add { } remove { } }
-        public event EventHandler<ActivityProgressStateEventArgs> ActivityStateChanged { add { } remove { } }
-        public bool AutoShow { get; set; }
-        public double Progress => TotalSteps == 0 ? 0 : CurrentStep / TotalSteps;
-        public bool CanCancel { get; set; }
-        public ActivityState State { get; private set; }
-        public bool IsIndeterminate => false;
-        public void Start() => State = ActivityState.Running;
-        public void Stop() => State = ActivityState.Stopped;
-        public void Cancel() { }
-        public void Reset() { }
-        public void SetProgress(double argCurrentStep, long argTotalSteps, bool argIsDefined, TimeSpan argTimeleft) => SetProgress(argCurrentStep, argTotalSteps);
-        public void SetProgress(double argCurrentStep, long argTotalSteps, bool argIsDefined) => SetProgress(argCurrentStep, argTotalSteps);
-        public void SetProgress(double argCurrentStep, long argTotalSteps) { CurrentStep = argCurrentStep; TotalSteps = argTotalSteps; }
-        public string Detail { get; set; }
-        public TimeSpan TimeLeft { get; set; }
-        public bool AutoStop { get; set; }
-        public void ChangeDisplayName(string argDisplayName) { }
-        public void ChangePrimaryDisplayName(string argDisplayName) { }
-        public void ChangeIcon(object argIcon) { }
     }
 }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Media;
 using GARTARO.ResharperAnnotations;
 using ALLATO.Core.FileLocations;
 using ALLATO.Core.Import.Plugins;
@@ -83,7 +82,7 @@ namespace ALLATO.Core.Import.Plugins
 			[NotNull] IActivityManager argActivityManager,
 			[NotNull] IUserLog argUserLog, 
 			[NotNull] IFileUtilities argFileUtils,
-			[NotNull] ImageSource argActivityDialogsIcon)
+			[NotNull] object argActivityDialogsIcon)
 		{
 			m_importParser = argParser;
 			m_imageImporter = argImageImporter;
@@ -207,8 +206,11 @@ namespace ALLATO.Core.Import.Plugins
 		private readonly IUserLog m_userLog;
 		[NotNull]
 		private readonly IFileUtilities m_fileUtils;
+		/// <summary>
+		/// The activity dialogs' icon (a WPF image source), typed object so the class loads where WPF does not.
+		/// </summary>
 		[NotNull]
-		private readonly ImageSource m_activityDialogsIcon;
+		private readonly object m_activityDialogsIcon;
 
 		#endregion Fields
 
@@ -229,7 +231,7 @@ namespace ALLATO.Core.Import.Plugins
 				[NotNull] IImportParser argParser, 
 				[NotNull] IActivityManager argActivityManager, 
 				[NotNull] IUserLog argUserLog,
-				[NotNull] ImageSource argActivityDialogsIcon)
+				[NotNull] object argActivityDialogsIcon)
 			{
 				m_plugin = argPlugin;
 				m_importParser = argParser;
@@ -353,7 +355,7 @@ namespace ALLATO.Core.Import.Plugins
 			[NotNull]
 			private readonly IUserLog m_userLog;
 			[NotNull]
-			private readonly ImageSource m_activityDialogsIcon;
+			private readonly object m_activityDialogsIcon;
 
 			#endregion Fields
 		}
