@@ -161,25 +161,4 @@ public class SessionCollectionsTests : DocumentHost
             document.Dispose();
         }
     }
-
-    private IFolderCollection AddFavouriteWithOneImage(IBriviVelDocument argDocument, string argName)
-    {
-        string folder = Path.Combine(m_folder, argName);
-        Directory.CreateDirectory(folder);
-        using (var bitmap = new System.Drawing.Bitmap(40, 30))
-        {
-            bitmap.Save(Path.Combine(folder, argName + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
-        }
-        var favourite = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(folder));
-        argDocument.AddCollection(favourite);
-        using (favourite.RequestPopulateContents())
-        {
-            var deadline = DateTime.Now.AddSeconds(30);
-            while (favourite.GetAllVariants().Count < 1 && DateTime.Now < deadline)
-            {
-                Thread.Sleep(50);
-            }
-        }
-        return favourite;
-    }
 }

@@ -60,6 +60,31 @@ public abstract class DocumentHost : IDisposable
             new Progress(), argSyncManagerFactory ?? (d => null), new PersistenceService(s_author), new NoSortError(),
             new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
 
+    /// <summary>
+    /// A favourite folder of the test folder holding one image named after it, added to the document and filled
+    /// (one image per folder: the folder fill's workers race on the database with several).
+    /// </summary>
+    protected IFolderCollection AddFavouriteWithOneImage(IBriviVelDocument argDocument, string argName, string argExtension = ".jpg")
+    {
+        string folder = Path.Combine(m_folder, argName);
+        Directory.CreateDirectory(folder);
+        using (var bitmap = new System.Drawing.Bitmap(40, 30))
+        {
+            bitmap.Save(Path.Combine(folder, argName + argExtension), argExtension == ".png" ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
+        }
+        var favourite = argDocument.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(folder));
+        argDocument.AddCollection(favourite);
+        using (favourite.RequestPopulateContents())
+        {
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (favourite.GetAllVariants().Count < 1 && DateTime.Now < deadline)
+            {
+                Thread.Sleep(50);
+            }
+        }
+        return favourite;
+    }
+
     private sealed class ContentProvider : IDocumentContentProvider
     {
         public ContentProvider(string argName) => DocumentName = argName;

@@ -42,11 +42,6 @@ public class DocumentMessagesTests : DocumentHost
     [Fact]
     public void CollectionAndVariantChangesArePostedAndBroadcastsReachTheOpenDocument()
     {
-        string shoot = Path.Combine(m_folder, "Shoot");
-        Directory.CreateDirectory(shoot);
-        using (var bitmap = new System.Drawing.Bitmap(40, 30))
-            bitmap.Save(Path.Combine(shoot, "a.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
-
         var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
         var inDocument = new Handler<CollectionInDocumentChangedMessage>();
         var variantsIn = new Handler<VariantInCollectionChangedMessage>();
@@ -61,14 +56,7 @@ public class DocumentMessagesTests : DocumentHost
             observerBus.Subscribe(variantChanges);
             document.MessageBus.Subscribe(pings);
 
-            var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
-            document.AddCollection(favourite);
-            using (favourite.RequestPopulateContents())
-            {
-                var deadline = DateTime.Now.AddSeconds(30);
-                while (favourite.GetAllVariants().Count < 1 && DateTime.Now < deadline)
-                    Thread.Sleep(50);
-            }
+            var favourite = AddFavouriteWithOneImage(document, "a");
             IVariant variant = favourite.GetAllVariants().Single();
 
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));

@@ -25,23 +25,8 @@ public class SearchStatsTests : DocumentHost
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
             document.AddCollection(album);
-            // One image per folder (the folder fill's workers race on the database with several).
-            foreach (var (name, format) in new[] { ("a.jpg", System.Drawing.Imaging.ImageFormat.Jpeg), ("b.png", System.Drawing.Imaging.ImageFormat.Png), ("c.jpg", System.Drawing.Imaging.ImageFormat.Jpeg) })
-            {
-                string shoot = Path.Combine(m_folder, name.Replace('.', '_'));
-                Directory.CreateDirectory(shoot);
-                using (var bitmap = new System.Drawing.Bitmap(40, 30))
-                    bitmap.Save(Path.Combine(shoot, name), format);
-                var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
-                document.AddCollection(folder);
-                using (folder.RequestPopulateContents())
-                {
-                    var deadline = DateTime.Now.AddSeconds(30);
-                    while (folder.GetAllVariants().Count < 1 && DateTime.Now < deadline)
-                        Thread.Sleep(50);
-                }
-                album.AddVariants(folder.GetAllVariants());
-            }
+            foreach (var (name, extension) in new[] { ("a", ".jpg"), ("b", ".png"), ("c", ".jpg") })
+                album.AddVariants(AddFavouriteWithOneImage(document, name, extension).GetAllVariants());
 
             var provider = (ISearchProvider)album;
             provider.GetStatsForCategoryAsync(FilterCategoryType.Filetype);

@@ -15,24 +15,11 @@ public class VariantKeywordTests : DocumentHost
     [Fact]
     public void KeywordPathsAreAddedRenamedMovedAndRemovedWithTheirHierarchy()
     {
-        string shoot = Path.Combine(m_folder, "Shoot");
-        Directory.CreateDirectory(shoot);
-        using (var bitmap = new System.Drawing.Bitmap(40, 30))
-            bitmap.Save(Path.Combine(shoot, "a.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
-
         var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
-            document.AddCollection(folder);
-            using (folder.RequestPopulateContents())
-            {
-                var deadline = DateTime.Now.AddSeconds(30);
-                while (folder.GetAllVariants().Count < 1 && DateTime.Now < deadline)
-                    Thread.Sleep(50);
-            }
-            IVariant variant = folder.GetAllVariants().Single();
+            IVariant variant = AddFavouriteWithOneImage(document, "a").GetAllVariants().Single();
 
             variant.AddKeywordAndAncestors("places|Europe|Paris");
             Assert.Equal(new[] { "places", "places|Europe", "places|Europe|Paris" }, variant.Keywords.OrderBy(k => k));

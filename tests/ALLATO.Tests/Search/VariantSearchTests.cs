@@ -22,25 +22,11 @@ public class VariantSearchTests : DocumentHost
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            // One image per folder (the folder fill's workers race on the database with several), both put in an album.
+            // Two images, each in a favourite folder of its own, both put in an album.
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
             document.AddCollection(album);
             foreach (var name in new[] { "boat", "harbour" })
-            {
-                string shoot = Path.Combine(m_folder, name);
-                Directory.CreateDirectory(shoot);
-                using (var bitmap = new System.Drawing.Bitmap(40, 30))
-                    bitmap.Save(Path.Combine(shoot, name + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
-                var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
-                document.AddCollection(folder);
-                using (folder.RequestPopulateContents())
-                {
-                    var deadline = DateTime.Now.AddSeconds(30);
-                    while (folder.GetAllVariants().Count < 1 && DateTime.Now < deadline)
-                        Thread.Sleep(50);
-                }
-                album.AddVariants(folder.GetAllVariants());
-            }
+                album.AddVariants(AddFavouriteWithOneImage(document, name).GetAllVariants());
             var variants = album.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
             variants["harbour"].Rating = 4;
             variants["boat"].Rating = 2;

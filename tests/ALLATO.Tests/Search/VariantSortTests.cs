@@ -21,23 +21,8 @@ public class VariantSortTests : DocumentHost
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
             document.AddCollection(album);
-            // One image per folder (the folder fill's workers race on the database with several).
             foreach (var name in new[] { "img10", "img2", "img1" })
-            {
-                string shoot = Path.Combine(m_folder, name);
-                Directory.CreateDirectory(shoot);
-                using (var bitmap = new System.Drawing.Bitmap(40, 30))
-                    bitmap.Save(Path.Combine(shoot, name + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
-                var folder = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(shoot));
-                document.AddCollection(folder);
-                using (folder.RequestPopulateContents())
-                {
-                    var deadline = DateTime.Now.AddSeconds(30);
-                    while (folder.GetAllVariants().Count < 1 && DateTime.Now < deadline)
-                        Thread.Sleep(50);
-                }
-                album.AddVariants(folder.GetAllVariants());
-            }
+                album.AddVariants(AddFavouriteWithOneImage(document, name).GetAllVariants());
             string[] Names() => album.GetAllVariants().Select(v => v.Image.DisplayName).ToArray();
 
             album.SortedOrder = SortedOrder.filename;
