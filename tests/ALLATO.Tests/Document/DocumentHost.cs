@@ -25,6 +25,14 @@ public abstract class DocumentHost : IDisposable
 
     protected DocumentHost() => Directory.CreateDirectory(m_folder);
 
+    // A document runs its loading and saving queues on pool threads that wait for work; with the
+    // pool's default minimum, the timed tests running beside these wait for a pool thread.
+    static DocumentHost()
+    {
+        ThreadPool.GetMinThreads(out int workers, out int ports);
+        ThreadPool.SetMinThreads(Math.Max(workers, 32), ports);
+    }
+
     public virtual void Dispose()
     {
         SQLiteConnection.ClearAllPools();
