@@ -109,11 +109,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			mInsertSelection = Command("INSERT INTO ZSELECTION (Z_OPT, ZCOLLECTION, ZVARIANT) VALUES (1, @ZCOLLECTION, @ZVARIANT)", "ZCOLLECTION", "ZVARIANT");
 			mDeleteSelection = Command("DELETE FROM ZSELECTION WHERE ZCOLLECTION = @ZCOLLECTION", "ZCOLLECTION");
 			mInsertImage = Command("INSERT INTO ZIMAGE (Z_ENT, Z_OPT, ZIMAGEFILENAME) VALUES (@Z_ENT, 1, @ZIMAGEFILENAME); SELECT last_insert_rowid();", "Z_ENT", "ZIMAGEFILENAME");
-			m_updateImage = Command("UPDATE ZIMAGE SET ZIMAGEFILENAME = @ZIMAGEFILENAME, ZIMAGELOCATION = @ZIMAGELOCATION, ZDISPLAYNAME = @ZDISPLAYNAME, ZISTRASHED = @ZISTRASHED, " +
+			// The image's metadata columns first, so that the row's own values after them (the file size) win.
+			m_updateImage = Command("UPDATE ZIMAGE SET " + BuildImageMetadataUpdateList() + ", ZIMAGEFILENAME = @ZIMAGEFILENAME, ZIMAGELOCATION = @ZIMAGELOCATION, ZDISPLAYNAME = @ZDISPLAYNAME, ZISTRASHED = @ZISTRASHED, " +
 			                        "ZISINSIDECATALOG = @ZISINSIDECATALOG, ZIMAGECLASSIFICATION = @ZIMAGECLASSIFICATION, ZIMAGEUUID = @ZIMAGEUUID, ZIMPORTDATE = @ZIMPORTDATE, " +
 			                        "ZSIDECARPATH = @ZSIDECARPATH, ZAUTHOR = @ZAUTHOR, ZINDEX = @ZINDEX, ZFILE_SIZE = @ZFILE_SIZE WHERE Z_PK = @Z_PK",
 				"ZIMAGEFILENAME", "ZIMAGELOCATION", "ZDISPLAYNAME", "ZISTRASHED", "ZISINSIDECATALOG", "ZIMAGECLASSIFICATION", "ZIMAGEUUID", "ZIMPORTDATE",
 				"ZSIDECARPATH", "ZAUTHOR", "ZINDEX", "ZFILE_SIZE", "Z_PK");
+			AddMetadataParameters(m_updateImage, m_imageMetadataUpdateFields.Where(field => !m_updateImage.Parameters.Contains(field.DatabaseKey)).ToList());
 			mDeleteImage = Command("DELETE FROM ZIMAGE WHERE Z_PK = @Z_PK", "Z_PK");
 			mRenameImage = Command("UPDATE ZIMAGE SET ZIMAGEFILENAME = @ZIMAGEFILENAME WHERE Z_PK = @Z_PK", "ZIMAGEFILENAME", "Z_PK");
 			m_updateImagePath = Command("UPDATE ZIMAGE SET ZIMAGELOCATION = @NEWPATH_PK WHERE Z_PK = @Z_PK AND (ZIMAGELOCATION = @OLDPATH_PK OR @OLDPATH_PK IS NULL OR ZIMAGELOCATION IS NULL)",
@@ -753,20 +755,12 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
 		private void UpdateImageRow(IPersistentDocument document, IPersistencyImage i, long index)
 		{
-			// The image's metadata columns first, so that the row's own values below (the file size) win.
-			using (var metadata = SQLiteCommandFactory.create("UPDATE ZIMAGE SET " + BuildImageMetadataUpdateList() + " WHERE Z_PK = @Z_PK", mConn))
-			{
-				metadata.Parameters.AddWithValue("@Z_PK", i.DataBaseId);
-				AddMetadataParameters(metadata, m_imageMetadataUpdateFields);
-				foreach (var field in m_imageMetadataUpdateFields)
-				{
-					metadata.Parameters[field.DatabaseKey].Value = (i is IImage image ? field.GetMetadataToPersistFromImage(image) : null) ?? DBNull.Value;
-				}
-				metadata.CO_ExecuteNonQuery(this);
-			}
-
 			using (var cmd = (SQLiteCommand)m_updateImage.Clone())
 			{
+				foreach (var field in m_imageMetadataUpdateFields)
+				{
+					cmd.Parameters[field.DatabaseKey].Value = (i is IImage image ? field.GetMetadataToPersistFromImage(image) : null) ?? DBNull.Value;
+				}
 				cmd.Parameters["ZIMAGEFILENAME"].Value = i.FileName;
 				cmd.Parameters["ZIMAGELOCATION"].Value = LocationPk(i.LocationData, document.FolderPath);
 				cmd.Parameters["ZDISPLAYNAME"].Value = i.DisplayName;
