@@ -57,12 +57,12 @@ public abstract class DocumentHost : IDisposable
     }
 
     /// <summary>Creates or opens the session (a .cosessiondb path) or catalog at <paramref name="argPath"/>, whose search
-    /// statistics count the host's prioritized categories.</summary>
+    /// statistics count the host's prioritized categories; the program's file system unless another is given.</summary>
     protected static IBriviVelDocument CreateDocument(string argPath, BriviVelDocumentType argType,
         Func<IBriviVelDocument, ALLATO.Core.Sync.Interfaces.ISyncCoreDocumentManager> argSyncManagerFactory = null,
-        FilterCategoryType[] argPrioritizedCategories = null) =>
+        FilterCategoryType[] argPrioritizedCategories = null, IFileSystem argFileSystem = null) =>
         DocumentFactory.CreateDocument(argPath, new ContentProvider(Path.GetFileNameWithoutExtension(argPath)), argType,
-            new Operations(), ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
+            new Operations(), argFileSystem ?? ProgramFileSystem(), DocumentFactory.CreationFlags.None, false,
             new AppSettings { PrioritizedCategories = argPrioritizedCategories ?? new FilterCategoryType[0] }, new MetadataHandler(), s_author,
             new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
             new Progress(), argSyncManagerFactory ?? (d => null), new PersistenceService(s_author), new NoSortError(),

@@ -27,6 +27,7 @@ using ALLATO.ImageCoreWrapper.MultiImaging;
 using ALLATO.Framework.Collections;
 using ALLATO.ModelEntities;
 using GARTARO.ModelCoreWrapper;
+using ALLATO.Tests.Document;
 using Xunit;
 
 namespace ALLATO.Tests.Import;
@@ -35,30 +36,10 @@ namespace ALLATO.Tests.Import;
 /// Images imported from a folder (as a card would be) into a session or a catalog, as the host's silent import does,
 /// and what is done with them next (duplicate check, HDR merge).
 /// </summary>
-public class ImportIntoSessionTests : IDisposable
+public class ImportIntoSessionTests : DocumentHost
 {
-    private readonly string m_folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
-
-    public ImportIntoSessionTests() => Directory.CreateDirectory(m_folder);
-
-    public void Dispose()
-    {
-        SQLiteConnection.ClearAllPools();
-        try { Directory.Delete(m_folder, true); } catch (IOException) { }
-    }
-
-    private static readonly AuthorInfo s_author = new AuthorInfo("tests", "Tests");
-
     private ISessionDocument OpenSession(IFileSystem argFileSystem) =>
-        (ISessionDocument)OpenDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Session")).FullName, "Session.cosessiondb"), BriviVelDocumentType.Session, argFileSystem);
-
-    private static IBriviVelDocument OpenDocument(string argPath, BriviVelDocumentType argType, IFileSystem argFileSystem) =>
-        DocumentFactory.CreateDocument(argPath, new ContentProvider(), argType,
-            new Operations(), argFileSystem, DocumentFactory.CreationFlags.None, false,
-            new AppSettings(), new MetadataHandler(), s_author,
-            new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
-            new Progress(), d => null, new PersistenceService(s_author), new NoSortError(),
-            new DocumentMigrationExtraData(new Dictionary<string, float>()), new FoldersBridge());
+        (ISessionDocument)CreateDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Session")).FullName, "Session.cosessiondb"), BriviVelDocumentType.Session, argFileSystem: argFileSystem);
 
     internal static IAlbumCollection Album(ISessionDocument argDocument)
     {
@@ -317,7 +298,7 @@ public class ImportIntoSessionTests : IDisposable
         SQLiteConnection.ClearAllPools();
 
         string other = Directory.CreateDirectory(Path.Combine(m_folder, "Other", "Capture")).FullName;
-        document = (ISessionDocument)OpenDocument(Path.Combine(m_folder, "Other", "Other.cosessiondb"), BriviVelDocumentType.Session, fs);
+        document = (ISessionDocument)CreateDocument(Path.Combine(m_folder, "Other", "Other.cosessiondb"), BriviVelDocumentType.Session, argFileSystem: fs);
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
@@ -340,7 +321,7 @@ public class ImportIntoSessionTests : IDisposable
         string originals = Directory.CreateDirectory(CatalogFolderPaths.OriginalsDirectory(Path.GetDirectoryName(path))).FullName;
         IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
 
-        var document = (ICatalogDocument)OpenDocument(path, BriviVelDocumentType.Catalog, fs);
+        var document = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog, argFileSystem: fs);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
         // Into the catalog's own folder, as the host's import into the catalog asks for it.
         Assert.Equal(3, Import(document, card, CatalogFileLocationsProvider.InternalCatalogRootPath, s => new HeadlessImportIntoCatalog(document, fs, s, new Functions())).ImagesCopied);
@@ -351,7 +332,7 @@ public class ImportIntoSessionTests : IDisposable
         SQLiteConnection.ClearAllPools();
 
         // Reopened, the catalog holds the three copies (in its originals folder) and the referenced image.
-        document = (ICatalogDocument)OpenDocument(path, BriviVelDocumentType.Catalog, fs);
+        document = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog, argFileSystem: fs);
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
@@ -497,55 +478,5 @@ public class ImportIntoSessionTests : IDisposable
         private readonly IImportedImageConsumerCollection m_album;
         public Prepare(string argDir, IImportedImageConsumerCollection argAlbum) { m_dir = argDir; m_album = argAlbum; }
         public (IImportedImageConsumerCollection, string) PrepareForSessionImport(IImportSettings argImporterSettings) => (m_album, m_dir);
-    }
-
-    private sealed class ContentProvider : IDocumentContentProvider
-    {
-        public IDestinationDocumentManager DestinationDocumentManager => null;
-        public string DocumentName => "Session";
-        public AuthorInfo VersionInfo => s_author;
-        public IImageMetadataHandler SyncMetadataHandler => null;
-    }
-
-    private sealed class Operations : IImageFileSystemOperationsProvider
-    {
-        public void DeleteImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImage, PostImageOperationCallback argOperationCallback, SilentModeOptions argSilentModeOptions, bool argChangeSelection) { }
-        public void MoveImages(IBriviVelDocument argDocument, IEnumerable<IImage> argImages, SilentModeOptions argSilentModeOptions, PostImageOperationCallback postImageOperationCallback, string destinationDirectoryAbsolutePath, bool argLabelAsTrashing, bool argChangeSelection, Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>> argOnMoveCompleted = null) { }
-    }
-
-    private sealed class AppSettings : IAppSettingsProvider, IDefaultSortSettingsProvider, IPrioritizedCategoriesProvider
-    {
-        public IDefaultSortSettingsProvider DefaultSortSettingsProvider => this;
-        public IPrioritizedCategoriesProvider PrioritizedCategoriesProvider => this;
-        public SortedOrder DefaultSortOrder => SortedOrder.filename;
-        public bool DefaultSortOrderAscending => true;
-        public event NotifyCollectionChangedEventHandler PrioritizedCategoriesChanged { add { } remove { } }
-        public IEnumerable<FilterCategoryType> PrioritizedCategories => new FilterCategoryType[0];
-    }
-
-    private sealed class MetadataHandler : IImageMetadataHandler
-    {
-        public void ReloadMetadataWithActivity(IBriviVelDocument argDocument, ICollection argCollection, IImage argImage) { }
-        public void ReloadMetadataSilent(IImage argImage) { }
-        public void SetTotalNumberOfItemsToReloadMetadata(IBriviVelDocument argSource, long argTotal) { }
-        public void NotifyReloadMetadataDone(IBriviVelDocument argSource) { }
-        public void SyncMetadataIfNeeded(IImage image) { }
-    }
-
-    private sealed class Progress : IProgressUpdate
-    {
-        public void UpdateTrashImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argArgs, bool argRestoring) { }
-        public void UpdateRemoveReferencedImagesProgress(ALLATO.Core.UndoSupport.IAsyncOperationProgressHandlerArgs argProgress) { }
-    }
-
-    private sealed class NoSortError : IErrorWhenManuallySorting
-    {
-        public void Show() { }
-    }
-
-    private sealed class FoldersBridge : ISessionFoldersAppSettingsBridge
-    {
-        public bool SessionFoldersEnabled { get; set; } = true;
-        public bool SessionOutputHierarchyEnabled { get; set; }
     }
 }
