@@ -585,7 +585,8 @@ namespace ALLATO.Core
 
         /// <summary>
         /// Writes the settings of argImage and all its variants to argSettingsFilePath (the
-        /// image's settings file when null); the settings are no longer dirty for the file.
+        /// image's settings file when null). The dirty flags are the caller's: a change made while
+        /// the file is written must leave the image dirty.
         /// </summary>
         public static void WriteToFile(ICoreImage argImage, string argApplicationName, string argSettingsFilePath = null)
         {
@@ -604,10 +605,6 @@ namespace ALLATO.Core
             }
 
             File.WriteAllText(path, text);
-            if (argImage.Settings != null)
-            {
-                argImage.Settings.IsDirty &= ~ImageSettings.DirtyEnum.SettingsFileDirty;
-            }
         }
 
         #endregion

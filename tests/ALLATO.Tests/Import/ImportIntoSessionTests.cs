@@ -143,6 +143,8 @@ public class ImportIntoSessionTests : DocumentHost
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
             Assert.Equal(2, Import(document, fs, card, capture, Album(document)).ImagesCopied);
+            // The session writes its imported images' records (with their file sizes) on its saving thread.
+            document.WaitForDirtyImageSaving();
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.PersistDocument(false));
 
             // A second card: a copy of a.jpg under another name, and a new image.
