@@ -45,7 +45,8 @@ public class DehazeAutoTests
             using (new DehazeAutoPropertiesSchedulerFactory(calculator).Create(bus))
             {
                 bus.Post(new ImageSettingsLoadedMessage(image));
-                for (int i = 0; i < 100 && !DehazePropertiesProvider.ContainsValidCalculatedDehazeColor(v); i++)
+                // The levels are set after the colour.
+                for (int i = 0; i < 100 && !DehazePropertiesProvider.ContainsValidDehazeLevels(v); i++)
                     Thread.Sleep(50);
 
                 Assert.Equal(new ColorRGB(0.2f, 0.3f, 0.4f), v.CalculatedDehazeColor);
