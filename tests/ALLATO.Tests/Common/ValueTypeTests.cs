@@ -31,5 +31,12 @@ namespace ALLATO.Tests.Common
             names.Sort(new NumericComparer());
             Assert.Equal(new[] { "a9", "a10", "a100" }, names.ToArray());
         }
+
+        [Fact]
+        public void NegativeFractionsSimplifyToLowestTerms()
+        {
+            Assert.Equal("-2/3", Rational.Simplify(new Rational(12, -18)).ToString());
+            Assert.Equal("-2/3", Rational.Simplify(new Rational(-12, 18)).ToString());
+        }
     }
 }

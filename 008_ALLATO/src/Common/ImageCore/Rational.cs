@@ -215,8 +215,8 @@ namespace ALLATO.Common.ImageCore
         }
 
         /// <summary>
-        /// Euclid's algorithm with the remainder taken from the larger value. Negative inputs can
-        /// end with a negative result.
+        /// Euclid's algorithm with the remainder taken from the larger value. A negative input can
+        /// loop forever, so callers pass magnitudes.
         /// </summary>
         private static int GreatestCommonDivisor(int a, int b)
         {
@@ -239,10 +239,9 @@ namespace ALLATO.Common.ImageCore
         /// </summary>
         public void Simplify()
         {
-            // A negative numerator can make the GCD negative, and then this step is skipped and
-            // the value stays unreduced. A zero numerator yields the denominator, so 0/5 becomes
-            // 0/1.
-            int gcd = GreatestCommonDivisor(numerator, denominator);
+            // The sign stays on the numerator and the denominator is never negative. A zero
+            // numerator yields the denominator, so 0/5 becomes 0/1.
+            int gcd = GreatestCommonDivisor(Math.Abs(numerator), denominator);
 
             if (gcd > 0)
             {
