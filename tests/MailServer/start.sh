@@ -14,6 +14,11 @@ if [ ! -f "$state/cert.pfx" ]; then
         -addext "subjectAltName=DNS:mail.example" -keyout "$state/key.pem" -out "$state/cert.pem" 2>/dev/null
     openssl pkcs12 -export -passout pass: -inkey "$state/key.pem" -in "$state/cert.pem" -out "$state/cert.pfx"
 fi
+# Mono's TLS trust store (new-certs) files a certificate under its subject's hash: a new mail.example one takes
+# an older one's file, and cert-sync, removing the older one, leaves none trusted. So the older ones go first.
+for old in "${XDG_CONFIG_HOME:-$HOME/.config}"/.mono/{certs,new-certs}/Trust/*; do
+    [ "$(openssl x509 -noout -subject -in "$old" 2>/dev/null)" = "subject=CN = mail.example" ] && rm -f "$old"
+done
 cert-sync --quiet --user "$state/cert.pem" >/dev/null
 
 if ! (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
