@@ -10,12 +10,22 @@ namespace GARTARO.COPE.Core
 	public partial class SimpleImage
 	{
 		/// <summary>
-		/// Opens the image file at argPath for argEngine. The stand-in reads the file's TIFF container
-		/// whatever the two options ask.
+		/// Opens the image file at argPath for argEngine. The stand-in reads the file's TIFF container,
+		/// or else the size of an image the image engine can handle, whatever the two options ask.
 		/// </summary>
 		public SimpleImage(string argPath, bool argWithSettings, ProcessingEngine argEngine, bool argReadOnly)
 		{
-			m_images = ReadTiffImageSizes(File.ReadAllBytes(argPath));
+			try
+			{
+				m_images = ReadTiffImageSizes(File.ReadAllBytes(argPath));
+			}
+			catch (InvalidDataException) when (ImgCoreDll.ICIF_CanHandle(argPath, out uint _) == IC_Result.resOK)
+			{
+				using (var image = System.Drawing.Image.FromFile(argPath))
+				{
+					m_images = new List<System.Drawing.Size> { image.Size };
+				}
+			}
 		}
 
 		/// <summary>
