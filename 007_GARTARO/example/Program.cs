@@ -39,13 +39,23 @@ namespace WicHostExample
 		}
 
 		/// <summary>
-		/// False when the codec refuses the file.
+		/// False when the file cannot be opened or the codec refuses it.
 		/// </summary>
 		private static bool Decode(string path)
 		{
 			Console.WriteLine(path);
 			var decoder = new WICBitmapDecoder();
-			using (var stream = new FileIStream(path))
+			FileIStream stream;
+			try
+			{
+				stream = new FileIStream(path);
+			}
+			catch (IOException e)
+			{
+				Console.WriteLine("  error: " + e.Message);
+				return false;
+			}
+			using (stream)
 			{
 				try
 				{
