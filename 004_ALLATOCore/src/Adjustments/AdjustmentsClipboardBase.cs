@@ -2,10 +2,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using ALLATO.Common.ColorProfiles;
-using ALLATO.Core.LCC;
+using ALLATO.Common.OpenCore;
+using ALLATO.Core.Adjustments.Entries;
+using ALLATO.Core.Dehaze;
 using ALLATO.Framework;
-using GARTARO.ImgCore;
 using GARTARO.ModelCoreWrapper;
+using ImgCore;
 
 namespace ALLATO.Core.Adjustments
 {
@@ -13,8 +15,18 @@ namespace ALLATO.Core.Adjustments
     /// Builds the adjustment clipboard list and filters it by licence features and by what a
     /// settings set holds.
     /// </summary>
-    public class AdjustmentsClipboardBase : Disposable
+    public class AdjustmentsClipboard : Disposable
     {
+        /// <summary>
+        /// CopyApply writes the copied values onto the target; Clone makes the target an exact
+        /// copy, e.g. when a style or layer is duplicated.
+        /// </summary>
+        public enum PasteOperation
+        {
+            CopyApply,
+            Clone
+        }
+
         public const string SourceProperty = "Source";
         public const string EntriesProperty = "Entries";
 
@@ -53,12 +65,13 @@ namespace ALLATO.Core.Adjustments
 
         /// <summary>
         /// Builds entries from a settings set alone. Entries that touch no key set in ps are
-        /// dropped, and the rest start checked only when they differ from the default.
+        /// dropped, and the rest start checked only when they differ from the default. With
+        /// doNotCopyZeroValues, the entries holding default values are also made inactive.
         /// </summary>
-        public static AdjustmentsClipboardEntryList PropertySetToAdjustmentsClipboardEntryList(IPropertySet ps, CoProcessingEngine engine, bool ignoreRulesAboutSomeEntriesNeverBeingChecked, bool preventLocalFilesManipulation, bool ignoreProgramCapabilities, ColorProfileLibrary colorProfileLibrary, LccManagementBase lccManagementBase, out bool removedAdjustmentsDueToMissingProgramCapabilities)
+        public static AdjustmentsClipboardEntryList PropertySetToAdjustmentsClipboardEntryList(IReadOnlyPropertySet ps, CoProcessingEngine engine, bool doNotCopyZeroValues, bool preventLocalFilesManipulation, bool doUndoRedoForRetouchingAsWell, bool isStyle, IColorProfileLibrary colorProfileLibrary, MaskRegenerationManagers aiMaskingManager = null, bool includeBrushSettings = false)
         {
             AdjustmentsClipboardEntryList entries = new AdjustmentsClipboardEntryList(engine);
-            MakeListOfClipboardEntries(entries, ignoreRulesAboutSomeEntriesNeverBeingChecked, preventLocalFilesManipulation, ignoreProgramCapabilities, colorProfileLibrary, lccManagementBase);
+            MakeListOfClipboardEntries(entries, false, preventLocalFilesManipulation, false, colorProfileLibrary, new NoopDehazeAutoPropertiesCalculator(), aiMaskingManager, isStyle, includeBrushSettings);
             // Style is removed before filtering because a plain settings set has no style stack to
             // copy.
             entries.Remove("Style");
@@ -71,14 +84,15 @@ namespace ALLATO.Core.Adjustments
             }
             foreach (AdjustmentsClipboardEntry localEntry in entries)
             {
-                // No variant is passed, so each entry must read only from ps. The clarity entry
-                // copies ClarityMethod from the variant only when one is given.
+                // No variant is passed, so each entry must read only from ps.
                 localEntry.Copy(null, ps);
                 localEntry.IsChecked = !localEntry.IsDefaultValue;
+                if (doNotCopyZeroValues && localEntry.IsDefaultValue)
+                {
+                    localEntry.IsActive = false;
+                }
             }
-            // This runs after Copy because FeatureEnabled for levels and target levels depends on
-            // the copied colours.
-            removedAdjustmentsDueToMissingProgramCapabilities = RemoveDisabledFeatures(entries);
+            RemoveDisabledFeatures(entries);
             return entries;
         }
 
@@ -123,160 +137,180 @@ namespace ALLATO.Core.Adjustments
         /// Appends every known entry in a fixed order, with each one enabled only if its feature is
         /// licensed. Entries are only added, so a list passed in twice ends up holding duplicates.
         /// </summary>
-        public static void MakeListOfClipboardEntries(AdjustmentsClipboardEntryList entries, bool argIgnoreAutoSelectBusinessRules, bool preventLocalFilesManipulation, bool ignoreProgramCapabilities, ColorProfileLibrary colorProfileLibrary, LccManagementBase lccManagementBase)
+        public static void MakeListOfClipboardEntries(AdjustmentsClipboardEntryList entries, bool argIgnoreAutoSelectBusinessRules, bool preventLocalFilesManipulation, bool ignoreProgramCapabilities, IColorProfileLibrary colorProfileLibrary, IDehazeAutoPropertiesCalculator dehazeAutoCalculator, MaskRegenerationManagers aiMaskingManager, bool isStyle, bool includeBrushSettings)
         {
-            var hasFeatureRgbLevels = HasFeature(Feature.FuTone, ignoreProgramCapabilities);
-            var hasFeatureColorBalance = HasFeature(Feature.DpWhiteBalance, ignoreProgramCapabilities);
-            var hasFeatureBWColors = HasFeature(Feature.FuColorSensitivity, ignoreProgramCapabilities);
-            var hasFeatureBWMixer = HasFeature(Feature.FuBWMixer, ignoreProgramCapabilities);
-            var hasFeatureFuGeometry = HasFeature(Feature.FuGeometry, ignoreProgramCapabilities);
-            var hasFeatureMoire = HasFeature(Feature.DpMoireSuppression, ignoreProgramCapabilities);
-            var hasFeatureFuSpotRemoval = HasFeature(Feature.FuSpotRemoval, ignoreProgramCapabilities);
-            var hasFeatureFuClarity = HasFeature(Feature.FuClarity, ignoreProgramCapabilities);
-            var hasFeatureFuColorCorrection = HasFeature(Feature.FuColorCorrection, ignoreProgramCapabilities);
-            var hasFeatureFuPersonalitiesMc = HasFeature(Feature.FuPersonalitiesMc, ignoreProgramCapabilities);
-            var hasFeatureLensEquipment = HasFeature(Feature.LensEquipment, ignoreProgramCapabilities);
-            var hasFeatureLenses = HasFeature(Feature.Lenses, ignoreProgramCapabilities);
-            var hasFeatureFuLocals = HasFeature(Feature.FuLocals, ignoreProgramCapabilities);
-            var hasFeatureFuMulti = HasFeature(Feature.FuMulti, ignoreProgramCapabilities);
-            var hasFeatureFuTechnicalProcessingMethod = HasFeature(Feature.FuTechnicalProcessingMethod, ignoreProgramCapabilities);
-            var hasFeatureFuGrain = HasFeature(Feature.FuGrain, ignoreProgramCapabilities);
-            // Entries passed true stay available whatever the licence.
-            entries.Add(new AdjustmentsClipboardColorProfileEntry(true));
-            entries.Add(new AdjustmentsClipboardFilmCurveEntry(true, colorProfileLibrary));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Exposure", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Contrast", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Brightness", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Saturation", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("ShadowRecovery", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("HighlightRecovery", true));
+            var hasFeatureRgbLevels = HasFeature(Feature.IndividualLevelsAndCurves, ignoreProgramCapabilities);
+            var hasFeatureColorBalance = HasFeature(Feature.ColorBalanceTool, ignoreProgramCapabilities);
+            var hasFeatureBWColors = HasFeature(Feature.BlackWhite, ignoreProgramCapabilities);
+            var hasFeatureBWMixer = HasFeature(Feature.BlackWhiteSplitTone, ignoreProgramCapabilities);
+            var hasFeatureFuGeometry = HasFeature(Feature.KeystoneTool, ignoreProgramCapabilities);
+            var hasFeatureMoire = HasFeature(Feature.MoireTool, ignoreProgramCapabilities);
+            var hasFeatureFuSpotRemoval = HasFeature(Feature.SpotRemoval, ignoreProgramCapabilities);
+            var hasFeatureFuClarity = HasFeature(Feature.ClarityTool, ignoreProgramCapabilities);
+            var hasFeatureFuColorCorrection = HasFeature(Feature.SelectiveColorTool, ignoreProgramCapabilities);
+            var hasFeatureFuPersonalitiesMc = HasFeature(Feature.SelectiveColorToolAdvanced, ignoreProgramCapabilities);
+            var hasFeatureLensEquipment = HasFeature(Feature.LensCorrection, ignoreProgramCapabilities);
+            var hasFeatureLenses = HasFeature(Feature.LCC, ignoreProgramCapabilities);
+            var hasFeatureFuLocals = HasFeature(Feature.LocalAdjustments, ignoreProgramCapabilities);
+            var hasFeatureFuMulti = HasFeature(Feature.Styles, ignoreProgramCapabilities);
+            var hasFeatureFuTechnicalProcessingMethod = HasFeature(Feature.TechnicalProcessingMethod, ignoreProgramCapabilities);
+            var hasFeatureFuGrain = HasFeature(Feature.FilmGrainTool, ignoreProgramCapabilities);
+            // Entries without a FeatureEnabled stay available whatever the licence.
+            entries.Add(new AdjustmentsClipboardColorProfileEntry());
+            entries.Add(new AdjustmentsClipboardFilmCurveEntry(colorProfileLibrary));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Exposure"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Contrast"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Brightness"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("Saturation"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("ShadowRecovery"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("HighlightRecovery"));
+            entries.Add(new AdjustmentsClipboardDehazeAmountEntry(dehazeAutoCalculator));
 
-            entries.Add(new AdjustmentsClipboardGroupOfEntries(BWColorSensitivityProperty, hasFeatureBWColors, BWColorSensitivityProperties.Select(p => new AdjustmentsClipboardSimpleEntry<float>(p, true)).ToArray()));
-            entries.Add(new AdjustmentsClipboardGroupOfEntries(BWSplitTonesProperty, hasFeatureBWMixer, BWSplitTonesProperties.Select(p => new AdjustmentsClipboardSimpleEntry<float>(p, true)).ToArray()));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<bool>("BwEnabled", true));
+            entries.Add(new AdjustmentsClipboardGroupOfEntries(BWColorSensitivityProperty, BWColorSensitivityProperties.Select(p => new AdjustmentsClipboardSimpleEntry<float>(p)).ToArray()) { FeatureEnabled = hasFeatureBWColors });
+            entries.Add(new AdjustmentsClipboardGroupOfEntries(BWSplitTonesProperty, BWSplitTonesProperties.Select(p => new AdjustmentsClipboardSimpleEntry<float>(p)).ToArray()) { FeatureEnabled = hasFeatureBWMixer });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<bool>("BwEnabled"));
 
 
-            entries.Add(new AdjustmentsClipboardLevelsEntry(hasFeatureRgbLevels));
-            entries.Add(new AdjustmentsClipboardTargetLevelsEntry(hasFeatureRgbLevels));
-            entries.Add(new AdjustmentsClipboardCurvesEntry(hasFeatureRgbLevels));
-            entries.Add(new AdjustmentsClipboardWhiteBalanceEntry(true));
+            entries.Add(new AdjustmentsClipboardCurvesEntry() { FeatureEnabled = hasFeatureRgbLevels });
+            entries.Add(new AdjustmentsClipboardWhiteBalanceEntry());
 
-            entries.Add(new AdjustmentsClipboardColorBalanceEntry(hasFeatureColorBalance));
+            entries.Add(new AdjustmentsClipboardColorBalanceEntry() { FeatureEnabled = hasFeatureColorBalance });
 
-            entries.Add(new AdjustmentsClipboardSimpleEntry<CanvasFlip>("Flip", true));
-            entries.Add(new AdjustmentsClipboardOrientationEntry(true));
-            entries.Add(new AdjustmentsClipboardRotationEntry(true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneAmount", hasFeatureFuGeometry));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneAspect", hasFeatureFuGeometry));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneTiltX", hasFeatureFuGeometry));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneTiltY", hasFeatureFuGeometry));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskAmount", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskRadius", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskThreshold", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskHalo", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("NoiseReductionAmount", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("ColorNoiseReductionAmount", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<int>("NoiseDetailsAmount", true));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<int>("SurfaceSmoothnessAmount", true));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<CanvasFlip>("Flip"));
+            entries.Add(new AdjustmentsClipboardOrientationEntry());
+            entries.Add(new AdjustmentsClipboardRotationEntry());
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneAmount") { FeatureEnabled = hasFeatureFuGeometry });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneAspect") { FeatureEnabled = hasFeatureFuGeometry });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneTiltX") { FeatureEnabled = hasFeatureFuGeometry });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("KeystoneTiltY") { FeatureEnabled = hasFeatureFuGeometry });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskAmount"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskRadius"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskThreshold"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("UnsharpMaskHalo"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("NoiseReductionAmount"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("ColorNoiseReductionAmount"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<int>("NoiseDetailsAmount"));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<int>("SurfaceSmoothnessAmount"));
 
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("CleanNoiseAmount", true));
-            // The group and its members share the grain flag, so all four values stay or go
-            // together.
-            entries.Add(new AdjustmentsClipboardGroupOfEntries(FilmGrainProperty, hasFeatureFuGrain, 
-                new AdjustmentsClipboardSimpleEntry<float>("FilmGrainAmount", hasFeatureFuGrain),
-                new AdjustmentsClipboardSimpleEntry<float>("FilmGrainDensity", hasFeatureFuGrain),
-                new AdjustmentsClipboardSimpleEntry<float>("FilmGrainGranularity", hasFeatureFuGrain),
-                new AdjustmentsClipboardSimpleEntry<FilmGrainType>("FilmGrainType", hasFeatureFuGrain)));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("CleanNoiseAmount"));
+            // The group carries the grain flag, so all four values stay or go together.
+            entries.Add(new AdjustmentsClipboardGroupOfEntries(FilmGrainProperty,
+                new AdjustmentsClipboardSimpleEntry<float>("FilmGrainAmount"),
+                new AdjustmentsClipboardSimpleEntry<float>("FilmGrainDensity"),
+                new AdjustmentsClipboardSimpleEntry<float>("FilmGrainGranularity"),
+                new AdjustmentsClipboardSimpleEntry<FilmGrainType>("FilmGrainType")) { FeatureEnabled = hasFeatureFuGrain });
 
-            // When the auto-select rules are ignored, metadata entries skip their own
-            // checked-state check.
-            bool doIsCheckedCheck = !argIgnoreAutoSelectBusinessRules;
-            entries.Add(new AdjustmentsClipboardMetadataEntry<int>("Rating", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<int>("ColorTagId", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardListMetadataEntry("Keywords", true, doIsCheckedCheck));
+            // Styles carry no metadata.
+            if (!isStyle)
+            {
+                AddMetadataEntriesToList(entries, argIgnoreAutoSelectBusinessRules);
+            }
 
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContentHeadline", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContentDescription", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcContentSubjectCode", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContentDescriptionWriter", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcCategory", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcSupplementalCategories", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageIntelGenre", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageLocation", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageCityProperty", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageStateProperty", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageCountryCode", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcImageSceneProperty", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageCountry", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusTitle", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusJobID", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusInstructions", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusProvider", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusSource", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusCopyRightNotice", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusUsageTerms", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactAddress", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCreator", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCreatorTitle", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCity", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactState", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactPostCode", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCountry", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactPhones", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactEmail", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactWebSite", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcGettyOriginalFileName", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcGettyParentMEID", true, doIsCheckedCheck));
-            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcGettyPersonality", true, doIsCheckedCheck));
-
-            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("MoireAmount", hasFeatureMoire));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<int>("MoirePattern", hasFeatureMoire));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("MoireAmount") { FeatureEnabled = hasFeatureMoire });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<int>("MoirePattern") { FeatureEnabled = hasFeatureMoire });
             // Only light-spot removal follows the auto-select rule. The black, clone and dust
             // types always pass false.
-            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeBlackProperty, hasFeatureFuSpotRemoval, IC_SpotRemovalType.IC_ADJUSTMENT_BLACKSPOT, false));
-            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeCloneProperty, hasFeatureFuSpotRemoval, IC_SpotRemovalType.IC_ADJUSTMENT_CLONESPOT, false));
-            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeDustProperty, hasFeatureFuSpotRemoval, IC_SpotRemovalType.IC_ADJUSTMENT_DUSTSPOT, false));
-            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeSpotProperty, hasFeatureFuSpotRemoval, IC_SpotRemovalType.IC_ADJUSTMENT_LIGHTSPOT, doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeBlackProperty, IC_SpotRemovalType.spotRemovalBlack, false) { FeatureEnabled = hasFeatureFuSpotRemoval });
+            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeCloneProperty, IC_SpotRemovalType.spotRemovalClone, false) { FeatureEnabled = hasFeatureFuSpotRemoval });
+            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeDustProperty, IC_SpotRemovalType.spotRemovalDust, false) { FeatureEnabled = hasFeatureFuSpotRemoval });
+            entries.Add(new AdjustmentsClipboardSpotRemovalEntry(SpotTypeSpotProperty, IC_SpotRemovalType.spotRemovalSpot, !argIgnoreAutoSelectBusinessRules) { FeatureEnabled = hasFeatureFuSpotRemoval });
             // Clarity and ClarityMethod are grouped so the amount never moves without its method.
             // Structure is outside the group and is gated on its own.
-            entries.Add(new AdjustmentsClipboardGroupOfEntries(ClarityProperty, hasFeatureFuClarity,
-                new AdjustmentsClipboardClarityEntry<float>("Clarity", true), new AdjustmentsClipboardClarityEntry<ClarityMethod>("ClarityMethod", true)));
-            entries.Add(new AdjustmentsClipboardClarityEntry<float>("ClarityStructure", hasFeatureFuClarity));
+            entries.Add(new AdjustmentsClipboardGroupOfEntries(ClarityProperty,
+                new AdjustmentsClipboardSimpleEntry<float>("Clarity"), new AdjustmentsClipboardSimpleEntry<ClarityMethod>("ClarityMethod")) { FeatureEnabled = hasFeatureFuClarity });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<float>("ClarityStructure") { FeatureEnabled = hasFeatureFuClarity });
 
-            entries.Add(new AdjustmentsClipboardSimpleEntry<ColorCorrectionList>("BasicColorCorrection", hasFeatureFuColorCorrection));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<ColorCorrectionList>("AdvancedColorCorrections", hasFeatureFuPersonalitiesMc));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<ColorCorrectionList>("SkinColorCorrections", hasFeatureFuPersonalitiesMc));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<ColorCorrectionList>("BasicColorCorrection") { FeatureEnabled = hasFeatureFuColorCorrection });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<ColorCorrectionList>("AdvancedColorCorrections") { FeatureEnabled = hasFeatureFuPersonalitiesMc });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<ColorCorrectionList>("SkinColorCorrections") { FeatureEnabled = hasFeatureFuPersonalitiesMc });
 
-            entries.Add(new AdjustmentsClipboardLensProfile(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardLCC(hasFeatureLenses));
-            entries.Add(new AdjustmentsClipboardSimpleLensEntry<bool>(hasFeatureLenses, "LensColorCast"));
-            // The group's own flag and its members' flags are both hasFeatureLenses.
-            entries.Add(new AdjustmentsClipboardGroupOfEntries(LensLccLightFalloffGroupProperty, hasFeatureLenses, 
-                new AdjustmentsClipboardSimpleLensEntry<bool>(hasFeatureLenses, "LensLccLightFalloff"),
-                new AdjustmentsClipboardSimpleLensEntry<float>(hasFeatureLenses, "LensLccLightFalloffAmount")
-                ));
-            entries.Add(new AdjustmentsClipboardSimpleLensEntry<bool>(hasFeatureLenses, "LensLccDustRemovalEnabled"));
-            entries.Add(new AdjustmentsClipboardChromaticAberration(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardPurpleFringing(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardLensGeometricAberration(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<CanvasClip>("AllowDistortedCorners", hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<bool>("LensDiffractionCorrectionEnabled", true));
-            entries.Add(new AdjustmentsClipboardLensRadialBlur(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardLensLightFallOff(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardLensVignetting(hasFeatureLensEquipment));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<bool>("AllowCropOutsideOfImage", true));
-            entries.Add(new AdjustmentsClipboardCropEntry(true));
+            entries.Add(new AdjustmentsClipboardLensProfile() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardLCC() { FeatureEnabled = hasFeatureLenses });
+            entries.Add(new AdjustmentsClipboardSimpleLensEntry<bool>("LensColorCast") { FeatureEnabled = hasFeatureLenses });
+            entries.Add(new AdjustmentsClipboardGroupOfEntries(LensLccLightFalloffGroupProperty,
+                new AdjustmentsClipboardSimpleLensEntry<bool>("LensLccLightFalloff"),
+                new AdjustmentsClipboardSimpleLensEntry<float>("LensLccLightFalloffAmount")
+                ) { FeatureEnabled = hasFeatureLenses });
+            entries.Add(new AdjustmentsClipboardSimpleLensEntry<bool>("LensLccDustRemovalEnabled") { FeatureEnabled = hasFeatureLenses });
+            entries.Add(new AdjustmentsClipboardChromaticAberration() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardPurpleFringing() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardLensGeometricAberration() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<CanvasClip>("AllowDistortedCorners") { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<bool>("LensDiffractionCorrectionEnabled"));
+            entries.Add(new AdjustmentsClipboardLensRadialBlur() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardLensLightFallOff() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardLensVignetting() { FeatureEnabled = hasFeatureLensEquipment });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<bool>("AllowCropOutsideOfImage"));
+            entries.Add(new AdjustmentsClipboardCropEntry());
+            entries.Add(new AdjustmentsClipboardAnnotationsEntry());
 
-            entries.Add(new AdjustmentsClipboardLocalAdjustmentsLayerCollection(hasFeatureFuLocals, preventLocalFilesManipulation, colorProfileLibrary, lccManagementBase));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<string>("Name", hasFeatureFuLocals));
-            entries.Add(new AdjustmentsClipboardLocalAdjustmentsMaskEntry(hasFeatureFuLocals));
-            entries.Add(new AdjustmentsClipboardSimpleEntry<PointF>("LayerSelectPoint", hasFeatureFuLocals));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<string>("Name") { FeatureEnabled = hasFeatureFuLocals });
+            entries.Add(new AdjustmentsClipboardLocalAdjustmentsMaskEntry(aiMaskingManager?.AISelectMaskingManager) { FeatureEnabled = hasFeatureFuLocals });
+            entries.Add(new AdjustmentsClipboardSimpleEntry<PointF>("LayerSelectPoint") { FeatureEnabled = hasFeatureFuLocals });
 
             // PropertySetToAdjustmentsClipboardEntryList looks this entry up by name and removes
             // it, so the name must stay "Style".
-            entries.Add(new AdjustmentsClipboardStyleStackEntry("Style", hasFeatureFuMulti, lccManagementBase, colorProfileLibrary));
+            entries.Add(new AdjustmentsClipboardStyleStackEntry("Style", colorProfileLibrary) { FeatureEnabled = hasFeatureFuMulti });
 
-            entries.Add(new AdjustmentsClipboardClarityEntry<TechnicalProcessingMethod>("TechnicalProcessingMethod", hasFeatureFuTechnicalProcessingMethod));
+            entries.Add(new AdjustmentsClipboardSimpleEntry<TechnicalProcessingMethod>("TechnicalProcessingMethod") { FeatureEnabled = hasFeatureFuTechnicalProcessingMethod });
+        }
+
+        /// <summary>
+        /// Appends the rating, colour tag, keywords and IPTC entries. When the auto-select rules
+        /// are ignored, metadata entries skip their own checked-state check.
+        /// </summary>
+        public static void AddMetadataEntriesToList(ICollection<AdjustmentsClipboardEntry> entries, bool argIgnoreAutoSelectBusinessRules)
+        {
+            bool doIsCheckedCheck = !argIgnoreAutoSelectBusinessRules;
+            entries.Add(new AdjustmentsClipboardMetadataEntry<int>("Rating", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<int>("ColorTagId", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardListMetadataEntry("Keywords", doIsCheckedCheck));
+
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContentHeadline", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContentDescription", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcContentSubjectCode", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContentDescriptionWriter", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcCategory", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcSupplementalCategories", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageIntelGenre", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageLocation", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageCityProperty", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageStateProperty", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageCountryCode", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcImageSceneProperty", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcImageCountry", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusTitle", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusJobID", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusInstructions", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusProvider", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusSource", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusCopyRightNotice", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcStatusUsageTerms", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactAddress", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCreator", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCreatorTitle", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCity", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactState", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactPostCode", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactCountry", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactPhones", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactEmail", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcContactWebSite", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcGettyOriginalFileName", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardMetadataEntry<string>("IptcGettyParentMEID", doIsCheckedCheck));
+            entries.Add(new AdjustmentsClipboardListMetadataEntry("IptcGettyPersonality", doIsCheckedCheck));
+        }
+
+        /// <summary>
+        /// Appends to the destination one new variant per source variant, in the source order,
+        /// each starting from all of its source variant's values instead of the defaults.
+        /// </summary>
+        public static void CopyImageSettingsAndVariantSettingsCompletely(ICoreImage argSource, ICoreImage argDestination, bool argDisableDefaultLensCorrection, Dictionary<string, float> argCropAspectRatios)
+        {
+            foreach (ICoreVariant sourceVariant in argSource.CoreVariants.ToArray())
+            {
+                argDestination.CreateCoreVariant(sourceVariant.ProcessingEngine, (newVariant, defaults) => defaults.SetValues(sourceVariant.GetValues()), argDisableDefaultLensCorrection, argCropAspectRatios);
+            }
         }
     }
 }

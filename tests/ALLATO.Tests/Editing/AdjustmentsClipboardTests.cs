@@ -24,10 +24,12 @@ public class AdjustmentsClipboardTests
             var source = new PropertySet();
             source.SetValue("Exposure", 1.5f);
             source.SetValue("Contrast", 20f);
+            source.SetValue("SpotRemovalList", ImmutableList<SpotRemovalList.Spot>.Create(new[] { new SpotRemovalList.Spot(20f, 100f, 75f, ImgCore.IC_SpotRemovalType.spotRemovalSpot) }));
 
             var entries = AdjustmentsClipboard.PropertySetToAdjustmentsClipboardEntryList(source, CoProcessingEngine.current, false, true, false, true, library);
 
-            // Only entries whose keys the settings hold are offered, checked because they are set.
+            // Only entries whose keys the settings hold are offered, checked because they are set;
+            // spot removal is a licensed feature, and with no licence its entries are not offered.
             Assert.Equal(new[] { "Contrast", "Exposure" }, entries.Select(e => e.Name).OrderBy(n => n));
             Assert.All(entries, e => Assert.True(e.IsChecked));
 

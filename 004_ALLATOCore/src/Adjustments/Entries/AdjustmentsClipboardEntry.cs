@@ -42,6 +42,11 @@ public abstract class AdjustmentsClipboardEntry : INotifyPropertyChanged {
 
   public bool IsElligableForAutoSelection { get; protected set; } = true;
 
+  /// <summary>
+  /// False when the licence in force lacks the entry's feature; the clipboard then leaves it out.
+  /// </summary>
+  public bool FeatureEnabled { get; set; } = true;
+
   protected AdjustmentsClipboardEntry(string argName) {
     Name = argName;
   }
