@@ -74,6 +74,10 @@ namespace ALLATO.Start
             ImageCore.StaticInit();
             ImageCore.InitializeLogging(Path.Combine(dataFolder, "ImageCore.log"));
             OpenCore.OpenCore_Initialize();
+            // The program's colour profile library, over an empty folder of the program's: the engine's profiles are not part of these libraries.
+            string profilesFolder = Path.Combine(dataFolder, "Profiles");
+            Directory.CreateDirectory(profilesFolder);
+            Common.EnvironmentCommon.Default.Initialize(new ColorProfileLibrary(profilesFolder, profilesFolder, profilesFolder));
             DestinationSerializer.UserRecipesRootPath = Path.Combine(dataFolder, "Recipes");
             DestinationSerializer.AppRecipesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Recipes");
             DestinationSerializer.LastSettingsRecipesPath = Path.Combine(dataFolder, "Recipes", DestinationSerializer.C_LASTSETTINGSFOLDER);
@@ -187,13 +191,8 @@ namespace ALLATO.Start
             return image;
         }
 
-        /// <summary>The colour profile library, over an empty folder of the program's: the engine's profiles are not part of these libraries.</summary>
-        private static ColorProfileLibrary ProfileLibrary()
-        {
-            string profilesFolder = Path.Combine(Path.GetTempPath(), c_applicationName, "Profiles");
-            Directory.CreateDirectory(profilesFolder);
-            return new ColorProfileLibrary(profilesFolder, profilesFolder, profilesFolder);
-        }
+        /// <summary>The program's colour profile library, which the start-up hands to <see cref="Common.EnvironmentCommon"/>.</summary>
+        private static ColorProfileLibrary ProfileLibrary() => Common.EnvironmentCommon.Default.ColorProfileLibrary;
 
         /// <summary>open DOCUMENT: opens the catalog or session (a new one when there is none) and lists its collections.</summary>
         private static int Open(string[] args)
