@@ -23,8 +23,8 @@ namespace ALLATO.Core;
 
 public class SessionFileLocationsProvider : FileLocationsProvidersBase
 {
-    private const string c_relativeProxyPath = "BriviVel\\Cache\\Proxies";
-    private const string c_relativeThumbnailsPath = "BriviVel\\Cache\\Thumbnails";
+    private static readonly string c_relativeProxyPath = "BriviVel\\Cache\\Proxies".Replace('\\', Path.DirectorySeparatorChar);
+    private static readonly string c_relativeThumbnailsPath = "BriviVel\\Cache\\Thumbnails".Replace('\\', Path.DirectorySeparatorChar);
     /// <summary>
     /// Must match the Settings1690 entry of s_knownSettingsLocations.
     /// </summary>
