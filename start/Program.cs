@@ -347,7 +347,7 @@ namespace ALLATO.Start
                 }
                 string folder = Path.Combine(DestinationSerializer.UserRecipesRootPath, args[0]);
                 Directory.CreateDirectory(folder);
-                var recipe = new DestinationProcessingSettings(new McRecipe(), null) { Filename = Path.Combine(folder, args[1] + DestinationSerializer.C_EXTENSION) };
+                var recipe = new DestinationProcessingSettings(new McRecipe(), new CapabilitiesProvider()) { Filename = Path.Combine(folder, args[1] + DestinationSerializer.C_EXTENSION) };
                 recipe.FileType = fileType;
                 recipe.ScaleUnit = ScalingUnit.Pixels;
                 recipe.ScaleType = ScalingMethod.Longest;

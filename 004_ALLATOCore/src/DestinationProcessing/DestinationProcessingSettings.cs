@@ -156,7 +156,7 @@ namespace ALLATO.Core.DestinationProcessing
 			OnPropertyChanged(argName);
 		}
 
-		private bool Has(Feature argFeature) => m_capabilities == null || m_capabilities.HasFeature(argFeature);
+		private bool Has(Feature argFeature) => m_capabilities?.HasFeature(argFeature) ?? Caps.Has(argFeature);
 
 		public McRecipe McRecipeCopy => m_recipe.DeepCopy();
 
@@ -445,17 +445,22 @@ namespace ALLATO.Core.DestinationProcessing
 			set { m_destinationFilename = value; OnPropertyChanged(nameof(DestinationFilename)); }
 		}
 
+		/// <summary>
+		/// While the licence lacks the advanced recipe feature, the location reads as the output folder
+		/// with no subfolder or sub name, and the rating, copyright, GPS, camera data and other metadata
+		/// flags read as on; the stored values stay.
+		/// </summary>
 		public string DestinationSubFolder
 		{
-			get => m_destinationSubFolder;
+			get => Has(Feature.AdvancedRecipe) ? m_destinationSubFolder : string.Empty;
 			set { m_destinationSubFolder = value; OnPropertyChanged(nameof(DestinationSubFolder)); }
 		}
 
-		public string DestinationSubName { get => Get(string.Empty); set => Set(value); }
+		public string DestinationSubName { get => Has(Feature.AdvancedRecipe) ? Get(string.Empty) : string.Empty; set => Set(value); }
 
-		public DestinationRootFolder DestinationRootFolder { get => Get(DestinationRootFolder.OutputFolder); set => Set(value); }
+		public DestinationRootFolder DestinationRootFolder { get => Has(Feature.AdvancedRecipe) ? Get(DestinationRootFolder.OutputFolder) : DestinationRootFolder.OutputFolder; set => Set(value); }
 
-		public string DestinationCustomRootFolder { get => Get(string.Empty); set => Set(value); }
+		public string DestinationCustomRootFolder { get => Has(Feature.AdvancedRecipe) ? Get(string.Empty) : string.Empty; set => Set(value); }
 
 		public ProcessedFileOverwriteAction FileOverwriteAction { get => Get(default(ProcessedFileOverwriteAction)); set => Set(value); }
 
@@ -490,13 +495,13 @@ namespace ALLATO.Core.DestinationProcessing
 
 		#region Metadata
 
-		public bool MetadataIncludeRating { get => Get(false); set => Set(value); }
+		public bool MetadataIncludeRating { get => !Has(Feature.AdvancedRecipe) || Get(false); set => Set(value); }
 
-		public bool MetadataIncludeCopyright { get => Get(true); set => Set(value); }
+		public bool MetadataIncludeCopyright { get => !Has(Feature.AdvancedRecipe) || Get(true); set => Set(value); }
 
-		public bool MetadataIncludeGPS { get => Get(true); set => Set(value); }
+		public bool MetadataIncludeGPS { get => !Has(Feature.AdvancedRecipe) || Get(true); set => Set(value); }
 
-		public bool MetadataIncludeCameraData { get => Get(true); set => Set(value); }
+		public bool MetadataIncludeCameraData { get => !Has(Feature.AdvancedRecipe) || Get(true); set => Set(value); }
 
 		public MetadataIncludeKeywordsMode MetadataIncludeKeywords { get => Get(MetadataIncludeKeywordsMode.All); set => Set(value); }
 
@@ -512,7 +517,7 @@ namespace ALLATO.Core.DestinationProcessing
 			set => Set(string.Join("\n", (value ?? Array.Empty<MetadataKeywordLibraryEntry>()).Select(argEntry => argEntry.Id + "\t" + argEntry.Name)));
 		}
 
-		public bool MetadataIncludeAllOther { get => Get(true); set => Set(value); }
+		public bool MetadataIncludeAllOther { get => !Has(Feature.AdvancedRecipe) || Get(true); set => Set(value); }
 
 		public bool IncludeAnnotations { get => Get(false); set => Set(value); }
 

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using ALLATO.Core;
 using ALLATO.Core.DestinationProcessing;
 using GARTARO.ModelCoreWrapper;
 using Xunit;
@@ -63,6 +64,38 @@ namespace ALLATO.Tests.Import
             var watermark = jpeg.CreateTextWatermarkBitmap("Studio", 1f, null);
             Assert.True(ImgCore.ImgCoreDll.ICB_GetWidth(watermark) > 0);
             Assert.Same(watermark, jpeg.CreateTextWatermarkBitmap("Studio", 1f, null));
+        }
+
+        [Fact]
+        public void WithoutALicenceARecipeShowsNoWatermarkWhateverCapabilitiesItWasGiven()
+        {
+            foreach (var capabilities in new ICapabilities[] { null, new CapabilitiesProvider() })
+            {
+                var recipe = new DestinationProcessingSettings(new McRecipe(), capabilities) { WatermarkType = WatermarkType.Text };
+                McRecipePersistency.WriteToString(out string text, recipe.McRecipeCopy);
+                Assert.False(recipe.WatermarkVisible);
+                Assert.False(DestinationSerializer.LoadDestinationProcessingSettings(null, text, null, null, capabilities, null).WatermarkVisible);
+            }
+        }
+
+        [Fact]
+        public void WithoutALicenceARecipeShowsNoneOfItsAdvancedSettingsWhateverCapabilitiesItWasGiven()
+        {
+            Save(m_root, "Custom", r =>
+            {
+                r.DestinationRootFolder = DestinationRootFolder.CustomPath;
+                r.DestinationCustomRootFolder = "/elsewhere";
+                r.DestinationSubName = "web";
+                r.MetadataIncludeGPS = false;
+            });
+            string text = File.ReadAllText(Path.Combine(m_root, "Custom" + DestinationSerializer.C_EXTENSION));
+
+            foreach (var capabilities in new ICapabilities[] { null, new CapabilitiesProvider() })
+            {
+                var recipe = DestinationSerializer.LoadDestinationProcessingSettings(null, text, null, null, capabilities, null);
+                Assert.Equal((DestinationRootFolder.OutputFolder, "", "", true),
+                    (recipe.DestinationRootFolder, recipe.DestinationCustomRootFolder, recipe.DestinationSubName, recipe.MetadataIncludeGPS));
+            }
         }
     }
 }
