@@ -372,18 +372,18 @@ namespace ALLATO.Start
                     return 1;
                 var image = (ICoreImage)found;
                 ICoreVariant variant = image.CoreVariants[0];
+                var engine = new ImageCoreProcessor();
                 if (!image.ProxyExists)
                 {
-                    // The window program's preview pipeline makes the proxy; the engine's stand-in renders none, so the file stands in.
                     Directory.CreateDirectory(Path.GetDirectoryName(image.ProxyPath));
-                    File.Copy(found.AbsoluteFileSystemPath, image.ProxyPath);
+                    engine.CreateFileProxy(image.GetSetAsSourceSettings(), image.ProxyPath, ImgCore.IC_CacheFlags.Cache_Nothing, false, false, 0);
                 }
                 IDestinationProcessingSettings recipe = DestinationSerializer.LoadDestinationProcessingSettings(Path.GetFullPath(args[2]), ProfileLibrary(), null, null);
                 string output = Path.Combine(document.FolderPath, "Output", image.FileNameWithoutExtension + "." + recipe.FileType.ToString().ToLowerInvariant());
                 Directory.CreateDirectory(Path.GetDirectoryName(output));
                 var destination = new FileDestination { FileName = output };
                 DestinationProcessingSettings.PrepareFileDestination(recipe, destination, System.Drawing.Size.Round(VariantGeometryTransformer.FromVariant(variant).CropCanvasConstrained.Size));
-                using (var processor = new ReferenceImageFileProcessor(new ImageCoreProcessor()))
+                using (var processor = new ReferenceImageFileProcessor(engine))
                 {
                     if (!processor.ProcessToDisk(variant, destination))
                     {

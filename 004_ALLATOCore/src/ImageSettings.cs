@@ -65,7 +65,18 @@ namespace ALLATO.Core
         /// </summary>
         public string SourceFilename { get; set; }
 
-        public Size ImageDimensions { get; set; }
+        /// <summary>
+        /// The image's size in pixels, kept in the model engine's image values (empty while they hold none).
+        /// </summary>
+        public Size ImageDimensions
+        {
+            get => McImage.TryGetImageWidth(out int width) && McImage.TryGetImageHeight(out int height) ? new Size(width, height) : Size.Empty;
+            set
+            {
+                McImage.SetImageWidth(value.Width);
+                McImage.SetImageHeight(value.Height);
+            }
+        }
 
         public string BitmapHash { get; set; }
 

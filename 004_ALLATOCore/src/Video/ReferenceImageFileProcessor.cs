@@ -66,7 +66,7 @@ public class ReferenceImageFileProcessor : IDisposable
             
         ImgCore.ICPStatusCallback callback = StatusCallback;
 
-        var icSettings = argIcProcessSettings.Get();
+        var icSettings = argFileDestination.OverrideSettings(argIcProcessSettings.Get());
         var icDestination = argFileDestination.GetICFileDestination(null);
 
         try

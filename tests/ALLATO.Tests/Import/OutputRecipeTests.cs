@@ -1,22 +1,31 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using ALLATO.Common.ImageCore;
 using ALLATO.Core;
 using ALLATO.Core.DestinationProcessing;
+using ALLATO.Core.Import;
+using ALLATO.Core.ModelEntities;
+using ALLATO.Core.Video;
+using ALLATO.FileSystem;
+using ALLATO.Tests.Document;
 using GARTARO.ModelCoreWrapper;
 using Xunit;
 
 namespace ALLATO.Tests.Import
 {
-    public class OutputRecipeTests : IDisposable
+    [Collection("Image engine")]
+    public class OutputRecipeTests : DocumentHost
     {
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "recipes-" + Guid.NewGuid().ToString("N"));
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (Directory.Exists(m_root))
                 Directory.Delete(m_root, true);
+            base.Dispose();
         }
 
         private static void Save(string argFolder, string argName, Action<DestinationProcessingSettings> argEdit)
@@ -64,6 +73,58 @@ namespace ALLATO.Tests.Import
             var watermark = jpeg.CreateTextWatermarkBitmap("Studio", 1f, null);
             Assert.True(ImgCore.ImgCoreDll.ICB_GetWidth(watermark) > 0);
             Assert.Same(watermark, jpeg.CreateTextWatermarkBitmap("Studio", 1f, null));
+        }
+
+        [Fact]
+        public void ImagesOfACatalogAndASessionAreWrittenThroughARecipeAtItsSize()
+        {
+            string catalogCard = Directory.CreateDirectory(Path.Combine(m_folder, "card")).FullName;
+            string sessionCard = Directory.CreateDirectory(Path.Combine(m_folder, "second")).FullName;
+            using (var bitmap = new Bitmap(96, 48)) bitmap.Save(Path.Combine(catalogCard, "bridge.jpg"), ImageFormat.Jpeg);
+            using (var bitmap = new Bitmap(300, 200)) bitmap.Save(Path.Combine(sessionCard, "tower.jpg"), ImageFormat.Jpeg);
+            Save(m_root, "Small", r => { r.FileType = FileFormat.Png; r.ScaleUnit = ScalingUnit.Pixels; r.ScaleType = ScalingMethod.Longest; r.ScaleLongEdge = 32; });
+            Save(m_root, "Mid", r => { r.FileType = FileFormat.Png; r.ScaleUnit = ScalingUnit.Pixels; r.ScaleType = ScalingMethod.Longest; r.ScaleLongEdge = 150; });
+            IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+            ImageCore.StaticInit();
+
+            // As the process verb does: the image's proxy, the recipe's file destination from the variant's size, the engine.
+            Size Process(IBriviVelDocument argDocument, string argImagePath, string argRecipe)
+            {
+                var variant = (ICoreVariant)argDocument.GetImage(argImagePath).Variants.First();
+                var image = variant.CoreImage;
+                var engine = new ImageCoreProcessor();
+                Directory.CreateDirectory(Path.GetDirectoryName(image.ProxyPath));
+                engine.CreateFileProxy(image.GetSetAsSourceSettings(), image.ProxyPath, ImgCore.IC_CacheFlags.Cache_Nothing, false, false, 0);
+                var recipe = DestinationSerializer.LoadDestinationProcessingSettings(Path.Combine(m_root, argRecipe + DestinationSerializer.C_EXTENSION), null, null, null);
+                var destination = new FileDestination { FileName = Path.Combine(m_folder, argRecipe + ".png") };
+                DestinationProcessingSettings.PrepareFileDestination(recipe, destination, Size.Round(VariantGeometryTransformer.FromVariant(variant).CropCanvasConstrained.Size));
+                using (var processor = new ReferenceImageFileProcessor(engine))
+                    Assert.True(processor.ProcessToDisk(variant, destination));
+                using (var written = System.Drawing.Image.FromFile(destination.FileName))
+                    return written.Size;
+            }
+
+            string originals = Directory.CreateDirectory(CatalogFolderPaths.OriginalsDirectory(Path.Combine(m_folder, "Catalog"))).FullName;
+            var catalog = (ICatalogDocument)CreateDocument(Path.Combine(m_folder, "Catalog", "Catalog.cocatalogdb"), BriviVelDocumentType.Catalog, argFileSystem: fs);
+            string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Session", "Capture")).FullName;
+            var session = (ISessionDocument)CreateDocument(Path.Combine(m_folder, "Session", "Session.cosessiondb"), BriviVelDocumentType.Session, argFileSystem: fs);
+            try
+            {
+                Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+                ImportIntoSessionTests.Import(catalog, catalogCard, CatalogFileLocationsProvider.InternalCatalogRootPath, s => new HeadlessImportIntoCatalog(catalog, fs, s, new ImportIntoSessionTests.Functions()));
+                Assert.Equal(new Size(32, 16), Process(catalog, Directory.GetFiles(originals, "bridge.jpg", SearchOption.AllDirectories).Single(), "Small"));
+
+                Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+                ImportIntoSessionTests.Import(session, fs, sessionCard, capture, ImportIntoSessionTests.Album(session));
+                Assert.Equal(new Size(150, 100), Process(session, Path.Combine(capture, "tower.jpg"), "Mid"));
+                // The session's proxies are in its folder of proxies, named with the system's separator.
+                Assert.True(File.Exists(Path.Combine(capture, "BriviVel", "Cache", "Proxies", "tower.jpg.cop")));
+            }
+            finally
+            {
+                catalog.Dispose();
+                session.Dispose();
+            }
         }
 
         [Fact]

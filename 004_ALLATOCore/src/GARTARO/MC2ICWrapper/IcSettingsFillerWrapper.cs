@@ -1,10 +1,13 @@
 // Stand-in for the bridge between the model engine and the image engine (GARTARO.MC2ICWrapper) that
 // translates a variant's model settings into the image engine's process settings: that translation
-// is the engines' own. It fills nothing in the settings it is handed and gives back the crop the
-// variant layer holds (an empty crop when it holds none), which the callers apply themselves.
+// is the engines' own. It fills in only the image's raw size (from the model's image values) and
+// gives back the crop the variant layer holds (the whole image when it holds none), which the
+// callers apply themselves.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using ALLATO.Common.ImageCore;
 using GARTARO.ModelCoreWrapper;
 using ImgCore;
@@ -19,7 +22,7 @@ namespace GARTARO.MC2ICWrapper
         /// </summary>
         public static CropRectangle GetSettings(McImage argImage, McVariantLayer argLayer, IntPtr argIcProcessSettings, int argIcProcEngine, bool argFillForUpdate)
         {
-            return GetCrop(argLayer);
+            return GetCrop(argImage, argLayer, argIcProcessSettings);
         }
 
         /// <summary>
@@ -34,7 +37,7 @@ namespace GARTARO.MC2ICWrapper
             {
                 argUsedRetouchingLayers?.Add(i);
             }
-            return GetCrop(argVariant.Layer);
+            return GetCrop(argImage, argVariant.Layer, argIcProcessSettings);
         }
 
         /// <summary>
@@ -44,10 +47,20 @@ namespace GARTARO.MC2ICWrapper
         {
         }
 
-        private static CropRectangle GetCrop(McVariantLayer argLayer)
+        /// <summary>
+        /// argIcProcessSettings is the marshaller's handle to its box of the settings.
+        /// </summary>
+        private static CropRectangle GetCrop(McImage argImage, McVariantLayer argLayer, IntPtr argIcProcessSettings)
         {
+            int width = 0, height = 0;
+            if (argImage != null && argImage.TryGetImageWidth(out width) && argImage.TryGetImageHeight(out height))
+            {
+                var settings = (StrongBox<IC_ProcessSettings>)GCHandle.FromIntPtr(argIcProcessSettings).Target;
+                settings.Value.imageProcessSettings.rawWidth = width;
+                settings.Value.imageProcessSettings.rawHeight = height;
+            }
             var crop = argLayer?.GetSetValues().Select(x => x.Value).OfType<CropRectangle>().Select(x => (CropRectangle?)x).FirstOrDefault();
-            return crop ?? new CropRectangle();
+            return crop ?? new CropRectangle(width / 2f, height / 2f, width, height);
         }
     }
 }
