@@ -174,9 +174,12 @@ namespace ALLATO.Start
         private static int WithImportedImages(IBriviVelDocument argDocument, Func<ICollection, int> argJob)
         {
             ICollection collection = argDocument is ICatalogDocument catalog ? catalog.AllImagesCollection : ((ISessionDocument)argDocument).CaptureFolderCollection;
+            // The collection's fill ends by filtering what it loaded once it no longer counts as loading; a folder then adds its files' images on its own workers.
+            var filled = new ManualResetEventSlim();
+            collection.PropertyChanged += (s, e) => { if (e.PropertyName == PropertiesICollection.FilteredResultSetProperty && !collection.IsLoading) filled.Set(); };
             using (collection.RequestPopulateContents())
             {
-                SpinWait.SpinUntil(() => collection.GetAllImages().Any() && ((ISimpleCollection)collection).GetAllVariants().Count() >= collection.TotalNumberOfImages, TimeSpan.FromSeconds(30));
+                SpinWait.SpinUntil(() => filled.IsSet && (!(collection is IFolderCollectionBase folder) || folder.ContentsFullyPopulated), TimeSpan.FromSeconds(30));
                 return argJob(collection);
             }
         }
