@@ -41,15 +41,16 @@ namespace ALLATO.Start
             var host = new Host();
             var type = argPath.EndsWith(SessionExtension, StringComparison.OrdinalIgnoreCase) ? BriviVelDocumentType.Session : BriviVelDocumentType.Catalog;
             Directory.CreateDirectory(Path.GetDirectoryName(argPath));
+            // A file that is there is only opened: one that is no catalog or session gives no document.
             IBriviVelDocument document = DocumentFactory.CreateDocument(argPath, host, type, host, FileSystemProvider.FileSystem,
-                DocumentFactory.CreationFlags.None, false, host, host, s_author,
+                File.Exists(argPath) ? DocumentFactory.CreationFlags.DontCreateJustOpen : DocumentFactory.CreationFlags.None, false, host, host, s_author,
                 new CreateVariantParameters(() => CoProcessingEngine.current, () => false, (v, p) => { }, () => new Dictionary<string, float>()),
                 host, d => null, new PersistenceService(s_author), host,
                 new DocumentMigrationExtraData(new Dictionary<string, float>()), host);
-            var result = document.LoadDocument();
+            var result = document?.LoadDocument() ?? ModelEntitiesErrors.DbResult.DatabaseNotFound;
             if (result != ModelEntitiesErrors.DbResult.Ok)
             {
-                document.Dispose();
+                document?.Dispose();
                 throw new IOException("the document could not be opened (" + result + "): " + argPath);
             }
             document.WaitForDocumentToCompleteCollectionLoading();

@@ -141,7 +141,15 @@ namespace ALLATO.Start
         {
             if (args.Length != 2 || !Exists(args[0], false))
                 return 1;
-            IKeywordLibrary library = KeywordLibraryFactory.ImportCustomLibrary(args[1], args[0], c_applicationName, c_applicationName, KeywordLibraryImportSource.LightroomTextFile);
+            IKeywordLibrary library;
+            try
+            {
+                library = KeywordLibraryFactory.ImportCustomLibrary(args[1], args[0], c_applicationName, c_applicationName, KeywordLibraryImportSource.LightroomTextFile);
+            }
+            catch (GARTARO.DataCore.DataCoreException)
+            {
+                library = null;
+            }
             if (library == null)
             {
                 Console.Error.WriteLine("error: the keyword library was not made: " + args[1]);
@@ -267,7 +275,15 @@ namespace ALLATO.Start
             return WithDocument(args[0], document => WithImportedImages(document, images =>
             {
                 string stylePath = Path.GetFullPath(args[2]);
-                IStyleInLibrary style = new StyleFileLoader().Load(stylePath, StyleOrigins.UserStyleFolderFromCO5, Path.GetDirectoryName(stylePath));
+                IStyleInLibrary style;
+                try
+                {
+                    style = new StyleFileLoader().Load(stylePath, StyleOrigins.UserStyleFolderFromCO5, Path.GetDirectoryName(stylePath));
+                }
+                catch (FormatException)
+                {
+                    style = null;
+                }
                 IImage image = FindImage(images, args[1]);
                 if (style == null || image == null)
                 {
