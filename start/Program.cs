@@ -107,10 +107,19 @@ namespace ALLATO.Start
             return false;
         }
 
+        /// <summary>Whether there are <paramref name="argCount"/> arguments; else prints the verb's usage line.</summary>
+        private static bool Arguments(string[] args, int argCount, string argUsage)
+        {
+            if (args.Length == argCount)
+                return true;
+            Console.Error.WriteLine("usage: ALLATO.Start " + argUsage);
+            return false;
+        }
+
         /// <summary>ls FOLDER: the folders and files the file system shows in it.</summary>
         private static int List(string[] args)
         {
-            if (args.Length != 1 || !Exists(Path.GetFullPath(args[0]), true))
+            if (!Arguments(args, 1, "ls FOLDER") || !Exists(Path.GetFullPath(args[0]), true))
                 return 1;
             IDirectoryInfo folder = FileSystemProvider.FileSystem.GetDir(Path.GetFullPath(args[0]), IntPtr.Zero);
             foreach (IDirectoryInfo sub in folder.GetDirectories(IntPtr.Zero, false))
@@ -123,7 +132,7 @@ namespace ALLATO.Start
         /// <summary>info IMAGE: what the image engine reads of an image file.</summary>
         private static int Info(string[] args)
         {
-            if (args.Length != 1 || !Exists(args[0], false))
+            if (!Arguments(args, 1, "info IMAGE") || !Exists(args[0], false))
                 return 1;
             if (!ImageCoreImage.CanHandle(args[0]))
             {
@@ -139,7 +148,7 @@ namespace ALLATO.Start
         /// <summary>keywords LIGHTROOM-TEXT-FILE LIBRARY: imports a keyword list into a new keyword library and lists it.</summary>
         private static int Keywords(string[] args)
         {
-            if (args.Length != 2 || !Exists(args[0], false))
+            if (!Arguments(args, 2, "keywords LIGHTROOM-TEXT-FILE LIBRARY") || !Exists(args[0], false))
                 return 1;
             IKeywordLibrary library;
             try
@@ -208,7 +217,7 @@ namespace ALLATO.Start
         /// <summary>open DOCUMENT: opens the catalog or session (a new one when there is none) and lists its collections.</summary>
         private static int Open(string[] args)
         {
-            if (args.Length != 1)
+            if (!Arguments(args, 1, "open DOCUMENT"))
                 return 1;
             return WithDocument(args[0], document =>
             {
@@ -222,7 +231,7 @@ namespace ALLATO.Start
         /// <summary>import DOCUMENT FOLDER: copies the images of a folder (as a card would be) into the document and prints the count.</summary>
         private static int Import(string[] args)
         {
-            if (args.Length != 2 || !Exists(Path.GetFullPath(args[1]), true))
+            if (!Arguments(args, 2, "import DOCUMENT FOLDER") || !Exists(Path.GetFullPath(args[1]), true))
                 return 1;
             return WithDocument(args[0], document =>
             {
@@ -270,7 +279,7 @@ namespace ALLATO.Start
         /// <summary>style DOCUMENT IMAGE STYLEFILE: applies a style file to an image of the document (run import first) and prints the style and its values on each variant.</summary>
         private static int Style(string[] args)
         {
-            if (args.Length != 3 || !Exists(Path.GetFullPath(args[2]), false))
+            if (!Arguments(args, 3, "style DOCUMENT IMAGE STYLEFILE") || !Exists(Path.GetFullPath(args[2]), false))
                 return 1;
             return WithDocument(args[0], document => WithImportedImages(document, images =>
             {
@@ -308,7 +317,7 @@ namespace ALLATO.Start
         /// <summary>search DOCUMENT TEXT: the imported images whose file name holds the text, through the collection's search.</summary>
         private static int Search(string[] args)
         {
-            if (args.Length != 2)
+            if (!Arguments(args, 2, "search DOCUMENT TEXT"))
                 return 1;
             return WithDocument(args[0], document => WithImportedImages(document, images =>
             {
@@ -327,7 +336,7 @@ namespace ALLATO.Start
         /// <summary>copy-adjustments DOCUMENT FROM-IMAGE TO-IMAGE: copies the adjustments set on one image's variant and pastes them to the other's, printing each pasted value.</summary>
         private static int CopyAdjustments(string[] args)
         {
-            if (args.Length != 3)
+            if (!Arguments(args, 3, "copy-adjustments DOCUMENT FROM-IMAGE TO-IMAGE"))
                 return 1;
             return WithDocument(args[0], document => WithImportedImages(document, images =>
             {
@@ -355,7 +364,7 @@ namespace ALLATO.Start
         /// </summary>
         private static int Recipe(string[] args)
         {
-            if (args.Length != 0 && args.Length != 4)
+            if (args.Length != 0 && !Arguments(args, 4, "recipe [FOLDER NAME FILETYPE LONG-EDGE]"))
                 return 1;
             if (args.Length == 4)
             {
@@ -382,7 +391,7 @@ namespace ALLATO.Start
         /// <summary>process DOCUMENT IMAGE RECIPEFILE: renders the image's first variant through an output recipe into the document's Output folder.</summary>
         private static int Process(string[] args)
         {
-            if (args.Length != 3 || !Exists(Path.GetFullPath(args[2]), false))
+            if (!Arguments(args, 3, "process DOCUMENT IMAGE RECIPEFILE") || !Exists(Path.GetFullPath(args[2]), false))
                 return 1;
             return WithDocument(args[0], document => WithImportedImages(document, images =>
             {
@@ -423,7 +432,7 @@ namespace ALLATO.Start
         /// </summary>
         private static int SyncFolder(string[] args)
         {
-            if (args.Length != 2 || !Exists(Path.GetFullPath(args[1]), true))
+            if (!Arguments(args, 2, "sync-folder CATALOG FOLDER") || !Exists(Path.GetFullPath(args[1]), true))
                 return 1;
             return WithDocument(args[0], document =>
             {
