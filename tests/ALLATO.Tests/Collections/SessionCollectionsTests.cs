@@ -19,13 +19,11 @@ public class SessionCollectionsTests : DocumentHost
     [Fact]
     public void AlbumsSmartAlbumsAndFavouritesAreCreatedRenamedMovedAndDeleted()
     {
-        string favouritePath = Path.Combine(m_folder, "Favourite");
-        Directory.CreateDirectory(favouritePath);
-
         var document = OpenSession();
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var favourites = new[] { "Favourite", "Second" }.Select(name => AddFavouriteWithOneImage(document, name)).ToList();
             var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("New album"));
             Assert.True(document.CanAddCollection(album), "can add");
             document.AddCollection(album);
@@ -33,8 +31,6 @@ public class SessionCollectionsTests : DocumentHost
             document.AddCollection(other);
             var smart = document.CreateCollection<ISmartCollection>(CollectionCreationArgumentsFactory.GetParamsForISmartCollection("Smart", new SearchCriteria(false)));
             document.AddCollection(smart);
-            var favourite = document.CreateCollection<IFolderCollection>(CollectionCreationArgumentsFactory.GetParamsForIFolderCollection(favouritePath));
-            document.AddCollection(favourite);
 
             Assert.False(album.CanSetName(" "));
             Assert.True(album.Rename("Album"));
@@ -49,7 +45,11 @@ public class SessionCollectionsTests : DocumentHost
             document.DeleteCollection(smart);
             Assert.DoesNotContain("Smart", document.Collections.Select(c => c.Name));
             Assert.Equal(0, album.TotalNumberOfImages);
-            Assert.Contains(favourite, document.Collections);
+            Assert.Contains(favourites[0], document.Collections);
+            // Each album takes both favourites' images.
+            var variants = favourites.SelectMany(f => f.GetAllVariants()).ToList();
+            album.AddVariants(variants);
+            other.AddVariants(variants);
 
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.PersistDocument(false));
         }
@@ -73,7 +73,7 @@ public class SessionCollectionsTests : DocumentHost
         }
         Assert.Equal(new[] { "Other", "Album" }, stored);
 
-        // Reopened, the session has them again, in their order.
+        // Reopened, the session has them again, in their order, each with its images.
         var reopened = OpenSession();
         try
         {
@@ -82,6 +82,14 @@ public class SessionCollectionsTests : DocumentHost
             var names = reopened.Collections.Select(c => c.Name).ToList();
             Assert.True(names.IndexOf("Other") >= 0 && names.IndexOf("Other") < names.IndexOf("Album"), string.Join(",", names));
             Assert.DoesNotContain("Smart", names);
+            foreach (var album in reopened.Collections.OfType<IAlbumCollection>())
+            {
+                using (album.RequestPopulateContents())
+                {
+                    SpinWait.SpinUntil(() => album.GetAllImages().Count() == 2, TimeSpan.FromSeconds(30));
+                    Assert.Equal(new[] { "Favourite.jpg", "Second.jpg" }, album.GetAllImages().Select(i => i.FileName).OrderBy(n => n));
+                }
+            }
         }
         finally
         {

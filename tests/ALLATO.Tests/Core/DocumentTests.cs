@@ -41,9 +41,14 @@ public class DocumentTests : DocumentHost
 
         var catalog = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog);
         Assert.True(File.Exists(path));
+        var album = catalog.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Picks"));
+        catalog.AddCollection(album);
         foreach (var file in files)
         {
-            Assert.True(catalog.InjectImage(catalog.CreateIImage(file, false)));
+            var image = catalog.CreateIImage(file, false);
+            catalog.CreateVariantForImageIfNoVariantsInserted(image);
+            Assert.True(catalog.InjectImage(image));
+            album.AddVariants(image.Variants);
         }
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
         catalog.Dispose();
@@ -59,6 +64,13 @@ public class DocumentTests : DocumentHost
         }
         Assert.Equal(files.Select(Path.GetFileName).OrderBy(n => n), reopened.AllImagesCollection.Images.Select(i => i.FileName).OrderBy(n => n));
         Assert.Equal("a.png", reopened.GetImage(files[0])?.FileName);
+        // The album holds both images again.
+        var picks = reopened.GetAllCollections(false, true).OfType<IAlbumCollection>().Single(c => c.Name == "Picks");
+        using (picks.RequestPopulateContents())
+        {
+            SpinWait.SpinUntil(() => picks.GetAllImages().Count() == files.Length, TimeSpan.FromSeconds(30));
+            Assert.Equal(new[] { "a.png", "b.png" }, picks.GetAllImages().Select(i => i.FileName).OrderBy(n => n));
+        }
         reopened.Dispose();
     }
 
@@ -114,7 +126,7 @@ public class DocumentTests : DocumentHost
     }
 
     [Fact]
-    public void SessionImportedIntoACatalogBringsTheImagesOfItsCaptureFolder()
+    public void SessionImportedIntoACatalogBringsTheImagesOfItsCaptureFolderAndItsAlbum()
     {
         string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
         string capture = Path.Combine(m_folder, "Shoot", "Capture");
@@ -123,6 +135,15 @@ public class DocumentTests : DocumentHost
         var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
         Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
+        // An album of both captured images.
+        var captured = ((ISessionDocument)session).CaptureFolderCollection;
+        var album = session.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Picks"));
+        session.AddCollection(album);
+        using (captured.RequestPopulateContents())
+        {
+            Assert.True(SpinWait.SpinUntil(() => captured.GetAllVariants().Count == files.Length, TimeSpan.FromSeconds(30)));
+            album.AddVariants(captured.GetAllVariants());
+        }
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
         session.Dispose();
         SQLiteConnection.ClearAllPools();
@@ -142,6 +163,12 @@ public class DocumentTests : DocumentHost
         foreach (var file in files)
         {
             Assert.Single(reopened.GetImage(file).Variants);
+        }
+        var picks = reopened.GetAllCollections(false, true).OfType<IAlbumCollection>().Single(c => c.Name == "Picks");
+        using (picks.RequestPopulateContents())
+        {
+            SpinWait.SpinUntil(() => picks.GetAllImages().Count() == files.Length, TimeSpan.FromSeconds(30));
+            Assert.Equal(new[] { "a.png", "b.png" }, picks.GetAllImages().Select(i => i.FileName).OrderBy(n => n));
         }
         reopened.Dispose();
     }

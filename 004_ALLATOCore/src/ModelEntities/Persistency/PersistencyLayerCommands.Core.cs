@@ -675,6 +675,12 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			var persisted = new List<IPersistencyImage>();
 			persistedImages = persisted;
 			var image = stack.Image;
+			// A stack written without its image is one whose image was taken out, which marks it
+			// dirty; a clean one without it was disposed with its collection and keeps its row.
+			if (image == null && !stack.IsDirty)
+			{
+				return;
+			}
 			if (image != null)
 			{
 				InsertOrUpdateImage(document, documentContent, stack, image, 0, out _);
