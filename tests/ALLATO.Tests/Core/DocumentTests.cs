@@ -177,17 +177,25 @@ public class DocumentTests : DocumentHost
     public void SessionIsCreatedAndReopenedAsASession()
     {
         string path = Path.Combine(m_folder, "Session", "Tests.cosessiondb");
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        var folders = new[] { "Capture", "Selects" }.Select(n => Directory.CreateDirectory(Path.Combine(m_folder, "Session", n)).FullName).ToArray();
 
         var session = CreateDocument(path, BriviVelDocumentType.Session);
         Assert.True(File.Exists(path));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+        var locations = (ALLATO.Core.ModelEntities.IStandardLocationsProvider)session;
+        Assert.True(locations.SetStandardLocation(new CrossPlatformPath(folders[0]), StandardLocationType.Capture));
+        Assert.True(locations.SetStandardLocation(new CrossPlatformPath(folders[1]), StandardLocationType.Selects));
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
         session.Dispose();
         SQLiteConnection.ClearAllPools();
 
-        var reopened = CreateDocument(path, BriviVelDocumentType.Catalog);
+        var reopened = (ISessionDocument)CreateDocument(path, BriviVelDocumentType.Catalog);
         Assert.Equal(BriviVelDocumentType.Session, reopened.DocumentType);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+        reopened.WaitForDocumentToCompleteCollectionLoading();
+        // Its capture and selects folders are back, the capture folder listed once.
+        Assert.Equal(folders, new[] { reopened.CaptureFolderCollection?.AbsoluteFileSystemPath, reopened.SelectsFolderCollection?.AbsoluteFileSystemPath });
+        Assert.Single(reopened.GetAllCollections(false, true), c => c.Name == "Capture");
         reopened.Dispose();
     }
 }

@@ -12,7 +12,7 @@ namespace ALLATO.Tests.Document;
 /// <summary>
 /// A session file of the old layout (version 607: the VERSION table, the old capture pilot table) is
 /// upgraded to the last old version on a copy and migrated into a new session file: its album with its
-/// image, its favourite folder and its counters, capture naming and capture pilot settings.
+/// image, its favourite, capture and selects folders and its counters, capture naming and capture pilot settings.
 /// </summary>
 public class LegacySessionMigrationTests : DocumentHost
 {
@@ -22,7 +22,7 @@ public class LegacySessionMigrationTests : DocumentHost
         "CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR, Z_SUPER INTEGER, Z_MAX INTEGER);" +
         "INSERT INTO Z_PRIMARYKEY VALUES (1, 'AlbumCollection', 0, 3), (2, 'FolderCollection', 0, 3), (3, 'SmartCollection', 0, 3);" +
         "CREATE TABLE ZCOLLECTION (Z_ENT INTEGER, Z_PK INTEGER PRIMARY KEY, Z_OPT INTEGER, ZSORTORDER VARCHAR, ZSESSION INTEGER, ZNAME VARCHAR, ZFOLDERPATH VARCHAR, ZSEARCHCRITERIA VARCHAR, ZSERVEDBYCAPTUREPILOT BOOL);" +
-        "INSERT INTO ZCOLLECTION VALUES (1, 1, 1, NULL, 1, 'Picks', NULL, NULL, 0), (2, 2, 1, NULL, 1, '', '||./Favourite', NULL, 0), (2, 3, 1, NULL, 1, '', '||./Capture', NULL, 0);" +
+        "INSERT INTO ZCOLLECTION VALUES (1, 1, 1, NULL, 1, 'Picks', NULL, NULL, 0), (2, 2, 1, NULL, 1, '', '||./Favourite', NULL, 0), (2, 3, 1, NULL, 1, '', '||./Capture', NULL, 0), (2, 4, 1, NULL, 1, '', '||./Selects', NULL, 0);" +
         "CREATE TABLE ZSTACK (Z_PK INTEGER PRIMARY KEY, ZCOLLECTION INTEGER);" +
         "INSERT INTO ZSTACK VALUES (1, 1);" +
         "CREATE TABLE ZIMAGE (Z_PK INTEGER PRIMARY KEY, ZPATH VARCHAR);" +
@@ -34,7 +34,7 @@ public class LegacySessionMigrationTests : DocumentHost
         "CREATE TABLE ZSESSION (Z_ENT INTEGER, Z_PK INTEGER PRIMARY KEY, Z_OPT INTEGER, ZCAPTURECOLLECTION INTEGER, ZMOVETOCOLLECTION INTEGER, ZPROCESSCOLLECTION INTEGER, ZTRASHCOLLECTION INTEGER," +
         " ZCAPTURECOUNTER INTEGER, ZCAPTURECOUNTERINCREMENT INTEGER, ZIMPORTCOUNTER INTEGER, ZIMPORTCOUNTERINCREMENT INTEGER, ZPROCESSCOUNTER INTEGER, ZPROCESSCOUNTERINCREMENT INTEGER," +
         " ZCAPTURENAMINGNAME STRING, ZCAPTURENAMINGFORMAT STRING, ZCAPTURENAMINGTOKENBASEDFORMAT STRING);" +
-        "INSERT INTO ZSESSION VALUES (4, 1, 1, 3, NULL, NULL, NULL, 12, 2, 0, 1, 0, 1, 'Shoot', '{0}_{1}', NULL);";
+        "INSERT INTO ZSESSION VALUES (4, 1, 1, 3, 4, NULL, NULL, 12, 2, 0, 1, 0, 1, 'Shoot', '{0}_{1}', NULL);";
 
     private string WriteOldSession(string argMore = "")
     {
@@ -91,6 +91,7 @@ public class LegacySessionMigrationTests : DocumentHost
     {
         Directory.CreateDirectory(Path.Combine(m_folder, "Favourite"));
         Directory.CreateDirectory(Path.Combine(m_folder, "Capture"));
+        Directory.CreateDirectory(Path.Combine(m_folder, "Selects"));
         using (var bitmap = new Bitmap(40, 30))
             bitmap.Save(Path.Combine(m_folder, "Capture", "a.jpg"), ImageFormat.Jpeg);
         string oldFile = WriteOldSession();
@@ -113,6 +114,8 @@ public class LegacySessionMigrationTests : DocumentHost
             Assert.Equal("Shoot", session.CaptureNamingName);
             Assert.Equal("Studio", session.CapturePilotName);
             Assert.Equal(5000, (int)session.CapturePilotPort);
+            session.WaitForDocumentToCompleteCollectionLoading();
+            Assert.Equal(new[] { "Capture", "Selects" }, new[] { session.CaptureFolderCollection, session.SelectsFolderCollection }.Select(f => Path.GetFileName(f?.AbsoluteFileSystemPath)));
         }
         finally
         {
@@ -127,6 +130,6 @@ public class LegacySessionMigrationTests : DocumentHost
             "JOIN ZVARIANT v ON v.Z_PK = vc.ZVARIANT JOIN ZIMAGE i ON i.Z_PK = v.ZIMAGE WHERE c.ZNAME = 'Picks'", stored);
         Assert.Equal("a.jpg", query.ExecuteScalar());
         using var folders = new SQLiteCommand("SELECT group_concat(p.ZRELATIVEPATH, ';') FROM ZCOLLECTION c JOIN ZPATHLOCATION p ON p.Z_PK = c.ZLOCATION WHERE c.ZNAME IS NULL OR c.ZNAME = ''", stored);
-        Assert.Equal("Capture;Favourite", folders.ExecuteScalar());
+        Assert.Equal("Capture;Selects;Favourite", folders.ExecuteScalar());
     }
 }

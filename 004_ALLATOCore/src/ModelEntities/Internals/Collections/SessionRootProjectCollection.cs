@@ -39,10 +39,16 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
         }
 
+        /// <summary>
+        /// The root row last loaded, whose keys name the session's folder collections as they are loaded.
+        /// </summary>
+        internal IPersistencyCollectionData LoadedData { get; private set; }
+
         public override bool SetCollectionPersistencyData(IPersistencyCollectionData argData)
         {
             if (base.SetCollectionPersistencyData(argData))
             {
+                LoadedData = argData;
                 var session = Document as Session;
                 if (session != null)
                 {

@@ -1360,7 +1360,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
              return;
          }
 
-         if (cachedPersistencyData != null)
+         var rootData = RootProject.LoadedData;
+         if (rootData != null)
          {
             var persistencyCollection = col as IPersistencyCollection;
              if( persistencyCollection != null && persistencyCollection.DatabaseID != -1)
@@ -1368,24 +1369,24 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                var found = false;
                StandardLocationType? location = null;
 
-               // The cached document keys identify which loaded collection is the trash, selects,
-               // output or capture folder; MoveTo maps to Selects and Process maps to Output.
-               if (persistencyCollection.DatabaseID == cachedPersistencyData.TrashCollectionPK)
+               // The root row's keys identify which loaded collection is the trash, selects,
+               // output or capture folder; Process maps to Output.
+               if (persistencyCollection.DatabaseID == rootData.TrashCollectionPK)
                {
                   found = true;
                   location = StandardLocationType.Trash;
                }
-               else if (persistencyCollection.DatabaseID == cachedPersistencyData.MoveToCollectionPK)
+               else if (persistencyCollection.DatabaseID == rootData.SelectsCollectionPK)
                {
                   found = true;
                   location = StandardLocationType.Selects;
                }
-               else if (persistencyCollection.DatabaseID == cachedPersistencyData.ProcessCollectionPK)
+               else if (persistencyCollection.DatabaseID == rootData.ProcessCollectionPK)
                {
                   found = true;
                   location = StandardLocationType.Output;
                }
-               else if (persistencyCollection.DatabaseID == cachedPersistencyData.CaptureCollectionPK)
+               else if (persistencyCollection.DatabaseID == rootData.CaptureCollectionPK)
                {
                   found = true;
                   location = StandardLocationType.Capture;
@@ -1434,7 +1435,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                   {
                      if (persistencyCollection is IFolderCollection)
                      {
+                        // The folder is the location only, as in the session that saved it, not also a favourite.
                         SetStandardLocation((IFolderCollection)persistencyCollection, location.Value);
+                        return;
                      }
                   }
                }
