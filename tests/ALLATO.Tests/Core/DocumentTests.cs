@@ -196,6 +196,8 @@ public class DocumentTests : DocumentHost
         // Its capture and selects folders are back, the capture folder listed once.
         Assert.Equal(folders, new[] { reopened.CaptureFolderCollection?.AbsoluteFileSystemPath, reopened.SelectsFolderCollection?.AbsoluteFileSystemPath });
         Assert.Single(reopened.GetAllCollections(false, true), c => c.Name == "Capture");
+        // Loading it is no step of the undo history.
+        Assert.False(reopened.UndoManager.CanUndo, reopened.UndoManager.TryGetUndoActionName);
         reopened.Dispose();
     }
 }

@@ -2176,7 +2176,7 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
         documentPersistency?.DeleteImageCollectionProperties(argProperties);
     }
 
-    public bool CollectionsLoaded { get=>GetValue<bool>(nameof(CollectionsLoaded)); private set=>SetValue(nameof(CollectionsLoaded), value); }
+    public bool CollectionsLoaded { get=>m_nonUndoableProperties.GetValue<bool>(nameof(CollectionsLoaded)); private set=>m_nonUndoableProperties.SetValue(nameof(CollectionsLoaded), value); }
 
     public IntPtr SyncCoreHandle => SyncCoreDocumentManager?.SyncCoreDocumentInstance.SyncCoreHandle ?? IntPtr.Zero;
 
