@@ -99,7 +99,7 @@ public abstract class DocumentHost : IDisposable
         public IDestinationDocumentManager DestinationDocumentManager => null;
         public string DocumentName { get; }
         public AuthorInfo VersionInfo => s_author;
-        public IImageMetadataHandler SyncMetadataHandler => null;
+        public IImageMetadataHandler SyncMetadataHandler { get; } = new MetadataHandler();
     }
 
     private sealed class Operations : IImageFileSystemOperationsProvider

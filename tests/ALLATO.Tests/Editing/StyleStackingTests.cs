@@ -1,16 +1,19 @@
+using System.Data.SQLite;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ALLATO.Common.ColorProfiles;
 using ALLATO.Core;
+using ALLATO.Core.ModelEntities;
 using ALLATO.Core.StylesSupport;
 using ALLATO.Core.UndoSupport;
 using ALLATO.FileSystem;
+using ALLATO.Tests.Document;
 using GARTARO.ModelCoreWrapper;
 using Xunit;
 
 namespace ALLATO.Tests.Editing;
 
-public class StyleStackingTests
+public class StyleStackingTests : DocumentHost
 {
     [Fact]
     public void StylesStackWhenAskedAndANewerStyleOfTheSameFileReplacesTheTopOne()
@@ -34,15 +37,10 @@ public class StyleStackingTests
             var image = ALLATO.Core.Image.CreateTemporary(jpg, f => fs.GetFile(f, IntPtr.Zero, true), undoManager: undo);
             ICoreVariant v = image.CoreVariants.FirstOrDefault() ?? image.CreateCoreVariant(CoProcessingEngine.current);
             var lib = new ColorProfileLibrary(dir, dir, dir);
-            StyleInLibrary Style(string file, string key, float value)
-            {
-                var s = new StyleInLibrary(new McVariantLayer(), Path.Combine(dir, file), StyleOrigins.UserStyleFolderFromCO5, new string[0]);
-                s.SetValue(key, value);
-                return s;
-            }
+            StyleInLibrary Style(string file, string key, float value) => StyleOfFile(dir, file, key, value);
             void Apply(IStyle s, StyleSetter.SetAction action) =>
                 StyleSetter.SetStyle(s, false, action, undo, "Apply", lib, false, false, null, LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
-            string[] Stack() => v.Settings.GetStylesDeepCopy().Select(s => s.StyleName + "=" + (s.Contains("Contrast") ? s.GetValue<float>("Contrast") : s.GetValue<float>("Exposure"))).ToArray();
+            string[] Stack() => StackOf(v);
 
             Apply(Style("Warm.costyle", "Exposure", 0.5f), SetActionLogic.GetStyleSetAction(true));
             Apply(Style("Punch.costyle", "Contrast", 10f), SetActionLogic.GetStyleSetAction(true));
@@ -71,4 +69,71 @@ public class StyleStackingTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void StylesAppliedInTurnAreTheStyleStackAfterReopeningAndEachSaveKeepsOneRowPerStyle()
+    {
+        string path = Path.Combine(m_folder, "Styles.cocatalogdb");
+        var lib = new ColorProfileLibrary(m_folder, m_folder, m_folder);
+        string file = Path.Combine(m_folder, "a.jpg");
+        using (var bitmap = new Bitmap(40, 30)) bitmap.Save(file, ImageFormat.Jpeg);
+        // Each run opens the catalog, applies a style to the image's variant as the start's style verb does, or
+        // takes it off (nothing when no style is given), saves, closes and gives the style stack the run saw.
+        string[] Run(IStyle argStyle, StyleSetter.SetAction argAction = StyleSetter.SetAction.AddToStack)
+        {
+            var catalog = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+            catalog.WaitForDocumentToCompleteCollectionLoading();
+            var image = catalog.GetImage(file);
+            if (image == null)
+            {
+                image = catalog.CreateIImage(file, false);
+                catalog.CreateVariantForImageIfNoVariantsInserted(image);
+                Assert.True(catalog.InjectImage(image));
+            }
+            var v = (ICoreVariant)image.Variants.Single();
+            if (argStyle != null)
+            {
+                StyleSetter.SetStyle(argStyle, true, argAction, null, "Apply", lib, false, false, null,
+                    LayerSelectorStyleLayer.Instance, null, null, null, false, new[] { v });
+                catalog.SaveDirtyImages(new[] { image });
+            }
+            string[] stack = StackOf(v);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+            catalog.Dispose();
+            SQLiteConnection.ClearAllPools();
+            return stack;
+        }
+
+        var warm = StyleOfFile(m_folder, "Warm.costyle", "Exposure", 0.5f);
+        Assert.Equal(new[] { "Warm=0.5" }, Run(warm));
+        Assert.Equal(new[] { "Warm=0.5", "Punch=10" }, Run(StyleOfFile(m_folder, "Punch.costyle", "Contrast", 10f)));
+        Assert.Equal(new[] { "Warm=0.5", "Punch=10" }, Run(null));
+        Assert.Equal(new[] { "Warm=0.5", "Punch=10", "Matte=7" }, Run(StyleOfFile(m_folder, "Matte.costyle", "Saturation", 7f)));
+        Assert.Equal(new[] { "Punch=10", "Matte=7" }, Run(warm, StyleSetter.SetAction.Remove));
+        Assert.Equal(new[] { "Punch=10", "Matte=7" }, Run(null));
+
+        // One style row per style on the stack, in its order.
+        var rows = new List<string>();
+        using (var connection = new SQLiteConnection("Data Source=" + path))
+        using (var select = new SQLiteCommand("SELECT ZNAME || '@' || ZINDEX FROM ZVARIANTLAYER WHERE Z_ENT = 21 ORDER BY ZINDEX", connection))
+        {
+            connection.Open();
+            using (var reader = select.ExecuteReader())
+                while (reader.Read())
+                    rows.Add(reader.GetString(0));
+        }
+        Assert.Equal(new[] { "Punch@0", "Matte@1" }, rows);
+    }
+
+    private static StyleInLibrary StyleOfFile(string argFolder, string argFile, string argKey, float argValue)
+    {
+        var style = new StyleInLibrary(new McVariantLayer(), Path.Combine(argFolder, argFile), StyleOrigins.UserStyleFolderFromCO5, new string[0]);
+        style.SetValue(argKey, argValue);
+        return style;
+    }
+
+    /// <summary>The variant's style stack, each style with the value it sets.</summary>
+    private static string[] StackOf(ICoreVariant argVariant) =>
+        argVariant.Settings.GetStylesDeepCopy().Select(s => s.StyleName + "=" + s.GetValue<float>(new[] { "Contrast", "Saturation", "Exposure" }.First(s.Contains))).ToArray();
 }

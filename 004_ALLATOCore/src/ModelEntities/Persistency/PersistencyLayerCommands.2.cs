@@ -141,6 +141,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			// otherwise it is left as it was.
 			if (layerTree != null)
 				argVariantSettings.LocalAdjustmentsLayers = layerTree;
+
+			// The style layer rows are the variant's style stack, in the order they were written.
+			argVariantSettings.SetStyles(VariantDataLoadFull(argDatabaseId, argCombinedLayerPk).Where(l => l.EntityID == GetEntityID(ctVariantStyleLayer))
+				.Select(l => Style.StyleFromPropertySet(l, argVariantSettings.ProcessingEngine, StyleOrigins.ContainedInVariant)), true);
 		}
 
 		[NotNull]

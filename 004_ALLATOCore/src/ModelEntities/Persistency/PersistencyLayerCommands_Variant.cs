@@ -510,6 +510,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		/// </summary>
 		private void InsertVariantStyles(IPersistentDocument document, IPersistencyVariant argVariant, long argVariantPk, long index)
 		{
+			var kept = new List<long>();
 			foreach (Style item in argVariant.Settings.GetStylesDeepCopy(false))
 			{
 				// A new command is built for each style and is not disposed.
@@ -536,6 +537,18 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				{
 					item.SetDataBaseId(document, num2);
 				}
+				kept.Add(num2);
+			}
+			// The rows of styles taken off the stack go, so that they are not loaded again.
+			using (SQLiteCommand delete = SQLiteCommandFactory.create("DELETE FROM ZVARIANTLAYER WHERE ZVARIANT = @variantPk AND Z_ENT = @entityId AND Z_PK NOT IN (" + string.Join(", ", kept.Select((k, i) => "@kept" + i)) + ")", Connection))
+			{
+				delete.Parameters.AddWithValue("@variantPk", argVariantPk);
+				delete.Parameters.AddWithValue("@entityId", GetEntityID(ctVariantStyleLayer));
+				for (int i = 0; i < kept.Count; i++)
+				{
+					delete.Parameters.AddWithValue("@kept" + i, kept[i]);
+				}
+				delete.CO_ExecuteNonQuery(this);
 			}
 		}
 

@@ -28,6 +28,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
             new VariantFieldInfo("ZMASKUUID", "MaskUUID", DbType.String, true),
             new VariantFieldInfo("ZSTYLESOURCE", "StyleSource", DbType.String, false),
             new VariantFieldInfo("ZSTYLEMODIFIED", "StyleModified", DbType.Boolean, false),
+            new VariantFieldInfo("ZSTYLEUUID", "UUID", DbType.String, false),
             new VariantFieldInfo("ZEXPOSURE", "Exposure", DbType.Single, true),
             new VariantFieldInfo("ZCONTRAST", "Contrast", DbType.Single, true),
             new VariantFieldInfo("ZBRIGHTNESS", "Brightness", DbType.Single, true),
