@@ -95,6 +95,20 @@ public class CatalogKeywordTests : IDisposable
         // The keyword search finds the variant by each level of a keyword path.
         Assert.Single(m_service.GetIdsForVariantsWithKeywords(new[] { "Europe" }));
         Assert.Single(m_service.GetIdsForVariantsWithKeywords(new[] { "places" }));
+
+        // A keyword removed after reopening stays removed through the next two reopenings.
+        var variant = reopened.GetImage(file).Variants.Single();
+        Assert.True(variant.RemoveKeyword("Paris"));
+        reopened.SaveDirtyImages(new[] { variant.Image });
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.PersistDocument(false));
+            reopened.Dispose();
+            SQLiteConnection.ClearAllPools();
+            reopened = Open(path);
+            Assert.Equal(new[] { "places|Europe" }, reopened.GetImage(file).Variants.Single().Keywords);
+        }
+        Assert.Empty(m_service.GetIdsForVariantsWithKeywords(new[] { "Paris" }));
         reopened.Dispose();
     }
 }

@@ -175,7 +175,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                     var strVal = PersistencyLayerCommandsBase.GetString(argDbValue);
                     // These list-valued properties are stored under the string-representation key
                     // of the property rather than the property itself; GetVariantMetadataValue
-                    // reads them back from the same key.
+                    // writes them from the list.
                     if (key == "Keywords" ||
                         key == "IptcSupplementalCategories" ||
                         key == "IptcImageSceneProperty" ||
@@ -276,11 +276,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
                                 || m_modelPropertyString == "IptcImageSceneProperty"
                                 || m_modelPropertyString == "IptcContentSubjectCode")
                             {
-                                var propertyString =
-                                    VariantPropertyStrings.GetCorrespondingPropertyStringRepFromProperty(
-                                        m_modelPropertyString);
-                                // The list itself, in its text form, when no text form is set.
-                                metaValue = pps.GetValue(propertyString, Image.ConvertToStringRep(pps.GetValueUntyped(m_modelPropertyString)));
+                                // The list itself, in its text form (the text form read with it is not kept when the list changes).
+                                metaValue = Image.ConvertToStringRep(pps.GetValueUntyped(m_modelPropertyString));
                             }
                             else
                             {
