@@ -44,6 +44,40 @@ public class SearchStatsTests : DocumentHost
     }
 
     [Fact]
+    public void ARecountGivesTheSameRatingCountsAndAChangedRatingMovesBetweenThem()
+    {
+        var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            document.AddCollection(album);
+            var folders = new[] { "a", "b", "c" }.Select(n => AddFavouriteWithOneImage(document, n)).ToList();
+            foreach (var folder in folders)
+                album.AddVariants(folder.GetAllVariants());
+
+            string Counts(ICollection argCollection) => Read(() => string.Join(", ", ((ISearchProvider)argCollection).SearchStats.GetCategoryMetadata(FilterCategoryType.RATING)
+                .FlatListFields.Where(f => f.Count > 0).Select(f => f.Value + "=" + f.Count).OrderBy(c => c)));
+            ((ISearchProvider)album).GetStatsForCategoryAsync(FilterCategoryType.RATING);
+            Assert.True(SpinWait.SpinUntil(() => Counts(album) == "0=3", TimeSpan.FromSeconds(20)), Counts(album));
+
+            // A changed rating moves from its old count to its new one.
+            folders[0].GetAllVariants().Single().Rating = 5;
+            Assert.True(SpinWait.SpinUntil(() => Counts(album) == "0=2, 5=1", TimeSpan.FromSeconds(20)), Counts(album));
+
+            // A recount gives the same counts (it is done once another collection's count, asked for after it, is).
+            ((ISearchProvider)album).GetStatsForCategoryAsync(FilterCategoryType.RATING);
+            ((ISearchProvider)folders[2]).GetStatsForCategoryAsync(FilterCategoryType.RATING);
+            Assert.True(SpinWait.SpinUntil(() => Counts(folders[2]) == "0=1", TimeSpan.FromSeconds(20)), Counts(folders[2]));
+            Assert.Equal("0=2, 5=1", Counts(album));
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    [Fact]
     public void AReopenedCatalogCountsItsFileTypesInTheDatabase()
     {
         string path = Path.Combine(m_folder, "Stats.cocatalogdb");

@@ -305,6 +305,12 @@ namespace ALLATO.Core.Filters.BaseFilters
             // The rating is returned as a one-element array, unchanged even when it is negative.
             return new[] { (argVariant as ICoreVariant).Rating };
         }
+
+        /// <summary>
+        /// An unset rating (a null old or new value) is counted as rating 0, as <see cref="GetValue"/> reads it.
+        /// </summary>
+        internal override (IEnumerable<object>, IEnumerable<object>) GroupChangesBetweenOldAndNewObjects(object argOldValue, object argNewValue, string argPropertyName, VariantMetadata argMetadata) =>
+            base.GroupChangesBetweenOldAndNewObjects(argOldValue ?? c_minRating, argNewValue ?? c_minRating, argPropertyName, argMetadata);
         #endregion
     }
 }

@@ -334,7 +334,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
             {
             BaseFilterCategoryMetadata metadata = ((ISearchProvider) argCollection).SearchStats.GetCategoryMetadata(argCategory);
             if (metadata != null)
-               BaseFilterMetadataUpdateFunctions.PopulateCategoryMetadata(metadata, ((ISimpleCollection) argCollection).GetAllVariants(), argCategory);
+               BaseFilterMetadataUpdateFunctions.InvalidateCategoryMetadata(metadata, ((ISimpleCollection) argCollection).GetAllVariants(), argCategory, CancellationToken.None);
             }
          }
       private class GetStatsForCollectionWorkItem : UpdateSearchStatsWorkItem
