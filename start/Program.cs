@@ -406,7 +406,16 @@ namespace ALLATO.Start
                     Directory.CreateDirectory(Path.GetDirectoryName(image.ProxyPath));
                     engine.CreateFileProxy(image.GetSetAsSourceSettings(), image.ProxyPath, ImgCore.IC_CacheFlags.Cache_Nothing, false, false, 0);
                 }
-                IDestinationProcessingSettings recipe = DestinationSerializer.LoadDestinationProcessingSettings(Path.GetFullPath(args[2]), ProfileLibrary(), null, null);
+                IDestinationProcessingSettings recipe;
+                try
+                {
+                    recipe = DestinationSerializer.LoadDestinationProcessingSettings(Path.GetFullPath(args[2]), ProfileLibrary(), null, null);
+                }
+                catch (FormatException)
+                {
+                    Console.Error.WriteLine("error: not a recipe file: " + args[2]);
+                    return 1;
+                }
                 string output = Path.Combine(document.FolderPath, "Output", image.FileNameWithoutExtension + "." + recipe.FileType.ToString().ToLowerInvariant());
                 Directory.CreateDirectory(Path.GetDirectoryName(output));
                 var destination = new FileDestination { FileName = output };
