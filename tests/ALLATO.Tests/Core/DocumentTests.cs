@@ -200,4 +200,40 @@ public class DocumentTests : DocumentHost
         Assert.False(reopened.UndoManager.CanUndo, reopened.UndoManager.TryGetUndoActionName);
         reopened.Dispose();
     }
+
+    [Fact]
+    public void SessionOpenedAndClosedThreeTimesInOneRunKeepsOneVariantPerImage()
+    {
+        string path = Path.Combine(m_folder, "Shoot.cosessiondb");
+        var files = new[] { MakeImage("a.png", 30), MakeImage("b.png", 40) };
+        for (int i = 0; i < 3; i++)
+        {
+            var session = (ISessionDocument)CreateDocument(path, BriviVelDocumentType.Session);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+            session.WaitForDocumentToCompleteCollectionLoading();
+            if (session.CaptureFolderCollection == null)
+            {
+                Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(Path.GetDirectoryName(files[0])), StandardLocationType.Capture));
+            }
+            using (session.CaptureFolderCollection.RequestPopulateContents())
+            {
+                Assert.True(SpinWait.SpinUntil(() => session.CaptureFolderCollection.GetAllVariants().Count == files.Length, TimeSpan.FromSeconds(30)));
+            }
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
+            session.Dispose();
+            SQLiteConnection.ClearAllPools();
+        }
+        using (var connection = new SQLiteConnection("Data Source=" + path))
+        using (var command = new SQLiteCommand("SELECT COUNT(*) FROM ZVARIANT", connection))
+        {
+            connection.Open();
+            Assert.Equal(2L, (long)command.ExecuteScalar());
+        }
+
+        var reopened = CreateDocument(path, BriviVelDocumentType.Session);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+        reopened.WaitForDocumentToCompleteCollectionLoading();
+        Assert.All(files, f => Assert.Single(reopened.GetImage(f).Variants));
+        reopened.Dispose();
+    }
 }

@@ -237,8 +237,10 @@ internal sealed class BriviVelImage : BriviVelObjectBase, IInternalImage
             var existing = m_variants.Cast<BriviVelVariant>().FirstOrDefault(v => ReferenceEquals(v.ReadOnlyWrappedVariant, coreVariants[i]));
             if (existing == null)
             {
-                // A variant with a database record is made from it, so it keeps its record ids.
-                IDatabaseVariantData data = m_databaseImageData?.VariantSettingsLoader.FirstOrDefault(l => ReferenceEquals(l.VariantSettings, coreVariants[i].Settings));
+                // A variant with a database record is made from it, so it keeps its record ids: the
+                // record its settings were loaded from, or the one of its id when a shared core image
+                // came with its variants already loaded.
+                IDatabaseVariantData data = m_databaseImageData?.VariantSettingsLoader.FirstOrDefault(l => ReferenceEquals(l.VariantSettings, coreVariants[i].Settings) || l.UUID == coreVariants[i].UUID);
                 var variant = new BriviVelVariant(Document, this, coreVariants[i]);
                 if (data != null)
                 {
