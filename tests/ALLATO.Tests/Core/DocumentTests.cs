@@ -70,6 +70,8 @@ public class DocumentTests : DocumentHost
         {
             SpinWait.SpinUntil(() => picks.GetAllImages().Count() == files.Length, TimeSpan.FromSeconds(30));
             Assert.Equal(new[] { "a.png", "b.png" }, picks.GetAllImages().Select(i => i.FileName).OrderBy(n => n));
+            Assert.Equal(2, picks.TotalNumberOfVariants);
+            Assert.Equal(new[] { "a.png", "b.png" }, picks.GetAllVariants().Select(v => v.Image.FileName).OrderBy(n => n));
         }
         reopened.Dispose();
     }

@@ -115,6 +115,7 @@ public class LegacySessionMigrationTests : DocumentHost
             Assert.Equal("Studio", session.CapturePilotName);
             Assert.Equal(5000, (int)session.CapturePilotPort);
             session.WaitForDocumentToCompleteCollectionLoading();
+            Assert.Equal(1, session.Collections.OfType<IAlbumCollection>().Single(c => c.Name == "Picks").TotalNumberOfVariants);
             Assert.Equal(new[] { "Capture", "Selects" }, new[] { session.CaptureFolderCollection, session.SelectsFolderCollection }.Select(f => Path.GetFileName(f?.AbsoluteFileSystemPath)));
         }
         finally

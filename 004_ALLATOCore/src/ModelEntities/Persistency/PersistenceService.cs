@@ -334,6 +334,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				CaptureNamingTokenBasedFormat = PersistencyLayerCommandsBase.GetString(Value("ZCAPTURENAMINGTOKENBASEDFORMAT")),
 				SelectedRecipeName = PersistencyLayerCommandsBase.GetString(Value("ZSELECTEDRECIPENAME")),
 				UUID = PersistencyLayerCommandsBase.GetGuid(Value("ZUUID")),
+				VariantLinks = new HashSet<IVariantInCollectionLinkDatabaseData>(GetVariantInCollectionLinks(PersistencyLayerCommandsBase.GetInt(Value("Z_PK")))),
 			};
 		}
 
