@@ -89,6 +89,7 @@ public class SessionCollectionsTests : DocumentHost
                     SpinWait.SpinUntil(() => album.GetAllImages().Count() == 2, TimeSpan.FromSeconds(30));
                     Assert.Equal(new[] { "Favourite.jpg", "Second.jpg" }, album.GetAllImages().Select(i => i.FileName).OrderBy(n => n));
                     Assert.Equal(2, album.TotalNumberOfVariants);
+                    Assert.Equal(new[] { "Favourite.jpg", "Second.jpg" }, album.GetAllVariants().Select(v => v.Image.FileName).OrderBy(n => n));
                 }
             }
         }
