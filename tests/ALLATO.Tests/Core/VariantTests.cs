@@ -1,17 +1,20 @@
 using System;
 using PointF = System.Drawing.PointF;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using ALLATO.Common;
 using ALLATO.Core;
+using ALLATO.Core.ModelEntities;
 using ALLATO.Core.UndoSupport;
 using ALLATO.ModelEntities;
+using ALLATO.Tests.Document;
 using GARTARO.ModelCoreWrapper;
 using Xunit;
 
 namespace ALLATO.Tests.Core
 {
-    public class VariantTests
+    public class VariantTests : DocumentHost
     {
         [Fact]
         public void KeywordsChangeAsAListAndAreReportedAsMetadata()
@@ -111,6 +114,40 @@ namespace ALLATO.Tests.Core
             {
                 Directory.Delete(directory, true);
             }
+        }
+
+        [Fact]
+        public void CatalogVariantKeepsItsSharpeningAndLevelsAfterReopening()
+        {
+            string path = Path.Combine(m_folder, "Values.cocatalogdb");
+            string file = Path.Combine(m_folder, "a.jpg");
+            using (var bitmap = new System.Drawing.Bitmap(40, 30)) bitmap.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+            var catalog = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+            var image = catalog.CreateIImage(file, false);
+            catalog.CreateVariantForImageIfNoVariantsInserted(image);
+            Assert.True(catalog.InjectImage(image));
+            var variant = (ICoreVariant)image.Variants.Single();
+            variant.Exposure = 0.5f;
+            variant.UnsharpMaskAmount = 150f;
+            variant.UnsharpMaskRadius = 1.5f;
+            variant.ShadowRGB = 0.1f;
+            variant.MidtoneRGB = 0.3f;
+            variant.HighlightRGB = 0.9f;
+            variant.IptcImageCountry = "France";
+            catalog.SaveDirtyImages(new[] { image });
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+            catalog.Dispose();
+            SQLiteConnection.ClearAllPools();
+
+            var reopened = (ICatalogDocument)CreateDocument(path, BriviVelDocumentType.Catalog);
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+            reopened.WaitForDocumentToCompleteCollectionLoading();
+            var read = (ICoreVariant)reopened.GetImage(file).Variants.Single();
+            Assert.Equal(new[] { 0.5f, 150f, 1.5f, 0.1f, 0.3f, 0.9f },
+                new[] { read.Exposure, read.UnsharpMaskAmount, read.UnsharpMaskRadius, read.ShadowRGB, read.MidtoneRGB, read.HighlightRGB });
+            Assert.Equal("France", read.IptcImageCountry);
+            reopened.Dispose();
         }
 
         [Fact]

@@ -639,6 +639,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
             m_variantMetadataFields.Add(new MetadataFieldInfo("IB_S_CONTACT_STATE_PROVINCE", null, TypeCode.DBNull, null));
             m_variantMetadataFields.Add(new MetadataFieldInfo("IB_S_IMAGE_CITY", null, TypeCode.DBNull, null));
+            m_variantMetadataFields.Add(new MetadataFieldInfo("IB_S_IMAGE_COUNTRY", null, TypeCode.DBNull, null));
             m_variantMetadataFields.Add(new MetadataFieldInfo("IB_S_IMAGE_LOCATION", null, TypeCode.DBNull, null));
             m_variantMetadataFields.Add(new MetadataFieldInfo("IB_S_IMAGE_INTELLECTUALGENRE", null, TypeCode.DBNull, null));
             m_variantMetadataFields.Add(new MetadataFieldInfo("IB_S_IMAGE_DATECREATED", null, TypeCode.DBNull, null));
