@@ -135,6 +135,10 @@ namespace ALLATO.Tests.Core
             variant.MidtoneRGB = 0.3f;
             variant.HighlightRGB = 0.9f;
             variant.IptcImageCountry = "France";
+            variant.NoiseReductionAmount = 50f;
+            variant.NoiseDetailsAmount = 30;
+            variant.SurfaceSmoothnessAmount = 40;
+            variant.ClarityMethod = ClarityMethod.WarmDLO;
             catalog.SaveDirtyImages(new[] { image });
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
             catalog.Dispose();
@@ -147,6 +151,8 @@ namespace ALLATO.Tests.Core
             Assert.Equal(new[] { 0.5f, 150f, 1.5f, 0.1f, 0.3f, 0.9f },
                 new[] { read.Exposure, read.UnsharpMaskAmount, read.UnsharpMaskRadius, read.ShadowRGB, read.MidtoneRGB, read.HighlightRGB });
             Assert.Equal("France", read.IptcImageCountry);
+            Assert.Equal(new[] { 50f, 30f, 40f }, new[] { read.NoiseReductionAmount, read.NoiseDetailsAmount, read.SurfaceSmoothnessAmount });
+            Assert.Equal(ClarityMethod.WarmDLO, read.ClarityMethod);
             reopened.Dispose();
         }
 

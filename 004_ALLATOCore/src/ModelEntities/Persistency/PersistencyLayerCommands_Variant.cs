@@ -365,6 +365,22 @@ namespace ALLATO.Core.ModelEntities.Persistency
 					cmd.Parameters[vlfi.DatabaseKey].Value = 0;
 				}
 			}
+			else if (variantPropertyName == "ClarityMethod")
+			{
+				ClarityMethod value20;
+				if (pps.TryGetValue<ClarityMethod>("ClarityMethod", out value20))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = (int)value20;
+				}
+			}
+			else if (variantPropertyName == "SurfaceSmoothnessAmount" || variantPropertyName == "NoiseDetailsAmount")
+			{
+				int value21;
+				if (pps.TryGetValue<int>(vlfi.VariantPropertyName, out value21))
+				{
+					cmd.Parameters[vlfi.DatabaseKey].Value = (float)value21;
+				}
+			}
 			else if (variantPropertyName == "TechnicalProcessingMethod")
 			{
 				TechnicalProcessingMethod value18;
