@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
@@ -57,15 +58,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
                 try
                 {
-                    int ordinal;
                     // Column ordinals are cached in a static map keyed by column name and shared
                     // across readers, so every query read here must return its columns in the same
                     // positions.
-                    if (!s_ordinalsCached.TryGetValue(varInfo.DatabaseKey, out ordinal))
-                    {
-                        ordinal = argReader.GetOrdinal(varInfo.DatabaseKey);
-                        s_ordinalsCached[varInfo.DatabaseKey] = ordinal;
-                    }
+                    int ordinal = s_ordinalsCached.GetOrAdd(varInfo.DatabaseKey, argReader.GetOrdinal);
 
                     var value = argReader.GetValue(ordinal);
 
@@ -400,14 +396,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
                     if ( !metadataInfo.HasModelProperty )
                         continue;
 
-                    int ordinal;
                     // Works like the layer ordinal cache, but has its own static map because the
                     // metadata queries have their own column layout.
-                    if ( !s_metadataOrdinalsCached.TryGetValue( metadataInfo.DatabaseKey, out ordinal ) )
-                    {
-                        ordinal = argReader.GetOrdinal( metadataInfo.DatabaseKey );
-                        s_metadataOrdinalsCached[metadataInfo.DatabaseKey] = ordinal;
-                    }
+                    int ordinal = s_metadataOrdinalsCached.GetOrAdd( metadataInfo.DatabaseKey, argReader.GetOrdinal );
 
                     var value = argReader.GetValue( ordinal );
 
@@ -424,8 +415,8 @@ namespace ALLATO.Core.ModelEntities.Persistency
             }
         }
 
-        private readonly static Dictionary<string, int> s_ordinalsCached = new Dictionary<string, int>();
-        private readonly static Dictionary<string, int> s_metadataOrdinalsCached = new Dictionary<string, int>();
+        private readonly static ConcurrentDictionary<string, int> s_ordinalsCached = new ConcurrentDictionary<string, int>();
+        private readonly static ConcurrentDictionary<string, int> s_metadataOrdinalsCached = new ConcurrentDictionary<string, int>();
 
         /// <summary>
         /// Empty text leaves the property unchanged. Otherwise argColor is passed on as the
