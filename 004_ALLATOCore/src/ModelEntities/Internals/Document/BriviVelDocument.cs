@@ -103,7 +103,6 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
     private readonly DocumentSelectedCollectionsManager m_selectedCollectionsManager;
     private IDocumentObserver m_documentObserver;
     private readonly IPropertySet m_nonUndoableProperties = new PropertySet();
-    protected IPersistencyDocumentData cachedPersistencyData;
     private readonly DocumentImageImportManager m_documentImageImportManager;
     private IntPtr m_boundWindowHandle;
     [NotNull]
@@ -1560,10 +1559,6 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
         {
             persistentRootCollection.DatabaseID = data.DocumentRootCollectionPK;
         }
-
-        // Cached before the property assignments below, so derived documents can read the raw data
-        // while those changes are raised.
-        cachedPersistencyData = data;
 
         // The counters are assigned twice with the same values; the order of the other properties
         // does not depend on it.
