@@ -719,9 +719,9 @@ namespace ALLATO.FileSystem.Core
 			}
 			finally 
 			{
-				// Timestamps are also written when the run aborted early through cancellation,
-				// invalidation or a restart; in those cases releaseTime stays false.
-				if (releaseTime == false || shouldReleaseTime)
+				// Timestamps are written only when the run completed; an early abort through
+				// cancellation, invalidation or a restart leaves releaseTime false.
+				if (releaseTime && shouldReleaseTime == false)
 					SetCacheUpdateTimes(now, argIncludeFiles, argIncludeFolders, true);
 			}
 		}
@@ -1162,11 +1162,12 @@ namespace ALLATO.FileSystem.Core
 
 				lock (m_eventLock)
 				{
+					var hadSubscribers = ContentChangedPrivate != null && ContentChangedPrivate.GetInvocationList().Length != 0;
 					ContentChangedPrivate -= value;
 					// Removing the last subscriber releases the single watch reference taken for
-					// subscribers as a whole. A remove on an already empty list still calls
-					// WatchRelease, which then returns false with the count at zero.
-					if (ContentChangedPrivate == null || ContentChangedPrivate.GetInvocationList().Length == 0)
+					// subscribers as a whole. A remove on an already empty list does not call
+					// WatchRelease again.
+					if (hadSubscribers && (ContentChangedPrivate == null || ContentChangedPrivate.GetInvocationList().Length == 0))
 					{
 						m_isContentsExternallyWatched = false;
 
@@ -1575,16 +1576,18 @@ namespace ALLATO.FileSystem.Core
 		private void HandleItemDelete(String argItemCacheId, String argItemParsingName, String argItemFileSystemPath)
 		{
 			Boolean isFolder;
-			var shellItem = GetShellItemByParsingNameMatchingFileSystemPath(argItemParsingName, argItemFileSystemPath, out isFolder, true);
-			if (shellItem == null)
+			using (var shellItem = GetShellItemByParsingNameMatchingFileSystemPath(argItemParsingName, argItemFileSystemPath, out isFolder, true))
 			{
-				FileSystemLog.LogLineAndDebugFail("ERROR : Unexpected return result (null for item parsing name) : {0} - {1}", DisplayPath, argItemParsingName);
-				return;
-			}
+				if (shellItem == null)
+				{
+					FileSystemLog.LogLineAndDebugFail("ERROR : Unexpected return result (null for item parsing name) : {0} - {1}", DisplayPath, argItemParsingName);
+					return;
+				}
 
-			Boolean handledFile;
-			Boolean handledFolder;
-			UpdateExistingCacheItemsWithShellItem(argItemCacheId, argItemFileSystemPath, DateTime.Now, shellItem, out handledFile, out handledFolder);
+				Boolean handledFile;
+				Boolean handledFolder;
+				UpdateExistingCacheItemsWithShellItem(argItemCacheId, argItemFileSystemPath, DateTime.Now, shellItem, out handledFile, out handledFolder);
+			}
 		}
 
 
