@@ -108,11 +108,13 @@ namespace ALLATO.FileSystem.Core
 				lock (m_eventLock)
 				{
 					// Removing a handler that was never added leaves the list unchanged, so an
-					// extra remove on an empty list still reports justUnregistered and releases
-					// the parent watch again.
+					// extra remove on an empty list does not report justUnregistered and does not
+					// release the parent watch again.
+					bool hadSubscribers = ItemChangedPrivateForPublicNotifications != null &&
+						ItemChangedPrivateForPublicNotifications.GetInvocationList().Length != 0;
 					ItemChangedPrivateForPublicNotifications -= value;
-					justUnregistered = ItemChangedPrivateForPublicNotifications == null ||
-						ItemChangedPrivateForPublicNotifications.GetInvocationList().Length == 0;
+					justUnregistered = hadSubscribers && (ItemChangedPrivateForPublicNotifications == null ||
+						ItemChangedPrivateForPublicNotifications.GetInvocationList().Length == 0);
 				}
 				if (justUnregistered)
 				{
