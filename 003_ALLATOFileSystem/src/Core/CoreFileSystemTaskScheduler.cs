@@ -672,7 +672,7 @@ namespace ALLATO.FileSystem.Core
             ExecuteSyncTaskOnSTAThread(task);
             // Offline validation is routed to the synchronous item queue, and the result is read
             // as a bool from AsyncState once the wait ends.
-            return (bool)task.AsyncState;
+            return (task.AsyncState as bool?) ?? false;
         }
 
         /// <summary>
@@ -740,7 +740,7 @@ namespace ALLATO.FileSystem.Core
             // (-1). A timeout returns null.
             if (task.WaitOne(timeOut))
             {
-                return (bool)task.AsyncState;
+                return task.AsyncState as bool?;
             }
 
             return null;
@@ -1066,7 +1066,7 @@ namespace ALLATO.FileSystem.Core
             // whatever the lookup stored.
             if (task.WaitOne(timeOut))
             {
-                item = (CoreFileSystemItemBase)task.AsyncState;
+                item = task.AsyncState as CoreFileSystemItemBase;
                 return true;
             }
 
@@ -1694,10 +1694,17 @@ namespace ALLATO.FileSystem.Core
                     //time_before_spawning_helper_thread ms. (this value is a special value
                     //to make use of the action timer, there is no special reason behind it)
                     var loopCount = 0;
-                    // The wait has no limit. Every 2000 ms without completion, a warning is logged
-                    // with the total time waited, for example 4000 ms after the second period.
+                    // The wait has no limit while the scheduler runs. It ends early once the scheduler
+                    // has stopped and the task is not executing. Every 2000 ms without completion, a
+                    // warning is logged with the total time waited, for example 4000 ms after the
+                    // second period.
                     while (!task.WaitOne(TIME_BEFORE_SPAWNING_HELPER_THREAD))
                     {
+                        if (m_cancelAllThreadsExecutionSource.IsCancellationRequested && !task.IsExecuting)
+                        {
+                            break;
+                        }
+
                         FileSystemLog.LogLine("WARNING: Sync task takes more than {0} ms to execute... ({2} - {1})", (++loopCount) * TIME_BEFORE_SPAWNING_HELPER_THREAD, task.IsExecuting.ToString(), task.Type.ToString());
                     }
                 }
