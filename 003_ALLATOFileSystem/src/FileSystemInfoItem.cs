@@ -494,16 +494,14 @@ internal abstract class FileSystemInfoItem<T> : IFileSystemInfo, IWeakEventListe
 	}
 
 	/// <summary>
-	/// Built from the lock objects and the file system, not the path, so the hash stays the same
+	/// Built from the file system only, not the path, so the hash stays the same
 	/// when the core item is swapped.
 	/// </summary>
 	public override int GetHashCode()
 	{
 		unchecked
 		{
-			var hashCode = (mEventLock != null ? mEventLock.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (mLockManagementLock != null ? mLockManagementLock.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (FileSystem != null ? FileSystem.GetHashCode() : 0);
+			var hashCode = (FileSystem != null ? FileSystem.GetHashCode() : 0);
 			return hashCode;
 		}
 	}
