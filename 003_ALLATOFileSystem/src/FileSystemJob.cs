@@ -68,6 +68,7 @@ internal class FileSystemJob : IExtendedAsyncResult
 		// it resets the wait handle.
 		set
 		{
+			var raiseExecutionFinishedEvent = false;
 			lock (mStateLock)
 			{
 				if (mIsCompleted == value)
@@ -79,12 +80,16 @@ internal class FileSystemJob : IExtendedAsyncResult
 				if (mIsCompleted)
 				{
 					mFinishedWaitHandle.Set();
-					ExecutionFinished.RaiseEvent(this, EventArgs.Empty);
+					raiseExecutionFinishedEvent = true;
 				}
 				else
 				{
 					mFinishedWaitHandle.Reset();
 				}
+			}
+			if (raiseExecutionFinishedEvent)
+			{
+				ExecutionFinished.RaiseEvent(this, EventArgs.Empty);
 			}
 		}
 	}
