@@ -791,6 +791,8 @@ namespace ALLATO.FileSystem
             // it.
             lock (CacheStateWriteLockOuter)
             {
+                try
+                {
                 foreach (var itemPath in itemsFullFileSystempaths)
                 {
                     var id = PrepareId(itemPath);
@@ -842,6 +844,14 @@ namespace ALLATO.FileSystem
                         // We need to save lock change info since we will cancel all the locks when Dispose is called
                         affectedEntries.Add(new ItemsLockToken.LockDetails(type, finalEntry));
                     }
+                }
+                }
+                catch
+                {
+                    // Undo the locks already added in this batch, since no token will be returned.
+                    if (affectedEntries != null) ReleaseLocks(affectedEntries.ToArray());
+                    affectedEntries = null;
+                    throw;
                 }
             }
         }
