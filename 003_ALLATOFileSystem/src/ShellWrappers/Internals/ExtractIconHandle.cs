@@ -74,9 +74,17 @@ namespace ALLATO.FileSystem.ShellWrappers.Internals
 			if (this.ExtractIcon.Extract(file, iconIndex, ref iconLarge, ref iconSmall, iconSize) == 0)
 			{
 				if (iconSmall != IntPtr.Zero)
-					smallIcon = Icon.FromHandle(iconSmall);
+				{
+					using (Icon icon = Icon.FromHandle(iconSmall))
+						smallIcon = (Icon)icon.Clone();
+					DestroyIcon(iconSmall);
+				}
 				if (iconLarge != IntPtr.Zero)
-					largeIcon = Icon.FromHandle(iconLarge);
+				{
+					using (Icon icon = Icon.FromHandle(iconLarge))
+						largeIcon = (Icon)icon.Clone();
+					DestroyIcon(iconLarge);
+				}
 				return true;
 			}
 
@@ -88,6 +96,10 @@ namespace ALLATO.FileSystem.ShellWrappers.Internals
 
 		#region FIXED..
 		private const int MAX_PATH = 260;
+
+		[DllImport("user32.dll", SetLastError = true)]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 		#endregion
 
 

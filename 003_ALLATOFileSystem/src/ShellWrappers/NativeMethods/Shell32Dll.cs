@@ -418,9 +418,16 @@ namespace ALLATO.FileSystem.ShellWrappers.NativeMethods
 			if (hIcon == IntPtr.Zero)
 				return null;
 
+			Bitmap bitmap;
 			using (Icon icon = Icon.FromHandle(hIcon))
-				return icon.ToBitmap();
+				bitmap = icon.ToBitmap();
+			DestroyIcon(hIcon);
+			return bitmap;
 		}
+
+		[DllImport("user32.dll", SetLastError = true)]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		#endregion
 	}
