@@ -227,8 +227,11 @@ namespace ALLATO.FileSystem.ShellWrappers
                         {
                             if (item2 == null) continue;
 
-                            if (validator == null || validator(folder, item2))
-                                yield return Shell32Dll.ILCombinePub(Pidl, item2);
+                            using (item2)
+                            {
+                                if (validator == null || validator(folder, item2))
+                                    yield return Shell32Dll.ILCombinePub(Pidl, item2);
+                            }
                         }
                     }
                 }
