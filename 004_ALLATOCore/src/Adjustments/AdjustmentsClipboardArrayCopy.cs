@@ -76,9 +76,10 @@ namespace ALLATO.Core.Adjustments
             {
                 T[] array1;
 
-                // A missing key marks the entry as default, and a failed lookup leaves the
-                // previously copied array in place.
+                // A missing key marks the entry as default, and a failed lookup clears the
+                // previously copied array.
                 IsDefaultValue = !ps.TryGetValue(key, out array1);
+                array = null;
                 if (array1 != null)
                 {
                     array = new T[array1.Length];
