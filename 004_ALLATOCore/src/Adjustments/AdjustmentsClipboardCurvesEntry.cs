@@ -75,11 +75,11 @@ namespace ALLATO.Core.Adjustments
 
             PointF[] val;
             // If TryGetValue fails, val is default, so the result saved is null and the curve is
-            // reported as non-default.
+            // reported as default.
             if (!argV.TryGetValue(argKey, out val))
             {
                 argValue = CloneList(val);
-                return false;
+                return true;
             }
 
             VariantSettings vset = argV.Settings;

@@ -59,10 +59,10 @@ public class AdjustmentsClipboardCurvesEntry : AdjustmentsClipboardEntry {
       return true;
     }
 
-    // A key the variant cannot supply counts as not default.
+    // A key the variant cannot supply counts as default.
     if (!argV.TryGetValue(argKey, out PointF[]? variantValue)) {
       argValue = CloneList(variantValue);
-      return false;
+      return true;
     }
 
     VariantSettings settings = argV.Settings;
