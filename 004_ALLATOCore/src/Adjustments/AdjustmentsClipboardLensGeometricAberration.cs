@@ -36,9 +36,11 @@ namespace ALLATO.Core.Adjustments
         public override void Copy(ICoreVariant argV)
         {
             copiedFromPropertySet = false;
+            m_curveCopied = false;
+            m_scaleCopied = false;
+            m_typeCopied = false;
             amount = argV.LensGeometricAberrationAmount;
-            // A variant copy saves only the amount; the curve, scale and type flags keep the
-            // values from any earlier property-set copy.
+            // A variant copy saves only the amount; the curve, scale and type flags are cleared.
             IsDefaultValue = !argV.Settings.Contains("LensGeometricAberrationAmount", false);
         }
 
@@ -46,10 +48,13 @@ namespace ALLATO.Core.Adjustments
         public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)
         {
             copiedFromPropertySet = true;
+            m_curveCopied = false;
+            m_scaleCopied = false;
+            m_typeCopied = false;
             amountDefault = DefaultCopy(argPs, "LensGeometricAberrationAmount", out amount);
 
             // Curve, scale and type are read only when there is no variant. With a variant, their
-            // flags keep their earlier values.
+            // flags stay cleared.
             if (argV == null)
             {
                 m_curveCopied = !DefaultCopy(argPs, "LensGeometricAberrationCurve", out m_curve);

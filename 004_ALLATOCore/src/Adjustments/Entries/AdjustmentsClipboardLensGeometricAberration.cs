@@ -29,6 +29,9 @@ namespace ALLATO.Core.Adjustments.Entries
 		public override void Copy(ICoreVariant argV)
 		{
 			copiedFromPropertySet = false;
+			m_curveCopied = false;
+			m_scaleCopied = false;
+			m_typeCopied = false;
 
 			amount	= argV.LensGeometricAberrationAmount;
 
@@ -40,10 +43,13 @@ namespace ALLATO.Core.Adjustments.Entries
 		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)
 		{
 			copiedFromPropertySet = true;
+			m_curveCopied = false;
+			m_scaleCopied = false;
+			m_typeCopied = false;
 			amountDefault = DefaultCopy(argPs, nameof(ICoreVariant.LensGeometricAberrationAmount), out amount);
 
 			// Curve, scale and type are taken only from a stand-alone property set (no variant);
-			// otherwise the copied flags keep their previous values.
+			// otherwise the copied flags stay cleared.
 			if (argV == null)
 			{
 				m_curveCopied = !DefaultCopy(argPs, nameof(ICoreVariant.LensGeometricAberrationCurve), out m_curve);
