@@ -34,6 +34,7 @@ namespace ALLATO.Core.Adjustments
             // Keeps only the orientation part; for example, Rotation 95 with RotationAdjustment 5
             // stores 90.
             m_angle = argV.Rotation - argV.RotationAdjustment;
+            m_notSetAtAll = false;
             // The tolerance of 0.00001 treats float rounding near the default angle as the
             // default.
             IsDefaultValue = Framework.MathHelper.AlmostEquals(m_angle, defValue, 0.00001f);

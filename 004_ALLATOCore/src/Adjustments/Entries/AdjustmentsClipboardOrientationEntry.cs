@@ -45,6 +45,7 @@ namespace ALLATO.Core.Adjustments.Entries
     {
       var defaultValue = argV.Settings?.GetDefaultValue<float>("Rotation") ?? 0f;
       m_angle = argV.Rotation - argV.RotationAdjustment;
+      m_notSetAtAll = false;
 
       IsDefaultValue = AlmostEquals(m_angle, defaultValue);
       m_containsOrientation = true;
