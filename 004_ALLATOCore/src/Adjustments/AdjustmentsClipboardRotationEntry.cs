@@ -76,7 +76,7 @@ namespace ALLATO.Core.Adjustments
 
             // If the layer has no Rotation of its own, the variant's orientation without its
             // adjustment is used as the base.
-            if (argReadOnlyVariant != null && !argTargetLayer.TryGetValue("Rotation", out existingValue))
+            if (!argTargetLayer.TryGetValue("Rotation", out existingValue) && argReadOnlyVariant != null)
             {
                 // if the variant has existing rotation-data the read-only variant is given so we can read the existing rotation value and append our new value.
                 baseRotation = (argReadOnlyVariant.Rotation - argReadOnlyVariant.RotationAdjustment);

@@ -72,8 +72,8 @@ namespace ALLATO.Core.Adjustments.Entries
 
             float val = 0.0f;
             // Only when the layer has no rotation of its own is the base taken from the variant,
-            // as total rotation minus its adjustment part; with a null variant the base stays 0.
-            if (argReadOnlyVariant != null && !(argTargetLayer.TryGetValue("Rotation", out val)))
+            // as total rotation minus its adjustment part; with a null variant it stays 0.
+            if (!(argTargetLayer.TryGetValue("Rotation", out val)) && argReadOnlyVariant != null)
                 val = argReadOnlyVariant.Rotation - argReadOnlyVariant.RotationAdjustment;
             result = val + angleCorrect;
             argTargetLayer.SetValue("Rotation", result);
