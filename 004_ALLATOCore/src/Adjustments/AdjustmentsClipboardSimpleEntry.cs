@@ -16,8 +16,8 @@ namespace ALLATO.Core.Adjustments
         protected T Value;
 
         /// <summary>
-        /// True when the last property-set copy found no value; a variant copy leaves it unchanged,
-        /// so later pastes still skip.
+        /// True when the last property-set copy found no value; a variant copy clears it,
+        /// so later pastes write the copied value.
         /// </summary>
         private bool m_notSetAtAll;
 
@@ -57,6 +57,7 @@ namespace ALLATO.Core.Adjustments
             // Reads the effective value, default included, and marks the entry default when the
             // variant's own settings do not hold the key.
             Value = ((IReadOnlyPropertySet)argV).GetValue<T>(Key);
+            m_notSetAtAll = false;
             IsDefaultValue = !argV.Settings.Contains(Key, false);
         }
 
