@@ -54,6 +54,8 @@ namespace ALLATO.Core.Adjustments {
 			} else {
 				canvasSize = Size.Empty;
 				imageDimensions = Size.Empty;
+				relativeSpots = null;
+				relativeDust = null;
 			}
 		}
 
@@ -75,6 +77,8 @@ namespace ALLATO.Core.Adjustments {
 				} else {
 					canvasSize = Size.Empty;
 					imageDimensions = Size.Empty;
+					relativeSpots = null;
+					relativeDust = null;
 				}
 			}
 		}
@@ -162,7 +166,7 @@ namespace ALLATO.Core.Adjustments {
 				// are returned unscaled.
 				if (this.imageDimensions.IsEmpty) {
 					//no transfer
-					return new List<Spot>(argSpotsInSourceImageRaWorRelativeCoordinates);
+					return new List<Spot>(argSpotsInSourceImageRaWorRelativeCoordinates.Where(x => x.Type == (int)this.spotType));
 				}
 
 				spotsInRelativeRawCoords = SaveSpotsInRelativeRawCoords(
