@@ -92,7 +92,7 @@ namespace ALLATO.Core.Adjustments
                         StyleSetter.SetStyle(oldStyle, false, StyleSetter.SetAction.Remove, StyleUndoManager, string.Empty, m_ccLib, false, true, null, LayerSelectorStyleLayer.Instance, true, argV);
 
                         // copy the setting for the style which were copied to the clipboard in the new style 
-                        oldStyle.SetValues(styleToFilter);
+                        oldStyle.SetValues(newStyle);
 
                         newStyle = oldStyle;
                     }
