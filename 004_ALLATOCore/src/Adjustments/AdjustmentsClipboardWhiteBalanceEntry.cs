@@ -36,6 +36,7 @@ namespace ALLATO.Core.Adjustments {
 			temperature = argV.WhiteBalanceTemperature;
 			tint = argV.WhiteBalanceTint;
 			tempSet = tintSet = true;
+			lastResortWhitebalance = emptyWB;
 			lcc = argV.GetVariantLCCInfo();
 			IsDefaultValue = !argV.Settings.Contains("WhiteBalance", readWriteOnly: false);
 		}
@@ -43,6 +44,8 @@ namespace ALLATO.Core.Adjustments {
 		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs) {
 			// DefaultCopy returning true means the property was absent, so tempSet/tintSet record
 			// presence rather than value.
+			lcc = null;
+			lastResortWhitebalance = emptyWB;
 			tempSet = !DefaultCopy(argPs, "WhiteBalanceTemperature", out temperature);
 			tintSet = !DefaultCopy(argPs, "WhiteBalanceTint", out tint);
 			IsDefaultValue = !tempSet || !tintSet;

@@ -29,6 +29,7 @@ public class AdjustmentsClipboardWhiteBalanceEntry : AdjustmentsClipboardEntry
         temperature = argV.WhiteBalanceTemperature;
         tint = argV.WhiteBalanceTint;
         tempSet = tintSet = true;
+        lastResortWhitebalance = emptyWB;
         lcc = argV.GetVariantLCCInfo();
         // Both values always count as set. Only the absence of "WhiteBalance" in settings makes
         // the entry default.
@@ -39,6 +40,8 @@ public class AdjustmentsClipboardWhiteBalanceEntry : AdjustmentsClipboardEntry
     {
         // A true result from DefaultCopy means the value fell back to default, so the flags record
         // which values were actually present.
+        lcc = null;
+        lastResortWhitebalance = emptyWB;
         tempSet = !DefaultCopy(argPs, "WhiteBalanceTemperature", out temperature);
         tintSet = !DefaultCopy(argPs, "WhiteBalanceTint", out tint);
         IsDefaultValue = !tempSet || !tintSet;
