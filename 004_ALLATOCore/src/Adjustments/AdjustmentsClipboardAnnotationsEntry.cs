@@ -49,11 +49,11 @@ namespace ALLATO.Core.Adjustments
         /// <inherit />
         public override void Paste(ICoreVariant argDestinationVariant, AdjustmentsClipboard.PasteOperation argOperation)
         {
-            if (argDestinationVariant == null)
+            if (argDestinationVariant == null || IsSavedEntryEmpty())
                 return;
 
-            // Always replaces the destination's annotations, even when nothing was saved; the
-            // paste operation type is ignored.
+            // Replaces the destination's annotations when something was saved; the paste
+            // operation type is ignored.
             argDestinationVariant.SetAnnotations(Annotations.DeserializeFromString(m_savedSerializedAnnotations));
         }
 
@@ -70,7 +70,6 @@ namespace ALLATO.Core.Adjustments
         /// <returns>True if the saved entry is empty</returns>
         private bool IsSavedEntryEmpty()
         {
-            // Not called anywhere in the code shown.
             return string.IsNullOrEmpty(m_savedSerializedAnnotations);
         }
 

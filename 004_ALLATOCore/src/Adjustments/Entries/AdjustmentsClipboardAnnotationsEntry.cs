@@ -79,7 +79,7 @@ namespace ALLATO.Core.Adjustments.Entries
         /// <param name="argOperation">A type of paste operation to perform.</param>
         public override void Paste(ICoreVariant? argDestinationVariant, AdjustmentsClipboard.PasteOperation argOperation)
         {
-            if (argDestinationVariant == null)
+            if (argDestinationVariant == null || IsSavedEntryEmpty())
             {
                 return;
             }
