@@ -52,6 +52,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			// Starts as default so an early return leaves the entry marked as having nothing to
 			// paste.
 			IsDefaultValue = true;
+			m_copiedMaskHandle = null;
 			LocalAdjustmentsMask mask = argV.RetouchingLayers.BlemishRemovalProtectionMask;
 			if (argV.CoreImage == null || mask == null)
 			{
@@ -69,6 +70,8 @@ namespace ALLATO.Core.Adjustments.Entries
 
 			// Keeps a clone so later changes to the source mask do not affect what gets pasted.
 			m_copiedMaskHandle = handleCaptured.CloneWithLogging("Copy");
+			m_isMaskConstant = null;
+			m_maskDensity = null;
 
 			m_generatedMaskContents = LocalAdjustmentsMask.GeneratedMaskContentsType.None;
 			m_skinMaskOptions = default;
@@ -139,8 +142,8 @@ namespace ALLATO.Core.Adjustments.Entries
 							throw new NullReferenceException("Blemish mask handle was null when creating mask for IC_MaskHomogenize");
 						}
 
-						// The mask built on this path is not assigned to the destination variant.
-						LocalAdjustmentsMask.CloneHandleAndCreateMaskFromThat(constantMask, LocalAdjustmentsMask.GeneratedMaskContentsType.None, default, null);
+						LocalAdjustmentsMask constantBlemishMask = LocalAdjustmentsMask.CloneHandleAndCreateMaskFromThat(constantMask, LocalAdjustmentsMask.GeneratedMaskContentsType.None, default, null);
+						argDestinationVariant.RetouchingLayers.SetBlemishRemovalProtectionMask(constantBlemishMask, false);
 					}
 					else
 					{
