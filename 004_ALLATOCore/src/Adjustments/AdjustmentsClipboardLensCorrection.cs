@@ -440,6 +440,15 @@ namespace ALLATO.Core.Adjustments {
             }
         }
 
+        private void ClearCurveCopiedFlags() {
+            m_curveBlueRaCopied = false;
+            m_curveBlueShiftCopied = false;
+            m_curveBlueStrengthCopied = false;
+            m_curveRedRaCopied = false;
+            m_curveRedShiftCopied = false;
+            m_curveRedStrengthCopied = false;
+        }
+
         /// <summary>
         /// A source image that cannot take chromatic aberration yields a default entry. The other
         /// fields keep whatever an earlier Copy left in them.
@@ -451,6 +460,7 @@ namespace ALLATO.Core.Adjustments {
             }
 
             copiedFromPropertySet = false;
+            ClearCurveCopiedFlags();
 
             customName = argV.ChromaticAberrationCustomName;
             custom = argV.ChromaticAberrationCustom;
@@ -477,6 +487,7 @@ namespace ALLATO.Core.Adjustments {
             }
 
             copiedFromPropertySet = true;
+            ClearCurveCopiedFlags();
 
             customDefault = DefaultCopy(argPs, "ChromaticAberrationCustom", out custom);
             originDefault = DefaultCopy(argPs, "ChromaticAberrationOrigin", out origin);

@@ -50,9 +50,9 @@ namespace ALLATO.Core.Adjustments.Entries
         private bool enabled;
 
         /// <summary>
-        /// These flags and curves are written only when copying from a set without a variant. Every
-        /// other copy leaves earlier values in place, and they still count toward IsDefaultValue
-        /// and are still pasted.
+        /// These curves are written only when copying from a set without a variant. Every other
+        /// accepted copy clears the flags, so earlier curves are neither counted toward
+        /// IsDefaultValue nor pasted.
         /// </summary>
         private bool m_curveBlueRaCopied;
         private bool m_curveBlueShiftCopied;
@@ -68,6 +68,16 @@ namespace ALLATO.Core.Adjustments.Entries
         private System.Drawing.PointF[] m_curveRedShift;
         private System.Drawing.PointF[] m_curveRedStrength;
 
+        private void ClearCurveCopiedFlags()
+        {
+            this.m_curveBlueRaCopied = false;
+            this.m_curveBlueShiftCopied = false;
+            this.m_curveBlueStrengthCopied = false;
+            this.m_curveRedRaCopied = false;
+            this.m_curveRedShiftCopied = false;
+            this.m_curveRedStrengthCopied = false;
+        }
+
 
         /// <summary>
         /// Copies the chromatic aberration settings from a variant.
@@ -80,6 +90,7 @@ namespace ALLATO.Core.Adjustments.Entries
             if (argV.CoreImage.CanApplyChromaticAberration)
             {
                 this.copiedFromPropertySet = false;
+                this.ClearCurveCopiedFlags();
 
                 this.customName = argV.ChromaticAberrationCustomName;
                 this.custom = argV.ChromaticAberrationCustom;
@@ -113,6 +124,7 @@ namespace ALLATO.Core.Adjustments.Entries
             if (argV == null || argV.CoreImage.CanApplyChromaticAberration)
             {
                 this.copiedFromPropertySet = true;
+                this.ClearCurveCopiedFlags();
 
                 // Each flag stores the DefaultCopy result. A copied curve is the negation of that
                 // result.
