@@ -32,7 +32,8 @@ namespace ALLATO.Core.Adjustments
         public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)
         {
             IsDefaultValue = DefaultCopy(argPs, "FilmCurve", out string curveName);
-            // A blank or missing curve name leaves the previously held curve in place.
+            // A blank or missing curve name leaves no curve held.
+            curve = null;
             if (!string.IsNullOrWhiteSpace(curveName))
             {
                 curve = m_colorProfileLibrary.GetFilmCurve(curveName);

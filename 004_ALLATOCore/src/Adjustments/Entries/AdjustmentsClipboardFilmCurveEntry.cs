@@ -32,6 +32,7 @@ public class AdjustmentsClipboardFilmCurveEntry : AdjustmentsClipboardEntry {
   public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs) {
     // The property set holds the curve's file name, which the library resolves back to a curve.
     IsDefaultValue = DefaultCopy(argPs, "FilmCurve", out string? curveName);
+    curve = null;
     if (!string.IsNullOrWhiteSpace(curveName)) {
       curve = m_colorProfileLibrary.GetFilmCurve(curveName);
     }
