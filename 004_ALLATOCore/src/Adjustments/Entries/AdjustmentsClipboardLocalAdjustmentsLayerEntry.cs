@@ -337,8 +337,9 @@ namespace ALLATO.Core.Adjustments.Entries
             {
                 if (LayerCopyState.LayersCopyBehaviour == LayersCopyBehaviourUserPreference.SkipDuplicates)
                 {
-                    // The skip preference drops the paste silently, and m_insertionIndices keeps
-                    // its earlier value.
+                    // The skip preference drops the paste silently, and m_insertionIndices is
+                    // cleared so no layer is treated as inserted.
+                    m_insertionIndices = Array.Empty<int>();
                     return;
                 }
                 else if (LayerCopyState.LayersCopyBehaviour == LayersCopyBehaviourUserPreference.ReplaceDuplicates)
