@@ -36,7 +36,10 @@ namespace ALLATO.Core.Adjustments
             var handle = mask?.GetHandle();
 
             if (handle == null)
+            {
+                CopiedMaskHandle = null;
                 return;
+            }
             
             // A clone is kept so the clipboard does not depend on the source mask's lifetime.
             CopiedMaskHandle = handle.Clone();

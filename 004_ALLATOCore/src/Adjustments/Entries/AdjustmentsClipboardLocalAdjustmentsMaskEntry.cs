@@ -112,11 +112,14 @@ namespace ALLATO.Core.Adjustments.Entries
       var maskHandle = temp?.GetHandle();
       if (maskHandle == null)
       {
+        m_copiedMaskHandle = null;
         return;
       }
 
       // otherwise we are copying this
       m_copiedMaskHandle = maskHandle.CloneWithLogging(nameof(Copy));
+      m_isMaskConstant = null;
+      m_maskDensity = null;
       m_generatedMaskContents = temp?.GeneratedMaskContents ?? LocalAdjustmentsMask.GeneratedMaskContentsType.None;
       m_skinMaskOptions = temp?.SkinMaskOptions ?? default(LocalAdjustmentsMask.SkinMaskType);
       m_maskName = temp?.Name;
