@@ -76,12 +76,12 @@ namespace ALLATO.Core.Adjustments.Entries
 			//NOTE: This differs for the target variant where we only apply a mask if it's reshaped properly
 
 			IsDefaultValue = true;
+			m_copiedMaskHandle = null;
 
 			// Get a copy of the mask handle
 
 			LocalAdjustmentsMask mask = m_getMask(argV.RetouchingLayers);
-			// With no mask or no handle, IsDefaultValue stays true and earlier copied state is
-			// left as it was.
+			// With no mask or no handle, IsDefaultValue stays true and no mask handle is kept.
 			if (mask == null)
 				return;
 
@@ -96,6 +96,8 @@ namespace ALLATO.Core.Adjustments.Entries
 			// The entry keeps its own clone so later edits or disposal of the source mask do not
 			// change what is pasted.
 			m_copiedMaskHandle = maskHandle.CloneWithLogging("Copy");
+			m_isMaskConstant = null;
+			m_maskDensity = null;
 			m_generatedMaskContents = LocalAdjustmentsMask.GeneratedMaskContentsType.None;
 			m_skinMaskOptions = new LocalAdjustmentsMask.SkinMaskType();
 
@@ -170,7 +172,8 @@ namespace ALLATO.Core.Adjustments.Entries
 						if (maskToClone == null)
 							throw new NullReferenceException(m_maskTypeName + " mask handle was null when creating mask for IC_MaskHomogenize");
 
-						LocalAdjustmentsMask.CloneHandleAndCreateMaskFromThat(maskToClone, LocalAdjustmentsMask.GeneratedMaskContentsType.None, new LocalAdjustmentsMask.SkinMaskType());
+						LocalAdjustmentsMask constantMask = LocalAdjustmentsMask.CloneHandleAndCreateMaskFromThat(maskToClone, LocalAdjustmentsMask.GeneratedMaskContentsType.None, new LocalAdjustmentsMask.SkinMaskType());
+						m_setMask(argDestinationVariant.RetouchingLayers, constantMask);
 
 					}
 					else
@@ -238,7 +241,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			else
 			{
 				// The result is cached, so IsMaskConstant runs at most once per copied handle. A
-				// later Copy does not clear the cache.
+				// later Copy clears the cache.
 				if (!m_isMaskConstant.HasValue || !m_maskDensity.HasValue)
 				{
 					m_isMaskConstant = MaskBasicOperations.IsMaskConstant(m_copiedMaskHandle, out Single maskDensity);
