@@ -408,18 +408,16 @@ namespace ALLATO.Core.Adjustments.Entries
 
                     lock (s_retouchingLayerModificationLock)
                     {
-                        if (!argVariantToPasteTo.RetouchingLayers.Any())
+                        foreach (var faceValues in m_layerValuesOrderedByFaceX)
                         {
-                            foreach (var faceValues in m_layerValuesOrderedByFaceX)
+                            if (faceValues.Length == 0 ||
+                                argVariantToPasteTo.RetouchingLayers.GetRetouchingLayerForFace(faceValues[0].Face.BoundingBox) != null)
                             {
-                                if (faceValues.Length == 0)
-                                {
-                                    continue;
-                                }
-                                var layer = argVariantToPasteTo.RetouchingLayers.AddNew(argVariantToPasteTo);
-                                var eyeFace = faceValues[0].Face;
-                                layer.Face = eyeFace;
+                                continue;
                             }
+                            var layer = argVariantToPasteTo.RetouchingLayers.AddNew(argVariantToPasteTo);
+                            var eyeFace = faceValues[0].Face;
+                            layer.Face = eyeFace;
                         }
                         argTargetPropertySet.SetValues(RemoveValuesForRecalculation(m_variantRetouchValues));
                         // Values are applied now without masks. The masks belong to another image
