@@ -50,8 +50,9 @@ namespace ALLATO.Core.Adjustments.Entries
 
 		public override void Copy( ICoreVariant argV )
 		{
-			// The variant copy never sets m_notSetAtAll, so after it every paste writes Value even
+			// The variant copy clears m_notSetAtAll, so after it every paste writes Value even
 			// when the key was absent and Value is the default.
+			m_notSetAtAll = false;
 			Value = argV.GetValue<T>(Key);
 			// Default means the key is absent from the variant's own settings, not that Value
 			// equals some default.
