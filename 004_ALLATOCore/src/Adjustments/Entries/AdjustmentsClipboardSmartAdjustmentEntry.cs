@@ -43,8 +43,9 @@ namespace ALLATO.Core.Adjustments.Entries
 
 		public override void Copy( ICoreVariant argV )
 		{
-			// As in the simple entry, this copy leaves m_notSetAtAll false, so Paste always writes
+			// As in the simple entry, this copy sets m_notSetAtAll to false, so Paste always writes
 			// the value.
+			m_notSetAtAll = false;
 			Value = argV.GetValue<T>(Key.ToString());
 			IsDefaultValue = !argV.Settings.Contains( Key.ToString( ), false );
 		}
