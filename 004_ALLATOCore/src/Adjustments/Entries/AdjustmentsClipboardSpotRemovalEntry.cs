@@ -91,6 +91,8 @@ namespace ALLATO.Core.Adjustments.Entries
         private void ResetSavedSpots( )
         {
             savedSpots = null;
+            relativeSpots = null;
+            relativeDust = null;
         }
 
         private void SetSavedSpots( [NotNull] IEnumerable<Spot> argSpots )
