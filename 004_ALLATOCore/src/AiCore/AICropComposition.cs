@@ -199,9 +199,9 @@ public class AICropComposition : Disposable
                         var sourceExtractedGuides = ExtractGuides(CroppedCompositionHandle, compositionMethod,argAnchorPoint);
                         var targetExtractedGuides = ExtractGuides(transformedOtherHandle, compositionMethod,argAnchorPoint);
                         otherCompositionHandle.Dispose();
-                        // GetMatchingRect takes (source, target), and here the target guides go
-                        // first. The same order is used in the static overload.
-                        return GetMatchingRect(targetExtractedGuides, sourceExtractedGuides, sizePriority);
+                        // GetMatchingRect takes (source, target), and the guides are passed in
+                        // that order. The same order is used in the static overload.
+                        return GetMatchingRect(sourceExtractedGuides, targetExtractedGuides, sizePriority);
                     }
                 }
             }
@@ -235,7 +235,7 @@ public class AICropComposition : Disposable
             {
                 var targetExtractedGuides = ExtractGuides(transformedOtherHandle, compositionMethod, argAnchorPoint);
                 otherCompositionHandle.Dispose();
-                return GetMatchingRect(targetExtractedGuides, argGuides, argSizePriority);
+                return GetMatchingRect(argGuides, targetExtractedGuides, argSizePriority);
             }
         }
 
