@@ -197,15 +197,15 @@ namespace ALLATO.Core.AiCore
             {
                 // The same thread takes the session lock again inside this call; C# monitors are
                 // re-entrant, so this does not deadlock.
-                SegmentationMaskHandle currentGeneratedMask = GenerateSegmentationAtPoint(argRawPoint, out argMaskTouchesEdges);
+                using SegmentationMaskHandle currentGeneratedMask = GenerateSegmentationAtPoint(argRawPoint, out argMaskTouchesEdges);
 
                 if (currentGeneratedMask == null)
                 {
                     return null;
                 }
 
-                // The raw segmentation handle stays owned by this code and is not disposed here,
-                // per the conversion's ownership note.
+                // The raw segmentation handle stays owned by this code and is disposed when this
+                // scope ends, per the conversion's ownership note.
                 return ConvertSegmentationHandleToLocalAdjustmentsHandle(currentGeneratedMask, false);
             }
         }
@@ -351,7 +351,7 @@ namespace ALLATO.Core.AiCore
             {
                 // Rectangle counterpart of GeneratePreviewMaskAtPoint; the refine step is skipped
                 // here as well.
-                SegmentationMaskHandle currentGeneratedMask = GenerateMaskFromRectangle(argRawFirstPoint, argRawSecondPoint, out argMaskTouchesEdges);
+                using SegmentationMaskHandle currentGeneratedMask = GenerateMaskFromRectangle(argRawFirstPoint, argRawSecondPoint, out argMaskTouchesEdges);
 
                 if (currentGeneratedMask == null)
                 {
