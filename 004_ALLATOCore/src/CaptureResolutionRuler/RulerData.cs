@@ -34,6 +34,8 @@ namespace ALLATO.Core.CaptureResolutionRuler {
 			// Rebuilds the ruler around its midpoint, keeping its direction, so its pixel length
 			// becomes resolution × user length in the resolution unit. For example, 300 px/in with
 			// 2 in gives a 600 px ruler.
+			if (Ruler.Length == 0)
+				return this;
 			var middle = Ruler.StartPoint + (Ruler.EndPoint - Ruler.StartPoint) / 2;
 			var newVector = Ruler.EndPoint - middle;
 			newVector.Normalize();
