@@ -157,9 +157,9 @@ namespace ALLATO.Core {
             var colorConverter = UnitTestMode ? ColorHelperHsvColorConverter.DefaultInstance : null;
             try
             {
-                // Select is lazy, so Deserialize runs only when the result is enumerated;
-                // exceptions thrown then are not caught by this try.
-                return splitted.Select(s => ColorCorrection.Deserialize(s, colorConverter));
+                // The result is materialized here so that Deserialize exceptions are caught by
+                // this try.
+                return splitted.Select(s => ColorCorrection.Deserialize(s, colorConverter)).ToArray();
             }
             catch
             {
