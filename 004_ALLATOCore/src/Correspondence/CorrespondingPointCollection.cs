@@ -21,6 +21,7 @@ namespace ALLATO.Core.Correspondence
         /// point's new id. It falls back to 1 when there is nothing to follow.
         /// </summary>
         private int lastUsedId = 1;
+        private int knownSelectedIndex = -1;
         #region Constructors
 
         public CorrespondingPointCollection()
@@ -47,6 +48,7 @@ namespace ALLATO.Core.Correspondence
                 else if (IndexOf(selectedItem) != value)
                 {
                     selectedItem = (value >= 0) ? this[value] : null;
+                    knownSelectedIndex = value;
                     // Selecting moves the id cursor to that point, so the next free-id search
                     // starts from its id.
                     lastUsedId = (value >= 0) ? this[value].Id : 1;
@@ -66,6 +68,7 @@ namespace ALLATO.Core.Correspondence
                 if (Contains(value))
                 {
                     selectedItem = value;
+                    knownSelectedIndex = IndexOf(value);
                 }
             }
         }
@@ -76,8 +79,8 @@ namespace ALLATO.Core.Correspondence
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
+            int oldSelectedIndex = knownSelectedIndex;
             base.OnCollectionChanged(e);
-            int oldSelectedIndex = SelectedIndex;
             switch (e.Action)
             {
                 // Items are subscribed on entry so their id and position edits reach
@@ -114,6 +117,7 @@ namespace ALLATO.Core.Correspondence
             // Any structural change resets the cursor to the last item's id, or to 1 when the
             // collection is empty.
             lastUsedId = (this.Count > 0) ? this[Count-1].Id : 1;
+            knownSelectedIndex = SelectedIndex;
             if (CollectionOrContentChanged != null)
                 CollectionOrContentChanged(this, new PropertyChangedEventArgs(CorrespondingPointCollectionProperty));
             if (CollectionOrContentChanged != null && SelectedIndex != oldSelectedIndex)
