@@ -444,12 +444,15 @@ namespace ALLATO.Core.Database.FileLocking
 
             DatabaseFileLocking lk = null;
 
-            // Removing the marker always needs a fresh write lock, even if we hold one already. It
-            // is released in finally whatever the outcome.
-            if(ObtainWriteLock(dbDirectory, out lk, out theGuyWhoHasALock, true) != LockType.WriteLock)
+            // If we already hold the writelock, lk stays null and the caller's lock is left
+            // untouched. Otherwise a temporary write lock is taken and released in finally.
+            if(DoIAlreadyHaveAWriteLock(dbDirectory, out theGuyWhoHasALock) == false)
             {
-                // Someone has another lock (read or write)
-                return false;
+                if(ObtainWriteLock(dbDirectory, out lk, out theGuyWhoHasALock, true) != LockType.WriteLock)
+                {
+                    // Someone has another lock (read or write)
+                    return false;
+                }
             }
 
             try
