@@ -67,6 +67,8 @@ namespace ALLATO.Core.Dehaze
             var affects = Variant.WhatDoesThePropertyAffect(nameof(ICoreVariant.CalculatedDehazeColor));
             VariantSettings variantSettingsToSuspend = argVariant.Settings;
             variantSettingsToSuspend.SuspendLayout();
+            try
+            {
 
             // A negative layer index means the variant itself; any other value indexes
             // LocalAdjustmentsLayers.
@@ -82,7 +84,11 @@ namespace ALLATO.Core.Dehaze
             // The levels always go on the variant, even when the colour went on a layer.
             SetCalculatedDehazeLevelsOnVariant(argVariant, variantSettingsToSuspend, argDehazeAutoProperties.DehazeLevels);
 
-            variantSettingsToSuspend.ResumeLayout(affects);
+            }
+            finally
+            {
+                variantSettingsToSuspend.ResumeLayout(affects);
+            }
         }
 
         private static void SetCalculatedDehazeColorOnVariant(
@@ -257,6 +263,13 @@ namespace ALLATO.Core.Dehaze
                 m_retryItems.Remove(argRetryQueueItem);
                 argRetryQueueItem.Dispose();
 
+            }
+            catch (Exception)
+            {
+                m_variantsInProgress.Remove(queueKey);
+                m_retryItems.Remove(argRetryQueueItem);
+                argRetryQueueItem.Dispose();
+                throw;
             }
         }
 
