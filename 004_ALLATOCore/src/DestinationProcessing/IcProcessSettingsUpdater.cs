@@ -79,6 +79,10 @@ namespace ALLATO.Core.DestinationProcessing
             {
                 var path = argGetFullProofProfilePath(argUpdateSettings.ProofProfile);
                 argSettings.colorProfileList.profile2 = Utf8Marshaled_IC_MAX_PATH.Create(path);
+                if (argSettings.colorProfileList.count == 1)
+                {
+                    argSettings.colorProfileList.count++;
+                }
             }
 
             if (argUpdateSettings.ProcessOptions == ColorProfileProcessOptions.sRGB_formerly_known_as_WebContactSheetProfile)
