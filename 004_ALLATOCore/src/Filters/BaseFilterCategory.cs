@@ -317,14 +317,8 @@ BidirectionalLookup.Concatenate(
         // "IB_S_EXP_DATE", not the other three names.
         var metadataProperties = CategoryTypeToMetadataPropertyMap.GetByFirst(argCategory);
 
-        // A category with no metadata mapping, such as COLORTAG, returns its enum name here, so
-        // the COLORTAG case in the switch below is never reached.
-        if (metadataProperties.Count <= 0)
-        {
-            return argCategory.ToString();
-        }
-
-        var metadataProperty = metadataProperties[0];
+        // A category with no metadata mapping, such as COLORTAG, goes straight to the switch below.
+        var metadataProperty = metadataProperties.Count > 0 ? metadataProperties[0] : string.Empty;
 
         // Names starting with "IB_" are translated as metadata field names, with the name itself
         // passed as the fallback text. Only the non-"IB_" names, such as "ANY", "DisplayName" and
@@ -418,10 +412,14 @@ BidirectionalLookup.Concatenate(
         // that come from the metadata map.
         var categories = CategoryTypeToMetadataPropertyMap.GetBySecond(argMetadataName);
 
-        // A name that is not found, including a numeric string produced by GetSerializableName,
-        // falls back to ANY instead of throwing.
+        // A numeric string produced by GetSerializableName is read back as the category's integer
+        // value. Any other name that is not found falls back to ANY instead of throwing.
         if (categories.Count == 0)
         {
+            if (int.TryParse(argMetadataName, out var categoryValue) && Enum.IsDefined(typeof(FilterCategoryType), categoryValue))
+            {
+                return (FilterCategoryType)categoryValue;
+            }
             return FilterCategoryType.ANY;
         }
 
