@@ -165,6 +165,10 @@ namespace ALLATO.Core.Filters
 					}
 
 					m_children.Remove(foundChild);
+					if (m_getCountsFromChildren > CountInheritanceMode.None)
+					{
+						OnChildCountChanged(this, null);
+					}
 					return foundChild;
 				}
 
@@ -262,7 +266,7 @@ namespace ALLATO.Core.Filters
 				}
 				else
 				{
-					this.Count++;
+					this.Count = m_count + 1;
 				}
 			}
 		}
@@ -281,9 +285,9 @@ namespace ALLATO.Core.Filters
 						foundChild.DecrementCount(nestedConditions.ToArray());
 					}
 				}
-				else if (this.Count > 0)
+				else if (m_count > 0)
 				{
-					Count--;
+					Count = m_count - 1;
 				}
 			}
 		}
@@ -425,6 +429,7 @@ namespace ALLATO.Core.Filters
 			lock (m_lockObj)
 			{
 				m_children.Clear();
+				OnChildCountChanged(this, null);
 			}
 			return allChildren;
 		}
