@@ -267,6 +267,12 @@ namespace ALLATO.Core.Filters.BaseFilters
                 throw new ArgumentException("argValue");
             }
 
+            if (argValue == null)
+            {
+                m_condition = null;
+                return;
+            }
+
             DateComparisonSet conditionAsDate = argValue as DateComparisonSet;
             if (conditionAsDate != null)
             {
