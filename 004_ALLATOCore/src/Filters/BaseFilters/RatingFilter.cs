@@ -228,9 +228,9 @@ namespace ALLATO.Core.Filters.BaseFilters
                         break;
                     case FilterAttributeType.NotEqualTo:
                     case FilterAttributeType.NotEqualToPresentational:
-                        // Not equal does not include the negative-as-0 rule, so a negative rating
-                        // also counts as not equal to 0.
-                        if (variantRating != comparedRating)
+                        // Not equal follows the same negative-as-0 rule, so a negative rating
+                        // does not count as not equal to 0.
+                        if (variantRating != comparedRating && !(comparedRating == 0 && variantRating < 0))
                         {
                             result = true;
                         }
