@@ -152,6 +152,8 @@ namespace ALLATO.Core.Filters
         /// </summary>
         private void ReadFilters([NotNull] XmlReader argReader)
         {
+            if (argReader.IsEmptyElement)
+                return;
             argReader.Read();
             while (!argReader.EOF && argReader.Name != "MatchOperator")
                 if (argReader.Name == "Condition")
