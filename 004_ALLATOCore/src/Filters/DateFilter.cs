@@ -309,7 +309,7 @@ namespace ALLATO.Core.Filters
                 }
             }
 
-            List<Image> distinctImageList = new List<Image>();
+            List<ICoreImage> distinctImageList = new List<ICoreImage>();
 
             foreach (IVariant variant in argVariantList)
             {
@@ -318,6 +318,7 @@ namespace ALLATO.Core.Filters
 
                 if (!((IEnumerable<ICoreImage>)distinctImageList).Contains(((ICoreVariant)variant).CoreImage))
                 {
+                    distinctImageList.Add(((ICoreVariant)variant).CoreImage);
 
                     DateTime? date = GetImageDate(variant.Image);
 
