@@ -88,26 +88,25 @@ namespace ALLATO.Core.Filters
             switch (argData.Attribute)
             {
                 // The pair's key is the condition segment and its value is the image field, so
-                // this tests whether the segment starts with the image's field, not the other way
-                // round.
+                // this tests whether the image's field starts with the segment.
                 case FilterAttributeType.eOpStartsWith:
                     // An image whose field is empty never counts as a match for the text
                     // operators, even when the segment is empty too.
-                    matches = kvs.Count(k => k.Key.StartsWith(k.Value) && !String.IsNullOrEmpty(k.Value));
+                    matches = kvs.Count(k => k.Value.StartsWith(k.Key) && !String.IsNullOrEmpty(k.Value));
                     if (matches == kvs.Count)
                     {
                         retVal = true;
                     }
                     break;
                 case FilterAttributeType.eOpDoesNotContain:
-                    matches = kvs.Count(k => !k.Key.Contains(k.Value) && !String.IsNullOrEmpty(k.Value));
+                    matches = kvs.Count(k => !k.Value.Contains(k.Key) && !String.IsNullOrEmpty(k.Value));
                     if (matches == kvs.Count)
                     {
                         retVal = true;
                     }
                     break;
                 case FilterAttributeType.eOpEndsWith:
-                    matches = kvs.Count(k => k.Key.EndsWith(k.Value) && !String.IsNullOrEmpty(k.Value));
+                    matches = kvs.Count(k => k.Value.EndsWith(k.Key) && !String.IsNullOrEmpty(k.Value));
                     if (matches == kvs.Count)
                     {
                         retVal = true;
@@ -115,7 +114,7 @@ namespace ALLATO.Core.Filters
                     break;
                 case FilterAttributeType.eOpContains:
                 case FilterAttributeType.eOpContainsAll:
-                    matches = kvs.Count(k => k.Key.Contains(k.Value) && !String.IsNullOrEmpty(k.Value));
+                    matches = kvs.Count(k => k.Value.Contains(k.Key) && !String.IsNullOrEmpty(k.Value));
                     if (matches == kvs.Count)
                     {
                         retVal = true;
