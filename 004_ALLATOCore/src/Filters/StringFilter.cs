@@ -350,9 +350,9 @@ namespace ALLATO.Core.Filters
 						searchableList.AddRange(argVariant.IptcSubjectCode);
 					break;
 				case FilterCategoryType.fileType:
-					// Unlike the other cases this one reads Image without a null check, so a
-					// variant without an image throws here.
-					searchableList.Add(argVariant.Image.FileNameExtension.ToUpperInvariant());
+					// A variant without an image adds nothing here.
+					if(argVariant.Image != null)
+						searchableList.Add(argVariant.Image.FileNameExtension.ToUpperInvariant());
 					break;
 				case FilterCategoryType.filename:
 					if(argVariant.Image != null)
