@@ -155,7 +155,7 @@ namespace ALLATO.Core.Guides
     private float GetMetricCoordinateFromTarget(float argViewerCoordinate, Rectangle argCropRect, GuideAnchor argAnchor, GuideUnit argUnit)
     {
       float asPercentage = GetPercentageCoordinateFromTarget(argViewerCoordinate, argCropRect, argAnchor) / 100.0f;
-      double dimension = GetImageDimension(argAnchor);
+      double dimension = UsedScaleCalc.MeasurementUnit == ScalingUnit.Pixels ? GetImageDimensionInPixels(argAnchor) : GetImageDimension(argAnchor);
 
       //Convert from the unit used for processing to the unit of the guide
       ScalingUnit processingUnit = GuideToScaling(argUnit);
