@@ -30,6 +30,9 @@ namespace ALLATO.Core.Import.DuplicatesChecking
     private readonly IImportSettings m_settings;
     private readonly IBriviVelDocument m_document;
     private CancellationTokenSource m_cancelDuplicateCheckTask;
+    // Token source of the check task that runs on the current thread.
+    [ThreadStatic]
+    private static CancellationTokenSource t_taskCancelSource;
     private Task m_duplicatesCheckLongRunningTask;
     #endregion
 
@@ -93,7 +96,8 @@ namespace ALLATO.Core.Import.DuplicatesChecking
         Stop();
       }
 
-      m_cancelDuplicateCheckTask = new CancellationTokenSource();
+      var cancelSource = new CancellationTokenSource();
+      m_cancelDuplicateCheckTask = cancelSource;
 
       //enable duplicate filter
       SearchProvider?.SearchCriteria?.SetRemoveAllFiltersExceptDuplicateFilter(true);
@@ -103,8 +107,9 @@ namespace ALLATO.Core.Import.DuplicatesChecking
       // thread instead of a pool slot.
       m_duplicatesCheckLongRunningTask = new Task(() =>
       {
+        t_taskCancelSource = cancelSource;
         DuplicatesCheckTaskFunction();
-      }, m_cancelDuplicateCheckTask.Token, TaskCreationOptions.LongRunning);
+      }, cancelSource.Token, TaskCreationOptions.LongRunning);
 
       m_duplicatesCheckLongRunningTask.Start();
     }
@@ -157,7 +162,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
       // the move or copy to finish.
       while(m_document.ImagesMoveOrCopyInProgress)
       {
-        m_cancelDuplicateCheckTask.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(150));
+        t_taskCancelSource.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(150));
       }
     }
 
@@ -183,7 +188,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
 
       // The loop runs until cancelled, either from outside or by itself after the collection has
       // stayed idle.
-      while(!m_cancelDuplicateCheckTask.IsCancellationRequested)
+      while(!t_taskCancelSource.IsCancellationRequested)
       {
         try
         {
@@ -209,7 +214,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
             {
               OnUpdate();
 
-              m_cancelDuplicateCheckTask.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(350));
+              t_taskCancelSource.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(350));
               // Completion needs pending files to be finished plus three idle passes in a row of
               // about 350 ms each; any new unknown image resets the count.
               if(AddingPendingFilesComplete)
@@ -217,7 +222,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
                 waitOutCounter++;
                 if(waitOutCounter > 2)
                 {
-                  m_cancelDuplicateCheckTask?.Cancel();
+                  t_taskCancelSource?.Cancel();
 
                   DuplicatesCheckManager.UpdateDuplicateCounter?.Invoke(Collection?.Images?.Where(ImageDuplicatesChecking.IsDuplicate).Count() ?? 0);
                   // Log complete duplicate checking results
@@ -230,13 +235,13 @@ namespace ALLATO.Core.Import.DuplicatesChecking
           }
           else
           {
-            m_cancelDuplicateCheckTask.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(500));
+            t_taskCancelSource.Token.WaitHandle.WaitOne(TimeSpan.FromMilliseconds(500));
           }
         }
         catch(Exception ex)
         {
           // Any error cancels the whole loop instead of retrying, so the check ends for good.
-          m_cancelDuplicateCheckTask?.Cancel();
+          t_taskCancelSource?.Cancel();
           Log.LogLine(Log.TraceLevel.ERROR, Log.TraceTag.PENDING_IMPORT, "Importer: Duplicate check task problem! Exception: " + ex.Message);
 
           // Log overall duplicate checking results
@@ -251,12 +256,12 @@ namespace ALLATO.Core.Import.DuplicatesChecking
     {
       foreach(var image in argNotChecked)
       {
-        if(m_cancelDuplicateCheckTask.IsCancellationRequested)
+        if(t_taskCancelSource.IsCancellationRequested)
         {
           return;
         }
         var results = DuplicatesCheckManager.CheckIfNoDuplicateExists(new List<string>() { image.AbsoluteFileSystemPath },
-          m_cancelDuplicateCheckTask.Token);
+          t_taskCancelSource.Token);
         // An empty result from CheckIfNoDuplicateExists is read as "duplicate found", so the flags
         // below are set inverted from the variable name.
         var noDuplicateExist = !results.Any();
@@ -286,7 +291,7 @@ namespace ALLATO.Core.Import.DuplicatesChecking
           }
           else
           {
-            if(m_cancelDuplicateCheckTask.IsCancellationRequested)
+            if(t_taskCancelSource.IsCancellationRequested)
             {
               return;
             }
