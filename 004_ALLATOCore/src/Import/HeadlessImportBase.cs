@@ -41,8 +41,8 @@ namespace ALLATO.Core.Import
             var importArgs = CreateImportArgsForDocument(argFiles, argImportToPath ?? string.Empty);
 
             // Subscribed before ImportImages so the completion event cannot be missed. If
-            // ImportImages returns false, the handler stays attached and ImportInProgress stays
-            // true.
+            // ImportImages returns false, the handler is detached and ImportInProgress is
+            // cleared.
             m_document.ImageImportManager.ImportCompleted += ImportManager_ImportCompleted;
 
             ImportInProgress = true;
@@ -50,6 +50,9 @@ namespace ALLATO.Core.Import
             if (!m_document.ImageImportManager.ImportImages(importArgs))
             {
                 Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.Import, "PerformSilentImport was was not success");
+                m_document.ImageImportManager.ImportCompleted -= ImportManager_ImportCompleted;
+                ImportInProgress = false;
+                ImportCompletedDocumentSpecificHandler();
                 return false;
             }
 
