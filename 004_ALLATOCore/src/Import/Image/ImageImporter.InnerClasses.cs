@@ -237,8 +237,8 @@ namespace ALLATO.Core.Import.Image
     /// </summary>
     private void CheckAvaliableSpace(ImportImageResult argImportResult)
     {
-      if((argImportResult != ImportImageResult.OutOfSpace) &&
-          argImportResult != ImportImageResult.OutOfSpaceBackup)
+      if((argImportResult & ImportImageResult.OutOfSpace) != ImportImageResult.OutOfSpace &&
+          (argImportResult & ImportImageResult.OutOfSpaceBackup) != ImportImageResult.OutOfSpaceBackup)
       {
         return;
       }
@@ -247,7 +247,7 @@ namespace ALLATO.Core.Import.Image
       var abortHandler = m_abortMessageHandler;
       if(abortHandler != null)
       {
-        string abortMessage = argImportResult ==
+        string abortMessage = (argImportResult & ImportImageResult.OutOfSpace) ==
                               ImportImageResult.OutOfSpace ?
           I18N.IMPORT_ABORT_HD_FULL_DESTINATION_DETAIL :
           I18N.IMPORT_ABORT_HD_FULL_BACKUP_DETAIL;
