@@ -122,14 +122,6 @@ namespace ALLATO.Core.Import.Image
             if (m_importToCatalog)
                 destinationPath = CreateDestinationPathForCatalog(m_settings, destinationPath, sourceImagePath, m_document, imageSideCarPath);
 
-            // Auto adjust is queued against the requested destination name before copying. If
-            // FindFreeFilename later renames the file, this request points at the requested name,
-            // not the final one.
-            if (m_settings.AutoAdjust && (m_autoAdjustSettings?.IsAnyAutoAdjustOptionEnabled() ?? false))
-            {
-                AutoAdjust(m_functionsProvider, destinationPath, destName, m_autoAdjustSettings);
-            }
-            
             EIPHandling eipPacking = ChooseHowToHandleEIPFiles(m_settings, destName, sourceImagePath);
 
             try
@@ -162,6 +154,14 @@ namespace ALLATO.Core.Import.Image
 
                 if (destinationImage != null)
                 {
+                    // Auto adjust is queued against the final file of the created image, so any
+                    // rename from FindFreeFilename or unpacking is reflected.
+                    if (m_settings.AutoAdjust && (m_autoAdjustSettings?.IsAnyAutoAdjustOptionEnabled() ?? false))
+                    {
+                        string finalImagePath = ((ICoreImage)destinationImage).FullpathFilename;
+                        AutoAdjust(m_functionsProvider, Path.GetDirectoryName(finalImagePath) ?? String.Empty, Path.GetFileName(finalImagePath), m_autoAdjustSettings);
+                    }
+
                     var recentImportAlbum = m_recentImportCollection?.Item1;
                     var recentImportCollection = m_recentImportCollection?.Item2;
                     VerifyImportedFiles(destinationImage, m_settings, recentImportCollection, recentImportAlbum);
