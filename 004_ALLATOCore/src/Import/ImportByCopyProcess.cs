@@ -301,7 +301,11 @@ internal class ImportByCopyProcess
                     }
 
                     // Get the cached hashset of our destination path, but if it doesn't exist then create it just-in-time
-                    if (!takenNamesForFolder.TryGetValue(currentDestinationPath, out CaseInsensitiveHashset? destinationDirectoryContents))
+                    // The originals placeholder resolves to a dated folder per source folder, so the source folder is part of the key.
+                    string takenNamesKey = currentDestinationPath == "internalcatalog:\\originals\\"
+                                               ? currentDestinationPath + "|" + (Path.GetDirectoryName(filePaths[filePairIndex]!) ?? string.Empty)
+                                               : currentDestinationPath;
+                    if (!takenNamesForFolder.TryGetValue(takenNamesKey, out CaseInsensitiveHashset? destinationDirectoryContents))
                     {
                         /// currentDestinationPath is folder plus subfolder case
                         destinationDirectoryContents = ImportByCopyProcess.GetTakenNamesInDestinationFolder(
@@ -313,7 +317,7 @@ internal class ImportByCopyProcess
                             currentDestinationPath);
 
                         // Store the destinationDirectoryContents for future files
-                        takenNamesForFolder.Add(currentDestinationPath, destinationDirectoryContents);
+                        takenNamesForFolder.Add(takenNamesKey, destinationDirectoryContents);
                     }
 
                     string? backupDirectory = null;
