@@ -445,9 +445,10 @@ namespace ALLATO.Core.Import.Plugins
 				{
 					try
 					{
-						// Only Success is tested here. If every item ended as PartialSuccess, the
-						// collections are still removed.
+						// Success and PartialSuccess are tested here. Collections are removed only
+						// when no item was imported at all.
 						if (counter.GetCount(VariantImportResult.Success) == 0 &&
+							counter.GetCount(VariantImportResult.PartialSuccess) == 0 &&
 							importedCollections != null)
 						{
 							importedCollections.RemoveAll();
