@@ -32,11 +32,11 @@ namespace ALLATO.Core.Import.Steps {
 				}
 
 				if (imagesFromLoadedCollections.Any()) {
-					// Trashed images are matched only through their session-trash flag, as the
+					// Images trashed permanently or in this session are not matched, as the
 					// condition reads.
 					var imagesFromLoadedCollectionsWithSameFileSize =
 						imagesFromLoadedCollections?.Where(f => f.FileSize == lengthOfCandidateFile
-						                                        && !f.IsImageTrashed && f.IsSessionImageTrashed)
+						                                        && !f.IsImageTrashed && !f.IsSessionImageTrashed)
 							.ToList();
 
 					if (imagesFromLoadedCollectionsWithSameFileSize.Any()) {
