@@ -120,7 +120,7 @@ namespace ALLATO.Core.Keyword
 
             var finalKeywordsToAdd = keywordsToAdd
                 .SelectMany(k => m_getAncestors(k))
-                .Distinct(new KeywordEqualByValue())
+                .Distinct(new KeywordEqualByPath())
                 .Except(keywordsList);
 
             keywordsList.AddRange(finalKeywordsToAdd);
