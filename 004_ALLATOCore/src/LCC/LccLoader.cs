@@ -104,7 +104,7 @@ namespace ALLATO.Core.LCC
                 }
             }
 
-            if (changed)
+            if (changed && argVariant != null)
             {
                 SetLCCBitmapHash(argVariant, lccHandle);
             }

@@ -101,7 +101,7 @@ namespace ALLATO.Core.Lens
 				}
 			}
 
-			if (hasChanged)
+			if (hasChanged && argVariant != null)
 			{
 				SetLCCBitmapHash(argVariant, returnValue);
 			}
