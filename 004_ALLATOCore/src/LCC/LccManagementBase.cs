@@ -109,7 +109,7 @@ namespace ALLATO.Core.LCC
             // A null variant or image returns without changes.
             var image = argVariant == null ? null : argVariant.CoreImage;
             if (image == null) return;
-            if ((argSideCar == null || argSideCar.Empty))
+            if (!(argSideCar == null || argSideCar.Empty))
             {
                 if (!image.IsLensCastCalibrationPossible)
                 {
