@@ -94,8 +94,10 @@ namespace ALLATO.Core
         /// </summary>
         internal bool ClearProcessHistory()
         {
-            // Clearing does not load first, so a later read can still pull the stored history into
-            // the variant.
+            // The history is loaded before clearing, so a later read does not pull the stored
+            // history back into the variant.
+            InitializeProcessHistory();
+
             return m_variant.ClearProcessHistory();
         }
     }
