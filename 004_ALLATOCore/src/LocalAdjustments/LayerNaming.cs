@@ -25,10 +25,9 @@ public static class LayerNaming
         foreach (string name in argExistingLayerNames)
         {
             Match match = Regex.Match(name, rx, RegexOptions.IgnoreCase);
-            if (match.Success)
+            // A digit run beyond the int range is skipped.
+            if (match.Success && int.TryParse(match.Groups[1].Value, out int foundNumber))
             {
-                // A digit run beyond the int range makes int.Parse throw.
-                int foundNumber = int.Parse(match.Groups[1].Value);
                 maxLayerNumber = Math.Max(maxLayerNumber, foundNumber);
             }
         }
@@ -63,7 +62,7 @@ public static class LayerNaming
         // (x)" give 2, so the result is "Sky (3)".
         var maxLayerNumber = argExistingLayerNames.Select(name => Regex.Match(name, rx, RegexOptions.IgnoreCase))
                                                   .Where(match => match.Success)
-                                                  .Select(match => int.Parse(match.Groups[1].Value))
+                                                  .Select(match => int.TryParse(match.Groups[1].Value, out int number) ? number : 0)
                                                   .Prepend(0)
                                                   .Max();
 
