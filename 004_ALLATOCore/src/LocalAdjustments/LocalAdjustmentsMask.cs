@@ -716,7 +716,9 @@ namespace ALLATO.Core.LocalAdjustments
 
 			if (invkD != null)
 			{
-				invkD.Invoke(new DrawOperationsRunner(RunDrawOperations), argIcProcSetts);
+				var procSetts = argIcProcSetts;
+				invkD.Invoke((Delegate)new Action(() => RunDrawOperations(ref procSetts)));
+				argIcProcSetts = procSetts;
 			}
 			else
 			{
@@ -1469,7 +1471,7 @@ namespace ALLATO.Core.LocalAdjustments
 					MaskAnalyticsReporter.Instance.TrackEditFailedByCloneInvalid(argCaller, m_maskType);
 				}
 
-				newMask.SetHandle(newClone, false);
+				if (newClone != null) newMask.SetHandle(newClone, false);
 			}
 
 			return new ClonedLocalAdjustmentsMask(newMask, m_pathDrawingInProgress);
