@@ -591,11 +591,18 @@ namespace ALLATO.Core {
                 return;
             }
 
-            argUpdateMaskFunc(maskHandle);
+            IC_Result updateResult = argUpdateMaskFunc(maskHandle);
+            if (updateResult != IC_Result.ICS_OK) {
+                Log.LogLineAndDebugFail(
+                    $"Error: {nameof(ModifyMaskAndUpdateCoverParameters)} failed with : {ImgCoreDll.ICS_ResultToString(updateResult)}");
+                return;
+            }
             if (MaskCoverFunc.UpdateHealLayerCoverParametersIfNeeded(argOwningImage, maskHandle) == false) {
                 Log.LogLineAndDebugFail(
                     $"Warning: Could not update heal cover parameters when {nameof(ApplyFeatherMask)}");
             }
+            maskHandle.IsDirty = true;
+            MaskContentChangedEvent?.Invoke();
         }
 
         #endregion
@@ -768,8 +775,8 @@ namespace ALLATO.Core {
                 return false;
             }
             try {
-                m_maskHandleAfterFeather = FeatherMaskOperation(argRadius, m_maskHandleBeforeFeather);
-                if (m_maskHandleAfterFeather == null) {
+                LocalAdjustmentsMaskHandle afterFeather = FeatherMaskOperation(argRadius, m_maskHandleBeforeFeather);
+                if (afterFeather == null) {
                     Log.LogLineAndDebugFail(
                         $"Error: Could not {nameof(FeatherPreview)} because {nameof(FeatherMaskOperation)} return NULL as mask handle");
                     return false;
@@ -777,6 +784,7 @@ namespace ALLATO.Core {
                 // Cancellation is checked only after the native feather has finished and before
                 // the result is shown, so a cancelled preview never replaces the handle.
                 argToken.ThrowIfCancellationRequested();
+                m_maskHandleAfterFeather = afterFeather;
                 SetHandle(m_maskHandleAfterFeather, false);
                 return true;
             }
