@@ -45,7 +45,7 @@ namespace ALLATO.Core.MatchLook
             }
 
             // These flags may come from different failures: any primary failure plus any read-only
-            // or layer-limit failure picks the specific description.
+            // failure picks the specific description; the primary layer-limit one needs both on one failure.
             bool isPrimaryImageVariant = m_failedFiles.Any(f => f.CauseOfError.HasFlag(SpecialCausesOfError.ConsistentLookVariantFailed));
             bool primaryVariantHasReachedLayersLimit = m_failedFiles.Any(f => f.CauseOfError.HasFlag(SpecialCausesOfError.MaxLayersReached));
             
@@ -63,7 +63,7 @@ namespace ALLATO.Core.MatchLook
                 {
                     description = Localize.PRIMARY_VARIANT_IS_READ_ONLY_ERROR_DESCRIPTION;
                 }
-                else if (primaryVariantHasReachedLayersLimit)
+                else if (m_failedFiles.Any(f => f.CauseOfError.HasFlag(SpecialCausesOfError.ConsistentLookVariantFailed) && f.CauseOfError.HasFlag(SpecialCausesOfError.MaxLayersReached)))
                 {
                     description = Localize.PRIMARY_VARIANT_HAS_REACHED_MAXIMUM_NUMBER_OF_LAYERS_ERROR_DESCRIPTION;
                 }
