@@ -74,6 +74,11 @@ namespace ALLATO.Core.ModelEntities
                 else
                 {
 					argCollection.SelectedVariants.Unselect( variants, argNoUndo );
+					IVariant? compareVariant = argCollection.CompareVariant;
+					if (compareVariant != null && variants.Contains( compareVariant ))
+					{
+						argCollection.CompareVariant = null;
+					}
 				}
 			}
 		}
