@@ -85,10 +85,8 @@ namespace ALLATO.Core.ModelEntities.Internals
             ILoadImageSettings databaseImageData,
             BriviVelImage.ImageConstructFlags options)
         {
-            // The database path passes an empty file-system path; it is only read when
-            // TemporaryObject is set, so a temporary object built from a database record gets an
-            // empty file name and the directory lookup yields null despite the null-forgiving
-            // operator.
+            // The database path passes an empty file-system path; it is never read because the
+            // location and file name come from the stored data.
             var (fldLocation, imageFileName, isDocumentManaged) = GetLocationFileNameAndIsDocumentManaged(document, string.Empty, databaseImageData, options);
             // Records loaded from the database start with fresh cached properties, skip the
             // duplicate check and have no file classification; the sidecar path and import date
@@ -119,10 +117,10 @@ namespace ALLATO.Core.ModelEntities.Internals
             FolderLocation folderLocation;
             string imageFileName;
             bool isDocumentManaged;
-            // TemporaryObject is checked first and wins over everything else: the record is never
+            // Without database data, TemporaryObject wins over everything else: the record is never
             // document managed and its folder location is built directly instead of being
-            // registered through GetOrCreateFolderLocation, even when database data is present.
-            if ((FunctionalFlags & BriviVelImage.ImageConstructFlags.TemporaryObject) == BriviVelImage.ImageConstructFlags.TemporaryObject)
+            // registered through GetOrCreateFolderLocation.
+            if (imageData == null && (FunctionalFlags & BriviVelImage.ImageConstructFlags.TemporaryObject) == BriviVelImage.ImageConstructFlags.TemporaryObject)
             {
                 isDocumentManaged = false;
                 imageFileName = Path.GetFileName(absoluteFileSystemPath);
