@@ -60,7 +60,14 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         {
             foreach (var lWorkItem in s_queue.GetConsumingEnumerable())
             {
-                lWorkItem.DoWork();
+                try
+                {
+                    lWorkItem.DoWork();
+                }
+                catch (Exception lException)
+                {
+                    Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.VariantCreation, $"Variant creation for a queued stack failed: {lException}");
+                }
             }
         }
 
