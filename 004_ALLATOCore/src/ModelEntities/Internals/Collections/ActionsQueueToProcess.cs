@@ -82,6 +82,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				{
 					break;
 				}
+				catch (Exception)
+				{
+					// A failing action must not end this worker; continue with the next one.
+				}
 			}
 		}
 	}
