@@ -144,10 +144,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 			// Properties are cached only when they were loaded for this collection; otherwise
 			// properties for this collection are looked up instead.
-			if (argImageCollectionProperties.Collection == this) {
+			if (argImageCollectionProperties?.Collection == this) {
 				m_imageRelatedDataProvider.CacheProperties(argImage, argImageCollectionProperties);
 			}
-			ImageCollectionProperties argImageCollectionProperties2 = ((argImageCollectionProperties.Collection != this) ? m_imageRelatedDataProvider.GetImageCollectionProperties(argImage, this) : argImageCollectionProperties);
+			ImageCollectionProperties argImageCollectionProperties2 = ((argImageCollectionProperties?.Collection != this) ? m_imageRelatedDataProvider.GetImageCollectionProperties(argImage, this) : argImageCollectionProperties);
 			base.InsertLoadedImage(argImage, null, argImageCollectionProperties2);
 			// Each loaded image is also pushed up through every ancestor while subfolder contents
 			// are shown.
