@@ -187,7 +187,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
         public bool CanMoveAnyImagesInside(IEnumerable<IImage> argImages)
         {
-            if (argImages == null)
+            if (argImages == null || Document.IsReadonly)
             {
                 return false;
             }
