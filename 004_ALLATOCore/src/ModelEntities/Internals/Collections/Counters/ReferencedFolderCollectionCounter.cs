@@ -32,6 +32,9 @@ internal class ReferencedFolderCollectionCounter : ICollectionCounter
 	[NotNull]
 	private readonly ImageAndVariantIdStore m_imageAndVariantIdStore;
 
+	[NotNull]
+	private readonly List<ICollection> m_subscribedSubCollections = new List<ICollection>();
+
 	public ReferencedFolderCollectionCounter(
 		[NotNull] IP1ReadOnlyObservableCollection<ICollection> argSubCollections, [NotNull] RaiseCountChangedEvent argRaiseEventImagesChanged,
 		[NotNull] RaiseCountChangedEvent argRaiseEventVariantsChanged, [NotNull] Func<IInternalImage, bool> argIsInCollection,
@@ -56,6 +59,7 @@ internal class ReferencedFolderCollectionCounter : ICollectionCounter
 				foreach (var c in argE.NewItems)
 				{
 					(c as ICollection).PropertyChanged += OnSubCollectionPropertyChanged;
+					m_subscribedSubCollections.Add(c as ICollection);
 				}
 
 				break;
@@ -63,25 +67,29 @@ internal class ReferencedFolderCollectionCounter : ICollectionCounter
 				foreach (var c in argE.OldItems)
 				{
 					(c as ICollection).PropertyChanged -= OnSubCollectionPropertyChanged;
+					m_subscribedSubCollections.Remove(c as ICollection);
 				}
 
 				break;
 			case NotifyCollectionChangedAction.Reset:
-				foreach (var c in argE.OldItems)
+				foreach (var c in m_subscribedSubCollections)
 				{
-					(c as ICollection).PropertyChanged -= OnSubCollectionPropertyChanged;
+					c.PropertyChanged -= OnSubCollectionPropertyChanged;
 				}
 
+				m_subscribedSubCollections.Clear();
 				break;
 			case NotifyCollectionChangedAction.Replace:
 				foreach (var c in argE.OldItems)
 				{
 					(c as ICollection).PropertyChanged -= OnSubCollectionPropertyChanged;
+					m_subscribedSubCollections.Remove(c as ICollection);
 				}
 
 				foreach (var c in argE.NewItems)
 				{
 					(c as ICollection).PropertyChanged += OnSubCollectionPropertyChanged;
+					m_subscribedSubCollections.Add(c as ICollection);
 				}
 
 				break;
