@@ -408,6 +408,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			// OnDirectoryChanging and OnDirectoryChanged.
 			if ( m_firstRun )
 			{
+				Directory.ItemChanged -= folder_ItemChanged;
+				Directory.ItemChanged += folder_ItemChanged;
 				Directory.ContentChanged += DirectoryContentChanged;
 				m_firstRun = false;
 			}
@@ -614,7 +616,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 		protected override void ReleaseManagedResources()
 		{
 			if ( Directory != null )
+			{
+				Directory.ItemChanged -= folder_ItemChanged;
 				Directory.ContentChanged -= DirectoryContentChanged;
+			}
 			base.ReleaseManagedResources ();
 		}
 	}
