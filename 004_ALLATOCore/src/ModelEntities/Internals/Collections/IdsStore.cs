@@ -26,7 +26,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         /// calls do not change.
         /// </summary>
         public IEnumerable<IGrouping<long, IVariantSimplePersistencyData>> VariantIdsGroupedByImageId =>
-            m_variantAndImageIds.GroupBy(x => x.ImageRowID).ToArray();
+            m_variantAndImageIds.Where(x => x != null).GroupBy(x => x.ImageRowID).ToArray();
 
         public void ClearVariantIdsGroupedByImage()
         {
@@ -91,6 +91,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         public void RemoveVariant(IVariant argVariant)
         {
             m_variantIds.Remove(argVariant.PersistentId);
+            var persistentImpl = argVariant as Persistency.IPersistencyVariant;
+            if (persistentImpl != null)
+            {
+                persistentImpl.DatabaseIdChanged -= OnVariantDatabaseIdChanged;
+            }
         }
 
         public bool Any()
