@@ -350,7 +350,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 			if (base.SetCollectionPersistencyData(argData))
 			{
-				InternalDocument.GetExisitingFolderLocation(argData.FolderLocationData);
+				FolderLocation = InternalDocument.GetExisitingFolderLocation(argData.FolderLocationData);
 			}
 
 			// Loading is not an edit, so the state just read is not marked dirty. This returns
@@ -489,7 +489,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			// A path change is allowed only if every child folder collection can move along with
 			// it.
 			return FolderLocation != null && FolderLocation.CanChangePathTo(argNewAbsoluteFileSystemPath) &&
-						 Collections.OfType<LocationDrivenCollectionBase>().All(c => c != null && c.FolderLocation.CanSubstituteParentPathTo(FolderLocation, argNewAbsoluteFileSystemPath));
+						 Collections.OfType<LocationDrivenCollectionBase>().All(c => c != null && c.FolderLocation != null && c.FolderLocation.CanSubstituteParentPathTo(FolderLocation, argNewAbsoluteFileSystemPath));
 		}
 
 		protected override void FillCollectionImpl(CancellationToken argToken)
@@ -501,10 +501,16 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 				return;
 			}
 
-			m_fillCollectionFinished.Reset();
-			base.FillCollectionImpl(argToken);
-			Interlocked.Exchange(ref m_fillCollectionEntranceLocked, 0);
-			m_fillCollectionFinished.Set();
+			try
+			{
+				m_fillCollectionFinished.Reset();
+				base.FillCollectionImpl(argToken);
+			}
+			finally
+			{
+				Interlocked.Exchange(ref m_fillCollectionEntranceLocked, 0);
+				m_fillCollectionFinished.Set();
+			}
 		}
 
 		private void FillCollectionAndAndWaitUntilIsFilled(CancellationToken argToken)
@@ -545,7 +551,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 
 			foreach (Collection collection in Collections)
 			{
-				if (collection is LocationDrivenCollectionBase && !((LocationDrivenCollectionBase)collection).FolderLocation.CanSubstituteParentPathTo(FolderLocation, absoluteFileSystemPath))
+				if (collection is LocationDrivenCollectionBase && ((LocationDrivenCollectionBase)collection).FolderLocation?.CanSubstituteParentPathTo(FolderLocation, absoluteFileSystemPath) != true)
 				{
 					if (unresolvableCollections == null)
 					{
