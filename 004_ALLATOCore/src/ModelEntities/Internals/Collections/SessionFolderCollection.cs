@@ -167,12 +167,12 @@ argStatsEngine, argUUID)
             else
             {
                 // Unresolved paths get a new uncached instance on every call, so two calls for the
-                // same unresolved location give different objects, and argUUID is not passed on.
+                // same unresolved location give different objects.
                 if (!argCreateIfNotAlreadyCached)
                 {
                     return null;
                 }
-                return new SessionFolderCollection(null, ((BriviVelDocument)argDocument).GetOrCreateFolderLocation(argLocation), argDocument, null, null, ((IBriviVelDocument)argDocument).FileSystem, argStatsEngine);
+                return new SessionFolderCollection(null, ((BriviVelDocument)argDocument).GetOrCreateFolderLocation(argLocation), argDocument, null, null, ((IBriviVelDocument)argDocument).FileSystem, argStatsEngine, argUUID);
             }
 
         }
