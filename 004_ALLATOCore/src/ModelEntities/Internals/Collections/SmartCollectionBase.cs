@@ -662,7 +662,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         RemoveFromSmartCollectionBaseVariantList(variantsToRemove);
         // Stats are updated only when population of the contents has been requested.
         if(IsContentsPopulateRequested)
-          m_statsEngine.UpdateSearchStatsWithNewVariantsAsync(this, variantsToRemove, false);
+          m_statsEngine.UpdateSearchStatsWithDeletedVariantsAsync(this, variantsToRemove);
       }
     }
 
