@@ -183,11 +183,11 @@ internal class VariantsLogic
 		bool linkExisted;
 		lock (m_variantLinksLockMe)
 		{
-			linkExisted = m_variantLinksLockMe.Contains(link);
+			linkExisted = m_variantLinksLockMe.Remove(link);
 		}
 		if (linkExisted)
 		{
-			// The link is deleted from storage but left in the in-memory set.
+			// The link is deleted from storage and from the in-memory set.
 			m_ownerCollection.PersistentDocument.DeleteVariantLinkAsync(link);
 			argBaseOnVariantRemoved(argVariant);
 		}
