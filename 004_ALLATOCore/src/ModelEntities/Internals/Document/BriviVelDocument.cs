@@ -953,10 +953,9 @@ internal abstract class BriviVelDocument : UndoPropertySet, IPersistentDocument,
             if (SecondToLastCapturedImage?.CoreVariants != null
                 && SecondToLastCapturedImage.CoreVariants.Count > 0)
             {
-                // The fallback is promoted once and then dropped, so later reads go back to the
-                // latest capture.
-                m_lastCapturedImage = SecondToLastCapturedImage;
-                SecondToLastCapturedImage = null;
+                // The fallback is returned without replacing the latest capture, so later reads go
+                // back to the latest capture once it has variants.
+                return SecondToLastCapturedImage;
             }
 
             return m_lastCapturedImage;
