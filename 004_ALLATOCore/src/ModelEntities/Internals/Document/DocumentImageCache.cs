@@ -183,20 +183,34 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
         {
             lock( m_cacheLockObject )
             {
+                string normalizedPath = PreparePathCacheKey( argImg.FullpathFilename );
+
+                // An earlier image with the same id or path is returned instead of being replaced.
+                BriviVelImage existing = null;
+                if( argImg.DataBaseId != c_invalidDatabaseIdValue )
+                {
+                    DatabaseIdBasedCache.TryGetValue( argImg.DataBaseId, out existing );
+                }
+
+                if( existing == null && !String.IsNullOrWhiteSpace( normalizedPath ) )
+                {
+                    PathBasedCache.TryGetValue( normalizedPath, out existing );
+                }
+
+                if( existing != null )
+                {
+                    return existing;
+                }
+
                 // Subscribing keeps both dictionaries current when the image's path or id later
                 // changes; RemoveCachedImage must unsubscribe the same handlers.
                 argImg.ImageFilePathChanged += OnCachedImageFilePathChanged;
                 argImg.DatabaseIdChanged += OnCachedImageDatabaseIdChanged;
 
-                // Entries are overwritten rather than rejected, so an earlier image with the same
-                // id or path is replaced in the dictionary and still returned by GetAll only
-                // through the other key, if any.
                 if( argImg.DataBaseId != c_invalidDatabaseIdValue )
                 {
                     DatabaseIdBasedCache[argImg.DataBaseId] = argImg;
                 }
-
-                string normalizedPath = PreparePathCacheKey( argImg.FullpathFilename );
 
                 // Images with an empty or whitespace path are held only by id; if they also have
                 // no id they are not indexed at all.
