@@ -479,11 +479,33 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
         {
             FolderLocation location = argSender as FolderLocation;
 
-            // Unresolved locations are not in the path dictionaries, so their path changes are
-            // handled by the identification-path handler instead.
-            if( location == null || location.IsPathResolved == false )
+            // Unresolved locations are not kept in the path dictionaries, so a location that is now
+            // unresolved only drops its old path key; other changes go to the identification-path handler.
+            if( location == null )
             {
                 // the given change event did not matter to us
+                return;
+            }
+
+            if( location.IsPathResolved == false )
+            {
+                if( argS.OldPathType == PathType.AbsoluteFileSystemPath || argS.OldPathType == PathType.RelativeToDocument )
+                {
+                    IDictionary<string, FolderLocation> staleCache = GetPathCacheForPathType( argS.OldPathType );
+                    string staleKey = PreparePathCacheKey( argS.OldFileSystemPath ?? String.Empty );
+
+                    lock( m_outerAtomicWriteLock )
+                    {
+                        if( staleKey.Length != 0 && staleCache.TryGetValue( staleKey, out var staleCached ) && ReferenceEquals( staleCached, location ) )
+                        {
+                            using( LockUtilities.LockDisposable( m_innerDataRwLock, LockType.E_WRITE, LockingOptions.E_FIRE_INVALID_VALUE_EXCEPTION_ON_NON_LOCKED_DISPOSE ) )
+                            {
+                                staleCache.Remove( staleKey );
+                            }
+                        }
+                    }
+                }
+
                 return;
             }
 
@@ -604,7 +626,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
             {
                 // Acts only if the old key still maps to this exact instance; otherwise the entry
                 // belongs to another location and is left alone.
-                if( m_unresolvedFolderLocationCache.TryGetValue( argOldpath, out var testCached ) && ReferenceEquals( testCached, argSender ) )
+                if( argOldpath != null && m_unresolvedFolderLocationCache.TryGetValue( argOldpath, out var testCached ) && ReferenceEquals( testCached, argSender ) )
                 {
                     using( LockUtilities.LockDisposable( m_innerDataRwLock, LockType.E_WRITE, LockingOptions.E_FIRE_INVALID_VALUE_EXCEPTION_ON_NON_LOCKED_DISPOSE ) )
                     {
