@@ -470,7 +470,6 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
         {
           validate.AdditionalSelectedCollections.AddRange(sideSelections);
         }
-        validate.AdditionalSelectedCollections.Clear();
         // Listeners may replace the primary or side list in the args. From here on, the args are
         // used as the new selection.
         ValiadateCollectionsSelectionChange.RaiseEvent(EventSender, validate);
