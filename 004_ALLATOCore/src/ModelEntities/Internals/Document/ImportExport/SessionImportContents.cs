@@ -396,8 +396,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
                     return false;
                 }
 
-                // This gives the same result as IsPathIgnored, since IgnoreMissingImages is always
-                // set whenever an entry exists.
+                // This is true whenever an entry exists, since IgnoreMissingImages is always set
+                // whenever an entry exists.
                 return v.IgnoreFolder || v.IgnoreMissingImages;
             }
         }
@@ -417,7 +417,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
                     return false;
                 }
 
-                return v.IgnoreFolder || v.IgnoreMissingImages;
+                return v.IgnoreFolder;
             }
         }
 
@@ -447,8 +447,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
                 return null;
             }
 
-            // A set special folder id stays in the id table unless a merge in
-            // ReplaceCollectionPath removes that collection, in which case this lookup throws.
+            // A set special folder id stays in the id table; a merge in ReplaceCollectionPath
+            // repoints it to the surviving collection.
             return m_collectionIdLUT[id];
         }
 
@@ -659,9 +659,14 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
                 //  we update all collection id track tables if there is an already existing collection at destination
                 m_collectionIdLUT.Remove(resCollection.Id);
 
-                // resCollection may still remain in m_albums, m_favorites or m_sessionFolders, and
-                // a special folder id may still point at its id, since only the id, contents and
-                // path tables are updated here.
+                // Special folder ids, favourites and session folders that referred to
+                // resCollection are repointed to collectionImpl.
+                if (m_captureFolderId == resCollection.Id) m_captureFolderId = collectionImpl.Id;
+                if (m_selectsFolderId == resCollection.Id) m_selectsFolderId = collectionImpl.Id;
+                if (m_outputFolderId == resCollection.Id) m_outputFolderId = collectionImpl.Id;
+                if (m_trashFolderId == resCollection.Id) m_trashFolderId = collectionImpl.Id;
+                ReplaceInList(m_favorites, resCollection, collectionImpl);
+                ReplaceInList(m_sessionFolders, resCollection, collectionImpl);
                 if (m_collectionsContentsLUT.ContainsKey(resCollection.Id))
                 {
                     HashSet<ImageImpl> collectionImages = m_collectionsContentsLUT[resCollection.Id];
@@ -694,6 +699,17 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
             // collectionImpl.Path itself is read-only and still holds the old path.
             m_collectionPathLUT.Remove(oldPath);
             m_collectionPathLUT[newPath] = collectionImpl;
+        }
+
+        private static void ReplaceInList(List<CollectionImpl> argList, CollectionImpl argOld, CollectionImpl argNew)
+        {
+            for (int i = 0; i < argList.Count; i++)
+            {
+                if (argList[i] == argOld)
+                {
+                    argList[i] = argNew;
+                }
+            }
         }
 
         public abstract class Collection
