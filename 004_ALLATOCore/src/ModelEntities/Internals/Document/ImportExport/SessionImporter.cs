@@ -43,6 +43,10 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
             {
                 // Strip down the date suffix to recompose it later
                 filename = argDocumentName.Remove(argDocumentName.Length - c_DateLength);
+                if(filename.EndsWith(" - ", StringComparison.Ordinal))
+                {
+                    filename = filename.Remove(filename.Length - 3);
+                }
             }
 
             // Add 19-char date-based suffix
