@@ -21,10 +21,10 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 	/// Properties forwarded from the active project. The setter and the change handler both use
 	/// this list, so a new routed property must be added here.
 	/// </summary>
-	private static readonly string[] mActiveProjectRoutedProperties = new string[13]
+	private static readonly string[] mActiveProjectRoutedProperties = new string[14]
 	{
 		"CaptureLocationProvider", "OutputLocationProvider", "SelectsLocationProvider", "TrashLocationProvider", "OutputRecipes", "CaptureNamingCounter", "CaptureNamingName", "CaptureNamingFormat", "CaptureNamingTokenBasedFormat", "CaptureDestinationCollectionOption",
-		"OutputDestinationCollectionOption", "ImportNamingCounter", "ImportNamingCounterIncrement"
+		"OutputDestinationCollectionOption", "ImportNamingCounter", "ImportNamingCounterIncrement", "CaptureNamingCounterIncrement"
 	};
 
 	private readonly T mRootProject;
@@ -123,13 +123,13 @@ internal abstract class ProjectBasedDocument<T> : BriviVelDocument where T : Pro
 		case "CaptureLocationProvider":
 			// A null location provider falls back to the root, so this returns true only when the
 			// active project has its own provider.
-			return ((IStandardLocationsProvider)activeProject).CaptureLocationProvider == null;
+			return ((IStandardLocationsProvider)activeProject).CaptureLocationProvider != null;
 		case "OutputLocationProvider":
-			return ((IStandardLocationsProvider)activeProject).OutputLocationProvider == null;
+			return ((IStandardLocationsProvider)activeProject).OutputLocationProvider != null;
 		case "SelectsLocationProvider":
-			return ((IStandardLocationsProvider)activeProject).SelectsLocationProvider == null;
+			return ((IStandardLocationsProvider)activeProject).SelectsLocationProvider != null;
 		case "TrashLocationProvider":
-			return ((IStandardLocationsProvider)activeProject).TrashLocationProvider == null;
+			return ((IStandardLocationsProvider)activeProject).TrashLocationProvider != null;
 		default:
 			// The other routed properties are always read from the active project, so root changes
 			// are hidden for them.
