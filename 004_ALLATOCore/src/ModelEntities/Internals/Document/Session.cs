@@ -2135,11 +2135,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                        }
 
                        //Check if folder can be used
-                       var folderExists = false;
+                       var folderExists = Directory.Exists(folder.Path.AbsoluteFileSystemPath);
                        // Even a resolved path may not exist on disk. Retry and
                        // CreateMissingFolders only recheck existence, so the prompt repeats until
                        // the folder appears.
-                       do
+                       while (!folderExists)
                        {
                            var conflictResolutionDecision = new SessionImportConflictDescriptor(
                               SessionImportConflictDescriptor.ConflictResolutionValue.Ignore |
@@ -2180,7 +2180,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                                    }
                                    break;
                            }
-                       } while (!folderExists);
+                       }
                    }
                    finally
                    {
