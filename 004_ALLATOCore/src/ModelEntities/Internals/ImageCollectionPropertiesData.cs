@@ -91,6 +91,16 @@ namespace ALLATO.Core.ModelEntities.Internals
 
         public static bool operator ==(ImageCollectionPropertiesData x, ImageCollectionPropertiesData y)
         {
+            if (ReferenceEquals(x, y))
+            {
+                return true;
+            }
+
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+            {
+                return false;
+            }
+
             return (x.ImageId == y.ImageId &&
                     x.CollectionId == y.CollectionId &&
                     x.IsExpanded == y.IsExpanded &&
