@@ -54,11 +54,14 @@ namespace ALLATO.Core.ModelEntities.Internals
 
             if (imageFileName != null)
             {
-                sideCarPath = sideCarPath.Replace("/ ", "/");
+                while (sideCarPath.Contains("/ "))
+                {
+                    sideCarPath = sideCarPath.Replace("/ ", "/");
+                }
             }
 
             // A safety net
-            if (System.IO.File.Exists(argImageData.ImageCrossPlatformPath.DisplayPath + imageFileName))
+            if (System.IO.File.Exists(System.IO.Path.Combine(argImageData.ImageCrossPlatformPath.DisplayPath, imageFileName)))
             {
                 // The image data is only rewritten when the trimmed name resolves to an existing
                 // file.
@@ -68,9 +71,12 @@ namespace ALLATO.Core.ModelEntities.Internals
 
             if (argSidecarPathIn != null)
             {
-                // Drops a space after each slash, e.g. "a/ b.cos" becomes "a/b.cos". This runs
+                // Drops the spaces after each slash, e.g. "a/  b.cos" becomes "a/b.cos". This runs
                 // whether or not the image data above was rewritten.
-                argSidecarPathOut = argSidecarPathIn.Replace("/ ", "/");
+                while (argSidecarPathOut.Contains("/ "))
+                {
+                    argSidecarPathOut = argSidecarPathOut.Replace("/ ", "/");
+                }
             }
         }
     }
