@@ -54,14 +54,26 @@ namespace ALLATO.Core.ModelEntities
 				waitHandle.Wait();
 				return;
 			}
-			m_metadataProvider.ApplyMetadataFromSettings(argTargetImage);
-			LastImporterState?.Load(argTargetImage, argImageIdToLoad);
-			lock (m_lock)
+			bool loaded = false;
+			try
 			{
-				// The wait handle is removed and signalled under the lock. Once signalled, later
-				// callers find no handle and return at once.
-				m_waitHandlesForLoadingImages.Remove(argTargetImage);
-				resetEvent?.Set();
+				m_metadataProvider.ApplyMetadataFromSettings(argTargetImage);
+				LastImporterState?.Load(argTargetImage, argImageIdToLoad);
+				loaded = true;
+			}
+			finally
+			{
+				lock (m_lock)
+				{
+					// The wait handle is removed and signalled under the lock. Once signalled, later
+					// callers find no handle and return at once, or load again if the load did not complete.
+					m_waitHandlesForLoadingImages.Remove(argTargetImage);
+					if (!loaded)
+					{
+						m_alreadyLoadedImages.Remove(argTargetImage);
+					}
+					resetEvent?.Set();
+				}
 			}
 		}
 	}
