@@ -43,8 +43,10 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
         public DatabaseLoader(DocumentPersistency argDocumentPersistency)
         {
             this.m_documentPersistency = argDocumentPersistency;
-            // Each constructor call replaces the shared dispatcher. Jobs and counters held by the
-            // previous dispatcher are no longer reached through any instance.
+            // Each constructor call replaces the shared dispatcher. Jobs still pending in the
+            // previous dispatcher are sent as one batch before it is replaced.
+            if (mDatabaseLoaderDispatcher != null)
+                mDatabaseLoaderDispatcher.DispatchAll();
             mDatabaseLoaderDispatcher = new DatabaseLoaderDispatcher(mDatabaseLoaderScheduler, argDocumentPersistency);
         }
 
