@@ -106,6 +106,11 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
                     }
                 }
 
+                if (tempCollection.Count == 0)
+                {
+                    return;
+                }
+
                 // The first job's primary key and cancellation token stand for the whole batch.
                 var first = tempCollection.First();
 
@@ -159,9 +164,8 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
                 {
                     if (query.cancellationToken.IsCancellationRequested)
                     {
-                        // Cancellation of any one job ends the whole batch. The remaining jobs are
-                        // neither fetched nor counted.
-                        return;
+                        // A cancelled job is skipped. The remaining jobs of the batch still run.
+                        continue;
                     }
 
                     query.LoadingFinishedCallback(
