@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -22,10 +23,33 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
         /// </summary>
         private int _delegatesQueuedOrRunning;
         /// <summary>
-        /// Pending tasks are ordered by SchedulerKey.CompareTo, which looks only at Priority. Keys
-        /// of equal priority therefore count as the same entry.
+        /// Pending tasks are ordered by SchedulerKey.CompareTo, which looks only at Priority. Distinct
+        /// keys of equal priority are kept apart by SequenceComparer.
         /// </summary>
-        private readonly SortedDictionary<SchedulerKey, Task> _tasks = new SortedDictionary<SchedulerKey, Task>();
+        private readonly SortedDictionary<SchedulerKey, Task> _tasks = new SortedDictionary<SchedulerKey, Task>(new SequenceComparer());
+
+        /// <summary>Orders by SchedulerKey.CompareTo, then separates distinct keys of equal priority.</summary>
+        private sealed class SequenceComparer : IComparer<SchedulerKey>
+        {
+            private readonly ConditionalWeakTable<SchedulerKey, object> _order = new ConditionalWeakTable<SchedulerKey, object>();
+            private long _next;
+
+            public int Compare(SchedulerKey x, SchedulerKey y)
+            {
+                int result = Comparer<SchedulerKey>.Default.Compare(x, y);
+                if (result != 0 || ReferenceEquals(x, y) || x == null || y == null)
+                {
+                    return result;
+                }
+
+                return this.GetOrder(x).CompareTo(this.GetOrder(y));
+            }
+
+            private long GetOrder(SchedulerKey key)
+            {
+                return (long)this._order.GetValue(key, _ => (object)Interlocked.Increment(ref this._next));
+            }
+        }
 
         /// <summary>Initializes an instance of the scheduler.</summary>
         /// <param name="maxDegreeOfParallelism">The maximum degree of parallelism provided by this scheduler.</param>
@@ -55,7 +79,7 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
                 // delegates currently queued or running to process tasks, schedule another.
                 if (!this._tasks.ContainsKey(taskKey))
                 {
-                    // Reached only when no key of equal priority is already queued. Otherwise the
+                    // Reached only when the same key is not already queued. Otherwise the
                     // task is not stored.
                     this._tasks.Add(taskKey, argTask);
                     // A new worker is started only below the cap. Otherwise the running workers
@@ -157,9 +181,11 @@ namespace ALLATO.Core.ModelEntities.Persistency.CollectionLoaderHelper
 
             lock (this._tasks)
             {
-                // SortedDictionary finds the entry by CompareTo, so any queued key with the same
-                // priority matches.
-                return this._tasks.Remove(this.GetTaskKey(task));
+                // SortedDictionary finds the entry by the comparer; only the entry holding this
+                // task is removed.
+                SchedulerKey key = this.GetTaskKey(task);
+                Task queued;
+                return this._tasks.TryGetValue(key, out queued) && queued == task && this._tasks.Remove(key);
             }
         }
 
