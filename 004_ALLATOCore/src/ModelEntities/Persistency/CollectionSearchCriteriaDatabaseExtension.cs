@@ -106,6 +106,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
                                     additionalLogicOperatorNeeded = false;
                                 }
 
+                                if (!anyValidFilterItem)
+                                {
+                                    filterString += "(";
+                                }
+
                                 anyValidFilterItem = true;
                                 filterString += GenerateSearchString(fieldInfo, filterItem);
 
@@ -121,6 +126,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
                         }
                     }
 
+                    if (anyValidFilterItem)
+                    {
+                        filterString += ")";
+                    }
+
                     // The operator between groups is deferred and written only when the next group
                     // emits an item, so an empty trailing group leaves no operator at the end.
                     if (--groupsCount > 0)
@@ -133,7 +143,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 }
             }
 
-            return filterString;
+            // The whole condition is parenthesized too, so the AND that joins it to another
+            // criteria's condition does not bind to its last group alone.
+            return filterString.Length > 0 ? "(" + filterString + ")" : filterString;
         }
 
         private static string GenerateSearchString(MetadataFieldInfo argFieldInfo, BaseFilter argFilter)
