@@ -86,11 +86,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 return false;
             string toSplit = path.Replace('/', Path.DirectorySeparatorChar).TrimEnd(new[] { Path.DirectorySeparatorChar, ' ' });
             int fileNamePos = toSplit.LastIndexOf(Path.DirectorySeparatorChar);
-            // A bare file name with no directory part is rejected.
+            // A bare file name with no directory part lies directly in the base folder.
             if (fileNamePos == -1)
             {
-                Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.Persistency, @"Path [" + path + "] is not a correctly formatted path to file");
-                return false;
+                fileName = toSplit;
+                return true;
             }
             fileName = toSplit.Substring(fileNamePos + 1);
             dir = path.Substring(0, fileNamePos + 1);
