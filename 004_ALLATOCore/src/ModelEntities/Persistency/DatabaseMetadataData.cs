@@ -189,10 +189,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 return true;
             }
 
-            if (fullyLoadedEvent.WaitOne())
+            lock (releaseEventLock)
             {
-                ReleaseFullyLoadedEvent();
-                return true;
+                if (fullyLoadedEvent == null || fullyLoadedEvent.WaitOne())
+                {
+                    ReleaseFullyLoadedEvent();
+                    return true;
+                }
             }
 
             return false;
