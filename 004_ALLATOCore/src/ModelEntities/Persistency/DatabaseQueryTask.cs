@@ -46,11 +46,16 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		{
 			// The delegate's result is discarded; only its side effects matter to whoever queued
 			// the task.
-			m_executeMe();
-
-			// The event is signalled only when the delegate returns. If the delegate throws, Set
-			// is skipped and a thread waiting on the event stays blocked.
-			m_autoResetEvent?.Set();
+			try
+			{
+				m_executeMe();
+			}
+			finally
+			{
+				// The event is signalled whether the delegate returns or throws, so a thread
+				// waiting on the event is released.
+				m_autoResetEvent?.Set();
+			}
 		}
 	}
 
@@ -85,9 +90,14 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		{
 			// The argument captured at construction is passed now, so the call runs with the value
 			// it had when the task was queued.
-			m_executeMe(m_type);
-
-			m_autoResetEvent?.Set();
+			try
+			{
+				m_executeMe(m_type);
+			}
+			finally
+			{
+				m_autoResetEvent?.Set();
+			}
 		}
 	}
 
@@ -124,11 +134,16 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		/// </summary>
 		public override void Execute()
 		{
-			// Both arguments are captured at construction, and the event is signalled only after
-			// the call returns normally.
-			m_executeMe(m_type1, m_type2);
-
-			m_autoResetEvent?.Set();
+			// Both arguments are captured at construction, and the event is signalled after
+			// the call returns or throws.
+			try
+			{
+				m_executeMe(m_type1, m_type2);
+			}
+			finally
+			{
+				m_autoResetEvent?.Set();
+			}
 		}
 	}
 }
