@@ -691,6 +691,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
             lock (dbCommands.SyncObject)
             {
+                bool commitReached = false;
                 try
                 {
                     // -1 marks a collection that was never inserted, so there is no row to delete
@@ -699,17 +700,22 @@ namespace ALLATO.Core.ModelEntities.Persistency
                     {
                         BeginTransaction();
                         dbCommands.DeleteCollection(collectionId);
+                        commitReached = true;
                         Commit(false);
                     }
                 }
                 catch (SQLiteException ex)
                 {
-                    // On IoErr there is no Rollback, so the BeginTransaction above leaves
-                    // TTSCounter one level too high.
+                    // On IoErr the BeginTransaction above is also undone by Rollback, unless
+                    // Commit has been reached and has already decremented the counter.
                     if (ex.ErrorCode == (int)SQLiteErrorCode.IoErr)
                     {
                         Log.LogLine(Log.TraceLevel.Error, Log.TraceTag.ModelEntities, String.Format(I18N.SESSION_CANNOT_SAVE_FILE_MISSING, mDatabasePath) + ex.Message);
                         ret = DbResult.DatabaseNotFound;
+                        if (!commitReached)
+                        {
+                            Rollback();
+                        }
                     }
                     else
                     {
@@ -717,14 +723,20 @@ namespace ALLATO.Core.ModelEntities.Persistency
                         ret = DbResult.Error;
                         // This undoes the BeginTransaction above. Without it, TTSCounter would
                         // stay raised and no later Commit would reach 0.
-                        Rollback();
+                        if (!commitReached)
+                        {
+                            Rollback();
+                        }
                     }
                 }
                 catch (Exception ex)
                 {
                     SetLastErrorString(ex.Message + ", " + ex.StackTrace);
                     ret = DbResult.Error;
-                    Rollback();
+                    if (!commitReached)
+                    {
+                        Rollback();
+                    }
                 }
             }
 
@@ -1459,12 +1471,17 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 {
                     BeginTransaction();
 
-                    foreach (var p in itemsToPersist)
+                    try
                     {
-                        dbCommands.InsertOrUpdateImageCollectionProperties(p.GetData());
+                        foreach (var p in itemsToPersist)
+                        {
+                            dbCommands.InsertOrUpdateImageCollectionProperties(p.GetData());
+                        }
                     }
-
-                    Commit(false);
+                    finally
+                    {
+                        Commit(false);
+                    }
                 }
             }
             catch (Exception ex)
@@ -1507,19 +1524,24 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
                     // Each link is dequeued only after its insert succeeds. On an exception, the
                     // unwritten remainder is requeued and the written ones are not repeated. On
-                    // that path Commit is not reached.
-                    while (itemsToPersist.Count > 0)
+                    // that path Commit still runs, so the written ones are kept.
+                    try
                     {
-                        var link = itemsToPersist.Peek();
+                        while (itemsToPersist.Count > 0)
+                        {
+                            var link = itemsToPersist.Peek();
 
-                        var collectionId = link.Collection.DatabaseID;
-                        var variantId = link.Variant.PersistentId;
-                        dbCommands.InsertVariantCollectionLink(collectionId, variantId);
+                            var collectionId = link.Collection.DatabaseID;
+                            var variantId = link.Variant.PersistentId;
+                            dbCommands.InsertVariantCollectionLink(collectionId, variantId);
 
-                        itemsToPersist.Dequeue();
+                            itemsToPersist.Dequeue();
+                        }
                     }
-
-                    Commit(false);
+                    finally
+                    {
+                        Commit(false);
+                    }
                 }
             }
             catch(Exception ex)
@@ -1682,11 +1704,13 @@ namespace ALLATO.Core.ModelEntities.Persistency
         {
             lock (dbCommands.SyncObject)
             {
+                bool commitReached = false;
                 try
                 {
                     BeginTransaction();
                     bool imageInserted;
                     InsertOrUpdateImage(image, out imageInserted);
+                    commitReached = true;
                     Commit(false);
                     // The image is flagged as persisted only after the commit, and only for a
                     // fresh insert, not an update.
@@ -1698,10 +1722,12 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 catch (Exception ex)
                 {
                     Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.ModelEntities, "Can't persist stack/image/variant  " + ((ICoreImage)image).FullpathFilename + ". Exception: " + ex.Message);
-                    // Rollback balances the BeginTransaction. If the exception came from Commit
-                    // itself, the counter has already been decremented and this decrements it
-                    // again.
-                    Rollback();
+                    // Rollback balances the BeginTransaction. Once Commit has been reached, the
+                    // counter has already been decremented, so Rollback is skipped.
+                    if (!commitReached)
+                    {
+                        Rollback();
+                    }
                     throw;
                 }
             }
@@ -1711,16 +1737,21 @@ namespace ALLATO.Core.ModelEntities.Persistency
         {
             lock (dbCommands.SyncObject)
             {
+                bool commitReached = false;
                 try
                 {
                     BeginTransaction();
                     UpdateImageTrashFlag(image);
+                    commitReached = true;
                     Commit(false);
                 }
                 catch (Exception ex)
                 {
                     Log.LogLineAndDebugFail(Log.TraceLevel.Error, Log.TraceTag.ModelEntities, "Can't persist stack/image/variant  " + ((ICoreImage)image).FullpathFilename + ". Exception: " + ex.Message);
-                    Rollback();
+                    if (!commitReached)
+                    {
+                        Rollback();
+                    }
                     throw;
                 }
             }
