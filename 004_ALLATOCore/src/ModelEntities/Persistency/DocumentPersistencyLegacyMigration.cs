@@ -355,7 +355,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
             Func<string, ISessionDocument> createSessionFunction, IMigrationProgressSink progressSink = null,
             IMigrationConlictResolver resolver = null, IMigrationResult migrationResult = null)
         {
-            LogMigrationMessage("Starting session database migration (" + oldSessionFileDatabasePath + ") ");
+            LogMigrationMessage("Starting session database migration ({0}) ", oldSessionFileDatabasePath);
 
             if (string.IsNullOrEmpty(newDatabaseFileName))
             {
