@@ -74,6 +74,12 @@ internal class PersistencyLayerCollectionFillingThread
 
 		var collectionFillTask = new CollectionFillTask(collection, cancellationToken);
 		m_collectionFillTasks.Enqueue(collectionFillTask);
+		if (m_collectionFillThreadCancellationTokenSource.IsCancellationRequested)
+		{
+			collectionFillTask.Completed();
+			return collectionFillTask;
+		}
+
 		m_collectionFillRequestEvent.Set();
 		return collectionFillTask;
 	}
@@ -159,6 +165,11 @@ internal class PersistencyLayerCollectionFillingThread
 					collectionFillTask.Completed();
 				}
 			}
+		}
+
+		while (m_collectionFillTasks.TryDequeue(out var remainingFillTask))
+		{
+			remainingFillTask.Completed();
 		}
 
 		(argDocumentPersistency as DocumentPersistency).ClearSQLiteCommandsCache();
