@@ -266,16 +266,16 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		#region sidecars
 		internal SideCarEntry AddSideCarEntry(string argHash, string argRelativePath, string argDisplayName, SideCarEntry.SideCarType argType)
 		{
-			m_insertSidecar.Parameters["Z_ENT"].Value = 29;
-			m_insertSidecar.Parameters["ZNAME"].Value = argRelativePath;
-			m_insertSidecar.Parameters["ZDISPLAYNAME"].Value = argDisplayName;
-			m_insertSidecar.Parameters["ZTYPE"].Value = (int)argType;
-			m_insertSidecar.Parameters["ZFILEHASH"].Value = argHash;
 			object newPK;
 			// Locking on the connection serializes use of the shared insert command with other
 			// work on that connection.
 			lock (m_insertSidecar.Connection)
 			{
+				m_insertSidecar.Parameters["Z_ENT"].Value = 29;
+				m_insertSidecar.Parameters["ZNAME"].Value = argRelativePath;
+				m_insertSidecar.Parameters["ZDISPLAYNAME"].Value = argDisplayName;
+				m_insertSidecar.Parameters["ZTYPE"].Value = (int)argType;
+				m_insertSidecar.Parameters["ZFILEHASH"].Value = argHash;
 				newPK = m_insertSidecar.CO_ExecuteScalar(this);
 			}
 
@@ -406,16 +406,14 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			using (command)
 			using (var reader = command.CO_ExecuteReader())
 			{
-				// The stack ordinals are looked up unconditionally, so this assumes the reader
-				// exposes STACKOUTLINE, STACKSORTORDER, STACKPICKEDIMAGE and STACKROWID even when
-				// stack data is not read.
-				int imgRowIdOrdinal = reader.GetOrdinal("IMAGEROWID");
-				int stackOutlineOrdinal = reader.GetOrdinal("STACKOUTLINE");
-				int stackSortOrderOrdinal = reader.GetOrdinal("STACKSORTORDER");
-				int stackPickedImageOrdinal = reader.GetOrdinal("STACKPICKEDIMAGE");
-				int stackRowIdOrdinal = reader.GetOrdinal("STACKROWID");
-				OrdinalsProvider imageOrdinals = null;
+				// The stack ordinals are looked up only when stack data is read.
 				bool retrieveStackData = ((IPersistencyCollection)argCollection).ShouldPersistStacks;
+				int imgRowIdOrdinal = reader.GetOrdinal("IMAGEROWID");
+				int stackOutlineOrdinal = retrieveStackData ? reader.GetOrdinal("STACKOUTLINE") : -1;
+				int stackSortOrderOrdinal = retrieveStackData ? reader.GetOrdinal("STACKSORTORDER") : -1;
+				int stackPickedImageOrdinal = retrieveStackData ? reader.GetOrdinal("STACKPICKEDIMAGE") : -1;
+				int stackRowIdOrdinal = retrieveStackData ? reader.GetOrdinal("STACKROWID") : -1;
+				OrdinalsProvider imageOrdinals = null;
 				// Reading stops without error once the connection is closed or the token is
 				// cancelled, so callers may receive a partial sequence.
 				while (mConn != null && mConn.State == ConnectionState.Open && reader.Read())
