@@ -16,7 +16,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		public override object Invoke(object[] args)
 		{
 			// A missing argument returns false instead of failing the query.
-			if (args == null || args[0] == null)
+			if (args == null || args[0] == null || args[0] is DBNull)
 				return false;
 
 			// Only bit value 4 is tested, so 5 or 12 give true and 2 or 8 give false.
