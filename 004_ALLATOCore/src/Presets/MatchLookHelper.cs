@@ -102,6 +102,7 @@ namespace ALLATO.Core.Presets
             // The embedded profile is ignored on read, so the Adobe RGB tag written by
             // EncodeBitmaps has no effect here. Each frame is converted to Rgb24, which drops any
             // alpha.
+            argStream.Seek(0, SeekOrigin.Begin);
             BitmapDecoder decoder = new TiffBitmapDecoder(argStream, BitmapCreateOptions.IgnoreColorProfile | BitmapCreateOptions.IgnoreImageCache, BitmapCacheOption.Default);
             foreach (var frame in decoder.Frames)
             {
