@@ -163,6 +163,8 @@ namespace ALLATO.Core.Ranges
             // Noise, grain and detail amounts have no negative direction, so they start at zero.
             case "NoiseReductionAmount":
                return new PropertyRange(0f, 100f);
+            case "AIDenoiseAmount":
+               return new PropertyRange(0f, 100f);
             case "CleanNoiseAmount":
                return new PropertyRange(0f, 100f);
             case "SurfaceSmoothnessAmount":
