@@ -44,9 +44,9 @@ namespace ALLATO.Core.Retouching
             {
                 CoreRetouchingLayer useLayer = m_layer ??
                     new CoreRetouchingLayer(null, NoUndoManager.CreateForTemporaryUse("Do"));
-                // Clearing the field means a second Do() on this object builds a fresh layer
-                // instead of inserting the caller's layer instance a second time.
-                m_layer = null; // In case Do() is called on same object, only reuse it the first time.
+                // Keeping the layer means a second Do() on this object (redo after undo) inserts
+                // the same layer instance again, with its content.
+                m_layer = useLayer; // In case Do() is called on same object, reuse the same layer.
                 m_selectedIndexBeforeAdding = m_layers.SelectedLayerIndex;
                 m_layers.AddWithNoUndo(useLayer, m_insertAtIndex);
             }
