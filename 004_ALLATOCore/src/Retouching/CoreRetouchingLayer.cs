@@ -1481,7 +1481,13 @@ namespace ALLATO.Core.Retouching
                 // Masks are cloned, not shared, so later edits to a mask in the clone leave the
                 // original's mask untouched.
                 if (originalMask != null)
+                {
+                    // Copying the properties registered the original mask with the clone; give it
+                    // back to this layer before the clone gets its own copy.
+                    originalMask.ParentVariant = ParentVariant;
+                    originalMask.MaskContentChangedEvent -= returnClone.Mask_ContentChanged;
                     returnClone.SetMaskWithType(maskType, originalMask.Clone(nameof(FastClone)).GetAsMutableMask(argCallerForAnalytics));
+                }
             }
 
             return returnClone;
