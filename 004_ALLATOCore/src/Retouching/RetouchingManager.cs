@@ -764,7 +764,7 @@ public partial class RetouchingManager : INotifyPropertyChanged, IHandleKeyedMes
             .GetImage(argImageFullpathFileName)
             ?.Variants
             .Where(v => PathHelper.PathEquals(((ICoreImage)v.Image).FullpathFilename, argImageFullpathFileName)
-                        && (((ICoreVariant)v).RetouchingLayers.Any(l => s_denoiseAwareMaskTypes.Any(m => l.GetMaskWithType(m) is not null))
+                        && (((ICoreVariant)v).RetouchingLayers?.Any(l => s_denoiseAwareMaskTypes.Any(m => l.GetMaskWithType(m) is not null)) == true
                             || HasStrayHairEnabled(v)))
             .ToList();
         if (variantsToRegenerate == null || variantsToRegenerate.Count == 0)
