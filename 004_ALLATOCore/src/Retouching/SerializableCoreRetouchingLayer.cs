@@ -98,7 +98,15 @@ public class SerializableCoreRetouchingLayer : ISerializable
 				var maskTypeName = Enum.GetName(typeof(IC_RetouchingMaskType), maskType) ?? "";
 				// An absent entry leaves the type out of the dictionary, while a zero-length entry
 				// is stored as a null mask. The two cases mean different things to readers.
-				var serializedData = argInfo.GetValue(maskTypeName, typeof(byte[])) as byte[];
+				byte[]? serializedData;
+				try
+				{
+					serializedData = argInfo.GetValue(maskTypeName, typeof(byte[])) as byte[];
+				}
+				catch (SerializationException)
+				{
+					continue;
+				}
 				if (serializedData is not null)
 				{
 					masks[maskType] = serializedData.Length == 0
