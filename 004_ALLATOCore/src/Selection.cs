@@ -198,7 +198,7 @@ namespace ALLATO.Core
         public IVariant CompareVariant
         {
             get { return null == m_collection ? null : m_collection.CompareVariant; }
-            set { m_collection.CompareVariant = value; }
+            set { if (null != m_collection) { m_collection.CompareVariant = value; } }
         }
         /// <summary>
         /// The selected variants
