@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -24,6 +25,12 @@ namespace ALLATO.Core.Serialization
     /// The dictionary of standard converters that should be used for certain types in the serialization.
     /// </summary>
     private static Dictionary<Type, TypeConverter> s_standardConverters;
+
+    /// <summary>
+    /// Serializers for child objects, reused per type and root element name.
+    /// </summary>
+    private static readonly ConcurrentDictionary<Tuple<Type, string>, XmlSerializer> s_serializers =
+      new ConcurrentDictionary<Tuple<Type, string>, XmlSerializer>();
 
     /// <summary>
     /// Static initializer for that dictionary.
@@ -123,14 +130,27 @@ namespace ALLATO.Core.Serialization
     }
 
     /// <summary>
+    /// Gets a serializer for <paramref name="argType" /> with the given root element name.
+    /// </summary>
+    private static XmlSerializer GetSerializer(Type argType, string argRootName)
+    {
+      return s_serializers.GetOrAdd(Tuple.Create(argType, argRootName),
+        k => new XmlSerializer(k.Item1, new XmlRootAttribute(k.Item2) { Namespace = null }));
+    }
+
+    /// <summary>
     /// Reads the XML-formatted nodes into your class.
     /// </summary>
     /// <param name="argReader">The arg reader.</param>
     public void ReadXml(XmlReader argReader)
     {
-      // An empty root element has no children and no end tag, so reading on would consume the next
-      // sibling's content.
-      if (argReader.IsEmptyElement) return;
+      // An empty root element has no children and no end tag, so it is stepped over alone; running
+      // the loop would consume the next sibling's content.
+      if (argReader.IsEmptyElement)
+      {
+        argReader.Read();
+        return;
+      }
 
       var hasData = false;
       // After a child object is deserialized the reader already sits on the next node, so hasData
@@ -196,8 +216,7 @@ namespace ALLATO.Core.Serialization
           // "not serialize a particular asset", we serialize it separately,
           // thus name it metadata specifically, so a SideCarReader may pick it up.
           // and map it to the correct object.
-          var serializer = new XmlSerializer(ri.PropertyType,
-            new XmlRootAttribute(pci.Name) { Namespace = null });
+          var serializer = GetSerializer(ri.PropertyType, pci.Name);
 
           // Deserialize consumes the whole child element, including its end tag.
           var serializedObject = serializer.Deserialize(argReader);
@@ -257,8 +276,7 @@ namespace ALLATO.Core.Serialization
           futrueXmlns.Add(string.Empty, string.Empty);
 
           // Passing an empty prefix and namespace keeps xmlns declarations off the child element.
-          var ser = new XmlSerializer(p.PropertyType,
-            new XmlRootAttribute(childName) { Namespace = null });
+          var ser = GetSerializer(p.PropertyType, childName);
 
           ser.Serialize(argWriter, val, futrueXmlns);
           wasSerialized = true;
