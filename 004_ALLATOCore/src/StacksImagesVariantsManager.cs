@@ -260,15 +260,21 @@ namespace ALLATO.Core
         {
           var ascending = true;
           int oldIndex = this.m_stacks.IndexOf(argNewStack);
+          int destinationStackIndex = this.m_stacks.IndexOf(argDestinationStack);
+          // Taking out a stack that sits above the destination moves the destination up by one.
+          if (oldIndex < destinationStackIndex)
+          {
+            destinationStackIndex--;
+          }
           int destinationIndex;
           if (argInsertBeforeSelected)
           {
-            destinationIndex = Math.Max(0, this.m_stacks.IndexOf(argDestinationStack));
+            destinationIndex = Math.Max(0, destinationStackIndex);
           }
           else
           {
             // Inserting after the last stack clamps to the final index.
-            destinationIndex = Math.Min(this.m_stacks.Count - 1, this.m_stacks.IndexOf(argDestinationStack) + 1);
+            destinationIndex = Math.Min(this.m_stacks.Count - 1, destinationStackIndex + 1);
           }
           this.m_stacks.Move(oldIndex, destinationIndex);
           // The new list order becomes manual indexes, always ascending, and manual sort is set so
@@ -359,7 +365,7 @@ namespace ALLATO.Core
           var referenceManualSortIndexUp = referenceManualSortIndex + argStacks.Length;
           foreach (var selStack in argStacks)
           {
-            selStack.ManualSortIndex = referenceManualSortIndexUp - i--;
+            selStack.ManualSortIndex = referenceManualSortIndexUp - i++;
           }
         }
 
