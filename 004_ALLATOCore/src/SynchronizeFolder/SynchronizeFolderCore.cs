@@ -43,9 +43,12 @@ namespace ALLATO.Core.SynchronizeFolder
             }
 
             // The first item's document is used for every item. The "as" cast yields null for a
-            // non-catalog document, but the next line dereferences it before the null check
-            // further down.
+            // non-catalog document, in which case there is nothing to do.
             ICatalogDocument document = argDatas.First().Collection.Document as ICatalogDocument;
+            if (document == null)
+            {
+                return;
+            }
 
             // Set up duplicates management info
             var duplicateInfo = new DuplicatesCheckManager(document.CheckAndFetchDuplicatesFromDB);
@@ -110,8 +113,8 @@ namespace ALLATO.Core.SynchronizeFolder
         }
 
         /// <summary>
-        /// This is async void, so callers can't await it. Every exception from the background
-        /// delete is swallowed, and argActivityStop is not called when DeleteImages throws.
+        /// This is async void, so callers can't await it. An exception from the background
+        /// delete is logged, and argActivityStop is still called when DeleteImages throws.
         /// </summary>
         public static async void DeleteImagesAsync(
             [NotNull] Action argActivityStop,
@@ -123,8 +126,10 @@ namespace ALLATO.Core.SynchronizeFolder
                 await Task.Run(
                     () => DeleteImages(argActivityStop, argData, argMessageHandler));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.LogLine(Log.TraceLevel.Warning, Log.TraceTag.General, $"Deleting images has failed: Message: {ex.Message}");
+                argActivityStop?.Invoke();
             }
         }
 
