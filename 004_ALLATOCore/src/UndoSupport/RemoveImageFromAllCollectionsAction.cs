@@ -29,6 +29,7 @@ internal class RemoveImageFromAllCollectionsAction : UndoableAction
 
     public override void Do()
     {
+        m_albumCollections.Clear();
         // Stacks is copied with ToList, so the loop does not enumerate it while RemoveVariants
         // runs. The stack element of the tuple is discarded.
         foreach ((IAlbumCollection collection, _) in m_image.Stacks.ToList()
@@ -36,9 +37,10 @@ internal class RemoveImageFromAllCollectionsAction : UndoableAction
                      .Select(argStack => (argStack?.Collection as IAlbumCollection, (Stack?)argStack)))
         {
             collection!.RemoveVariants(m_image.Variants);
-            // The list is never cleared. A second Do appends again, and a collection reached
-            // through two stacks is recorded twice.
-            m_albumCollections.Add(collection);
+            // The list is cleared at the start of Do, and a collection reached through two stacks
+            // is recorded once.
+            if (!m_albumCollections.Contains(collection))
+                m_albumCollections.Add(collection);
         }
     }
 
