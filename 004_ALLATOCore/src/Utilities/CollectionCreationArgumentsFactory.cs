@@ -109,9 +109,9 @@ namespace ALLATO.Core.Utilities
         public static ICollectionCreationParameters GetParamsForIVirtualFolderCollection(string argVirtualFolderCollectionName,
             ISearchCriteria argInitialSearch = null, ISearchCriteria argInitialFilter = null, Guid? argUUID = null)
         {
-            // argUUID is accepted but not passed on, so UUID stays null here.
+            // argUUID is passed on as the UUID.
             return new InternalArgumentsImplementation(argVirtualFolderCollectionName, null, null, null,
-                argInitialSearch, argInitialFilter);
+                argInitialSearch, argInitialFilter, argUUID);
         }
 
         /// <summary>
@@ -120,9 +120,9 @@ namespace ALLATO.Core.Utilities
         public static ICollectionCreationParameters GetParamsForIProjectCollection(string argProjectCollectionName,
             ISearchCriteria argInitialSearch = null, ISearchCriteria argInitialFilter = null, Guid? argUUID = null)
         {
-            // argUUID is accepted but not passed on, so UUID stays null here.
+            // argUUID is passed on as the UUID.
             return new InternalArgumentsImplementation(argProjectCollectionName, null, null, null, argInitialSearch,
-                argInitialFilter);
+                argInitialFilter, argUUID);
         }
 
         /// <summary>
