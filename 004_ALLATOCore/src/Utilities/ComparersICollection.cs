@@ -42,11 +42,13 @@ namespace ALLATO.Core.Utilities
             }
 
             /// <summary>
-            /// Hashes by reference even though Equals can match distinct folder instances, so equal
-            /// folder collections may get different hashes in hashed containers.
+            /// Hashes folder collections by their document so that equal folder collections get the
+            /// same hash; other collections hash by their own hash code.
             /// </summary>
             public int GetHashCode(ICollection obj)
             {
+                if (obj is IFolderCollectionBase folderCollectionBase)
+                    return folderCollectionBase.Document?.GetHashCode() ?? 0;
                 if (obj != null) return ((object)obj).GetHashCode();
                 return 0;
             }
