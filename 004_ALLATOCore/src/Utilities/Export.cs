@@ -110,7 +110,7 @@ namespace ALLATO.Core.Utilities
                 var customSettingsTarget = string.IsNullOrWhiteSpace(argCustomSettingsRootDir) ? null : Path.Combine(argCustomSettingsRootDir, argImage.FileName + ".cos");
                 ImagePersistency.WriteToFile(exportImage, argAuthorInfo, customSettingsTarget);
             }
-            else if (argImage.IsPackageFile)
+            else if (argImage.IsPackageFile || argExportAsEip)
             {
                 // When IsPackageFile is true then argImage is just a thin wrapper around an image and the exported copy needs a variant of its own.
                 if (exportImage != null)
