@@ -17,10 +17,29 @@ namespace ALLATO.Core.Utilities
             public bool Equals(IPathProvider argX, IPathProvider argY) => ArePathsEqual(argX, argY);
 
             /// <summary>
-            /// Hash uses object identity while Equals uses path equality, so two equal paths in
-            /// distinct objects can hash differently.
+            /// Hash follows path equality: invalid or blank paths use object identity, resolved paths share
+            /// one hash because their comparison is decided by the file system utilities, and unresolved
+            /// paths hash their display text ignoring case.
             /// </summary>
-            public int GetHashCode(IPathProvider argObj) => argObj?.GetHashCode() ?? 0;
+            public int GetHashCode(IPathProvider argObj)
+            {
+                if (argObj == null)
+                {
+                    return 0;
+                }
+
+                if (!argObj.IsValidPath)
+                {
+                    return argObj.GetHashCode();
+                }
+
+                if (argObj.IsPathResolved)
+                {
+                    return 1;
+                }
+
+                return string.IsNullOrWhiteSpace(argObj.DisplayPath) ? argObj.GetHashCode() : StringComparer.InvariantCultureIgnoreCase.GetHashCode(argObj.DisplayPath);
+            }
         }
 
         public static bool ArePathsEqual(this IPathProvider argPathA, IPathProvider argPathB)
