@@ -38,7 +38,10 @@ public class BatchedNotifyCollectionChanged : BatchableTaskBase
     if (argTask is not BatchedNotifyCollectionChanged otherTask)
       return false;
 
-    // Assumes both lists are non-empty; a task built with null args throws here.
+    // A task built with null args has no entries and does not merge.
+    if (otherTask.m_eventArgsList.Last == null || m_eventArgsList.Last == null)
+      return false;
+
     if (otherTask.m_eventArgsList.Last.Value.Action != m_eventArgsList.Last.Value.Action)
       return false;
 
