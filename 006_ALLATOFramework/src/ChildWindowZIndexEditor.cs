@@ -47,11 +47,11 @@ public class ChildWindowZIndexEditor
       return false;
     }
 
-    // Passing the parent handle as insert-after changes only the z-order; size, position, redraw
+    // Passing HWND_TOP (zero) as insert-after changes only the z-order; size, position, redraw
     // and activation flags leave the rest alone.
     return m_setWindowPosFunc?.Invoke(
       argChildWindow.Handle,
-      argParentWindow.Handle,
+      IntPtr.Zero,
       argChildWindow.DesktopLocation.X,
       argChildWindow.DesktopLocation.Y,
       c_noSizeChange,
