@@ -34,8 +34,16 @@ namespace ALLATO.Framework.Collections
         /// </summary>
         public void Add(TKey argKey, TValue argValue)
         {
-            m_key2Value.Add(argKey, argValue);
             m_value2Key.Add(argValue, argKey);
+            try
+            {
+                m_key2Value.Add(argKey, argValue);
+            }
+            catch
+            {
+                m_value2Key.Remove(argValue);
+                throw;
+            }
         }
 
         public bool TryGetByKey([NotNull] TKey argKey, out TValue argValue)
