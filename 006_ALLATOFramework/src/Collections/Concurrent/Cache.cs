@@ -170,6 +170,10 @@ public class Cache<TKey, TValue>
 					catch
 					{
 					}
+					if (node.Value.Value != null)
+					{
+						m_valueDisposeAction?.Invoke(node.Value.Value.Value);
+					}
 					node.Value.List?.Clear();
 				}
 			}
