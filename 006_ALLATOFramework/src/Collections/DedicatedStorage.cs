@@ -268,9 +268,8 @@ namespace ALLATO.Framework.Collections
 
 		private static bool IsKeyValid(ulong argKey, ulong argSignature)
 		{
-			// The key must contain every signature bit. This is a subset test, not an equality
-			// test, so a key with extra signature bits can pass.
-			return (argKey > 0 && (argKey & argSignature) == argSignature);
+			// The key's signature byte must equal the given signature exactly.
+			return (argKey > 0 && (argKey & c_maskPropertySignature) == argSignature);
 		}
 		public static bool KeysEqual(ulong argKey, ulong argKey2)
 		{
@@ -532,14 +531,11 @@ namespace ALLATO.Framework.Collections
 					return this;
 				ulong expectedSignature           = this.PropertySignature;
 				// Arrays are copied before processing so the existing instance stays unchanged.
-				uint[] propertiesBuckets          = new uint[this.PropertiesBuckets.Length];
-				this.PropertiesBuckets.CopyTo(propertiesBuckets, 0);
-				byte arrayIndexMinimum            = this.ArrayIndexMinimum;
+				uint[] propertiesBuckets          = this.PropertiesBuckets == null ? null : (uint[]) this.PropertiesBuckets.Clone();
+				byte arrayIndexMinimum            = this.PropertiesCounter == 0 ? Byte.MaxValue : this.ArrayIndexMinimum;
 				byte arrayIndexMaximum            = this.ArrayIndexMaximum;
-				byte[] itemIndexMinimas           = new byte[this.ItemIndexMinimas.Length];
-				this.ItemIndexMinimas.CopyTo(itemIndexMinimas, 0);
-				byte[] itemIndexMaximas           = new byte[this.ItemIndexMaximas.Length];
-				this.ItemIndexMaximas.CopyTo(itemIndexMaximas, 0);
+				byte[] itemIndexMinimas           = this.ItemIndexMinimas == null ? null : (byte[]) this.ItemIndexMinimas.Clone();
+				byte[] itemIndexMaximas           = this.ItemIndexMaximas == null ? null : (byte[]) this.ItemIndexMaximas.Clone();
 				int propertiesCounter             = this.PropertiesCounter;
 				ProcessProperty(argKey, ref expectedSignature, ref propertiesBuckets, ref arrayIndexMinimum, ref arrayIndexMaximum, ref itemIndexMinimas, ref itemIndexMaximas, ref propertiesCounter);
 				if (propertiesCounter == this.PropertiesCounter)
@@ -552,14 +548,11 @@ namespace ALLATO.Framework.Collections
 					return this;
 
 				ulong expectedSignature           = this.PropertySignature;
-				uint[] propertiesBuckets          = new uint[this.PropertiesBuckets.Length];
-				this.PropertiesBuckets.CopyTo(propertiesBuckets, 0);
-				byte arrayIndexMinimum            = this.ArrayIndexMinimum;
+				uint[] propertiesBuckets          = this.PropertiesBuckets == null ? null : (uint[]) this.PropertiesBuckets.Clone();
+				byte arrayIndexMinimum            = this.PropertiesCounter == 0 ? Byte.MaxValue : this.ArrayIndexMinimum;
 				byte arrayIndexMaximum            = this.ArrayIndexMaximum;
-				byte[] itemIndexMinimas           = new byte[this.ItemIndexMinimas.Length];
-				this.ItemIndexMinimas.CopyTo(itemIndexMinimas, 0);
-				byte[] itemIndexMaximas           = new byte[this.ItemIndexMaximas.Length];
-				this.ItemIndexMaximas.CopyTo(itemIndexMaximas, 0);
+				byte[] itemIndexMinimas           = this.ItemIndexMinimas == null ? null : (byte[]) this.ItemIndexMinimas.Clone();
+				byte[] itemIndexMaximas           = this.ItemIndexMaximas == null ? null : (byte[]) this.ItemIndexMaximas.Clone();
 				int propertiesCounter             = this.PropertiesCounter;
 				foreach (var property in argKeys)
 					ProcessProperty(property, ref expectedSignature, ref propertiesBuckets, ref arrayIndexMinimum, ref arrayIndexMaximum, ref itemIndexMinimas, ref itemIndexMaximas, ref propertiesCounter);
