@@ -147,9 +147,9 @@ namespace ALLATO.Framework.Collections
         /// <returns>Whether argItem exists in this list.</returns>
         public bool Contains(T argItem)
         {
-            // Searches backwards using the element's Equals, so a null stored item throws.
+            // Searches backwards using the default equality comparer, so null items are compared safely.
             for ( var i = m_used - 1 ; i >= 0 ; --i )
-                if ( m_items[i].Equals(argItem))
+                if ( EqualityComparer<T>.Default.Equals(m_items[i], argItem))
                     return true;
             return false;
         }
