@@ -24,22 +24,20 @@ namespace ALLATO.Framework.Collections {
 
         public int RemoveAll(Predicate<T> match)
         {
-            // Removes without per-item events, then raises one Remove event whose item is the
-            // predicate's target. That matches no removed element and has no index.
+            // Removes without per-item events, then raises one Reset event.
             int ret = innerList.RemoveAll(match);
             if (ret > 0)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, match.Target));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
             return ret;
         }
 
         public void AddRange(IEnumerable<T> collection)
         {
-            // A null collection throws inside AddRange before the check. One Add event is raised
-            // with the whole sequence as a single item and no index.
+            // A null collection throws inside AddRange before the check. One Reset event is raised.
             innerList.AddRange(collection);
             if (collection != null)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object) collection));
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public T[] ToArray()

@@ -33,20 +33,19 @@ namespace ALLATO.Common
             int removed = innerList.RemoveAll(match);
             if (removed > 0)
             {
-                // Raised after the items are already gone. The reset-free Remove event carries the
-                // predicate's target, not the removed items.
-                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs (NotifyCollectionChangedAction.Remove, ((System.Predicate<T>)match).Target ));
+                // Raised after the items are already gone, as one Reset event.
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs (NotifyCollectionChangedAction.Reset ));
             }
             return removed;
         }
 
         public void AddRange(IEnumerable<T> collection)
         {
-            // AddRange throws on null before the null check below is reached. One Add event is
+            // AddRange throws on null before the null check below is reached. One Reset event is
             // raised for the whole batch.
             innerList.AddRange(collection);
             if (collection != null)
-                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs (NotifyCollectionChangedAction.Add, collection ));
+                this.OnCollectionChanged(new NotifyCollectionChangedEventArgs (NotifyCollectionChangedAction.Reset ));
         }
 
         public T[] ToArray()
