@@ -63,7 +63,7 @@ public class ThreadSafeObservableCollection<T> : SortableCollection<T>, INotifyC
 		lock (WriteLock)
 		{
 			CheckReentrancy();
-			if (item == null)
+			if (item == null || SearchHashSet.Contains(item))
 			{
 				return;
 			}
@@ -83,6 +83,11 @@ public class ThreadSafeObservableCollection<T> : SortableCollection<T>, INotifyC
 				{
 					insertIndex = ~insertIndex;
 				}
+
+				if (insertIndex > index)
+				{
+					insertIndex--;
+				}
 			}
 
 			OnReplaceItem(oldItem, item);
@@ -90,13 +95,21 @@ public class ThreadSafeObservableCollection<T> : SortableCollection<T>, INotifyC
 			{
 				SearchHashSet.Remove(oldItem);
 				SearchHashSet.Add(item);
-				// Remove then insert at the sorted position. The event still reports the old index
-				// even when the item moved.
+				// Remove then insert at the sorted position. When the item moved, Remove and Add
+				// events are raised instead of Replace.
 				base.RemoveItem(index);
 				base.InsertItem(insertIndex, item);
 			}
 
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
+			if (insertIndex == index)
+			{
+				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
+			}
+			else
+			{
+				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldItem, index));
+				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, insertIndex));
+			}
 		}
 	}
 
@@ -212,12 +225,15 @@ public class ThreadSafeObservableCollection<T> : SortableCollection<T>, INotifyC
 
 	int IList<T>.IndexOf(T item)
 	{
-		if (SortOrderNoLocking != null)
+		using (CreateDisposableContentsReadLock())
 		{
-			return InnerList.IndexOfSorted(item, SortOrderNoLocking);
-		}
+			if (SortOrderNoLocking != null)
+			{
+				return InnerList.IndexOfSorted(item, SortOrderNoLocking);
+			}
 
-		return base.IndexOf(item);
+			return base.IndexOf(item);
+		}
 	}
 
 	void IList<T>.Insert(int index, T item)
@@ -283,7 +299,10 @@ public class ThreadSafeObservableCollection<T> : SortableCollection<T>, INotifyC
 
 	int IList.IndexOf(object value)
 	{
-		return IndexOf((T)value);
+		using (CreateDisposableContentsReadLock())
+		{
+			return IndexOf((T)value);
+		}
 	}
 
 	void IList.Insert(int index, object value)
@@ -556,11 +575,14 @@ public class ThreadSafeObservableCollection<T> : SortableCollection<T>, INotifyC
 
 	int IP1ReadOnlyObservableCollection<T>.IndexOf(object argItem)
 	{
-		if (SortOrderNoLocking != null)
+		using (CreateDisposableContentsReadLock())
 		{
-			return InnerList.IndexOfSorted((T)argItem, SortOrderNoLocking);
+			if (SortOrderNoLocking != null)
+			{
+				return InnerList.IndexOfSorted((T)argItem, SortOrderNoLocking);
+			}
+			return base.IndexOf((T)argItem);
 		}
-		return base.IndexOf((T)argItem);
 	}
 
 	public IDisposable GetReadLock()
