@@ -17,6 +17,8 @@ public class ThreadSafeObservableHashSet<T> : ThreadSafeHashSet<T>, INotifyColle
 	/// </cs></transl>
 	public event NotifyCollectionChangedEventHandler CollectionChanged;
 
+	private readonly object m_addLock = new object();
+
 	/// <transl><cs>
 	/// <summary>
 	/// Removes specified item from collection
@@ -44,12 +46,15 @@ public class ThreadSafeObservableHashSet<T> : ThreadSafeHashSet<T>, INotifyColle
 	public override void Add(T argItem)
 	{
 		// The event fires only for a real addition, never for a duplicate.
-		if (Contains(argItem))
+		lock (m_addLock)
 		{
-			return;
-		}
+			if (Contains(argItem))
+			{
+				return;
+			}
 
-		base.Add(argItem);
+			base.Add(argItem);
+		}
 		CollectionChanged.RaiseEvent(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, argItem));
 	}
 
