@@ -86,7 +86,7 @@ namespace ALLATO.Framework.DebugHelpers
 			{
 				// Collection elements are rendered on one line without newlines, at the same
 				// recursion depth as the field.
-				return "( " + string.Join(", ", fieldValueAsIEnumerable.Cast<object>().Select(x => StructureToString(x, argRecursionLevels, 0, false))) + " )";
+				return "( " + string.Join(", ", fieldValueAsIEnumerable.Cast<object>().Select(x => (x != null && (x.GetType().IsPrimitive || x is decimal || x is string)) ? x.ToString() : StructureToString(x, argRecursionLevels, 0, false))) + " )";
 			}
 
 			// A null field shows as nothing after " = ".
