@@ -47,7 +47,16 @@ namespace ALLATO.Framework.DelayedUpdates
                 return;
 
             foreach (var callback in callbacksToCall)
-                callback?.Invoke();
+            {
+                try
+                {
+                    callback?.Invoke();
+                }
+                catch (Exception)
+                {
+                    // The timer discards exceptions from Elapsed; keep running the rest of the batch.
+                }
+            }
 
             // Wait until we actually have something to do!
             m_waitForSomethingToDo.Wait();
