@@ -73,9 +73,9 @@ namespace ALLATO.Framework
 
             if (updataWhenUnpausing)
             {
-                // The pending update runs here on the caller's thread, not the worker, so it does
-                // not wait for or reset the minimum gap.
-                PerformUpdateInvoke();
+                // The pending update is handed to the worker thread, not run on the caller's
+                // thread.
+                m_updateEvent.Set();
             }
         }
 

@@ -68,9 +68,9 @@ namespace ALLATO.Framework.DelayedUpdates
                 m_updataWhenUnpausing = false;
             }
 
-            // The deferred update runs on the thread calling Unpause, not on the worker thread.
+            // The deferred update is handed to the worker thread, not run on the calling thread.
             if (updateWhenUnpausing)
-                PerformUpdateInvoke();
+                m_updateEvent.Set();
         }
 
         public void UpdateSoon()
@@ -98,7 +98,7 @@ namespace ALLATO.Framework.DelayedUpdates
                 {
                     if (m_paused)
                     {
-                        // Remembered instead of run, so Unpause can perform it later.
+                        // Remembered instead of run, so Unpause can request it later.
                         m_updataWhenUnpausing = true;
                         continue;
                     }
