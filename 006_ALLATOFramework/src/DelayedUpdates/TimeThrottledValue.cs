@@ -72,6 +72,10 @@ namespace ALLATO.Framework.DelayedUpdates
             else
             {
                 m_timer.Change(Timeout.Infinite, Timeout.Infinite);
+
+                // A value that arrived after the check above must not wait behind a stopped timer.
+                if (Volatile.Read(ref m_requestValueChangeLocation) == c_requestValueChange)
+                    m_timer.Change(0, m_interval);
             }
         }
     }
