@@ -80,6 +80,10 @@ namespace ALLATO.Framework.Drawing
         /// </summary>
         ~DisposableBitmapData()
         {
+            if (m_bitmapData == null)
+            {
+                return;
+            }
             Log.LogLineAndDebugFail("DisposableBitmapData was finalized because you didn't dispose it - you should always dispose it yourself");
             Dispose(false);
         }
