@@ -113,7 +113,7 @@ namespace ALLATO.Framework.Drawing
             reader.ReadEndElement();
             // A blank or unparsable description still yields a usable Font, because the getter
             // falls back to the default.
-            Font = FontFromDescription(FontDescription);
+            mCachedFont = FontFromDescription(FontDescription);
         }
 
         public void WriteXml(XmlWriter writer)
