@@ -56,10 +56,10 @@ namespace ALLATO.Framework.Drawing
             if (m_bitmap == null)
                 return;
 
-            // The whole bitmap is locked in its own format; CopyPixelsRaw picks out the requested
-            // rectangle.
+            // The whole bitmap is locked as premultiplied 32-bit ARGB to match Pbgra32; CopyPixelsRaw
+            // picks out the requested rectangle.
             BitmapData data = m_bitmap.LockBits(new Rectangle(0, 0, m_bitmap.Width, m_bitmap.Height),
-                ImageLockMode.ReadOnly, m_bitmap.PixelFormat);
+                ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
             try
             {
                 CopyPixelsRaw(data.Scan0, data.Stride, argSourceRect, argDstStride, argDstBufferSize, argDstData);
