@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using System.Runtime.InteropServices;
 
 namespace ALLATO.Framework.Extensions
 {
@@ -12,7 +13,19 @@ namespace ALLATO.Framework.Extensions
     {
       // Converts through a GDI bitmap handle. The result is sized to the source bitmap's pixel
       // width and height.
-      return Imaging.CreateBitmapSourceFromHBitmap(argBmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(argBmp.Width, argBmp.Height));
+      IntPtr hBitmap = argBmp.GetHbitmap();
+      try
+      {
+        return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(argBmp.Width, argBmp.Height));
+      }
+      finally
+      {
+        DeleteObject(hBitmap);
+      }
     }
+
+    [DllImport("gdi32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static extern bool DeleteObject(IntPtr hObject);
   }
 }
