@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using JetBrains.Annotations;
 
@@ -19,10 +20,26 @@ public class CsvWriter
 
     public void WriteLine([NotNull] IEnumerable<string> argValues)
     {
-        var line = string.Join(Delimiter, argValues);
+        var line = string.Join(Delimiter, argValues.Select(EscapeValue));
         // Lines build up in memory and are never cleared, so a second WriteToFile writes every
         // line again.
         m_csvLines.AppendLine(line);
+    }
+
+    private string EscapeValue(string argValue)
+    {
+        if (argValue == null)
+        {
+            return argValue;
+        }
+
+        if ((!string.IsNullOrEmpty(Delimiter) && argValue.Contains(Delimiter))
+            || argValue.Contains("\"") || argValue.Contains("\n") || argValue.Contains("\r"))
+        {
+            return "\"" + argValue.Replace("\"", "\"\"") + "\"";
+        }
+
+        return argValue;
     }
 
     public void WriteToFile(string argFilePath)
