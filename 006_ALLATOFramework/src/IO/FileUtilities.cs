@@ -44,7 +44,8 @@ namespace ALLATO.Framework.IO
 
             // A trailing backslash is added because the result is built by plain concatenation,
             // not Path.Combine.
-            var directoryToSearch    = Path.GetDirectoryName(argIntendedFilePath) + "\\";
+            var intendedDirectory    = Path.GetDirectoryName(argIntendedFilePath);
+            var directoryToSearch    = (string.IsNullOrEmpty(intendedDirectory) ? "." : intendedDirectory) + "\\";
             var intendedFileName     = Path.GetFileNameWithoutExtension(argIntendedFilePath);
             var intendedFileExtension = Path.GetExtension(argIntendedFilePath);
 
