@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 using ALLATO.Framework.Messaging;
 
@@ -36,6 +37,12 @@ public class NetworkConnectionMonitor : INetworkConnectionStateObserver, IHandle
 
         private readonly IMessageBus m_messageBus;
 
+        private readonly object m_stateLock = new object();
+
+        private long m_updateVersion;
+
+        private long m_appliedVersion;
+
         public NetworkConnectionMonitor(IMessageBus argMessageBus)
         {
                 m_messageBus = argMessageBus;
@@ -58,11 +65,12 @@ public class NetworkConnectionMonitor : INetworkConnectionStateObserver, IHandle
         /// </summary>
         private async void UpdateConnectionStateAsync(bool argIsAvailable, bool argForceUpdate = false, string? argAddress = null)
         {
+                var version = Interlocked.Increment(ref m_updateVersion);
                 // When the local check finds no network and no update is forced, Offline is
                 // reported without pinging.
                 if (!argIsAvailable && !argForceUpdate)
                 {
-                        UpdateConnectionState(argIsAvailable, argForceUpdate);
+                        ApplyConnectionState(version, argIsAvailable, argForceUpdate);
                         return;
                 }
 
@@ -72,7 +80,29 @@ public class NetworkConnectionMonitor : INetworkConnectionStateObserver, IHandle
                         ? await m_pingService.SendAsync(argAddress)
                         : (await Task.WhenAll(s_addresses.Select(async address => await m_pingService.SendAsync(address)))).Any(result => result);
 
-                UpdateConnectionState(isAvailable, argForceUpdate);
+                ApplyConnectionState(version, isAvailable, argForceUpdate);
+        }
+
+        private void ApplyConnectionState(long argVersion, bool argIsAvailable, bool argForceUpdate)
+        {
+                lock (m_stateLock)
+                {
+                        if (argVersion < m_appliedVersion)
+                        {
+                                if (!argForceUpdate)
+                                {
+                                        return;
+                                }
+
+                                argIsAvailable = ConnectionState.IsOnline();
+                        }
+                        else
+                        {
+                                m_appliedVersion = argVersion;
+                        }
+
+                        UpdateConnectionState(argIsAvailable, argForceUpdate);
+                }
         }
 
         private void UpdateConnectionState(bool argIsAvailable, bool argForceUpdate)
