@@ -52,6 +52,11 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
         private static HashSet<object> s_registrationAnchoredInstances = new HashSet<object>();
 
         /// <summary>
+        /// Guards the registry and registration-event dictionaries between registering and waiting threads.
+        /// </summary>
+        private static readonly object s_syncRoot = new object();
+
+        /// <summary>
         /// Must run before any Register call; until then registrations are silently dropped and
         /// most queries throw.
         /// </summary>
@@ -79,8 +84,11 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
                 return;
             }
 
-            RegisterInstanceAndGetHashCode(argInstance);
-            NotifyRegistration(argInstance.GetType());
+            lock (s_syncRoot)
+            {
+                RegisterInstanceAndGetHashCode(argInstance);
+                NotifyRegistration(argInstance.GetType());
+            }
         }
 
         /// <summary>
@@ -99,16 +107,19 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
             NullHelper.ThrowIfNull(argToolName);
             argToolName.ThrowIfEmptyOrWhitespace();
 
-            if (!s_toolToHashCode.ContainsKey(argToolName))
+            lock (s_syncRoot)
             {
-                s_toolToHashCode[argToolName] = new List<int>();
+                if (!s_toolToHashCode.ContainsKey(argToolName))
+                {
+                    s_toolToHashCode[argToolName] = new List<int>();
+                }
+
+                // The same tool name can collect several hash codes; GetHashCode later picks the
+                // newest one matching the requested type.
+                s_toolToHashCode[argToolName].Add(RegisterInstanceAndGetHashCode(argInstance));
+
+                NotifyRegistration(argInstance.GetType(), argToolName);
             }
-
-            // The same tool name can collect several hash codes; GetHashCode later picks the
-            // newest one matching the requested type.
-            s_toolToHashCode[argToolName].Add(RegisterInstanceAndGetHashCode(argInstance));
-
-            NotifyRegistration(argInstance.GetType(), argToolName);
         }
 
         internal static bool IsRegistered<T>() where T : class
@@ -156,16 +167,19 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
             Type typeOfT = typeof(T);
             typeOfT.ThrowIfMustNofifyUponRegistrationIsDisabled();
 
-            if (!s_registrationEvents.ContainsKey(typeOfT))
+            lock (s_syncRoot)
             {
-                s_registrationEvents[typeOfT] = new AutoResetEvent(false);
-            }
-            else
-            {
-                s_registrationEvents[typeOfT].Reset();
-            }
+                if (!s_registrationEvents.ContainsKey(typeOfT))
+                {
+                    s_registrationEvents[typeOfT] = new AutoResetEvent(false);
+                }
+                else
+                {
+                    s_registrationEvents[typeOfT].Reset();
+                }
 
-            return s_registrationEvents[typeOfT];
+                return s_registrationEvents[typeOfT];
+            }
         }
 
         internal static AutoResetEvent SubscribeForRegistrationEvent<T>(string argToolName) where T : class
@@ -173,16 +187,19 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
             Type typeOfT = typeof(T);
             typeOfT.ThrowIfMustNofifyUponRegistrationIsDisabled();
 
-            if (!s_toolSpecificRegistrationEvents.ContainsKey((typeOfT, argToolName)))
+            lock (s_syncRoot)
             {
-                s_toolSpecificRegistrationEvents[(typeOfT, argToolName)] = new AutoResetEvent(false);
-            }
-            else
-            {
-                s_toolSpecificRegistrationEvents[(typeOfT, argToolName)].Reset();
-            }
+                if (!s_toolSpecificRegistrationEvents.ContainsKey((typeOfT, argToolName)))
+                {
+                    s_toolSpecificRegistrationEvents[(typeOfT, argToolName)] = new AutoResetEvent(false);
+                }
+                else
+                {
+                    s_toolSpecificRegistrationEvents[(typeOfT, argToolName)].Reset();
+                }
 
-            return s_toolSpecificRegistrationEvents[(typeOfT, argToolName)];
+                return s_toolSpecificRegistrationEvents[(typeOfT, argToolName)];
+            }
         }
 
         /// <summary>
@@ -191,37 +208,40 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
         /// </summary>
         public static void Unregister([CanBeNull] object argInstance)
         {
-            if (s_container is null || argInstance is null)
+            lock (s_syncRoot)
             {
-                return;
-            }
+                if (s_container is null || argInstance is null)
+                {
+                    return;
+                }
 
-            Type type = argInstance.GetType();
-            int hashCode = argInstance.GetHashCode();
+                Type type = argInstance.GetType();
+                int hashCode = argInstance.GetHashCode();
 
-            if (!IsRegistered(type, hashCode))
-            {
-                return;
-            }
+                if (!IsRegistered(type, hashCode))
+                {
+                    return;
+                }
 
-            // Removal is by hash code, so a different instance with an equal hash code of the same
-            // type would also match here.
-            if (!s_container[type].Remove(hashCode))
-            {
-                throw new ServiceRemovalException(type);
-            }
+                // Removal is by hash code, so a different instance with an equal hash code of the same
+                // type would also match here.
+                if (!s_container[type].Remove(hashCode))
+                {
+                    throw new ServiceRemovalException(type);
+                }
 
-            s_registrationAnchoredInstances.Remove(argInstance);
+                s_registrationAnchoredInstances.Remove(argInstance);
 
-            // Only the first tool list containing this hash code is cleaned; a hash code stored
-            // under several tool names stays in the others.
-            RemoveToolToHashCodeEntry(hashCode);
+                // Only the first tool list containing this hash code is cleaned; a hash code stored
+                // under several tool names stays in the others.
+                RemoveToolToHashCodeEntry(hashCode);
 
-            // Empty type buckets are removed so IsRegistered<T> only reports types that still hold
-            // an entry.
-            if (s_container[type].Count == 0)
-            {
-                s_container.Remove(type);
+                // Empty type buckets are removed so IsRegistered<T> only reports types that still hold
+                // an entry.
+                if (s_container[type].Count == 0)
+                {
+                    s_container.Remove(type);
+                }
             }
         }
 
@@ -237,28 +257,31 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
         /// </summary>
         internal static IEnumerable<T> ResolveAll<T>() where T : class
         {
-            s_container.ThrowIfNull();
-
-            Type typeOfT = typeof(T);
-            s_container.ThrowIfTypeNotRegistered(typeOfT);
-
-            Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
-
-            List<T> instances = new List<T>();
-
-            foreach (int hashCode in allInstancesOfThisType.Keys)
+            lock (s_syncRoot)
             {
-                T temp = allInstancesOfThisType[hashCode].Target as T;
+                s_container.ThrowIfNull();
 
-                if (!(temp is T))
+                Type typeOfT = typeof(T);
+                s_container.ThrowIfTypeNotRegistered(typeOfT);
+
+                Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
+
+                List<T> instances = new List<T>();
+
+                foreach (int hashCode in allInstancesOfThisType.Keys)
                 {
-                    throw new ServiceNotAliveException(typeOfT);
+                    T temp = allInstancesOfThisType[hashCode].Target as T;
+
+                    if (!(temp is T))
+                    {
+                        throw new ServiceNotAliveException(typeOfT);
+                    }
+
+                    instances.Add(temp);
                 }
 
-                instances.Add(temp);
+                return instances;
             }
-
-            return instances;
         }
 
         /// <summary>
@@ -267,55 +290,61 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
         /// </summary>
         internal static bool TryResolveAll<T>(out IEnumerable<T> argInstances) where T : class
         {
-            s_container.ThrowIfNull();
-
-            Type typeOfT = typeof(T);
-
-            List<T> instances = new List<T>();
-            argInstances = instances;
-
-            if (!s_container.IsTypeRegistered(typeOfT))
+            lock (s_syncRoot)
             {
-                return false;
-            }
+                s_container.ThrowIfNull();
 
-            Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
+                Type typeOfT = typeof(T);
 
-            foreach (int hashCode in allInstancesOfThisType.Keys)
-            {
-                T temp = allInstancesOfThisType[hashCode].Target as T;
+                List<T> instances = new List<T>();
+                argInstances = instances;
 
-                if (temp is T)
+                if (!s_container.IsTypeRegistered(typeOfT))
                 {
-                    instances.Add(temp);
+                    return false;
                 }
-            }
 
-            return instances.Count > 0;
+                Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
+
+                foreach (int hashCode in allInstancesOfThisType.Keys)
+                {
+                    T temp = allInstancesOfThisType[hashCode].Target as T;
+
+                    if (temp is T)
+                    {
+                        instances.Add(temp);
+                    }
+                }
+
+                return instances.Count > 0;
+            }
         }
 
         internal static T Resolve<T>(string argToolName) where T : class
         {
-            s_container.ThrowIfNull();
-
-            Type typeOfT = typeof(T);
-            s_container.ThrowIfTypeNotRegistered(typeOfT);
-
-            s_toolToHashCode.ThrowIfInstanceForToolNotRegistered(argToolName);
-            int? hashCode = GetHashCode(argToolName, typeOfT);
-
-            Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
-            allInstancesOfThisType.ThrowIfInstanceForToolAndTypeNotRegistered(argToolName, hashCode);
-
-            // hashCode.Value is safe here because the check above throws when it has no value.
-            T instance = allInstancesOfThisType[hashCode.Value].Target as T;
-
-            if (!(instance is T))
+            lock (s_syncRoot)
             {
-                throw new ServiceNotAliveException(typeOfT);
-            }
+                s_container.ThrowIfNull();
 
-            return instance;
+                Type typeOfT = typeof(T);
+                s_container.ThrowIfTypeNotRegistered(typeOfT);
+
+                s_toolToHashCode.ThrowIfInstanceForToolNotRegistered(argToolName);
+                int? hashCode = GetHashCode(argToolName, typeOfT);
+
+                Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
+                allInstancesOfThisType.ThrowIfInstanceForToolAndTypeNotRegistered(argToolName, hashCode);
+
+                // hashCode.Value is safe here because the check above throws when it has no value.
+                T instance = allInstancesOfThisType[hashCode.Value].Target as T;
+
+                if (!(instance is T))
+                {
+                    throw new ServiceNotAliveException(typeOfT);
+                }
+
+                return instance;
+            }
         }
 
         /// <summary>
@@ -324,39 +353,57 @@ namespace ALLATO.Framework.TestFrameworkServiceLocator
         /// </summary>
         internal static void WaitForRegistration<T>(int argMillisecondsTimeout = 5000) where T : class
         {
-            if (IsRegistered<T>())
+            AutoResetEvent registrationEvent;
+            lock (s_syncRoot)
             {
-                return;
+                if (IsRegistered<T>())
+                {
+                    return;
+                }
+
+                // Throws if the type does not enable notification; otherwise blocks for up to
+                // argMillisecondsTimeout milliseconds (5000 by default).
+                registrationEvent = SubscribeForRegistrationEvent<T>();
             }
 
-            // Throws if the type does not enable notification; otherwise blocks for up to
-            // argMillisecondsTimeout milliseconds (5000 by default).
-            SubscribeForRegistrationEvent<T>().WaitOne(argMillisecondsTimeout);
+            registrationEvent.WaitOne(argMillisecondsTimeout);
 
             Type typeOfT = typeof(T);
-            s_container.ThrowIfTypeNotRegistered(typeOfT);
+            lock (s_syncRoot)
+            {
+                s_container.ThrowIfTypeNotRegistered(typeOfT);
+            }
         }
 
         internal static void WaitForRegistration<T>(string argToolName, int argMillisecondsTimeout = 5000)
             where T : class
         {
-            if (IsRegistered<T>(argToolName))
+            AutoResetEvent registrationEvent;
+            lock (s_syncRoot)
             {
-                return;
+                if (IsRegistered<T>(argToolName))
+                {
+                    return;
+                }
+
+                // Registration by type alone does not signal this event, only a Register call with the
+                // same tool name.
+                registrationEvent = SubscribeForRegistrationEvent<T>(argToolName);
             }
 
-            // Registration by type alone does not signal this event, only a Register call with the
-            // same tool name.
-            SubscribeForRegistrationEvent<T>(argToolName).WaitOne(argMillisecondsTimeout);
+            registrationEvent.WaitOne(argMillisecondsTimeout);
 
             Type typeOfT = typeof(T);
-            s_container.ThrowIfTypeNotRegistered(typeOfT);
+            lock (s_syncRoot)
+            {
+                s_container.ThrowIfTypeNotRegistered(typeOfT);
 
-            s_toolToHashCode.ThrowIfInstanceForToolNotRegistered(argToolName);
+                s_toolToHashCode.ThrowIfInstanceForToolNotRegistered(argToolName);
 
-            Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
-            int? hashCode = GetHashCode(argToolName, typeOfT);
-            allInstancesOfThisType.ThrowIfInstanceForToolAndTypeNotRegistered(argToolName, hashCode);
+                Dictionary<int, WeakReference> allInstancesOfThisType = s_container[typeOfT];
+                int? hashCode = GetHashCode(argToolName, typeOfT);
+                allInstancesOfThisType.ThrowIfInstanceForToolAndTypeNotRegistered(argToolName, hashCode);
+            }
         }
 
         /// <summary>
