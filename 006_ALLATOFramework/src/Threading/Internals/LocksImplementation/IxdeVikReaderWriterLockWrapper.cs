@@ -134,8 +134,10 @@ namespace ALLATO.Framework.Threading.Internals.LocksImplementation
             {
                 Log.LogException(Log.TraceLevel.Error, Log.TraceTag.Threading, e, "Exception while EnterLockCore");
                 Log.LogLine(Log.TraceLevel.Normal, Log.TraceTag.Threading, $"Happened at {Environment.StackTrace}");
-                // Exceptions such as lock recursion are logged and reported as failure, not
-                // rethrown.
+                // Lock recursion is logged and rethrown; other exceptions are logged and reported
+                // as failure.
+                if (e is LockRecursionException)
+                    throw;
                 argLockTypeGiven = argType;
                 return false;
             }
