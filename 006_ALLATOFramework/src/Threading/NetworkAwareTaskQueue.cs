@@ -15,8 +15,8 @@ namespace ALLATO.Framework.Threading
         public NetworkAwareTaskQueue(ISuspendableTaskQueue argActionQueue)
         {
             m_actionQueue = argActionQueue;
-            // The handler is never unsubscribed. The static event therefore keeps this queue alive
-            // after Dispose.
+            // The handler is unsubscribed in Dispose so the static event does not keep this queue
+            // alive.
             System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
         }
 
@@ -39,6 +39,7 @@ namespace ALLATO.Framework.Threading
 
         public void Dispose()
         {
+            System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged -= OnNetworkAvailabilityChanged;
             m_actionQueue.Dispose();
         }
     }
