@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using GARTARO.ResharperAnnotations;
 
@@ -8,15 +9,23 @@ namespace ALLATO.Framework.Threading
     {
         /// <summary>
         /// Runs the function on a new STA thread and blocks until it finishes. An exception on that
-        /// thread is not passed back to the caller.
+        /// thread is rethrown to the caller.
         /// </summary>
         public static TRes RunOnSTAThread<TRes>([NotNull] Func<TRes> argFunc)
         {
             var result = default(TRes);
+            ExceptionDispatchInfo error = null;
 
             var thread = new Thread(() =>
             {
-                result = argFunc.Invoke();
+                try
+                {
+                    result = argFunc.Invoke();
+                }
+                catch (Exception ex)
+                {
+                    error = ExceptionDispatchInfo.Capture(ex);
+                }
             });
 
             thread.SetApartmentState(ApartmentState.STA);
@@ -24,6 +33,8 @@ namespace ALLATO.Framework.Threading
             thread.Start();
 
             thread.Join();
+
+            error?.Throw();
 
             return result;
         }
