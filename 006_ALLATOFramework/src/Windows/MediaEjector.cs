@@ -248,7 +248,16 @@ namespace ALLATO.Framework.Windows
 			var lResult = EjectResult.Failed;
 			try
 			{
-				var lDidDismountVolume = DismountVolume();
+				var lDidLockVolume = false;
+				for (var lAttempt = 0; lAttempt < argNumberOfAttempts && !lDidLockVolume; lAttempt++)
+				{
+					if (lAttempt > 0)
+					{
+						Thread.Sleep(argMillisecondsWait);
+					}
+					lDidLockVolume = LockVolume();
+				}
+				var lDidDismountVolume = lDidLockVolume && DismountVolume();
 				if (lDidDismountVolume)
 				{
 					lResult = EjectResult.Unmounted;

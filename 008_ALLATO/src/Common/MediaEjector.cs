@@ -205,8 +205,7 @@ namespace ALLATO.Common
         
         public EjectResult TryEject()
         {
-            // The single-attempt form passes no wait. TryEject(int, int) does not use either
-            // argument, so every call makes just one attempt.
+            // The single-attempt form passes no wait.
             return TryEject(1, 0);
         }
         
@@ -215,9 +214,17 @@ namespace ALLATO.Common
             EjectResult result = EjectResult.Failed;
             try
             {
-                // Dismounting comes first. Media removal is unlocked and eject is tried only after
-                // a successful dismount, because && stops at the first false.
-                if (DismountVolume()) { result = EjectResult.Unmounted; }
+                // Locking comes first, tried up to numberOfAttempts times with millisecondsWait
+                // between tries; the volume is dismounted only once it is locked. Media removal is
+                // unlocked and eject is tried only after a successful dismount, because && stops at
+                // the first false.
+                bool lockedVolume = false;
+                for (int attempt = 0; attempt < numberOfAttempts && !lockedVolume; attempt++)
+                {
+                    if (attempt > 0) { Thread.Sleep(millisecondsWait); }
+                    lockedVolume = LockVolume();
+                }
+                if (lockedVolume && DismountVolume()) { result = EjectResult.Unmounted; }
                 if (result == EjectResult.Unmounted && PreventRemovalOfMedia(false) && (EjectMedia() == true))
                 {
                     result = EjectResult.Ejected;
