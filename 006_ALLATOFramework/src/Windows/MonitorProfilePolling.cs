@@ -27,7 +27,7 @@ namespace ALLATO.Framework.Windows
             try
             {
                 // Stops the timer while this tick runs so a slow profile lookup cannot overlap the
-                // next tick; any exception skips the restart below, leaving polling stopped.
+                // next tick; the timer is restarted below whether or not the tick succeeds.
                 m_pollTimer.Change(-1, -1);
 
                 var currentProfiles = Screen.AllScreens.ToDictionary(s => s, MonitorHelper.MonitorProfilePath);
@@ -38,10 +38,12 @@ namespace ALLATO.Framework.Windows
                     EventHandlerEx.RaiseEvent(ProfilesUpdated, this);
 
                 m_lastProfiles = currentProfiles;
-
-                m_pollTimer.Change(PollInterval, PollInterval);
             }
             catch { }
+            finally
+            {
+                m_pollTimer.Change(PollInterval, PollInterval);
+            }
         }
 
         /// <summary>
