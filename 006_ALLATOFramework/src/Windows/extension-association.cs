@@ -190,9 +190,9 @@ namespace ALLATO.Framework.Windows
 
                     using (var openKey = OpenPath(Registry.LocalMachine, $"SOFTWARE\\Classes\\{name}\\shell\\open\\command"))
                     {
-                        // A progid without an open command under HKLM ends the whole scan, not
-                        // just this entry.
-                        if (openKey == null) return;
+                        // A progid without an open command under HKLM is skipped; the scan goes
+                        // on with the next entry.
+                        if (openKey == null) continue;
                         var someString = openKey.GetValue("") as string;
                         if (someString is null) continue;
 
