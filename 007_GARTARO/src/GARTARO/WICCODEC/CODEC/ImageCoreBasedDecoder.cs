@@ -429,6 +429,7 @@ namespace GARTARO.WICCODEC.CODEC
 
 				if (res != null)
 				{
+					img.Dispose();
 					return res;
 				}
 			}
