@@ -224,10 +224,10 @@ namespace GARTARO.WICCODEC.CODEC
 
             //if we come here, we actually have to do some heavy work
             using (var bitmap = this.mDecoder.GetImage(
-                sourceRect.X,                //X1
-                sourceRect.Y,                //Y1
-                sourceRect.X + sourceRect.Width,  //X2
-                sourceRect.Y + sourceRect.Height, //Y2
+                copyFromRect.Left,                //X1
+                copyFromRect.Top,                //Y1
+                copyFromRect.Right,  //X2
+                copyFromRect.Bottom, //Y2
                 this.mVariant)
                 )
             {
