@@ -226,9 +226,8 @@ namespace ALLATO.Common.ColorProfiles
       try
       {
         Directory.CreateDirectory(System.IO.Path.GetDirectoryName(destFilePath));
-        // OpenWrite does not truncate, so old bytes past pdata.Length stay when an existing longer
-        // file is overwritten.
-        using (FileStream outStream = File.OpenWrite(destFilePath))
+        // File.Create truncates an existing file, so no old bytes stay past pdata.Length.
+        using (FileStream outStream = File.Create(destFilePath))
         {
           outStream.Write(this.pdata, 0, this.pdata.Length);
           outStream.Close();
