@@ -70,7 +70,7 @@ namespace ALLATO.Common.ColorProfiles
         /// <summary>
         /// A null key returns false here because Dictionary.Remove throws on null.
         /// </summary>
-        public bool Remove(TKey argKey) {
+        public virtual bool Remove(TKey argKey) {
             if (argKey == null) {
                 return false;
             }
@@ -109,6 +109,10 @@ namespace ALLATO.Common.ColorProfiles
             // Null or empty keys never match anything.
             value = default(TValue);
             return false;
+        }
+
+        public override bool Remove(string argKey) {
+            return base.Remove(argKey == null ? null : argKey.ToUpperInvariant());
         }
     }
 }
