@@ -69,6 +69,33 @@ public class WicCodecTests : IDisposable
     }
 
     [Fact]
+    public void AnEmptyRectangleCopiesTheWholeImage()
+    {
+        var decoder = new WICBitmapDecoder();
+        using (var stream = new FileIStream(RawFile("c.mos")))
+        {
+            var options = Enum.ToObject(typeof(WICBitmapDecoder).Assembly.GetType("WIC.WICDecodeOptions"), 0);
+            typeof(WICBitmapDecoder).GetMethod("Initialize").Invoke(decoder, new[] { stream, options });
+            decoder.GetFrame(0, out var frame);
+
+            // WIC asks for the whole image with an empty rectangle.
+            object rect = Activator.CreateInstance(typeof(WICBitmapDecoder).Assembly.GetType("WIC.WICRect"));
+            var pixels = Enumerable.Repeat((byte)7, 320 * 4 * 200).ToArray();
+            var pinned = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+            try
+            {
+                frame.GetType().GetMethod("CopyPixels").Invoke(frame, new[] { rect, 320u * 4, (uint)pixels.Length, pinned.AddrOfPinnedObject() });
+            }
+            finally
+            {
+                pinned.Free();
+            }
+            Assert.All(pixels.Where((b, i) => i % 4 != 3), b => Assert.Equal(0, b));
+            decoder.Dispose();
+        }
+    }
+
+    [Fact]
     public void SidecarsOfAFileAreListed()
     {
         string raw = RawFile("b.mos");
