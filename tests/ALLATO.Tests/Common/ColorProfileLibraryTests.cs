@@ -41,5 +41,24 @@ namespace ALLATO.Tests.Common
                 Directory.Delete(root, true);
             }
         }
+
+        [Fact]
+        public void AProfileSavedOverALongerFileLeavesOnlyItsOwnBytes()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".icc");
+            try
+            {
+                File.WriteAllBytes(path, ImageCoreColorProfileTests.Profile("A much longer profile description"));
+                var bytes = ImageCoreColorProfileTests.Profile("Studio");
+                var profile = new MemoryInputColorProfile(new MemoryStream(bytes), "CAM1-Studio", null, "CAM1-Studio.icc");
+
+                Assert.True(profile.SaveToFile(path));
+                Assert.Equal(bytes, File.ReadAllBytes(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
