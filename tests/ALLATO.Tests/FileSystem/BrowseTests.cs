@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -48,6 +49,14 @@ namespace ALLATO.Tests.FileSystem
 			Assert.NotNull(m_fileSystem.GetSpecialDirectory(Environment.SpecialFolder.MyComputer, IntPtr.Zero));
 			Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
 				m_fileSystem.GetSpecialDirectory(Environment.SpecialFolder.MyDocuments, IntPtr.Zero).FileSystemPath);
+		}
+
+		[Fact]
+		public void Items_for_the_same_file_are_one_key_in_a_set()
+		{
+			string path = Path.Combine(m_root, "a", "one.txt");
+			var files = new HashSet<IFileInfo> { m_fileSystem.GetFile(path, IntPtr.Zero) };
+			Assert.Contains(m_fileSystem.GetFile(path, IntPtr.Zero), files);
 		}
 	}
 }
