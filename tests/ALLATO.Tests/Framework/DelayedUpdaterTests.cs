@@ -11,7 +11,9 @@ namespace ALLATO.Tests.Framework
         public void AnUpdateAskedForWhilePausedRunsOnceOnUnpause()
         {
             var updates = 0;
-            using (var updater = new DelayedUpdater(() => Interlocked.Increment(ref updates), TimeSpan.Zero, "DelayedUpdaterTests", argStartPaused: true))
+            var callingThread = Thread.CurrentThread;
+            var ranOnCallingThread = false;
+            using (var updater = new DelayedUpdater(() => { ranOnCallingThread |= Thread.CurrentThread == callingThread; Interlocked.Increment(ref updates); }, TimeSpan.Zero, "DelayedUpdaterTests", argStartPaused: true))
             {
                 updater.UpdateSoon();
                 updater.UpdateSoon();
@@ -19,7 +21,10 @@ namespace ALLATO.Tests.Framework
                 Assert.Equal(0, updates);
 
                 updater.Unpause();
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref updates) > 0, 5000));
+                Thread.Sleep(300);
                 Assert.Equal(1, updates);
+                Assert.False(ranOnCallingThread);
             }
         }
     }
