@@ -54,5 +54,23 @@ namespace ALLATO.Tests.Framework
             Assert.Equal(new[] { 1, 2 }, collection.Select(i => i.Value).ToArray());
             Assert.Equal(2, raised);
         }
+
+        [Fact]
+        public void AnItemSetIntoASortedCollectionLandsInOrderAndOnce()
+        {
+            var collection = new ThreadSafeObservableCollection<Item>
+            {
+                SortOrder = Comparer<Item>.Create((a, b) => a.Value.CompareTo(b.Value))
+            };
+            var five = new Item(5);
+            collection.Add(new Item(1));
+            collection.Add(new Item(3));
+            collection.Add(five);
+
+            collection[0] = new Item(4);
+            collection[0] = five;
+
+            Assert.Equal(new[] { 3, 4, 5 }, collection.Select(i => i.Value).ToArray());
+        }
     }
 }
