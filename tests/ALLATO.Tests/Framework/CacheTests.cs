@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ALLATO.Framework.Collections.Concurrent;
 using Xunit;
 
@@ -20,6 +21,20 @@ namespace ALLATO.Tests.Framework
             Assert.True(cache.Contains(1));
             Assert.False(cache.Contains(2));
             Assert.Equal(new[] { "two" }, disposed);
+        }
+
+        [Fact]
+        public void ClearingTheCacheDisposesEveryValue()
+        {
+            var disposed = new List<string>();
+            var cache = new Cache<int, string>(2, disposed.Add);
+            cache.Add(1, "one");
+            cache.Add(2, "two");
+
+            cache.Clear();
+
+            Assert.False(cache.Contains(1));
+            Assert.Equal(new[] { "one", "two" }, disposed.OrderBy(v => v));
         }
     }
 }
