@@ -30,5 +30,17 @@ namespace ALLATO.Tests.Framework
             Assert.Equal("a;b" + Environment.NewLine, File.ReadAllText(Path.Combine(target, "data (1).csv")));
             Directory.Delete(root, true);
         }
+
+        [Fact]
+        public void CsvValuesHoldingTheDelimiterAQuoteOrALineBreakAreQuoted()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            var csv = new CsvWriter(";");
+            csv.WriteLine(new[] { "a;b", "say \"hi\"", "two\nlines", "plain" });
+            csv.WriteToFile(path);
+
+            Assert.Equal("\"a;b\";\"say \"\"hi\"\"\";\"two\nlines\";plain" + Environment.NewLine, File.ReadAllText(path));
+            File.Delete(path);
+        }
     }
 }
