@@ -27,5 +27,18 @@ namespace ALLATO.Tests.Framework
                 Assert.False(ranOnCallingThread);
             }
         }
+
+        [Fact]
+        public void ACallbackThatThrowsDoesNotStopTheOthers()
+        {
+            using (var ran = new ManualResetEventSlim())
+            using (var later = new CallBackLater(10))
+            {
+                later.CallThisLater(() => throw new InvalidOperationException(), "throws");
+                later.CallThisLater(() => ran.Set(), "runs");
+
+                Assert.True(ran.Wait(TimeSpan.FromSeconds(5)));
+            }
+        }
     }
 }
