@@ -94,6 +94,31 @@ public class AdjustmentsClipboardTests
     }
 
     [Fact]
+    public void AStyleMadeFromARotatedImageKeepsItsOrientationAndStraightening()
+    {
+        string empty = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.Rotation." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(empty);
+        try
+        {
+            var source = new PropertySet();
+            source.SetValue("Rotation", 93f);
+            var entries = AdjustmentsClipboard.PropertySetToAdjustmentsClipboardEntryList(source, CoProcessingEngine.current, false, true, false, true, new ColorProfileLibrary(empty, empty, empty));
+
+            var style = new PropertySet();
+            foreach (var entry in entries.Where(e => e.Name == "Rotation" || e.Name == "RotationAdjustment"))
+            {
+                entry.PasteToStyleLayer(null, style, AdjustmentsClipboard.PasteOperation.Clone);
+            }
+
+            Assert.Equal(93f, style.GetValue<float>("Rotation"), 3);
+        }
+        finally
+        {
+            Directory.Delete(empty, true);
+        }
+    }
+
+    [Fact]
     public void CopyingAnImageCompletelyAddsOneVariantPerSourceVariantWithItsValues()
     {
         string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.CopyAll." + Guid.NewGuid().ToString("N"));
