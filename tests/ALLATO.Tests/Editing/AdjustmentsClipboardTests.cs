@@ -119,6 +119,39 @@ public class AdjustmentsClipboardTests
     }
 
     [Fact]
+    public void AValueCopiedFromAVariantIsPastedAfterAnEarlierCopyFoundNone()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.Recopy." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+            var undo = new UndoManager(new ALLATO.Framework.Messaging.StandardMessageBus());
+            ICoreVariant Load(string name)
+            {
+                string jpg = Path.Combine(dir, name);
+                using (var bitmap = new Bitmap(40, 30)) bitmap.Save(jpg, ImageFormat.Jpeg);
+                var image = ALLATO.Core.Image.CreateTemporary(jpg, f => fs.GetFile(f, IntPtr.Zero, true), undoManager: undo);
+                return image.CoreVariants.FirstOrDefault() ?? image.CreateCoreVariant(CoProcessingEngine.current);
+            }
+            var source = Load("a.jpg");
+            source.SetValue("Exposure", 1.5f);
+            var target = Load("b.jpg");
+
+            var entry = new ALLATO.Core.Adjustments.Entries.AdjustmentsClipboardSimpleEntry<float>("Exposure");
+            entry.Copy(null, new PropertySet());
+            entry.Copy(source);
+            entry.Paste(target, AdjustmentsClipboard.PasteOperation.CopyApply);
+
+            Assert.Equal(1.5f, target.GetValue<float>("Exposure"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
     public void CopyingAnImageCompletelyAddsOneVariantPerSourceVariantWithItsValues()
     {
         string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.CopyAll." + Guid.NewGuid().ToString("N"));
