@@ -48,4 +48,32 @@ public class SpotRemovalClipboardTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void AStyleWithoutSpotsCopiedAfterOneWithSpotsPastesNoSpots()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.Spots." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+            var undo = new UndoManager(new ALLATO.Framework.Messaging.StandardMessageBus());
+            ICoreVariant target = VariantOfJpeg(dir, "target.jpg", 400, 300, fs, undo);
+            var withSpots = new ALLATO.ModelEntities.PropertySet();
+            withSpots.SetValue("SpotRemovalList", ImmutableList<SpotRemovalList.Spot>.Create(new[] { new SpotRemovalList.Spot(20f, 100f, 75f, IC_SpotRemovalType.spotRemovalSpot) }));
+            withSpots.SetValue("RelativeSpots", ImmutableList<SpotRemovalList.Spot>.Create(new[] { new SpotRemovalList.Spot(0.01f, 0.25f, 0.25f, IC_SpotRemovalType.spotRemovalSpot) }));
+
+            var entry = new AdjustmentsClipboardSpotRemovalEntry("Spots", IC_SpotRemovalType.spotRemovalSpot, false);
+            entry.Copy(null, withSpots);
+            entry.Copy(null, new ALLATO.ModelEntities.PropertySet());
+            var layer = new ALLATO.ModelEntities.PropertySet();
+            entry.PasteToStyleLayer(target, layer, AdjustmentsClipboard.PasteOperation.CopyApply);
+
+            Assert.Empty(layer.GetValue<ImmutableList<SpotRemovalList.Spot>>("SpotRemovalList"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }
