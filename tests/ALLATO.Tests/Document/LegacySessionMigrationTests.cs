@@ -133,4 +133,25 @@ public class LegacySessionMigrationTests : DocumentHost
         using var folders = new SQLiteCommand("SELECT group_concat(p.ZRELATIVEPATH, ';') FROM ZCOLLECTION c JOIN ZPATHLOCATION p ON p.Z_PK = c.ZLOCATION WHERE c.ZNAME IS NULL OR c.ZNAME = ''", stored);
         Assert.Equal("Capture;Selects;Favourite", folders.ExecuteScalar());
     }
+
+    [Fact]
+    public void ASessionInAFolderWithBracesIsMigratedWithTheAlbumImageBesideIt()
+    {
+        string folder = Path.Combine(m_folder, "Shoot {1}");
+        Directory.CreateDirectory(folder);
+        using (var bitmap = new Bitmap(40, 30))
+            bitmap.Save(Path.Combine(folder, "a.jpg"), ImageFormat.Jpeg);
+        string oldFile = Path.Combine(folder, "Shoot.session");
+        File.Move(WriteOldSession("UPDATE ZIMAGE SET ZPATH = '||./a.jpg';"), oldFile);
+
+        string newName = "Shoot.cosessiondb";
+        Assert.True(Migrate(oldFile, ref newName, null));
+
+        SQLiteConnection.ClearAllPools();
+        using var stored = new SQLiteConnection("Data Source=" + Path.Combine(folder, newName));
+        stored.Open();
+        using var query = new SQLiteCommand("SELECT i.ZIMAGEFILENAME FROM ZVARIANTINCOLLECTION vc JOIN ZCOLLECTION c ON c.Z_PK = vc.ZCOLLECTION " +
+            "JOIN ZVARIANT v ON v.Z_PK = vc.ZVARIANT JOIN ZIMAGE i ON i.Z_PK = v.ZIMAGE WHERE c.ZNAME = 'Picks'", stored);
+        Assert.Equal("a.jpg", query.ExecuteScalar());
+    }
 }
