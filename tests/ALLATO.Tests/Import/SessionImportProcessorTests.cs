@@ -68,5 +68,46 @@ public class SessionImportProcessorTests : DocumentHost
             reopened.Dispose();
         }
     }
-}
 
+    [Fact]
+    public void SessionImportedIntoASessionIsAskedNothingAboutItsFoldersThatExist()
+    {
+        string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Shoot", "Capture")).FullName;
+        using (var bitmap = new Bitmap(30, 20)) bitmap.Save(Path.Combine(capture, "a.png"), ImageFormat.Png);
+        string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
+        var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+        Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
+        session.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        var destination = CreateDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Other")).FullName, "Other.cosessiondb"), BriviVelDocumentType.Session);
+        var resolver = new MissingFolders();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, destination.LoadDocument());
+            destination.ImportSession(new DocumentMigrationExtraData(new Dictionary<string, float>()), sessionPath, argConflictResolver: resolver);
+            Assert.Empty(resolver.Asked);
+        }
+        finally
+        {
+            destination.Dispose();
+        }
+    }
+
+    /// <summary>The user's answers to the import's questions: every folder reported missing is ignored.</summary>
+    private sealed class MissingFolders : ISessionImportConflictResolver
+    {
+        public readonly List<string> Asked = new List<string>();
+        public void FolderPathUnresolved(string displayPath, SessionImportConflictDescriptor descriptor) => descriptor.Resolve(SessionImportConflictDescriptor.ConflictResolutionValue.Ignore);
+        public void FolderMissing(string folderAbsolutePath, SessionImportConflictDescriptor descriptor)
+        {
+            Asked.Add(folderAbsolutePath);
+            descriptor.Resolve(SessionImportConflictDescriptor.ConflictResolutionValue.Ignore);
+        }
+        public void ImagePathUnresolved(string imageDisplayPath, SessionImportConflictDescriptor descriptor) => descriptor.Resolve(SessionImportConflictDescriptor.ConflictResolutionValue.Ignore);
+        public void ImageMissing(string imageFileAbsolutePath, SessionImportConflictDescriptor descriptor) => descriptor.Resolve(SessionImportConflictDescriptor.ConflictResolutionValue.Ignore);
+        public void ImageDuplicate(string imagePath, IImage presentImage, SessionImportConflictDescriptor descriptor) => descriptor.Resolve(SessionImportConflictDescriptor.ConflictResolutionValue.Ignore);
+    }
+}
