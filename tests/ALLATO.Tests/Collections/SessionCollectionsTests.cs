@@ -171,4 +171,28 @@ public class SessionCollectionsTests : DocumentHost
             document.Dispose();
         }
     }
+
+    [Fact]
+    public void TwoAlbumsSelectedTogetherAreBothSelected()
+    {
+        var document = OpenSession();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var albums = new[] { "First", "Second" }.Select(name =>
+            {
+                var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection(name));
+                document.AddCollection(album);
+                return album;
+            }).ToList();
+
+            document.SelectOnly(CollectionSelectionFactory.CreateCollectionSelection(albums[0]), true, CollectionSelectionFactory.CreateCollectionSelection(albums[1]));
+            Assert.Same(albums[0], document.PrimarySelectedCollection);
+            Assert.Contains(albums[1], document.SelectedCollections.Select(s => s.Collection));
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
 }
