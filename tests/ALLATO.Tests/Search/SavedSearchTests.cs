@@ -53,4 +53,19 @@ public class SavedSearchTests
             Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public void AnEmptyGroupInASavedSearchLoadsBackEmptyAndLeavesTheNextGroupItsConditions()
+    {
+        var criteria = new SearchCriteria(false);
+        criteria.AddGroup(new BaseGroupFilter { MatchType = FiltersMatchType.MatchAny });
+        BaseFilter rating = FilterFactory.CreateEnabledFilter(FilterCategoryType.Rating);
+        rating.Condition = 3;
+        criteria.AddFilter(rating);
+
+        IReadOnlyList<BaseGroupFilter> groups = SearchManager.Deserialize(SearchManager.Serialize(criteria)).GetGroups();
+        Assert.Equal(2, groups.Count);
+        Assert.Empty(groups[0].GetFilters());
+        Assert.Equal((object)3, Assert.Single(groups[1].GetFilters()).Condition);
+    }
 }
