@@ -65,4 +65,39 @@ public class VariantSearchTests : DocumentHost
             document.Dispose();
         }
     }
+
+    [Fact]
+    public void AnUnratedImageIsFoundByEqualToZeroAndNotByNotEqualToZero()
+    {
+        var document = CreateDocument(Path.Combine(m_folder, "Session.cosessiondb"), BriviVelDocumentType.Session);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+            document.AddCollection(album);
+            foreach (var name in new[] { "boat", "harbour" })
+                album.AddVariants(AddFavouriteWithOneImage(document, name).GetAllVariants());
+            var variants = album.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
+            variants["boat"].Rating = -1;
+            variants["harbour"].Rating = 2;
+
+            string[] Found(FilterAttributeType argAttribute)
+            {
+                var criteria = new SearchCriteria(false);
+                BaseFilter rating = FilterFactory.CreateEnabledFilter(FilterCategoryType.Rating);
+                rating.Attribute = argAttribute;
+                rating.Condition = 0;
+                criteria.AddFilter(rating);
+                album.Search(criteria);
+                return album.GetAllFilteredVariants().Select(v => v.Image.DisplayName).OrderBy(n => n).ToArray();
+            }
+
+            Assert.Equal(new[] { "boat" }, Found(FilterAttributeType.EqualTo));
+            Assert.Equal(new[] { "harbour" }, Found(FilterAttributeType.NotEqualTo));
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
 }
