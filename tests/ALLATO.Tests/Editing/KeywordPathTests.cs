@@ -17,4 +17,15 @@ public class KeywordPathTests
         Assert.Equal(new[] { "animal", "dog" }, keywords.Where(k => !k.HasParent).Select(k => k.Value));
         Assert.Equal(new[] { "animal|bird|penguin", "animal|mammal", "dog|cat" }, keywords.Where(k => !k.HasChildren).Select(k => k.Path).OrderBy(p => p, StringComparer.Ordinal));
     }
+
+    [Fact]
+    public void KeywordsAddedWithAncestorsKeepEveryPathOfARepeatedName()
+    {
+        var documentKeywords = new List<IKeyword>();
+        var operations = new KeywordOperations(() => documentKeywords, k => documentKeywords = k.ToList(), documentKeywords.Clear,
+            k => KeywordHelpers.GetKeywordFlattenedHierarchy(k.Path));
+
+        operations.AddKeywordsWithAncestors(KeywordHelpers.GetKeywordFlattenedHierarchy("places|paris,people|paris").Where(k => !k.HasChildren));
+        Assert.Equal(new[] { "people", "people|paris", "places", "places|paris" }, documentKeywords.Select(k => k.Path).OrderBy(p => p, StringComparer.Ordinal));
+    }
 }
