@@ -127,6 +127,20 @@ public class SearchStatsTests : DocumentHost
         }
     }
 
+    [Fact]
+    public void AKeywordCountedAndUncountedBesideItsChildKeepsItsCount()
+    {
+        var metadata = new BaseFilterCategoryMetadata(FilterCategoryType.KEYWORD);
+        Assert.True(metadata.IncrementFieldCount("sea|boat"));
+        BaseFilterFieldMetadata sea = metadata.FlatListFields.Single(f => Convert.ToString(f.Value) == "sea");
+        long before = sea.Count;
+
+        Assert.True(metadata.IncrementFieldCount("sea"));
+        Assert.Equal(before + 1, sea.Count);
+        Assert.True(metadata.DecrementFieldCount("sea"));
+        Assert.Equal(before, sea.Count);
+    }
+
     /// <summary>Reads the counts, again when the stats engine's thread changed them meanwhile.</summary>
     private static T Read<T>(Func<T> argRead)
     {
