@@ -34,5 +34,21 @@ namespace ALLATO.Tests.Import
             Assert.Equal(45, engine[1].y);
             Assert.Equal(3, copy.GetNextAvailableId());
         }
+
+        [Fact]
+        public void RemovingTheSelectedPointAnnouncesTheSelectionChange()
+        {
+            var points = new CorrespondingPointCollection();
+            points.Add(new CorrespondingPoint(1, 10, 20));
+            points.Add(new CorrespondingPoint(2, 30, 40));
+            points.SelectedIndex = 1;
+            var changes = new List<string>();
+            points.CollectionOrContentChanged += (s, e) => changes.Add(e.PropertyName);
+
+            points.RemoveAt(1);
+
+            Assert.Equal(-1, points.SelectedIndex);
+            Assert.Contains(CorrespondingPointCollection.CorrespondingPointCollectionSelectionProperty, changes);
+        }
     }
 }
