@@ -59,5 +59,18 @@ namespace ALLATO.Tests.Import
             Assert.True(controller.SetLength(254));
             Assert.Equal(25.4, UnitConverter.GetLength(10, LengthUnit.Inches, LengthUnit.Centimeters), 6);
         }
+
+        [Fact]
+        public void ResolutionForAStoredZeroLengthRulerIsRefusedAndNothingIsSaved()
+        {
+            var storage = new SettingsRulerStorage();
+            storage.Saved.StartPoint = storage.Saved.EndPoint = new Point(100, 100);
+            storage.Saved.Length = 2;
+            var controller = new RulerController(new RulerValidator(), storage);
+
+            Assert.False(controller.SetResolution(300));
+            Assert.Equal(new Point(100, 100), controller.Data.Ruler.StartPoint);
+            Assert.Equal(new Point(100, 100), storage.Saved.StartPoint);
+        }
     }
 }
