@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using ALLATO.Core.Guides;
@@ -22,6 +23,23 @@ namespace ALLATO.Tests.Core
             Assert.Equal(12.5f, read.Coordinate);
             Assert.Equal(GuideUnit.Pixels, read.Unit);
             Assert.Equal(GuideAnchor.Right, read.RelativeTo);
+        }
+
+        public class GuideList
+        {
+            [XmlElement("GD")]
+            public List<GuideData> Guides { get; set; } = new List<GuideData>();
+        }
+
+        [Fact]
+        public void AnEmptyGuideElementLeavesTheNextGuideToBeRead()
+        {
+            var xml = "<GuideList><GD /><GD><E K=\"coordinate\" V=\"12.5\" /></GD></GuideList>";
+
+            var read = (GuideList)new XmlSerializer(typeof(GuideList)).Deserialize(new StringReader(xml));
+
+            Assert.Equal(2, read.Guides.Count);
+            Assert.Equal(12.5f, read.Guides[1].Coordinate);
         }
     }
 }
