@@ -50,4 +50,13 @@ public class LocalAdjustmentsLayerTests
         Assert.Equal(0, v.LocalAdjustmentsLayers.Count);
         Directory.Delete(dir, true);
     }
+
+    [Fact]
+    public void NewLayerNamesSkipANumberTooLargeToCount()
+    {
+        var names = new[] { "Layer 2", "Layer 20240612093015", "Sky (2)", "Sky (20240612093015)" };
+
+        Assert.Equal("Layer 3", LayerNaming.NextLayerName(names, "Layer {0}"));
+        Assert.Equal("Sky (3)", LayerNaming.NextDuplicateLayerName(names, "Sky ({0})"));
+    }
 }
