@@ -52,4 +52,16 @@ public class RetouchingManagerTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void AStoredLayerWithoutSomeMaskTypesKeepsTheMasksItHas()
+    {
+        var stored = new SerializableCoreRetouchingLayer(new ALLATO.ModelEntities.PropertySet().GetValues(),
+            new Dictionary<ImgCore.IC_RetouchingMaskType, ALLATO.Core.LocalAdjustments.LocalAdjustmentsMask?> { [ImgCore.IC_RetouchingMaskType.DarkCirclesReduction] = null });
+        var serializer = new ALLATO.Core.LocalAdjustments.Serialization.GenericBinarySerializer<SerializableCoreRetouchingLayer>();
+
+        var read = serializer.DeserializeCanThrow(serializer.SerializeCanThrow(stored));
+
+        Assert.True(read.Masks.ContainsKey(ImgCore.IC_RetouchingMaskType.DarkCirclesReduction));
+    }
 }
