@@ -645,8 +645,6 @@ namespace ALLATO.Core.LocalAdjustments
 			}
 		}
 
-		private delegate void DrawOperationsRunner(ref IC_ProcessSettings argIcProcSetts);
-
 		public void PerformBufferedDrawingOperations(ImageCoreImageHandle argImgHandle, Action<Action, ExecuteBlockingDrawOperationParameters> argExecuteBlockingDrawingOperation, int argMaskIndexInProcSettings, ref IC_ProcessSettings argIcProcSetts)
 		{
 			var handle = GetHandle();
