@@ -32,13 +32,7 @@ public class SessionImportProcessorTests : DocumentHost
         settings.CreateCoreVariant(CoProcessingEngine.current).Rating = 4;
         ImagePersistency.WriteToFile(settings, "test");
 
-        string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
-        var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
-        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
-        Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
-        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
-        session.Dispose();
-        SQLiteConnection.ClearAllPools();
+        string sessionPath = SavedShootSession(capture);
 
         string catalogPath = Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Catalog")).FullName, "Catalog.cocatalogdb");
         var catalog = CreateDocument(catalogPath, BriviVelDocumentType.Catalog);
@@ -74,13 +68,7 @@ public class SessionImportProcessorTests : DocumentHost
     {
         string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Shoot", "Capture")).FullName;
         using (var bitmap = new Bitmap(30, 20)) bitmap.Save(Path.Combine(capture, "a.png"), ImageFormat.Png);
-        string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
-        var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
-        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
-        Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
-        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
-        session.Dispose();
-        SQLiteConnection.ClearAllPools();
+        string sessionPath = SavedShootSession(capture);
 
         var destination = CreateDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Other")).FullName, "Other.cosessiondb"), BriviVelDocumentType.Session);
         var resolver = new MissingFolders();
@@ -94,6 +82,19 @@ public class SessionImportProcessorTests : DocumentHost
         {
             destination.Dispose();
         }
+    }
+
+    /// <summary>The session "Shoot" saved with the given folder as its Capture folder; returns its path.</summary>
+    private string SavedShootSession(string capture)
+    {
+        string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
+        var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
+        Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
+        session.Dispose();
+        SQLiteConnection.ClearAllPools();
+        return sessionPath;
     }
 
     /// <summary>The user's answers to the import's questions: every folder reported missing is ignored.</summary>

@@ -22,11 +22,7 @@ public class VariantSearchTests : DocumentHost
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            // Two images, each in a favourite folder of its own, both put in an album.
-            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
-            document.AddCollection(album);
-            foreach (var name in new[] { "boat", "harbour" })
-                album.AddVariants(AddFavouriteWithOneImage(document, name).GetAllVariants());
+            var album = AlbumOfBoatAndHarbour(document);
             var variants = album.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
             variants["harbour"].Rating = 4;
             variants["boat"].Rating = 2;
@@ -73,10 +69,7 @@ public class VariantSearchTests : DocumentHost
         try
         {
             Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
-            var album = document.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
-            document.AddCollection(album);
-            foreach (var name in new[] { "boat", "harbour" })
-                album.AddVariants(AddFavouriteWithOneImage(document, name).GetAllVariants());
+            var album = AlbumOfBoatAndHarbour(document);
             var variants = album.GetAllVariants().ToDictionary(v => v.Image.DisplayName);
             variants["boat"].Rating = -1;
             variants["harbour"].Rating = 2;
@@ -99,5 +92,15 @@ public class VariantSearchTests : DocumentHost
         {
             document.Dispose();
         }
+    }
+
+    /// <summary>An album holding two images, "boat" and "harbour", each in a favourite folder of its own.</summary>
+    private IAlbumCollection AlbumOfBoatAndHarbour(IBriviVelDocument argDocument)
+    {
+        var album = argDocument.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection("Album"));
+        argDocument.AddCollection(album);
+        foreach (var name in new[] { "boat", "harbour" })
+            album.AddVariants(AddFavouriteWithOneImage(argDocument, name).GetAllVariants());
+        return album;
     }
 }

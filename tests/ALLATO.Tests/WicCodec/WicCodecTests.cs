@@ -26,6 +26,24 @@ public class WicCodecTests : IDisposable
         return path;
     }
 
+    /// <summary>
+    /// The frame's pixels copied into a buffer of the given rows of 320 pixels, which starts filled with 7s.
+    /// </summary>
+    private static byte[] CopiedPixels(object frame, object rect, int rows)
+    {
+        var pixels = Enumerable.Repeat((byte)7, 320 * 4 * rows).ToArray();
+        var pinned = GCHandle.Alloc(pixels, GCHandleType.Pinned);
+        try
+        {
+            frame.GetType().GetMethod("CopyPixels").Invoke(frame, new[] { rect, 320u * 4, (uint)pixels.Length, pinned.AddrOfPinnedObject() });
+        }
+        finally
+        {
+            pinned.Free();
+        }
+        return pixels;
+    }
+
     [Fact]
     public void RawFileOpensThroughTheCodecAndOtherFilesAreRefused()
     {
@@ -46,16 +64,7 @@ public class WicCodecTests : IDisposable
             object rect = Activator.CreateInstance(typeof(WICBitmapDecoder).Assembly.GetType("WIC.WICRect"));
             rect.GetType().GetField("Width").SetValue(rect, 320);
             rect.GetType().GetField("Height").SetValue(rect, 10);
-            var pixels = Enumerable.Repeat((byte)7, 320 * 4 * 10).ToArray();
-            var pinned = GCHandle.Alloc(pixels, GCHandleType.Pinned);
-            try
-            {
-                frame.GetType().GetMethod("CopyPixels").Invoke(frame, new[] { rect, 320u * 4, (uint)pixels.Length, pinned.AddrOfPinnedObject() });
-            }
-            finally
-            {
-                pinned.Free();
-            }
+            var pixels = CopiedPixels(frame, rect, 10);
             Assert.All(pixels.Where((b, i) => i % 4 != 3), b => Assert.Equal(0, b));
             decoder.Dispose();
         }
@@ -80,16 +89,7 @@ public class WicCodecTests : IDisposable
 
             // WIC asks for the whole image with an empty rectangle.
             object rect = Activator.CreateInstance(typeof(WICBitmapDecoder).Assembly.GetType("WIC.WICRect"));
-            var pixels = Enumerable.Repeat((byte)7, 320 * 4 * 200).ToArray();
-            var pinned = GCHandle.Alloc(pixels, GCHandleType.Pinned);
-            try
-            {
-                frame.GetType().GetMethod("CopyPixels").Invoke(frame, new[] { rect, 320u * 4, (uint)pixels.Length, pinned.AddrOfPinnedObject() });
-            }
-            finally
-            {
-                pinned.Free();
-            }
+            var pixels = CopiedPixels(frame, rect, 200);
             Assert.All(pixels.Where((b, i) => i % 4 != 3), b => Assert.Equal(0, b));
             decoder.Dispose();
         }
