@@ -22,8 +22,8 @@ namespace ALLATO.Common
         }
 
         /// <summary>
-        /// Walks both strings until a position where both have a digit, then compares the remaining
-        /// tails as numbers, so "item9" sorts before "item10". Null or empty sorts first, and equal
+        /// Walks both strings until a position where both have a digit, then compares the numbers that
+        /// start there, so "item9" sorts before "item10". Null or empty sorts first, and equal
         /// strings, including two nulls, return 0.
         /// </summary>
         public static int NumericCompare(string a, string b)
@@ -69,7 +69,8 @@ namespace ALLATO.Common
             {
                 float fa = Parse(a, numberIndex);
                 float fb = Parse(b, numberIndex);
-                return fa.CompareTo(fb);
+                int result = fa.CompareTo(fb);
+                return result != 0 ? result : a.CompareTo(b);
             }
             catch (OverflowException)
             {
@@ -79,9 +80,16 @@ namespace ALLATO.Common
 
         private static float Parse(string s, int index)
         {
-            // The parse result is not checked, so an unparsable tail counts as 0. For example, the
-            // tail "1.2a" compares as 0.
-            float.TryParse(s.Substring(index),
+            // Only the leading number of the tail is parsed. For example, the tail "1.2a" compares
+            // as 1.2.
+            int end = index;
+            bool point = false;
+            while (end < s.Length && (char.IsDigit(s[end]) || (s[end] == '.' && !point)))
+            {
+                point |= s[end] == '.';
+                end++;
+            }
+            float.TryParse(s.Substring(index, end - index),
                            NumberStyles.Any,
                            CultureInfo.InvariantCulture,
                            out float fa);
