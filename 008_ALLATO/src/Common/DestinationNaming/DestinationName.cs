@@ -15,10 +15,9 @@ namespace ALLATO.Common.DestinationNaming
     public class DestinationName : IXmlSerializable
     {
         /// <summary>
-        /// This is computed once at construction. ReadXml replaces mTokens afterwards without
-        /// updating this flag.
+        /// This is computed at construction and again when ReadXml replaces mTokens.
         /// </summary>
-        private readonly bool mHasCounter;
+        private bool mHasCounter;
         private const string ElementDestinationName = "DestinationName";
         private const string ElementTokens = "TokenName";
         private const string ElementToken = "Token";
@@ -424,13 +423,21 @@ namespace ALLATO.Common.DestinationNaming
         {
             // The XmlSerializer wrapper element may be positioned first; Deserialize needs the
             // reader on <TokenName>.
-            if (argReader.LocalName == ElementDestinationName)
+            bool wrapped = argReader.LocalName == ElementDestinationName;
+            if (wrapped)
                 argReader.Read(); // skip destination naming element
 
             List<NameTokenBase> tokens;
             Deserialize(argReader, out tokens);
             // tokens is null if the reader is not on <TokenName>, and then ToArray throws.
             mTokens = tokens.ToArray();
+            mHasCounter = mTokens.Any(t => t is NameTokenCounter);
+            if (wrapped)
+            {
+                argReader.MoveToContent();
+                if (argReader.NodeType == XmlNodeType.EndElement && argReader.LocalName == ElementDestinationName)
+                    argReader.ReadEndElement();
+            }
         }
 
         public void WriteXml(XmlWriter argWriter)
