@@ -111,6 +111,7 @@ namespace ALLATO.Common.DestinationNaming.Legacy
                             break;
                         case "NamingCounter":
                             argReader.ReadStartElement();
+                            argReader.MoveToContent();
                             // The counter start value is the integer in the first child element.
                             argTokens.Add(new NameTokenCounter(argReader.ReadElementContentAsInt()));
                             break;
