@@ -439,7 +439,7 @@ namespace ALLATO.Common.DestinationProcessing
 
                 // GetDirectoryName returns null for a root path and throws on an invalid path. The
                 // throw is caught below and turned into a false result.
-                inf.WorkingDirectory = "\"" + System.IO.Path.GetDirectoryName(FileName) + "\"";
+                inf.WorkingDirectory = System.IO.Path.GetDirectoryName(FileName);
 
                 Process.Start(inf);
                 return true;
