@@ -352,13 +352,13 @@ namespace ALLATO.Common.ImageCore
             try
             {
                 // Drains queued native analytics events until the engine reports resItemNotFound.
-                // Results other than OK and ItemNotFound are skipped, and the loop asks again.
+                // Any other result than OK also ends the loop.
                 while (true)
                 {
                     string event_name;
                     int? featureValue;
                     IC_Result retVal = ImgCore.ImgCoreDll.IC_UserAnalyticsStr(out event_name, out featureValue);
-                    if (retVal == IC_Result.resItemNotFound)
+                    if (retVal != IC_Result.resOK)
                     {
                         break;
                     }
