@@ -51,9 +51,10 @@ namespace ALLATO.Common.ImageCore
             IntPtr icBitmap = ImgCore.ImgCoreDll.ICB_GetData(Handle);
             Int32 iStride = ImgCore.ImgCoreDll.ICB_GetStride(Handle);
 
-            // Unknown formats are only reported and then copied as 4 bytes per pixel. This reads
-            // the wrong bytes for formats of any other size.
+            // Unknown formats are reported and then locked as 32-bit ARGB, so GDI+ converts them
+            // to 4 bytes per pixel.
             int nBytesPerPixel = 4;  // 4 => Argb8, icImg stride
+            PixelFormat lockFormat = argBitmap.PixelFormat;
             switch (argBitmap.PixelFormat)
             {
                 case PixelFormat.Format24bppRgb:
@@ -66,12 +67,14 @@ namespace ALLATO.Common.ImageCore
                     break;
                 default:
                     Log.LogLineAndDebugFail("Unknown pixelformat in ImageCoreBitmap constructor");
+                    lockFormat = PixelFormat.Format32bppArgb;
+                    nBytesPerPixel = 4;
                     break;
             }
 
-            // LockBits uses the bitmap's own pixel format so no conversion happens. Bytes are
-            // copied in their existing in-memory order.
-            BitmapData winformsBm = argBitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadWrite, argBitmap.PixelFormat);
+            // For known formats LockBits uses the bitmap's own pixel format so no conversion
+            // happens. Bytes are copied in their existing in-memory order.
+            BitmapData winformsBm = argBitmap.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.ReadOnly, lockFormat);
             unsafe
             {
                 byte* icImg = (byte*)icBitmap;
