@@ -61,7 +61,7 @@ namespace ALLATO.Common.ImageCore
 				for (int i = 0; i < argPoints.Length - 2; i++)
 					tmp.points[i] = argPoints[i + 1].ToIC_POINTF();
 
-				tmp.count = argPoints.Length - 2;
+				tmp.count = Math.Max(0, argPoints.Length - 2);
 				tmp.StartPoint = argPoints[0].ToIC_POINTF();
 				tmp.EndPoint = argPoints[argPoints.Length - 1].ToIC_POINTF();
 			}
@@ -88,7 +88,7 @@ namespace ALLATO.Common.ImageCore
 				for (int i = 0; i < argPoints.Count - 2; i++)
 					tmp.points[i] = argPoints[i + 1].ToIC_POINTF();
 
-				tmp.count = argPoints.Count - 2;
+				tmp.count = Math.Max(0, argPoints.Count - 2);
 				tmp.StartPoint = argPoints[0].ToIC_POINTF();
 				tmp.EndPoint = argPoints[argPoints.Count - 1].ToIC_POINTF();
 			}
