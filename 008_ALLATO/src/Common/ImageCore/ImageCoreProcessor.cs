@@ -316,7 +316,10 @@ namespace ALLATO.Common.ImageCore
 						SetStatusCallback(statusCallback);
 					}
 
-					SetSource(setSourceSettings);
+					var sourceResult = SetSource(setSourceSettings);
+					if (sourceResult != ImgCore.IC_Result.resOK) {
+						return sourceResult;
+					}
 
 					if (argOnlyProcessOverlays) {
 						return ImgCore.ImgCoreDll.ICP_ProcessToBitmapOverlay(m_handle, ref processSettings, (ImgCore.IC_ProcessQuality)quality, bitmap.Handle, proxySize.Width, proxySize.Height, forceLoad);
@@ -722,7 +725,9 @@ namespace ALLATO.Common.ImageCore
 				// definite assignment.
 				preColor = default(ImgCore.IC_RGB32);
 				outColor = default(ImgCore.IC_RGB32);
-				SetSource(argSourceSettings);
+				if (SetSource(argSourceSettings) != ImgCore.IC_Result.resOK) {
+					return false;
+				}
 				return ImgCore.ImgCoreDll.ICP_GetColorPatchForCorrections(m_handle, ref processSettings, color, ref preColor, ref outColor) == ImgCore.IC_Result.resOK;
 			}
 		}
@@ -956,7 +961,11 @@ namespace ALLATO.Common.ImageCore
 					return ImgCore.IC_Result.resStaticInitNotCalled;
 				}
 
-				SetSource(argSourceSettings);
+				var sourceResult = SetSource(argSourceSettings);
+				if (sourceResult != ImgCore.IC_Result.resOK) {
+					histogramExposureData = default(ImgCore.IC_HistogramExposureData);
+					return sourceResult;
+				}
 				return ImgCore.ImgCoreDll.ICP_GetHistogramExposureData(m_handle, ref settings, out histogramExposureData);
 			}
 		}
@@ -980,7 +989,11 @@ namespace ALLATO.Common.ImageCore
 					return ImgCore.IC_Result.resStaticInitNotCalled;
 				}
 
-				SetSource(argSourceSettings);
+				var sourceResult = SetSource(argSourceSettings);
+				if (sourceResult != ImgCore.IC_Result.resOK) {
+					minOverExpLevel = maxNormalExpLevel = minNormalExpLevel = maxUnderExpLevel = exposure = 0.0f;
+					return sourceResult;
+				}
 				return ImgCore.ImgCoreDll.ICP_GetExposureMeterWithAttributes(m_handle, ref settings, out exposure, out maxUnderExpLevel, out minNormalExpLevel, out maxNormalExpLevel, out minOverExpLevel);
 			}
 		}
