@@ -216,10 +216,8 @@ namespace ALLATO.Common
             }
 
             // The result is the intersection of the bounding box and the crop. If they do not
-            // overlap, Rect built from two points normalizes the corners, so you get the gap
-            // between them rather than an empty rect.
-            return new Rect(new System.Windows.Point(Math.Max(argCrop.Left, rect.Left), Math.Max(argCrop.Top, rect.Top))
-                , new System.Windows.Point(Math.Min(argCrop.Right, rect.Right), Math.Min(argCrop.Bottom, rect.Bottom)));
+            // overlap, the result is Rect.Empty.
+            return Rect.Intersect(rect, argCrop);
         }
 
         public static Rect GetBoundingRectangle(params System.Windows.Point[] pts)
