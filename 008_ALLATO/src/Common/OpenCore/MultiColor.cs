@@ -19,17 +19,17 @@ namespace ALLATO.Common.OpenCore {
             public static readonly ColorHelperHsvColorConverter DefaultInstance = new ColorHelperHsvColorConverter();
 
             public void HSVtoRGB(float argH, float argS, float argV, out float argR, out float argG, out float argB) {
-                ColorRGB rgb = ColorHelper.HSVtoRGB(new ColorHSV(argH, argS, argV));
-                argR = rgb.R;
-                argG = rgb.G;
-                argB = rgb.B;
+                ColorRGB rgb = ColorHelper.HSVtoRGB(new ColorHSV(argH, argS / 100.0f, argV / 100.0f));
+                argR = rgb.R * 255.0f;
+                argG = rgb.G * 255.0f;
+                argB = rgb.B * 255.0f;
             }
 
             public void RGBtoHSV(float argR, float argG, float argB, out float argH, out float argS, out float argV) {
-                ColorHSV hsv = ColorHelper.RGBtoHSV(new ColorRGB(argR, argG, argB));
+                ColorHSV hsv = ColorHelper.RGBtoHSV(new ColorRGB(argR / 255.0f, argG / 255.0f, argB / 255.0f));
                 argH = hsv.H;
-                argS = hsv.S;
-                argV = hsv.V;
+                argS = hsv.S * 100.0f;
+                argV = hsv.V * 100.0f;
             }
         }
         public class OpenCoreHsvColorConverter : IHsvColorConverter {
