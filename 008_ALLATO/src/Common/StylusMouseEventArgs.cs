@@ -24,7 +24,7 @@ namespace ALLATO.Common
             {
                 // For stylus input, the cached points win when they are non-empty. Otherwise the
                 // device's own points are used.
-                StylusPoints = GetStylusCollectionFromStylusDevice(argE, argRelativeTo, argTimestamp, argCachedStylusPoints);
+                StylusPoints = GetStylusCollectionFromStylusDevice(argE, argRelativeTo, argE.Timestamp, argCachedStylusPoints);
                 Inverted = argE.StylusDevice.Inverted;
             }
             else
