@@ -98,7 +98,7 @@ namespace ALLATO.Common.Win32
         int BindToObject(SafeHandle pidl, IntPtr pbc, ref Guid riid, out IntPtr ppv);
 
         [PreserveSig]
-        int BindToStorage(IntPtr pidl, IntPtr pbc, Guid riid, out IntPtr ppv);
+        int BindToStorage(IntPtr pidl, IntPtr pbc, [MarshalAs(UnmanagedType.LPStruct)] Guid riid, out IntPtr ppv);
 
         [PreserveSig]
         int CompareIDs([In] int lParam, [In] SafeHandle pidl1, [In] SafeHandle pidl2);
