@@ -38,5 +38,13 @@ namespace ALLATO.Tests.Common
             Assert.Equal("-2/3", Rational.Simplify(new Rational(12, -18)).ToString());
             Assert.Equal("-2/3", Rational.Simplify(new Rational(-12, 18)).ToString());
         }
+
+        [Fact]
+        public void NumberedFileNamesSortByTheirNumberThenByTheirExtension()
+        {
+            var names = new List<string> { "img10.png", "img10.jpg", "img9.jpg" };
+            names.Sort(new NumericComparer());
+            Assert.Equal(new[] { "img9.jpg", "img10.jpg", "img10.png" }, names.ToArray());
+        }
     }
 }
