@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml.Serialization;
 using ALLATO.Common.DestinationNaming;
 using Xunit;
 
@@ -41,6 +43,25 @@ namespace ALLATO.Tests.Common
             var name = DestinationName.Deserialize(legacy);
 
             Assert.Equal("Folder-0503", name.RetrieveString(Data(5), InputValidation.None));
+        }
+
+        public class Holder
+        {
+            public DestinationName DestinationName;
+            public string After;
+        }
+
+        [Fact]
+        public void NameHeldByASavedObjectKeepsItsCounterAndTheMemberAfterIt()
+        {
+            var serializer = new XmlSerializer(typeof(Holder));
+            var text = new StringWriter();
+            serializer.Serialize(text, new Holder { DestinationName = new DestinationName(new NameTokenCounter(3)), After = "next" });
+
+            var read = (Holder)serializer.Deserialize(new StringReader(text.ToString()));
+
+            Assert.True(read.DestinationName.HasCounter);
+            Assert.Equal("next", read.After);
         }
     }
 }
