@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 using ALLATO.Common.DestinationNaming;
+using DestinationNameLegacySerialization = ALLATO.Common.DestinationNaming.Legacy.DestinationNameLegacySerialization;
 using Xunit;
 
 namespace ALLATO.Tests.Common
@@ -62,6 +64,15 @@ namespace ALLATO.Tests.Common
 
             Assert.True(read.DestinationName.HasCounter);
             Assert.Equal("next", read.After);
+        }
+
+        [Fact]
+        public void IndentedLegacyNameWithACounterIsRead()
+        {
+            const string legacy = "<DestinationName>\n <Tokens>\n  <NamingCounter>\n   <Digits>3</Digits>\n  </NamingCounter>\n </Tokens>\n</DestinationName>";
+
+            Assert.True(DestinationNameLegacySerialization.DeserializeLegacy(XmlReader.Create(new StringReader(legacy)), out var name, out _));
+            Assert.Equal("005", name.RetrieveString(Data(5), InputValidation.None));
         }
     }
 }
