@@ -26,5 +26,17 @@ namespace ALLATO.Tests.Common
             Assert.Equal("SHUTTER_TIME_BULB", new PropertyExposureTimeObjectFormatter().Format(double.PositiveInfinity));
             Assert.Equal("APERTURE_FORMAT 5.6", new PropertyApertureStringFormatter().Format("5.6"));
         }
+
+        [Fact]
+        public void TheManagedConverterUsesTheSameScalesAsTheNativeOne()
+        {
+            var converter = MultiColor.ColorHelperHsvColorConverter.DefaultInstance;
+
+            var orange = MultiColor.FromRGB(255f, 127.5f, 0f, converter);
+            Assert.Equal(new[] { 30f, 100f, 100f }, new[] { orange.H, orange.S, orange.V });
+
+            var green = MultiColor.FromHSV(120f, 50f, 100f, converter);
+            Assert.Equal(new[] { 127.5f, 255f, 127.5f }, new[] { green.R, green.G, green.B });
+        }
     }
 }
