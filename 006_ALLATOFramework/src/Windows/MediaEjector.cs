@@ -77,7 +77,8 @@ namespace ALLATO.Framework.Windows
 		}
 
 		/// <summary>
-		/// Releases the volume lock. TryEject calls this even when dismount or eject failed.
+		/// Releases the volume lock. TryEject calls this once it holds the lock, even when dismount
+		/// or eject failed.
 		/// </summary>
 		Boolean UnlockVolume()
 		{
@@ -269,8 +270,12 @@ namespace ALLATO.Framework.Windows
 				{
 					lResult = EjectResult.Ejected;
 				}
-				// Runs on both success and failure paths unless an earlier call throws.
-				UnlockVolume();
+				// Runs whenever the lock was taken, on both success and failure paths, unless an
+				// earlier call throws.
+				if (lDidLockVolume)
+				{
+					UnlockVolume();
+				}
 			}
 			catch (Exception)
 			{

@@ -229,9 +229,9 @@ namespace ALLATO.Common
                 {
                     result = EjectResult.Ejected;
                 }
-                // UnlockVolume runs whether or not the earlier steps worked, and its result is
-                // ignored.
-                UnlockVolume();
+                // UnlockVolume runs whenever the lock was taken, whether or not the later steps
+                // worked, and its result is ignored.
+                if (lockedVolume) { UnlockVolume(); }
             }
             catch (Exception)
             {
