@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace ALLATO.Framework.Collections {
     public class ObservableCollectionList<T> : ObservableCollection<T>
@@ -24,20 +25,29 @@ namespace ALLATO.Framework.Collections {
 
         public int RemoveAll(Predicate<T> match)
         {
-            // Removes without per-item events, then raises one Reset event.
+            // Removes without per-item events, then raises Count and Item[] changes and one Reset event.
             int ret = innerList.RemoveAll(match);
             if (ret > 0)
+            {
+                OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
 
             return ret;
         }
 
         public void AddRange(IEnumerable<T> collection)
         {
-            // A null collection throws inside AddRange before the check. One Reset event is raised.
+            // A null collection throws inside AddRange before the check. Count and Item[] changes and
+            // one Reset event are raised.
             innerList.AddRange(collection);
             if (collection != null)
+            {
+                OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         }
 
         public T[] ToArray()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 namespace ALLATO.Common
 {
     /// <summary>
@@ -33,7 +34,10 @@ namespace ALLATO.Common
             int removed = innerList.RemoveAll(match);
             if (removed > 0)
             {
-                // Raised after the items are already gone, as one Reset event.
+                // Raised after the items are already gone, as Count and Item[] changes and one
+                // Reset event.
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 this.OnCollectionChanged(new NotifyCollectionChangedEventArgs (NotifyCollectionChangedAction.Reset ));
             }
             return removed;
@@ -41,11 +45,15 @@ namespace ALLATO.Common
 
         public void AddRange(IEnumerable<T> collection)
         {
-            // AddRange throws on null before the null check below is reached. One Reset event is
-            // raised for the whole batch.
+            // AddRange throws on null before the null check below is reached. Count and Item[]
+            // changes and one Reset event are raised for the whole batch.
             innerList.AddRange(collection);
             if (collection != null)
+            {
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+                this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
                 this.OnCollectionChanged(new NotifyCollectionChangedEventArgs (NotifyCollectionChangedAction.Reset ));
+            }
         }
 
         public T[] ToArray()
