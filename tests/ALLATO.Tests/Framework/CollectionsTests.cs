@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using ALLATO.Framework.Collections;
 using Xunit;
@@ -71,6 +72,21 @@ namespace ALLATO.Tests.Framework
             collection[0] = five;
 
             Assert.Equal(new[] { 3, 4, 5 }, collection.Select(i => i.Value).ToArray());
+        }
+
+        [Fact]
+        public void ABulkAddOrRemoveTellsListenersTheCountChanged()
+        {
+            var collection = new ObservableCollectionList<int>();
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)collection).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            collection.AddRange(new[] { 1, 2, 3 });
+            Assert.Contains("Count", changed);
+
+            changed.Clear();
+            collection.RemoveAll(i => i > 1);
+            Assert.Contains("Count", changed);
         }
     }
 }
