@@ -49,10 +49,10 @@ namespace GARTARO.DataCore
             // The byte count is taken from the native string size instead of searching for a
             // terminator, so the string may contain embedded nulls and may lack a trailing
             // terminator.
-            int num = (int)NativeModule.StringSize(szSrc);
+            int byteCount = (int)NativeModule.StringSize(szSrc);
             // The bytes are decoded as UTF-8, unlike ToString(NativeBlock*), which reads them
             // through the platform's default narrow-string conversion.
-            return new string(NativeModule.StringData(szSrc), 0, num, System.Text.Encoding.UTF8);
+            return new string(NativeModule.StringData(szSrc), 0, byteCount, System.Text.Encoding.UTF8);
         }
     }
     internal partial class BriviVelDatabaseVersionInfo : IBriviVelDatabaseVersionInfo
@@ -106,14 +106,13 @@ namespace GARTARO.DataCore
             DatabaseCreationInfo* ptr = this.m_pDatabaseCreationInfo;
             if (ptr != null)
             {
-                DatabaseCreationInfo* ptr2 = ptr;
                 // The native contents are destroyed first and the raw block is freed afterwards.
                 // Reversing the order would run the destructor on memory that has already been
                 // released.
-                NativeModule.DestroyDatabaseCreationInfo(ptr2);
+                NativeModule.DestroyDatabaseCreationInfo(ptr);
                 // The size passed here must match the size the block was allocated with, because
                 // this is a sized delete.
-                NativeModule.delete((void*)ptr2, 200ul);
+                NativeModule.delete((void*)ptr, 200ul);
                 // The field is cleared so that a second Dispose call skips the null check above
                 // instead of freeing the block twice.
                 this.m_pDatabaseCreationInfo = (DatabaseCreationInfo*)null;
@@ -142,7 +141,7 @@ namespace GARTARO.DataCore
             {
                 // The unboxing cast throws InvalidCastException if the Enum passed in is not an
                 // EnumDatabaseType.
-                EnumDatabaseType enumDatabaseType = (EnumDatabaseType)(object)value;
+                EnumDatabaseType enumDatabaseType = (EnumDatabaseType)value;
                 *(int*)this.m_pDatabaseCreationInfo = (int)enumDatabaseType;
                 GC.KeepAlive(this);
             }
@@ -337,7 +336,7 @@ namespace GARTARO.DataCore
                 Monitor.Enter(this.m_keywords);
                 // If the copy throws, Exit is never reached and the lock stays held, because no
                 // try/finally surrounds this section.
-                List<string> list = new List<string>((IEnumerable<string>)this.m_keywords);
+                List<string> list = new List<string>(this.m_keywords);
                 Monitor.Exit(this.m_keywords);
                 GC.KeepAlive(this);
                 return list;
@@ -1221,10 +1220,7 @@ namespace b
         {
             // The key "NestedException" must match the name written in GetObjectData, or
             // deserialization cannot find the stored value.
-            string name = "NestedException";
-            Type type = typeof(Exception);
-            Exception exception = (Exception)info.GetValue(name, type);
-            this.m_pNestedException = exception;
+            this.m_pNestedException = (Exception)info.GetValue("NestedException", typeof(Exception));
             GC.KeepAlive(this);
         }
 
@@ -1285,10 +1281,7 @@ namespace b
             // Base data is written first so that the deserializing constructor's base(info,
             // context) call finds it.
             base.GetObjectData(info, context);
-            string name = "NestedException";
-            Exception exception = this.m_pNestedException;
-            Type type = typeof(Exception);
-            info.AddValue(name, exception, type);
+            info.AddValue("NestedException", this.m_pNestedException, typeof(Exception));
             GC.KeepAlive(this);
         }
     }
@@ -1315,11 +1308,10 @@ namespace b
                 Monitor.Enter(ModuleUninitializer.@lock, ref flag);
                 // The handler is prepared ahead of time so it can run reliably during unload, when
                 // JIT compilation may no longer succeed.
-                RuntimeHelpers.PrepareDelegate((Delegate)handler);
-                object obj = handler;
+                RuntimeHelpers.PrepareDelegate(handler);
                 // Stack order means handlers run last-in, first-out at unload, so modules are torn
                 // down in the reverse of their registration order.
-                base.Push(obj);
+                base.Push(handler);
             }
             finally
             {
