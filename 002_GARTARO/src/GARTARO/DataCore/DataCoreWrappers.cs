@@ -678,17 +678,17 @@ namespace GARTARO.DataCore
         {
             // If Initialize throws, the finally block disposes the base collection before the
             // exception escapes, because a half-built album is never returned to the caller.
-            bool flag = false;
+            bool initialized = false;
             try
             {
                 // The list is created before Initialize so that Initialize can add images to it.
                 this.m_images = new List<ISessionImage>();
                 this.Initialize(session);
-                flag = true;
+                initialized = true;
             }
             finally
             {
-                if (!flag)
+                if (!initialized)
                 {
                     base.Dispose(true);
                 }
@@ -963,7 +963,7 @@ namespace GARTARO.DataCore
             // The native progress handler is allocated with a raw size of 24 bytes and freed with
             // the same size below, so the two numbers must stay equal if the native type changes.
             DataCoreNativeProgressHandler* ptr = (DataCoreNativeProgressHandler*)NativeModule.@new(24ul);
-            bool flag = false;
+            bool constructed = false;
             DataCoreNativeProgressHandler* pDataCoreCallback;
             try
             {
@@ -972,7 +972,7 @@ namespace GARTARO.DataCore
                     // The handler is built around this managed object, so native progress calls
                     // are routed back into this instance through IDataCoreLibProgressEventHandler.
                     pDataCoreCallback = NativeModule.ConstructProgressHandler(ptr, this);
-                    flag = true;
+                    constructed = true;
                 }
                 else
                 {
@@ -980,7 +980,7 @@ namespace GARTARO.DataCore
                     // null and construction continues, so code that uses m_pDataCoreCallback must
                     // allow for null.
                     pDataCoreCallback = (DataCoreNativeProgressHandler*)null;
-                    flag = true;
+                    constructed = true;
                 }
             }
             finally
@@ -988,7 +988,7 @@ namespace GARTARO.DataCore
                 // The flag stays false only if construction throws, and in that case the raw block
                 // is freed here so the allocation does not leak. On success the handler owns the
                 // block.
-                if (!flag)
+                if (!constructed)
                 {
                     NativeModule.delete((void*)ptr, 24ul);
                 }
@@ -1296,7 +1296,7 @@ namespace b
         [SecuritySafeCritical]
         internal void AddHandler([In] EventHandler handler)
         {
-            bool flag = false;
+            bool lockTaken = false;
             // Constrained execution regions are prepared here so that taking and releasing the
             // lock is not interrupted by out-of-band failures during shutdown.
             RuntimeHelpers.PrepareConstrainedRegions();
@@ -1305,7 +1305,7 @@ namespace b
                 RuntimeHelpers.PrepareConstrainedRegions();
                 // The ref flag records whether the lock was really taken, so the finally block
                 // releases it only when it is held.
-                Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+                Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
                 // The handler is prepared ahead of time so it can run reliably during unload, when
                 // JIT compilation may no longer succeed.
                 RuntimeHelpers.PrepareDelegate(handler);
@@ -1315,7 +1315,7 @@ namespace b
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(ModuleUninitializer.@lock);
                 }
@@ -1345,12 +1345,12 @@ namespace b
         [SecurityCritical]
         private void SingletonDomainUnload([In] object source, [In] EventArgs arguments)
         {
-            bool flag = false;
+            bool lockTaken = false;
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter(ModuleUninitializer.@lock, ref flag);
+                Monitor.Enter(ModuleUninitializer.@lock, ref lockTaken);
                 IEnumerator enumerator = base.GetEnumerator();
                 try
                 {
@@ -1372,7 +1372,7 @@ namespace b
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(ModuleUninitializer.@lock);
                 }
