@@ -418,7 +418,7 @@ namespace GARTARO.DataCore
             // Any wrapped exception gets type 1, which is kErrorType_System, whatever its real
             // origin.
             this.Source = "DataCore";
-            this.m_type = (uint)1;
+            this.m_type = (uint)EnumErrorType.kErrorType_System;
             // base.HResult has been set by the base constructor at this point, so Number holds
             // that HResult rather than a value from EnumDataCoreError.
             this.m_number = (uint)base.HResult;
