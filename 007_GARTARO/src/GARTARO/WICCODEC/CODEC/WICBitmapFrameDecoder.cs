@@ -287,7 +287,7 @@ namespace GARTARO.WICCODEC.CODEC
             NativeMethods.IWICColorContext[] wicColorContexts = null;
             if (pointerToListOfContexts != IntPtr.Zero && cCount > 0)
             {
-                wicColorContexts = MarshaIWICColorContextlArray(pointerToListOfContexts, cCount);
+                wicColorContexts = MarshalIWICColorContextArray(pointerToListOfContexts, cCount);
             }
 
             DebugPrint("GetColorContexts");
@@ -306,7 +306,7 @@ namespace GARTARO.WICCODEC.CODEC
         /// em marshaling - go
         /// Unfortunatelly, unlike ordinary com interfaces you can't use Marshal.GetTypedObjectForIUnknown on it (Can't find that it is registered as a com interface in the runtime, might be too many layers of indirection)
         /// </summary>
-        internal static NativeMethods.IWICColorContext[] MarshaIWICColorContextlArray(IntPtr unmanagedArray, uint nObjectsInArray)
+        internal static NativeMethods.IWICColorContext[] MarshalIWICColorContextArray(IntPtr unmanagedArray, uint nObjectsInArray)
         {
             // Reads nObjectsInArray pointers one after another from the caller's array, one
             // pointer size apart.
