@@ -364,7 +364,7 @@ namespace GARTARO.WICCODEC.CODEC
         {
             // Metadata blocks are always counted for variant 0, whichever variant this frame
             // shows.
-            pcCount = (uint)(mDecoder != null ? (int)this.mDecoder.AvailableMetadataBlocksCount(0) : 0);
+            pcCount = mDecoder != null ? this.mDecoder.AvailableMetadataBlocksCount(0) : 0;
         }
 
         public void GetEnumerator(out IEnumUnknown ppIEnumMetadata)
@@ -374,7 +374,7 @@ namespace GARTARO.WICCODEC.CODEC
 
         public void GetReaderByIndex(uint nIndex, out NativeMethods.IWICMetadataReader ppIMetadataReader)
         {
-            var reader = this.mDecoder.GetBlockReaderByIndex(0, (int)nIndex) as NativeMethods.IWICMetadataReader;
+            var reader = this.mDecoder.GetBlockReaderByIndex(0, (int)nIndex);
             if (reader is null)
             {
                 throw new Exception("Unable to retrieve reader");
