@@ -292,7 +292,7 @@ namespace GARTARO.WICCODEC.CODEC
         {
             if (this.mDecoder == null)
             {
-                throw new COMException("Invalid Image format", unchecked((int)0x80004005));
+                throw new COMException("Invalid Image format", unchecked((int)NativeMethods.HRESULTS.E_FAIL));
             }
         }
 

@@ -66,7 +66,7 @@ namespace GARTARO.WICCODEC.CODEC
                 {
                     // The 0x88982F44 code is raised when the decoder has no image for this
                     // variant; the using block still disposes the null result safely.
-                    NativeMethods.ThrowComException("No thumbnail", 0x88982F44);
+                    NativeMethods.ThrowComException("No thumbnail", NativeMethods.WINCODEC_ERR_CODECNOTHUMBNAIL);
                 }
 
                 var wic = NativeMethods.GetImagingFactory();
@@ -87,7 +87,7 @@ namespace GARTARO.WICCODEC.CODEC
             {
                 if (preview == null)
                 {
-                    NativeMethods.ThrowComException("No preview", 0x88982F44);
+                    NativeMethods.ThrowComException("No preview", NativeMethods.WINCODEC_ERR_CODECNOTHUMBNAIL);
                 }
 
                 var wic = NativeMethods.GetImagingFactory();
