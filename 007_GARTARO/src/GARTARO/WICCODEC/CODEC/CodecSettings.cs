@@ -97,19 +97,19 @@ namespace GARTARO.WICCODEC.CODEC
 		private static int InitializeUpscaleIfImageIsBiggerThanXPixels()
 		{
 			// The default of 1 pixel means any image counts as bigger than the threshold.
-			int upscaleIfSmallerThanXPixels = 1;
+			int upscaleIfBiggerThanXPixels = 1;
 
 			try
 			{
-				upscaleIfSmallerThanXPixels = (int)Registry.GetValue(CODEC_SETTINGS_REGKEY, "P1CodecUpscaleIfImageIsBiggerThanXPixels",
-				                                                     upscaleIfSmallerThanXPixels);
+				upscaleIfBiggerThanXPixels = (int)Registry.GetValue(CODEC_SETTINGS_REGKEY, "P1CodecUpscaleIfImageIsBiggerThanXPixels",
+				                                                    upscaleIfBiggerThanXPixels);
 			}
 			catch
 			{
 				// Fail silently, really no need to log or do anything at all.
 			}
 
-			return upscaleIfSmallerThanXPixels;
+			return upscaleIfBiggerThanXPixels;
 		}
 
 		private static int InitializeMaxTileSize()

@@ -463,12 +463,12 @@ namespace GARTARO.WICCODEC.CODEC
 			{
 				for (int x = 0; x < sourceRect.Width; x += tileWidth)
 				{
-					int height = sourceRect.top + y;
-					int width = sourceRect.left + x;
+					int tileTop = sourceRect.top + y;
+					int tileLeft = sourceRect.left + x;
 
-					var rect = new SimpleImage.CropRectangle(width, height, 
-						Math.Min(width + tileWidth, sourceRect.right),
-						Math.Min(height + tileHeight, sourceRect.bottom));
+					var rect = new SimpleImage.CropRectangle(tileLeft, tileTop, 
+						Math.Min(tileLeft + tileWidth, sourceRect.right),
+						Math.Min(tileTop + tileHeight, sourceRect.bottom));
 
 					// A null tile leaves that area of the output unpainted.
 					using var tempBmp = ProcessToBitmapInternal(rect, variant);
