@@ -17,7 +17,7 @@ using IAsyncOperationProgressHandlerArgs = ALLATO.Core.UndoSupport.IAsyncOperati
 namespace ALLATO.Tests.Document;
 
 /// <summary>
-/// Keywords stored per variant (job 13): a catalog variant's keywords come back after the catalog is
+/// Keywords stored per variant: a catalog variant's keywords come back after the catalog is
 /// persisted and reopened. The host's parts are the small stand-ins below.
 /// </summary>
 public class CatalogKeywordTests : IDisposable

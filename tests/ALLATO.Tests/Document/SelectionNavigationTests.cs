@@ -7,7 +7,7 @@ using Xunit;
 namespace ALLATO.Tests.Document;
 
 /// <summary>
-/// Selection and navigation (job 9): the navigators move the primary variant of a session folder's
+/// Selection and navigation: the navigators move the primary variant of a session folder's
 /// selection; the unbound one stops at the ends, the wrapping one goes round.
 /// </summary>
 public class SelectionNavigationTests : DocumentHost

@@ -16,7 +16,7 @@ using Xunit;
 namespace ALLATO.Tests.Import;
 
 /// <summary>
-/// Another application's catalog imported through its plugin (issue 9 job 4), with the host's pieces handed in as
+/// Another application's catalog imported through its plugin, with the host's pieces handed in as
 /// the window program hands them in; its dialogs and activity window are the plain stand-ins below.
 /// </summary>
 public class CatalogImportPluginTests : DocumentHost

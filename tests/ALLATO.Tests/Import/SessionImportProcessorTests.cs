@@ -14,7 +14,7 @@ using Xunit;
 namespace ALLATO.Tests.Import;
 
 /// <summary>
-/// A session imported into a catalog with the host's image processor (job 5): each new image takes the settings
+/// A session imported into a catalog with the host's image processor: each new image takes the settings
 /// that the session keeps beside its file.
 /// </summary>
 public class SessionImportProcessorTests : DocumentHost
