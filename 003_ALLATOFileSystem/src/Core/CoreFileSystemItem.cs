@@ -203,15 +203,15 @@ namespace ALLATO.FileSystem.Core
 			{
 				// Paths are built before taking m_dataLock, because BuildPath reads the parent's
 				// paths.
-				string text = this.BuildPath(true, this.m_shellItem.ParsingName);
-				string text2 = this.BuildPath(false, this.m_shellItem.DisplayName);
+				string parsingPath = this.BuildPath(true, this.m_shellItem.ParsingName);
+				string displayPath = this.BuildPath(false, this.m_shellItem.DisplayName);
 				lock (this.m_dataLock)
 				{
 					this.m_fileSystemPath = this.m_shellItem.FileSystemPath;
 					this.m_parsingName = this.m_shellItem.ParsingName;
 					this.m_displayName = this.m_shellItem.DisplayName;
-					this.m_parsingPath = text;
-					this.m_displayPath = text2;
+					this.m_parsingPath = parsingPath;
+					this.m_displayPath = displayPath;
 				}
 			}
 		}
@@ -303,12 +303,12 @@ namespace ALLATO.FileSystem.Core
 				{
 					return;
 				}
-				T shellItem = this.m_shellItem;
+				T oldShellItem = this.m_shellItem;
 				using (this.CreateDisposableStateLockWrite())
 				{
 					this.m_shellItem = argNewItem;
 				}
-				this.OnShellItemChanged(this.m_shellItem, shellItem);
+				this.OnShellItemChanged(this.m_shellItem, oldShellItem);
 			}
 			// Bumping the request counter under m_dataWriteAtomicLock makes a running
 			// RefreshItemCore either see this request or finish first. Either way, the next
@@ -396,31 +396,31 @@ namespace ALLATO.FileSystem.Core
 			{
 				return null;
 			}
-			string text = null;
-			string text2 = null;
-			string text3 = null;
-			string text4 = null;
-			string parsingPath = null;
-			string parsingPath2 = null;
-			string displayPath = null;
-			string displayPath2 = null;
-			string displayName = null;
-			string displayName2 = null;
-			SFGAO? sfgao = default(SFGAO?);
-			SFGAO? sfgao2 = default(SFGAO?);
-			bool argIsOnline = false;
+			string oldFileSystemPath = null;
+			string newFileSystemPath = null;
+			string oldParsingName = null;
+			string newParsingName = null;
+			string oldParsingPath = null;
+			string newParsingPath = null;
+			string oldDisplayPath = null;
+			string newDisplayPath = null;
+			string oldDisplayName = null;
+			string newDisplayName = null;
+			SFGAO? newAttributes = default(SFGAO?);
+			SFGAO? oldAttributes = default(SFGAO?);
+			bool isOnline = false;
 			if (argBaseState != null)
 			{
 				using (argBaseState.CreateDisposableStateLockRead())
 				{
 					lock (argBaseState.m_dataLock)
 					{
-						text = argBaseState.m_fileSystemPath;
-						text3 = argBaseState.m_parsingName;
-						parsingPath = argBaseState.m_parsingPath;
-						displayPath = argBaseState.m_displayPath;
-						displayName = argBaseState.m_displayName;
-						sfgao2 = argBaseState.m_attributes;
+						oldFileSystemPath = argBaseState.m_fileSystemPath;
+						oldParsingName = argBaseState.m_parsingName;
+						oldParsingPath = argBaseState.m_parsingPath;
+						oldDisplayPath = argBaseState.m_displayPath;
+						oldDisplayName = argBaseState.m_displayName;
+						oldAttributes = argBaseState.m_attributes;
 					}
 				}
 			}
@@ -430,17 +430,17 @@ namespace ALLATO.FileSystem.Core
 				{
 					lock (argNewState.m_dataLock)
 					{
-						text2 = argNewState.m_fileSystemPath;
-						text4 = argNewState.m_parsingName;
-						parsingPath2 = argNewState.m_parsingPath;
-						displayPath2 = argNewState.m_displayPath;
-						displayName2 = argNewState.m_displayName;
-						sfgao = argNewState.m_attributes;
+						newFileSystemPath = argNewState.m_fileSystemPath;
+						newParsingName = argNewState.m_parsingName;
+						newParsingPath = argNewState.m_parsingPath;
+						newDisplayPath = argNewState.m_displayPath;
+						newDisplayName = argNewState.m_displayName;
+						newAttributes = argNewState.m_attributes;
 					}
-					argIsOnline = argNewState.IsOnlineNoLock;
+					isOnline = argNewState.IsOnlineNoLock;
 				}
 			}
-			return new StateChangedEventArgs(sfgao2, sfgao, text3, text4, parsingPath, parsingPath2, text, text2, displayPath, displayPath2, displayName, displayName2, argIsOnline, argForceUpdated);
+			return new StateChangedEventArgs(oldAttributes, newAttributes, oldParsingName, newParsingName, oldParsingPath, newParsingPath, oldFileSystemPath, newFileSystemPath, oldDisplayPath, newDisplayPath, oldDisplayName, newDisplayName, isOnline, argForceUpdated);
 		}
 
 		public static bool IsSameFileSystemItem(CoreFileSystemItem<T> argItem1, CoreFileSystemItem<T> argItem2)
@@ -468,12 +468,12 @@ namespace ALLATO.FileSystem.Core
 			{
 				return true;
 			}
-			CoreFileSystemItem<T> argItem1 = argObj as CoreFileSystemItem<T>;
-			if (argItem1 == null)
+			CoreFileSystemItem<T> otherItem = argObj as CoreFileSystemItem<T>;
+			if (otherItem == null)
 			{
 				return false;
 			}
-			return this.ShellItem == argItem1.ShellItem;
+			return this.ShellItem == otherItem.ShellItem;
 		}
 
 		/// <summary>
@@ -679,14 +679,14 @@ namespace ALLATO.FileSystem.Core
 						DateTime now = DateTime.Now;
 						if (this.ShellItemNoLock != null && this.ShellItemNoLock.IsValid)
 						{
-							string text = this.BuildPath(true, this.ShellItemNoLock.ParsingName);
-							string text2 = this.BuildPath(false, this.ShellItemNoLock.DisplayName);
+							string newParsingPath = this.BuildPath(true, this.ShellItemNoLock.ParsingName);
+							string newDisplayPath = this.BuildPath(false, this.ShellItemNoLock.DisplayName);
 							lock (this.m_dataLock)
 							{
 								this.m_namesLastRetrievalTime = now;
-								this.m_parsingPath = text;
+								this.m_parsingPath = newParsingPath;
 								this.m_parsingName = this.ShellItemNoLock.ParsingName;
-								this.m_displayPath = text2;
+								this.m_displayPath = newDisplayPath;
 								this.m_displayName = this.ShellItemNoLock.DisplayName;
 								this.m_fileSystemPath = this.ShellItemNoLock.FileSystemPath;
 							}
@@ -708,63 +708,63 @@ namespace ALLATO.FileSystem.Core
 						}
 					}
 					SFGAO? attributes = this.m_attributes;
-					bool flag2 = false;
+					bool additionalAttributesChanged = false;
 					if (argLoadAttributes)
 					{
 						DateTime now = DateTime.Now;
-						bool flag4 = false;
-						SFGAO? sfgao = null;
+						bool additionalChanged = false;
+						SFGAO? newAttributes = null;
 						if (this.ShellItemNoLock != null && this.ShellItemNoLock.IsValid)
 						{
-							bool flag5 = false;
-							SFGAO sfgao2;
+							bool attributesRetrieved = false;
+							SFGAO retrievedAttributes;
 							// Three outcomes follow. Online with attributes gives the real
 							// attributes. Online but the query failed gives 0, which ExistsNoLock
 							// treats as not existing. Offline gives SFGAO_FILESYSTEM alone as a
 							// placeholder.
-							if (this.IsOnlineNoLock && this.ShellItemNoLock.GetAttributes(this.RequestedProperties, out sfgao2))
+							if (this.IsOnlineNoLock && this.ShellItemNoLock.GetAttributes(this.RequestedProperties, out retrievedAttributes))
 							{
-								sfgao = new SFGAO?(sfgao2);
-								flag5 = true;
+								newAttributes = new SFGAO?(retrievedAttributes);
+								attributesRetrieved = true;
 							}
 							else if (this.IsOnlineNoLock)
 							{
-								sfgao = new SFGAO?(0);
+								newAttributes = new SFGAO?(0);
 							}
 							else
 							{
-								sfgao = new SFGAO?(SFGAO.SFGAO_FILESYSTEM);
+								newAttributes = new SFGAO?(SFGAO.SFGAO_FILESYSTEM);
 							}
 							// The boolean passed tells the override whether the attribute query
 							// succeeded. Its result forces a change notification even when the
 							// attributes themselves are equal.
-							flag4 = this.LoadAdditionalAttributes(flag5);
+							additionalChanged = this.LoadAdditionalAttributes(attributesRetrieved);
 						}
 						lock (this.m_dataLock)
 						{
 							this.m_attributesLastRetrievalTime = now;
-							this.m_attributes = sfgao;
+							this.m_attributes = newAttributes;
 						}
-						flag2 = flag4;
+						additionalAttributesChanged = additionalChanged;
 					}
 					// Parsing names and paths compare case-insensitively, while display names and
 					// paths compare exactly, so a case-only display rename is still reported. File
 					// system paths are only compared when names were reloaded.
-					bool flag3 = (argLoadNames && !FileSystemUtilities.ArePathsEqual(this.m_fileSystemPath, fileSystemPath)) || string.Compare(parsingName, this.m_parsingName, StringComparison.OrdinalIgnoreCase) != 0 || string.Compare(parsingPath, this.m_parsingPath, StringComparison.OrdinalIgnoreCase) != 0 || string.Compare(displayName, this.m_displayName, StringComparison.Ordinal) != 0 || string.Compare(displayPath, this.m_displayPath, StringComparison.Ordinal) != 0;
+					bool namesChanged = (argLoadNames && !FileSystemUtilities.ArePathsEqual(this.m_fileSystemPath, fileSystemPath)) || string.Compare(parsingName, this.m_parsingName, StringComparison.OrdinalIgnoreCase) != 0 || string.Compare(parsingPath, this.m_parsingPath, StringComparison.OrdinalIgnoreCase) != 0 || string.Compare(displayName, this.m_displayName, StringComparison.Ordinal) != 0 || string.Compare(displayPath, this.m_displayPath, StringComparison.Ordinal) != 0;
 					// Only attribute bits other than SFGAO_FILESYSTEM count as a change, because
 					// an offline item is given SFGAO_FILESYSTEM alone as a placeholder. An item
 					// going offline with only that bit set is therefore not reported as an
 					// attribute change here.
-					bool flag6 = (attributes.GetValueOrDefault() & ~SFGAO.SFGAO_FILESYSTEM) != (this.m_attributes.GetValueOrDefault() & ~SFGAO.SFGAO_FILESYSTEM);
-					flag6 |= flag2;
-					bool flag7 = false;
+					bool attributesChanged = (attributes.GetValueOrDefault() & ~SFGAO.SFGAO_FILESYSTEM) != (this.m_attributes.GetValueOrDefault() & ~SFGAO.SFGAO_FILESYSTEM);
+					attributesChanged |= additionalAttributesChanged;
+					bool iconChanged = false;
 					// The icon is re-read only when UpdateShellItem has raised the request counter
 					// past the last handled value. Recording the handled value marks this request
 					// as served.
 					if (this.ShellItemNoLock != null && this.m_iconUpdateRequest > this.m_iconLastUpdatedOnRequest)
 					{
 						ShellItemIconIdentifier shellItemIconIdentifier = this.ShellItemNoLock.GetIconIdentifier();
-						flag7 = !object.Equals(shellItemIconIdentifier, this.m_iconIdentifier);
+						iconChanged = !object.Equals(shellItemIconIdentifier, this.m_iconIdentifier);
 						lock (this.m_dataLock)
 						{
 							this.m_iconIdentifier = shellItemIconIdentifier;
@@ -772,17 +772,17 @@ namespace ALLATO.FileSystem.Core
 						}
 						// Only a changed, non-null identifier is passed to GetIconFromIdentifier,
 						// so the bitmap is loaded ahead of the next Image read.
-						if (this.m_iconIdentifier != null && flag7)
+						if (this.m_iconIdentifier != null && iconChanged)
 						{
 							((CoreFileSystem)this.FileSystem).GetIconFromIdentifier(this.m_iconIdentifier, false, false);
 						}
 					}
 					// Suppressed calls still update the cached state. They just return no event.
-					if (argSuppressNotifications || (!flag3 && !flag6 && !flag7))
+					if (argSuppressNotifications || (!namesChanged && !attributesChanged && !iconChanged))
 					{
 						return null;
 					}
-					StateChangedEventArgs stateChangedEventArgs = new StateChangedEventArgs(attributes, this.m_attributes, parsingName, this.m_parsingName, parsingPath, this.m_parsingPath, fileSystemPath, this.m_fileSystemPath, displayPath, this.m_displayPath, displayName, this.m_displayName, this.IsOnlineNoLock, flag2 | flag7);
+					StateChangedEventArgs stateChangedEventArgs = new StateChangedEventArgs(attributes, this.m_attributes, parsingName, this.m_parsingName, parsingPath, this.m_parsingPath, fileSystemPath, this.m_fileSystemPath, displayPath, this.m_displayPath, displayName, this.m_displayName, this.IsOnlineNoLock, additionalAttributesChanged | iconChanged);
 					this.HandleChanged(stateChangedEventArgs);
 					// A simple (offline) shell item that now reports real attributes, meaning any
 					// bit besides SFGAO_FILESYSTEM, may be reachable again, so an offline-state
