@@ -712,7 +712,6 @@ namespace ALLATO.FileSystem.Core
 					if (argLoadAttributes)
 					{
 						DateTime now = DateTime.Now;
-						bool additionalChanged = false;
 						SFGAO? newAttributes = null;
 						if (this.ShellItemNoLock != null && this.ShellItemNoLock.IsValid)
 						{
@@ -738,14 +737,13 @@ namespace ALLATO.FileSystem.Core
 							// The boolean passed tells the override whether the attribute query
 							// succeeded. Its result forces a change notification even when the
 							// attributes themselves are equal.
-							additionalChanged = this.LoadAdditionalAttributes(attributesRetrieved);
+							additionalAttributesChanged = this.LoadAdditionalAttributes(attributesRetrieved);
 						}
 						lock (this.m_dataLock)
 						{
 							this.m_attributesLastRetrievalTime = now;
 							this.m_attributes = newAttributes;
 						}
-						additionalAttributesChanged = additionalChanged;
 					}
 					// Parsing names and paths compare case-insensitively, while display names and
 					// paths compare exactly, so a case-only display rename is still reported. File
