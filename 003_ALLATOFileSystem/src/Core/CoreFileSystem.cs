@@ -134,7 +134,7 @@ namespace ALLATO.FileSystem.Core
 			return m_taskScheduler.BeginGetDir ( m_root, absoluteFileSystemPath, hwnd, cachedOnly, loadOnlyExistingItems, true, token );
 		}
 
-		public bool EndGetDir ( IExtendedAsyncResult res, out CoreFileSystemDirectory dir, int timeout = -1 )
+		public bool EndGetDir ( IExtendedAsyncResult res, out CoreFileSystemDirectory dir, int timeout = Timeout.Infinite )
 		{
 			return m_taskScheduler.EndGetDir ( res, out dir, timeout );
 		}
@@ -147,7 +147,7 @@ namespace ALLATO.FileSystem.Core
 			return m_taskScheduler.BeginGetFile ( m_root, absouluteFileSystemPath, hwnd, cachedOnly, loadOnlyExistingItems, true, token );
 		}
 
-		public bool EndGetFile ( IExtendedAsyncResult res, out CoreFileSystemFile file, int timeout = -1 )
+		public bool EndGetFile ( IExtendedAsyncResult res, out CoreFileSystemFile file, int timeout = Timeout.Infinite )
 		{
 			return m_taskScheduler.EndGetFile ( res, out file, timeout );
 		}
@@ -502,7 +502,7 @@ namespace ALLATO.FileSystem.Core
 			return m_taskScheduler.BeginValidateItemOfflineState ( (CoreFileSystemItemBase) item, hwnd, token, requestTime );
 		}
 
-		public bool? EndValidateItemOfflineState ( IExtendedAsyncResult result, int timeout = -1 )
+		public bool? EndValidateItemOfflineState ( IExtendedAsyncResult result, int timeout = Timeout.Infinite )
 		{
 			return m_taskScheduler.EndValidateItemOfflineState ( result, timeout );
 		}

@@ -91,14 +91,14 @@ namespace ALLATO.FileSystem.Core
         /// <summary>
         /// A timeout of -1 waits without limit, and the call returns false when the wait times out.
         /// </summary>
-        Boolean EndGetDir(IExtendedAsyncResult res, out CoreFileSystemDirectory dir, Int32 timeout = -1);
+        Boolean EndGetDir(IExtendedAsyncResult res, out CoreFileSystemDirectory dir, Int32 timeout = Timeout.Infinite);
 
-        Boolean EndGetFile(IExtendedAsyncResult res, out CoreFileSystemFile file, Int32 timeout = -1);
+        Boolean EndGetFile(IExtendedAsyncResult res, out CoreFileSystemFile file, Int32 timeout = Timeout.Infinite);
         
         /// <summary>
         /// Null means no answer was received within the timeout.
         /// </summary>
-        Boolean? EndValidateItemOfflineState(IExtendedAsyncResult result, int timeout = -1);
+        Boolean? EndValidateItemOfflineState(IExtendedAsyncResult result, int timeout = Timeout.Infinite);
 
         /// <summary>
         /// The returned object is the only key accepted by
