@@ -223,14 +223,14 @@ namespace ALLATO.FileSystem.ShellWrappers
 
                         // Null entries from Next are skipped; each accepted entry is returned as
                         // an absolute pidl.
-                        while (cancellationToken.IsCancellationRequested == false && idListHandle.Next(out Pidl item2) )
+                        while (cancellationToken.IsCancellationRequested == false && idListHandle.Next(out Pidl childPidl) )
                         {
-                            if (item2 == null) continue;
+                            if (childPidl == null) continue;
 
-                            using (item2)
+                            using (childPidl)
                             {
-                                if (validator == null || validator(folder, item2))
-                                    yield return Shell32Dll.ILCombinePub(Pidl, item2);
+                                if (validator == null || validator(folder, childPidl))
+                                    yield return Shell32Dll.ILCombinePub(Pidl, childPidl);
                             }
                         }
                     }
