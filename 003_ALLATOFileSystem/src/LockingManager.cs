@@ -881,7 +881,7 @@ namespace ALLATO.FileSystem
             }
 
             // We need to handle UNC separately since drive letter will actually be just one backslash instead of two backslashes
-            var isUnc = fullItemfileSystemPathAsCacheId.StartsWith("\\\\");
+            var isUnc = fullItemfileSystemPathAsCacheId.StartsWith(Utilities.UNC_PATH_BEGINNING);
 
             // RemoveEmptyEntries drops the empty segments created by the leading double separator
             // of a UNC path. The prefix is therefore re-added on the first segment.
@@ -891,7 +891,7 @@ namespace ALLATO.FileSystem
             {
                 if (i == 0 & isUnc)
                 {
-                    sb.Append("\\\\");
+                    sb.Append(Utilities.UNC_PATH_BEGINNING);
 
                 }
                 // A path rooted at the separator alone ("/A/B") keeps it on its first segment.
