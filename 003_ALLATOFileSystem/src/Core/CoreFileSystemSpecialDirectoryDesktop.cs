@@ -353,17 +353,17 @@ namespace ALLATO.FileSystem.Core
 
 				protected override ShellItemUnknown GetOfflineShellItemForParsingName(string argParsingName)
 				{
-					string tmp = ParsingName;
+					string hostParsingName = ParsingName;
 					// Without both names no combined parsing path can be formed, so no offline
 					// item is returned.
-					if (string.IsNullOrEmpty(tmp) || string.IsNullOrEmpty(argParsingName))
+					if (string.IsNullOrEmpty(hostParsingName) || string.IsNullOrEmpty(argParsingName))
 					{
 						return null;
 					}
 
 					// The host's parsing name is joined with the child name, giving a full UNC
 					// path such as "\\host\share".
-					return base.GetOfflineShellItemForParsingName(System.IO.Path.Combine(tmp, argParsingName));
+					return base.GetOfflineShellItemForParsingName(System.IO.Path.Combine(hostParsingName, argParsingName));
 				}
 			}
 		}
