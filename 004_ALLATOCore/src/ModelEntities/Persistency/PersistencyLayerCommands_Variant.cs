@@ -44,10 +44,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "Name")
 			{
-				Style style2 = pps as Style;
-				if (style2 != null)
+				Style style = pps as Style;
+				if (style != null)
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = style2.StyleName;
+					cmd.Parameters[vlfi.DatabaseKey].Value = style.StyleName;
 				}
 				else
 				{
@@ -57,26 +57,26 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "StyleSource")
 			{
-				Style style3 = pps as Style;
-				if (style3 != null)
+				Style style = pps as Style;
+				if (style != null)
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = style3.StyleSource;
+					cmd.Parameters[vlfi.DatabaseKey].Value = style.StyleSource;
 				}
 			}
 			else if (variantPropertyName == "UUID")
 			{
-				Style style4 = pps as Style;
-				if (style4 != null)
+				Style style = pps as Style;
+				if (style != null)
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = style4.UUID.ToString("D");
+					cmd.Parameters[vlfi.DatabaseKey].Value = style.UUID.ToString("D");
 				}
 			}
 			else if (variantPropertyName == "LensLightFalloff")
 			{
-				string text = ImagePersistency.LensLightFallOffStr(pps);
-				if (!string.IsNullOrEmpty(text))
+				string lightFalloff = ImagePersistency.LensLightFallOffStr(pps);
+				if (!string.IsNullOrEmpty(lightFalloff))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text;
+					cmd.Parameters[vlfi.DatabaseKey].Value = lightFalloff;
 				}
 			}
 			else if (variantPropertyName == "LensShiftXY")
@@ -89,10 +89,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "LensChromaFringing")
 			{
-				string text2 = ImagePersistency.LensChromaFringingStr(pps);
-				if (!string.IsNullOrEmpty(text2))
+				string chromaFringing = ImagePersistency.LensChromaFringingStr(pps);
+				if (!string.IsNullOrEmpty(chromaFringing))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text2;
+					cmd.Parameters[vlfi.DatabaseKey].Value = chromaFringing;
 				}
 			}
 			else if (variantPropertyName == "ColorCorrections")
@@ -121,10 +121,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "LensGeoAbr")
 			{
-				string text3 = ImagePersistency.LensGeometricAberrationStr(pps);
-				if (text3 != null)
+				string geometricAberration = ImagePersistency.LensGeometricAberrationStr(pps);
+				if (geometricAberration != null)
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text3;
+					cmd.Parameters[vlfi.DatabaseKey].Value = geometricAberration;
 				}
 			}
 			else if (variantPropertyName == "Enabled")
@@ -201,50 +201,50 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "LensRadialBlur")
 			{
-				string text4 = ImagePersistency.LensRadialBlurPersistencyStr(pps);
-				if (!string.IsNullOrEmpty(text4))
+				string radialBlur = ImagePersistency.LensRadialBlurPersistencyStr(pps);
+				if (!string.IsNullOrEmpty(radialBlur))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text4;
+					cmd.Parameters[vlfi.DatabaseKey].Value = radialBlur;
 				}
 			}
 			else if (variantPropertyName == "Shadow")
 			{
-				string text5 = ImagePersistency.XrgbToString(pps, "ShadowRGB", "ShadowR", "ShadowG", "ShadowB", 0f);
-				if (!string.IsNullOrWhiteSpace(text5))
+				string shadow = ImagePersistency.XrgbToString(pps, "ShadowRGB", "ShadowR", "ShadowG", "ShadowB", 0f);
+				if (!string.IsNullOrWhiteSpace(shadow))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text5;
+					cmd.Parameters[vlfi.DatabaseKey].Value = shadow;
 				}
 			}
 			else if (variantPropertyName == "Highlight")
 			{
-				string text6 = ImagePersistency.XrgbToString(pps, "HighlightRGB", "HighlightR", "HighlightG", "HighlightB", 1f);
-				if (!string.IsNullOrWhiteSpace(text6))
+				string highlight = ImagePersistency.XrgbToString(pps, "HighlightRGB", "HighlightR", "HighlightG", "HighlightB", 1f);
+				if (!string.IsNullOrWhiteSpace(highlight))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text6;
+					cmd.Parameters[vlfi.DatabaseKey].Value = highlight;
 				}
 			}
 			else if (variantPropertyName == "TargetShadow")
 			{
-				string text7 = ImagePersistency.XrgbToString(pps, "TargetShadowRGB", "TargetShadowR", "TargetShadowG", "TargetShadowB", 0f);
-				if (!string.IsNullOrWhiteSpace(text7))
+				string targetShadow = ImagePersistency.XrgbToString(pps, "TargetShadowRGB", "TargetShadowR", "TargetShadowG", "TargetShadowB", 0f);
+				if (!string.IsNullOrWhiteSpace(targetShadow))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text7;
+					cmd.Parameters[vlfi.DatabaseKey].Value = targetShadow;
 				}
 			}
 			else if (variantPropertyName == "Midtone")
 			{
-				string text8 = ImagePersistency.XrgbToString(pps, "MidtoneRGB", "MidtoneR", "MidtoneG", "MidtoneB", 0f);
-				if (!string.IsNullOrWhiteSpace(text8))
+				string midtone = ImagePersistency.XrgbToString(pps, "MidtoneRGB", "MidtoneR", "MidtoneG", "MidtoneB", 0f);
+				if (!string.IsNullOrWhiteSpace(midtone))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text8;
+					cmd.Parameters[vlfi.DatabaseKey].Value = midtone;
 				}
 			}
 			else if (variantPropertyName == "TargetHighlight")
 			{
-				string text9 = ImagePersistency.XrgbToString(pps, "TargetHighlightRGB", "TargetHighlightR", "TargetHighlightG", "TargetHighlightB", 1f);
-				if (!string.IsNullOrWhiteSpace(text9))
+				string targetHighlight = ImagePersistency.XrgbToString(pps, "TargetHighlightRGB", "TargetHighlightR", "TargetHighlightG", "TargetHighlightB", 1f);
+				if (!string.IsNullOrWhiteSpace(targetHighlight))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text9;
+					cmd.Parameters[vlfi.DatabaseKey].Value = targetHighlight;
 				}
 			}
 			else if (variantPropertyName == "GeometryKeystoneTiltX")
@@ -270,14 +270,14 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "Moire")
 			{
-				float num = 0f;
-				int num2 = 0;
+				float moireAmount = 0f;
+				int moirePattern = 0;
 				// Non-short-circuit '|' runs both lookups, so the stored "amount;pattern" text is
 				// written when either value exists, and the missing one stays 0. With amount 0.5
 				// and no pattern, the text is StrFloat3(0.5) + ";0".
-				if (pps.TryGetValue<float>("MoireAmount", out num) | pps.TryGetValue<int>("MoirePattern", out num2))
+				if (pps.TryGetValue<float>("MoireAmount", out moireAmount) | pps.TryGetValue<int>("MoirePattern", out moirePattern))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloat3(num) + ";" + num2.ToString();
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloat3(moireAmount) + ";" + moirePattern.ToString();
 				}
 			}
 			else if (variantPropertyName == "ChromaticAberrationLens" || variantPropertyName == "ChromaticAberrationCustom")
@@ -317,10 +317,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "Vignetting")
 			{
-				string text10 = ImagePersistency.LensVignettingStr(pps);
-				if (text10 != null)
+				string vignetting = ImagePersistency.LensVignettingStr(pps);
+				if (vignetting != null)
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = text10;
+					cmd.Parameters[vlfi.DatabaseKey].Value = vignetting;
 				}
 			}
 			else if (variantPropertyName == "CorrespondingPoints")
@@ -448,7 +448,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				return DbResult.Error;
 			}
 			SizeF canvasSize = VariantGeometryTransformer.FromVariant(v).CanvasSize;
-			long num = 0L;
+			long firstStyleIndex = 0L;
 			object obj;
 			double? value;
 			double? value2;
@@ -489,10 +489,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			// Unboxing to long assumes the insert's scalar result is a boxed Int64 key. Any other
 			// boxed type throws InvalidCastException here.
-			long flag = (long)obj;
+			long variantPk = (long)obj;
 			// Layers are written after the variant row exists, because they need its key. The
 			// variant is then updated with the layer ids that this call leaves on the variant.
-			InsertOrUpdateVariantLayers(document, v, flag, false);
+			InsertOrUpdateVariantLayers(document, v, variantPk, false);
 			lock (mUpdateVariant)
 			{
 				ClearAllParameterValues(mUpdateVariant);
@@ -513,9 +513,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			// DatabaseId is set only after both the insert and the update, so the style pass below
 			// can use it.
-			v.DatabaseId = flag;
-			// num stays 0 here, so style layer indexes start at 0.
-			InsertVariantStyles(document, v, flag, num);
+			v.DatabaseId = variantPk;
+			// firstStyleIndex stays 0 here, so style layer indexes start at 0.
+			InsertVariantStyles(document, v, variantPk, firstStyleIndex);
 			return DbResult.Ok;
 		}
 
@@ -535,25 +535,25 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				sQLiteCommand.Parameters.AddWithValue("@styleUuid", item.UUID.ToString("D").ToUpperInvariant());
 				sQLiteCommand.Parameters.AddWithValue("@entityId", GetEntityID(ctVariantStyleLayer));
 				long databaseId = item.GetDatabaseId(document);
-				long num = -1L;
+				long existingLayerPk = -1L;
 				object obj = sQLiteCommand.CO_ExecuteScalar(this);
 				if (obj != null)
 				{
-					num = Convert.ToInt64(obj);
-					if (num != databaseId)
+					existingLayerPk = Convert.ToInt64(obj);
+					if (existingLayerPk != databaseId)
 					{
-						databaseId = num;
+						databaseId = existingLayerPk;
 					}
 				}
 				// The index is incremented after it is passed, so styles get consecutive indexes
 				// starting from the one passed in.
-				long num2 = UpdateVariantLayer(document, argVariant, item, argVariantPk, ctVariantStyleLayer, index++, databaseId);
+				long layerPk = UpdateVariantLayer(document, argVariant, item, argVariantPk, ctVariantStyleLayer, index++, databaseId);
 				// The cached id is rewritten only when the layer row key has changed.
-				if (databaseId != num2)
+				if (databaseId != layerPk)
 				{
-					item.SetDataBaseId(document, num2);
+					item.SetDataBaseId(document, layerPk);
 				}
-				kept.Add(num2);
+				kept.Add(layerPk);
 			}
 			// The rows of styles taken off the stack go, so that they are not loaded again.
 			using (SQLiteCommand delete = SQLiteCommandFactory.create("DELETE FROM ZVARIANTLAYER WHERE ZVARIANT = @variantPk AND Z_ENT = @entityId AND Z_PK NOT IN (" + string.Join(", ", kept.Select((k, i) => "@kept" + i)) + ")", Connection))
