@@ -34,15 +34,15 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			{
 				return string.Empty;
 			}
-			string text = string.Empty;
-			string text2 = CatalogFolderPaths.OriginalsDirectory(((IBriviVelDocument)catalog).FolderPath);
+			string sidecarDirectory = string.Empty;
+			string originalsDirectory = CatalogFolderPaths.OriginalsDirectory(((IBriviVelDocument)catalog).FolderPath);
 			string directoryName;
 			string fileName;
-			if (FileSystemUtilities.IsParentTo(text2, file, false))
+			if (FileSystemUtilities.IsParentTo(originalsDirectory, file, false))
 			{
 				PathHelper.PathInfo pathInfo = PathHelper.SplitPath(file, true);
-				PathHelper.PathInfo pathInfo2 = PathHelper.SplitPath(text2, false);
-				text = Path.Combine(pathInfo.Directories.Skip(pathInfo2.Directories.Length).ToArray());
+				PathHelper.PathInfo originalsPathInfo = PathHelper.SplitPath(originalsDirectory, false);
+				sidecarDirectory = Path.Combine(pathInfo.Directories.Skip(originalsPathInfo.Directories.Length).ToArray());
 			}
 			// Lower-casing makes the cache key case-insensitive, so two spellings of one directory
 			// share a sidecar folder.
@@ -60,11 +60,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 					mImagePathToSidecarPathInfo[directoryName] = value;
 				}
 				value.FileNames.Add(fileName);
-				text = value.SideCarDirectory;
+				sidecarDirectory = value.SideCarDirectory;
 			}
 			// The relative part computed under the originals folder is always overwritten inside
 			// the lock, so only the sidecar directory reaches the result.
-			return text.Replace('\\', '/') + "/" + Path.GetFileName(file);
+			return sidecarDirectory.Replace('\\', '/') + "/" + Path.GetFileName(file);
 		}
 	}
 }
