@@ -173,47 +173,47 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 					argProgressToken.IncrementFinishedSteps(1);
 					if (briviVelSessionContent.Locations != null)
 					{
-						CrossPlatformPath crossPlatformPath = LocationToPath(briviVelSessionContent.Locations.CaptureLocation, databaseDirectory);
+						CrossPlatformPath capturePath = LocationToPath(briviVelSessionContent.Locations.CaptureLocation, databaseDirectory);
 						// A special folder with no display name is not added.
-						if (crossPlatformPath != null && !string.IsNullOrWhiteSpace(crossPlatformPath.DisplayName))
+						if (capturePath != null && !string.IsNullOrWhiteSpace(capturePath.DisplayName))
 						{
-							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Capture, crossPlatformPath);
+							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Capture, capturePath);
 						}
-						CrossPlatformPath crossPlatformPath2 = LocationToPath(briviVelSessionContent.Locations.SelectsLocation, databaseDirectory);
-						if (crossPlatformPath2 != null && !string.IsNullOrWhiteSpace(crossPlatformPath2.DisplayName))
+						CrossPlatformPath selectsPath = LocationToPath(briviVelSessionContent.Locations.SelectsLocation, databaseDirectory);
+						if (selectsPath != null && !string.IsNullOrWhiteSpace(selectsPath.DisplayName))
 						{
-							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Selects, crossPlatformPath2);
+							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Selects, selectsPath);
 						}
-						CrossPlatformPath crossPlatformPath3 = LocationToPath(briviVelSessionContent.Locations.OutputLocation, databaseDirectory);
-						if (crossPlatformPath3 != null && !string.IsNullOrWhiteSpace(crossPlatformPath3.DisplayName))
+						CrossPlatformPath outputPath = LocationToPath(briviVelSessionContent.Locations.OutputLocation, databaseDirectory);
+						if (outputPath != null && !string.IsNullOrWhiteSpace(outputPath.DisplayName))
 						{
-							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Output, crossPlatformPath3);
+							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Output, outputPath);
 						}
-						CrossPlatformPath crossPlatformPath4 = LocationToPath(briviVelSessionContent.Locations.TrashLocation, databaseDirectory);
-						if (crossPlatformPath4 != null && !string.IsNullOrWhiteSpace(crossPlatformPath4.DisplayName))
+						CrossPlatformPath trashPath = LocationToPath(briviVelSessionContent.Locations.TrashLocation, databaseDirectory);
+						if (trashPath != null && !string.IsNullOrWhiteSpace(trashPath.DisplayName))
 						{
-							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Trash, crossPlatformPath4);
+							argDestination.AddSpecialFolder(SessionImportContents.SessionFolderType.Trash, trashPath);
 						}
 					}
-					foreach (ISessionFolder item2 in briviVelSessionContent.SessionFolders.Where((ISessionFolder argSessionFolder) => argSessionFolder.Valid))
+					foreach (ISessionFolder sessionFolder in briviVelSessionContent.SessionFolders.Where((ISessionFolder argSessionFolder) => argSessionFolder.Valid))
 					{
-						CrossPlatformPath folderPath2 = LocationToPath(item2.Location, databaseDirectory);
-						argDestination.AddSessionFolder(folderPath2, item2.Settings.SearchCriteria.Search, item2.Settings.SearchCriteria.Filter);
-					}
-					argProgressToken.IncrementFinishedSteps(1);
-					foreach (ISessionAlbum item3 in briviVelSessionContent.Albums.Where((ISessionAlbum argAl) => argAl.Valid))
-					{
-						SessionImportContents.Collection destinationCollection = argDestination.AddAlbum(item3.Name, item3.Settings.SearchCriteria.Search, item3.Settings.SearchCriteria.Filter);
-						foreach (ISessionImage image in item3.Images)
-						{
-							CrossPlatformPath crossPlatformPath5 = LocationToPath(image.ImageLocation, databaseDirectory);
-							argDestination.AddImage(crossPlatformPath5, image.ImageFilename, destinationCollection);
-						}
+						CrossPlatformPath sessionFolderPath = LocationToPath(sessionFolder.Location, databaseDirectory);
+						argDestination.AddSessionFolder(sessionFolderPath, sessionFolder.Settings.SearchCriteria.Search, sessionFolder.Settings.SearchCriteria.Filter);
 					}
 					argProgressToken.IncrementFinishedSteps(1);
-					foreach (ISessionSmartAlbum item4 in briviVelSessionContent.SmartAlbums.Where((ISessionSmartAlbum argSmAl) => argSmAl.Valid))
+					foreach (ISessionAlbum album in briviVelSessionContent.Albums.Where((ISessionAlbum argAl) => argAl.Valid))
 					{
-						argDestination.AddSmartAlbum(item4.Name, item4.Settings.SearchCriteria.Smart, item4.Settings.SearchCriteria.Search, item4.Settings.SearchCriteria.Filter);
+						SessionImportContents.Collection destinationCollection = argDestination.AddAlbum(album.Name, album.Settings.SearchCriteria.Search, album.Settings.SearchCriteria.Filter);
+						foreach (ISessionImage image in album.Images)
+						{
+							CrossPlatformPath imagePath = LocationToPath(image.ImageLocation, databaseDirectory);
+							argDestination.AddImage(imagePath, image.ImageFilename, destinationCollection);
+						}
+					}
+					argProgressToken.IncrementFinishedSteps(1);
+					foreach (ISessionSmartAlbum smartAlbum in briviVelSessionContent.SmartAlbums.Where((ISessionSmartAlbum argSmAl) => argSmAl.Valid))
+					{
+						argDestination.AddSmartAlbum(smartAlbum.Name, smartAlbum.Settings.SearchCriteria.Smart, smartAlbum.Settings.SearchCriteria.Search, smartAlbum.Settings.SearchCriteria.Filter);
 					}
 					argProgressToken.IncrementFinishedSteps(1);
 				}

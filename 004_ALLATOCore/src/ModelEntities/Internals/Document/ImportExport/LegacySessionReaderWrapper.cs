@@ -57,13 +57,13 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 							SessionImportContents.Collection collection = argDestination.AddAlbum(item.Name, item.SearchCriteria, null, item.SortOrder);
 							if (collection != null && item.ImageFilesInCollection != null)
 							{
-								foreach (CrossPlatformPath item2 in item.ImageFilesInCollection)
+								foreach (CrossPlatformPath imageFile in item.ImageFilesInCollection)
 								{
-									if (item2 != null && item2.IsValidPath)
+									if (imageFile != null && imageFile.IsValidPath)
 									{
 										// Image paths are rebuilt as platform-independent before
 										// adding.
-										argDestination.AddImage(new CrossPlatformPath(item2, isPlatformIndependentPath: true), item2.FileName, collection);
+										argDestination.AddImage(new CrossPlatformPath(imageFile, isPlatformIndependentPath: true), imageFile.FileName, collection);
 									}
 								}
 							}
