@@ -98,16 +98,16 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 						// The upgrade runs on the copy, leaving the original database untouched.
 						File.Copy(m_originalDatabasePath, m_workingDatabasePath);
 						argProgressToken.IncrementFinishedSteps(1);
-						using (BriviVelDatabaseHandler briviVelDatabaseHandler2 = DatabaseHandlerFactory.CreateDatabaseHandler(m_workingDatabasePath))
+						using (BriviVelDatabaseHandler workingCopyHandler = DatabaseHandlerFactory.CreateDatabaseHandler(m_workingDatabasePath))
 						{
 							argProgressToken.IncrementFinishedSteps(1);
-							ModelEntitiesErrors.DbResult dbResult2 = briviVelDatabaseHandler2.MigrateToCurrentVersion(versionInfo, argDocumentMigrationExtraData);
+							ModelEntitiesErrors.DbResult migrationResult = workingCopyHandler.MigrateToCurrentVersion(versionInfo, argDocumentMigrationExtraData);
 							argProgressToken.IncrementFinishedSteps(1);
 							// Any result other than success aborts; the copy stays in the temp
 							// folder and the working path is not marked valid.
-							if (dbResult2 != 0)
+							if (migrationResult != 0)
 							{
-								throw new InvalidOperationException($"ERROR : Database upgrade failed. Res = {dbResult2}");
+								throw new InvalidOperationException($"ERROR : Database upgrade failed. Res = {migrationResult}");
 							}
 						}
 						m_isWorkinPathValid = true;
