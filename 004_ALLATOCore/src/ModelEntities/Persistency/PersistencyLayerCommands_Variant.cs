@@ -193,10 +193,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "LensOpticCenter")
 			{
-				ImmutablePoint immutablePoint2;
-				if (pps.TryGetValue<ImmutablePoint>("LensOpticCenter", out immutablePoint2))
+				ImmutablePoint opticCenter;
+				if (pps.TryGetValue<ImmutablePoint>("LensOpticCenter", out opticCenter))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloat6(immutablePoint2.X) + "|" + ImagePersistency.StrFloat6(immutablePoint2.Y);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloat6(opticCenter.X) + "|" + ImagePersistency.StrFloat6(opticCenter.Y);
 				}
 			}
 			else if (variantPropertyName == "LensRadialBlur")
@@ -450,10 +450,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			SizeF canvasSize = VariantGeometryTransformer.FromVariant(v).CanvasSize;
 			long firstStyleIndex = 0L;
 			object obj;
-			double? value;
-			double? value2;
-			double? value3;
-			string value4;
+			double? lastMetadataModificationDate;
+			double? rawMetadataModificationDate;
+			double? xmpMetadataModificationDate;
+			string canvasSizeText;
 			// The shared prepared command is guarded by its own lock. The execute also takes the
 			// connection lock, so other users of the connection are serialized.
 			lock (mInsertVariant)
@@ -465,15 +465,15 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				mInsertVariant.Parameters["ZIMAGE"].Value = ((IPersistencyImage)v.Image).DataBaseId;
 				// These date values are kept outside the lock so the later update writes the very
 				// same values as the insert.
-				value = Date2Single(v.LastMetadataModificationDate);
-				mInsertVariant.Parameters["ZLASTMETADATAMODIFICATIONDATE"].Value = value;
-				value2 = Date2Single(v.RAWMetadataModificationDate);
-				mInsertVariant.Parameters["ZRAWMETADATAMODIFICATIONDATE"].Value = value2;
-				value3 = Date2Single(v.XMPMetadataModificationDate);
-				mInsertVariant.Parameters["ZXMPMETADATAMODIFICATIONDATE"].Value = value3;
+				lastMetadataModificationDate = Date2Single(v.LastMetadataModificationDate);
+				mInsertVariant.Parameters["ZLASTMETADATAMODIFICATIONDATE"].Value = lastMetadataModificationDate;
+				rawMetadataModificationDate = Date2Single(v.RAWMetadataModificationDate);
+				mInsertVariant.Parameters["ZRAWMETADATAMODIFICATIONDATE"].Value = rawMetadataModificationDate;
+				xmpMetadataModificationDate = Date2Single(v.XMPMetadataModificationDate);
+				mInsertVariant.Parameters["ZXMPMETADATAMODIFICATIONDATE"].Value = xmpMetadataModificationDate;
 				mInsertVariant.Parameters["ZISMODIFIED"].Value = v.IsModified;
-				value4 = ImagePersistency.StrFloatPair_3(canvasSize.Width, canvasSize.Height);
-				mInsertVariant.Parameters["ZCANVASSIZE"].Value = value4;
+				canvasSizeText = ImagePersistency.StrFloatPair_3(canvasSize.Width, canvasSize.Height);
+				mInsertVariant.Parameters["ZCANVASSIZE"].Value = canvasSizeText;
 				mInsertVariant.Parameters["ZANNOTATION"].Value = v.Annotations.SerializeToString();
 				mInsertVariant.Parameters["ZPROCESSINGENGINE"].Value = (int)v.ProcessingEngine;
 				mInsertVariant.Parameters["ZOFFLINEPROPERTIES"].Value = v.Settings.OfflineProperties;
@@ -498,14 +498,14 @@ namespace ALLATO.Core.ModelEntities.Persistency
 				ClearAllParameterValues(mUpdateVariant);
 				mUpdateVariant.Parameters["ZINDEX"].Value = index;
 				mUpdateVariant.Parameters["Z_PK"].Value = obj;
-				mUpdateVariant.Parameters["ZLASTMETADATAMODIFICATIONDATE"].Value = value;
-				mUpdateVariant.Parameters["ZRAWMETADATAMODIFICATIONDATE"].Value = value2;
-				mUpdateVariant.Parameters["ZXMPMETADATAMODIFICATIONDATE"].Value = value3;
+				mUpdateVariant.Parameters["ZLASTMETADATAMODIFICATIONDATE"].Value = lastMetadataModificationDate;
+				mUpdateVariant.Parameters["ZRAWMETADATAMODIFICATIONDATE"].Value = rawMetadataModificationDate;
+				mUpdateVariant.Parameters["ZXMPMETADATAMODIFICATIONDATE"].Value = xmpMetadataModificationDate;
 				mUpdateVariant.Parameters["ZADJUSTMENTLAYER"].Value = v.AdjustmentsLayerDataBaseID;
 				mUpdateVariant.Parameters["ZCOMBINEDSETTINGS"].Value = v.CombinedLayerDataBaseID;
 				mUpdateVariant.Parameters["ZDEFAULTLAYER"].Value = v.DefaultLayerDatabaseID;
 				mUpdateVariant.Parameters["ZISMODIFIED"].Value = v.IsModified;
-				mUpdateVariant.Parameters["ZCANVASSIZE"].Value = value4;
+				mUpdateVariant.Parameters["ZCANVASSIZE"].Value = canvasSizeText;
 				mUpdateVariant.Parameters["ZANNOTATION"].Value = v.Annotations.SerializeToString();
 				mUpdateVariant.Parameters["ZPROCESSINGENGINE"].Value = (int)v.ProcessingEngine;
 				mUpdateVariant.Parameters["ZOFFLINEPROPERTIES"].Value = v.Settings.OfflineProperties;
