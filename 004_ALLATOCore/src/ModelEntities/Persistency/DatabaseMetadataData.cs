@@ -146,9 +146,9 @@ namespace ALLATO.Core.ModelEntities.Persistency
                             s_ordinalsCachedPerConnection[conn] = dict;
                         }
 
-                        if (dict.TryGetValue(argMfi.DatabaseKey, out int obj))
+                        if (dict.TryGetValue(argMfi.DatabaseKey, out int cachedOrdinal))
                         {
-                            ordinal = obj;
+                            ordinal = cachedOrdinal;
                             break;
                         }
 

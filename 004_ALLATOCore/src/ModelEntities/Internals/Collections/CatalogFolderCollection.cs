@@ -203,8 +203,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
 			}
 			// Keeps child folders ordered by name under the current culture: the child goes before
 			// the first sibling that sorts after it, or at the end. Null entries are skipped.
-			int num = Collections.IndexOfFirst((Collection collection) => collection != null && string.Compare(argCollection.Name, collection.Name, StringComparison.CurrentCulture) < 0);
-			InsertCollectionCore((num >= 0) ? num : Collections.Count, argCollection, isNewCollection, isBeingLoadedFromSource);
+			int firstLaterIndex = Collections.IndexOfFirst((Collection collection) => collection != null && string.Compare(argCollection.Name, collection.Name, StringComparison.CurrentCulture) < 0);
+			InsertCollectionCore((firstLaterIndex >= 0) ? firstLaterIndex : Collections.Count, argCollection, isNewCollection, isBeingLoadedFromSource);
 			if (ShouldShowContentsOfSubfolders) {
 				// Manual order is not allowed while subfolder contents are merged, so adding a
 				// child drops this folder back to the default sort.

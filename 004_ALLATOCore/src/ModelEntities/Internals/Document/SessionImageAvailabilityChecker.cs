@@ -62,8 +62,8 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 			// Writable needs an available file whose parent folder node exists and is not invalid;
 			// a cloud-collection image skips that test and falls through to the settings-file
 			// check.
-			bool flag = argImage.IsFileAvailable && argImage.ImageFileNode?.Parent != null && !argImage.ImageFileNode.Parent.IsInvalid;
-			if (!flag && !((ICloudSyncCoreImage)argImage).BelongsToAtLeastOneCloudCollection)
+			bool isFileInValidFolder = argImage.IsFileAvailable && argImage.ImageFileNode?.Parent != null && !argImage.ImageFileNode.Parent.IsInvalid;
+			if (!isFileInValidFolder && !((ICloudSyncCoreImage)argImage).BelongsToAtLeastOneCloudCollection)
 			{
 				return false;
 			}
