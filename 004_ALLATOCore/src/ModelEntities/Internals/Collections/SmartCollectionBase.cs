@@ -246,9 +246,9 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
           bool foundElement = false;
           // The reference is advanced until it reaches the current target item. Meeting the new
           // element first means it belongs before that item.
-          while ((endOfRefList = refEnumerator.MoveNext()) && !ReferenceEquals(refEnumerator.Current, (object)current))
+          while ((endOfRefList = refEnumerator.MoveNext()) && !ReferenceEquals(refEnumerator.Current, current))
           {
-            if (ReferenceEquals(refEnumerator.Current, (object)argElement))
+            if (ReferenceEquals(refEnumerator.Current, argElement))
             {
               foundElement = true; // element comes before the current one in the reference list
               break;

@@ -151,7 +151,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
 
 		ICollection ICatalogDocument.TrashCollection => TrashCollection;
 
-		public ICatalogFolderCollection InsideCatalogFolderCollection => (object)m_insideCatalogFolderCollection as ICatalogFolderCollection;
+		public ICatalogFolderCollection InsideCatalogFolderCollection => m_insideCatalogFolderCollection;
 
 		public IP1ReadOnlyObservableCollection<ICatalogReferenceFolderCollection> CatalogReferencedFolderCollections => m_referencedFolders;
 
