@@ -207,8 +207,7 @@ namespace ALLATO.Core.ModelEntities
         /// </summary>
         public static IEnumerable<T> FlattenCollections<T>(this IEnumerable<T> argCollections) where T : ICollection
         {
-            var rootCollections = argCollections;
-            return rootCollections.Flatten(c => c.Collections.OfType<T>());
+            return argCollections.Flatten(c => c.Collections.OfType<T>());
         }
 
         /// <summary>

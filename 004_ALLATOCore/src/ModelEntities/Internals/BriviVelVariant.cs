@@ -288,13 +288,12 @@ internal sealed class BriviVelVariant : BriviVelObjectBase, IPersistencyVariant
     {
         get
         {
-            var v = this;
             var ids = new List<long>();
             // Reads Settings and LocalAdjustmentsLayers, so this needs a core variant.
             ids.AddRange(Settings.GetStylesDeepCopy(false).Select(s => s.GetDatabaseId(Document_dontUseMe)));
-            ids.Add(v.DefaultLayerDatabaseID);
-            ids.Add(v.AdjustmentsLayerDataBaseID);
-            ids.Add(v.CombinedLayerDataBaseID);
+            ids.Add(DefaultLayerDatabaseID);
+            ids.Add(AdjustmentsLayerDataBaseID);
+            ids.Add(CombinedLayerDataBaseID);
             var laLayers = LocalAdjustmentsLayers;
             ids.AddRange(laLayers.Select(laLayer => laLayer.DatabaseId));
 

@@ -1342,10 +1342,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
 
                         // The scheduler hands out one snapshot of pending work per batch. Items
                         // scheduled during the batch wait for the next wake-up.
-                        var (toPersist, toDelete) = m_scheduler.GetItemsToPersistAndDelete();
-
-                        var itemsToPersist = toPersist;
-                        var itemsToDelete = toDelete;
+                        var (itemsToPersist, itemsToDelete) = m_scheduler.GetItemsToPersistAndDelete();
 
                         // Inserts run before deletions, and stacks run before images. Variant
                         // links need ids produced by these inserts. Links that are still
