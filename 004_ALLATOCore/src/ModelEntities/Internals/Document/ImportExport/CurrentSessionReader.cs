@@ -48,7 +48,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 				throw new ArgumentException("Invalid session path : given database is not a session.", "argReadingDatabasePath");
 			}
 			// Version 608 and below belong to the legacy reader; this reader refuses them.
-			if (documentInfo.DocumentVersionNumber <= 608)
+			if (documentInfo.DocumentVersionNumber <= LegacySessionReader.LatestKnownLegacySessionVersion)
 			{
 				throw new ArgumentException("Database is too old", "argReadingDatabasePath");
 			}

@@ -35,7 +35,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 			}
 			try
 			{
-				if (documentInfo.DocumentVersionNumber <= 608)
+				if (documentInfo.DocumentVersionNumber <= LegacySessionReader.LatestKnownLegacySessionVersion)
 				{
 					sessionContentsReader = new LegacySessionReaderWrapper(argDatabasePath, argTempDirectoryPath, currentVersion, argDocumentMigrationExtraData);
 				}
