@@ -43,7 +43,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 			{
 				throw new ArgumentException("Invalid session path : database file seems to be invalid", "argReadingDatabasePath");
 			}
-			if (documentInfo.DocumentType != 0)
+			if (documentInfo.DocumentType != BriviVelDocumentType.Session)
 			{
 				throw new ArgumentException("Invalid session path : given database is not a session.", "argReadingDatabasePath");
 			}
@@ -105,7 +105,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 							argProgressToken.IncrementFinishedSteps(1);
 							// Any result other than success aborts; the copy stays in the temp
 							// folder and the working path is not marked valid.
-							if (migrationResult != 0)
+							if (migrationResult != ModelEntitiesErrors.DbResult.Ok)
 							{
 								throw new InvalidOperationException($"ERROR : Database upgrade failed. Res = {migrationResult}");
 							}

@@ -29,7 +29,7 @@ namespace ALLATO.Core.ModelEntities.Internals.Document.ImportExport
 			{
 				throw new ArgumentException("Invalid session path : database file seems to be invalid", "argDatabasePath");
 			}
-			if (documentInfo.DocumentType != 0)
+			if (documentInfo.DocumentType != BriviVelDocumentType.Session)
 			{
 				throw new ArgumentException("Invalid session path : given database is not a session.", "argDatabasePath");
 			}
