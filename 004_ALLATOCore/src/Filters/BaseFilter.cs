@@ -660,15 +660,15 @@ namespace ALLATO.Core.Filters
         {
             string attribute = argReader.GetAttribute("Enabled");
             argReader.Read();
-            string text = argReader.ReadElementString();
-            string text2 = argReader.ReadElementString();
-            string text3 = argReader.ReadElementString();
+            string key = argReader.ReadElementString();
+            string operatorText = argReader.ReadElementString();
+            string conditionText = argReader.ReadElementString();
             argReader.ReadEndElement();
-            var filterCategory = BaseFilterCategory.GetCategoryFromName(text);
+            var filterCategory = BaseFilterCategory.GetCategoryFromName(key);
             // The operator is stored as the enum's numeric value. Non-numeric text throws
             // FormatException, and renumbering FilterAttributeType changes the meaning of saved
             // filters.
-            var criterion = (FilterAttributeType) Convert.ToInt32(text2);
+            var criterion = (FilterAttributeType) Convert.ToInt32(operatorText);
             var bf = BaseFilter.GetFilter(filterCategory);
             // Attribute is set before Condition so that the parsed condition built by the
             // Condition setter already carries it. An attribute the type does not support is
@@ -679,15 +679,15 @@ namespace ALLATO.Core.Filters
                 case FilterValueType.ColorTagFilter:
                 case FilterValueType.RatingFilter:
                 case FilterValueType.EnumFilter:
-                    bf.Condition = ImagePersistency.SafeParseInt(text3);
+                    bf.Condition = ImagePersistency.SafeParseInt(conditionText);
                     break;
                 case FilterValueType.NumericFilter:
-                    bf.Condition = ImagePersistency.SafeParseFloat(text3);
+                    bf.Condition = ImagePersistency.SafeParseFloat(conditionText);
                     break;
                 // Date, string, places and boolean criteria keep the raw text. Boolean filters
                 // drop it, because SetCondition never stores a condition for them.
                 default:
-                    bf.Condition = text3;
+                    bf.Condition = conditionText;
                     break;
             }
 
