@@ -188,12 +188,12 @@ namespace ALLATO.Core.Import
                 }
                 DateTime importTime = argImportArgs.Settings.ImportTime;
                 bool isSpecialCatalogPath = IsSpecialCatalogPath(argImportArgs.Settings.ToFolder);
-                string text = null;
+                string backupRootPath = null;
                 if (argImportArgs.Settings.BackUpEnabled)
                 {
-                    text = argImportArgs.Settings.BackupPath;
+                    backupRootPath = argImportArgs.Settings.BackupPath;
                 }
-                importResults = PerformImport(argImportArgs, argWorker, token, briviVelDocument, importResults, argImagesReferencedAlreadyByCatalog, importTime, isSpecialCatalogPath, text, new Queue<string>(filteredFilePaths), argImportArgs.ImportBySettings);
+                importResults = PerformImport(argImportArgs, argWorker, token, briviVelDocument, importResults, argImagesReferencedAlreadyByCatalog, importTime, isSpecialCatalogPath, backupRootPath, new Queue<string>(filteredFilePaths), argImportArgs.ImportBySettings);
                 // The recent-import destination is reported only when at least one image was
                 // copied.
                 if (importResults.ImagesCopied > 0)
@@ -257,12 +257,12 @@ namespace ALLATO.Core.Import
                     queue.Dequeue(),
                     null
                 };
-                string text = ((queue.Count <= 0) ? null : queue.Peek());
-                if (!string.IsNullOrEmpty(text) && array[0] != null && Path.GetFileNameWithoutExtension(array[0]) == Path.GetFileNameWithoutExtension(text))
+                string nextFile = ((queue.Count <= 0) ? null : queue.Peek());
+                if (!string.IsNullOrEmpty(nextFile) && array[0] != null && Path.GetFileNameWithoutExtension(array[0]) == Path.GetFileNameWithoutExtension(nextFile))
                 {
                     string extension = Path.GetExtension(array[0]);
-                    string extension2 = Path.GetExtension(text);
-                    if (extension != null && (extension2.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase) || extension2.Equals(".jpeg", StringComparison.InvariantCultureIgnoreCase) || extension.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase) || extension.Equals(".jpeg", StringComparison.InvariantCultureIgnoreCase)))
+                    string nextExtension = Path.GetExtension(nextFile);
+                    if (extension != null && (nextExtension.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase) || nextExtension.Equals(".jpeg", StringComparison.InvariantCultureIgnoreCase) || extension.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase) || extension.Equals(".jpeg", StringComparison.InvariantCultureIgnoreCase)))
                     {
                         array[1] = queue.Dequeue();
                     }
@@ -306,42 +306,42 @@ namespace ALLATO.Core.Import
         {
             try
             {
-                HashSet<string> hashSet = new HashSet<string>();
+                HashSet<string> directoryNames = new HashSet<string>();
                 foreach (string argFile in argFiles)
                 {
                     string directoryName = Path.GetDirectoryName(argFile);
                     if (directoryName != null)
                     {
-                        hashSet.Add(directoryName);
+                        directoryNames.Add(directoryName);
                     }
                 }
-                List<CrossPlatformPath> list = new List<CrossPlatformPath>();
-                foreach (string item in hashSet)
+                List<CrossPlatformPath> directories = new List<CrossPlatformPath>();
+                foreach (string directoryName in directoryNames)
                 {
-                    list.Add(new CrossPlatformPath(item, false));
+                    directories.Add(new CrossPlatformPath(directoryName, false));
                 }
                 Dictionary<string, IEnumerable<string>> dictionary = new Dictionary<string, IEnumerable<string>>();
-                foreach (CrossPlatformPath item2 in list)
+                foreach (CrossPlatformPath directory in directories)
                 {
-                    IEnumerable<string> imageFileNamesForCrossplatformPath = ((BriviVelDocument)(object)argDocument).GetImageFileNamesForCrossplatformPath(item2);
+                    IEnumerable<string> imageFileNamesForCrossplatformPath = ((BriviVelDocument)(object)argDocument).GetImageFileNamesForCrossplatformPath(directory);
                     if (imageFileNamesForCrossplatformPath != null)
                     {
-                        dictionary[item2.AbsoluteFileSystemPath] = imageFileNamesForCrossplatformPath;
+                        dictionary[directory.AbsoluteFileSystemPath] = imageFileNamesForCrossplatformPath;
                     }
                 }
-                HashSet<string> hashSet2 = new HashSet<string>();
+                HashSet<string> referencedFiles = new HashSet<string>();
                 foreach (string key in dictionary.Keys)
                 {
-                    foreach (string item3 in dictionary[key])
+                    foreach (string fileName in dictionary[key])
                     {
-                        hashSet2.Add(Path.Combine(key, item3));
+                        referencedFiles.Add(Path.Combine(key, fileName));
                     }
                 }
-                List<string> list2 = argFiles.Except(hashSet2).ToList();
+                List<string> filesNotReferenced = argFiles.Except(referencedFiles).ToList();
                 Queue<string> queue = new Queue<string>();
-                foreach (string item4 in list2)
+                foreach (string file in filesNotReferenced)
                 {
-                    queue.Enqueue(item4);
+                    queue.Enqueue(file);
                 }
                 argSuccess = true;
                 return queue;
