@@ -64,9 +64,9 @@ namespace ALLATO.Core.Adjustments
 
                 // Each paste gets a fresh copy, so several targets pasted from one copy never
                 // share an array.
-                T[] array2 = new T[array.Length];
-                array.CopyTo(array2, 0);
-                ps.SetValue(key, array2);
+                T[] pastedArray = new T[array.Length];
+                array.CopyTo(pastedArray, 0);
+                ps.SetValue(key, pastedArray);
             }
         }
 
@@ -74,16 +74,16 @@ namespace ALLATO.Core.Adjustments
         {
             if (ps != null)
             {
-                T[] array1;
+                T[] storedArray;
 
                 // A missing key marks the entry as default, and a failed lookup clears the
                 // previously copied array.
-                IsDefaultValue = !ps.TryGetValue(key, out array1);
+                IsDefaultValue = !ps.TryGetValue(key, out storedArray);
                 array = null;
-                if (array1 != null)
+                if (storedArray != null)
                 {
-                    array = new T[array1.Length];
-                    array1.CopyTo(array, 0);
+                    array = new T[storedArray.Length];
+                    storedArray.CopyTo(array, 0);
                 }
             }
         }
