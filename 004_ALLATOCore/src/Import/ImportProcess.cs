@@ -323,7 +323,7 @@ namespace ALLATO.Core.Import
                 Dictionary<string, IEnumerable<string>> dictionary = new Dictionary<string, IEnumerable<string>>();
                 foreach (CrossPlatformPath directory in directories)
                 {
-                    IEnumerable<string> imageFileNamesForCrossplatformPath = ((BriviVelDocument)(object)argDocument).GetImageFileNamesForCrossplatformPath(directory);
+                    IEnumerable<string> imageFileNamesForCrossplatformPath = ((BriviVelDocument)argDocument).GetImageFileNamesForCrossplatformPath(directory);
                     if (imageFileNamesForCrossplatformPath != null)
                     {
                         dictionary[directory.AbsoluteFileSystemPath] = imageFileNamesForCrossplatformPath;
