@@ -578,26 +578,26 @@ namespace ALLATO.Core.Filters
             // becomes the condition. A colon at index 0 is not split.
             if (this.Category == FilterCategoryType.any && criteria.Contains(":"))
             {
-                int num = criteria.IndexOf(":", 0, StringComparison.Ordinal);
-                bool flag = false;
-                if (num > 0)
+                int colonIndex = criteria.IndexOf(":", 0, StringComparison.Ordinal);
+                bool categoryParsed = false;
+                if (colonIndex > 0)
                 {
-                    string value = criteria.Substring(0, num);
+                    string value = criteria.Substring(0, colonIndex);
                     try
                     {
                         // A failed parse is swallowed and the whole text falls through to the
                         // default below. Enum.Parse also accepts a number, so a prefix such as "5"
                         // yields (FilterCategoryType)5 whether or not that value is defined.
                         parsedSearchSet.Category = (FilterCategoryType)Enum.Parse(typeof(FilterCategoryType), value, true);
-                        flag = true;
+                        categoryParsed = true;
                     }
                     catch { }
-                    if (flag)
+                    if (categoryParsed)
                     {
                         // This early return never sets SearchType, so it keeps whatever a new
                         // ParsedSearchSet starts with. The condition here is the lower-cased text,
                         // while the default path keeps the original case.
-                        parsedSearchSet.Condition = criteria.Remove(0, num + 1);
+                        parsedSearchSet.Condition = criteria.Remove(0, colonIndex + 1);
                         parsedSearchSet.Condition = parsedSearchSet.Condition.ToString().Trim();
                         parsedSearchSet.Attribute = FilterAttributeType.eOpContains;
 
