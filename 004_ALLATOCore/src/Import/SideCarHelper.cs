@@ -23,14 +23,14 @@ namespace ALLATO.Core.Import
                 // Sessions have no sidecar directory; null is returned.
                 return null;
             }
-            string text = Path.GetDirectoryName(argSourceFilePath);
+            string sourceDirectory = Path.GetDirectoryName(argSourceFilePath);
             // One sidecar directory is created per source folder and reused for later files from
             // that folder.
-            if (!argSourceDirToSidecarPath.TryGetValue(text, out var value))
+            if (!argSourceDirToSidecarPath.TryGetValue(sourceDirectory, out var sidecarDirectory))
             {
-                value = CreateSideCarDirectory(argImportTime, catalog, argSourceDirToSidecarPath, text);
+                sidecarDirectory = CreateSideCarDirectory(argImportTime, catalog, argSourceDirToSidecarPath, sourceDirectory);
             }
-            return value;
+            return sidecarDirectory;
         }
 
         /// <summary>
@@ -46,17 +46,17 @@ namespace ALLATO.Core.Import
             {
                 return new string[0];
             }
-            string directoryName = Path.GetFileNameWithoutExtension(argImagePath);
-            return Array.FindAll(Directory.GetFiles(Path.GetDirectoryName(argImagePath), directoryName + ".*"), (string f) => IsSidecar(f, imageExt));
+            string baseName = Path.GetFileNameWithoutExtension(argImagePath);
+            return Array.FindAll(Directory.GetFiles(Path.GetDirectoryName(argImagePath), baseName + ".*"), (string f) => IsSidecar(f, imageExt));
         }
 
         private static string CreateSideCarDirectory(DateTime argImportTime, ICatalogDocument catalog, Dictionary<string, string> argSourceDirToSidecarPath, string sourcePath)
         {
-            string text = CatalogFileLocationsProvider.CreateSideCarDirectory(argImportTime, catalog);
+            string sidecarDirectory = CatalogFileLocationsProvider.CreateSideCarDirectory(argImportTime, catalog);
             // Stored with forward slashes.
-            text = text.Replace('\\', '/');
-            argSourceDirToSidecarPath[sourcePath] = text;
-            return text;
+            sidecarDirectory = sidecarDirectory.Replace('\\', '/');
+            argSourceDirToSidecarPath[sourcePath] = sidecarDirectory;
+            return sidecarDirectory;
         }
 
         private static bool IsSidecar(string argOtherFilePath, string argImageExt)
