@@ -112,7 +112,7 @@ namespace ALLATO.Core.Adjustments
 
             List<CoreLocalAdjustmentsLayer> coreLocalAdjustmentsLayers = new List<CoreLocalAdjustmentsLayer>();
 
-            int num = 0;
+            int layerIndex = 0;
             foreach (AdjustmentsClipboardEntryList entryList in m_copiedLayers)
             {
                 CoreLocalAdjustmentsLayer singleLayer = new CoreLocalAdjustmentsLayer();
@@ -130,7 +130,7 @@ namespace ALLATO.Core.Adjustments
 
                 // LayerEnabled property cannot be copied via clipboard entry
                 // so do it manually
-                singleLayer.LayerEnabled = m_mLayersEnabled.ElementAt(num++);
+                singleLayer.LayerEnabled = m_mLayersEnabled.ElementAt(layerIndex++);
 
                 coreLocalAdjustmentsLayers.Add(singleLayer);
             }

@@ -71,8 +71,8 @@ namespace ALLATO.Core.LocalAdjustments.Serialization
         [NotNull]
         private IReadOnlyPropertySet DeserializeLayerPropertiesCanThrow([NotNull] SerializationInfo argInfo)
         {
-            var array = (byte[]) argInfo.GetValue(SerializedPropertiesName, typeof(byte[]));
-            return m_propertiesSerializer.DeserializeCanThrow(array).GetValues();
+            var serializedProperties = (byte[]) argInfo.GetValue(SerializedPropertiesName, typeof(byte[]));
+            return m_propertiesSerializer.DeserializeCanThrow(serializedProperties).GetValues();
         }
 
         [NotNull]

@@ -55,8 +55,8 @@ namespace ALLATO.Core.LocalAdjustments.Serialization
             int maskContents = argInfo.GetInt32(c_serializedGeneratedMaskContentsDataName);
             GeneratedMaskContents = (LocalAdjustmentsMask.GeneratedMaskContentsType)maskContents;
 
-            object obj = argInfo.GetValue(c_serializedSkinMaskOptionsDataName, typeof(LocalAdjustmentsMask.SkinMaskType));
-            SkinMaskOptions = obj is LocalAdjustmentsMask.SkinMaskType skinMaskType ? skinMaskType : default(LocalAdjustmentsMask.SkinMaskType);
+            object storedSkinMaskOptions = argInfo.GetValue(c_serializedSkinMaskOptionsDataName, typeof(LocalAdjustmentsMask.SkinMaskType));
+            SkinMaskOptions = storedSkinMaskOptions is LocalAdjustmentsMask.SkinMaskType skinMaskType ? skinMaskType : default(LocalAdjustmentsMask.SkinMaskType);
 
             if (!ContainsMaskData(argInfo))
             {
