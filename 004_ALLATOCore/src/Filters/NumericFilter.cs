@@ -186,7 +186,7 @@ namespace ALLATO.Core.Filters
             
             // The condition is converted to float so it is compared at the same precision as the
             // variant value.
-            var searchValue = (float)Convert.ToSingle(argData.Condition);
+            var searchValue = Convert.ToSingle(argData.Condition);
 
             switch (argData.Attribute)
             {
@@ -288,7 +288,7 @@ namespace ALLATO.Core.Filters
         /// </summary>
         public static string GetDisplayCondition(Object argCondition, FilterCategoryType argCategory)
         {
-            var value = (float)System.Convert.ToSingle(argCondition);
+            var value = System.Convert.ToSingle(argCondition);
 
             // NaN is shown as "--" before any formatter sees it.
             if (float.IsNaN(value))
