@@ -59,9 +59,9 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 		/// </summary>
 		public bool IsValid =>
 			IsInRange(ShadowFalloff, Highlight, Shadow) &&
-			IsInRange(0, Shadow, ShadowFalloff) &&
+			IsInRange(LuminosityConstants.MIN, Shadow, ShadowFalloff) &&
 			IsInRange(Shadow, HighlightFalloff, Highlight) &&
-			IsInRange(Highlight, 255, HighlightFalloff) &&
+			IsInRange(Highlight, LuminosityConstants.MAX, HighlightFalloff) &&
 			IsInRange(0, 300, Softness) &&
 			IsInRange(0, 100, Sensitivity);
 
