@@ -37,13 +37,13 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 		{
 			// The defaults already satisfy 0 <= shadow falloff <= shadow <= highlight <= highlight
 			// falloff <= 255.
-			m_shadow = 20;
-			m_shadowFallOff = 0;
-			m_highlight = 235;
-			m_highlightFallOff = 255;
-			Softness = 0;
-			Sensitivity = 50;
-			InvertRange = false;
+			m_shadow = LuminosityConstants.DEFAULT_SHADOW;
+			m_shadowFallOff = LuminosityConstants.DEFAULT_SHADOW_FALLOFF;
+			m_highlight = LuminosityConstants.DEFAULT_HIGHLIGHT;
+			m_highlightFallOff = LuminosityConstants.DEFAULT_HIGHLIGHT_FALLOFF;
+			Softness = LuminosityConstants.DEFAULT_SOFTNESS;
+			Sensitivity = LuminosityConstants.DEFAULT_SENSITIVITY;
+			InvertRange = LuminosityConstants.DEFAULT_INVERT_RANGE;
 		}
 
 		/// <summary>
@@ -107,7 +107,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 			{
 				// Bounded by 0 and the current Shadow, so raising the falloff above Shadow needs
 				// SetShadows.
-				var normalized = Clip(0, m_shadow, value);
+				var normalized = Clip(LuminosityConstants.MIN, m_shadow, value);
 				if (normalized != m_shadowFallOff)
 				{
 					m_shadowFallOff = normalized;
@@ -140,7 +140,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 			set
 			{
 				// Capped at 255 and floored at the current Highlight.
-				var normalized = Clip(m_highlight, 255, value);
+				var normalized = Clip(m_highlight, LuminosityConstants.MAX, value);
 				if (normalized != m_highlightFallOff)
 				{
 					m_highlightFallOff = normalized;
@@ -159,7 +159,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 			// The range is then clipped against that falloff, so both can move in one call. From
 			// the defaults, SetShadows(50, 30) stores 30 and 50, whereas setting ShadowFalloff to
 			// 30 alone would stop at 20.
-			m_shadowFallOff = Clip(0, Math.Min(argRange, Highlight), argFalloff);
+			m_shadowFallOff = Clip(LuminosityConstants.MIN, Math.Min(argRange, Highlight), argFalloff);
 			m_shadow = Clip(m_shadowFallOff, Highlight, argRange);
 		}
 
@@ -174,7 +174,7 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 			// that is higher. The range is then clipped between Shadow and that falloff.
 			m_highlightFallOff = Clip(
 				Math.Max(argRange, Shadow),
-				255,
+				LuminosityConstants.MAX,
 				argFalloff);
 			m_highlight = Clip(Shadow, m_highlightFallOff, argRange);
 		}
@@ -195,9 +195,9 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 			// Bounds come from the arguments rather than the current values, so a whole new range
 			// can replace the old one even when the two do not overlap. For example, from the
 			// defaults, (240, 230, 250, 255) stores 230, 240, 250 and 255.
-			m_shadowFallOff = Clip(0, argShadowRange, argShadowFalloff);
+			m_shadowFallOff = Clip(LuminosityConstants.MIN, argShadowRange, argShadowFalloff);
 			m_shadow = Clip(m_shadowFallOff, argHighlightRange, argShadowRange);
-			m_highlightFallOff = Clip(argHighlightRange, 255, argHighlightFalloff);
+			m_highlightFallOff = Clip(argHighlightRange, LuminosityConstants.MAX, argHighlightFalloff);
 			m_highlight = Clip(m_shadow, m_highlightFallOff, argHighlightRange);
 		}
 
@@ -232,8 +232,8 @@ namespace ALLATO.Core.LocalAdjustments.Mask
 		private double Clip(double argMin, double argMax, double argValue)
 		{
 			// Both bounds are forced into 0..255 first, so Clip(-10, 300, 280) returns 255.
-			var maxPrime = Math.Max(Math.Min(255, argMax), 0);
-			var minPrime = Math.Min(Math.Max(0, argMin), 255);
+			var maxPrime = Math.Max(Math.Min(LuminosityConstants.MAX, argMax), LuminosityConstants.MIN);
+			var minPrime = Math.Min(Math.Max(LuminosityConstants.MIN, argMin), LuminosityConstants.MAX);
 
 			// The minimum is tested first, so when the bounds cross, a value at or below the
 			// minimum gets the minimum.
