@@ -23,7 +23,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
         {
             IC_MaskDrawParameters maskDrawParameters = new IC_MaskDrawParameters()
             {
-                airbrushInterval = argAirBrushEnabled ? 100 : 0
+                airbrushInterval = argAirBrushEnabled ? BeginRetainedDrawPath.AIR_BRUSH_INTERVAL : 0
             };
 
             return new BeginRepairRetainedDrawPath
@@ -54,7 +54,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
             MaskArrowType arrowType = LocalAdjustmentsTypesTranslator.ConvertRepairToArrowType(argManualRepairMode);
             IC_MaskDrawParameters maskDrawParameters = new IC_MaskDrawParameters()
             {
-                airbrushInterval = argAirBrushEnabled ? 100 : 0
+                airbrushInterval = argAirBrushEnabled ? BeginRetainedDrawPath.AIR_BRUSH_INTERVAL : 0
             };
 
             return new BeginManualRepairRetainedDrawPath
@@ -89,7 +89,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
             IC_BrushMode brushMode = LocalAdjustmentsTypesTranslator.ConvertRepairToImageCoreBrushMode(argManualRepairMode);
             IC_MaskDrawParameters maskDrawParameters = new IC_MaskDrawParameters()
             {
-                airbrushInterval = argAirBrushEnabled ? 100 : 0,
+                airbrushInterval = argAirBrushEnabled ? BeginRetainedDrawPath.AIR_BRUSH_INTERVAL : 0,
                 coverArrowID = argArrowId.Id
             };
 
@@ -114,7 +114,7 @@ namespace ALLATO.Core.LocalAdjustments.Drawing
         {
             IC_MaskDrawParameters maskDrawParameters = new IC_MaskDrawParameters()
             {
-                airbrushInterval = argAirBrushEnabled ? 100 : 0
+                airbrushInterval = argAirBrushEnabled ? BeginRetainedDrawPath.AIR_BRUSH_INTERVAL : 0
             };
 
             return new BeginRepairRetainedDrawPath
