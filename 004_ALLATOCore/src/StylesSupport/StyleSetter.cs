@@ -123,25 +123,24 @@ namespace ALLATO.Core.StylesSupport
 			// PrepareStyleForVariant, so the stored style holds values corrected for this variant
 			// rather than the library values.
 			Style style = new Style(argStyle);
-			Style style2 = style;
-			foreach (string item2 in (from k in style2.GetSetKeys()
+			foreach (string item2 in (from k in style.GetSetKeys()
 				where !StyleBase.SpecialStyleProperties.Contains(k)
 				select k).ToList())
 			{
-				style2.UnsetValue(item2);
+				style.UnsetValue(item2);
 			}
-			style2.SetValue("UUID", argStyle.UUID);
-			style2.SetValue("StyleName", argStyle.StyleName);
-			style2.StyleSource = argStyle.StyleSource;
+			style.SetValue("UUID", argStyle.UUID);
+			style.SetValue("StyleName", argStyle.StyleName);
+			style.StyleSource = argStyle.StyleSource;
 			bool argUndoableLaLayers = argUndoManager != null;
-			PrepareStyleForVariant(argStyle, argSmartAdjustments, argSmartCrop, argMatchLook, argV, style2, argColorProfileLibrary, argAiMaskingManager, argPreventLocalFilesManipulation, argUndoableLaLayers, argIsPreviewing, argAddLaLayersIfAny);
+			PrepareStyleForVariant(argStyle, argSmartAdjustments, argSmartCrop, argMatchLook, argV, style, argColorProfileLibrary, argAiMaskingManager, argPreventLocalFilesManipulation, argUndoableLaLayers, argIsPreviewing, argAddLaLayersIfAny);
 			// With a target layer only the keys that layer supports are copied; the others are an
 			// error unless partial application is allowed, and a clone or heal layer never accepts
 			// a partial style.
 			if (laLayer != null)
 			{
-				string[] array = style2.GetSetKeys().Where((string k) => laLayer.IsPropertyAvailable(k, argV.ProcessingEngine)).ToArray();
-				string[] array2 = (from p in style2.GetSetKeys().Except(array)
+				string[] array = style.GetSetKeys().Where((string k) => laLayer.IsPropertyAvailable(k, argV.ProcessingEngine)).ToArray();
+				string[] array2 = (from p in style.GetSetKeys().Except(array)
 					where !StyleBase.SpecialStyleProperties.Contains(p)
 					select p).ToArray();
 				if (array2.Any())
@@ -157,7 +156,7 @@ namespace ALLATO.Core.StylesSupport
 				}
 				if (array.Any())
 				{
-					IReadOnlyPropertySet settingsAndValues = style2.GetValues(array);
+					IReadOnlyPropertySet settingsAndValues = style.GetValues(array);
 					// With no undo manager the values are written without creating undo entries.
 					if (argUndoManager == null)
 					{
@@ -171,7 +170,7 @@ namespace ALLATO.Core.StylesSupport
 			}
 			else
 			{
-				AddVariantStyleAction addVariantStyleAction = new AddVariantStyleAction(argV, style2);
+				AddVariantStyleAction addVariantStyleAction = new AddVariantStyleAction(argV, style);
 				if (argUndoManager == null)
 				{
 					addVariantStyleAction.Do();
@@ -187,7 +186,7 @@ namespace ALLATO.Core.StylesSupport
 				// profile could not be resolved locally; the style is still applied and only this
 				// error is reported.
 				bool flag = ((IReadOnlyPropertySet)argStyle).Contains("ColorProfile");
-				bool flag2 = style2.Contains("ColorProfile");
+				bool flag2 = style.Contains("ColorProfile");
 				if (flag && !flag2)
 				{
 					styleApplicationResultInfo = new StyleApplicationResultInfo(StyleApplicationResultInfo.StyleSetterError.LocalIccNotFound);
@@ -214,8 +213,7 @@ namespace ALLATO.Core.StylesSupport
 				IEnumerable<AdjustmentsClipboardEntry> source2 = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => p == "DenoiseMethod" || p == "AIDenoiseAmount"));
 				IEnumerable<AdjustmentsClipboardEntry> allEntriesBesidesGeometryAffectingAndDenoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e != argCropEntry).Except(array).ToList();
 				IEnumerable<AdjustmentsClipboardEntry> source3 = laLayerEntries.Concat(source2);
-				AdjustmentsClipboardEntry[] array2 = array;
-				foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in array2)
+				foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in array)
 				{
 					adjustmentsClipboardEntry.PasteToStyleLayer(argV, argCorrectedSettings);
 				}
@@ -230,8 +228,7 @@ namespace ALLATO.Core.StylesSupport
 				{
 					if (argCropEntry != null)
 					{
-						AdjustmentsClipboardEntry adjustmentsClipboardEntry2 = argCropEntry;
-						adjustmentsClipboardEntry2.PasteToStyleLayer(argV, argCorrectedSettings);
+						argCropEntry.PasteToStyleLayer(argV, argCorrectedSettings);
 					}
 					foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in allEntriesBesidesGeometryAffectingAndDenoiseEntries)
 					{
@@ -314,7 +311,6 @@ namespace ALLATO.Core.StylesSupport
 		public static StyleApplicationErrorsPerVariant AddStyle(IStyle argStyle, ApplyStyleAction argAction, IUndoManager argUndoManager, string argUndoActionName, IColorProfileLibrary argColorProfileLibrary, bool argPreventLocalFilesManipulation, bool argPreserveStyleInstanceId, Func<ICoreVariant, bool> argIsEditableCheck, ILayerSelector argTargetLayerSelector, MaskRegenerationManagers argAiMaskingManager, MatchLookManager argMatchLookManager, IAICropManager argAICropManager, bool argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, bool argAddLaLayersIfAny = true, bool argIsPreviewing = false, IReadOnlyDictionary<Guid, PropertySet> argSmartAdjustmentsCache = null, IActivity argActivity = null, params ICoreVariant[] argVariants)
 		{
 			StyleApplicationErrorsPerVariant styleApplicationErrorsPerVariant = new StyleApplicationErrorsPerVariant();
-			ICoreVariant[] array = argVariants;
 			AutoMaskingAnalyticsReporter analyticsReporter = new AutoMaskingAnalyticsReporter(new UserAnalyticsMonitorInstance());
 			CombineMasksAnalyticsReporter analyticsReporter2 = new CombineMasksAnalyticsReporter(new UserAnalyticsMonitorInstance());
 			if (!argIsPreviewing)
@@ -344,7 +340,7 @@ namespace ALLATO.Core.StylesSupport
 				// null and does nothing.
 				using (((IGroupingUndoManager)argUndoManager)?.UndoGroupingKeepAllScope(argUndoActionName))
 				{
-					foreach (ICoreVariant coreVariant in array)
+					foreach (ICoreVariant coreVariant in argVariants)
 					{
 						if (argActivity != null)
 						{
@@ -376,8 +372,7 @@ namespace ALLATO.Core.StylesSupport
 						{
 							// Duplicate checks, the layer limit and the replace actions apply only
 							// when targeting the variant itself, not a local adjustment layer.
-							bool flag = laLayer == null;
-							if (flag)
+							if (laLayer == null)
 							{
 								// A variant that already has a style with this UUID is skipped
 								// without an error.
@@ -430,7 +425,7 @@ namespace ALLATO.Core.StylesSupport
 				}
 			}
 			// Analytics count every variant passed in, including skipped, failed or aborted ones.
-			int num = array.Count();
+			int num = argVariants.Count();
 			if (argStyle.HasGeneratedMask() && !argIsPreviewing)
 			{
 				analyticsReporter.TrackStylesAction(argStyle, num);
