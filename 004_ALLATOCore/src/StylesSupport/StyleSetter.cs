@@ -123,11 +123,11 @@ namespace ALLATO.Core.StylesSupport
 			// PrepareStyleForVariant, so the stored style holds values corrected for this variant
 			// rather than the library values.
 			Style style = new Style(argStyle);
-			foreach (string item2 in (from k in style.GetSetKeys()
+			foreach (string key in (from k in style.GetSetKeys()
 				where !StyleBase.SpecialStyleProperties.Contains(k)
 				select k).ToList())
 			{
-				style.UnsetValue(item2);
+				style.UnsetValue(key);
 			}
 			style.SetValue("UUID", argStyle.UUID);
 			style.SetValue("StyleName", argStyle.StyleName);
@@ -139,11 +139,11 @@ namespace ALLATO.Core.StylesSupport
 			// a partial style.
 			if (laLayer != null)
 			{
-				string[] array = style.GetSetKeys().Where((string k) => laLayer.IsPropertyAvailable(k, argV.ProcessingEngine)).ToArray();
-				string[] array2 = (from p in style.GetSetKeys().Except(array)
+				string[] supportedKeys = style.GetSetKeys().Where((string k) => laLayer.IsPropertyAvailable(k, argV.ProcessingEngine)).ToArray();
+				string[] unsupportedKeys = (from p in style.GetSetKeys().Except(supportedKeys)
 					where !StyleBase.SpecialStyleProperties.Contains(p)
 					select p).ToArray();
-				if (array2.Any())
+				if (unsupportedKeys.Any())
 				{
 					if (laLayer.IsCloneOrHealLayer)
 					{
@@ -151,12 +151,12 @@ namespace ALLATO.Core.StylesSupport
 					}
 					if (!argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers)
 					{
-						return new StyleApplicationResultInfo(StyleApplicationResultInfo.StyleSetterError.StyleContainsSettingsThatAreUnsupportedOnLocalAdjLayers, array2);
+						return new StyleApplicationResultInfo(StyleApplicationResultInfo.StyleSetterError.StyleContainsSettingsThatAreUnsupportedOnLocalAdjLayers, unsupportedKeys);
 					}
 				}
-				if (array.Any())
+				if (supportedKeys.Any())
 				{
-					IReadOnlyPropertySet settingsAndValues = style.GetValues(array);
+					IReadOnlyPropertySet settingsAndValues = style.GetValues(supportedKeys);
 					// With no undo manager the values are written without creating undo entries.
 					if (argUndoManager == null)
 					{
@@ -185,9 +185,9 @@ namespace ALLATO.Core.StylesSupport
 				// If the source style had a colour profile but the prepared copy lost it, the
 				// profile could not be resolved locally; the style is still applied and only this
 				// error is reported.
-				bool flag = ((IReadOnlyPropertySet)argStyle).Contains("ColorProfile");
-				bool flag2 = style.Contains("ColorProfile");
-				if (flag && !flag2)
+				bool styleHasColorProfile = ((IReadOnlyPropertySet)argStyle).Contains("ColorProfile");
+				bool copyHasColorProfile = style.Contains("ColorProfile");
+				if (styleHasColorProfile && !copyHasColorProfile)
 				{
 					styleApplicationResultInfo = new StyleApplicationResultInfo(StyleApplicationResultInfo.StyleSetterError.LocalIccNotFound);
 				}
@@ -207,13 +207,13 @@ namespace ALLATO.Core.StylesSupport
 				// Geometry-affecting entries (and the crop entry below) are pasted before the
 				// temporary style is pushed, so the settings the later entries are computed
 				// against already reflect the style's geometry.
-				AdjustmentsClipboardEntry[] array = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => Variant.WhatDoesThePropertyAffect(p) == Variant.PropertyAffects.Geometry)).ToArray();
+				AdjustmentsClipboardEntry[] geometryAffectingEntries = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => Variant.WhatDoesThePropertyAffect(p) == Variant.PropertyAffects.Geometry)).ToArray();
 				AdjustmentsClipboardEntry argCropEntry = source.FirstOrDefault((AdjustmentsClipboardEntry e) => e is AdjustmentsClipboardCropEntry);
 				IEnumerable<AdjustmentsClipboardEntry> laLayerEntries = source.Where((AdjustmentsClipboardEntry e) => e is AdjustmentsClipboardRetouchingLayersEntry);
-				IEnumerable<AdjustmentsClipboardEntry> source2 = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => p == "DenoiseMethod" || p == "AIDenoiseAmount"));
-				IEnumerable<AdjustmentsClipboardEntry> allEntriesBesidesGeometryAffectingAndDenoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e != argCropEntry).Except(array).ToList();
-				IEnumerable<AdjustmentsClipboardEntry> source3 = laLayerEntries.Concat(source2);
-				foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in array)
+				IEnumerable<AdjustmentsClipboardEntry> denoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => p == "DenoiseMethod" || p == "AIDenoiseAmount"));
+				IEnumerable<AdjustmentsClipboardEntry> allEntriesBesidesGeometryAffectingAndDenoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e != argCropEntry).Except(geometryAffectingEntries).ToList();
+				IEnumerable<AdjustmentsClipboardEntry> entriesSkippedWhilePreviewing = laLayerEntries.Concat(denoiseEntries);
+				foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in geometryAffectingEntries)
 				{
 					adjustmentsClipboardEntry.PasteToStyleLayer(argV, argCorrectedSettings);
 				}
@@ -234,13 +234,13 @@ namespace ALLATO.Core.StylesSupport
 					{
 						// While previewing, local-adjustment-layer entries and denoise entries are
 						// skipped entirely.
-						if (argIsPreviewing && source3.Contains(adjustmentsClipboardEntry))
+						if (argIsPreviewing && entriesSkippedWhilePreviewing.Contains(adjustmentsClipboardEntry))
 						{
 							continue;
 						}
 						// Denoise entries are pasted only when the image supports denoising; every
 						// other entry is always pasted.
-						if (!source2.Contains(adjustmentsClipboardEntry) || argV.CoreImage.DenoiseIsSupported())
+						if (!denoiseEntries.Contains(adjustmentsClipboardEntry) || argV.CoreImage.DenoiseIsSupported())
 						{
 							adjustmentsClipboardEntry.PasteToStyleLayer(argV, argCorrectedSettings);
 						}
@@ -299,20 +299,20 @@ namespace ALLATO.Core.StylesSupport
 				return new StyleApplicationErrorsPerVariant();
 			}
 			// argNoUndo overrides the passed manager, so every step below runs without undo.
-			IUndoManager argUndoManager2 = (argNoUndo ? null : argUndoManager);
+			IUndoManager undoManager = (argNoUndo ? null : argUndoManager);
 			if (argAction == SetAction.Remove)
 			{
-				return RemoveStyle(argStyle, argUndoManager2, argUndoActionName, argPreserveStyleInstanceId, argIsEditableCheck, argRemoveLaLayers: true, argIsPreviewing, argVariants.ToArray());
+				return RemoveStyle(argStyle, undoManager, argUndoActionName, argPreserveStyleInstanceId, argIsEditableCheck, argRemoveLaLayers: true, argIsPreviewing, argVariants.ToArray());
 			}
-			ApplyStyleAction argAction2 = ConvertToApplyOnly(argAction);
-			return AddStyle(argStyle, argAction2, argUndoManager2, argUndoActionName, argColorProfileLibrary, argPreventLocalFilesManipulation, argPreserveStyleInstanceId, argIsEditableCheck, argTargetLayerSelector, argAiMaskingManager, argMatchLookManager, argAICropManager, argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, argAddLaLayersIfAny: true, argIsPreviewing, argSmartAdjustmentsCache, null, argVariants.ToArray());
+			ApplyStyleAction applyAction = ConvertToApplyOnly(argAction);
+			return AddStyle(argStyle, applyAction, undoManager, argUndoActionName, argColorProfileLibrary, argPreventLocalFilesManipulation, argPreserveStyleInstanceId, argIsEditableCheck, argTargetLayerSelector, argAiMaskingManager, argMatchLookManager, argAICropManager, argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, argAddLaLayersIfAny: true, argIsPreviewing, argSmartAdjustmentsCache, null, argVariants.ToArray());
 		}
 
 		public static StyleApplicationErrorsPerVariant AddStyle(IStyle argStyle, ApplyStyleAction argAction, IUndoManager argUndoManager, string argUndoActionName, IColorProfileLibrary argColorProfileLibrary, bool argPreventLocalFilesManipulation, bool argPreserveStyleInstanceId, Func<ICoreVariant, bool> argIsEditableCheck, ILayerSelector argTargetLayerSelector, MaskRegenerationManagers argAiMaskingManager, MatchLookManager argMatchLookManager, IAICropManager argAICropManager, bool argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, bool argAddLaLayersIfAny = true, bool argIsPreviewing = false, IReadOnlyDictionary<Guid, PropertySet> argSmartAdjustmentsCache = null, IActivity argActivity = null, params ICoreVariant[] argVariants)
 		{
 			StyleApplicationErrorsPerVariant styleApplicationErrorsPerVariant = new StyleApplicationErrorsPerVariant();
 			AutoMaskingAnalyticsReporter analyticsReporter = new AutoMaskingAnalyticsReporter(new UserAnalyticsMonitorInstance());
-			CombineMasksAnalyticsReporter analyticsReporter2 = new CombineMasksAnalyticsReporter(new UserAnalyticsMonitorInstance());
+			CombineMasksAnalyticsReporter masksCombinationReporter = new CombineMasksAnalyticsReporter(new UserAnalyticsMonitorInstance());
 			if (!argIsPreviewing)
 			{
 				if (argStyle.IsMatchLookStyle() && argMatchLookManager != null)
@@ -389,8 +389,8 @@ namespace ALLATO.Core.StylesSupport
 								{
 									// Deep copies are iterated so removing styles does not change
 									// the sequence being enumerated.
-									Style[] array2 = coreVariant.Settings.GetStylesDeepCopy().ToArray();
-									foreach (Style style in array2)
+									Style[] styles = coreVariant.Settings.GetStylesDeepCopy().ToArray();
+									foreach (Style style in styles)
 									{
 										if (style.StyleSource == argStyle.StyleSource)
 										{
@@ -401,10 +401,10 @@ namespace ALLATO.Core.StylesSupport
 								if (argAction == ApplyStyleAction.ReplaceTopIfSameType)
 								{
 									// Only the last style in the stack is treated as the top.
-									Style argStyle2 = coreVariant.Settings.GetStylesDeepCopy().LastOrDefault();
-									if (argStyle2 != null && argStyle2.StyleSource == argStyle.StyleSource)
+									Style topStyle = coreVariant.Settings.GetStylesDeepCopy().LastOrDefault();
+									if (topStyle != null && topStyle.StyleSource == argStyle.StyleSource)
 									{
-										RemoveStyleInternal(argStyle2, coreVariant, argUndoManager, argIsPreviewing);
+										RemoveStyleInternal(topStyle, coreVariant, argUndoManager, argIsPreviewing);
 									}
 								}
 							}
@@ -425,14 +425,14 @@ namespace ALLATO.Core.StylesSupport
 				}
 			}
 			// Analytics count every variant passed in, including skipped, failed or aborted ones.
-			int num = argVariants.Count();
+			int variantCount = argVariants.Count();
 			if (argStyle.HasGeneratedMask() && !argIsPreviewing)
 			{
-				analyticsReporter.TrackStylesAction(argStyle, num);
+				analyticsReporter.TrackStylesAction(argStyle, variantCount);
 			}
 			if (!argIsPreviewing)
 			{
-				analyticsReporter2.TrackMasksCombinationFromStyle(argStyle, num);
+				masksCombinationReporter.TrackMasksCombinationFromStyle(argStyle, variantCount);
 			}
 			return styleApplicationErrorsPerVariant;
 		}
@@ -466,10 +466,10 @@ namespace ALLATO.Core.StylesSupport
 			bool undoable = argVariant.UndoManager != null;
 			// The actions are built before any is run, so removals do not affect which styles are
 			// judged in effect.
-			RemoveVariantStyleAction[] array = (from s in argVariant.Settings.GetStylesDeepCopy()
+			RemoveVariantStyleAction[] removeActions = (from s in argVariant.Settings.GetStylesDeepCopy()
 				where !IsStyleAffectingVariant(argVariant, s)
 				select new RemoveVariantStyleAction(argVariant, s, undoable)).ToArray();
-			foreach (RemoveVariantStyleAction removeVariantStyleAction in array)
+			foreach (RemoveVariantStyleAction removeVariantStyleAction in removeActions)
 			{
 				if (undoable)
 				{
@@ -487,15 +487,15 @@ namespace ALLATO.Core.StylesSupport
 			return argVariants.Where(delegate(ICoreVariant v)
 			{
 				// A variant with no styles, or a null variant, counts as not having the style.
-				bool? obj = GetVariantStyles(v)?.Any((Style s) => s.UUID == argStyleID);
-				return !obj.HasValue || !obj.Value;
+				bool? hasStyle = GetVariantStyles(v)?.Any((Style s) => s.UUID == argStyleID);
+				return !hasStyle.HasValue || !hasStyle.Value;
 			}).ToArray();
 		}
 
 		public static bool HasStyleAlready(Guid argStyleID, ICoreVariant argVariant)
 		{
-			bool? obj = GetVariantStyles(argVariant)?.Any((Style s) => s.UUID == argStyleID);
-			return obj.HasValue && obj.Value;
+			bool? hasStyle = GetVariantStyles(argVariant)?.Any((Style s) => s.UUID == argStyleID);
+			return hasStyle.HasValue && hasStyle.Value;
 		}
 
 		public static IReadOnlyList<Style> GetVariantStyles(ICoreVariant argV)
