@@ -30,31 +30,31 @@ namespace ALLATO.Core.Utilities
         {
             // Non-short-circuit & so both values are parsed. Numeric order wins, so "2" sorts
             // before "10".
-            if (IsNumeric(argS1, out double num2) & IsNumeric(argS2, out double num3))
+            if (IsNumeric(argS1, out double number1) & IsNumeric(argS2, out double number2))
             {
-                if (num2 > num3)
+                if (number1 > number2)
                 {
                     return 1;
                 }
-                if (num2 < num3)
+                if (number1 < number2)
                 {
                     return -1;
                 }
-                if (num2 == num3)
+                if (number1 == number2)
                 {
                     return 0;
                 }
                 // NaN sorts below every number and equal to another NaN, which keeps the order
                 // consistent.
-                if (!double.IsNaN(num2) && double.IsNaN(num3))
+                if (!double.IsNaN(number1) && double.IsNaN(number2))
                 {
                     return 1;
                 }
-                if (double.IsNaN(num2) && !double.IsNaN(num3))
+                if (double.IsNaN(number1) && !double.IsNaN(number2))
                 {
                     return -1;
                 }
-                if (double.IsNaN(num2) && double.IsNaN(num3))
+                if (double.IsNaN(number1) && double.IsNaN(number2))
                 {
                     return 0;
                 }
