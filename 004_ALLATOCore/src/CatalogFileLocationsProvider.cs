@@ -41,8 +41,7 @@ namespace ALLATO.Core {
             string month = argImportTime.Month.ToString();
             string day = argImportTime.Day.ToString();
 
-            ALLATO.Core.ModelEntities.ICatalogDocument emptyDocument = argDocument;
-            int counter = emptyDocument.ImportConflictCounter++;
+            int counter = argDocument.ImportConflictCounter++;
 
             string importCounter = counter.ToString();
 
