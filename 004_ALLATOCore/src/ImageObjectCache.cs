@@ -75,7 +75,7 @@ internal class ImageObjectCache : IWeakEventListener
 		// event constants; anything else returns false.
 		if (managerType == typeof(System.ComponentModel.PropertyChangedEventManager) && sender.GetType() == typeof(ImageCachePathChangeNotification))
 		{
-			ImageCachePathChangeNotification.PathChangeEventArgs pathChangeEventArgs = (ImageCachePathChangeNotification.PathChangeEventArgs)(object)e;
+			ImageCachePathChangeNotification.PathChangeEventArgs pathChangeEventArgs = (ImageCachePathChangeNotification.PathChangeEventArgs)e;
 			switch (pathChangeEventArgs.PropertyName)
 			{
 			case "FolderNameChanged":
