@@ -84,10 +84,10 @@ namespace ALLATO.Core.StylesSupport
 				{
 					argAICropManager.SetAdvancedCropReferenceFromPreset(aICropPresetModel);
 					(CropRectangle, string) tuple = argAICropManager.GetCropRectangleAndAspectRatioNameForVariantFromPreset(argV, aICropPresetModel);
-					CropRectangle item = tuple.Item1;
-					string text = tuple.Item2;
-					argSmartCrop.SetValue("CropRawUnconstrained", item);
-					argSmartCrop.SetValue("CropAspectRatioName", text);
+					CropRectangle cropRectangle = tuple.Item1;
+					string aspectRatioName = tuple.Item2;
+					argSmartCrop.SetValue("CropRawUnconstrained", cropRectangle);
+					argSmartCrop.SetValue("CropAspectRatioName", aspectRatioName);
 				}
 			}
 			if (argStyle is IStyleInLibrary styleInLibrary3 && styleInLibrary3.AIColorGradingReference != null && argMatchLookManager != null && !argIsPreviewing)
