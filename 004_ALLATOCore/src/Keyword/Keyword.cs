@@ -52,20 +52,20 @@ namespace ALLATO.Core.Keyword
 		{
 			get
 			{
-				var item = new Stack<string>();
+				var values = new Stack<string>();
 				IKeyword currentNode = this;
 
 				// Values are pushed from leaf to root, so popping them builds the path root-first,
 				// for example "A|B|C".
 				do
 				{
-					item.Push(currentNode.Value);
+					values.Push(currentNode.Value);
 					currentNode = currentNode.Parent;
 				}
 				while (currentNode != null);
 
 				var sb = new StringBuilder();
-				foreach (var path in item)
+				foreach (var path in values)
 				{
 					if (sb.Length > 0)
 					{
