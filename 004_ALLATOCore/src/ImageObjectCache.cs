@@ -94,14 +94,14 @@ internal class ImageObjectCache : IWeakEventListener
 
 	private void UpdateImagePath(string imageFile)
 	{
-		string text = imageFile.ToLowerInvariant();
+		string imageFileAsLowerInvariant = imageFile.ToLowerInvariant();
 		lock (imageCacheFilenameLookup)
 		{
-			if (!imageCacheFilenameLookup.TryGetValue(text, out var value))
+			if (!imageCacheFilenameLookup.TryGetValue(imageFileAsLowerInvariant, out var value))
 			{
 				return;
 			}
-			imageCacheFilenameLookup.Remove(text);
+			imageCacheFilenameLookup.Remove(imageFileAsLowerInvariant);
 			// The entry is re-keyed under the image's current path, which must already be updated.
 			// If the image is collected or its path is blank, the entry is simply dropped.
 			if (((ICoreImage)(value.Target as IImage))?.FullpathFilename is { } fullpathFilename && !string.IsNullOrWhiteSpace(fullpathFilename))
