@@ -196,7 +196,7 @@ namespace ALLATO.Core.CrossPlatformWrapping
 
 		public override bool TryGetValue(IMcDictionary argLayer, Dictionary<string, object> argNotCrossPlatformLayer, out object argValue)
 		{
-			var green = new ChromaticAberration();
+			var chromaticAberration = new ChromaticAberration();
 			// The condition short-circuits, so the blue curve is read only when the red one
 			// exists. Either curve missing means failure.
 			if (!argLayer.TryGetPointList(m_redShift, out var red) || !argLayer.TryGetPointList(m_blueShift, out var blue))
@@ -205,14 +205,14 @@ namespace ALLATO.Core.CrossPlatformWrapping
 				// together with false.
 				red = new PointF[0];
 				blue = new PointF[0];
-				green.BlueCurve = blue;
-				green.RedCurve = red;
-				argValue = green;
+				chromaticAberration.BlueCurve = blue;
+				chromaticAberration.RedCurve = red;
+				argValue = chromaticAberration;
 				return false;
 			}
-			green.BlueCurve = blue;
-			green.RedCurve = red;
-			argValue = green;
+			chromaticAberration.BlueCurve = blue;
+			chromaticAberration.RedCurve = red;
+			argValue = chromaticAberration;
 			return true;
 		}
 
