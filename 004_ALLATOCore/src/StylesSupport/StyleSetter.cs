@@ -57,20 +57,20 @@ namespace ALLATO.Core.StylesSupport
 		private static StyleApplicationResultInfo AddStyleInternal(IStyle argStyle, ICoreVariant argV, IUndoManager argUndoManager, IColorProfileLibrary argColorProfileLibrary, bool argPreventLocalFilesManipulation, CoreLocalAdjustmentsLayer laLayer, MaskRegenerationManagers argAiMaskingManager, IAICropManager argAICropManager, MatchLookManager argMatchLookManager, bool argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, bool argAddLaLayersIfAny, bool argIsPreviewing = false, IReadOnlyDictionary<Guid, PropertySet> argSmartAdjustmentsCache = null)
 		{
 			StyleApplicationResultInfo styleApplicationResultInfo = new StyleApplicationResultInfo(StyleApplicationResultInfo.StyleSetterError.NoError);
-			PropertySet argSmartAdjustments = new PropertySet();
-			PropertySet argSmartCrop = new PropertySet();
-			IPropertySet argMatchLook = new PropertySet();
+			PropertySet smartAdjustments = new PropertySet();
+			PropertySet smartCrop = new PropertySet();
+			IPropertySet matchLook = new PropertySet();
 			if (argStyle is IStyleInLibrary styleInLibrary && styleInLibrary.SmartAdjustmentsCalculator != null)
 			{
 				// A cached result is used only when the cache has an entry for this variant's
 				// UUID; otherwise the smart adjustments are computed here.
-				argSmartAdjustments = ((argSmartAdjustmentsCache != null && argSmartAdjustmentsCache.ContainsKey(argV.UUID)) ? argSmartAdjustmentsCache[argV.UUID] : SmartAdjustmentsHelper.CalculatedSmartAdjustmentsForSingleVariant(argV, styleInLibrary.SmartAdjustmentsCalculator));
+				smartAdjustments = ((argSmartAdjustmentsCache != null && argSmartAdjustmentsCache.ContainsKey(argV.UUID)) ? argSmartAdjustmentsCache[argV.UUID] : SmartAdjustmentsHelper.CalculatedSmartAdjustmentsForSingleVariant(argV, styleInLibrary.SmartAdjustmentsCalculator));
 				// The computed values are stored on the variant only for a real apply, tagged with
 				// the style UUID so RemoveStyleInternal can tell whether they belong to this
 				// style.
 				if (!argIsPreviewing)
 				{
-					CalculatedSmartAdjustments value = CalculatedSmartAdjustments.CreateForStyle(argSmartAdjustments, argStyle.UUID);
+					CalculatedSmartAdjustments value = CalculatedSmartAdjustments.CreateForStyle(smartAdjustments, argStyle.UUID);
 					argV.SetValue("CalculatedSmartAdjustments", value);
 				}
 			}
@@ -79,15 +79,15 @@ namespace ALLATO.Core.StylesSupport
 			if (argStyle is IStyleInLibrary styleInLibrary2 && styleInLibrary2.AICropReference != null && argAICropManager != null && !argIsPreviewing)
 			{
 				AICropPresetModel aICropPresetModel = AICropReferenceHelper.SetMcAICropReference(styleInLibrary2.AICropReference);
-				// A preset without a ratio name yields no crop, leaving argSmartCrop empty.
+				// A preset without a ratio name yields no crop, leaving smartCrop empty.
 				if (aICropPresetModel.RatioName != null)
 				{
 					argAICropManager.SetAdvancedCropReferenceFromPreset(aICropPresetModel);
 					(CropRectangle, string) tuple = argAICropManager.GetCropRectangleAndAspectRatioNameForVariantFromPreset(argV, aICropPresetModel);
 					CropRectangle cropRectangle = tuple.Item1;
 					string aspectRatioName = tuple.Item2;
-					argSmartCrop.SetValue("CropRawUnconstrained", cropRectangle);
-					argSmartCrop.SetValue("CropAspectRatioName", aspectRatioName);
+					smartCrop.SetValue("CropRawUnconstrained", cropRectangle);
+					smartCrop.SetValue("CropAspectRatioName", aspectRatioName);
 				}
 			}
 			if (argStyle is IStyleInLibrary styleInLibrary3 && styleInLibrary3.AIColorGradingReference != null && argMatchLookManager != null && !argIsPreviewing)
@@ -97,7 +97,7 @@ namespace ALLATO.Core.StylesSupport
 				{
 					// A match-look preset goes to the target layer if one was given, else to a new
 					// layer if the model asks for that, else into the background settings via
-					// argMatchLook.
+					// matchLook.
 					if (laLayer != null)
 					{
 						laLayer.MatchLook = true;
@@ -114,7 +114,7 @@ namespace ALLATO.Core.StylesSupport
 						IPropertySet backgroundLayerStyleSettings = argMatchLookManager.GetBackgroundLayerStyleSettings(argV, matchLookPresetModel);
 						if (backgroundLayerStyleSettings != null)
 						{
-							argMatchLook = backgroundLayerStyleSettings;
+							matchLook = backgroundLayerStyleSettings;
 						}
 					}
 				}
@@ -132,8 +132,8 @@ namespace ALLATO.Core.StylesSupport
 			style.SetValue("UUID", argStyle.UUID);
 			style.SetValue("StyleName", argStyle.StyleName);
 			style.StyleSource = argStyle.StyleSource;
-			bool argUndoableLaLayers = argUndoManager != null;
-			PrepareStyleForVariant(argStyle, argSmartAdjustments, argSmartCrop, argMatchLook, argV, style, argColorProfileLibrary, argAiMaskingManager, argPreventLocalFilesManipulation, argUndoableLaLayers, argIsPreviewing, argAddLaLayersIfAny);
+			bool undoableLaLayers = argUndoManager != null;
+			PrepareStyleForVariant(argStyle, smartAdjustments, smartCrop, matchLook, argV, style, argColorProfileLibrary, argAiMaskingManager, argPreventLocalFilesManipulation, undoableLaLayers, argIsPreviewing, argAddLaLayersIfAny);
 			// With a target layer only the keys that layer supports are copied; the others are an
 			// error unless partial application is allowed, and a clone or heal layer never accepts
 			// a partial style.
@@ -208,10 +208,10 @@ namespace ALLATO.Core.StylesSupport
 				// temporary style is pushed, so the settings the later entries are computed
 				// against already reflect the style's geometry.
 				AdjustmentsClipboardEntry[] geometryAffectingEntries = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => Variant.WhatDoesThePropertyAffect(p) == Variant.PropertyAffects.Geometry)).ToArray();
-				AdjustmentsClipboardEntry argCropEntry = source.FirstOrDefault((AdjustmentsClipboardEntry e) => e is AdjustmentsClipboardCropEntry);
+				AdjustmentsClipboardEntry cropEntry = source.FirstOrDefault((AdjustmentsClipboardEntry e) => e is AdjustmentsClipboardCropEntry);
 				IEnumerable<AdjustmentsClipboardEntry> laLayerEntries = source.Where((AdjustmentsClipboardEntry e) => e is AdjustmentsClipboardRetouchingLayersEntry);
 				IEnumerable<AdjustmentsClipboardEntry> denoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e.AffectedProperties.Any((string p) => p == "DenoiseMethod" || p == "AIDenoiseAmount"));
-				IEnumerable<AdjustmentsClipboardEntry> allEntriesBesidesGeometryAffectingAndDenoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e != argCropEntry).Except(geometryAffectingEntries).ToList();
+				IEnumerable<AdjustmentsClipboardEntry> allEntriesBesidesGeometryAffectingAndDenoiseEntries = source.Where((AdjustmentsClipboardEntry e) => e != cropEntry).Except(geometryAffectingEntries).ToList();
 				IEnumerable<AdjustmentsClipboardEntry> entriesSkippedWhilePreviewing = laLayerEntries.Concat(denoiseEntries);
 				foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in geometryAffectingEntries)
 				{
@@ -226,9 +226,9 @@ namespace ALLATO.Core.StylesSupport
 				new AddVariantStyleAction(argV, style).Do();
 				try
 				{
-					if (argCropEntry != null)
+					if (cropEntry != null)
 					{
-						argCropEntry.PasteToStyleLayer(argV, argCorrectedSettings);
+						cropEntry.PasteToStyleLayer(argV, argCorrectedSettings);
 					}
 					foreach (AdjustmentsClipboardEntry adjustmentsClipboardEntry in allEntriesBesidesGeometryAffectingAndDenoiseEntries)
 					{
@@ -279,9 +279,9 @@ namespace ALLATO.Core.StylesSupport
 			{
 				argV.UnsetValue("CalculatedSmartAdjustments");
 			}
-			bool argUndoable = argUndoManager != null;
-			RemoveVariantStyleAction removeVariantStyleAction = new RemoveVariantStyleAction(argV, argStyle, argUndoable, inUndoableGroup: true, argRemoveLaLayers);
-			if (argUndoable)
+			bool undoable = argUndoManager != null;
+			RemoveVariantStyleAction removeVariantStyleAction = new RemoveVariantStyleAction(argV, argStyle, undoable, inUndoableGroup: true, argRemoveLaLayers);
+			if (undoable)
 			{
 				argUndoManager?.Do(removeVariantStyleAction);
 			}
@@ -363,12 +363,12 @@ namespace ALLATO.Core.StylesSupport
 							styleApplicationErrorsPerVariant.SetErrors(coreVariant, new StyleApplicationResultInfo(StyleApplicationResultInfo.StyleSetterError.VariantNotEditable));
 							continue;
 						}
-						StyleApplicationResultInfo argErrors = new StyleApplicationResultInfo(StyleApplicationResultInfo.ConvertLayerSelectorErrorToStyleSetterError(argTargetLayerSelector.SelectLayer(coreVariant, out CoreLocalAdjustmentsLayer laLayer)));
-						if (!argErrors.Any && laLayer != null)
+						StyleApplicationResultInfo errors = new StyleApplicationResultInfo(StyleApplicationResultInfo.ConvertLayerSelectorErrorToStyleSetterError(argTargetLayerSelector.SelectLayer(coreVariant, out CoreLocalAdjustmentsLayer laLayer)));
+						if (!errors.Any && laLayer != null)
 						{
 							coreVariant.LocalAdjustmentsLayers.SelectedLayerIndex = coreVariant.LocalAdjustmentsLayers.IndexOf(laLayer, argCountDisabledLayers: true);
 						}
-						if (!argErrors.Any)
+						if (!errors.Any)
 						{
 							// Duplicate checks, the layer limit and the replace actions apply only
 							// when targeting the variant itself, not a local adjustment layer.
@@ -408,11 +408,11 @@ namespace ALLATO.Core.StylesSupport
 									}
 								}
 							}
-							argErrors = AddStyleInternal(argStyle, coreVariant, argUndoManager, argColorProfileLibrary, argPreventLocalFilesManipulation, laLayer, argAiMaskingManager, argAICropManager, argMatchLookManager, argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, argAddLaLayersIfAny, argIsPreviewing, argSmartAdjustmentsCache);
+							errors = AddStyleInternal(argStyle, coreVariant, argUndoManager, argColorProfileLibrary, argPreventLocalFilesManipulation, laLayer, argAiMaskingManager, argAICropManager, argMatchLookManager, argApplyPartialStyleWithUnsupportedSettingsToLocalAdjLayers, argAddLaLayersIfAny, argIsPreviewing, argSmartAdjustmentsCache);
 						}
-						if (argErrors.Any)
+						if (errors.Any)
 						{
-							styleApplicationErrorsPerVariant.SetErrors(coreVariant, argErrors);
+							styleApplicationErrorsPerVariant.SetErrors(coreVariant, errors);
 						}
 					}
 				}
