@@ -136,15 +136,15 @@ namespace ALLATO.Core.LCC
         /// </summary>
         protected static bool ApplyLccidProfileFromImage(IVariant argSourceVariant, IVariant argDestinationVariant, bool argDefaultLCCApplyLightFalloffEnabled, float argDefaultLCCApplyLightFalloffValue)
         {
-            var argLccid = argSourceVariant == null ? null : ((ICoreVariant)argSourceVariant).LCCSideCar;
+            var lccid = argSourceVariant == null ? null : ((ICoreVariant)argSourceVariant).LCCSideCar;
 
             // test compatible
-            if (!IsProfileCompatible(argDestinationVariant == null ? null : argDestinationVariant.Image, argLccid))
+            if (!IsProfileCompatible(argDestinationVariant == null ? null : argDestinationVariant.Image, lccid))
             {
                 return false;
             }
 
-            var action = new SetLccActionFromImage(argLccid, argDestinationVariant, argSourceVariant, true, false, argDefaultLCCApplyLightFalloffEnabled, argDefaultLCCApplyLightFalloffValue);
+            var action = new SetLccActionFromImage(lccid, argDestinationVariant, argSourceVariant, true, false, argDefaultLCCApplyLightFalloffEnabled, argDefaultLCCApplyLightFalloffValue);
 
             // The action is recorded in the source variant's undo manager, not the destination's.
             if (argSourceVariant == null ? false : argSourceVariant.UndoManager != null)
