@@ -105,9 +105,9 @@ namespace ALLATO.Core.StylesSupport
 					}
 					else if (argMatchLookManager.ApplyToNewLayer)
 					{
-						CoreLocalAdjustmentsLayer val = argMatchLookManager.ApplyPresetOnNewLayer(argV, matchLookPresetModel);
+						CoreLocalAdjustmentsLayer newLayer = argMatchLookManager.ApplyPresetOnNewLayer(argV, matchLookPresetModel);
 						// The new layer takes the style's UUID so it is tied to this style.
-						val?.SetValue("UUID", argStyle.UUID);
+						newLayer?.SetValue("UUID", argStyle.UUID);
 					}
 					else
 					{
