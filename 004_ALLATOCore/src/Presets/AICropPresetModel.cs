@@ -108,11 +108,11 @@ public class AICropReferenceHelper
 
         aiCropRef.SetAspectRatioName(argAICropModel.RatioName);
 
-        var method2 = AICropComposition.GetAutoCropMethodFromAutoCropCompositionType(argAICropModel.AutoCropCompositionType);
+        var autoCropMethod = AICropComposition.GetAutoCropMethodFromAutoCropCompositionType(argAICropModel.AutoCropCompositionType);
 
         // Aspect ratio, anchor and subject geometry come from the composition handle, not from the
         // model's Guides.
-        var guides = AICropComposition.ExtractGuides(cropCompositionHandle, method2, argAICropModel.AnchorPoint);
+        var guides = AICropComposition.ExtractGuides(cropCompositionHandle, autoCropMethod, argAICropModel.AnchorPoint);
 
         var aspectRatio = guides.aspectRatio;
         aiCropRef.SetAspectRatio(aspectRatio);
