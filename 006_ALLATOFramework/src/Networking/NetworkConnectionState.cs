@@ -13,7 +13,7 @@ public record struct NetworkConnectionStateMessage(NetworkConnectionState Connec
 /// <summary>
 /// Because of this default, a query pings only this one host, not the monitor's host list.
 /// </summary>
-public record struct NetworkConnectionStateQueryMessage(string Address = "8.8.8.8") : IEquatable<NetworkConnectionStateQueryMessage> { }
+public record struct NetworkConnectionStateQueryMessage(string Address = PingAddresses.ADDRESS_GOOGLE) : IEquatable<NetworkConnectionStateQueryMessage> { }
 
 public class NetworkConnectionMonitor : INetworkConnectionStateObserver, IHandleMessage<NetworkConnectionStateQueryMessage>, IIdentifiable, IDisposable
 {
@@ -31,8 +31,8 @@ public class NetworkConnectionMonitor : INetworkConnectionStateObserver, IHandle
         /// </summary>
         private static IReadOnlyList<string> s_addresses =>
                 Environment.GetEnvironmentVariable("ALLATO_PING_ADDRESSES")?.Split(',') ?? [
-                "8.8.8.8",
-                "www.baidu.com"
+                PingAddresses.ADDRESS_GOOGLE,
+                PingAddresses.ADDRESS_BAIDU
         ];
 
         private readonly IMessageBus m_messageBus;
