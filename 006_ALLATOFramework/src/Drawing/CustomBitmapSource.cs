@@ -42,7 +42,7 @@ namespace ALLATO.Framework.Drawing
             // regardless of the source data.
             get
             {
-                return 96.0d;
+                return DPIs.ppi96;
             }
         }
 
@@ -53,7 +53,7 @@ namespace ALLATO.Framework.Drawing
         {
             get
             {
-                return 96.0d;
+                return DPIs.ppi96;
             }
         }
 

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Microsoft.Win32;
+using ALLATO.Framework.Drawing;
 using ALLATO.Framework.Native.Windows;
 using GARTARO.ResharperAnnotations;
 using Point = System.Windows.Point;
@@ -152,7 +153,7 @@ namespace ALLATO.Framework.Windows
 
                 // 96 is the standard baseline DPI and is used when no monitor is found or the
                 // lookup fails.
-                return 96.0f;
+                return DPIs.ppi96;
             }
         }
         #endregion // LayoutDpiScalingFactorForMonitor
