@@ -95,13 +95,11 @@ namespace ALLATO.Framework.Windows
                 // target is set.
                 if (WpfFrameworkElement != null)
                 {
-                    var f = DeviceIndependentPixels.DpiScalingFactorPerMonitor(WpfFrameworkElement);
-                    return f;
+                    return DeviceIndependentPixels.DpiScalingFactorPerMonitor(WpfFrameworkElement);
                 }
                 if (m_winFormsControl != null)
                 {
-                    var f = DeviceIndependentPixels.DpiScalingFactorPerMonitor(m_winFormsControl);
-                    return f;
+                    return DeviceIndependentPixels.DpiScalingFactorPerMonitor(m_winFormsControl);
                 }
                 // This fallback returns a DPI value, for example 96, not a scaling factor like
                 // 1.0.

@@ -353,8 +353,7 @@ namespace ALLATO.Framework.Windows
 				{
 					// The WCS call returns only a file name, so it is joined with the system color
 					// directory to form a full path.
-					var x = Path.Combine(SystemProfileDir.Value, lUserProfileNameBuffer.ToString());
-					return x;
+					return Path.Combine(SystemProfileDir.Value, lUserProfileNameBuffer.ToString());
 				}
 			}
 			return String.Empty;
@@ -384,8 +383,7 @@ namespace ALLATO.Framework.Windows
 			if (lSuccessName != 0)
 			{
 				// Joined with the color directory, as for per-device profiles.
-				var x = Path.Combine(SystemProfileDir.Value, lProfileNameBuffer.ToString());
-				return x;
+				return Path.Combine(SystemProfileDir.Value, lProfileNameBuffer.ToString());
 			}
 
 			return string.Empty;
