@@ -28,12 +28,12 @@ namespace ALLATO.Framework
       // Existing folders with this prefix are collected before the new one is chosen, so they are
       // the ones handed to the background cleanup, and the new folder is never among them.
       List<string> subs = Directory.GetDirectories(tempDir, argTempSubfolderName + "*").ToList();
-      int num = 1;
+      int folderNumber = 1;
       // Picks the first numbered name not yet taken; with name1 and name2 present, name3 is used.
       do
       {
-        m_tempPath = Path.Combine(tempDir, argTempSubfolderName) + num;
-        num++;
+        m_tempPath = Path.Combine(tempDir, argTempSubfolderName) + folderNumber;
+        folderNumber++;
       } while (subs.Any(s => s.Equals(m_tempPath, StringComparison.OrdinalIgnoreCase)));
 
       Directory.CreateDirectory(m_tempPath);

@@ -75,12 +75,12 @@ namespace ALLATO.Framework.Windows
 
         public static string FindExecutable(string argExe, string argDir)
         {
-            StringBuilder out1 = new StringBuilder(2000);
-            long a = Win32Association.FindExecutableA(argExe, argDir, out1);
+            StringBuilder exeOut = new StringBuilder(2000);
+            long result = Win32Association.FindExecutableA(argExe, argDir, exeOut);
             // FindExecutable returns a value above 32 on success; 32 or below is an error code.
-            if (a >= 32)
+            if (result >= 32)
             {
-                return out1.ToString();
+                return exeOut.ToString();
             }
             return null;
         }
