@@ -68,8 +68,7 @@ namespace ALLATO.Framework.Drawing
             {
                 // Parsing uses the invariant culture so descriptions written on one locale read
                 // back the same on another.
-                var getF = new FontConverter().ConvertFromInvariantString(description) as Font;
-                return getF;
+                return new FontConverter().ConvertFromInvariantString(description) as Font;
             }
             catch (Exception)
             {

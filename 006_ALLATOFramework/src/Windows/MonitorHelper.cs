@@ -194,8 +194,7 @@ namespace ALLATO.Framework.Windows
 				lEnumResult = Win32Monitor.EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero,
 						(monitorHandle, deviceContextHandle, ref screenBoundary, data) =>
 						{
-							var lSs = new ScreenSize(screenBoundary.Left, screenBoundary.Top, screenBoundary.Right, screenBoundary.Bottom);
-							lScreenSizes.Add(lSs);
+							lScreenSizes.Add(new ScreenSize(screenBoundary.Left, screenBoundary.Top, screenBoundary.Right, screenBoundary.Bottom));
 							return true;
 						},
 						IntPtr.Zero);
