@@ -25,16 +25,16 @@ namespace ALLATO.Common.MetaData
                 // This normalises the text, for example "5.60" becomes "5.6", and stops a comma
                 // decimal separator from leaking into names.
                 var val = System.Linq.Enumerable.FirstOrDefault(collection, (ImageCoreImage.InfoBlockEntry x) => x.BlockName == "IB_F_EXP_APERTURE").BlockValue;
-                float value;
-                if (val != null && float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+                float aperture;
+                if (val != null && float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out aperture))
                 {
-                    argMetadataAperture = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    argMetadataAperture = aperture.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 val = System.Linq.Enumerable.FirstOrDefault(collection, (ImageCoreImage.InfoBlockEntry x) => x.BlockName == "IB_F_EXP_FOCALLENGTH").BlockValue;
-                float value2;
-                if (val != null && float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value2))
+                float focalLength;
+                if (val != null && float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out focalLength))
                 {
-                    argMetadataFocalLength = value2.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    argMetadataFocalLength = focalLength.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // ISO is passed through as raw text without parsing, so it keeps whatever
                 // formatting the metadata holds.
@@ -44,10 +44,10 @@ namespace ALLATO.Common.MetaData
                     argMetadataIso = val;
                 }
                 val = System.Linq.Enumerable.FirstOrDefault(collection, (ImageCoreImage.InfoBlockEntry x) => x.BlockName == "IB_F_EXP_SHUTTERSPEED").BlockValue;
-                float value3;
-                if (val != null && float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value3))
+                float shutterSpeed;
+                if (val != null && float.TryParse(val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out shutterSpeed))
                 {
-                    argMetadataShutterSpeed = value3.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    argMetadataShutterSpeed = shutterSpeed.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // Location, serial and date are free text and are copied unchanged.
                 val = System.Linq.Enumerable.FirstOrDefault(collection, (ImageCoreImage.InfoBlockEntry x) => x.BlockName == "IB_S_IMAGE_LOCATION").BlockValue;
