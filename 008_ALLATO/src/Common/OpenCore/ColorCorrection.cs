@@ -756,8 +756,7 @@ namespace ALLATO.Common.OpenCore
                 return result;
             }
 
-            var s2 = new ColorCorrection(this, argNewSrcColor);
-            return s2;
+            return new ColorCorrection(this, argNewSrcColor);
         }
 
         #endregion Color Modified Helpers
