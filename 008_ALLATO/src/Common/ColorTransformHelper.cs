@@ -280,8 +280,8 @@ namespace ALLATO.Common
                 dwFlags |= ColorTransformMode.UseRelativeColorimetric;
 
                 // The transform
-                var translateFlags = CreateMultiProfileTransform(argProfilesArray, (uint)argProfilesArray.Length, intentsArray, (uint)intentsArray.Length, dwFlags, 0);
-                return translateFlags;
+                var transform = CreateMultiProfileTransform(argProfilesArray, (uint)argProfilesArray.Length, intentsArray, (uint)intentsArray.Length, dwFlags, 0);
+                return transform;
             }
             finally
             {
