@@ -17,13 +17,13 @@ namespace ALLATO.Common.ImageCore
         /// The resource manager used to look up resource strings.  This is independent of the
         /// standard CLR resource name overrides since imagecore data is dynamic.
         /// </summary>
-        private static ResourceManager s_resourceMan1;
+        private static ResourceManager s_resourceStringsMan;
 
         /// <summary>
         /// The resource manager used to look up resource strings.  This is independent of the
         /// standard CLR resource name overrides since imagecore data is dynamic.
         /// </summary>
-        private static ResourceManager s_resourceMan2;
+        private static ResourceManager s_i18nResourcesMan;
 
         /// <summary>
         /// Takes an English string that was sourced from imagecore's metadata definition database, and
@@ -37,9 +37,9 @@ namespace ALLATO.Common.ImageCore
         {
             // The manager is created lazily on first use and then reused. It must exist before any
             // lookup below.
-            if (s_resourceMan1 == null)
+            if (s_resourceStringsMan == null)
             {
-                s_resourceMan1 = new ResourceManager("ALLATO.Common.ImageCore.ResourceStrings", typeof(ResourceStrings).Assembly);
+                s_resourceStringsMan = new ResourceManager("ALLATO.Common.ImageCore.ResourceStrings", typeof(ResourceStrings).Assembly);
             }
 
             // if it is null, return null
@@ -58,7 +58,7 @@ namespace ALLATO.Common.ImageCore
             string key = "IC_" + ResourceSuffixFromEnglish(argEnglish);
 
             // do a lookup in the resource manager
-            string localVal = s_resourceMan1.GetString(key);
+            string localVal = s_resourceStringsMan.GetString(key);
 
             // if we got something other than a null back, return it, otherwise return the original
             if (!string.IsNullOrEmpty(localVal))
@@ -81,30 +81,30 @@ namespace ALLATO.Common.ImageCore
         public static string TranslateWhiteBalance(string argEnglish)
         {
             // The manager is created lazily on first use and then reused for every later call.
-            if (s_resourceMan2 == null)
+            if (s_i18nResourcesMan == null)
             {
-                // This manager reads a different resource table from s_resourceMan1. Only the
+                // This manager reads a different resource table from s_resourceStringsMan. Only the
                 // white balance names with the "WBNAME_" prefix are looked up through it.
-                s_resourceMan2 = new ResourceManager("ALLATO.Common.ImageCore.ImageCoreI18NResources", typeof(ResourceStrings).Assembly);
+                s_i18nResourcesMan = new ResourceManager("ALLATO.Common.ImageCore.ImageCoreI18NResources", typeof(ResourceStrings).Assembly);
             }
 
             // first lookup the exact name
-            string translated = s_resourceMan2.GetString("WBNAME_" + argEnglish.ToUpper());
+            string translated = s_i18nResourcesMan.GetString("WBNAME_" + argEnglish.ToUpper());
 
             // check if we found anything
             if (string.IsNullOrEmpty(translated))
             {
                 // otherwise try using the generic translation
-                if (s_resourceMan1 == null)
+                if (s_resourceStringsMan == null)
                 {
                     // The generic table may not have been created yet if Translate has never run,
                     // so it is created here on demand as well. The base name must match the one in
                     // Translate because both methods share the field.
-                    s_resourceMan1 = new ResourceManager("ALLATO.Common.ImageCore.ResourceStrings", typeof(ResourceStrings).Assembly);
+                    s_resourceStringsMan = new ResourceManager("ALLATO.Common.ImageCore.ResourceStrings", typeof(ResourceStrings).Assembly);
                 }
 
                 // get the value from the generic table
-                translated = s_resourceMan1.GetString("WB_" + ResourceSuffixFromEnglish(argEnglish));
+                translated = s_resourceStringsMan.GetString("WB_" + ResourceSuffixFromEnglish(argEnglish));
             }
 
             // check for failed lookup
