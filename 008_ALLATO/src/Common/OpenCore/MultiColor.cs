@@ -78,13 +78,13 @@ namespace ALLATO.Common.OpenCore {
         /// </summary>
         private MultiColor(float argR, float argG, float argB, 
                           float argH, float argS, float argV) {
-            m_colorR = (float) MathHelper.Clamp(argR, 0, 255);
-            m_colorG = (float) MathHelper.Clamp(argG, 0, 255);
-            m_colorB = (float) MathHelper.Clamp(argB, 0, 255);
+            m_colorR = MathHelper.Clamp(argR, 0, 255);
+            m_colorG = MathHelper.Clamp(argG, 0, 255);
+            m_colorB = MathHelper.Clamp(argB, 0, 255);
             
-            m_colorH = (float) MathHelper.Clamp(argH, 0, 360);
-            m_colorS = (float) MathHelper.Clamp(argS, 0, 100);
-            m_colorV = (float) MathHelper.Clamp(argV, 0, 100);
+            m_colorH = MathHelper.Clamp(argH, 0, 360);
+            m_colorS = MathHelper.Clamp(argS, 0, 100);
+            m_colorV = MathHelper.Clamp(argV, 0, 100);
 
             sanityCheck();
         }
