@@ -237,12 +237,12 @@ namespace ALLATO.Core
         }
 
         /// <summary>
-        /// Whether argKey is set on the variant (an adjustment); with date true, a value of the
+        /// Whether argKey is set on the variant (an adjustment); with argIncludeDefaults true, a value of the
         /// defaults layer counts too.
         /// </summary>
-        public bool Contains(string argKey, bool date)
+        public bool Contains(string argKey, bool argIncludeDefaults)
         {
-            return Contains(argKey) || (date && m_defaults.Contains(argKey));
+            return Contains(argKey) || (argIncludeDefaults && m_defaults.Contains(argKey));
         }
 
         /// <summary>

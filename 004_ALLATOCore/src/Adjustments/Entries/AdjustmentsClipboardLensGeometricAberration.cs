@@ -37,7 +37,7 @@ namespace ALLATO.Core.Adjustments.Entries
 
 			// Default means the amount is not explicitly stored in the variant settings, even if
 			// its value is non-zero.
-			IsDefaultValue = !argV.Settings.Contains(nameof(ICoreVariant.LensGeometricAberrationAmount), date: false);
+			IsDefaultValue = !argV.Settings.Contains(nameof(ICoreVariant.LensGeometricAberrationAmount), argIncludeDefaults: false);
 		}
 
 		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)

@@ -26,7 +26,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			amount = argV.LensLightFallOffAmount;
 
 			// Default means the amount key is absent from settings, regardless of its value.
-			IsDefaultValue = !argV.Settings.Contains(nameof(ICoreVariant.LensLightFallOffAmount), date: false);
+			IsDefaultValue = !argV.Settings.Contains(nameof(ICoreVariant.LensLightFallOffAmount), argIncludeDefaults: false);
 		}
 
 		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)

@@ -63,9 +63,9 @@ namespace ALLATO.Core.Adjustments.Entries
 			aperture = argV.Aperture;
 			// Aperture and focal length defaults are tracked separately because Paste checks them
 			// even after a variant copy.
-			apertureDefault = !argV.Settings.Contains(nameof(ICoreVariant.Aperture), date: false);
+			apertureDefault = !argV.Settings.Contains(nameof(ICoreVariant.Aperture), argIncludeDefaults: false);
 			focalLength = argV.FocalLength;
-			focalLengthDefault = !argV.Settings.Contains(nameof(ICoreVariant.FocalLength), date: false);
+			focalLengthDefault = !argV.Settings.Contains(nameof(ICoreVariant.FocalLength), argIncludeDefaults: false);
 			lensShiftXY = argV.LensShiftXY;
 
 			// Default only when none of the profile keys are stored in the variant settings.

@@ -29,7 +29,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			amount = argV.LensRadialBlurAmount;
 
 			// Default means the amount key is absent from the variant settings.
-			IsDefaultValue = !argV.Settings.Contains(nameof(ICoreVariant.LensRadialBlurAmount), date: false);
+			IsDefaultValue = !argV.Settings.Contains(nameof(ICoreVariant.LensRadialBlurAmount), argIncludeDefaults: false);
 		}
 
 		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)

@@ -34,7 +34,7 @@ namespace ALLATO.Core.Adjustments.Entries
 			Copy((IReadOnlyPropertySet)argV);
 			// A forced-unchecked entry always reports default, so it is off unless chosen
 			// explicitly.
-			IsDefaultValue = !argV.Settings.Contains(m_key, date: false) || m_forceUnchecked;
+			IsDefaultValue = !argV.Settings.Contains(m_key, argIncludeDefaults: false) || m_forceUnchecked;
 		}
 
 		public override void Copy(ICoreVariant argV, IReadOnlyPropertySet argPs)
