@@ -137,10 +137,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "LayerOpacity")
 			{
-				float value2;
-				if (pps.TryGetValue<float>("LayerOpacity", out value2))
+				float layerOpacity;
+				if (pps.TryGetValue<float>("LayerOpacity", out layerOpacity))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value2;
+					cmd.Parameters[vlfi.DatabaseKey].Value = layerOpacity;
 				}
 			}
 			else if (variantPropertyName == "MaskUUID")
@@ -161,34 +161,34 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "ChromaticAberrationOrigin")
 			{
-				ChromaticAberrationOrigin value3;
-				if (pps.TryGetValue<ChromaticAberrationOrigin>("ChromaticAberrationOrigin", out value3))
+				ChromaticAberrationOrigin chromaticAberrationOrigin;
+				if (pps.TryGetValue<ChromaticAberrationOrigin>("ChromaticAberrationOrigin", out chromaticAberrationOrigin))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ((int)value3).ToString();
+					cmd.Parameters[vlfi.DatabaseKey].Value = ((int)chromaticAberrationOrigin).ToString();
 				}
 			}
 			else if (variantPropertyName == "AllowCropOutsideOfImage")
 			{
-				bool value4;
-				if (pps.TryGetValue<bool>("AllowCropOutsideOfImage", out value4))
+				bool allowCropOutsideOfImage;
+				if (pps.TryGetValue<bool>("AllowCropOutsideOfImage", out allowCropOutsideOfImage))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value4;
+					cmd.Parameters[vlfi.DatabaseKey].Value = allowCropOutsideOfImage;
 				}
 			}
 			else if (variantPropertyName == "ColorBalance" || variantPropertyName == "ColorBalanceShadow" || variantPropertyName == "ColorBalanceMidtone" || variantPropertyName == "ColorBalanceHighlight" || variantPropertyName == "WhiteBalance" || variantPropertyName == "DehazeColor" || variantPropertyName == "CalculatedDehazeColor" || variantPropertyName == "DehazeLevelLow" || variantPropertyName == "DehazeLevelHigh")
 			{
-				ColorRGB value5;
-				if (pps.TryGetValue<ColorRGB>(vlfi.VariantPropertyName, out value5))
+				ColorRGB color;
+				if (pps.TryGetValue<ColorRGB>(vlfi.VariantPropertyName, out color))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrColorRGB(value5);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrColorRGB(color);
 				}
 			}
 			else if (variantPropertyName == "FilmCurve")
 			{
-				string value6;
-				if (pps.TryGetValue<string>("FilmCurve", out value6) && !string.IsNullOrWhiteSpace(value6))
+				string filmCurve;
+				if (pps.TryGetValue<string>("FilmCurve", out filmCurve) && !string.IsNullOrWhiteSpace(filmCurve))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value6;
+					cmd.Parameters[vlfi.DatabaseKey].Value = filmCurve;
 				}
 			}
 			else if (variantPropertyName == "LensOpticCenter")
@@ -249,18 +249,18 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "GeometryKeystoneTiltX")
 			{
-				float value7;
-				if (pps.TryGetValue<float>("KeystoneTiltX", out value7))
+				float keystoneTiltX;
+				if (pps.TryGetValue<float>("KeystoneTiltX", out keystoneTiltX))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value7;
+					cmd.Parameters[vlfi.DatabaseKey].Value = keystoneTiltX;
 				}
 			}
 			else if (variantPropertyName == "GeometryKeystoneTiltY")
 			{
-				float value8;
-				if (pps.TryGetValue<float>("KeystoneTiltY", out value8))
+				float keystoneTiltY;
+				if (pps.TryGetValue<float>("KeystoneTiltY", out keystoneTiltY))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value8;
+					cmd.Parameters[vlfi.DatabaseKey].Value = keystoneTiltY;
 				}
 			}
 			else if (variantPropertyName == "TargetEnable")
@@ -282,37 +282,37 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "ChromaticAberrationLens" || variantPropertyName == "ChromaticAberrationCustom")
 			{
-				ChromaticAberration value9;
-				if (pps.TryGetValue<ChromaticAberration>(vlfi.VariantPropertyName, out value9))
+				ChromaticAberration chromaticAberration;
+				if (pps.TryGetValue<ChromaticAberration>(vlfi.VariantPropertyName, out chromaticAberration))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrChromaticAberration(value9);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrChromaticAberration(chromaticAberration);
 				}
 			}
 			else if (variantPropertyName == "LensId" || variantPropertyName == "LensRevisionId")
 			{
-				Guid value10;
-				if (pps.TryGetValue<Guid>(vlfi.VariantPropertyName, out value10))
+				Guid lensId;
+				if (pps.TryGetValue<Guid>(vlfi.VariantPropertyName, out lensId))
 				{
 					// GUIDs are stored upper-case in "D" form. The style lookup in
 					// InsertVariantStyles compares upper-case text too, but the StyleUUID branch
 					// above writes it without upper-casing.
-					cmd.Parameters[vlfi.DatabaseKey].Value = value10.ToString("D").ToUpperInvariant();
+					cmd.Parameters[vlfi.DatabaseKey].Value = lensId.ToString("D").ToUpperInvariant();
 				}
 			}
 			else if (variantPropertyName == "GradationCurve" || variantPropertyName == "GradationCurveRed" || variantPropertyName == "GradationCurveGreen" || variantPropertyName == "GradationCurveBlue" || variantPropertyName == "GradationCurveY")
 			{
-				PointF[] value11;
-				if (pps.TryGetValue<PointF[]>(vlfi.VariantPropertyName, out value11))
+				PointF[] curvePoints;
+				if (pps.TryGetValue<PointF[]>(vlfi.VariantPropertyName, out curvePoints))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrGradationCurve(value11);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrGradationCurve(curvePoints);
 				}
 			}
 			else if (variantPropertyName == "CropRawUnconstrained")
 			{
-				CropRectangle value12;
-				if (pps.TryGetValue<CropRectangle>(vlfi.VariantPropertyName, out value12))
+				CropRectangle cropRectangle;
+				if (pps.TryGetValue<CropRectangle>(vlfi.VariantPropertyName, out cropRectangle))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrCrop(value12);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrCrop(cropRectangle);
 				}
 			}
 			else if (variantPropertyName == "Vignetting")
@@ -325,40 +325,40 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "CorrespondingPoints")
 			{
-				ImmutableList<CorrespondingPoint> value13;
-				if (pps.TryGetValue<ImmutableList<CorrespondingPoint>>("CorrespondingPoints", out value13))
+				ImmutableList<CorrespondingPoint> correspondingPoints;
+				if (pps.TryGetValue<ImmutableList<CorrespondingPoint>>("CorrespondingPoints", out correspondingPoints))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.CorrespondingPointsStr(value13);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.CorrespondingPointsStr(correspondingPoints);
 				}
 			}
 			else if (variantPropertyName == "AllowDistortedCorners")
 			{
-				CanvasClip value14;
-				if (pps.TryGetValue<CanvasClip>("AllowDistortedCorners", out value14))
+				CanvasClip canvasClip;
+				if (pps.TryGetValue<CanvasClip>("AllowDistortedCorners", out canvasClip))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = (long)value14;
+					cmd.Parameters[vlfi.DatabaseKey].Value = (long)canvasClip;
 				}
 			}
 			else if (variantPropertyName == "LayerSelectPoint")
 			{
-				PointF value15;
-				if (pps.TryGetValue<PointF>("LayerSelectPoint", out value15))
+				PointF layerSelectPoint;
+				if (pps.TryGetValue<PointF>("LayerSelectPoint", out layerSelectPoint))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrPointF(value15);
+					cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrPointF(layerSelectPoint);
 				}
 			}
 			else if (variantPropertyName == "FilmGrainType")
 			{
-				FilmGrainType value16;
-				if (pps.TryGetValue<FilmGrainType>("FilmGrainType", out value16))
+				FilmGrainType filmGrainType;
+				if (pps.TryGetValue<FilmGrainType>("FilmGrainType", out filmGrainType))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = (int)value16;
+					cmd.Parameters[vlfi.DatabaseKey].Value = (int)filmGrainType;
 				}
 			}
 			else if (variantPropertyName == "UnsharpMaskMethod")
 			{
-				UsmMethod value17;
-				if (pps.TryGetValue<UsmMethod>("UnsharpMaskMethod", out value17))
+				UsmMethod unsharpMaskMethod;
+				if (pps.TryGetValue<UsmMethod>("UnsharpMaskMethod", out unsharpMaskMethod))
 				{
 					// The parameter is set to 0 whenever the method value exists, whatever that
 					// value is. The value read here is not written.
@@ -367,34 +367,34 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			else if (variantPropertyName == "ClarityMethod")
 			{
-				ClarityMethod value20;
-				if (pps.TryGetValue<ClarityMethod>("ClarityMethod", out value20))
+				ClarityMethod clarityMethod;
+				if (pps.TryGetValue<ClarityMethod>("ClarityMethod", out clarityMethod))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = (int)value20;
+					cmd.Parameters[vlfi.DatabaseKey].Value = (int)clarityMethod;
 				}
 			}
 			else if (variantPropertyName == "SurfaceSmoothnessAmount" || variantPropertyName == "NoiseDetailsAmount")
 			{
-				int value21;
-				if (pps.TryGetValue<int>(vlfi.VariantPropertyName, out value21))
+				int amount;
+				if (pps.TryGetValue<int>(vlfi.VariantPropertyName, out amount))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = (float)value21;
+					cmd.Parameters[vlfi.DatabaseKey].Value = (float)amount;
 				}
 			}
 			else if (variantPropertyName == "TechnicalProcessingMethod")
 			{
-				TechnicalProcessingMethod value18;
-				if (pps.TryGetValue<TechnicalProcessingMethod>("TechnicalProcessingMethod", out value18))
+				TechnicalProcessingMethod technicalProcessingMethod;
+				if (pps.TryGetValue<TechnicalProcessingMethod>("TechnicalProcessingMethod", out technicalProcessingMethod))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value18;
+					cmd.Parameters[vlfi.DatabaseKey].Value = technicalProcessingMethod;
 				}
 			}
 			else if (variantPropertyName == "LccidForPersistency" || variantPropertyName == "ColorProfileForPersistency")
 			{
-				McSideCarID value19;
-				if (pps.TryGetValue<McSideCarID>(vlfi.VariantPropertyName, out value19))
+				McSideCarID sideCarId;
+				if (pps.TryGetValue<McSideCarID>(vlfi.VariantPropertyName, out sideCarId))
 				{
-					cmd.Parameters[vlfi.DatabaseKey].Value = value19.FileName;
+					cmd.Parameters[vlfi.DatabaseKey].Value = sideCarId.FileName;
 				}
 			}
 			else
