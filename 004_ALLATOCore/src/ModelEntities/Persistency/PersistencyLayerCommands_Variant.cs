@@ -578,10 +578,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			{
 				// The shared prepared command is cloned, so this call sets its parameters without
 				// a lock.
-				using (SQLiteCommand sQLiteCommand = (SQLiteCommand)m_deleteVariantLayer.Clone())
+				using (SQLiteCommand deleteLayerCommand = (SQLiteCommand)m_deleteVariantLayer.Clone())
 				{
-					sQLiteCommand.Parameters["Z_PK"].Value = argVariantLayerId;
-					sQLiteCommand.CO_ExecuteNonQuery(this);
+					deleteLayerCommand.Parameters["Z_PK"].Value = argVariantLayerId;
+					deleteLayerCommand.CO_ExecuteNonQuery(this);
 				}
 			}
 			catch (Exception)
@@ -590,10 +590,10 @@ namespace ALLATO.Core.ModelEntities.Persistency
 			}
 			try
 			{
-				using (SQLiteCommand sQLiteCommand2 = (SQLiteCommand)m_deleteVariantMetadata.Clone())
+				using (SQLiteCommand deleteMetadataCommand = (SQLiteCommand)m_deleteVariantMetadata.Clone())
 				{
-					sQLiteCommand2.Parameters["Z_PK"].Value = argVariantLayerZMETADATAId;
-					sQLiteCommand2.CO_ExecuteNonQuery(this);
+					deleteMetadataCommand.Parameters["Z_PK"].Value = argVariantLayerZMETADATAId;
+					deleteMetadataCommand.CO_ExecuteNonQuery(this);
 				}
 			}
 			catch (Exception)
