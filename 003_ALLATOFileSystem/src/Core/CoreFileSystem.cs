@@ -221,7 +221,7 @@ namespace ALLATO.FileSystem.Core
 
 				lock ( mEventsStateLock )
 				{
-					bool success = false;
+					bool success = true;
 
 					// The shell registration is made only when the first subscriber arrives.
 					// Drive, media and free-space events are watched fully recursively from the
