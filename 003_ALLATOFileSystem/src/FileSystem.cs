@@ -1605,9 +1605,16 @@ namespace ALLATO.FileSystem
             // The result is reset to ResultOk when the loop ends because every way out of it means
             // the conflict was resolved; an unhandled conflict returns early with FileExists or
             // FolderExists.
-            if (!this.HandleNameConflicts(argRes, ref op, ref flags, ref destToUse, true, out replacementTransaction))
+            if (!this.HandleNameConflicts(argRes, ref op, ref flags, ref destToUse, canReplaceTransaction, out replacementTransaction))
             {
               return argRes; // there was a conflict and we couldn't handle it
+            }
+
+            // The flags chosen here do not reach the item's run, so an auto generated name is
+            // taken as the new destination.
+            if (flags.HasFlag(FileSystemJobFlags.AutoRenameOnConflicts))
+            {
+              destToUse = PathHelper.FindFreeFilename(destToUse);
             }
 
             // The comparison ignores case, so a custom name that differs only in letter case does
