@@ -1700,6 +1700,9 @@ namespace ALLATO.FileSystem
           {
             op.Skip = true;
           }
+
+          // A custom name from the name conflict handler is where the next attempt goes.
+          op.DestinationFullPath = origDestPath;
         }
         else // Operation has went smoothly
         {
