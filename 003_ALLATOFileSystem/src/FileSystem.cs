@@ -1982,6 +1982,11 @@ namespace ALLATO.FileSystem
             // We don't want to log it if destination was origianlly the source path
             this.AddFileSystemLoggingOnXmpFileConflict(op);
           }
+          else if (res == FileSystemOperationResult.SameFile)
+          {
+            // The core found the item to be its own destination: there is nothing left to replace.
+            op.Finished = true;
+          }
 
           // ForceReplaceOnNameConflict also makes DetectNameConflicts skip this item on later
           // checks.

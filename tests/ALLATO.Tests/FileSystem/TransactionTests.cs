@@ -103,6 +103,18 @@ namespace ALLATO.Tests.FileSystem
 			Assert.Equal("one.txt", File.ReadAllText(P("dst", "one (1).txt")));
 		}
 
+		[Fact]
+		public void Finishes_a_copy_of_a_file_onto_itself()
+		{
+			IFileSystemOperationResult result = m_fileSystem.Copy(
+				WorkList.Of(new Operation(P("src", "one.txt"), P("src", "one.txt"))),
+				CancellationToken.None,
+				nameConflictHandler: args => args.HandlerResponse = NameConflictHandlerResult.Skip);
+
+			Assert.Equal(FileSystemOperationResult.ResultOk, result.OverallOperationResult);
+			Assert.Equal("one.txt", File.ReadAllText(P("src", "one.txt")));
+		}
+
 		/// <summary>The caller's work list: one transaction per operation.</summary>
 		internal class WorkList : IFileSystemSourceDestinationList
 		{
