@@ -141,6 +141,7 @@ namespace ALLATO.Core.Adjustments.Entries
 						{
 							throw new NullReferenceException("Blemish mask handle was null when creating mask for IC_MaskHomogenize");
 						}
+						ImgCore.ImgCoreDll.IC_MaskHomogenize(constantMask, out constantMask, m_maskDensity.Value);
 
 						LocalAdjustmentsMask constantBlemishMask = LocalAdjustmentsMask.CloneHandleAndCreateMaskFromThat(constantMask, LocalAdjustmentsMask.GeneratedMaskContentsType.None, default, null);
 						argDestinationVariant.RetouchingLayers.SetBlemishRemovalProtectionMask(constantBlemishMask, false);

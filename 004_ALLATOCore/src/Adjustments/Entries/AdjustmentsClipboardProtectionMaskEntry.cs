@@ -164,13 +164,15 @@ namespace ALLATO.Core.Adjustments.Entries
 					Int32 newImageHeight = argDestinationVariant.ImageDimensions.Height;
 
 					// A constant mask carries no spatial content, so a new mask matching the
-					// destination image is used instead of reshaping the source.
+					// destination image, filled with the copied density, is used instead of
+					// reshaping the source.
 					if (m_isMaskConstant.Value && argDestinationVariant.CoreImage != null)
 					{
 						LocalAdjustmentsMaskHandle maskToClone = LocalAdjustmentsMask.CreateMaskCompatibleWithImage(argDestinationVariant.CoreImage, CoreCloneMethod.None, null, "PasteToStyleLayer").GetHandle();
 
 						if (maskToClone == null)
 							throw new NullReferenceException(m_maskTypeName + " mask handle was null when creating mask for IC_MaskHomogenize");
+						ImgCoreDll.IC_MaskHomogenize(maskToClone, out maskToClone, m_maskDensity.Value);
 
 						LocalAdjustmentsMask constantMask = LocalAdjustmentsMask.CloneHandleAndCreateMaskFromThat(maskToClone, LocalAdjustmentsMask.GeneratedMaskContentsType.None, new LocalAdjustmentsMask.SkinMaskType());
 						m_setMask(argDestinationVariant.RetouchingLayers, constantMask);
