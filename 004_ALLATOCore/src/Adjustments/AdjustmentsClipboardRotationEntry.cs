@@ -56,9 +56,8 @@ namespace ALLATO.Core.Adjustments
             float existingValue = 0.0f;
             argTargetLayer.TryGetValue("Rotation", out existingValue);
 
-            // Adds to whatever the target already holds, so pasting twice into the same set
-            // doubles the adjustment.
-            argTargetLayer.SetValue("Rotation", angle + existingValue);
+            // Replaces the fine part of whatever the target already holds; its quarter turns stay.
+            argTargetLayer.SetValue("Rotation", existingValue - Variant.GetRotationAdjustment(existingValue) + angle);
         }
 
         /// <inherit />
@@ -86,7 +85,7 @@ namespace ALLATO.Core.Adjustments
                 baseRotation = existingValue;
             }
 
-            float rotation = baseRotation + corrAngle;
+            float rotation = baseRotation - Variant.GetRotationAdjustment(baseRotation) + corrAngle;
             argTargetLayer.SetValue("Rotation", rotation);
         }
 

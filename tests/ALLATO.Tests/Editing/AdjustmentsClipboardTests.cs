@@ -119,6 +119,26 @@ public class AdjustmentsClipboardTests
     }
 
     [Fact]
+    public void PastingTheStraighteningReplacesTheTargetsOwnAndKeepsItsQuarterTurns()
+    {
+        var source = new PropertySet();
+        source.SetValue("Rotation", 93f);
+        var entry = new ALLATO.Core.Adjustments.Entries.AdjustmentsClipboardRotationEntry();
+        entry.Copy(null, source);
+
+        var style = new PropertySet();
+        style.SetValue("Rotation", 182f);
+        entry.PasteToStylePropertySet(style, false);
+        entry.PasteToStylePropertySet(style, false);
+        var layer = new PropertySet();
+        layer.SetValue("Rotation", 182f);
+        entry.PasteToStyleLayer(null, layer, AdjustmentsClipboard.PasteOperation.Clone);
+
+        Assert.Equal(183f, style.GetValue<float>("Rotation"), 3);
+        Assert.Equal(183f, layer.GetValue<float>("Rotation"), 3);
+    }
+
+    [Fact]
     public void AValueCopiedFromAVariantIsPastedAfterAnEarlierCopyFoundNone()
     {
         string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.Recopy." + Guid.NewGuid().ToString("N"));

@@ -54,8 +54,8 @@ namespace ALLATO.Core.Adjustments.Entries
                 return;
             float val = 0.0f;
             argTargetLayer.TryGetValue("Rotation", out val);
-            // The copied angle is added to the layer's existing rotation instead of replacing it.
-            argTargetLayer.SetValue("Rotation", angle + val);
+            // The copied angle replaces the fine part of the layer's rotation; its quarter turns stay.
+            argTargetLayer.SetValue("Rotation", val - Variant.GetRotationAdjustment(val) + angle);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace ALLATO.Core.Adjustments.Entries
             // as total rotation minus its adjustment part; with a null variant it stays 0.
             if (!(argTargetLayer.TryGetValue("Rotation", out val)) && argReadOnlyVariant != null)
                 val = argReadOnlyVariant.Rotation - argReadOnlyVariant.RotationAdjustment;
-            result = val + angleCorrect;
+            result = val - Variant.GetRotationAdjustment(val) + angleCorrect;
             argTargetLayer.SetValue("Rotation", result);
         }
 
