@@ -253,12 +253,22 @@ namespace ALLATO.Core.Capture
                 case StyleSetter.SetAction.AddToStack:
                     AddStyle(argStyle, argSendStyleChangedEvent);
                     break;
-                // Both replace modes clear the whole stack before adding, leaving argStyle as the
-                // only applied style. This records one undo group per removal plus one for the
-                // add.
+                // The replace modes take off every applied style of argStyle's source, or only the
+                // top one when it is of that source, before adding. This records one undo group per
+                // removal plus one for the add.
                 case StyleSetter.SetAction.ReplaceAllOfSameType:
+                    foreach (var style in GetStyles().Where(s => s.StyleSource == argStyle.StyleSource))
+                    {
+                        RemoveStyle(style, true);
+                    }
+                    AddStyle(argStyle, argSendStyleChangedEvent);
+                    break;
                 case StyleSetter.SetAction.ReplaceTopIfSameType:
-                    ClearStyles();
+                    var topStyle = GetStyles().LastOrDefault();
+                    if (topStyle != null && topStyle.StyleSource == argStyle.StyleSource)
+                    {
+                        RemoveStyle(topStyle, true);
+                    }
                     AddStyle(argStyle, argSendStyleChangedEvent);
                     break;
                 case StyleSetter.SetAction.Remove:
