@@ -609,7 +609,7 @@ namespace ALLATO.Core
 
 					var newSelectionCandidates = new List<IVariant>(argNewSelection ?? new IVariant[] { });
 					List<IVariant> newSelection = SetSelectionAndCurrentInternal(
-						argNewCurrent: argNewCurrent,
+						argNewCurrent: ref argNewCurrent,
 						argVariantList: variantList,
 						argNewSelectionCandidates: newSelectionCandidates,
 						argSendNotificationCurrentChanged: out argSendNotificationCurrentChanged,
@@ -656,7 +656,7 @@ namespace ALLATO.Core
 					var newSelectionCandidates = new List<IVariant>(m_owner){ m_variantAddedToSelection };
 
 					var newSelection = SetSelectionAndCurrentInternal(
-						argNewCurrent: argNewCurrent,
+						argNewCurrent: ref argNewCurrent,
 						argVariantList: variantList,
 						argNewSelectionCandidates: newSelectionCandidates,
 						argSendNotificationCurrentChanged: out argSendNotificationCurrentChanged,
@@ -695,7 +695,7 @@ namespace ALLATO.Core
 			/// left out.
 			/// </summary>
 			private List<IVariant> SetSelectionAndCurrentInternal(
-					[CanBeNull] IVariant argNewCurrent,
+					[CanBeNull] ref IVariant argNewCurrent,
 					IReadOnlyList<IVariant> argVariantList,
 					List<IVariant> argNewSelectionCandidates,
 					out bool argSendNotificationCurrentChanged,

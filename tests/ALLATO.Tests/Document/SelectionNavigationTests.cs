@@ -58,6 +58,13 @@ public class SelectionNavigationTests : DocumentHost
             wrapping.NavigateToNextPrimaryVariant(folder, 1);
             Assert.Equal(variants[0].Image.FileName, Primary());
             Assert.Equal(2, folder.SelectedVariants.Count);
+
+            // A variant of another folder does not become current: the first one asked for stays.
+            var outsider = AddFavouriteWithOneImage(document, "Other").GetAllVariants().Single();
+            folder.SelectedVariants.SelectOnly(variants[1]);
+            folder.SelectedVariants.SelectAndSetAsPrimary(outsider);
+            Assert.Same(variants[1], folder.SelectedVariants.Current);
+            Assert.Same(variants[1], Assert.Single(folder.SelectedVariants));
         }
         finally
         {
