@@ -629,11 +629,12 @@ namespace ALLATO.Core
 
 					m_owner.m_current = argNewCurrent;
 
-					// When no valid current is left, the first element of the caller's array
-					// becomes current, not the first element of the sorted selection.
-					if ((m_owner.m_current == null) && (argNewSelection != null) && (argNewSelection.Length != 0))
+					// When no valid current is left, the first element of the caller's array that
+					// is in the new selection becomes current, not the first element of the sorted
+					// selection.
+					if ((m_owner.m_current == null) && (newSelection.Count != 0))
 					{
-						m_owner.m_current = argNewSelection[0];
+						m_owner.m_current = argNewSelection.First(newSelection.Contains);
 						argSendNotificationCurrentChanged = true;
 					}
 				}

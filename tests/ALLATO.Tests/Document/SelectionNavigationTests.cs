@@ -65,6 +65,9 @@ public class SelectionNavigationTests : DocumentHost
             folder.SelectedVariants.SelectAndSetAsPrimary(outsider);
             Assert.Same(variants[1], folder.SelectedVariants.Current);
             Assert.Same(variants[1], Assert.Single(folder.SelectedVariants));
+            folder.SelectedVariants.SelectOnly(outsider, variants[2]);
+            Assert.Same(variants[2], folder.SelectedVariants.Current);
+            Assert.Same(variants[2], Assert.Single(folder.SelectedVariants));
         }
         finally
         {
