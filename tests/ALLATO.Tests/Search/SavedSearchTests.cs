@@ -68,4 +68,15 @@ public class SavedSearchTests
         Assert.Empty(groups[0].GetFilters());
         Assert.Equal((object)3, Assert.Single(groups[1].GetFilters()).Condition);
     }
+
+    [Fact]
+    public void APlacesConditionLeftEmptyLoadsBackEmpty()
+    {
+        var criteria = new SearchCriteria(false);
+        criteria.AddFilter(FilterFactory.CreateEnabledFilter(FilterCategoryType.GeoLocation));
+
+        BaseFilter places = Assert.Single(SearchManager.Deserialize(SearchManager.Serialize(criteria)).GetGroups()[0].GetFilters());
+        Assert.Equal(FilterCategoryType.GeoLocation, places.Category);
+        Assert.Null(places.Condition);
+    }
 }

@@ -418,9 +418,9 @@ namespace ALLATO.Core.Filters.BaseFilters
         /// <returns>The condition object</returns>
         internal static string DeserializeConditionStatic(string argSerializedCondition)
         {
-            // The string is returned unchanged, so a stored "null" comes back as the text "null"
-            // and not as a null reference.
-            return argSerializedCondition;
+            // The "null" marker written for a null condition comes back as null; any other text is
+            // returned unchanged.
+            return argSerializedCondition == c_nullString ? null : argSerializedCondition;
         }
 
         #endregion
