@@ -980,7 +980,7 @@ namespace ALLATO.Core.Filters
                 case FilterValueType.EnumFilter:
                   return EnumFilter.UpdateFilterMetadataWithVariants(argVariantList, true, argCmt);
                 case FilterValueType.NumericFilter:
-                  return NumericFilter.UpdateFilterMetadataWithVariants(argVariantList, true, argCmt);
+                  return NumericFilter.UpdateFilterMetadataWithVariants(argVariantList, true, argCmt, argFilterCategoryType);
                 case FilterValueType.ColorTagFilter:
                    return ColorTagFilter.UpdateFilterMetadataWithVariants(argVariantList, true, argCmt);
                 case FilterValueType.DateFilter:
@@ -1008,7 +1008,7 @@ namespace ALLATO.Core.Filters
                 case FilterValueType.EnumFilter:
                   return EnumFilter.UpdateFilterMetadataWithVariants(argDeletedVariantList, false, argCmt);
                 case FilterValueType.NumericFilter:
-                  return NumericFilter.UpdateFilterMetadataWithVariants(argDeletedVariantList, false, argCmt);
+                  return NumericFilter.UpdateFilterMetadataWithVariants(argDeletedVariantList, false, argCmt, argFilterCategoryType);
                 case FilterValueType.ColorTagFilter:
                   return ColorTagFilter.UpdateFilterMetadataWithVariants(argDeletedVariantList, false, argCmt);
                 case FilterValueType.DateFilter:

@@ -109,11 +109,11 @@ namespace ALLATO.Core.Filters
         /// Adds or removes the counts for a batch of variants. Afterwards it drops fields whose
         /// count no longer occurs, so values can vanish from the panel after a removal.
         /// </summary>
-        internal static BaseFilterCategoryMetadata UpdateFilterMetadataWithVariants(IEnumerable<ICoreVariant> argVariants, bool argItemsAdded, BaseFilterCategoryMetadata argCmt)
+        internal static BaseFilterCategoryMetadata UpdateFilterMetadataWithVariants(IEnumerable<ICoreVariant> argVariants, bool argItemsAdded, BaseFilterCategoryMetadata argCmt, FilterCategoryType argFilterCategoryType)
         {
             if (argCmt == null)
             {
-                argCmt = new BaseFilterCategoryMetadata(argCmt.CategoryType);
+                argCmt = new BaseFilterCategoryMetadata(argFilterCategoryType);
             }
 
             // The dedupe list used in GetFilterMetadata is not used here. AddField is called for
