@@ -193,7 +193,7 @@ namespace ALLATO.Core.Filters
         {
             if (argCmt == null)
             {
-                argCmt = new BaseFilterCategoryMetadata(argCmt.CategoryType);
+                argCmt = new BaseFilterCategoryMetadata(FilterCategoryType.rating);
             }
 
             foreach (var v in argVariants)
