@@ -204,6 +204,25 @@ public class DocumentTests : DocumentHost
     }
 
     [Fact]
+    public void ADocumentFileDeletedAfterOpeningIsMadeAnewOfTheAskedType()
+    {
+        string path = Path.Combine(m_folder, "Gone.cocatalogdb");
+        CreateDocument(path, BriviVelDocumentType.Catalog).Dispose();
+        // Reopening reads (and keeps) what the file holds: a catalog.
+        var reopened = CreateDocument(path, BriviVelDocumentType.Session);
+        Assert.Equal(BriviVelDocumentType.Catalog, reopened.DocumentType);
+        reopened.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        File.Delete(path);
+        var extra = new DocumentMigrationExtraData(new Dictionary<string, float>());
+        Assert.True(SpinWait.SpinUntil(() => DocumentPersistencyHelpers.GetDocumentDatabaseInfo(path, s_author, ProgramFileSystem(), extra) == null, TimeSpan.FromSeconds(10)));
+        var created = CreateDocument(path, BriviVelDocumentType.Session);
+        Assert.Equal(BriviVelDocumentType.Session, created.DocumentType);
+        created.Dispose();
+    }
+
+    [Fact]
     public void SessionOpenedAndClosedThreeTimesInOneRunKeepsOneVariantPerImage()
     {
         string path = Path.Combine(m_folder, "Shoot.cosessiondb");

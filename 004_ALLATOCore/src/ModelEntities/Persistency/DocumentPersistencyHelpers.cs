@@ -99,7 +99,11 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 else
                 {
                     // Indexer assignment adds a new entry or replaces an existing one for the same
-                    // file object.
+                    // file object; a new entry's file is watched so that FileInfoItemChanged drops it.
+                    if (!mCachedDocumentInfos.ContainsKey(fileInfo))
+                    {
+                        fileInfo.ItemChanged += FileInfoItemChanged;
+                    }
                     mCachedDocumentInfos[fileInfo] = result;
                 }
             }
@@ -127,6 +131,7 @@ namespace ALLATO.Core.ModelEntities.Persistency
                 // because a concurrent removal is equally fine.
                 mCachedDocumentInfos.TryRemove(info, out temp);
             }
+            info.ItemChanged -= FileInfoItemChanged;
         }
 
         /// <summary>
