@@ -793,9 +793,10 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
         var timer = new Stopwatch();
         timer.Start();
         persistencyCollection.PropertyChanged += CollectionPropertyChanged;
-        // Only the variant-id query gets this handle; the final WaitOne depends on it being
-        // signalled.
+        // Only the variant-id query gets this handle; the final wait depends on it being
+        // signalled. The queue drops the query unexecuted while the layer is not opened.
         var resultWaitHandle = new AutoResetEvent(false);
+        var layerOpened = State >= PersistencyState.Opened;
         var queryTaskVariantIds = new DatabaseQueryTaskImpl<IPersistencyCollection,
             CancellationToken, ModelEntitiesErrors.DbResult>(dbCommands.GetCollectionVariantIds,
             (IPersistencyCollection)persistencyCollection,
@@ -846,9 +847,12 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
         }
 
         // Blocks until the background queue has run the high-priority variant-id query queued
-        // above, so the caller sees its results. This wait is outside the try/finally; if that
-        // task never signals the handle, this call never returns.
-        resultWaitHandle.WaitOne();
+        // above, so the caller sees its results, unless the query was dropped unexecuted: the
+        // layer was not opened, or its pending requests were cancelled.
+        if (layerOpened)
+        {
+            WaitHandle.WaitAny(new WaitHandle[] { resultWaitHandle, mPersistencyLayerCancelAllPendingRequests.Token.WaitHandle });
+        }
 
         return result;
     }
