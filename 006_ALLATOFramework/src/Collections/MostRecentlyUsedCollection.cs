@@ -44,14 +44,14 @@ namespace ALLATO.Framework.Collections
         public T? TryGet( Func<T, bool> argSelectionCallback)
         {
 
-            // A null result means not found. For value types default(T) is not null, so the
-            // default value gets moved to the front even when nothing matched.
-            T? item = m_list.FirstOrDefault(x => argSelectionCallback(x));
-            if (item != null)
-            {
-                m_list.Remove(item);
-                m_list.Insert(0, item);
-            }
+            // Not found gives default(T), and nothing is moved or added.
+            int index = m_list.FindIndex(x => argSelectionCallback(x));
+            if (index < 0)
+                return default;
+
+            T item = m_list[index];
+            m_list.RemoveAt(index);
+            m_list.Insert(0, item);
 
             return item;
         }   

@@ -38,6 +38,19 @@ namespace ALLATO.Tests.Framework
         }
 
         [Fact]
+        public void AMostRecentlyUsedCollectionOfNumbersMovesOnlyAMatchToTheFront()
+        {
+            var mru = new MostRecentlyUsedCollection<int>(2);
+            mru.Add(1);
+            mru.Add(2);
+
+            Assert.Equal(0, mru.TryGet(x => x == 5));
+            Assert.Equal(new[] { 2, 1 }, mru.GetValues());
+            Assert.Equal(1, mru.TryGet(x => x == 1));
+            Assert.Equal(new[] { 1, 2 }, mru.GetValues());
+        }
+
+        [Fact]
         public void AThreadSafeObservableCollectionWithASortOrderInsertsSortedAndOnce()
         {
             var collection = new ThreadSafeObservableCollection<Item>
