@@ -234,21 +234,20 @@ public sealed class StandardMessageBus :
 			System.Collections.Generic.IDictionary<Guid, int>
 				subscribersIndicies = m_subscribersIndices[msgT];
 
-         int idx;
-
-			if ( !subscribersIndicies.TryGetValue(argSubscriber.Id, out idx) )
-			{
-				return;
-			}
-			
-			
 		 // Remove the subscriber from all the collections we're keeping track
 		 // of, hence making it no longer subscribed for this message type.
 		    
 		    lock (subscribers)
 		    {
-				// Posting alters this list holding only the list's own lock, so that lock is
-				// needed here as well as the outer one.
+				// Posting alters this list and its indices holding only the list's own lock, so
+				// the index is read under that lock as well as the outer one.
+				int idx;
+
+				if ( !subscribersIndicies.TryGetValue(argSubscriber.Id, out idx) )
+				{
+					return;
+				}
+
 				Remove(idx, subscribers, subscribersIndicies);
 
              // if he was the last subscriber, remove his collection (list of subscribers
