@@ -27,6 +27,9 @@ namespace ALLATO.Framework.Threading
 
         public void Suspend()
         {
+            // Reset before the flag is raised, so a dispatcher that sees the flag waits for a
+            // later Resume.
+            m_resetEvent.Reset();
             m_isPaused = true;
         }
 
@@ -42,9 +45,8 @@ namespace ALLATO.Framework.Threading
                 {
                     if (m_isPaused)
                     {
-                        // Reset before WaitOne, so only a later Resume releases the loop. The flag
+                        // Suspend has reset the event, so only a Resume releases the loop. The flag
                         // is read once per item.
-                        m_resetEvent.Reset();
                         m_resetEvent.WaitOne();
                     }
 
