@@ -165,7 +165,6 @@ namespace ALLATO.Framework.Collections
         /// </summary>
         public void Clear()
         {
-            // Clearing does not invoke the dispose action on any stored value.
             lock (m_sync)
             {
                 foreach (KeyValuePair<TKey, LinkedListNode<CacheEntry>> kvp in m_dict)
@@ -180,6 +179,9 @@ namespace ALLATO.Framework.Collections
                         {
                             // Do nothing
                         }
+
+                        if (kvp.Value.Value != null)
+                            m_valueDisposeAction?.Invoke(kvp.Value.Value.Value);
 
                         kvp.Value.List?.Clear();
                     }

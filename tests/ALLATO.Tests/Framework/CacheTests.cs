@@ -36,5 +36,19 @@ namespace ALLATO.Tests.Framework
             Assert.False(cache.Contains(1));
             Assert.Equal(new[] { "one", "two" }, disposed.OrderBy(v => v));
         }
+
+        [Fact]
+        public void ClearingTheMemoryCacheDisposesEveryValue()
+        {
+            var disposed = new List<string>();
+            var cache = new MemoryCache<int, string>(100, 0, disposed.Add);
+            cache.Add(1, "one", 10);
+            cache.Add(2, "two", 10);
+
+            cache.Clear();
+
+            Assert.False(cache.Contains(1));
+            Assert.Equal(new[] { "one", "two" }, disposed.OrderBy(v => v));
+        }
     }
 }

@@ -164,13 +164,16 @@ public class MemoryCache<TKey, TValue>
 					catch
 					{
 					}
+					if (node.Value.Value != null)
+					{
+						m_valueDisposeAction?.Invoke(node.Value.Value.Value);
+					}
 					node.Value.List?.Clear();
 				}
 			}
 			m_dict.Clear();
 			m_list.Clear();
-			// Reset here because entries are dropped without going through eviction, and their
-			// values are not disposed.
+			// Reset here because entries are dropped without going through eviction.
 			m_currentCacheSize = 0;
 		}
 	}
