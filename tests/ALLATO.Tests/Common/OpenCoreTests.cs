@@ -28,6 +28,12 @@ namespace ALLATO.Tests.Common
         }
 
         [Fact]
+        public void AnExposureTimeThatIsNoNumberIsShownAsGiven()
+        {
+            Assert.Equal("n/a", new PropertyExposureTimeFormatter().Format("n/a", null));
+        }
+
+        [Fact]
         public void TheManagedConverterUsesTheSameScalesAsTheNativeOne()
         {
             var converter = MultiColor.ColorHelperHsvColorConverter.DefaultInstance;

@@ -16,16 +16,15 @@ namespace ALLATO.Common.OpenCore.PropertyStringFormatters
             try
             {
                 double enValue;
-                // When orgValue is null and parsing fails, enValue is 0 and is formatted as a zero
-                // exposure time, not returned raw.
+                // When orgValue is null and parsing fails, the raw string is returned.
                 if (orgValue != null)
                 {
                     // higher precision, but not always available
                     enValue = Convert.ToDouble(orgValue);
                 }
-                else
+                else if (!double.TryParse(stringValue, NumberStyles.Any, CultureInfo.InvariantCulture, out enValue))
                 {
-                    double.TryParse(stringValue, NumberStyles.Any, CultureInfo.InvariantCulture, out enValue);
+                    return stringValue;
                 }
                 
                 if (double.IsNaN(enValue))
