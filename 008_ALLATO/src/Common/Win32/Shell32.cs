@@ -39,7 +39,10 @@ namespace ALLATO.Common.Win32
         /// </summary>
         [PreserveSig]
         int IsMemberOf([MarshalAs(UnmanagedType.LPWStr)] string pwszPath, [MarshalAs(UnmanagedType.U4)] int dwAttrib);
-        void GetOverlayInfo([MarshalAs(UnmanagedType.LPWStr)] out string pwszIconFile, int cchMax, out int pIndex, [MarshalAs(UnmanagedType.U4)] out ISIOI pdwFlags);
+        /// <summary>
+        /// The shell passes its own buffer of cchMax characters, and the icon path is written into it.
+        /// </summary>
+        void GetOverlayInfo(IntPtr pwszIconFile, int cchMax, out int pIndex, [MarshalAs(UnmanagedType.U4)] out ISIOI pdwFlags);
         void GetPriority(out int pPriority);
     }
 
