@@ -190,8 +190,8 @@ namespace ALLATO.Common
                 return false;
             }
 
-            // The struct writes its fields in B, G, R order, so the three bytes are laid out to
-            // match the BGR triplet format used for both sides.
+            // The struct lays its bytes out as R, G, B, which is the BGR triplet format (its RGB
+            // triplets are blue first, as TransformBitmap passes GDI+ pixels), used for both sides.
             var format = BMFORMAT.BM_BGRTRIPLETS;
 
             var input = ThreeByteBGR.FromColor(argInput);
