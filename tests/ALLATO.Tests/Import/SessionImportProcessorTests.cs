@@ -84,13 +84,47 @@ public class SessionImportProcessorTests : DocumentHost
         }
     }
 
-    /// <summary>The session "Shoot" saved with the given folder as its Capture folder; returns its path.</summary>
-    private string SavedShootSession(string capture)
+    [Fact]
+    public void SessionImportedIntoASessionBringsItsAlbumWithItsImages()
+    {
+        string capture = Directory.CreateDirectory(Path.Combine(m_folder, "Shoot", "Capture")).FullName;
+        using (var bitmap = new Bitmap(30, 20)) bitmap.Save(Path.Combine(capture, "a.png"), ImageFormat.Png);
+        string sessionPath = SavedShootSession(capture, "Picks");
+
+        var destination = CreateDocument(Path.Combine(Directory.CreateDirectory(Path.Combine(m_folder, "Other")).FullName, "Other.cosessiondb"), BriviVelDocumentType.Session);
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, destination.LoadDocument());
+            destination.ImportSession(new DocumentMigrationExtraData(new Dictionary<string, float>()), sessionPath);
+            var picks = destination.GetAllCollections(false, true).OfType<IAlbumCollection>().Single(c => c.Name == "Picks");
+            using (picks.RequestPopulateContents())
+                Assert.True(SpinWait.SpinUntil(() => picks.GetAllVariants().Count == 1, TimeSpan.FromSeconds(10)));
+        }
+        finally
+        {
+            destination.Dispose();
+        }
+    }
+
+    /// <summary>The session "Shoot" saved with the given folder as its Capture folder (and an album of its images
+    /// when named); returns its path.</summary>
+    private string SavedShootSession(string capture, string argAlbum = null)
     {
         string sessionPath = Path.Combine(m_folder, "Shoot", "Shoot.cosessiondb");
         var session = CreateDocument(sessionPath, BriviVelDocumentType.Session);
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.LoadDocument());
         Assert.True(((ALLATO.Core.ModelEntities.IStandardLocationsProvider)session).SetStandardLocation(new CrossPlatformPath(capture), StandardLocationType.Capture));
+        if (argAlbum != null)
+        {
+            var captured = ((ISessionDocument)session).CaptureFolderCollection;
+            var album = session.CreateCollection<IAlbumCollection>(CollectionCreationArgumentsFactory.GetParamsForIAlbumCollection(argAlbum));
+            session.AddCollection(album);
+            using (captured.RequestPopulateContents())
+            {
+                Assert.True(SpinWait.SpinUntil(() => captured.GetAllVariants().Count == 1, TimeSpan.FromSeconds(30)));
+                album.AddVariants(captured.GetAllVariants());
+            }
+        }
         Assert.Equal(ModelEntitiesErrors.DbResult.Ok, session.PersistDocument(false));
         session.Dispose();
         SQLiteConnection.ClearAllPools();

@@ -2594,6 +2594,12 @@ namespace ALLATO.Core.ModelEntities.Internals.Document
                    if (CanAddCollection(newAlbum))
                    {
                        AddCollection(newAlbum, null, true);
+                       // A plain album gets the images that the album preprocessing kept.
+                       if (newAlbum is IAlbumCollection)
+                       {
+                           newAlbum.AddImages(argSessionContents.GetImagesInCollection(album).Where(image => image.PreProcessed && !image.Skip)
+                              .Select(image => image.InCatalogImage ?? GetOrCreateImageForPath(System.IO.Path.Combine(image.Location.AbsoluteFileSystemPath, image.FileName), true, ImageSettings.CreateEmpty)).ToList());
+                       }
                    }
                }
            }
