@@ -77,6 +77,35 @@ public class DocumentTests : DocumentHost
     }
 
     [Fact]
+    public void ASaveThatCannotCommitLeavesTheChangesToTheNextSave()
+    {
+        string path = Path.Combine(m_folder, "Tests.cocatalogdb");
+        var catalog = CreateDocument(path, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.LoadDocument());
+        Assert.True(SpinWait.SpinUntil(() => catalog.CollectionsLoaded, TimeSpan.FromSeconds(30)));
+        catalog.OutputCounter = 42;
+        // Another program reads the file meanwhile, so the save can't commit.
+        using (var reader = new SQLiteConnection("Data Source=" + path))
+        {
+            reader.Open();
+            using (var transaction = reader.BeginTransaction(true))
+            using (var command = new SQLiteCommand("SELECT COUNT(*) FROM sqlite_master", reader, transaction))
+            {
+                command.ExecuteScalar();
+                Assert.Equal(ModelEntitiesErrors.DbResult.Error, catalog.PersistDocument(false));
+            }
+        }
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, catalog.PersistDocument(false));
+        catalog.Dispose();
+        SQLiteConnection.ClearAllPools();
+
+        var reopened = CreateDocument(path, BriviVelDocumentType.Catalog);
+        Assert.Equal(ModelEntitiesErrors.DbResult.Ok, reopened.LoadDocument());
+        Assert.Equal(42, reopened.OutputCounter);
+        reopened.Dispose();
+    }
+
+    [Fact]
     public void ACatalogImageDeletedGoesToTheTrashAndStaysThereAfterReopening()
     {
         string path = Path.Combine(m_folder, "Trash.cocatalogdb");

@@ -185,6 +185,7 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
         // interleaving inside the transaction.
         lock (dbCommands.SyncObject)
         {
+            bool commitReached = false;
             try
             {
                 BeginTransaction();
@@ -205,11 +206,12 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
 
                 dbCommands.UpdateCapturePilot(document);
 
-                // IsDirty is cleared before Commit; if Commit throws, the catch blocks roll back
-                // but the flag stays false, so the changes are not retried until the document is
-                // marked dirty again.
-                document.IsDirty = false;
+                // IsDirty is cleared only after Commit; a Commit that throws has already ended the
+                // transaction (so the catch blocks don't roll back) and the document stays dirty,
+                // so the next save writes the changes again.
+                commitReached = true;
                 Commit(argCommitAsync);
+                document.IsDirty = false;
             }
             catch (SQLiteException ex) when (ex.ErrorCode == 10)
             {
@@ -220,21 +222,30 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
             catch (SQLiteException ex)
             {
                 Log.LogLine(TraceLevel.Error, TraceTag.DatabaseLogging, ex.Message + ex.StackTrace);
-                Rollback();
+                if (!commitReached)
+                {
+                    Rollback();
+                }
 
                 result = ModelEntitiesErrors.DbResult.Error;
             }
             catch (InvalidOperationException)
             {
                 result = ModelEntitiesErrors.DbResult.Error;
-                Rollback();
+                if (!commitReached)
+                {
+                    Rollback();
+                }
                 throw;
             }
             catch (Exception e)
             {
                 SetLastErrorString(e.Message + ", " + e.StackTrace);
                 result = ModelEntitiesErrors.DbResult.Error;
-                Rollback();
+                if (!commitReached)
+                {
+                    Rollback();
+                }
             }
             finally
             {

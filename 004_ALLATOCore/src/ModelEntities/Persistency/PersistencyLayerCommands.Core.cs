@@ -199,10 +199,18 @@ namespace ALLATO.Core.ModelEntities.Persistency
 		{
 			if (m_transactionDepth > 0 && --m_transactionDepth == 0)
 			{
-				m_transaction.Commit();
-				m_transaction.Dispose();
-				m_transaction = null;
-				IsTransactionRunning = false;
+				// The transaction ends even when the commit fails: disposing an uncommitted
+				// transaction rolls it back, as the depth is already spent.
+				try
+				{
+					m_transaction.Commit();
+				}
+				finally
+				{
+					m_transaction.Dispose();
+					m_transaction = null;
+					IsTransactionRunning = false;
+				}
 			}
 		}
 
