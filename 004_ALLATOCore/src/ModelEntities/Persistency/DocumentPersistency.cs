@@ -719,11 +719,13 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
         IEnumerable<long> variantsToLoadIds;
         if (argForceLoad == false)
         {
-            // Lazy query; the lookup table is read without its lock while the background task may
-            // be filling it.
-            variantsToLoadIds = from x in argVariantIdList
-                where !m_variantDatabaseIdLUT.Contains(x)
-                select x;
+            // Taken once under the lookup table's lock, as the background task may be filling it.
+            lock (m_variantDatabaseIdLUTLock)
+            {
+                variantsToLoadIds = (from x in argVariantIdList
+                    where !m_variantDatabaseIdLUT.Contains(x)
+                    select x).ToList();
+            }
         }
         else
         {
