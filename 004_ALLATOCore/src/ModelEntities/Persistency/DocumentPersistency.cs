@@ -966,9 +966,8 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
             return dbCommands.LoadContentForSmartAlbum(argCollection, argPrioritizedVariantIds, []);
         }
 
-        // Throws when no prioritized ids are given for a plain album; callers reaching here must
-        // pass a sequence.
-        if (argPrioritizedVariantIds!.Any())
+        // A plain album given no prioritized ids loads its images in their plain order.
+        if (argPrioritizedVariantIds?.Any() == true)
         {
             return dbCommands.LoadUntrashedAlbumImagesWithPrioritizedVariants(argCollection, argImagesToSkip,
                 argPrioritizedVariantIds);
