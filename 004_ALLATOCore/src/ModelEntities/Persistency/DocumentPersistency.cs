@@ -1025,7 +1025,7 @@ internal class DocumentPersistency : DocumentPersistencyBase, IDocumentPersisten
 
                         var loadSettingsImage = document.GetOrCreateImage(imgLoadSettings);
 
-                        if (!loadSettingsImage.IsSessionImageTrashed && !loadSettingsImage.IsImageTrashed &&
+                        if (loadSettingsImage != null && !loadSettingsImage.IsSessionImageTrashed && !loadSettingsImage.IsImageTrashed &&
                             fileSystemService.Exists(loadSettingsImage.AbsoluteFileSystemPath))
                         {
                             return loadSettingsImage;
