@@ -409,9 +409,9 @@ namespace ALLATO.Core
 
 			// With three arguments this binds to the constructor that adds one variant, so
 			// argVariant is added to the selection and the current is kept unless it resolves to
-			// null.
+			// null. The action goes through the undo manager, so the change can be undone.
 			var action = new SelectAction(this, m_current, argVariant);
-			action.Do();
+			Do(action);
 		}
 
 		/// <summary>
