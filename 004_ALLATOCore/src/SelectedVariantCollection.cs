@@ -653,8 +653,9 @@ namespace ALLATO.Core
 						return;
 					}
 
-					// A copy of the present selection with the added variant appended to the end.
-					var newSelectionCandidates = new List<IVariant>(m_owner){ m_variantAddedToSelection };
+					// A copy of the present selection with the added variant appended to the end,
+					// unless it is already selected.
+					var newSelectionCandidates = m_owner.Union(new[] { m_variantAddedToSelection }).ToList();
 
 					var newSelection = SetSelectionAndCurrentInternal(
 						argNewCurrent: ref argNewCurrent,

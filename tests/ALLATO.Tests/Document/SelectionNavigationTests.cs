@@ -68,6 +68,18 @@ public class SelectionNavigationTests : DocumentHost
             folder.SelectedVariants.SelectOnly(outsider, variants[2]);
             Assert.Same(variants[2], folder.SelectedVariants.Current);
             Assert.Same(variants[2], Assert.Single(folder.SelectedVariants));
+
+            // A variant added undoably goes again on undo; one already selected changes nothing.
+            folder.SelectedVariants.SelectOnly(variants[0]);
+            folder.SelectedVariants.SelectUndoable(variants[2]);
+            Assert.Equal(new[] { variants[0], variants[2] }, folder.SelectedVariants);
+            document.UndoManager.Undo();
+            Assert.Same(variants[0], Assert.Single(folder.SelectedVariants));
+            int changes = 0;
+            folder.SelectedVariants.CollectionChanged += (s, e) => changes++;
+            folder.SelectedVariants.SelectUndoable(variants[0]);
+            Assert.Equal(0, changes);
+            Assert.Same(variants[0], Assert.Single(folder.SelectedVariants));
         }
         finally
         {
