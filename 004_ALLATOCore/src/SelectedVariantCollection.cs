@@ -131,13 +131,13 @@ namespace ALLATO.Core
 				}
 				case NotifyCollectionChangedAction.Replace:
 					var variantsToDeselect = new List<IVariant>();
-					// Any incoming item that is already selected is passed to the Remove case,
-					// which deselects it.
-					foreach (IVariant newVariant in argEventArgs.NewItems)
+					// Any outgoing item that is selected is passed to the Remove case, which
+					// deselects it.
+					foreach (IVariant oldVariant in argEventArgs.OldItems)
 					{
-						if (Contains(newVariant))
+						if (Contains(oldVariant))
 						{
-							variantsToDeselect.Add(newVariant);
+							variantsToDeselect.Add(oldVariant);
 						}
 					}
 					if (variantsToDeselect.Count > 0)
