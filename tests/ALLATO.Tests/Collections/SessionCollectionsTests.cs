@@ -1,8 +1,10 @@
 using System.Data.SQLite;
 using ALLATO.Core;
 using ALLATO.Core.Filters;
+using ALLATO.Core.Filters.BaseFilters;
 using ALLATO.Core.ModelEntities;
 using ALLATO.Core.Utilities;
+using ALLATO.ModelEntities.Filters;
 using ALLATO.Tests.Document;
 using Xunit;
 
@@ -141,6 +143,33 @@ public class SessionCollectionsTests : DocumentHost
             Assert.Equal(new[] { variants[1] }, album.GetAllVariants());
             Assert.Empty(album.SelectedVariants);
             Assert.Null(album.PrimaryVariant);
+        }
+        finally
+        {
+            document.Dispose();
+        }
+    }
+
+    [Fact]
+    public void ASmartAlbumCountsAVariantOutsideItsCriteriaAsFilteredOut()
+    {
+        var document = OpenSession();
+        try
+        {
+            Assert.Equal(ModelEntitiesErrors.DbResult.Ok, document.LoadDocument());
+            var variant = AddFavouriteWithOneImage(document, "a").GetAllVariants().Single();
+            var rated = new SearchCriteria(false);
+            BaseFilter rating = FilterFactory.CreateEnabledFilter(FilterCategoryType.Rating);
+            rating.Attribute = FilterAttributeType.GreaterThanOrEqual;
+            rating.Condition = 4;
+            rated.AddFilter(rating);
+            var smart = document.CreateCollection<ISmartCollection>(CollectionCreationArgumentsFactory.GetParamsForISmartCollection("Rated", rated));
+            document.AddCollection(smart);
+            using (smart.RequestPopulateContents())
+            {
+                Assert.Equal(0, smart.TotalNumberOfImages);
+                Assert.True(smart.IsVariantFilteredOut(variant));
+            }
         }
         finally
         {

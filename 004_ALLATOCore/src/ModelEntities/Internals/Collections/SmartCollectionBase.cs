@@ -499,12 +499,11 @@ namespace ALLATO.Core.ModelEntities.Internals.Collections
         // result set, we can simply test here if the specified variant is part of the result set.
         if (m_collectionVariantBaseHashSet.TryGetValue(image, out var hashSet))
         {
-          // Images with no entry return false, so a variant is reported as filtered out only when
-          // its image has other variants in the result.
           return !hashSet.Contains(argVariant);
         }
 
-        return false;
+        // An image with no entry has no variant in the result, so its variants are filtered out.
+        return true;
       }
     }
 
