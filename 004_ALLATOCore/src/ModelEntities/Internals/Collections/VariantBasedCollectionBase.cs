@@ -130,7 +130,7 @@ internal abstract class VariantBasedCollectionBase : AlbumCollectionBase, IVaria
 	{
 		// Disk and trash deletions go to the base DeleteVariants; any other method becomes an
 		// undoable removal from this album.
-		m_variantsLogic.DeleteVariants(argVariants, argMessageHandler, argHandlerToken, base.OnVariantRemoved,
+		m_variantsLogic.DeleteVariants(argVariants, argMessageHandler, argHandlerToken, argSilentMode, argOnDeletionCompleted, base.OnVariantRemoved,
 			base.DeleteVariants, RemoveImagesCore);
 
 		// Raised with all the requested variants whatever deletion path was taken.

@@ -195,7 +195,9 @@ internal class VariantsLogic
 	}
 
 	internal void DeleteVariants(IEnumerable<IVariant> argVariants, IVariantDeletionMessageHandler argMessageHandler,
-		IDeletionProcessToken argHandlerToken, Action<IVariant> argBaseOnVariantRemoved,
+		IDeletionProcessToken argHandlerToken, SilentModeOptions argSilentMode,
+		Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>> argOnDeletionCompleted,
+		Action<IVariant> argBaseOnVariantRemoved,
 		Action<IEnumerable<IVariant>, IVariantDeletionMessageHandler, IDeletionProcessToken, SilentModeOptions, Action<IEnumerable<string>, IEnumerable<KeyValuePair<IFileSystemAtomicOperation, bool>>>>
 			argDeleteVariants,
 		Action<IEnumerable<IInternalImage>> argRemoveImagesCore)
@@ -209,7 +211,7 @@ internal class VariantsLogic
 		if (argHandlerToken?.HowToSelectDeletionMethod == DeletionMethodSelectionOptions.DeleteFromDisk ||
 			argHandlerToken?.HowToSelectDeletionMethod == DeletionMethodSelectionOptions.Trash)
 		{
-			argDeleteVariants(argVariants, argMessageHandler, argHandlerToken, SilentModeOptions.None, null);
+			argDeleteVariants(argVariants, argMessageHandler, argHandlerToken, argSilentMode, argOnDeletionCompleted);
 		}
 		else
 		{
