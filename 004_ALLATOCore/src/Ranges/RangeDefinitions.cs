@@ -179,6 +179,8 @@ namespace ALLATO.Core.Ranges
                return new PropertyRange(0f, 100f);
             case "ColorNoiseReductionAmount":
                return new PropertyRange(0f, 100f);
+            case "BandingReductionAmount":
+               return new PropertyRange(0f, 100f);
 
 
             // Both rotation forms share the same plus or minus 45 limit, whether or not a flip is

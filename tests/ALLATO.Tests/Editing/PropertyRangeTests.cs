@@ -30,6 +30,7 @@ public class PropertyRangeTests
             Assert.Null(image.GetVariantPropertyRangesSource(v.ProcessingEngine));
             Assert.Equal(RangeDefinitions.GetDefaultPropertyRange("Exposure"), v.GetPropertyRange("Exposure"));
             Assert.False(v.GetPropertyRange("Exposure").GlobalRange.IsEmpty);
+            Assert.False(v.GetPropertyRange("BandingReductionAmount").GlobalRange.IsEmpty);
         }
         finally
         {
