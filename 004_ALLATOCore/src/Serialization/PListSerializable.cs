@@ -82,8 +82,9 @@ namespace ALLATO.Core.Serialization
     /// Attempts to find a property from the <paramref name="argKey" />, which is the XML
     /// node name.
     /// 
-    /// This function tries to match it with the <see cref="PListChildObjectAttribute" /> first,
-    /// checking for name match, and if that fails, it checks for a property with that name.
+    /// This function tries to match it with the <see cref="PListChildObjectAttribute" /> or
+    /// <see cref="XmlArrayAttribute" /> first, checking for name match, and if that fails, it checks
+    /// for a property with that name.
     /// 
     /// If no property is found, it returns <c>null</c>.
     /// </summary>
@@ -98,6 +99,7 @@ namespace ALLATO.Core.Serialization
       {
         var ca = p.GetCustomAttribute<PListChildObjectAttribute>();
         if (ca != null && ca.Name == argKey) return p;
+        if (p.GetCustomAttribute<XmlArrayAttribute>()?.ElementName == argKey) return p;
       }
 
       return GetType()
@@ -204,10 +206,10 @@ namespace ALLATO.Core.Serialization
           var ri = FindPropertyFromKey(argReader.Name);
 
           // Throw exception if key was not found
-          var pci = ri?.GetCustomAttribute<PListChildObjectAttribute>();
-          // Any other element must map to a property marked as a child object; plain properties
-          // are only accepted in E form.
-          if (pci is null)
+          var childName = ri?.GetCustomAttribute<PListChildObjectAttribute>()?.Name ?? ri?.GetCustomAttribute<XmlArrayAttribute>()?.ElementName;
+          // Any other element must map to a property marked as a child object or an XML array, as
+          // WriteXml writes them; plain properties are only accepted in E form.
+          if (childName is null)
           {
             throw new XmlException("Unknown tag found: " + argReader.Name + ".");
           }
@@ -216,7 +218,7 @@ namespace ALLATO.Core.Serialization
           // "not serialize a particular asset", we serialize it separately,
           // thus name it metadata specifically, so a SideCarReader may pick it up.
           // and map it to the correct object.
-          var serializer = GetSerializer(ri.PropertyType, pci.Name);
+          var serializer = GetSerializer(ri.PropertyType, childName);
 
           // Deserialize consumes the whole child element, including its end tag.
           var serializedObject = serializer.Deserialize(argReader);

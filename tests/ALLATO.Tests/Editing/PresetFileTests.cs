@@ -14,6 +14,24 @@ public class PresetFileTests
         public float Amount { get; set; }
     }
 
+    public class TaggedPreset : PresetBase
+    {
+        public override string XMLTag => "TaggedPreset";
+        [XmlArray("Words")]
+        public string[] Tags { get; set; }
+    }
+
+    [Fact]
+    public void AListMarkedAsAnXmlArrayIsReadBack()
+    {
+        var serializer = new XmlSerializer(typeof(TaggedPreset), new XmlRootAttribute("TaggedPreset"));
+        var text = new StringWriter();
+        serializer.Serialize(text, new TaggedPreset { Tags = new[] { "warm", "film" } });
+
+        var read = (TaggedPreset)serializer.Deserialize(new StringReader(text.ToString()));
+        Assert.Equal(new[] { "warm", "film" }, read.Tags);
+    }
+
     [Fact]
     public void PresetIsWrittenAsAPListAndReadBackWithoutItsFileNameAndFolders()
     {
