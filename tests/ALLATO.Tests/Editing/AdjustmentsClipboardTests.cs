@@ -206,4 +206,33 @@ public class AdjustmentsClipboardTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void ACopiedLayerMaskIsPastedIntoAStyle()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "ALLATO.Tests.MaskPaste." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            string jpg = Path.Combine(dir, "a.jpg");
+            using (var bitmap = new Bitmap(40, 30)) bitmap.Save(jpg, ImageFormat.Jpeg);
+            IFileSystem fs = FileSystemFactory.CreateWithoutNotifications();
+            var undo = new UndoManager(new ALLATO.Framework.Messaging.StandardMessageBus());
+            var image = ALLATO.Core.Image.CreateTemporary(jpg, f => fs.GetFile(f, IntPtr.Zero, true), undoManager: undo);
+            ICoreVariant v = image.CoreVariants.FirstOrDefault() ?? image.CreateCoreVariant(CoProcessingEngine.current);
+            var layer = ALLATO.Core.LocalAdjustments.CoreLocalAdjustmentsLayerFactory.CreateAdjustmentLayer(image, v);
+
+            var entry = new ALLATO.Core.Adjustments.Entries.AdjustmentsClipboardLocalAdjustmentsMaskEntry(null);
+            entry.Copy(v, layer);
+            Assert.True(entry.HasMask);
+            var style = new PropertySet();
+            entry.PasteToStylePropertySet(style, false);
+
+            Assert.NotNull(style.GetValue<ALLATO.Core.LocalAdjustments.LocalAdjustmentsMask>("Mask"));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
 }

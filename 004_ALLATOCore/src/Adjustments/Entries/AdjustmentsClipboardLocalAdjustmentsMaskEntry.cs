@@ -144,16 +144,17 @@ namespace ALLATO.Core.Adjustments.Entries
       // Clone per paste so that reshaping or storing in the target never touches the copied
       // handle, which later pastes still need.
       var copiedMaskHandle = m_copiedMaskHandle.CloneWithLogging(nameof(PasteToStyleLayer));
-      if (copiedMaskHandle is null || argDestinationVariant is null)
+      if (copiedMaskHandle is null)
       {
         return;
       }
 
-      // Null for style targets that have no image, in which case the match test is skipped and
-      // only rotation decides whether to reshape.
-      var destinationImageHandle = argDestinationVariant.CoreImage?.Handle?.Handle;
+      // Null for style targets that have no image or no variant, in which case the match test is
+      // skipped and only rotation decides whether to reshape; without a variant the mask keeps
+      // its source rotation and is cloned unchanged.
+      var destinationImageHandle = argDestinationVariant?.CoreImage?.Handle?.Handle;
 
-      var destinationRotation = argDestinationVariant.Rotation - argDestinationVariant.RotationAdjustment;
+      var destinationRotation = argDestinationVariant is null ? m_sourceRotation : argDestinationVariant.Rotation - argDestinationVariant.RotationAdjustment;
       // Reshaping happens when the quarter-turn differs or the mask does not match the destination
       // image; otherwise the handle is cloned unchanged.
       var transformMode = RotationToMaskTransformMode(m_sourceRotation, destinationRotation);
@@ -285,7 +286,7 @@ namespace ALLATO.Core.Adjustments.Entries
         {
           ICoreVariant? sourceVariant = null;
           var source = m_sourceVariant?.TryGetTarget(out sourceVariant) ?? false; 
-          if (source && AdjustmentsClipboardLocalAdjustmentsLayerEntry.NeedToRegenerateAiMasks(sourceVariant!, argDestinationVariant))
+          if (source && argDestinationVariant is not null && AdjustmentsClipboardLocalAdjustmentsLayerEntry.NeedToRegenerateAiMasks(sourceVariant!, argDestinationVariant))
           {
             newMask!.Fill(0);
           }
