@@ -214,8 +214,8 @@ namespace ALLATO.Core.Filters
                 }
 
                 // Both priorities sort ascending, so rows with the lower priority values come
-                // first.
-                var priorityOrder = argPriorityVariantIDs != null ? " ORDER BY PRIORITY_VARIANT, PRIORITY_FILTER" : " ORDER BY PRIORITY_FILTER";
+                // first; rows of equal priority follow the basic order.
+                var priorityOrder = (argPriorityVariantIDs != null ? " ORDER BY PRIORITY_VARIANT, PRIORITY_FILTER" : " ORDER BY PRIORITY_FILTER") + ", " + argBasicOrder;
 
                 queryString = @"SELECT " + argSelect + priorityFilterCondition + priorityVariantCondition + @" FROM " + argFrom + @" WHERE " + argBasicCondition + priorityOrder;
             }
