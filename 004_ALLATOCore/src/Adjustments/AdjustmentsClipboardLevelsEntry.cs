@@ -64,17 +64,17 @@ namespace ALLATO.Core.Adjustments {
         /// <summary>
         /// All three values are always written, even ones that were read as defaults.
         /// </summary>
-        public override void PasteToStylePropertySet(IPropertySet argTargetLayer) {
+        public override void PasteToStylePropertySet(IPropertySet argTargetLayer, bool argAddStandAloneStyleData) {
             argTargetLayer.SetValue<ALLATO.Common.ColorXRGB>("Shadow", m_shadow);
             argTargetLayer.SetValue<ALLATO.Common.ColorXRGB>("Midtone", m_midtone);
             argTargetLayer.SetValue<ALLATO.Common.ColorXRGB>("Highlight", m_highlight);
         }
 
-        public override void PasteToStyleLayer(ICoreVariant argReadOnlyVariant, IPropertySet argTargetLayer) {
-            PasteToStylePropertySet(argTargetLayer);
+        public override void PasteToStyleLayer(ICoreVariant argReadOnlyVariant, IPropertySet argTargetLayer, AdjustmentsClipboard.PasteOperation argOperation) {
+            PasteToStylePropertySet(argTargetLayer, argAddStandAloneStyleData: false);
         }
 
-        public override void Paste(ICoreVariant argV) {
+        public override void Paste(ICoreVariant argV, AdjustmentsClipboard.PasteOperation argOperation) {
             argV.Shadow = m_shadow;
             argV.Midtone = m_midtone;
             argV.Highlight = m_highlight;
