@@ -49,10 +49,10 @@ namespace GARTARO.COPE.Core.Metadata
             }
 
             var retVal = new MetadataTag(ExifTagId, DataType, Count);
-            // DateTime.Parse throws on text it cannot read, and the value is converted to the
-            // "yyyy:MM:dd HH:mm:ss" layout for EXIF.
-            var dateTime = DateTime.Parse(s);
-            if (!SetExifTagValues(ref retVal, DataType, dateTime.ToString("yyyy:MM:dd HH:mm:ss")))
+            // Text that DateTime cannot read, such as a year alone, gives no tag; the value is
+            // converted to the "yyyy:MM:dd HH:mm:ss" layout for EXIF.
+            if (!DateTime.TryParse(s, out var dateTime) ||
+                !SetExifTagValues(ref retVal, DataType, dateTime.ToString("yyyy:MM:dd HH:mm:ss")))
             {
                 return new MetadataTag[0];
             }

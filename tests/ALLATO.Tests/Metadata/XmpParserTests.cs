@@ -33,4 +33,15 @@ public class XmpParserTests
         var make = Assert.Single(ifd);
         Assert.Equal((271u, MetadataTag.DataType.String, "Camera Maker"), (make.TagId, make.Type, make.StringData[0]));
     }
+
+    [Fact]
+    public void ADateThatIsNoFullDateGivesNoTagAndTheOtherTagsStay()
+    {
+        string xmp = Xmp.Replace("exif:ExposureTime", "exif:DateTimeOriginal='2020' exif:DateTimeDigitized='2021-05-04T10:20:30' exif:ExposureTime");
+        XmpParser.RetrieveExifMetadata(xmp, out var exif, out _);
+
+        Assert.DoesNotContain(exif, t => t.TagId == 36867);
+        Assert.Equal("2021:05:04 10:20:30", exif.Single(t => t.TagId == 36868).StringData[0]);
+        Assert.Contains(exif, t => t.TagId == 33434);
+    }
 }
