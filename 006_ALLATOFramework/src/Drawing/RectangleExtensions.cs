@@ -14,13 +14,13 @@ namespace ALLATO.Framework.Drawing
         /// <param name="argScalePercentage">A fractional percentage between 0 (default) and 1 (unchanged) to </param>
         public static Rectangle ReduceTo([NotNull] this Rectangle argSourceRectangle, float argScalePercentage)
         {
-            // The result is centred in a rectangle of the same size placed at the origin, so the
-            // source's X and Y are ignored; for example, 100x50 at 0.8 gives (10,5,80,40).
+            // The result is centred in the source rectangle; for example, 100x50 at (100,200) and
+            // 0.8 gives (110,205,80,40).
             float scalePercentage = MathHelper.Clamp(argScalePercentage, 0f, 1f);
             float restScale = (1f - scalePercentage) / 2f;
             return new Rectangle(
-                (int)Math.Round(restScale * argSourceRectangle.Width),
-                (int)Math.Round(restScale * argSourceRectangle.Height),
+                argSourceRectangle.X + (int)Math.Round(restScale * argSourceRectangle.Width),
+                argSourceRectangle.Y + (int)Math.Round(restScale * argSourceRectangle.Height),
                 (int)Math.Round(scalePercentage * argSourceRectangle.Width),
                 (int)Math.Round(scalePercentage * argSourceRectangle.Height));
         }

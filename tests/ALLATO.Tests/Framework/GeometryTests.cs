@@ -19,6 +19,14 @@ namespace ALLATO.Tests.Framework
         }
 
         [Fact]
+        public void AReducedRectangleStaysCentredInItsSource()
+        {
+            var reduced = ALLATO.Framework.Drawing.RectangleExtensions.ReduceTo(new System.Drawing.Rectangle(100, 200, 100, 50), 0.8f);
+
+            Assert.Equal(new System.Drawing.Rectangle(110, 205, 80, 40), reduced);
+        }
+
+        [Fact]
         public void AngleDistancesWrapThroughTheCircleAndPointsLieOnIt()
         {
             Assert.Equal(90, CircleMath.DistanceBetweenAngles(new AngleInDegrees(300), new AngleInDegrees(30), true).Value, 6);
