@@ -817,6 +817,12 @@ namespace ALLATO.Common
                 AdditionalDataLUT.SetValue(kvp.Key, kvp.Value);
             }
 
+            // The key sets grouped by what the properties affect, read by GetMaxPropertyAffects.
+            PropertiesAffectingGeometryMultiPropertyKey = CreateMultiPropertyKey(differentDefaultRangedKeys.Keys.Where(k => GetPropertyAffects(k) == PropertyAffects.Geometry));
+            PropertiesAffectingColorMultiPropertyKey = CreateMultiPropertyKey(differentDefaultRangedKeys.Keys.Where(k => GetPropertyAffects(k) == PropertyAffects.Color));
+            PropertiesAffectingDetailMultiPropertyKey = CreateMultiPropertyKey(differentDefaultRangedKeys.Keys.Where(k => GetPropertyAffects(k) == PropertyAffects.Detail));
+            PropertiesAffectingNothingMultiPropretyKey = CreateMultiPropertyKey(differentDefaultRangedKeys.Keys.Where(k => GetPropertyAffects(k) == PropertyAffects.Nothing));
+
             // EmptyInstance is created sealed, and IsEmptyInstance tests for it by reference, so a
             // copy of it is not the empty instance.
             EmptyInstance = new VariantSettingsLayer(false, true);

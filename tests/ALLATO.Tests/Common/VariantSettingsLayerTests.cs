@@ -22,5 +22,16 @@ namespace ALLATO.Tests.Common
             Assert.Equal(VariantSettingsLayer.PropertyAffects.Color, VariantSettingsLayer.GetPropertyAffects(VariantSettingsLayer.ExposureKey));
             Assert.Equal(new Range(-2.5f, 2.5f), VariantSettingsLayer.GetDefaultPropertyRange(VariantSettingsLayer.ExposureKey));
         }
+
+        [Fact]
+        public void AKeySetAffectsWhatItsStrongestKeyAffects()
+        {
+            Assert.Equal(VariantSettingsLayer.PropertyAffects.Geometry, VariantSettingsLayer.GetMaxPropertyAffects(
+                VariantSettingsLayer.CreateMultiPropertyKey(VariantSettingsLayer.ExposureKey, VariantSettingsLayer.RotationKey)));
+            Assert.Equal(VariantSettingsLayer.PropertyAffects.Color, VariantSettingsLayer.GetMaxPropertyAffects(
+                VariantSettingsLayer.CreateMultiPropertyKey(VariantSettingsLayer.ExposureKey, VariantSettingsLayer.ClarityKey)));
+            Assert.Equal(VariantSettingsLayer.PropertyAffects.Nothing, VariantSettingsLayer.GetMaxPropertyAffects(
+                VariantSettingsLayer.CreateMultiPropertyKey(VariantSettingsLayer.RatingKey)));
+        }
     }
 }
