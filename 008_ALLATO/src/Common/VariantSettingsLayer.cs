@@ -1025,6 +1025,7 @@ namespace ALLATO.Common
             // Adding a key that already exists for the same source replaces its value; it does not
             // throw.
             unknownSettingEntry[key] = value;
+            HasUnrecognizedSettings |= isUnknownItem;
         }
 
         /// <summary>

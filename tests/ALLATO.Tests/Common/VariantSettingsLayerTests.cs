@@ -33,5 +33,17 @@ namespace ALLATO.Tests.Common
             Assert.Equal(VariantSettingsLayer.PropertyAffects.Nothing, VariantSettingsLayer.GetMaxPropertyAffects(
                 VariantSettingsLayer.CreateMultiPropertyKey(VariantSettingsLayer.RatingKey)));
         }
+
+        [Fact]
+        public void AnUnknownItemMarksTheLayerAsHoldingUnrecognizedSettings()
+        {
+            var layer = new VariantSettingsLayer();
+            int source = VariantSettingsLayer.RegisterUnknownSettingsSource();
+            layer.AddUnknowSettingEntry(source, "Known", 1, false);
+            Assert.False(layer.HasUnrecognizedSettings);
+
+            layer.AddUnknowSettingEntry(source, "Future", 2, true);
+            Assert.True(layer.HasUnrecognizedSettings);
+        }
     }
 }
